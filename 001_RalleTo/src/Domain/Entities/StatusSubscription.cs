@@ -1,0 +1,9 @@
+namespace RalleTo.Domain.Entities;
+
+/// <summary>
+/// School user subscribed to status notifications.
+/// </summary>
+public class StatusSubscription : BaseEntity
+{
+    public Guid SchoolUserId { get; set; }
+}

@@ -1,0 +1,11 @@
+namespace RalleTo.Domain.Enums;
+
+public enum HubtelTransactionStatus
+{
+    /// <summary>
+    /// Pending is the zero value for new transactions.
+    /// </summary>
+    Pending,
+    Success,
+    Failed,
+}

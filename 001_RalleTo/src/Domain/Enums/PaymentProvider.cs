@@ -1,0 +1,5 @@
+namespace RalleTo.Domain.Enums;
+/// <summary>
+/// Paystack is the zero value.
+/// </summary>
+public enum PaymentProvider { Paystack, Hubtel }

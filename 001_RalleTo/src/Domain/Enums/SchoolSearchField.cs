@@ -1,0 +1,5 @@
+namespace RalleTo.Domain.Enums;
+/// <summary>
+/// Name is the zero value.
+/// </summary>
+public enum SchoolSearchField { Name, Phone, Email }

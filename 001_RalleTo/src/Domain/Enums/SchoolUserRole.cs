@@ -1,0 +1,5 @@
+namespace RalleTo.Domain.Enums;
+/// <summary>
+/// SchoolAdmin is the zero value, so an unset role reads as admin.
+/// </summary>
+public enum SchoolUserRole { SchoolAdmin, Member }

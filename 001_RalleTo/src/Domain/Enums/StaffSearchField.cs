@@ -1,0 +1,5 @@
+namespace RalleTo.Domain.Enums;
+/// <summary>
+/// FirstName is the zero value.
+/// </summary>
+public enum StaffSearchField { FirstName, LastName, Email, EmployeeNumber }

@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+using ZalraNex.Database;
+
+#nullable disable
+
+namespace ZalraNex.Migrations
+{
+    public partial class AddAssessGridUploadsCertificatesJumpToEnd : Migration
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using System.Text.Json;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+using ZalraNex.Database;
+
+#nullable disable
+
+namespace ZalraNex.Migrations
+{
+    public partial class AddHubtelMobileMoneyChannels : Migration
+    {
+    }
+}

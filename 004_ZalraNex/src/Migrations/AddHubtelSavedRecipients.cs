@@ -1,0 +1,9 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace ZalraNex.Migrations;
+
+public partial class AddHubtelSavedRecipients : Migration
+{
+}

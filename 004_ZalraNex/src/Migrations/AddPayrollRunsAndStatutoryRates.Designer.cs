@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+using ZalraNex.Database;
+
+#nullable disable
+
+namespace ZalraNex.Migrations
+{
+    public partial class AddPayrollRunsAndStatutoryRates : Migration
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace ZalraNex.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddSchoolDeletionRequestCancelledByAdmin : Migration
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace ZalraNex.Migrations
+{
+    public partial class AddSchoolSmsLowBalanceAlert : Migration
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+using ZalraNex.Database;
+#nullable disable
+namespace ZalraNex.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20260918000832_AddStaffLoans")]
+    public partial class AddStaffLoans : Migration
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using ZalraNex.Database;
+
+#nullable disable
+
+namespace ZalraNex.Migrations
+{
+    public partial class AssessAccountsAndMemberships : Migration
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+
+#nullable disable
+
+namespace ZalraNex.Migrations
+{
+    /// <inheritdoc />
+    public partial class AssessBrandColorAndResume : Migration
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
+using ZalraNex.Database;
+
+
+#nullable disable
+
+namespace ZalraNex.Migrations
+{
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20260823131333_RefactorConsoleAlerts")]
+    public partial class RefactorConsoleAlerts : Migration
+    {
+    }
+}

@@ -1,0 +1,5 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace ZalraNex.Migrations;
+
+public partial class SeedProAndEnterprisePlanAiDraftingEnabled : Migration { }

@@ -1,0 +1,6 @@
+namespace ZalraNex.Migrations {
+    using Microsoft.EntityFrameworkCore.Migrations;
+
+    public partial class WidenPayrollActionCodeRequestActionColumn : Migration {
+    }
+}

@@ -1,0 +1,3 @@
+namespace EvvoRix.Email;
+
+public record EmailAttachment(string FileName, string ContentType, byte[] Content);

@@ -1,0 +1,25 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace EvvoRix.Turnstile;
+
+public static class TurnstileServiceCollectionExtensions
+{
+    public static IServiceCollection AddRenvovexTurnstile(
+        this IServiceCollection services,
+        IConfiguration configuration)
+    {
+        services.Configure<TurnstileSettings>(configuration.GetSection("TurnstileSettings"));
+
+        services.AddHttpClient("Turnstile", httpClient =>
+        {
+            // The trailing slash keeps the relative "siteverify" path under v0/ instead of
+            // replacing that segment.
+            httpClient.BaseAddress = new Uri("https://challenges.cloudflare.com/turnstile/v0/");
+        }).AddStandardResilienceHandler();
+
+        services.AddScoped<ITurnstileVerificationService, TurnstileVerificationService>();
+
+        return services;
+    }
+}

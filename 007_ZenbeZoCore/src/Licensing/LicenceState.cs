@@ -1,0 +1,18 @@
+namespace ZenbeZo.Core.Licensing;
+
+/// <summary>
+/// Where this installation stands.
+/// </summary>
+public enum LicenceState
+{
+    /// <summary>
+    /// Members run in the order the states are listed.
+    /// </summary>
+    NotStarted,
+    Trial,
+    Active,
+    Expiring,
+    Grace,
+    ReadOnly,
+    Invalid,
+}
