@@ -71,6 +71,10 @@ internal abstract class HubtelApiClient
                 null,
                 exception);
         }
+        catch (JsonException)
+        {
+            // Non-success status: the result stays null and the failure is reported below.
+        }
 
         // A successful HTTP status can still fail when the envelope reports a non-2xx code.
         if (!response.IsSuccessStatusCode || result is null || !result.IsSuccess)

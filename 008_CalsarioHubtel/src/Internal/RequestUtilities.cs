@@ -8,7 +8,7 @@ internal static class RequestUtilities
         return value;
     }
 
-    public static Uri WithQuery(Uri endpoint, IEnumerable<KeyValuePair<string, string?>> values)
+    public static Uri WithQuery(Uri endpoint, params IEnumerable<KeyValuePair<string, string?>> values)
     {
         // Pairs with a null, empty or whitespace value are dropped, and keys and values are
         // escaped, so ("a b","x") becomes "a%20b=x".

@@ -1,0 +1,7 @@
+#!/usr/bin/env bash
+# Builds the solution and runs every test project, after starting the services they need.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+bash scripts/services.sh
+dotnet build Program.sln -nologo -v q
+dotnet test Program.sln --no-build -nologo
