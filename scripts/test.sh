@@ -3,5 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/services.sh
-dotnet build Program.sln -nologo -v q
+dotnet build Program.sln -nologo -v q -clp:ErrorsOnly
 dotnet test Program.sln --no-build -nologo
