@@ -12,7 +12,7 @@ public sealed record AuditCheck(bool Intact, long Entries, long? BrokenAtSequenc
 
 public sealed record SetupResult(string RecoveryKey, Guid SchoolId, Guid OwnerUserId);
 
-public sealed record StatusInfo(string Status, string Version);
+public sealed record StatusInfo(string Status, [property: System.Text.Json.Serialization.JsonPropertyName("appVersion")] string Version);
 
 /// <summary>Exposes WPF's command manager requery event.</summary>
 public static class CommandRequery

@@ -65,7 +65,7 @@ public static class GridColumns
 
         // A person column names another column by its SubHeader; a column
         // so named gets no column of its own.
-        var grouped = cols.Where(c => c.Person != Person.None && c.SubHeader is not null)
+        var grouped = cols.Where(c => c.Person != PersonKind.None && c.SubHeader is not null)
                           .Select(c => c.SubHeader!).ToHashSet();
         for (var i = 0; i < cols.Count; i++)
         {
@@ -73,7 +73,7 @@ public static class GridColumns
             // SubHeader is dropped.
             if (grouped.Contains(cols[i].Header)) continue;
 
-            if (cols[i].Person != Person.None)
+            if (cols[i].Person != PersonKind.None)
             {
                 var person = grid.TryFindResource("PersonCell") as DataTemplate;
                 // Without a PersonCell template, a person column falls through to an ordinary text

@@ -15,7 +15,8 @@ public sealed record MeInfo(Guid Id, Guid SchoolId, string Name, string Username
 }
 
 public sealed record UserInfo(Guid Id, string Username, string Name, string? Email, string Template,
-    bool IsOwner, bool IsActive, string[] Permissions, DateTimeOffset? LastLoginAt, bool Locked,
+    bool IsOwner, bool IsActive, string[] Permissions, DateTimeOffset? LastLoginAt,
+    [property: System.Text.Json.Serialization.JsonPropertyName("lockedNow")] bool Locked,
     bool MustChangePassword, string? PhoneNumber = null);
 
 public sealed record TemplateInfo(string Name, string Description, bool IsOwner, string[] Keys);

@@ -47,7 +47,7 @@ public sealed class AccountViewModel : ScreenViewModel
 		// earlier change.
 		Notice = "";
 		if (New != ConfirmNew) { Error = "The two new passwords are not the same."; return; }
-		var r = await _main.Api.PostAsync("/lite/auth/change-password", new { current = Current, @new = New });
+		var r = await _main.Api.PostAsync("/lite/auth/change-password", new { current = Current, newPassword = New });
 		if (!r.Ok) { Error = r.Problems; return; }
 		// The fields are cleared only after the server has accepted the change. On failure they
 		// are kept so the person can correct them.

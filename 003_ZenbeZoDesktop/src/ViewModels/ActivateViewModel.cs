@@ -26,7 +26,7 @@ public sealed class ActivateViewModel : ScreenViewModel
 
     private Task ActivateAsync() => RunAsync(async () =>
     {
-        var result = await _shell.Api.PostAsync("/lite/licence/activate", new { key = LicenceKey.Trim() });
+        var result = await _shell.Api.PostAsync("/lite/licence/activate", new { licenceKey = LicenceKey.Trim() });
         if (!result.Ok)
         {
             Error = result.Problems;

@@ -6,5 +6,3 @@ namespace ZenbeZo.Desktop.ViewModels;
 public enum CellKind { ReadOnly, Text, Choice }
 
 public enum ChartKind { Columns, StackedColumns, StackedRows }
-
-public enum ToastKind { Success, Error, Info, Warning }

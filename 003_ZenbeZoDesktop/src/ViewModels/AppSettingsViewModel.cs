@@ -186,9 +186,9 @@ public sealed class AppSettingsViewModel : ScreenViewModel
             LastBackup = "";
             return;
         }
-        DataFolder = J.Str(backup.Data, "dataFolder");
+        DataFolder = J.Str(backup.Data, "root");
 
-        var raw = J.Str(backup.Data, "lastBackupAt");
+        var raw = J.Str(backup.Data, "lastBackup");
         // A missing or unparsable timestamp reads as "no backup yet"; "f" prints the local full
         // date with a short time.
         LastBackup = DateTimeOffset.TryParse(raw, CultureInfo.InvariantCulture, DateTimeStyles.None, out var at)

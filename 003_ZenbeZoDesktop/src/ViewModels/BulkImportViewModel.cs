@@ -107,8 +107,8 @@ public sealed class BulkImportViewModel : ScreenViewModel
         Error = "";
         Notice = "";
         Problems.Clear();
-        ApiResult result = await _module.Api.PostFormAsync(School(_path + "/bulk-import"), new(),
-            new FilePart("file", _file));
+        ApiResult result = await _module.Api.PostFormAsync(School(_path + "/bulk-import"), new Dictionary<string, string>(),
+            [new FilePart("file", _file)]);
         // HasProblems is raised here because the list was cleared above even though nothing new is
         // added.
         if (!result.Ok) { Error = result.Problems; Raise(nameof(HasProblems)); return; }

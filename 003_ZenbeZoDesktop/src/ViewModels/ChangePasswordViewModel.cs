@@ -44,7 +44,7 @@ public sealed class ChangePasswordViewModel : ScreenViewModel
             return;
         }
 
-        var result = await _shell.Api.PostAsync("/lite/auth/change-password", new { currentPassword = Current, newPassword = New });
+        var result = await _shell.Api.PostAsync("/lite/auth/change-password", new { current = Current, newPassword = New });
         if (!result.Ok)
         {
             Error = result.Problems;

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.Json;
 using ZenbeZo.Desktop.Infrastructure;
 
 namespace ZenbeZo.Desktop.ViewModels;

@@ -124,7 +124,7 @@ public sealed class HomeViewModel : ScreenViewModel
 				{
 					// A missing, non-string or unparseable value is treated the same as no backup
 					// at all.
-					DateTimeOffset? last = status.Data.TryGetProperty("lastBackupAt", out var at)
+					DateTimeOffset? last = status.Data.TryGetProperty("lastBackup", out var at)
 						&& at.ValueKind == JsonValueKind.String && DateTimeOffset.TryParse(at.GetString(), out var t) ? t : null;
 					if (last is null)
 						Attention.Add(new("Your school's data has not been backed up yet. Keep a copy on a flash drive in case this computer fails.", "Back up now", main.OpenAppSettings));

@@ -69,7 +69,7 @@ public sealed class LicenceViewModel : ScreenViewModel
     private Task ActivateAsync() => RunAsync(async () =>
     {
         Notice = "";
-        var result = await _main.Api.PostAsync("/lite/licence/activate", new { key = Key.Trim() });
+        var result = await _main.Api.PostAsync("/lite/licence/activate", new { licenceKey = Key.Trim() });
         // On failure the key stays in the box so it can be corrected and tried again.
         if (!result.Ok) { Error = result.Problems; return; }
         Key = "";

@@ -10,20 +10,20 @@ namespace ZenbeZo.Desktop.ViewModels;
 // A split action carries [Choices].
 public sealed class ModuleAction
 {
-    public ModuleAction(string title, bool needsRow, Func<Row?, Task> run,
-        Func<Row, bool>? rowFilter = null, bool primary = false,
-        IReadOnlyList<ModuleAction>? choices = null)
+    public ModuleAction(string title, bool row, Func<Row?, Task> run,
+        Func<Row, bool>? predicate = null, bool main = false,
+        IReadOnlyList<ModuleAction>? sub = null)
     {
         Title = title;
-        NeedsRow = needsRow;
-        Primary = primary;
-        Choices = choices ?? Array.Empty<ModuleAction>();
+        NeedsRow = row;
+        Primary = main;
+        Choices = sub ?? Array.Empty<ModuleAction>();
         // A row-needing action gets a command that is never enabled here, so it runs only through
         // RowCommand.
-        Command = new AsyncCommand(() => run(null), () => !needsRow);
+        Command = new AsyncCommand(() => run(null), () => !row);
         // The same run is used for both commands; through this one it always receives a non-null
         // row.
-        RowCommand = new RowCommand(run, rowFilter);
+        RowCommand = new RowCommand(run, predicate);
     }
 
     public string Title { get; }

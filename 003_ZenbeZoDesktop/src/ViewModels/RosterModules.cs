@@ -58,7 +58,7 @@ public static class RosterModules
         RosterPath = "/remarks/roster",
         Columns = new(new RosterCol[]
         {
-            new("Student", e => J.Str(e, "fullName"), CellKind.ReadOnly, width: 3) { Student = true, Sub = e => J.Str(e, "admissionNumber") },
+            new("Student", e => J.Str(e, "fullName"), CellKind.ReadOnly, Star: 3) { Student = true, Sub = e => J.Str(e, "admissionNumber") },
             new("Remarks", e => J.Str(e, "status"), CellKind.ReadOnly),
         }),
         Summary = top => $"{J.Int(top, "totalStudents"):N0} students in this class.",
@@ -126,7 +126,7 @@ public static class RosterModules
         NeedsSubject = true,
         Columns = new(new RosterCol[]
         {
-            new("Student", e => J.Str(e, "fullName"), CellKind.ReadOnly, width: 3) { Student = true, Sub = e => J.Str(e, "admissionNumber") },
+            new("Student", e => J.Str(e, "fullName"), CellKind.ReadOnly, Star: 3) { Student = true, Sub = e => J.Str(e, "admissionNumber") },
             new("Class work", e => Num(e, "classWork")),
             new("Exam", e => Num(e, "exam")),
             new("Total", e => Num(e, "totalScore"), CellKind.ReadOnly),
@@ -163,9 +163,9 @@ public static class RosterModules
         NeedsDate = true,
         Columns = new(new RosterCol[]
         {
-            new("Student", e => J.Str(e, "fullName"), CellKind.ReadOnly, width: 3) { Student = true, Sub = e => J.Str(e, "admissionNumber") },
+            new("Student", e => J.Str(e, "fullName"), CellKind.ReadOnly, Star: 3) { Student = true, Sub = e => J.Str(e, "admissionNumber") },
             new("Status", e => J.Str(e, "status"), CellKind.Choice, AttendanceStatuses),
-            new("Note", e => J.Str(e, "note"), width: 2),
+            new("Note", e => J.Str(e, "note"), Star: 2),
         }),
         Summary = top => $"{J.Int(top, "markedCount"):N0} of {J.Int(top, "totalStudents"):N0} marked." + (J.Bool(top, "isDaySubmitted") ? " This day has been submitted." : ""),
         Actions = v =>
@@ -222,11 +222,11 @@ public static class RosterModules
         RosterPath = "/remarks/roster",
         Columns = new(new RosterCol[]
         {
-            new("Student", e => J.Str(e, "fullName"), CellKind.ReadOnly, width: 3) { Student = true, Sub = e => J.Str(e, "admissionNumber") },
+            new("Student", e => J.Str(e, "fullName"), CellKind.ReadOnly, Star: 3) { Student = true, Sub = e => J.Str(e, "admissionNumber") },
             new("Conduct", e => J.Str(e, "conduct")),
             new("Interest", e => J.Str(e, "interest")),
             new("Attitude", e => J.Str(e, "attitude")),
-            new("Teacher's remarks", e => J.Str(e, "teachersRemarks"), width: 3),
+            new("Teacher's remarks", e => J.Str(e, "teachersRemarks"), Star: 3),
             new("Days present", e => Num(e, "daysPresent")),
             new("Status", e => J.Str(e, "status"), CellKind.ReadOnly),
         }),

@@ -21,8 +21,6 @@ public sealed record RosterCol(
     public Func<JsonElement, string>? Sub { get; init; }
 }
 
-public enum CellKind { ReadOnly, Text, Choice }
-
 /// <summary>
 /// One row of a roster. A row starts out as what the server sent, and remembers that so only the
 /// rows somebody changed are put back; the student and his photo stay fixed either way.
@@ -98,7 +96,7 @@ public sealed class RosterSpec
     public required string RosterPath { get; init; }
     public bool NeedsSubject { get; init; }
     public bool NeedsDate { get; init; }
-    public required IReadOnlyList<RosterCol> Columns { get; init; }
+    public required ReadOnlyCollection<RosterCol> Columns { get; init; }
     public required Func<JsonElement, string> Summary { get; init; }
     public required Func<RosterViewModel, IEnumerable<ModuleAction>> Actions { get; init; }
 }
@@ -136,6 +134,10 @@ public sealed partial class RosterViewModel : ScreenViewModel
     public ObservableCollection<RosterRow> Rows { get; } = [];
 
     public AsyncCommand Show { get; }
+
+    /// <summary>Every pick the roster needs has been made.</summary>
+    public bool Ready => Year is not null && Term is not null && Class is not null
+        && (!NeedsSubject || Subject is not null) && (!NeedsDate || Date is not null);
 
     private Option? _year, _term, _class, _subject;
     /// <summary>

@@ -1127,7 +1127,7 @@ public static class SchoolModules
                             new InfoField("Note", "Note", J.Str(p, "note") is { Length: > 0 } note ? note : "None"),
                             new InfoField("Recorded", "Recorded on", When(p, "createdAt")),
                         ],
-                        _ => Task.FromResult(new ApiResult(true, 200, default, null))); // only shown to read, nothing is sent
+                        _ => Task.FromResult(new ApiResult(true, 200, default, null, []))); // only shown to read, nothing is sent
                     m.ShowForm(view);
                     return Task.CompletedTask;
                 },
@@ -1147,17 +1147,17 @@ public static class SchoolModules
         "/lite/fees/audit",
         [
             new("When", e => When(e, "createdAt"), 1),
-            new("Student", e => J.Str(e, "studentName"), 2) { Person = PersonKind.Student, IdProperty = "studentId", SubHeader = "Admission no." },
+            new("Student", e => J.Str(e, "student"), 2) { Person = PersonKind.Student, IdProperty = "studentId", SubHeader = "Admission no." },
             new("Admission no.", e => J.Str(e, "admissionNumber"), 1),
             new("Bill no.", e => J.Str(e, "billNumber"), 1),
             new("What happened", e => Spaced(J.Str(e, "action")), 1),
             new("Amount", e => e.TryGetProperty("amount", out var v) && v.ValueKind == JsonValueKind.Number ? J.Money(e, "amount") : "", 1),
             new("Was", e => e.TryGetProperty("oldAmount", out var v) && v.ValueKind == JsonValueKind.Number ? J.Money(e, "oldAmount") : "", 1),
-            new("By", e => J.Str(e, "actorName"), 1),
+            new("By", e => J.Str(e, "actor"), 1),
             new("Note", e => J.Str(e, "note"), 2),
         ],
         "No fee changes recorded yet.",
-        _ => [],
+        _ => [], itemsProperty: "entries",
         searchBy: ["Student", "Admission no.", "Bill no."],
         filterBy: "What happened", filterAll: "Any change");
 
@@ -1192,6 +1192,6 @@ public static class SchoolModules
                 },
                 main: true),
         ],
-        searchBy: ["Student", "Admission no.", "Bill no."],
+        itemsProperty: "findings", searchBy: ["Student", "Admission no.", "Bill no."],
         filterBy: "Seriousness", filterAll: "All");
 }

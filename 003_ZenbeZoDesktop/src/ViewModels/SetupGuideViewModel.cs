@@ -418,7 +418,7 @@ public sealed class SetupGuideViewModel : ScreenViewModel
     {
         // Setup status is refreshed before the finished screen so the main window sees the new
         // state once the guide closes.
-        await _main.RefreshSetupAsync(force: false).ConfigureAwait(true);
+        await _main.RefreshSetupAsync(openIfFresh: false).ConfigureAwait(true);
         foreach (SetupStep step in Steps)
         {
             step.IsCurrent = false;

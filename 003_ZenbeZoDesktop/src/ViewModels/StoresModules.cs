@@ -177,7 +177,7 @@ public static class StoresModules
             }
             return list;
         },
-        flatten: Variants, filterKey: "Category", allLabel: "All categories");
+        expand: Variants, filterBy: "Category", filterAll: "All categories");
 
     /// <summary>The fields one size-or-type line takes, shared by Add and Change.</summary>
     private static List<FormField> VariantFields(JsonElement v, bool includeQuantity = false)
@@ -434,7 +434,7 @@ public static class StoresModules
                 // as on no day, so it is offered without a "now on" note.
                 var current = await Task.WhenAll(classes.Select(async c => {
                     var period = await m.Api.GetAsync(m.School($"/timetable/classes/{c.Id}/period-group"));
-                    return (c, day: period.Ok ? J.Str(period.Data, "timetablePeriodGroupId") : "");
+                    return (c, day: period.Ok ? J.Str(period.Data, "periodGroupId") : "");
                 }));
                 var here = current.Where(x => string.Equals(x.day, row.Id.ToString(), StringComparison.OrdinalIgnoreCase))
                     .Select(x => x.c.Name).ToList();
