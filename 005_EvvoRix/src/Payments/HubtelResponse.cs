@@ -34,7 +34,7 @@ public record HubtelDisbursementResult(
     bool Pending,
     string? ResponseCode,
     string? Message,
-    HubtelSendMoneyResponseData? Data);
+    HubtelSendMoneyResponseData? Data = null);
 
 /// <summary>Raw transaction status envelope from Hubtel Transaction Status API.</summary>
 public record HubtelTransactionStatusEnvelope

@@ -2,6 +2,7 @@ namespace EvvoRix.Payments;
 
 /// <summary>
 /// Wraps Paystack's Transfers + TransferRecipients APIs for payouts.
+/// Outbound Paystack payouts: recipients are enrolled once, then paid in bulk.
 /// </summary>
 public interface IPaystackTransferService
 {
@@ -9,11 +10,15 @@ public interface IPaystackTransferService
     /// Creates a Paystack <c>TransferRecipient</c> for the given account;
     /// <see cref="PaystackRecipientRequest.BankOrMomoCode"/> is sent as Paystack's
     /// <c>BankCode</c> field.
+    /// Enrols a payee for transfers. <c>bank_code</c> is a bank code or a mobile-money channel code
+    /// alike.
     /// </summary>
     Task<PaystackRecipientResult> CreateRecipientAsync(PaystackRecipientRequest request, CancellationToken cancellationToken = default);
 
     /// <summary>
     /// Initiates a bulk transfer for all the given lines in a single Paystack call.
+    /// Hands Paystack a batch of transfers, each crediting its own recipient. Returns one result per
+    /// line, so the caller keys each outcome back to the row it sent.
     /// </summary>
     Task<IReadOnlyList<PaystackBulkTransferLineResult>> InitiateBulkTransferAsync(IReadOnlyList<PaystackBulkTransferLine> lines, CancellationToken cancellationToken = default);
 
@@ -22,6 +27,7 @@ public interface IPaystackTransferService
     /// returned <see cref="PaystackTransferStatusResult.Resolved"/> flag stays
     /// <c>false</c> while Paystack still reports the transfer in a processing state,
     /// so the caller simply tries again later.
+    /// Asks where a transfer now stands.
     /// </summary>
     Task<PaystackTransferStatusResult> VerifyTransferAsync(string reference, CancellationToken cancellationToken = default);
 }

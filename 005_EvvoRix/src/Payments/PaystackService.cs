@@ -76,7 +76,7 @@ public sealed class PaystackService : IPaymentService, IPlatformPaymentService
             return new PaymentInitializeResult(
                 Success: true,
                 Message: "Payment initiated successfully",
-                AuthorizationUrl: response.Data?.AuthorizationUrl,
+                PaymentUrl: response.Data?.AuthorizationUrl,
                 Reference: response.Data?.Reference ?? request.Reference);
         }
         catch (PaystackException ex)

@@ -1,5 +1,6 @@
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
+using QuestPDF.Infrastructure;
 
 namespace EvvoRix.Reports;
 

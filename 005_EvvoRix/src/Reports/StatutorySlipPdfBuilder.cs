@@ -1,4 +1,4 @@
-using EvvoRix.Services.Statutory;
+using EvvoRix.Reports;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

@@ -1,4 +1,4 @@
-using EvvoRix.Helpers;
+using EvvoRix.Reports;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

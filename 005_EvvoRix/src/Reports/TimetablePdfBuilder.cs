@@ -1,4 +1,4 @@
-using EvvoRix.Reports.Models;
+using EvvoRix.Reports;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

@@ -11,11 +11,12 @@ public static class TurnstileServiceCollectionExtensions
     {
         services.Configure<TurnstileSettings>(configuration.GetSection("TurnstileSettings"));
 
-        services.AddHttpClient("Turnstile", httpClient =>
+        services.AddHttpClient("Turnstile", (serviceProvider, httpClient) =>
         {
+            var settings = serviceProvider.GetRequiredService<Microsoft.Extensions.Options.IOptions<TurnstileSettings>>().Value;
             // The trailing slash keeps the relative "siteverify" path under v0/ instead of
             // replacing that segment.
-            httpClient.BaseAddress = new Uri("https://challenges.cloudflare.com/turnstile/v0/");
+            httpClient.BaseAddress = new Uri(settings.BaseUrl);
         }).AddStandardResilienceHandler();
 
         services.AddScoped<ITurnstileVerificationService, TurnstileVerificationService>();
