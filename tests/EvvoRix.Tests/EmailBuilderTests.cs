@@ -12,7 +12,7 @@ namespace EvvoRix.Tests;
 public class EmailBuilderTests
 {
     private static readonly MethodInfo[] BuilderMethods =
-        [.. new[] { typeof(AssessEmails), typeof(PlatformEmails), typeof(WaitlistEmails) }
+        [.. new[] { typeof(AssessEmails), typeof(PlatformEmails), typeof(SchoolEmails), typeof(WaitlistEmails) }
             .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static))
             .Where(m => m.ReturnType == typeof(string))];
 
@@ -53,6 +53,8 @@ public class EmailBuilderTests
         if (type == typeof(decimal)) return 12.5m + index;
         if (type == typeof(DateTimeOffset)) return new DateTimeOffset(2031, 7, 14, 9, 30, 0, TimeSpan.Zero);
         if (type == typeof(DateTime)) return new DateTime(2031, 7, 14, 9, 30, 0);
+        if (type == typeof(DateOnly)) return new DateOnly(2031, 7, 14);
+        if (type == typeof(IReadOnlyList<string>)) return new List<string> { (parameter.Name + "value" + index).ToLowerInvariant() };
         if (type == typeof(bool)) return true;
         throw new NotSupportedException($"No sample value for {parameter.ParameterType} {parameter.Name}.");
     }
@@ -63,7 +65,8 @@ public class EmailBuilderTests
         string s => s,
         int or long => Convert.ToString(value, CultureInfo.CurrentCulture),
         decimal d => d.ToString("0.00", CultureInfo.CurrentCulture),
-        DateTimeOffset or DateTime => "2031",
+        DateTimeOffset or DateTime or DateOnly => "2031",
+        IReadOnlyList<string> l => l[0],
         _ => null,
     };
 }

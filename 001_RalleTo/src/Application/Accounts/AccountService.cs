@@ -128,65 +128,27 @@ public class AccountService : IAccountService
 
     public async Task<MeDto> BuildMeAsync(SchoolUser user, School school)
     {
-        var (limits, plan) = EffectiveLimits.Resolve(school);
-        // With no plan resolved, the backup allowance defaults to 1 per day. The same value feeds
-        // both the live limits and the usage tuple.
-        var maxBackups = plan?.MaxBackupsPerDay ?? 1;
-        var now = DateTimeOffset.UtcNow;
-        // Backups are counted over a rolling 24 hours from now, not per calendar day. For example,
-        // at 10:00 a request made at 10:30 yesterday is still counted.
-        var backupWindow = now - TimeSpan.FromHours(24);
-        // The three counts run one after another on the same context, because an EF Core context
-        // does not allow concurrent queries.
-        var api = LivePlanLimits.Resolve(school, maxBackups)
-            .WithLive(new LiveCounts(
-                Users: await _db.SchoolUsers.CountAsync(u => u.SchoolId == school.Id),
-                Branches: await _db.Branches.CountAsync(b => b.SchoolId == school.Id),
-                Backups24h: await _db.BackupRequests
-                    .CountAsync(r => r.SchoolId == school.Id && r.RequestedAt >= backupWindow)));
-        var i2 = (api.Inquiry, api.Apply, api.Post, api.Fee, api.Cover);
-        var impersonatorId = await LiveMeFlags.GetImpersonatorIdAsync(_db, user.Id, now);
-        var selectableSchools = await SchoolSelection.GetSelectableAsync(_db, user, now);
-        // When no selectable school is flagged current, CurrentSchoolSelectionId is null.
-        var current = selectableSchools.FirstOrDefault(s => s.IsCurrent);
-        var tw = await _twoFactor.GetStatusAsync(user, now);
+        var twoFactor = await _twoFactor.GetStatusAsync(SchoolScheme, user.Id);
 
-        return new MeDto(
-            Id: user.Id,
-            SchoolId: user.SchoolId,
-            SchoolCode: school.Code,
-            SchoolName: school.Name,
-            SchoolLogoUrl: school.LogoUrl,
-            Email: user.Email,
-            Name: user.Name,
-            Phone: user.Phone,
-            Title: user.Title,
-            JobRoleId: user.JobRoleId,
-            JobRole: user.JobRoleRef?.Name,
-            JobRoleSystemKey: user.JobRoleRef?.SystemKey,
-            SystemRole: user.JobRoleRef?.SystemRole,
-            IsActive: user.IsActive,
-            PasswordChangeRequired: user.PasswordChangeRequired,
-            BranchId: user.BranchId,
-            BranchName: user.BranchRef?.Name,
-            GeneralAccess: user.GeneralAccess,
-            School: new MeSchoolInfo(school.Name, school.Email, school.Phone, BuildDeskLink(school, "/app/contact-us")),
-            Plan: new MeSchoolPlanInfo(
-                Code: plan?.Code ?? "free",
-                Name: plan?.Name ?? "Free",
-                Usage: new SchoolPlanUsage(
-                    Users: (LivePlanLimits.Free(limits.MaxUsers), api.Users),
-                    Branches: (LivePlanLimits.Free(limits.MaxBranches), api.Branches),
-                    Backups: (LivePlanLimits.Free(maxBackups), api.Backups24h)),
-                Limits: limits,
-                I2: i2),
-            ImpersonatorId: impersonatorId,
-            Has2FaPin: tw.Has2FaPin,
-            TwoFactorEnabled: tw.TwoFactorEnabled,
-            RequireLocationCheck: tw.RequireLocationCheck,
-            Recovery2FaCodesLeft: tw.Recovery2FaCodesLeft,
-            SelectableSchools: selectableSchools,
-            CurrentSchoolSelectionId: current?.SelectionId);
+        return new MeDto
+        {
+            Id = user.Id,
+            SchoolId = user.SchoolId,
+            SchoolName = school.Name,
+            SchoolSlug = school.Slug,
+            SchoolLogoUrl = school.LogoUrl,
+            Email = user.Email,
+            Name = user.Name,
+            PhoneNumber = user.PhoneNumber,
+            Role = user.Role.ToString(),
+            Permissions = user.Permissions,
+            PasswordChangeRequired = user.PasswordChangeRequired,
+            StaffId = user.StaffId,
+            OnboardingToursSeen = user.OnboardingToursSeen,
+            TwoFactorEnabled = twoFactor.Enabled,
+            TwoFactorRequired = twoFactor.Required,
+            Limits = school.GetEffectiveLimits()
+        };
     }
 
     public async Task<Result> ChangePasswordAsync(
@@ -469,7 +431,7 @@ public class AccountService : IAccountService
             .Select(s => new { s.Id, s.IpAddress, s.CreatedAt, s.ExpiresAt, s.ImpersonatedByPlatformAdminId, s.Client, s.DeviceName, s.UserAgent, s.Location })
             .ToListAsync(cancellationToken);
 
-        return sessions.Select(s => new SessionDto(s.Id, s.IpAddress, s.CreatedAt, s.ExpiresAt, s.Id == currentSessionId, s.ImpersonatedByPlatformAdminId is not null, SessionDisplay.Humanize(s.Client, s.DeviceName, s.UserAgent, s.Location))).ToList();
+        return sessions.Select(s => new SessionDto(s.Id, s.IpAddress, s.CreatedAt, s.ExpiresAt, s.Id == currentSessionId, s.ImpersonatedByPlatformAdminId is not null, DeviceDescription.Describe(s.Client, s.DeviceName, s.UserAgent))).ToList();
     }
 
     public async Task<Result> RevokeSessionAsync(Guid userId, Guid sessionId, CancellationToken cancellationToken = default)

@@ -324,6 +324,66 @@ namespace RalleTo.Application.Admissions
                 .FirstOrDefaultAsync(a => a.Id == id && a.SchoolId == schoolId, cancellationToken);
         }
 
+        private static AdmissionApplicationListItemDto MapListItem(AdmissionApplication a) => new()
+        {
+            Id = a.Id,
+            ReferenceNumber = a.ReferenceNumber,
+            FirstName = a.FirstName,
+            LastName = a.LastName,
+            DesiredClassName = a.DesiredClassRoom?.ClassName,
+            ParentName = a.ParentName,
+            ParentPhone = a.ParentPhone,
+            Status = a.Status,
+            FeePaid = a.AdmissionFormPayment?.Status == AdmissionPaymentStatus.Success,
+            CreatedAt = a.CreatedAt
+        };
+
+        private static AdmissionApplicationDetailDto MapDetail(AdmissionApplication a) => new()
+        {
+            Id = a.Id,
+            ReferenceNumber = a.ReferenceNumber,
+            FirstName = a.FirstName,
+            LastName = a.LastName,
+            DateOfBirth = a.DateOfBirth,
+            Gender = a.Gender,
+            DesiredClassRoomId = a.DesiredClassRoomId,
+            DesiredClassName = a.DesiredClassRoom?.ClassName,
+            AcademicYearId = a.AcademicYearId,
+            AcademicYearName = a.AcademicYear?.Name,
+            ParentName = a.ParentName,
+            ParentPhone = a.ParentPhone,
+            ParentEmail = a.ParentEmail,
+            ParentRelationship = a.ParentRelationship,
+            Address = a.Address,
+            Notes = a.Notes,
+            Religion = a.Religion,
+            PreviousSchool = a.PreviousSchool,
+            BloodGroup = a.BloodGroup,
+            Status = a.Status,
+            AdminNotes = a.AdminNotes,
+            ReviewedByActor = a.ReviewedByActor,
+            ReviewedAt = a.ReviewedAt,
+            PaymentReference = a.AdmissionFormPayment?.ReferenceNo,
+            AmountPaid = a.AdmissionFormPayment is null ? null : Money.ToMajor(a.AdmissionFormPayment.AmountPaid),
+            ConvertedStudentId = a.ConvertedStudentId,
+            CreatedAt = a.CreatedAt
+        };
+
+        private static AdmissionPaymentListItemDto MapPaymentListItem(AdmissionFormPayment p) => new()
+        {
+            Id = p.Id,
+            ReferenceNo = p.ReferenceNo,
+            PayerEmail = p.PayerEmail,
+            PayerPhone = p.PayerPhone,
+            AmountPaid = Money.ToMajor(p.AmountPaid),
+            Status = p.Status.ToString(),
+            PaidAt = p.PaidAt,
+            Consumed = p.ConsumedAt is not null,
+            ApplicationId = p.Application?.Id,
+            ApplicationReferenceNumber = p.Application?.ReferenceNumber,
+            CreatedAt = p.CreatedAt
+        };
+
         private static AdmissionSettingsDto MapSettings(School s, string? publicApplyUrl)
             => new()
             {

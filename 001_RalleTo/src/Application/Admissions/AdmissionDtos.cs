@@ -1,3 +1,5 @@
+using RalleTo.Domain.Enums;
+
 namespace RalleTo.Application.Admissions;
 
 // Public DTOs for the admissions portal.
@@ -76,4 +78,49 @@ public record AdmissionSubmissionResultDto
     /// Returned to the applicant as their handle for the application.
     /// </summary>
     public string ReferenceNumber { get; init; } = "";
+}
+
+public record AdmissionApplicationListItemDto
+{
+    public Guid Id { get; init; }
+    public string ReferenceNumber { get; init; } = "";
+    public string FirstName { get; init; } = "";
+    public string LastName { get; init; } = "";
+    public string? DesiredClassName { get; init; }
+    public string ParentName { get; init; } = "";
+    public string ParentPhone { get; init; } = "";
+    public AdmissionApplicationStatus Status { get; init; }
+    public bool FeePaid { get; init; }
+    public DateTimeOffset CreatedAt { get; init; }
+}
+
+public record AdmissionApplicationDetailDto
+{
+    public Guid Id { get; init; }
+    public string ReferenceNumber { get; init; } = "";
+    public string FirstName { get; init; } = "";
+    public string LastName { get; init; } = "";
+    public DateTime DateOfBirth { get; init; }
+    public string Gender { get; init; } = "";
+    public Guid DesiredClassRoomId { get; init; }
+    public string? DesiredClassName { get; init; }
+    public Guid AcademicYearId { get; init; }
+    public string? AcademicYearName { get; init; }
+    public string ParentName { get; init; } = "";
+    public string ParentPhone { get; init; } = "";
+    public string? ParentEmail { get; init; }
+    public string ParentRelationship { get; init; } = "";
+    public string Address { get; init; } = "";
+    public string? Notes { get; init; }
+    public string? Religion { get; init; }
+    public string? PreviousSchool { get; init; }
+    public string? BloodGroup { get; init; }
+    public AdmissionApplicationStatus Status { get; init; }
+    public string? AdminNotes { get; init; }
+    public string? ReviewedByActor { get; init; }
+    public DateTimeOffset? ReviewedAt { get; init; }
+    public string? PaymentReference { get; init; }
+    public decimal? AmountPaid { get; init; }
+    public Guid? ConvertedStudentId { get; init; }
+    public DateTimeOffset CreatedAt { get; init; }
 }

@@ -154,11 +154,8 @@ public class AdmissionService : IAdmissionService
         // result stays "not confirmed" until the row has been updated elsewhere.
         return Result<AdmissionPaymentStatusDto>.Success(new AdmissionPaymentStatusDto
         {
-            Success = payment.Status == AdmissionPaymentStatus.Success,
-            Status = payment.Status,
-            Message = payment.Status == AdmissionPaymentStatus.Success
-                ? "Payment received. You can now submit your application."
-                : "Payment not confirmed yet.",
+            Status = payment.Status.ToString(),
+            Consumed = payment.ConsumedAt is not null,
         });
     }
 
@@ -261,7 +258,7 @@ public class AdmissionService : IAdmissionService
         SendApplicantConfirmationSms(school, application);
         await _activityLogger.LogAsync(school.Id, SystemActor, "admission.submitted",
             $"New admission application from {application.ParentName} for {application.FirstName} {application.LastName} ({classRoom.ClassName}).",
-            ct: cancellationToken);
+            cancellationToken: cancellationToken);
 
         return Result<AdmissionSubmissionResultDto>.Success(new AdmissionSubmissionResultDto { ReferenceNumber = referenceNumber });
     }

@@ -32,196 +32,88 @@ public class AlertDispatchService : IAlertDispatchService
 
     public async Task DispatchAsync(Guid alertId, CancellationToken cancellationToken = default)
     {
-        var alert = await _db.Alerts.FirstOrDefaultAsync(a => a.Id == alertId, cancellationToken)
-                    ?? throw new KeyNotFoundException("Alert not found.");
-
-        // Only Pending or Failed alerts are sent, so a repeated or concurrent job for a Sending or
-        // Sent alert does nothing; Failed allows a retry.
-        if (alert.Status is not (AlertStatus.Pending or AlertStatus.Failed))
+        var alert = await _db.Alerts.FirstOrDefaultAsync(a => a.Id == alertId, cancellationToken);
+        // A sent alert is never delivered twice; a failed one may be retried.
+        if (alert is null || alert.DispatchStatus == AlertDispatchStatus.Sent)
         {
             return;
         }
 
-        // Saved before any delivery so other runs see Sending and skip the alert.
-        alert.Status = AlertStatus.Sending;
-        alert.FailureReason = null;
-        await _db.SaveChangesAsync(cancellationToken);
-
-        // Everyone the alert reaches, deduped by user. If staff are chosen too,
-        // school-wide still wins - they're already covered by the whole school.
-        // When it's just a few people, exactly those people get it.
-        var recipients = new Dictionary<Guid, (string? Phone, string? Email, string Name, Guid SchoolId)>();
-
-        async Task AddParentsOfAsync(List<Guid> studentIds)
+        try
         {
-            if (studentIds.Count == 0)
+            List<(string? Phone, string? Email, string Name)> recipients;
+            IReadOnlyList<string> tokens = [];
+            if (alert.TargetType == AlertTargetType.Parent)
             {
-                return;
-            }
-
-            var parents = await _db.ParentStudentLinks.AsNoTracking()
-                .Include(l => l.ParentProfile).ThenInclude(p => p.User)
-                .Where(l => studentIds.Contains(l.StudentId))
-                .ToListAsync(cancellationToken);
-
-            foreach (var parent in parents
-                         .Where(p => p.ParentProfile?.User != null )
-                         .GroupBy(p => p.ParentProfile!.User!.Id)
-                         .Select(g => g.First().ParentProfile!.User!))
-            {
-                // A parent linked to several listed children is added once; the group keeps the
-                // first link's user.
-                recipients[parent.Id] = (parent.PhoneNumber, parent.Email, $"{parent.FirstName} {parent.LastName}".Trim(), parent.SchoolId ?? alert.SchoolId);
-            }
-        }
-
-        async Task AddStaffAsync(List<Guid> userIds)
-        {
-            if (userIds.Count == 0)
-            {
-                return;
-            }
-
-            var staff = await _db.Users.AsNoTracking()
-                .Where(u => userIds.Contains(u.Id) && u.IsActive)
-                .ToListAsync(cancellationToken);
-            foreach (var user in staff)
-            {
-                // A school admin's page and Inbox are for their own school only,
-                // so an alert never reaches one from another school - not even by
-                // being pushed at them explicitly. Parents can hold children at
-                // several schools, so their school isn't checked.
-                if (user.Role is UserRole.SchoolAdmin or UserRole.Teacher
-                    && user.SchoolId != alert.SchoolId)
+                // Every active parent account, across every school.
+                recipients = (await _db.Parents.AsNoTracking()
+                        .Where(p => p.IsActive)
+                        .Select(p => new { p.PhoneNumber, p.Email, p.Name })
+                        .ToListAsync(cancellationToken))
+                    .Select(p => ((string?)p.PhoneNumber, p.Email, p.Name))
+                    .ToList();
+                if (alert.SendPush)
                 {
-                    continue;
+                    tokens = await _pushDevices.GetActiveTokensForAllParentsAsync(cancellationToken);
                 }
-
-                recipients[user.Id] = (user.PhoneNumber, user.Email,
-                    user.FullName?.Trim() is { Length: > 0 } name
-                        ? name
-                        : user.Role switch
-                        {
-                            UserRole.SchoolAdmin => "School admin",
-                            UserRole.Parent => "Parent",
-                            UserRole.Teacher => "Teacher",
-                            _ => "Staff"
-                        },
-                    user.SchoolId ?? alert.SchoolId);
             }
-        }
-
-        // A school-wide alert ignores the student, staff and class lists altogether.
-        if (alert.Audience == AlertAudience.School)
-        {
-            var data = await _db.Users.AsNoTracking()
-                .Where(u => u.SchoolId == alert.SchoolId && u.IsActive)
-                .Select(u => new { u.Id, u.PhoneNumber, u.Email, u.FullName, u.Role })
-                .ToListAsync(cancellationToken);
-
-            foreach (var row in data)
+            else
             {
-                // Whole-school rows take the alert's school and fall back to the role name when
-                // there is no full name.
-                recipients[row.Id] = (row.PhoneNumber, row.Email, row.FullName ?? row.Role.ToString(), alert.SchoolId);
-            }
-        }
-        else
-        {
-            // Parents of specific children - straight from the links.
-            if (alert.StudentIds is { Count: > 0 })
-            {
-                await AddParentsOfAsync(alert.StudentIds.ToList());
-            }
-
-            // Staff, picked one by one.
-            if (alert.StaffUserIds is { Count: > 0 })
-            {
-                await AddStaffAsync(alert.StaffUserIds.ToList());
-            }
-
-            // Parents of a whole class - the children first, then their parents.
-            if (alert.ClassRoomIds is { Count: > 0 })
-            {
-                // Students without a current class are skipped; their parents only get the alert
-                // if their child is listed directly.
-                var classStudentIds = await _db.Students.AsNoTracking()
-                    .Where(s => s.CurrentClassId != null && alert.ClassRoomIds.Contains(s.CurrentClassId.Value))
-                    .Select(s => s.Id)
+                // The admins of every school.
+                var admins = await _db.SchoolUsers.AsNoTracking()
+                    .Where(u => u.IsActive && u.Role == SchoolUserRole.SchoolAdmin)
+                    .Select(u => new { u.Id, u.PhoneNumber, u.Email, u.Name })
                     .ToListAsync(cancellationToken);
-                await AddParentsOfAsync(classStudentIds);
+                recipients = admins.Select(u => (u.PhoneNumber, (string?)u.Email, u.Name)).ToList();
+                if (alert.SendPush)
+                {
+                    var adminIds = admins.Select(u => u.Id).ToList();
+                    tokens = await _db.PushDevices
+                        .Where(d => d.IsActive && d.SchoolUserId != null && adminIds.Contains(d.SchoolUserId.Value))
+                        .Select(d => d.FcmToken)
+                        .ToListAsync(cancellationToken);
+                }
             }
-        }
 
-        // Keys are unique user ids, so each user gets at most one log, one token and one email,
-        // however many lists name them.
-        var userIds = recipients.Keys.ToList();
-        // One active platform push token per recipient.
-        var platformTokens = (await _db.PushDeviceTokens.AsNoTracking()
-                .Where(p => p.IsActive
-                            && p.SessionKind == PushSessionKind.Platform
-                            && p.UserId != null
-                            && userIds.Contains(p.UserId.Value))
-                .Select(p => new { p.UserId, p.Token })
-                .ToListAsync(cancellationToken))
-            .GroupBy(p => p.UserId!.Value)
-            .ToDictionary(
-                g => g.Key,
-                g => g.OrderByDescending(p => p.Token.Length).Select(p => p.Token).First());
-
-        var tokens = platformTokens.Values.ToList();
-
-        List<DeliveryLog> logs;
-        if (recipients.Count == 0)
-        {
-            logs = new List<DeliveryLog>();
-        }
-        else
-        {
-            logs = recipients.Select(r => new DeliveryLog
+            if (alert.SendPush)
             {
-                Id = Guid.NewGuid(),
-                CreatedAtUtc = DateTime.UtcNow,
-                SchoolId = r.Value.SchoolId,
-                AlertId = alert.Id,
-                CorrelationId = $"{DeliveryCorrelations.AnnouncementPrefix}{alert.Id}:{r.Key}",
-                RecipientUserId = r.Key,
-                RecipientPhoneNumber = r.Value.Phone,
-                RecipientEmail = r.Value.Email,
-                RecipientName = r.Value.Name,
-                Status = DeliveryStatus.Pending,
-            }).ToList();
+                await SendPushAsync(tokens, alert, cancellationToken);
+            }
+
+            // Two recipients sharing a number get one SMS.
+            if (alert.SendSms)
+            {
+                EnqueueSms(
+                    recipients
+                        .Select(r => r.Phone?.Trim())
+                        .Where(p => !string.IsNullOrEmpty(p))
+                        .Select(p => p!)
+                        .Distinct()
+                        .ToList(),
+                    alert);
+            }
+
+            // Email isn't deduped: two recipients with the same address each get their own email
+            // with their own name.
+            if (alert.SendEmail)
+            {
+                foreach (var recipient in recipients.Where(r => !string.IsNullOrWhiteSpace(r.Email)))
+                {
+                    EnqueueEmail(recipient.Email!.Trim(), recipient.Name, alert);
+                }
+            }
+
+            alert.RecipientCount = recipients.Count;
+            alert.DispatchStatus = AlertDispatchStatus.Sent;
+            alert.SentAt = DateTimeOffset.UtcNow;
+            await _db.SaveChangesAsync(cancellationToken);
         }
-
-        // Logs are saved before anything is sent, so each recipient has a Pending row even if
-        // sending fails partway.
-        await _db.DeliveryLogs.AddRangeAsync(logs, cancellationToken);
-        await _db.SaveChangesAsync(cancellationToken);
-
-        await SendPushAsync(tokens, alert, cancellationToken);
-
-        // Numbers are normalised before deduping, so two users sharing a number get one SMS;
-        // numbers that don't normalise are dropped.
-        EnqueueSms(
-            recipients.Values
-                .Select(r => PhoneNumber.NormalizeGhana(r.Phone))
-                .Where(p => p != null)
-                .Distinct()
-                .ToList()!,
-            alert);
-
-        // Unlike SMS, email isn't deduped: two users with the same address each get their own
-        // email with their own name.
-        foreach (var mail in recipients.Values.Where(r => !string.IsNullOrWhiteSpace(r.Email)))
+        catch
         {
-            EnqueueEmail(mail.Email!, mail.Name, alert);
+            alert.DispatchStatus = AlertDispatchStatus.Failed;
+            await _db.SaveChangesAsync(CancellationToken.None);
+            throw;
         }
-
-        // Sent means the push went out and SMS and email were queued, not that they were
-        // delivered.
-        alert.Status = AlertStatus.Sent;
-        alert.SentAtUtc = DateTime.UtcNow;
-        await _db.SaveChangesAsync(cancellationToken);
     }
 
     /// <summary>

@@ -41,10 +41,10 @@ public class AlertService : IAlertService
         await _db.SaveChangesAsync(cancellationToken);
 
         await _notifier.NotifyAsync(
-            eventType: "alert.sent",
+            kind: "alert.sent",
             title: $"{actorName} broadcast an alert to {AudienceLabel(alert.TargetType)}",
-            body: alert.Message,
-            entityId: alert.Id,
+            message: alert.Message,
+            relatedEntityId: alert.Id,
             cancellationToken: cancellationToken);
 
         // Only the Id is queued, so the job reloads the saved alert; this runs after the feed

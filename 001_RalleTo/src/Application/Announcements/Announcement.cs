@@ -10,7 +10,7 @@ public record CreateAnnouncementRequest
 {
     public string Title { get; init; } = string.Empty;
     public string Body { get; init; } = string.Empty;
-    public AnnouncementTargetType TargetType { get; init; } = AnnouncementTargetType.FullSchool;
+    public AnnouncementTargetType TargetType { get; init; } = AnnouncementTargetType.AllStudents;
     public Guid? ClassRoomId { get; init; }
     public List<Guid>? StudentIds { get; init; }
     public List<Guid>? StaffIds { get; init; }

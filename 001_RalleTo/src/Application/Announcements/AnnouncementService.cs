@@ -8,6 +8,10 @@ using RalleTo.Domain.Enums;
 using EvvoRix.Push;
 using EvvoRix.WhatsApp;
 using Microsoft.Extensions.Options;
+using Hangfire;
+using Microsoft.Extensions.Logging;
+using RalleTo.Application.Notifications;
+using EvvoRix.PhoneNumbers;
 
 namespace RalleTo.Application.Announcements;
 
@@ -83,74 +87,183 @@ public partial class AnnouncementService(
     }
 
     /// <summary>
-    /// The row is saved first so it has an Id before any SMS, push or scheduled job refers to it.
+    /// Validates the request, saves the announcement, logs it and, when active, dispatches it.
+    /// Every validation failure returns before anything is written. The DTO carries the audience or
+    /// pushed count.
     /// </summary>
     public async Task<Result<AnnouncementDto>> CreateAsync(Guid schoolId, CreateAnnouncementRequest request, string? actor, CancellationToken cancellationToken = default)
     {
+        // All the simple rule checks first — they don't need the database.
+        var title = request.Title.Trim();
+        // Trimming comes before the checks, so whitespace-only input counts as empty and the
+        // length limits apply to the trimmed text.
+        var body = request.Body.Trim();
+
+        if (string.IsNullOrWhiteSpace(title)) return Result<AnnouncementDto>.Failure("Title is required.");
+        if (title.Length > TitleMaxLength) return Result<AnnouncementDto>.Failure($"Title must be {TitleMaxLength} characters or fewer.");
+        if (string.IsNullOrWhiteSpace(body)) return Result<AnnouncementDto>.Failure("Message body is required.");
+        if (body.Length > BodyMaxLength) return Result<AnnouncementDto>.Failure($"Message body must be {BodyMaxLength} characters or fewer.");
+        if (request.Category == AnnouncementCategory.Homework && request.DueDate is null)
+            return Result<AnnouncementDto>.Failure("Choose a due date for this homework.");
+
+        // Now look up the things the announcement links to. A subject must be one
+        // at this school; only a class-targeted announcement needs a class.
+        // Anything that doesn't belong here reads as "not found" — this app
+        // never tells an admin at one school that another school's row exists.
+        string? subjectName = null;
+        if (request.SubjectId.HasValue)
+        {
+            // Filtering on schoolId as well as Id makes another school's subject read as "not
+            // found".
+            subjectName = await _db.Subjects.Where(s => s.Id == request.SubjectId && s.SchoolId == schoolId)
+                                            .Select(s => s.SubjectName)
+                                            .FirstOrDefaultAsync(cancellationToken);
+            if (subjectName is null) return Result<AnnouncementDto>.Failure("Subject not found.");
+        }
+
+        string? className = null;
+        // Only a class-targeted announcement needs ClassRoomId. For other targets it is ignored
+        // here and cleared when the entity is built.
+        if (request.TargetType == AnnouncementTargetType.ClassRoom)
+        {
+            if (request.ClassRoomId is null)
+                return Result<AnnouncementDto>.Failure("Choose a class.");
+
+            className = await _db.ClassRooms.Where(c => c.Id == request.ClassRoomId && c.SchoolId == schoolId)
+                                            .Select(c => c.ClassName)
+                                            .FirstOrDefaultAsync(cancellationToken);
+            if (className is null) return Result<AnnouncementDto>.Failure("Class not found.");
+        }
+
+        // Targeted announcements need a recipients list.
+        if (request.TargetType == AnnouncementTargetType.SpecificStudents)
+        {
+            if (request.StudentIds is null || request.StudentIds.Count == 0)
+                return Result<AnnouncementDto>.Failure("Choose at least one student.");
+        }
+
+        if (request.TargetType == AnnouncementTargetType.SpecificStaff)
+        {
+            if (request.StaffIds is null || request.StaffIds.Count == 0)
+                return Result<AnnouncementDto>.Failure("Choose at least one staff member.");
+
+            // Staff have no child-app account — Parent Portal doesn't reach them.
+            if (request.NotifyByPortal)
+                return Result<AnnouncementDto>.Failure("Parent Portal doesn't apply to staff announcements.");
+
+            if (!request.NotifyBySms && !request.NotifyByWhatsApp)
+                return Result<AnnouncementDto>.Failure("Choose at least one way to notify staff: SMS or WhatsApp.");
+        }
+
+        // Plan tier gates.
+        if (request.NotifyByPortal || request.NotifyByWhatsApp)
+        {
+            // The school and its plan are only loaded when a plan-gated channel (Portal or
+            // WhatsApp) is requested.
+            var school = await _db.Schools.Include(s => s.PlanRef)
+                                          .FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+            if (school is null) return Result<AnnouncementDto>.Failure("School not found.");
+
+            var limits = school.GetEffectiveLimits();
+            if (request.NotifyByPortal && !limits.ParentPortalEnabled)
+                return Result<AnnouncementDto>.Failure("Parent Portal requires a plan with the Parent Portal feature enabled.");
+            if (request.NotifyByWhatsApp && !limits.WhatsAppNotificationsEnabled)
+                return Result<AnnouncementDto>.Failure("WhatsApp notifications require a plan with the WhatsApp Notifications feature enabled (Pro or Enterprise).");
+        }
+
+        // Each target field is kept only for its own target type, so a stale class, student list
+        // or staff list from the request is never stored. DueDate is likewise kept only for
+        // homework.
         var announcement = new Announcement
         {
             SchoolId = schoolId,
-            Title = request.Title,
-            Body = request.Body,
-            Category = request.Category,
+            Title = title,
+            Body = body,
             TargetType = request.TargetType,
-            ClassRoomId = request.TargetType == AnnouncementTargetType.SpecificClassRoom || request.TargetType == AnnouncementTargetType.SpecificSubject ? request.ClassRoomId : null,
-            SubjectId = request.TargetType == AnnouncementTargetType.SpecificSubject ? request.SubjectId : null,
-            StudentIds = request.StudentIds,
-            SchedulingType = request.SchedulingType,
-            ScheduledAt = request.ScheduledAt,
-            IsActive = true,
-            AttachmentUrl = request.AttachmentUrl,
-            NotifyByPortal = request.NotifyByPortal,
+            ClassRoomId = request.TargetType == AnnouncementTargetType.ClassRoom ? request.ClassRoomId : null,
+            StudentIds = request.TargetType == AnnouncementTargetType.SpecificStudents ? request.StudentIds : null,
+            StaffIds = request.TargetType == AnnouncementTargetType.SpecificStaff ? request.StaffIds : null,
+            IsActive = request.IsActive,
             NotifyBySms = request.NotifyBySms,
+            NotifyByWhatsApp = request.NotifyByWhatsApp,
+            NotifyByPortal = request.NotifyByPortal,
+            Category = request.Category,
+            DueDate = request.Category == AnnouncementCategory.Homework ? request.DueDate : null,
+            SubjectId = request.SubjectId,
             CreatedBy = actor
         };
 
+        // Worst-case SMS count = current audience size. Only counted when SMS is
+        // actually being sent.
+        if (announcement.IsActive && announcement.NotifyBySms)
+        {
+            // Only recipients with a number on file count toward the SMS cost: staff by
+            // PhoneNumber, students by EmergencyNumber. Anyone without one is never texted, so
+            // they never use up credit.
+            var recipientCount = announcement.TargetType == AnnouncementTargetType.SpecificStaff
+                ? await RecipientStaffQuery(schoolId, announcement).CountAsync(s => !string.IsNullOrWhiteSpace(s.PhoneNumber), cancellationToken)
+                : await RecipientStudentsQuery(schoolId, announcement).CountAsync(s => !string.IsNullOrWhiteSpace(s.EmergencyNumber), cancellationToken);
+
+            // If no school row matches, FirstOrDefaultAsync yields 0, so any audience with at
+            // least one number fails the check below.
+            var currentBalance = await _db.Schools.Where(s => s.Id == schoolId).Select(s => s.SchoolSMSBalance).FirstOrDefaultAsync(cancellationToken);
+            // Strictly greater fails. With 35 credits, 35 recipients pass and 36 fail.
+            if (recipientCount > currentBalance)
+            {
+                var noun = announcement.TargetType == AnnouncementTargetType.SpecificStaff ? "staff members" : "guardians";
+                // Singular "credit" only when exactly 1 is left, e.g. "only has 1 SMS credit left"
+                // versus "0 SMS credits".
+                return Result<AnnouncementDto>.Failure($"This would text {recipientCount} {noun}, but the school only has {currentBalance} SMS credit{(currentBalance == 1 ? "" : "s")} left. Reduce the audience, uncheck SMS, or top up SMS credit first.");
+            }
+        }
+
         _db.Announcements.Add(announcement);
+        // The row is saved before the activity log and before anything is sent.
         await _db.SaveChangesAsync(cancellationToken);
 
-        await _activityLogger.LogAsync(schoolId, actor, "announcement.created", $"Created the announcement \"{announcement.Title}\" targeted at {announcement.TargetType}.", cancellationToken: cancellationToken);
+        await _activityLogger.LogAsync(schoolId, actor, "announcement.created",
+            $"created the announcement \"{title}\"", null, cancellationToken);
 
-        // SendNow takes precedence: an announcement marked Scheduled is still dispatched
-        // immediately when SendNow is set.
-        var shouldSendNow = request.SendNow || request.SchedulingType == AnnouncementSchedulingType.Immediate;
-        if (shouldSendNow)
+        var itemsPushed = 0;
+        if (announcement.IsActive)
         {
-            await DispatchSmsAsync(schoolId, announcement, cancellationToken);
-            await _notifications.NotifyStudentsAsync(await ResolveRecipientStudentIdsAsync(schoolId, announcement, cancellationToken), cancellationToken);
-            await PushAnnouncementToParentsAsync(await ResolveRecipientStudentIdsAsync(schoolId, announcement, cancellationToken), announcement, cancellationToken);
+            // Without SMS the count falls back to the audience size, so the returned number means
+            // the same thing whichever channels are chosen.
+            if (announcement.NotifyBySms)
+                itemsPushed = await DispatchSmsAsync(schoolId, announcement, cancellationToken);
+            else
+                itemsPushed = await ResolveRecipientCountAsync(schoolId, announcement, cancellationToken);
+
+            // Max, not a sum, because SMS and WhatsApp reach the same audience. With 30 sent by
+            // SMS and 25 by WhatsApp the count is 30, not 55.
+            if (announcement.NotifyByWhatsApp)
+                itemsPushed = Math.Max(itemsPushed, await DispatchWhatsAppAsync(schoolId, announcement, cancellationToken));
+
+            // Guardians, not staff — staff have no Parent Portal app to push to.
+            if (announcement.TargetType != AnnouncementTargetType.SpecificStaff)
+            {
+                // One student ID list serves both the in-app notification and the parent push, so
+                // both go to the same set of students.
+                var studentIds = await RecipientStudentsQuery(schoolId, announcement)
+                    .Select(s => s.Id).ToListAsync(cancellationToken);
+
+                await _notifications.NotifyStudentsAsync(studentIds, cancellationToken);
+                await PushAnnouncementToParentsAsync(studentIds, announcement, cancellationToken);
+            }
+
+            // The receipt is only pushed for active announcements. Drafts fall to the else branch
+            // and send nothing.
+            await PushAnnouncementSentReceiptAsync(schoolId, announcement, cancellationToken);
         }
-        else if (request.SchedulingType == AnnouncementSchedulingType.Scheduled && request.ScheduledAt.HasValue)
+        else
         {
-            // The delay is measured from the current UTC time. Scheduling at 10:30 when it is now
-            // 10:00 gives a 30-minute delay.
-            _backgroundJobs.Schedule<IAnnouncementDispatchJob>(job => job.DispatchAsync(announcement.Id), request.ScheduledAt.Value - DateTimeOffset.UtcNow);
+            // An inactive announcement is saved as a draft — nothing goes out;
+            // the count is just the audience size.
+            itemsPushed = await ResolveRecipientCountAsync(schoolId, announcement, cancellationToken);
         }
 
-        // The recipient count is worked out after dispatch, from the saved announcement rather
-        // than from the request.
-        var recipientCount = await ResolveRecipientCountAsync(schoolId, announcement, cancellationToken);
-        string? classRoomName = null;
-        if (announcement.ClassRoomId.HasValue)
-        {
-            classRoomName = await _db.ClassRooms
-                .AsNoTracking()
-                .Where(c => c.Id == announcement.ClassRoomId)
-                .Select(c => c.ClassName)
-                .FirstOrDefaultAsync(cancellationToken);
-        }
-        string? subjectName = null;
-        if (announcement.SubjectId.HasValue)
-        {
-            subjectName = await _db.Subjects
-                .AsNoTracking()
-                .Where(s => s.Id == announcement.SubjectId)
-                .Select(s => s.SubjectName)
-                .FirstOrDefaultAsync(cancellationToken);
-        }
-        return Result<AnnouncementDto>.Success(Map(announcement, recipientCount, classRoomName, subjectName));
+        return Result<AnnouncementDto>.Success(Map(announcement, itemsPushed, className, subjectName));
     }
-
     public async Task<Result<DraftAnnouncementDto>> DraftAsync(Guid schoolId, DraftAnnouncementRequest request, string? actor, CancellationToken cancellationToken = default)
     {
         // Trimming first means a prompt of only spaces is treated the same as an empty one.
@@ -358,81 +471,117 @@ public partial class AnnouncementService(
 
     public async Task<AnnouncementRecipientCountDto> GetRecipientCountAsync(Guid schoolId, AnnouncementRecipientCountQuery query, CancellationToken cancellationToken = default)
     {
+        // Staff are reached by PhoneNumber, students through their EmergencyNumber, as in CreateAsync.
+        if (query.TargetType == AnnouncementTargetType.SpecificStaff)
+        {
+            var staffQuery = RecipientStaffQuery(schoolId, query.StaffIds);
+            return new AnnouncementRecipientCountDto
+            {
+                RecipientCount = await staffQuery.CountAsync(cancellationToken),
+                RecipientsWithPhone = await staffQuery.CountAsync(s => !string.IsNullOrWhiteSpace(s.PhoneNumber), cancellationToken)
+            };
+        }
+
         var studentsQuery = RecipientStudentsQuery(schoolId, query.TargetType, query.ClassRoomId, query.StudentIds);
-        // Parents are counted once each, so a parent with two children in the target group counts
-        // as one recipient.
-        var count = await studentsQuery.Select(s => s.ParentId).Distinct().CountAsync(cancellationToken);
-        return new AnnouncementRecipientCountDto { RecipientCount = count };
+        return new AnnouncementRecipientCountDto
+        {
+            RecipientCount = await studentsQuery.CountAsync(cancellationToken),
+            RecipientsWithPhone = await studentsQuery.CountAsync(s => !string.IsNullOrWhiteSpace(s.EmergencyNumber), cancellationToken)
+        };
     }
 
-    public async Task<List<ParentAnnouncementDto>> GetForStudentAsync(Guid schoolId, Guid studentId, Guid parentId, CancellationToken cancellationToken = default)
+    public async Task<List<ParentAnnouncementDto>> GetForStudentAsync(
+        Guid schoolId,
+        Guid studentId,
+        Guid parentId,
+        CancellationToken cancellationToken = default)
     {
-        // This goes through the paged method, which clamps the page size to 100. Only the newest
-        // 100 visible announcements are returned.
-        var paged = await GetForStudentPagedAsync(schoolId, studentId, parentId, 1, int.MaxValue, null, cancellationToken);
-        return paged.Items;
+        var query = await VisibleAnnouncementsQueryAsync(schoolId, studentId, cancellationToken);
+        if (query is null)
+            return [];
+
+        // IsRead is worked out per parent inside the query, so one parent's reads never mark an
+        // announcement read for another parent.
+        return await query.AsNoTracking()
+            .OrderByDescending(a => a.CreatedAt)
+            .Select(a => new ParentAnnouncementDto
+            {
+                Id = a.Id,
+                Title = a.Title,
+                Body = a.Body,
+                CreatedAt = a.CreatedAt,
+                IsRead = _db.AnnouncementReads.Any(r => r.ParentId == parentId && r.AnnouncementId == a.Id),
+                Category = a.Category,
+                DueDate = a.DueDate,
+                SubjectName = a.Subject != null ? a.Subject.SubjectName : null
+            })
+            .ToListAsync(cancellationToken);
     }
 
-    public async Task<PagedResult<ParentAnnouncementDto>> GetForStudentPagedAsync(Guid schoolId, Guid studentId, Guid parentId, int page, int pageSize, AnnouncementCategory? category = null, CancellationToken cancellationToken = default)
+    public async Task<PagedResult<ParentAnnouncementDto>> GetForStudentPagedAsync(
+        Guid schoolId,
+        Guid studentId,
+        Guid parentId,
+        int page,
+        int pageSize,
+        AnnouncementCategory? category = null,
+        CancellationToken cancellationToken = default)
     {
+        // Page numbers are 1-based; anything below 1 becomes page 1, so the Skip offset below is
+        // never negative.
         page = Math.Max(1, page);
+        // The page size is held between 1 and 100, so a caller cannot ask for an unbounded page or
+        // an empty one.
         pageSize = Math.Clamp(pageSize, 1, 100);
 
-        // An unknown student gives an empty page rather than an error.
-        var student = await _db.Students.AsNoTracking().FirstOrDefaultAsync(s => s.Id == studentId, cancellationToken);
-        if (student is null)
+        var query = await VisibleAnnouncementsQueryAsync(schoolId, studentId, cancellationToken);
+        // A null query means nothing is visible to this student; the clamped page and size are
+        // still echoed back with a zero total.
+        if (query is null)
         {
-            return new PagedResult<ParentAnnouncementDto> { Items = [], Page = page, PageSize = pageSize, TotalCount = 0 };
+            return new PagedResult<ParentAnnouncementDto>
+            {
+                Items = Array.Empty<ParentAnnouncementDto>(),
+                Page = page,
+                PageSize = pageSize,
+                TotalCount = 0
+            };
         }
 
-        // A student whose classroom row is missing is shown with an empty class name, not null.
-        var classRoomName = await _db.ClassRooms.AsNoTracking().Where(c => c.Id == student.ClassRoomId).Select(c => c.ClassName).FirstOrDefaultAsync(cancellationToken) ?? string.Empty;
-
-        // Visible means active and either due (its scheduled time has passed) or unscheduled and
-        // already marked Sent.
-        var announcements = _db.Announcements.AsNoTracking()
-            .Where(a => a.SchoolId == schoolId && a.IsActive && ((a.ScheduledAt != null && a.ScheduledAt <= DateTimeOffset.UtcNow) || (a.ScheduledAt == null && a.Status == AnnouncementStatus.Sent)))
-            // Targeted at the whole school, this student's classroom, or explicitly this student.
-            .Where(a => a.TargetType == AnnouncementTargetType.AllParents
-                || (a.TargetType == AnnouncementTargetType.SpecificClassRoom && a.ClassRoomId == student.ClassRoomId)
-                || (a.TargetType == AnnouncementTargetType.SpecificStudents && a.StudentIds.Contains(studentId)));
-
-        // The category filter is applied before counting, so the total matches the filtered list.
         if (category.HasValue)
-        {
-            announcements = announcements.Where(a => a.Category == category.Value);
-        }
+            query = query.Where(a => a.Category == category);
 
-        var totalCount = await announcements.CountAsync(cancellationToken);
-        var items = await announcements
+        query = query.AsNoTracking();
+
+        // The count is taken after the category filter but before Skip and Take, so it covers
+        // every matching announcement, not just this page.
+        var totalCount = await query.CountAsync(cancellationToken);
+
+        var items = await query
             .OrderByDescending(a => a.CreatedAt)
-            .Skip((page - 1) * pageSize).Take(pageSize)
+            .Skip((page - 1) * pageSize)
+            .Take(pageSize)
+            .Select(a => new ParentAnnouncementDto
+            {
+                Id = a.Id,
+                Title = a.Title,
+                Body = a.Body,
+                CreatedAt = a.CreatedAt,
+                IsRead = _db.AnnouncementReads.Any(r => r.ParentId == parentId && r.AnnouncementId == a.Id),
+                Category = a.Category,
+                DueDate = a.DueDate,
+                SubjectName = a.Subject != null ? a.Subject.SubjectName : null
+            })
             .ToListAsync(cancellationToken);
 
-        // Read state is fetched only for the ids on this page, keyed by parent. Two parents of one
-        // child each have their own read state.
-        var readIds = (await _db.AnnouncementReads.AsNoTracking()
-            .Where(r => r.ParentId == parentId && items.Select(a => a.Id).Contains(r.AnnouncementId))
-            .Select(r => r.AnnouncementId)
-            .ToListAsync(cancellationToken)).ToHashSet();
-
-        var dtos = items.Select(a => new ParentAnnouncementDto
+        return new PagedResult<ParentAnnouncementDto>
         {
-            Id = a.Id,
-            Title = a.Title,
-            Body = a.Body,
-            Category = a.Category,
-            CreatedAt = a.CreatedAt,
-            IsRead = readIds.Contains(a.Id),
-            StudentId = studentId,
-            StudentName = $"{student.FirstName} {student.LastName}",
-            ClassName = classRoomName,
-            AttachmentUrl = a.AttachmentUrl
-        }).ToList();
-
-        return new PagedResult<ParentAnnouncementDto> { Items = dtos, Page = page, PageSize = pageSize, TotalCount = totalCount };
+            Items = items,
+            Page = page,
+            PageSize = pageSize,
+            TotalCount = totalCount
+        };
     }
-
     public async Task<int> GetUnreadCountForStudentAsync(Guid schoolId, Guid studentId, Guid parentId, CancellationToken cancellationToken = default)
     {
         // A null query means the student could not be resolved, which is reported as nothing
@@ -511,4 +660,427 @@ public partial class AnnouncementService(
 
     private IQueryable<Student> RecipientStudentsQuery(Guid schoolId, Announcement announcement) =>
         RecipientStudentsQuery(schoolId, announcement.TargetType, announcement.ClassRoomId, announcement.StudentIds);
+
+    /// <summary>
+    /// These are the recipient rules for student targets. AllStudents and ClassRoom include only
+    /// active students of the school. SpecificStudents matches by id within the school, and a null
+    /// id list matches nobody. Any other target type yields an empty query.
+    /// </summary>
+    private IQueryable<Student> RecipientStudentsQuery(
+        Guid schoolId,
+        AnnouncementTargetType targetType,
+        Guid? classRoomId,
+        List<Guid> studentIds) =>
+        targetType switch
+        {
+            AnnouncementTargetType.AllStudents => _db.Students.AsNoTracking()
+                .Where(s => s.SchoolId == schoolId && s.Status == StudentStatus.Active),
+            AnnouncementTargetType.ClassRoom => _db.Students.AsNoTracking()
+                .Where(s => s.SchoolId == schoolId && s.Status == StudentStatus.Active &&
+                            s.CurrentClassId == classRoomId),
+            AnnouncementTargetType.SpecificStudents => _db.Students.AsNoTracking()
+                .Where(s => s.SchoolId == schoolId && (studentIds ?? new List<Guid>()).Contains(s.Id)),
+            _ => _db.Students.AsNoTracking().Where(s => false)
+        };
+
+    private IQueryable<Staff> RecipientStaffQuery(Guid schoolId, Announcement a) =>
+        RecipientStaffQuery(schoolId, a.StaffIds);
+
+    /// <summary>
+    /// Only active staff of the school whose ids are listed are included. A null list matches
+    /// nobody.
+    /// </summary>
+    private IQueryable<Staff> RecipientStaffQuery(Guid schoolId, List<Guid> staffIds) =>
+        _db.Staff.AsNoTracking()
+            .Where(s => s.SchoolId == schoolId && s.Status == StaffStatus.Active &&
+                        (staffIds ?? new List<Guid>()).Contains(s.Id));
+
+    private async Task<int> ResolveRecipientCountAsync(Guid schoolId, Announcement a, CancellationToken cancellationToken) =>
+        a.TargetType == AnnouncementTargetType.SpecificStaff
+            ? await RecipientStaffQuery(schoolId, a).CountAsync(cancellationToken)
+            : await RecipientStudentsQuery(schoolId, a).CountAsync(cancellationToken);
+
+    /// <summary>
+    /// Resolves total recipient counts for a batch of announcements in a fixed number
+    /// of round trips regardless of batch size.
+    ///
+    ///   AllStudents      — 1 COUNT, shared across all announcements of this type
+    ///   ClassRoom        — 1 GROUP BY on CurrentClassId (active students in the requested
+    ///                      class IDs only), then lookup per announcement in memory
+    ///   SpecificStudents — 1 pull of all distinct student IDs across all announcements,
+    ///                      then count matches per announcement in memory
+    ///   SpecificStaff    — same pattern as SpecificStudents
+    ///
+    /// Result keyed by AnnouncementId — caller does a simple dictionary lookup.
+    /// </summary>
+    private async Task<Dictionary<Guid, int>> ResolveRecipientCountsAsync(
+        Guid schoolId,
+        List<Announcement> announcements,
+        CancellationToken cancellationToken)
+    {
+        // Only the four target types below get an entry, so an announcement of any other target
+        // type has no key in the result.
+        var result = new Dictionary<Guid, int>(announcements.Count);
+
+        var byType = announcements
+            .GroupBy(a => a.TargetType)
+            .ToDictionary(g => g.Key, g => g.ToList());
+
+        // One COUNT serves every AllStudents announcement in the batch, so two such announcements
+        // both get the same number, e.g. 412.
+        if (byType.TryGetValue(AnnouncementTargetType.AllStudents, out var allStudentAnnouncements))
+        {
+            var activeStudentCount = await _db.Students
+                .AsNoTracking()
+                .CountAsync(s => s.SchoolId == schoolId && s.Status == StudentStatus.Active, cancellationToken);
+
+            foreach (var announcement in allStudentAnnouncements)
+                result[announcement.Id] = activeStudentCount;
+        }
+
+        if (byType.TryGetValue(AnnouncementTargetType.ClassRoom, out var classAnnouncements))
+        {
+            // Every ClassRoom announcement must carry a ClassRoomId; .Value throws on a null one
+            // and fails the whole batch.
+            var classIds = classAnnouncements
+                .Select(a => a.ClassRoomId.Value)
+                .Distinct()
+                .ToList();
+
+            // A class with no active students produces no group, so it is absent from this
+            // dictionary.
+            var countsByClass = await _db.Students
+                .AsNoTracking()
+                .Where(s => s.SchoolId == schoolId
+                            && s.Status == StudentStatus.Active
+                            && s.CurrentClassId != default(Guid)
+                            && classIds.Contains(s.CurrentClassId))
+                .GroupBy(s => s.CurrentClassId)
+                .Select(g => new { ClassRoomId = g.Key, Count = g.Count() })
+                .ToDictionaryAsync(x => x.ClassRoomId, x => x.Count, cancellationToken);
+
+            // GetValueOrDefault turns an absent class into 0 rather than a missing key.
+            foreach (var announcement in classAnnouncements)
+                result[announcement.Id] = countsByClass.GetValueOrDefault(announcement.ClassRoomId.Value);
+        }
+
+        if (byType.TryGetValue(AnnouncementTargetType.SpecificStudents, out var studentAnnouncements))
+        {
+            // A null StudentIds counts as empty, and Distinct means a student named by several
+            // announcements is fetched only once.
+            var allStudentIds = studentAnnouncements
+                .SelectMany(a => a.StudentIds ?? new List<Guid>())
+                .Distinct()
+                .ToList();
+
+            // With no IDs at all the query is skipped and every announcement of this type gets 0.
+            if (allStudentIds.Count > 0)
+            {
+                var activeStudentIds = (await _db.Students
+                    .AsNoTracking()
+                    .Where(s => s.SchoolId == schoolId
+                                && s.Status == StudentStatus.Active
+                                && allStudentIds.Contains(s.Id))
+                    .Select(s => s.Id)
+                    .ToListAsync(cancellationToken))
+                    .ToHashSet();
+
+                // Duplicates within one announcement's list are counted each time, e.g. [A, A, B]
+                // with A and B active gives 3.
+                foreach (var announcement in studentAnnouncements)
+                    result[announcement.Id] = (announcement.StudentIds ?? new List<Guid>()).Count(activeStudentIds.Contains);
+            }
+            else
+            {
+                foreach (var announcement in studentAnnouncements)
+                    result[announcement.Id] = 0;
+            }
+        }
+
+        if (byType.TryGetValue(AnnouncementTargetType.SpecificStaff, out var staffAnnouncements))
+        {
+            // Same pattern as SpecificStudents, checked against Staff and StaffStatus.Active.
+            var allStaffIds = staffAnnouncements
+                .SelectMany(a => a.StaffIds ?? new List<Guid>())
+                .Distinct()
+                .ToList();
+
+            if (allStaffIds.Count > 0)
+            {
+                var activeStaffIds = (await _db.Staff
+                    .AsNoTracking()
+                    .Where(s => s.SchoolId == schoolId
+                                && s.Status == StaffStatus.Active
+                                && allStaffIds.Contains(s.Id))
+                    .Select(s => s.Id)
+                    .ToListAsync(cancellationToken))
+                    .ToHashSet();
+
+                // IDs that belong to another school or to inactive staff are not in the set, so
+                // they add nothing.
+                foreach (var announcement in staffAnnouncements)
+                    result[announcement.Id] = (announcement.StaffIds ?? new List<Guid>()).Count(activeStaffIds.Contains);
+            }
+            else
+            {
+                foreach (var announcement in staffAnnouncements)
+                    result[announcement.Id] = 0;
+            }
+        }
+
+        return result;
+    }
+    private async Task<int> DispatchSmsAsync(Guid schoolId, Announcement a, CancellationToken cancellationToken)
+    {
+        var recipientCount = a.TargetType == AnnouncementTargetType.SpecificStaff
+            ? await DispatchStaffSmsAsync(schoolId, a, cancellationToken)
+            : await DispatchStudentSmsAsync(schoolId, a, cancellationToken);
+
+        // The sent flag is set only after the messages are queued. If queueing throws, the flag
+        // stays false and the announcement can be dispatched again.
+        a.SmsSent = true;
+        await _db.SaveChangesAsync(cancellationToken);
+        return recipientCount;
+    }
+
+    private async Task<int> DispatchStudentSmsAsync(
+        Guid schoolId,
+        Announcement a,
+        CancellationToken cancellationToken = default)
+    {
+        var recipients = await RecipientStudentsQuery(schoolId, a).Select(s => new RecipientContact(
+                s.Id,
+                s.FirstName,
+                s.LastName,
+                s.EmergencyName,
+                s.EmergencyNumber))
+            .ToListAsync(cancellationToken);
+
+        if (recipients.Count == 0)
+            return 0;
+
+        // The school name is read only after confirming there are recipients. If no school row
+        // matches, it is null and appears as an empty prefix in the message.
+        var schoolName = await _db.Schools
+            .Where(s => s.Id == schoolId)
+            .Select(s => s.Name)
+            .FirstOrDefaultAsync(cancellationToken);
+
+        foreach (var r in recipients)
+        {
+            if (string.IsNullOrWhiteSpace(r.EmergencyNumber)) continue;
+
+            var message = $"{schoolName}: Hello {r.EmergencyName}, your ward {r.FirstName} {r.LastName}: {a.Title} - {a.Body}";
+            // Hangfire serializes the call's arguments when it is enqueued, so each job carries
+            // its own number and message. CancellationToken.None is passed because the request's
+            // token has no meaning once the job runs later.
+            _backgroundJobs.Enqueue<ISchoolSmsService>(sms => sms.SendAsync(schoolId, r.EmergencyNumber, message, a.Title, CancellationToken.None));
+        }
+
+        // This counts every targeted student, including those skipped for having no emergency
+        // number, so it can be higher than the number of jobs queued.
+        return recipients.Count;
+    }
+
+    private async Task<int> DispatchStaffSmsAsync(
+        Guid schoolId,
+        Announcement announcement,
+        CancellationToken cancellationToken)
+    {
+        var recipients = await RecipientStaffQuery(schoolId, announcement)
+            .Select(s => new StaffContact(s.Id, s.FirstName, s.PhoneNumber))
+            .ToListAsync(cancellationToken);
+
+        // Returning early skips the school-name lookup when no staff match.
+        if (recipients.Count == 0)
+            return 0;
+
+        // If no school row matches, schoolName is null and the message starts with an empty
+        // prefix.
+        var schoolName = await _db.Schools
+            .Where(s => s.Id == schoolId)
+            .Select(s => s.Name)
+            .FirstOrDefaultAsync(cancellationToken);
+
+        foreach (var recipient in recipients)
+        {
+            // Staff without a phone number get no job.
+            if (string.IsNullOrWhiteSpace(recipient.PhoneNumber))
+                continue;
+
+            var message = $"{schoolName}: Hello {recipient.FirstName}, {announcement.Title} - {announcement.Body}";
+            // Hangfire stores the call's arguments when the job is queued, so the message is fixed
+            // now. CancellationToken.None is passed because the request's token no longer applies
+            // when the job runs later.
+            _backgroundJobs.Enqueue<ISchoolSmsService>(sms => sms.SendAsync(schoolId, recipient.PhoneNumber!, message, announcement.Title, CancellationToken.None));
+        }
+
+        return recipients.Count;
+    }
+
+    private async Task<int> DispatchWhatsAppAsync(Guid schoolId, Announcement a, CancellationToken cancellationToken)
+    {
+        // Without a template name nothing is queued and 0 is returned. WhatsAppSent stays false,
+        // so a later dispatch can still send once the setting is filled in.
+        if (string.IsNullOrWhiteSpace(_whatsAppSettings.AnnouncementTemplateName))
+        {
+            _logger.LogWarning(
+                "Skipped WhatsApp dispatch for announcement {AnnouncementId}: no AnnouncementTemplateName configured.",
+                a.Id);
+            return 0;
+        }
+
+        var recipientCount = a.TargetType == AnnouncementTargetType.SpecificStaff
+            ? await DispatchStaffWhatsAppAsync(schoolId, a, cancellationToken)
+            : await DispatchStudentWhatsAppAsync(schoolId, a, cancellationToken);
+
+        // This is reached only after the configuration check passes and the messages are queued. A
+        // skipped dispatch leaves the flag untouched.
+        a.WhatsAppSent = true;
+        await _db.SaveChangesAsync(cancellationToken);
+        return recipientCount;
+    }
+
+    private async Task<int> DispatchStudentWhatsAppAsync(
+        Guid schoolId,
+        Announcement a,
+        CancellationToken cancellationToken = default)
+    {
+        var students = await RecipientStudentsQuery(schoolId, a).Select(s => new StudentWhatsAppContact(
+                s.Id,
+                s.FirstName,
+                s.LastName,
+                s.WhatsAppNumber))
+            .ToListAsync(cancellationToken);
+
+        if (students.Count == 0)
+            return 0;
+
+        var schoolName = await _db.Schools
+            .Where(s => s.Id == schoolId)
+            .Select(s => s.Name)
+            .FirstOrDefaultAsync(cancellationToken);
+
+        var queued = 0;
+
+        foreach (var s in students)
+        {
+            if (string.IsNullOrWhiteSpace(s.WhatsAppNumber)) continue;
+
+            var message = $"{schoolName}: Your ward {s.FirstName} {s.LastName}: {a.Title} - {a.Body}";
+            // Stored numbers are converted to international format before they are sent.
+            var to = GhanaPhoneNumber.ToInternational(s.WhatsAppNumber);
+            _backgroundJobs.Enqueue<IWhatsAppService>(w => w.SendTemplateAsync(
+                to,
+                _whatsAppSettings.AnnouncementTemplateName,
+                _whatsAppSettings.AnnouncementTemplateLanguage,
+                new[] { message },
+                CancellationToken.None));
+            queued++;
+        }
+
+        // Unlike the SMS path, this counts only the jobs actually queued.
+        return queued;
+    }
+    private async Task<int> DispatchStaffWhatsAppAsync(
+        Guid schoolId,
+        Announcement announcement,
+        CancellationToken cancellationToken)
+    {
+        var recipients = await RecipientStaffQuery(schoolId, announcement)
+            .Select(s => new StaffWhatsAppContact(s.Id, s.FirstName, s.WhatsAppNumber))
+            .ToListAsync(cancellationToken);
+
+        if (recipients.Count == 0)
+            return 0;
+
+        var schoolName = await _db.Schools
+            .Where(s => s.Id == schoolId)
+            .Select(s => s.Name)
+            .FirstOrDefaultAsync(cancellationToken);
+
+        var enqueued = 0;
+
+        foreach (var recipient in recipients)
+        {
+            if (string.IsNullOrWhiteSpace(recipient.WhatsAppNumber))
+                continue;
+
+            var message = $"{schoolName}: Hello {recipient.FirstName}, {announcement.Title} - {announcement.Body}";
+            // WhatsApp numbers are converted to international form before queuing.
+            var to = GhanaPhoneNumber.ToInternational(recipient.WhatsAppNumber);
+            // The whole greeting goes in as the template's single parameter, using the configured
+            // template name and language.
+            _backgroundJobs.Enqueue<IWhatsAppService>(w => w.SendTemplateAsync(
+                to,
+                _whatsAppSettings.AnnouncementTemplateName,
+                _whatsAppSettings.AnnouncementTemplateLanguage,
+                new[] { message },
+                CancellationToken.None));
+
+            // Only queued messages are counted, so staff skipped for lacking a number are not
+            // included.
+            enqueued++;
+        }
+
+        return enqueued;
+    }
+    private readonly record struct RecipientContact(
+        Guid StudentId,
+        string FirstName,
+        string LastName,
+        string? EmergencyName,
+        string? EmergencyNumber);
+
+    private readonly record struct StudentWhatsAppContact(
+        Guid StudentId,
+        string FirstName,
+        string LastName,
+        string? WhatsAppNumber);
+
+    private readonly record struct StaffContact(
+        Guid StaffId,
+        string FirstName,
+        string PhoneNumber);
+
+    private readonly record struct StaffWhatsAppContact(
+        Guid StaffId,
+        string FirstName,
+        string? WhatsAppNumber);
+
+    /// <summary>
+    /// This copies announcement fields into the display record. The recipient count and the class
+    /// and subject names are supplied by the caller, not looked up here.
+    /// </summary>
+    private static AnnouncementDto Map(Announcement a, int recipientCount, string? classRoomName, string? subjectName) => new()
+    {
+        Id = a.Id, Title = a.Title, Body = a.Body, TargetType = a.TargetType, ClassRoomId = a.ClassRoomId, ClassRoomName = classRoomName,
+        RecipientCount = recipientCount, Category = a.Category, DueDate = a.DueDate, SubjectId = a.SubjectId, SubjectName = subjectName,
+        IsActive = a.IsActive, IsSystemGenerated = a.IsSystemGenerated, NotifyBySms = a.NotifyBySms, NotifyByWhatsApp = a.NotifyByWhatsApp,
+        NotifyByPortal = a.NotifyByPortal, SmsSent = a.SmsSent, WhatsAppSent = a.WhatsAppSent, CreatedBy = a.CreatedBy, CreatedAt = a.CreatedAt
+    };
+
+    private async Task<IQueryable<Announcement>?> VisibleAnnouncementsQueryAsync(Guid schoolId, Guid studentId, CancellationToken cancellationToken = default)
+    {
+        // A student outside the given school is never found, so one school can't read another's
+        // announcements by guessing a student id.
+        var student = await _db.Students
+            .Where(s => s.Id == studentId && s.SchoolId == schoolId)
+            .Select(s => new { s.CurrentClassId })
+            .FirstOrDefaultAsync(cancellationToken);
+            
+        // Callers get null, not an empty query, when the student isn't found; check for it before
+        // composing.
+        if (student == null) return null;
+        
+        return _db.Announcements.Where(a =>
+            a.SchoolId == schoolId &&
+            a.IsActive &&
+            (
+                a.TargetType == AnnouncementTargetType.AllStudents ||
+                (a.TargetType == AnnouncementTargetType.ClassRoom && a.ClassRoomId == student.CurrentClassId) ||
+                (a.TargetType == AnnouncementTargetType.SpecificStudents && a.StudentIds!.Contains(studentId))
+            )
+        );
+    }
 }

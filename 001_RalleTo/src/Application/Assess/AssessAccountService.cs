@@ -90,6 +90,18 @@ public partial class AssessAccountService : IAssessAccountService
         return Result<AssessAccountDto>.Success(Map(user, country));
     }
 
+    private static AssessAccountDto Map(AssessOrgUser user, string country) => new()
+    {
+        Name = user.Name,
+        Email = user.Email,
+        Phone = user.Phone,
+        Role = user.Role.ToString(),
+        Country = country,
+        SchoolLinked = user.SchoolUserId is not null,
+        LastLoginAt = user.LastLoginAt,
+        CodeLoginEnabled = user.Account?.CodeLoginEnabled ?? false,
+    };
+
     private async Task<string> CountryAsync(Guid organizationId, CancellationToken cancellationToken)
     {
         // Falls back to "GH" when the organisation row is missing or has no country, so phone

@@ -4,18 +4,6 @@ using RalleTo.Domain.Entities;
 
 namespace RalleTo.Application.Assess;
 
-/// <summary>What the admin edits when building and pricing the AI packs.</summary>
-public interface IAssessAiPackService
-{
-    Task<IReadOnlyList<AssessAiPackDto>> ListAsync(CancellationToken cancellationToken = default);
-
-    Task<Result<AssessAiPackDto>> CreateAsync(
-        UpsertAssessAiPackDto dto, CancellationToken cancellationToken = default);
-
-    Task<Result<AssessAiPackDto>> UpdateAsync(
-        Guid id, UpsertAssessAiPackDto dto, CancellationToken cancellationToken = default);
-}
-
 public class AssessAiPackService : IAssessAiPackService
 {
     private readonly IApplicationDbContext _db;

@@ -285,3 +285,76 @@ public class AssessDashboardMarkingDto
     /// </summary>
     public int Papers { get; init; }
 }
+
+/// <summary>One organisation the signed-in person belongs to, for the chooser and the switcher.</summary>
+public class AssessOrganisationChoiceDto
+{
+    public Guid OrganisationId { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public string Slug { get; init; } = string.Empty;
+    public string Role { get; init; } = string.Empty;
+    /// <summary>True for the organisation the person is signed in to now.</summary>
+    public bool Current { get; init; }
+}
+
+public class AssessLoginRequest
+{
+    public string Email { get; init; } = string.Empty;
+    public string Password { get; init; } = string.Empty;
+    public bool RememberMe { get; init; }
+    public string? TurnstileToken { get; init; }
+}
+
+/// <summary>Asks for a sign-in code by email.</summary>
+public class AssessCodeRequest
+{
+    public string Email { get; init; } = string.Empty;
+    public string? TurnstileToken { get; init; }
+}
+
+/// <summary>Signs in with the emailed code.</summary>
+public class AssessCodeLoginRequest
+{
+    public string Email { get; init; } = string.Empty;
+    public string Code { get; init; } = string.Empty;
+    public bool RememberMe { get; init; }
+}
+
+/// <summary>Turns sign-in by emailed code on or off; the current password confirms it.</summary>
+public class SetAssessCodeLoginRequest
+{
+    public bool Enabled { get; init; }
+    public string CurrentPassword { get; init; } = string.Empty;
+}
+
+/// <summary>Finishes a sign-in that spans several organisations with the one chosen.</summary>
+public class AssessSelectOrganisationRequest
+{
+    public string SelectionToken { get; init; } = string.Empty;
+    public Guid OrganisationId { get; init; }
+}
+
+public class AssessSwitchOrganisationRequest
+{
+    public Guid OrganisationId { get; init; }
+}
+
+public class AssessChangePasswordRequest
+{
+    public string CurrentPassword { get; init; } = string.Empty;
+    public string NewPassword { get; init; } = string.Empty;
+}
+
+public class AssessForgotPasswordRequest
+{
+    public string Email { get; init; } = string.Empty;
+    public string? TurnstileToken { get; init; }
+}
+
+public class AssessResetPasswordRequest
+{
+    public string Token { get; init; } = string.Empty;
+    public string NewPassword { get; init; } = string.Empty;
+    public string ConfirmPassword { get; init; } = string.Empty;
+    public string? TurnstileToken { get; init; }
+}

@@ -98,7 +98,7 @@ public class AssessAuthService : IAssessAuthService
     /// staying signed in. The membership is looked up among the account's own sign-in rows, so a token cannot
     /// name a different account's organisation. The token is spent only once a membership is found.
     /// </summary>
-    public async Task<(AssessOrgUser? User, bool RememberMe)> ExchangeSelectionAsync(
+    public async Task<(AssessOrgUser? Membership, bool RememberMe)> ExchangeSelectionAsync(
         string token,
         Guid organisationId,
         CancellationToken cancellationToken = default)

@@ -69,7 +69,7 @@ public partial class AssessBillingService : IAssessBillingService
         // The renewal owes one figure, in one currency: the override if there is one, otherwise the table price.
         var renewal = org.SubscriptionStatus == AssessSubscriptionStatus.Active
             && org.AssessPlan is not null
-            && org.BillingSource == AssessBillingSource.SelfServe
+            && org.BillingSource == AssessBillingSource.AssessSubscription
             ? RenewalPrice(org, org.AssessPlan)
             : null;
 
@@ -424,6 +424,52 @@ public partial class AssessBillingService : IAssessBillingService
         return Result.Success();
     }
 
+    /// <summary>Adds a seat pack to an organization once the invoice for it has been paid.</summary>
+    private async Task<Result> ActivateSeatPackAsync(Invoice invoice, CancellationToken cancellationToken)
+    {
+        if (invoice.PaidAt is not null)
+        {
+            return Result.Success();
+        }
+
+        var org = await _db.AssessOrganizations.FirstOrDefaultAsync(o => o.Id == invoice.AssessOrganizationId, cancellationToken);
+        if (org is null)
+        {
+            return Result.Failure("The organisation for this invoice no longer exists.");
+        }
+
+        // The seats, months and name were copied onto the invoice when it was raised, so a pack
+        // edited or removed since still delivers what was paid for.
+        var packName = await _db.AssessSeatPacks.AsNoTracking()
+            .Where(p => p.Id == invoice.AssessSeatPackId).Select(p => p.Name).FirstOrDefaultAsync(cancellationToken) ?? "Seat pack";
+        var seats = invoice.AssessSeatPackSeats ?? 0;
+        var now = DateTimeOffset.UtcNow;
+        var purchase = new AssessSeatPackPurchase
+        {
+            OrganizationId = org.Id,
+            SeatPackId = invoice.AssessSeatPackId,
+            PackName = packName,
+            Currency = invoice.Currency,
+            Seats = seats,
+            SeatsRemaining = seats,
+            AmountMajor = invoice.Amount / 100m,
+            ExpiresAt = now.AddMonths(invoice.AssessSeatPackMonths ?? 12),
+            InvoiceId = invoice.Id,
+        };
+        _db.AssessSeatPackPurchases.Add(purchase);
+        invoice.PaidAt = now;
+        await _db.SaveChangesAsync(cancellationToken);
+
+        if (!string.IsNullOrWhiteSpace(org.ContactEmail))
+        {
+            var seatsLeft = await AssessSeatPackLedger.SeatsLeftAsync(_db, org.Id, cancellationToken);
+            await _email.SendAsync(org.ContactEmail, org.ContactName, "Seats added to Renvovex Assess",
+                AssessEmails.SeatPackPaidHtml(org.Name, packName, seats, purchase.ExpiresAt, seatsLeft), cancellationToken: cancellationToken);
+        }
+
+        return Result.Success();
+    }
+
     /// <summary>Adds a block of notification credits once the invoice for them has been paid.</summary>
     private async Task<Result> ActivateSmsTopUpAsync(Invoice invoice, CancellationToken cancellationToken)
     {
@@ -471,7 +517,7 @@ public partial class AssessBillingService : IAssessBillingService
         // Only inside the window: from three days before the period ends to three days after. Past that the
         // organization has already lapsed.
         if (org is null || !org.AutoRenew || org.Status != AssessOrganizationStatus.Approved
-            || org.BillingSource != AssessBillingSource.SelfServe
+            || org.BillingSource != AssessBillingSource.AssessSubscription
             || org.SubscriptionStatus != AssessSubscriptionStatus.Active || org.AssessPlan is null
             || org.PeriodEndsAt is not { } periodEnds
             || periodEnds > now.AddDays(3) || now > periodEnds.AddDays(3))

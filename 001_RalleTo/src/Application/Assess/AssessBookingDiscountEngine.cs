@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Assess;
 
@@ -68,7 +69,7 @@ public static class AssessBookingDiscountEngine
     /// Is this line covered? Whole-cart covers every line; per-line covers the lines whose
     /// offer is in the discount's set.
     public static bool Covers(AssessBookingDiscount discount, Guid? offerId)
-        => discount.Scope == BookingDiscountScope.WholeCart
+        => discount.Scope == AssessBookingDiscountScope.AllServices
            || (offerId is { } id && discount.Offers.Any(o => o.OfferId == id));
 
     // ---- money ----------------------------------------------------------------------------

@@ -126,7 +126,7 @@ public class AssessBookingDiscountService : IAssessBookingDiscountService
         if (!Enum.TryParse<AssessBookingDiscountKind>(r.Kind, out var kind))
             return Result<BookingDiscountDto>.Failure("Choose a percentage or a set amount.");
 
-        if (kind == AssessBookingDiscountKind.Percentage)
+        if (kind == AssessBookingDiscountKind.Percent)
         {
             // For a percentage, Value is whole percent. For a set amount, Value is in minor units,
             // so 1 means 0.01.
@@ -160,7 +160,7 @@ public class AssessBookingDiscountService : IAssessBookingDiscountService
         if (code is null)
         {
             // A discount working on its own with no brakes is an error, not a feature.
-            if (kind == AssessBookingDiscountKind.Percentage && r.Value > 90)
+            if (kind == AssessBookingDiscountKind.Percent && r.Value > 90)
                 return Result<BookingDiscountDto>.Failure("A discount that applies by itself can take off at most 90%. Use a code with a use limit for anything bigger.");
         }
         else
@@ -171,7 +171,7 @@ public class AssessBookingDiscountService : IAssessBookingDiscountService
             // An unlimited code would otherwise stay redeemable for ever once shared.
             if (r.MaxRedemptions is null && r.EndsAt is null)
                 return Result<BookingDiscountDto>.Failure("A code needs an end date or a total number of uses, so it cannot be used for ever.");
-            if (kind == AssessBookingDiscountKind.Percentage && r.Value == 100 && (r.MaxRedemptions is null or > 1000))
+            if (kind == AssessBookingDiscountKind.Percent && r.Value == 100 && (r.MaxRedemptions is null or > 1000))
                 return Result<BookingDiscountDto>.Failure("A code for a free booking needs a total number of uses, no more than 1,000.");
         }
 
@@ -226,7 +226,7 @@ public class AssessBookingDiscountService : IAssessBookingDiscountService
         discount.Value = r.Value;
         // A cap of 0 or null is stored as null, meaning no cap. Any cap is dropped for a fixed
         // amount.
-        discount.MaxDiscountMinor = kind == AssessBookingDiscountKind.Percentage && r.MaxDiscountMinor is > 0 ? r.MaxDiscountMinor : null;
+        discount.MaxDiscountMinor = kind == AssessBookingDiscountKind.Percent && r.MaxDiscountMinor is > 0 ? r.MaxDiscountMinor : null;
         discount.MinSubtotalMinor = r.MinSubtotalMinor;
         discount.StartsAt = r.StartsAt;
         discount.EndsAt = r.EndsAt;
@@ -433,10 +433,9 @@ public class AssessBookingDiscountService : IAssessBookingDiscountService
             if (candidates.Any(d => d.NewClientsOnly))
                 hasHistory = await _db.AssessBookings.AsNoTracking()
                     .AnyAsync(b => b.OrganizationId == organizationId
-                                   && (b.Status == AssessBookingStatus.Booked
-                                       || b.Status == AssessBookingStatus.InProgress
+                                   && (b.Status == AssessBookingStatus.Confirmed
                                        || b.Status == AssessBookingStatus.Completed
-                                       || (b.Status == AssessBookingStatus.Held && b.HoldExpiresAt > now))
+                                       || (b.Status == AssessBookingStatus.PendingPayment && b.HoldExpiresAt > now))
                                    && ((key != null && b.ClientKey == key)
                                        || (phoneKey != null && b.Phone == phoneKey)),
                         cancellationToken);

@@ -87,19 +87,19 @@ public class AssessBookingOverviewDto
     /// </summary>
     public int? MaxOffers { get; init; }
     public int? MaxBookingsPerMonth { get; init; }
-    public int OfferCount { get; init; }
-    public int BookingsThisMonth { get; init; }
-    public bool CanTakePayments { get; init; }
+    public int OfferCount { get; set; }
+    public int BookingsThisMonth { get; set; }
+    public bool CanTakePayments { get; set; }
     /// <summary>
     /// CanTakePayments and CanCollectPayments are two separate flags; keep them apart when mapping.
     /// </summary>
-    public bool CanCollectPayments { get; init; }
-    public int SmsBalance { get; init; }
+    public bool CanCollectPayments { get; set; }
+    public int SmsBalance { get; set; }
     // To tell an empty page from a live one, and say what is missing.
-    public bool HasHours { get; init; }
-    public bool HasActiveOffer { get; init; }
+    public bool HasHours { get; set; }
+    public bool HasActiveOffer { get; set; }
     public BookingSettingsDto Settings { get; init; } = new();
-    public string PublicUrl { get; init; } = string.Empty;
+    public string PublicUrl { get; set; } = string.Empty;
 }
 
 public class BookingOfferImageDto

@@ -2,19 +2,15 @@ using System.Net.Mail;
 using System.Security.Cryptography;
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
-using RalleTo.Application.Assess.Hubtel;
 using RalleTo.Application.Common;
-using RalleTo.Application.Common.Interfaces;
-using RalleTo.Application.Common.Validation;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Domain.Payments;
 
 namespace RalleTo.Application.Assess
 {
     public partial class AssessBookingService : IAssessBookingService
     {
-        public async Task<SitOutcome<DiscountPreviewDto>> CheckDiscountPublicAsync(string organisation, DiscountCheckRequest request, CancellationToken cancellationToken)
+        public async Task<SitOutcome<DiscountPreviewDto>> PreviewDiscountAsync(string organisation, DiscountCheckRequest request, CancellationToken cancellationToken = default)
         {
             var org = await FindPublicOrgAsync(organisation, cancellationToken);
             if (org == null) return SitOutcome<DiscountPreviewDto>.Fail(404, "This address does not lead to a booking page.");
@@ -30,9 +26,9 @@ namespace RalleTo.Application.Assess
             // with picked; First cannot throw because the count check above proved every id
             // matched.
             var picked = ids.Select(id => offers.First(o => o.Id == id)).ToList();
-            var settings = await SettingsAsync(org.Id, cancellationToken: cancellationToken);
+            var settings = await SettingsAsync(org.Id, false, cancellationToken);
             var subtotal = picked.Sum(o => o.PriceMinor);
-            var discount = await _discounts.ResolveAsync(org.Id, picked.Select(o => new DiscountLine(o.Id, Discountable(o))).ToList(), request.Code, cancellationToken: cancellationToken);
+            var discount = await _discounts.ResolveAsync(org.Id, picked.Select(o => new DiscountLine(o.Id, Discountable(o))).ToList(), request.Code, null, null, false, cancellationToken);
             // On a rejected code every line's discount is zero, so LineDiscounts keeps one entry
             // per picked offer.
             var perLine = discount.Error == null ? discount.PerLine : new long[picked.Count];
@@ -57,7 +53,7 @@ namespace RalleTo.Application.Assess
             });
         }
 
-        public async Task<Result<BookingOfferDto>> RemoveBookingOfferImageAsync(Guid id, Guid organizationId, Guid imageId, CancellationToken cancellationToken)
+        public async Task<Result<BookingOfferDto>> RemoveOfferImageAsync(Guid organizationId, Guid id, Guid imageId, CancellationToken cancellationToken = default)
         {
             var row = await _db.AssessBookingOffers.Include(o => o.Images)
                 .FirstOrDefaultAsync(o => o.Id == id && o.OrganizationId == organizationId && o.DeletedAt == null, cancellationToken);

@@ -210,8 +210,8 @@ public partial class AssessBookingService : IAssessBookingService
             request.OfferIds, request.StartsAt, name, email,
             request.Phone, request.Note, request.Answers,
             AssessBookingSource.Staff,
-            DropCapacity: request.Override,
-            Attended: false,
+            Override: request.Override,
+            Public: false,
             DiscountCode: request.DiscountCode), cancellationToken);
 
         if (core.Error is not null)
@@ -220,7 +220,7 @@ public partial class AssessBookingService : IAssessBookingService
         // Staff choose whether a message goes out — they may prefer not to
         // disturb a walk-in.
         if (request.SendMessages && email.Length > 0)
-            await SendConfirmedAsync(core.Booking!, org, core.Settings!, fromWaitlist: false, cancellationToken, parentConsented: true);
+            await SendConfirmedAsync(core.Booking!, org, core.Settings!, notifyStaff: false, cancellationToken, smsToo: true);
 
         return Result<BookingRowDto>.Success(Row(core.Booking!));
     }
@@ -232,7 +232,7 @@ public partial class AssessBookingService : IAssessBookingService
         var org = await LoadOrgAsync(organizationId, cancellationToken);
         if (org is null) return Result<BookingRowDto>.Failure("Organisation not found.");
 
-        var moved = await MoveCoreAsync(org, id, request.StartsAt, waitlist: false, request.Override, cancellationToken);
+        var moved = await MoveCoreAsync(org, id, request.StartsAt, byClient: false, request.Override, cancellationToken);
         return moved.Error is not null
             ? Result<BookingRowDto>.Failure(moved.Error)
             : Result<BookingRowDto>.Success(Row(moved.Booking!));
@@ -266,7 +266,7 @@ public partial class AssessBookingService : IAssessBookingService
         var b = await LoadAsync(organizationId, id, track: true, cancellationToken);
         if (b is null) return Result<BookingRowDto>.Failure("Not found.");
         // Cancelled, expired or still-unpaid bookings keep their status.
-        if (b.Status is AssessBookingStatus.Cancelled or AssessBookingStatus.CancelledByOrganiser or AssessBookingStatus.AwaitingPayment or AssessBookingStatus.Expired)
+        if (b.Status is AssessBookingStatus.CancelledByClient or AssessBookingStatus.CancelledByOrganiser or AssessBookingStatus.PendingPayment or AssessBookingStatus.Expired)
             return Result<BookingRowDto>.Failure("A cancelled or unpaid booking cannot be marked.");
 
         b.Status = status;
@@ -311,7 +311,7 @@ public partial class AssessBookingService : IAssessBookingService
             return Result.Failure("This booking has no email address.");
 
         await SendConfirmedAsync(b, org, await SettingsAsync(organizationId, track: false, cancellationToken),
-            fromWaitlist: false, cancellationToken, parentConsented: false);
+            notifyStaff: false, cancellationToken, smsToo: false);
         return Result.Success();
     }
 
@@ -336,165 +336,17 @@ public partial class AssessBookingService : IAssessBookingService
         if (ids.Count > 10)
             return new Made(null, null, "Choose up to 10 services.", 400);
 
-        Made? failed = null;
-        AssessBooking? created = null;
-        AssessBookingSettings? settingsOut = null;
-
-        // Each attempt starts by clearing the results of the previous one, so a retried attempt
-        // never reports a failure or a booking left over from an earlier pass.
+        Made? made = null;
+        // Each attempt replaces the result of the one before, so a retried pass never reports a
+        // failure or a booking left over from an earlier pass.
         await RetryAsync(async ct =>
         {
-            failed = null;
-            created = null;
-
-            var settings = await SettingsAsync(org.Id, track: false, ct);
-            var offers = await _db.AssessOffers
-                .Where(o => ids.Contains(o.Id) && o.OrganizationId == org.Id)
-                .OrderBy(o => o.SortOrder)
-                .ToListAsync(ct);
-
-            // A count mismatch means an id is unknown or belongs to another organisation.
-            if (offers.Count != ids.Distinct().Count())
-            {
-                failed = new Made(null, null, "One of those services is no longer available.", 409);
-                return false;
-            }
-
-            int totalMinutes = offers.Sum(o => o.DurationMinutes), totalBlocks = offers.Sum(o => BlocksFor(o, settings));
-            if (totalBlocks > MaxBlocks)
-            {
-                failed = new Made(null, null, $"That service runs over the {MaxBlocks / 12}-hour limit — ask us to arrange a longer visit.");
-                return false;
-            }
-
-            var discount = await ResolveDiscountAsync(org.Id, input.DiscountCode, offers, ct);
-
-            var code = await UniqueCodeAsync(org.Id, ct);
-            var now = DateTimeOffset.UtcNow;
-            // The end time spans every block after the first at the per-block step, plus one full
-            // block length. For example, 3 blocks with a 5-minute step and a 5-minute block give 2
-            // × 5 + 5 = 20 minutes.
-            var endsAt = input.StartsAt.AddMinutes((totalBlocks - 1) * settings.MinutesPerBlock + settings.BlockMinutes);
-            // Up-front payment applies only when the mode is Required and the visit takes 12 or
-            // more blocks. Shorter visits fall through to the normal statuses.
-            var requiresPayment = settings.PaymentMode == AssessPaymentMode.Required && totalBlocks >= 12;
-            var status = requiresPayment ? AssessBookingStatus.AwaitingPayment
-                : input.Attended ? AssessBookingStatus.Confirmed
-                : AssessBookingStatus.PendingConfirmation;
-
-            // The deposit is rounded up to a whole minor unit, so it is never below the
-            // percentage. For example, a total of 2551 at 20% gives 510.2, which becomes 511.
-            var dueNow = settings.PaymentMode == AssessPaymentMode.InPart
-                ? (long)Math.Ceiling(discount.Total * settings.DepositPercent / 100.0) : 0L;
-            // A free booking asks for no deposit whatever the payment mode.
-            if (discount.Total == 0) dueNow = 0;
-
-            var booking = new AssessBooking
-            {
-                OrganizationId = org.Id,
-                Code = code,
-                Status = status,
-                Source = input.Source,
-                Name = name,
-                Email = input.Email.Trim(),
-                Phone = phone,
-                Note = note,
-                TotalMinutes = totalMinutes,
-                TotalMinor = discount.Total,
-                SubtotalMinor = discount.Subtotal,
-                DiscountMinor = discount.Discount,
-                DiscountCodeId = discount.CodeId,
-                DiscountLabel = discount.Label,
-                DueNowMinor = dueNow,
-                PaidMinor = 0,
-                StartsAt = input.StartsAt,
-                EndsAt = endsAt,
-                ConfirmToken = AssessTokens.Generate(),
-                CreatedAt = now
-            };
-
-            // Re-check occupancy only for this new booking's own blocks — but
-            // only when it is actually consuming a shared capacity.
-            var occupies = input.Source != AssessBookingSource.Waitlist;
-            var day = await LoadOccupantsAsync(org.Id, org.TimeZone, input.StartsAt.ToUniversalTime().Date, folder: true, occupies, ct);
-            // The fit is checked from the start time minus the buffer, so the gap before the visit
-            // must also be free.
-            var fit = FitToday(settings, input.StartsAt.UtcDateTime.AddMinutes(-settings.BufferMinutes), totalBlocks, day);
-            if (!fit.Fits)
-            {
-                failed = new Made(null, null, SlotOccupiedMessage);
-                return false;
-            }
-
-            if (input.DropCapacity)
-            {
-                // Staff overrides keep the buffer when overbooking. Other sources overbook without
-                // it.
-                var policy = input.Source == AssessBookingSource.Staff
-                    ? FitPolicy.Overbook : FitPolicy.OverbookNoBuffer;
-                var lax = FitToday(settings, input.StartsAt.UtcDateTime, totalBlocks, day, policy);
-                if (lax.Fits) fit = lax;
-                else if (day.Taken.Count + totalBlocks > 300)
-                {
-                    failed = new Made(null, null, "That would put more than 25 hours of treatment down in one day.");
-                    return false;
-                }
-            }
-
-            for (var j = 0; j < offers.Count; j++)
-            {
-                booking.Lines.Add(new AssessBookingLine
-                {
-                    AssessOfferId = offers[j].Id,
-                    Name = offers[j].Name,
-                    DurationMinutes = offers[j].DurationMinutes,
-                    PriceMinor = offers[j].PriceMinor,
-                    DiscountMinor = j == 0 ? discount.Discount : 0,
-                    DueNowMinor = j == 0 ? dueNow : 0,
-                    SortOrder = j
-                });
-            }
-
-            // The use count is raised inside the same save as the booking, so a failed or retried
-            // attempt does not count as a use.
-            if (discount.Redeemed is { } redeemed)
-            {
-                redeemed.TimesUsed += 1;
-                redeemed.UpdatedAt = now;
-                // The code becomes Exhausted as soon as the count reaches its cap, not only when
-                // it goes past it.
-                if (redeemed.MaxUses is { } cap && redeemed.TimesUsed >= cap)
-                    redeemed.State = AssessDiscountCodeState.Exhausted;
-            }
-
-            // Only the first 10 answers are read. SortOrder keeps each answer's original position,
-            // so skipped blank answers leave gaps in the order rather than shifting the rest.
-            for (var k = 0; k < Math.Min(input.Answers.Count, 10); k++)
-            {
-                var item = input.Answers[k];
-                var labelText = Clean(item.Label) ?? string.Empty;
-                var value = Clean(item.Value);
-                if (labelText.Length == 0 || value is null) continue;
-                booking.Answers.Add(new AssessBookingAnswer
-                {
-                    Label = labelText[..Math.Min(labelText.Length, 100)],
-                    Value = value.Length > 1000 ? value[..1000] : value,
-                    SortOrder = k
-                });
-            }
-
-            _db.AssessBookings.Add(booking);
-            created = booking;
-            settingsOut = settings;
-            await _db.SaveChangesAsync(ct);
-            return true;
+            made = await SubmitAsync(org, input, ids, name, phone, note, ct);
+            return made.Booking is not null;
         }, cancellationToken);
 
-        if (failed is not null) return failed;
-        // With no failure recorded and no booking created, the retries ran out without a save,
-        // which is reported as the slot having been taken.
-        return created is null
-            ? new Made(null, null, "That time was just taken. Please choose another.", 409)
-            : new Made(created, settingsOut, null, 200);
+        // With no result recorded, the retries ran out without a save, which is reported as the
+        // slot having been taken.
+        return made ?? new Made(null, null, "That time was just taken. Please choose another.", 409);
     }
 }

@@ -8,7 +8,6 @@ using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Shared;
 
 namespace RalleTo.Application.Assess;
 
@@ -49,8 +48,8 @@ public partial class AssessBookingService : IAssessBookingService
         await RetryAsync(async cancel =>
         {
             failed = null;
-            var settings = await SettingsAsync(org.Id, silentSeedIfMissing: true, cancel);
-            var booking = await LoadAsync(org.Id, bookingId, lock_: true, cancel);
+            var settings = await SettingsAsync(org.Id, track: true, cancel);
+            var booking = await LoadAsync(org.Id, bookingId, track: true, cancel);
             if (booking is null)
             {
                 failed = new Moved(null, "Booking not found.", 404);
@@ -153,8 +152,8 @@ public partial class AssessBookingService : IAssessBookingService
         await RetryAsync(async cancel =>
         {
             failed = null;
-            var settings = await SettingsAsync(org.Id, silentSeedIfMissing: true, cancel);
-            var booking = await LoadAsync(org.Id, bookingId, lock_: true, cancel);
+            var settings = await SettingsAsync(org.Id, track: true, cancel);
+            var booking = await LoadAsync(org.Id, bookingId, track: true, cancel);
             if (booking is null)
             {
                 failed = new Cancelled(null, "Booking not found.", 404);
@@ -365,7 +364,7 @@ public partial class AssessBookingService : IAssessBookingService
         var made = await CreateCoreAsync(org, new CoreInput(request.OfferIds ?? new List<Guid>(),
             request.StartsAt, request.Name ?? string.Empty, email, request.Phone, request.Note,
             request.Answers ?? new List<BookingAnswerInput>(), AssessBookingSource.Online, false,
-            allowPendingPayment: true, discountCode: request.DiscountCode), cancellationToken);
+            Public: true, DiscountCode: request.DiscountCode), cancellationToken);
 
         if (made.Error is not null)
             return SitOutcome<CreatedBookingDto>.Fail(made.Status, made.Error);

@@ -11,9 +11,9 @@ public partial class AssessBookingService : IAssessBookingService
     public async Task<SitOutcome<PublicSlotsDto>> SlotsForBookingAsync(string token, DateOnly from, DateOnly to,
         CancellationToken cancellationToken = default)
     {
-        AssessBooking? booking = await FindByTokenAsync(token, noTracking: false, cancellationToken);
+        AssessBooking? booking = await FindByTokenAsync(token, track: true, cancellationToken);
         if (booking is null) return SitOutcome<PublicSlotsDto>.Fail(404, "This booking link is not valid.");
-        AssessBookingSettings settings = await SettingsAsync(booking.OrganizationId, noTracking: false, cancellationToken);
+        AssessBookingSettings settings = await SettingsAsync(booking.OrganizationId, track: true, cancellationToken);
         var days = await SlotDaysAsync(
             booking.OrganizationId,
             settings,
@@ -29,31 +29,31 @@ public partial class AssessBookingService : IAssessBookingService
     public async Task<SitOutcome<PublicBookingDto>> RescheduleAsync(string token, DateTimeOffset startsAt,
         CancellationToken cancellationToken = default)
     {
-        AssessBooking? booking = await FindByTokenAsync(token, noTracking: false, cancellationToken);
+        AssessBooking? booking = await FindByTokenAsync(token, track: true, cancellationToken);
         if (booking is null) return SitOutcome<PublicBookingDto>.Fail(404, "This booking link is not valid.");
         AssessOrganization? org = await LoadOrgAsync(booking.OrganizationId, cancellationToken);
         if (org is null) return SitOutcome<PublicBookingDto>.Fail(404, "This booking link is not valid.");
 
-        Moved result = await MoveCoreAsync(org, booking.Id, startsAt, enforceClientMinNotice: true,
-            staffEditing: false, cancellationToken);
+        Moved result = await MoveCoreAsync(org, booking.Id, startsAt, byClient: true,
+            allowOverride: false, cancellationToken);
         if (result.Error is not null) return SitOutcome<PublicBookingDto>.Fail(result.Status, result.Error);
         // Re-read for a fresh view after the transaction.
-        booking = await FindByTokenAsync(token, noTracking: false, cancellationToken);
+        booking = await FindByTokenAsync(token, track: true, cancellationToken);
         return SitOutcome<PublicBookingDto>.Success(await ToPublicAsync(booking!, cancellationToken));
     }
 
     public async Task<SitOutcome<BookingCancelOutcome>> CancelByClientAsync(string token, CancellationToken cancellationToken = default)
     {
-        AssessBooking? booking = await FindByTokenAsync(token, noTracking: false, cancellationToken);
+        AssessBooking? booking = await FindByTokenAsync(token, track: true, cancellationToken);
         if (booking is null) return SitOutcome<BookingCancelOutcome>.Fail(404, "This booking link is not valid.");
         AssessOrganization? org = await LoadOrgAsync(booking.OrganizationId, cancellationToken);
         if (org is null) return SitOutcome<BookingCancelOutcome>.Fail(404, "This booking link is not valid.");
 
         // Only the Full policy asks for a refund; any other policy cancels without one.
-        bool refundDue = (await SettingsAsync(org.Id, noTracking: false, cancellationToken)).RefundPolicy ==
+        bool refundDue = (await SettingsAsync(org.Id, track: true, cancellationToken)).RefundPolicy ==
                          AssessBookingRefundPolicy.Full;
         Cancelled result = await CancelCoreAsync(org, booking.Id, AssessBookingStatus.CancelledByClient,
-            reason: "Cancelled by the client.", refundIfPolicyFull: refundDue, cancellationToken);
+            reason: "Cancelled by the client.", refund: refundDue, cancellationToken);
         return result.Error is not null
             ? SitOutcome<BookingCancelOutcome>.Fail(result.Status, result.Error)
             : SitOutcome<BookingCancelOutcome>.Success(result.Outcome!);
@@ -147,7 +147,7 @@ public partial class AssessBookingService : IAssessBookingService
             // Kept short: it costs one credit per 160 characters.
             await _sms.TrySendAsync(org.Id, b.Phone,
                 $"{Trim(org.Name, 40)}: booking confirmed for {ShortWhen(b.StartsAt, s.TimeZone)}. Ref {b.Code}. Details are in your email.",
-                category: "booking-confirmation", referenceId: b.Id, ct);
+                reason: "booking-confirmation", bookingId: b.Id, ct);
         }
 
         if (notifyStaff)
@@ -169,7 +169,7 @@ public partial class AssessBookingService : IAssessBookingService
 
         await _sms.TrySendAsync(org.Id, b.Phone,
             $"{Trim(org.Name, 40)}: your booking {b.Code} now starts {ShortWhen(b.StartsAt, s.TimeZone)}.",
-            category: "booking-moved", referenceId: b.Id, ct);
+            reason: "booking-moved", bookingId: b.Id, ct);
 
         await TryEmailAsync(s.ContactEmail ?? org.ContactEmail, org.ContactName, $"Booking moved: {b.Name}",
             AssessEmails.BookingStaffNoticeHtml(org.Name, "Booking moved", b.Name, b.Email, when,
@@ -195,7 +195,7 @@ public partial class AssessBookingService : IAssessBookingService
 
         await _sms.TrySendAsync(org.Id, b.Phone,
             $"{Trim(org.Name, 40)}: your booking {b.Code} for {ShortWhen(b.StartsAt, s.TimeZone)} was cancelled.",
-            category: "booking-cancelled", referenceId: b.Id, ct);
+            reason: "booking-cancelled", bookingId: b.Id, ct);
 
         // Staff are told only when the client cancelled; any other cancellation status leaves them
         // without a notice.
@@ -220,7 +220,7 @@ public partial class AssessBookingService : IAssessBookingService
         if (b is null || b.Status != AssessBookingStatus.Confirmed) return;
         AssessOrganization? org = await LoadOrgAsync(b.OrganizationId, cancellationToken);
         if (org is null) return;
-        await SendConfirmedAsync(b, org, await SettingsAsync(org.Id, noTracking: false, cancellationToken),
+        await SendConfirmedAsync(b, org, await SettingsAsync(org.Id, track: true, cancellationToken),
             notifyStaff: true, cancellationToken);
     }
 
@@ -285,7 +285,7 @@ public partial class AssessBookingService : IAssessBookingService
             {
                 await _sms.TrySendAsync(org.Id, b.Phone,
                     $"Reminder from {Trim(org.Name, 40)}: your appointment is {ShortWhen(b.StartsAt, s.TimeZone)}. Ref {b.Code}.",
-                    category: "booking-reminder", referenceId: b.Id, cancellationToken);
+                    reason: "booking-reminder", bookingId: b.Id, cancellationToken);
             }
 
             sent++;

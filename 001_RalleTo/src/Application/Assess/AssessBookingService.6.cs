@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Domain.Validation;
 
 namespace RalleTo.Application.Assess;
 

@@ -6,11 +6,11 @@ namespace RalleTo.Application.Assess;
 
 public partial class AssessBookingService : IAssessBookingService
 {
-    private async Task<Made> SubmitAsync(AssessOrganization org, BookingSubmission input, List<Guid> ids,
+    private async Task<Made> SubmitAsync(AssessOrganization org, CoreInput input, List<Guid> ids,
         string name, string? phone, string? note, CancellationToken ct)
     {
         Made? failed = null;
-        AssessBookingSettings settings = await SettingsAsync(org.Id, tracked: true, ct);
+        AssessBookingSettings settings = await SettingsAsync(org.Id, track: true, ct);
         AssessEntitlements entitlements = await AssessEntitlements.ForAsync(_db, org.Id, ct);
         if (!entitlements.Bookings) failed = new(null, null, "This organiser is not taking bookings right now.", 409);
         else if (input.Public && !settings.IsOpen) failed = new(null, null, "This organiser is not taking bookings right now.", 409);
@@ -58,7 +58,7 @@ public partial class AssessBookingService : IAssessBookingService
                         // Only bookings with the Public source owe money now. A booking keyed in
                         // by the organiser gets all-zero dues, so it never needs payment readiness
                         // and is stored as Confirmed.
-                        long[] dues = input.Source == AssessBookingSource.Public
+                        long[] dues = input.Source == AssessBookingSource.Online
                             ? LineDues(chosen, discount.PerLine, manual, currency.MinPriceMinor)
                             : new long[chosen.Count];
                         long dueNow = dues.Sum();
@@ -134,7 +134,7 @@ public partial class AssessBookingService : IAssessBookingService
                                 {
                                     OrganizationId = org.Id,
                                     Code = await NewCodeAsync(org.Id, ct),
-                                    Status = online ? AssessBookingStatus.Held : AssessBookingStatus.Confirmed,
+                                    Status = online ? AssessBookingStatus.PendingPayment : AssessBookingStatus.Confirmed,
                                     Source = input.Source,
                                     Name = name, Email = input.Email.Trim(), Phone = phone, Note = note,
                                     StartsAt = start, EndsAt = start.AddMinutes(minutes),

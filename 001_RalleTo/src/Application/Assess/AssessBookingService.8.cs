@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using RalleTo.Application.Common.Interfaces;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 
@@ -11,7 +10,7 @@ public partial class AssessBookingService : IAssessBookingService
     /// Returns a 404 failure when the organisation can't be found publicly; otherwise the page is
     /// returned even when booking is closed, with the reason attached.
     /// </summary>
-    public async Task<SitOutcome<PublicBookingPageDto>> GetPublicPageAsync(string organisation, CancellationToken cancellationToken)
+    private async Task<SitOutcome<PublicBookingPageDto>> BuildPageAsync(string organisation, CancellationToken cancellationToken)
     {
         var org = await FindPublicOrgAsync(organisation, cancellationToken);
         if (org == null)
@@ -32,7 +31,7 @@ public partial class AssessBookingService : IAssessBookingService
         // A cap of null means no monthly limit; cancelled bookings don't count against it, so a
         // cap of 10 with 10 live bookings since the month start closes the page.
         var overMonthlyCap = ent.MaxBookingsPerMonth is { } cap && cap <= await _db.AssessBookings
-            .CountAsync(b => b.OrganizationId == org.Id && b.CreatedAt >= monthStart && b.Status != AssessBookingStatus.Cancelled, cancellationToken);
+            .CountAsync(b => b.OrganizationId == org.Id && b.CreatedAt >= monthStart && b.Status != AssessBookingStatus.CancelledByClient && b.Status != AssessBookingStatus.CancelledByOrganiser, cancellationToken);
         string? closedReason = null;
         // General unavailability wins over the cap, so an organiser with no hours or no active
         // offers never shows the monthly-cap message.
@@ -74,19 +73,5 @@ public partial class AssessBookingService : IAssessBookingService
             Fields = fields.Select(ToDto).ToList()
         };
         return SitOutcome<PublicBookingPageDto>.Success(evt);
-    }
-
-    // ---- booking offers -----------------------------------------------------
-
-    public async Task<IReadOnlyList<BookingOfferDto>> GetOffersAsync(Guid organizationId, CancellationToken cancellationToken)
-    {
-        // Unlike the public page, inactive offers are included here; only soft-deleted ones are
-        // left out.
-        var offers = await _db.AssessBookingOffers.AsNoTracking()
-            .Include(o => o.Images)
-            .Where(o => o.OrganizationId == organizationId && o.DeletedAt == null)
-            .OrderBy(o => o.SortOrder).ThenBy(o => o.CreatedAt)
-            .ToListAsync(cancellationToken);
-        return offers.Select(o => ToDto(o, DateTimeOffset.UtcNow)).ToList();
     }
 }

@@ -6,9 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Domain.Enums.Common;
-using RalleTo.Shared.Constants;
-using RalleTo.Shared.Helpers;
 
 namespace RalleTo.Application.Assess;
 
@@ -32,7 +29,7 @@ public partial class AssessBookingService : IAssessBookingService
 
     public async Task<AssessBookingOverviewDto> OverviewAsync(Guid organizationId, CancellationToken cancellationToken)
     {
-        var settings = await SettingsAsync(organizationId, autoFix: false, cancellationToken);
+        var settings = await SettingsAsync(organizationId, false, cancellationToken);
         var entitlements = await AssessEntitlements.ForAsync(_db, organizationId, cancellationToken);
         // Slug and SMS balance are read by separate queries; FirstAsync throws if the organization
         // row does not exist.
@@ -49,42 +46,17 @@ public partial class AssessBookingService : IAssessBookingService
         overview.OfferCount = await _db.AssessBookingOffers.CountAsync(o => o.OrganizationId == organizationId && o.DeletedAt == null, cancellationToken);
         // Cancelled bookings do not count toward the monthly limit; bookings from before the month
         // start are excluded.
-        overview.BookingsThisMonth = await _db.AssessBookings.CountAsync(b => b.OrganizationId == organizationId && b.CreatedAt >= monthStart && b.Status != AssessBookingStatus.Cancelled, cancellationToken);
+        overview.BookingsThisMonth = await _db.AssessBookings.CountAsync(b => b.OrganizationId == organizationId && b.CreatedAt >= monthStart && b.Status != AssessBookingStatus.CancelledByClient && b.Status != AssessBookingStatus.CancelledByOrganiser, cancellationToken);
         overview.PublicUrl = $"{_baseUrl}/book/{slug}";
         // Taking payments needs both the payments entitlement and accepted terms; the terms check
         // is skipped when the entitlement is missing.
         overview.CanTakePayments = entitlements.Payments && await TermsAcceptedAsync(organizationId, cancellationToken);
         // Collecting is possible through manual settings alone, or through platform handling under
         // the same conditions as taking payments.
-        overview.CanCollectPayments = ManualReady(settings) || (settings.PaymentHandling == AssessBookingPaymentHandling.Platform && entitlements.Payments && await TermsAcceptedAsync(organizationId, cancellationToken));
+        overview.CanCollectPayments = ManualReady(settings) || (settings.PaymentHandling == AssessBookingPaymentHandling.Renvovex && entitlements.Payments && await TermsAcceptedAsync(organizationId, cancellationToken));
         overview.SmsBalance = smsBalance;
         overview.HasHours = await _db.AssessBookingHours.AnyAsync(h => h.OrganizationId == organizationId, cancellationToken);
         overview.HasActiveOffer = await _db.AssessBookingOffers.AnyAsync(o => o.OrganizationId == organizationId && o.DeletedAt == null && o.IsActive, cancellationToken);
         return overview;
-    }
-
-
-    /// <summary>
-    /// Previews a discount for a public offer; the organisation slug is lowercased before lookup,
-    /// and a null slug throws.
-    /// </summary>
-    public async Task<SitOutcome<DiscountPreviewDto>> DiscountQuoteAsync(string organisation, Guid offerId, DiscountCheckRequest request, CancellationToken cancellationToken)
-    {
-        if (request == null) return SitOutcome<DiscountPreviewDto>.Fail("Enter a valid discounted price.");
-        var org = await _db.AssessOrganizations.AsNoTracking().Where(o => o.Slug == organisation.ToLower()).FirstOrDefaultAsync(cancellationToken);
-        if (org == null) return SitOutcome<DiscountPreviewDto>.Fail("Booking not found");
-        // Only offers returned by the public loader qualify, so an offer id outside that set fails
-        // like an unknown one.
-        var offers = await LoadPublicOffersAsync(org.Id, cancellationToken);
-        var offer = offers.FirstOrDefault(o => o.Id == offerId);
-        if (offer == null) return SitOutcome<DiscountPreviewDto>.Fail("Choose a valid test first.");
-        var settings = await SettingsAsync(org.Id, autoFix: false, cancellationToken);
-        var price = ResolvePrice(offer);
-        // A zero or negative resolved price means no online discount can apply.
-        if (price <= 0) return SitOutcome<DiscountPreviewDto>.Fail("This test does not accept online discount codes.");
-        // A subject assignment count given in the request overrides the count the resolver
-        // supplies.
-        var result = await _discounts.ResolveAsync(org.Id, settings.Currency, price, count => request.SubjectAssignmentCount.GetValueOrDefault(count), request.DiscountCode, request.CorporateCode, null, false, cancellationToken);
-        return SitOutcome<DiscountPreviewDto>.Ok(DiscountPreview(result));
     }
 }

@@ -30,7 +30,6 @@ public partial class AssessBookingService : IAssessBookingService
     private readonly string _secret;
     private byte[]? _key;
 
-    private static readonly Regex EmailPattern = new(@"^[^\s@]+@[^\s@]+\.[^\s@]+$", RegexOptions.Compiled);
 
     private static string PageKey(string slug) => "assess:book:page:" + slug;
 
@@ -112,7 +111,7 @@ public partial class AssessBookingService : IAssessBookingService
         if (effectivePriceMinor <= 0) return 0;
         return offer.PayMode switch
         {
-            AssessBookingPayMode.Deposit => Math.Min(effectivePriceMinor, offer.DepositKind == AssessBookingDepositKind.Amount
+            AssessBookingPayMode.Deposit => Math.Min(effectivePriceMinor, offer.DepositKind == AssessBookingDepositKind.Fixed
                 ? Math.Max(0, offer.DepositValue)
                 : (effectivePriceMinor * Math.Clamp(offer.DepositValue, 0, 100) + 99) / 100),
             AssessBookingPayMode.Full or AssessBookingPayMode.BookingFee => effectivePriceMinor,
@@ -233,65 +232,6 @@ public partial class AssessBookingService : IAssessBookingService
         // The organiser's note goes on its own line after the fixed instructions, and only when it
         // has content.
         return string.IsNullOrWhiteSpace(s.ManualPayNote) ? text : text + "\n" + s.ManualPayNote;
-    }
-
-    public async Task<AssessBookingOverviewDto> OverviewAsync(Guid organizationId, CancellationToken cancellationToken = default)
-    {
-        var s = await SettingsAsync(organizationId, false, cancellationToken);
-        var offers = await OffersAsync(organizationId, cancellationToken);
-        var bookings = await _db.AssessBookings.AsNoTracking()
-            .Where(b => b.OrganizationId == organizationId)
-            .OrderByDescending(b => b.CreatedAt)
-            .Take(200)
-            .Select(b => new BookingListItemDto
-            {
-                Id = b.Id,
-                StartUtc = b.StartUtc,
-                DurationMinutes = b.DurationMinutes,
-                Zone = b.Zone,
-                OfferName = b.OfferName,
-                GuestName = b.GuestName,
-                GuestPhone = b.GuestPhone,
-                GuestEmail = b.GuestEmail,
-                Status = b.Status.ToString(),
-                PaymentStatus = b.PaymentStatus.ToString(),
-                PaymentMode = b.PaymentMode.ToString(),
-                PriceMinor = b.PriceMinor,
-                DueNowMinor = b.DueNowMinor,
-                PaidMinor = b.PaidMinor,
-                Code = b.Code,
-                CancelReason = b.CancelReason,
-                CreatedAt = b.CreatedAt,
-            })
-            .ToListAsync(cancellationToken);
-
-        var hours = await _db.AssessBookingHours.AsNoTracking()
-            .Where(w => w.OrganizationId == organizationId)
-            .OrderBy(w => w.Weekday)
-            .ToListAsync(cancellationToken);
-        var breaks = await _db.AssessBookingBreaks.AsNoTracking()
-            .Where(x => x.OrganizationId == organizationId)
-            .OrderBy(x => x.Weekday).ThenBy(x => x.StartMinute)
-            .ToListAsync(cancellationToken);
-
-        var gate = await AssessEntitlements.ForAsync(_db, organizationId, cancellationToken);
-        // Businesses whose plan charges no fees skip both lookups and show zero credits and a zero
-        // fee.
-        var credits = gate.ChargesFees ? await _sms.GetBalanceAsync(organizationId, cancellationToken) : 0;
-        var rates = gate.ChargesFees ? (await _sms.GetRatesAsync(cancellationToken)).BookingFeePerBooking : 0;
-
-        return new AssessBookingOverviewDto
-        {
-            Settings = ToDto(s),
-            Offers = offers,
-            Hours = hours.Select(w => new BookingHoursDto { Weekday = w.Weekday, StartMinute = w.StartMinute, EndMinute = w.EndMinute }).ToList(),
-            Breaks = breaks.Select(x => new BookingBreakDto { Id = x.Id, Weekday = x.Weekday, StartMinute = x.StartMinute, EndMinute = x.EndMinute }).ToList(),
-            Bookings = bookings,
-            Capacity = BookingCapacity.Of(gate),
-            SmsCreditsBalance = credits,
-            BookingFeePerBooking = rates,
-            ManualPay = ManualPayOf(s),
-        };
     }
 
     public async Task<Result<BookingSettingsDto>> SaveSettingsAsync(Guid organizationId, BookingSettingsDto r,
@@ -419,18 +359,6 @@ public partial class AssessBookingService : IAssessBookingService
         settings.UpdatedAt = DateTimeOffset.UtcNow;
         await _db.SaveChangesAsync(cancellationToken);
         return Result<BookingSettingsDto>.Success(ToDto(settings));
-    }
-
-    public async Task<IReadOnlyList<BookingOfferDto>> OffersAsync(Guid organizationId, CancellationToken cancellationToken = default)
-    {
-        var offers = await _db.AssessBookingOffers.AsNoTracking()
-            .Where(o => o.OrganizationId == organizationId && o.DeletedAt == null)
-            .OrderBy(o => o.SortOrder)
-            .Include(o => o.Images)
-            .ToListAsync(cancellationToken);
-        // Soft-deleted offers are left out, but inactive ones are kept so the organiser can still
-        // edit them.
-        return offers.Select(ToDto).ToList();
     }
 
     private static BookingOfferDto ToDto(AssessBookingOffer o) => new()

@@ -67,7 +67,7 @@ public class AssessCodeLoginService : IAssessCodeLoginService
         // audit actor name.
         var first = memberships[0];
         AssessAudit.Record(_db, "auth.code_requested", "Asked for a sign-in code.",
-            organisationId: memberships.Count == 1 ? first.OrganizationId : null, actor: account.Email, actorName: first.Name);
+            organizationId: memberships.Count == 1 ? first.OrganizationId : null, actorEmail: account.Email, actorName: first.Name);
 
         // Saving before sending means a failed email leaves a stored code that can be used if the
         // mail arrives late or is resent, and the throttle still holds.
@@ -148,7 +148,7 @@ public class AssessCodeLoginService : IAssessCodeLoginService
 
         AssessAudit.Record(_db, "auth.code_login_setting",
             enabled ? "Turned on sign-in by emailed code." : "Turned off sign-in by emailed code.",
-            organisationId: user.OrganizationId, actor: user.Email, actorName: user.Name, "Success");
+            organizationId: user.OrganizationId, actorEmail: user.Email, actorName: user.Name, "Success");
 
         await _db.SaveChangesAsync(cancellationToken);
 

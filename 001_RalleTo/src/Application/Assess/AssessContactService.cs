@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using FluentValidation;
+using FluentValidation.Validators;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Application.Notifications;
@@ -71,7 +72,7 @@ public partial class AssessContactService : IAssessContactService
         var sitting = await (reference.ShortId is { Length: > 0 } shortRef ? query.FirstOrDefaultAsync(s => s.ShortId == shortRef.ToLower(), cancellationToken) : query.FirstOrDefaultAsync(s => s.Organization.Slug == org && s.Slug == slug, cancellationToken));
         // Missing, draft and contact-disabled sittings share one 404, so a caller cannot tell
         // which case applied.
-        if (sitting is null || sitting.Status == AssessStatus.Draft || !sitting.AllowContact)
+        if (sitting is null || sitting.Status == AssessSittingStatus.Draft || !sitting.AllowContact)
             return SitOutcome<bool>.Fail(404, ["Contacting the form owner is not available here."]);
 
         // The owner is only used while active; an inactive or missing creator falls back to the

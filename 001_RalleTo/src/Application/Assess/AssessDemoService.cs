@@ -97,7 +97,7 @@ public class AssessDemoService : IAssessDemoService
 
         // Both refusals return a sample; only the notice differs between the per-IP and the global
         // cap.
-        if (budget != AssessDemoBudget.Granted)
+        if (budget != AssessDemoBudget.Allowed)
             return AssessDemoSamples.For(survey,
                 budget == AssessDemoBudget.IpLimited
                     ? "You have had a few goes today. Here is an example, and you can make your own in seconds when you sign up."

@@ -75,7 +75,7 @@ public sealed partial record AssessEntitlements(
             ? choice
             : plan is not null
                 && plan.PaymentsEnabled
-                && plan.Kind != AssessPlanKind.Free
+                && plan.Kind != AssessPlanKind.Trial
                 && org.SubscriptionStatus == AssessSubscriptionStatus.Active;
     }
 
@@ -139,6 +139,41 @@ public sealed partial record AssessEntitlements(
         // leaves Say and SeatsCapped on plan wording and rules.
         return packOnly ? e.PackOnlyView() : e;
     }
+
+    /// <summary>
+    /// The plan-derived entitlement: each feature and limit is the organization's override when it
+    /// has one, otherwise the plan's. Without a plan the everyday features stay on, the paid extras
+    /// (AI, confirmation emails, uploads, payments) stay off and the limits are unlimited.
+    /// </summary>
+    private static AssessEntitlements Build(AssessOrganization org, AssessPlan? plan) => new(
+        Logo: org.LogoEnabledOverride ?? (plan == null || plan.LogoEnabled),
+        CustomColour: org.CustomColourEnabledOverride ?? (plan == null || plan.CustomColourEnabled),
+        PrintedSlips: org.PrintedSlipsEnabledOverride ?? (plan == null || plan.PrintedSlipsEnabled),
+        ExcelExport: org.ExcelExportEnabledOverride ?? (plan == null || plan.ExcelExportEnabled),
+        PaperScoreGrid: org.PaperScoreGridEnabledOverride ?? (plan == null || plan.PaperScoreGridEnabled),
+        Ai: org.AiEnabledOverride ?? (plan != null && plan.AiEnabled),
+        ConfirmationEmails: org.ConfirmationEmailsEnabledOverride ?? (plan != null && plan.ConfirmationEmailsEnabled),
+        FileUploads: org.FileUploadsEnabledOverride ?? (plan != null && plan.FileUploadsEnabled),
+        StrictExam: org.StrictExamEnabledOverride ?? (plan == null || plan.StrictExamEnabled),
+        ResumeLater: org.ResumeLaterEnabledOverride ?? (plan == null || plan.ResumeLaterEnabled),
+        Certificates: org.CertificatesEnabledOverride ?? (plan == null || plan.CertificatesEnabled),
+        QuestionPools: org.QuestionPoolsEnabledOverride ?? (plan == null || plan.QuestionPoolsEnabled),
+        Payments: PaymentsAllowed(org, plan),
+        Events: org.EventsEnabledOverride ?? (plan == null || plan.EventsEnabled),
+        MaxCandidatesPerSitting: Limit(org.MaxCandidatesPerSittingOverride, plan?.MaxCandidatesPerSitting),
+        MaxStaffUsers: Limit(org.MaxStaffUsersOverride, plan?.MaxStaffUsers),
+        MaxPapers: Limit(org.MaxPapersOverride, plan?.MaxPapers),
+        MaxSittings: Limit(org.MaxSittingsOverride, plan?.MaxSittings),
+        MaxEvents: Limit(org.MaxEventsOverride, plan?.MaxEvents),
+        MaxRegistrationsPerEvent: Limit(org.MaxRegistrationsPerEventOverride, plan?.MaxRegistrationsPerEvent),
+        IncludedSeatsPerMonth: org.IncludedSeatsPerMonthOverride ?? plan?.IncludedSeatsPerMonth ?? 0,
+        Trial: plan?.Kind == AssessPlanKind.Trial,
+        OverageAllowed: plan?.OveragePerSeatMajor is > 0,
+        Bookings: org.BookingsEnabledOverride ?? (plan == null || plan.BookingsEnabled),
+        MaxBookingOffers: Limit(org.MaxBookingOffersOverride, plan?.MaxBookingOffers),
+        MaxBookingsPerMonth: Limit(org.MaxBookingsPerMonthOverride, plan?.MaxBookingsPerMonth),
+        Invoices: org.InvoicesEnabledOverride ?? (plan == null || plan.InvoicesEnabled),
+        MaxInvoicesPerMonth: Limit(org.MaxInvoicesPerMonthOverride, plan?.MaxInvoicesPerMonth));
 
     /// <summary>
     /// Pack-only vocabulary (code of conduct 12.2): reasons that name a plan

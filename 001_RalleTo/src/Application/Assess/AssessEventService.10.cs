@@ -2,9 +2,6 @@ using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Infrastructure.Data;
-using RalleTo.Infrastructure.Tenancy;
-using RalleTo.Shared.ApiContracts.Assess;
 
 namespace RalleTo.Application.Assess;
 
@@ -67,6 +64,26 @@ public partial class AssessEventService : IAssessEventService
         };
     }
 
+    /// <summary>One event as the organiser's list shows it, counted from the registrations loaded for the list.</summary>
+    private AssessEventRowDto RowOf(AssessEvent e, string organisationSlug, IReadOnlyList<RegLite> registrations, DateTimeOffset now)
+    {
+        var counts = CountsOf(registrations.Where(r => r.EventId == e.Id));
+        return new AssessEventRowDto
+        {
+            Id = e.Id,
+            Title = e.Title,
+            Slug = e.Slug,
+            Status = EffectiveStatus(e, counts.Going, now),
+            StartsAt = e.StartsAt,
+            EndsAt = e.EndsAt,
+            IsOnline = e.IsOnline,
+            VenueName = e.VenueName,
+            Capacity = e.Capacity,
+            Counts = counts,
+            Link = PublicLink(organisationSlug, e.Slug),
+        };
+    }
+
     /// <summary>Copies an event to a new one a week later.</summary>
     public async Task<Result<AssessEventDto>> DuplicateAsync(Guid organizationId, Guid userId, Guid id, CancellationToken cancellationToken)
     {
@@ -119,7 +136,7 @@ public partial class AssessEventService : IAssessEventService
         return await CreateAsync(organizationId, userId, request, cancellationToken);
     }
 
-    public async Task<SitOutcome<DoorEventDto>> PublicEventAsync(string doorToken, CancellationToken cancellationToken)
+    public async Task<SitOutcome<DoorEventDto>> DoorInfoAsync(string doorToken, CancellationToken cancellationToken = default)
     {
         // The door token alone selects the event, with no organisation id. An unknown token gives
         // a 404.

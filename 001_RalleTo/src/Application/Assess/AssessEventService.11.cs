@@ -2,19 +2,18 @@ using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Infrastructure.Data;
 
 namespace RalleTo.Application.Assess;
 
 public partial class AssessEventService : IAssessEventService
 {
     /// <summary>Per-ticket-type confirmed headcount (Going + PendingPayment), keyed by tier.</summary>
-    public async Task<Dictionary<Guid, int>> ConfirmedByTierAsync(Guid eventId, CancellationToken ct) =>
+    public async Task<Dictionary<Guid, int>> PlacesByTypeAsync(Guid eventId, CancellationToken ct) =>
         (await _db.AssessEventRegistrations.Where(r => r.EventId == eventId && (r.Status == AssessRegistrationStatus.Going || r.Status == AssessRegistrationStatus.PendingPayment)).Select(r => new { r.TicketTypeId, r.Guests }).ToListAsync(ct))
             .GroupBy(r => r.TicketTypeId)
             .ToDictionary(g => g.Key, g => g.Sum(r => 1 + r.Guests));
 
-    public async Task<Result<AssessRegistrationsDto>> GetRegistrationsAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
+    public async Task<Result<AssessRegistrationsDto>> RegistrationsAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
     {
         // Checks the event belongs to the organisation first, so another organisation's event
         // gives the same "not found" failure as a missing one.
@@ -35,7 +34,7 @@ public partial class AssessEventService : IAssessEventService
 
     /// <summary>The PDF ticket for a guest, branded with the organisation's
     /// logo and colour from AssessOrganizations.</summary>
-    async Task<IReadOnlyList<EvvoRix.Email.EmailAttachment>?> TicketAttachmentsAsync(
+    async Task<IReadOnlyList<EvvoRix.Email.EmailAttachment>?> TicketPdfAsync(
         AssessEvent e, AssessEventRegistration reg, string orgName, CancellationToken ct)
     {
         // Without a ticket code there is nothing to print, so no attachment is offered.
@@ -73,26 +72,5 @@ public partial class AssessEventService : IAssessEventService
             return new[] { new EvvoRix.Email.EmailAttachment("ticket.pdf", "application/pdf", pdf) };
         }
         catch { return null; } // never block the ticket email on PDF failure
-    }
-
-    public async Task<AssessEventDto> ToDtoAsync(AssessEvent e, CancellationToken ct = default)
-    {
-        var c = await CountsOfEventAsync(e.Id, ct);
-        // A missing organisation name becomes an empty string, which also feeds the public URL.
-        var org = await _orgs.GetNameAsync(e.OrganizationId, ct) ?? "";
-        var ent = await AssessEntitlements.ForAsync(_db, e.OrganizationId, ct);
-        return new AssessEventDto
-        {
-            Id = e.Id, OrganizationId = e.OrganizationId, OrganizationName = org,
-            WhiteLabel = ent.WhiteLabel,
-            Title = e.Title, Slug = e.Slug, Description = e.Description, BrandColor = e.BrandColor,
-            StartsAtUtc = e.StartsAtUtc, EndsAtUtc = e.EndsAtUtc, Venue = e.Venue, CoverImageUrl = e.CoverImageUrl,
-            IsPublic = e.IsPublic, Capacity = e.Capacity,
-            Cancelled = e.Status == AssessEventStatus.Cancelled,
-            PublicUrl = PublicUrl(org, e.Slug),
-            Going = c.Going, Interested = c.Interested, Waitlisted = c.Waitlisted,
-            Pending = c.Pending, Admitted = c.Admitted,
-            Allocated = c.AllocatedGuests, TiersOpen = c.TiersOpen,
-        };
     }
 }

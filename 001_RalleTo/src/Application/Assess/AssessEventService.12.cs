@@ -12,7 +12,7 @@ public partial class AssessEventService : IAssessEventService
     /// Builds the organiser's view of one event. Ticket types and fields are read from the entity
     /// as passed in, so they must already be loaded, or the lists come back empty.
     /// </summary>
-    public async Task<AssessEventDto> GetEventStatusAsync(AssessEvent e, CancellationToken ct = default)
+    public async Task<AssessEventDto> ToDtoAsync(AssessEvent e, CancellationToken ct = default)
     {
         // Only the columns the counts need are projected, untracked, so a large event does not
         // load full registration rows.
@@ -55,7 +55,7 @@ public partial class AssessEventService : IAssessEventService
             {
                 // Every registration on this ticket type counts as taken here, whatever its status
                 // or guest count.
-                var taken = CountWhere(regs, r => r.TicketTypeId == t.Id);
+                var taken = regs.Count(r => r.TicketTypeId == t.Id);
                 return new AssessEventTicketTypeInfoDto
                 {
                     Name = t.Name,

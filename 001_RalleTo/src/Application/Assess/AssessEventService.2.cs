@@ -347,7 +347,7 @@ public partial class AssessEventService : IAssessEventService
         e.UpdatedAt = DateTimeOffset.UtcNow;
         await _db.SaveChangesAsync(cancellationToken);
         // The audit entry is saved after the token change, in its own save.
-        await AssessAudit.RecordAndSaveAsync(_db, "event.door-rotated", $"Made a new door link for {e.Title}.", organizationId: organizationId, resource: "event", resourceId: e.Id, cancellationToken: cancellationToken);
+        await AssessAudit.RecordAndSaveAsync(_db, "event.door-rotated", $"Made a new door link for {e.Title}.", organizationId: organizationId, entityType: "event", entityId: e.Id, cancellationToken: cancellationToken);
 
         return Result<string>.Success(DoorLink(e.DoorToken));
     }
@@ -430,34 +430,15 @@ public partial class AssessEventService : IAssessEventService
             RequirePhone = e.RequirePhone,
             ContactEmail = e.ContactEmail,
             ContactPhone = e.ContactPhone,
-            TicketTypes = e.TicketTypes.OrderBy(t => t.SortOrder).Select(t =>
-            {
-                // A ticket type with no places taken reads as 0.
-                var typeTaken = perType.GetValueOrDefault(t.Id);
-                return new PublicEventTicketTypeDto
-                {
-                    Id = t.Id,
-                    Name = t.Name,
-                    Description = t.Description,
-                    Price = t.Price,
-                    Sold = typeTaken,
-                    Capacity = t.Capacity,
-                    CapacityLeft = t.Capacity is null
-                        ? null
-                        : Math.Max(0, t.Capacity.Value - typeTaken),
-                    Official = t.Official,
-                    FreeWithTicketTypeId = t.FreeWithTicketTypeId,
-                };
-            }).ToList(),
+            TicketTypes = e.TicketTypes.OrderBy(t => t.SortOrder).Select(t => ToPublicTicketType(t, perType)).ToList(),
             Fields = e.Fields.OrderBy(f => f.SortOrder).Select(f => new PublicEventFieldDto
             {
-                Key = f.Key,
+                Id = f.Id,
                 Label = f.Label,
-                Kind = f.Kind.ToString(),
-                Options = AssessEventFieldKinds.SplitOptions(f.Options),
-                PerGuest = f.PerGuest,
-                Required = f.Required,
-                ForTicketTypeIds = f.ForTicketTypes.Select(x => x.EventTicketTypeId.ToString()).ToList(),
+                Type = f.Type.ToString(),
+                Options = f.Options,
+                IsRequired = f.IsRequired,
+                HelpText = f.HelpText,
             }).ToList(),
         });
     }
@@ -507,128 +488,10 @@ public partial class AssessEventService : IAssessEventService
                 : $"You can bring up to {found.MaxGuestsPerRegistration} guests.");
         }
 
-        var mails = new List<PendingMail>();
-        SitOutcome<RegisteredDto>? failed = null;
-        var tokenOut = string.Empty;
-        var statusOut = AssessRegistrationStatus.Going;
-        var pendingRegId = Guid.Empty;
-
-        await RetryAsync(async ct =>
-        {
-            // All state set inside the attempt is reset first, so a retry never carries over a
-            // failure, a pending id or a queued mail from before.
-            mails.Clear();
-            failed = null;
-            pendingRegId = Guid.Empty;
-
-            // The event is loaded again inside the attempt with tracking, so the status and
-            // capacity checks use fresh data on each retry.
-            var e = await _db.AssessEvents
-                .Include(x => x.TicketTypes)
-                .FirstOrDefaultAsync(x => x.Id == found.Id, ct);
-
-            if (e is null)
-            {
-                failed = SitOutcome<RegisteredDto>.Fail(404, "This address does not lead to an event.");
-                return false;
-            }
-            if (e.Status != AssessEventStatus.Published)
-            {
-                failed = SitOutcome<RegisteredDto>.Fail(409, "This event is not taking registrations.");
-                return false;
-            }
-
-            // Resolve which ticket this person is taking.
-            AssessEventTicketType type;
-            // An event with no ticket types gets one made inline, so every registration still has
-            // a TicketTypeId.
-            if (e.TicketTypes.Count == 0)
-            {
-                type = await InlineTicketTypeAsync(e, ct);
-            }
-            else if (request.TicketTypeId is not null)
-            {
-                var chosen = e.TicketTypes.FirstOrDefault(t => t.Id == request.TicketTypeId.Value);
-                if (chosen is null)
-                {
-                    failed = SitOutcome<RegisteredDto>.Fail(400, "Choose a ticket.");
-                    return false;
-                }
-                type = chosen;
-            }
-            else
-            {
-                failed = SitOutcome<RegisteredDto>.Fail(400, "Choose a ticket.");
-                return false;
-            }
-
-            // Places are counted again inside the attempt, so the last free place decides Open or
-            // Full at this moment.
-            var taken = await PlacesTakenAsync(e.Id, ct);
-            var now = DateTimeOffset.UtcNow;
-            var status = EffectiveStatus(e, taken, now);
-            // A full event with a waitlist still accepts the registration, as Waitlisted.
-            var wantsWaitlist = status == "Full" && e.WaitlistEnabled;
-            if (status != "Open" && !wantsWaitlist)
-            {
-                failed = SitOutcome<RegisteredDto>.Fail(409, status switch
-                {
-                    "Full" => "Sold out - the last place has gone.",
-                    "Closed" => "Registration has closed.",
-                    _ => "This event is not taking registrations.",
-                });
-                return false;
-            }
-
-            AssessRegistrationStatus regStatus;
-            // The waitlist takes precedence over payment: a paid type on a full event is
-            // waitlisted, not set to PendingPayment.
-            if (wantsWaitlist)
-            {
-                regStatus = AssessRegistrationStatus.Waitlisted;
-            }
-            else if (type.Price > 0)
-            {
-                regStatus = AssessRegistrationStatus.PendingPayment;
-            }
-            else
-            {
-                regStatus = AssessRegistrationStatus.Going;
-            }
-
-            var reg = new AssessEventRegistration
-            {
-                EventId = e.Id,
-                TicketTypeId = type.Id,
-                Name = name,
-                Email = email,
-                Phone = phone,
-                Guests = request.Guests,
-                Status = regStatus,
-            };
-            // Stamp is given the registration, its status and the shared time value.
-            AssessRegistrationRules.Stamp(reg, regStatus, now);
-            _db.AssessEventRegistrations.Add(reg);
-            // The registration is saved before any mail is built, so the ticket or waitlist mail
-            // is built from the saved registration.
-            await _db.SaveChangesAsync(ct);
-
-            // A paid registration queues no mail; only its id is returned so payment can follow.
-            if (regStatus == AssessRegistrationStatus.PendingPayment)
-            {
-                pendingRegId = reg.Id;
-            }
-            else
-            {
-                mails.Add(regStatus == AssessRegistrationStatus.Waitlisted
-                    ? await WaitlistMailAsync(e, reg, ct)
-                    : await TicketMailAsync(e, reg, ct));
-            }
-            // The token is read after the save and assumed to be set by then.
-            tokenOut = reg.Token!;
-            statusOut = reg.Status;
-            return true;
-        }, cancellationToken);
+        var attempt = new RegisterAttempt(this, found, request, name, email, phone);
+        await RetryAsync(attempt.RunAsync, cancellationToken);
+        var (mails, failed, tokenOut, statusOut, pendingRegId) =
+            (attempt.mails, attempt.failed, attempt.tokenOut, attempt.statusOut, attempt.pendingRegId);
 
         if (failed is not null)
         {

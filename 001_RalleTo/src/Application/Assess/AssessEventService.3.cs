@@ -165,22 +165,6 @@ public partial class AssessEventService
     public bool DoorPassValid(string doorToken, string? pass)
         => !string.IsNullOrEmpty(doorToken) && AssessDoorPass.IsValid(pass, doorToken, DateTimeOffset.UtcNow, DoorPassKey);
 
-    /// <summary>The event the door is for: its name, the link is scoped to that event alone.</summary>
-    public async Task<SitOutcome<DoorEventDto>> DoorInfoAsync(string doorToken, CancellationToken cancellationToken = default)
-    {
-        var link = await FindByDoorAsync(doorToken, cancellationToken);
-        return link is null
-            ? SitOutcome<DoorEventDto>.Fail(404, "This door link is not valid. Ask the organiser for the current one.")
-            : SitOutcome<DoorEventDto>.Success(new DoorEventDto
-            {
-                Id = link.Id,
-                Title = link.Title,
-                OrganisationName = link.Organization.Name,
-                ClosedAt = link.Closed ? link.ClosedAt : null,
-                Checkout = AssessEventTime.Resolve(new List<AssessEvent> { link }).Single().Checkout,
-            });
-    }
-
     /// <summary>
     /// What a door shows once a ticket code has been scanned or typed.
     /// </summary>

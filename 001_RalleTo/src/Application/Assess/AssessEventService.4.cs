@@ -2,7 +2,6 @@ using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using RalleTo.Application.Common;
-using RalleTo.Contracts.Assess;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 

@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
-using RalleTo.Application.Payments.Scope;
 using RalleTo.Application.Slugs;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
@@ -229,6 +228,27 @@ public partial class AssessEventService : IAssessEventService
         Uri.TryCreate(value.Trim(), UriKind.Absolute, out var uri) && uri.Scheme == Uri.UriSchemeHttps;
 
     private static string? Blank(string? value) => string.IsNullOrWhiteSpace(value) ? null : value.Trim();
+
+    /// <summary>Copies the event's own details from a request that has passed Validate.</summary>
+    private static void Apply(AssessEvent e, SaveAssessEventRequest r)
+    {
+        e.Title = r.Title.Trim();
+        e.Description = Blank(r.Description);
+        e.StartsAt = r.StartsAt;
+        e.EndsAt = r.EndsAt;
+        e.IsOnline = r.IsOnline;
+        e.VenueName = Blank(r.VenueName);
+        e.VenueAddress = Blank(r.VenueAddress);
+        e.OnlineUrl = Blank(r.OnlineUrl);
+        e.Capacity = r.Capacity;
+        e.WaitlistEnabled = r.WaitlistEnabled;
+        e.RegistrationClosesAt = r.RegistrationClosesAt;
+        e.MaxGuestsPerRegistration = r.MaxGuestsPerRegistration;
+        e.RequirePhone = r.RequirePhone;
+        e.ConfirmationMessage = Blank(r.ConfirmationMessage);
+        e.ContactEmail = Blank(r.ContactEmail);
+        e.ContactPhone = NormalisePhone(r.ContactPhone, out _);
+    }
 
     private void ApplyTicketTypes(AssessEvent e, SaveAssessEventRequest r, List<AssessEventTicketType> existing)
     {

@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using EvvoRix.DataProtection;
 using EvvoRix.Email;
 
 namespace RalleTo.Application.Assess;
@@ -95,7 +94,7 @@ public partial class AssessEventService : IAssessEventService
             IsOnline = e.IsOnline,
             VenueName = e.VenueName,
             VenueAddress = e.VenueAddress,
-            OnlineUrl = reg.Status == AssessRegistrationStatus.Confirmed && !eventCancelled ? e.OnlineUrl : null,
+            OnlineUrl = reg.Status == AssessRegistrationStatus.Going && !eventCancelled ? e.OnlineUrl : null,
             ConfirmationMessage = e.ConfirmationMessage,
             ContactEmail = e.ContactEmail,
             ContactPhone = e.ContactPhone,
@@ -206,9 +205,9 @@ public partial class AssessEventService : IAssessEventService
         var reg = await _db.AssessEventRegistrations.AsNoTracking()
             .Include(r => r.Event)
             .FirstOrDefaultAsync(r => r.Id == registrationId, cancellationToken);
-        // A missing registration or one no longer confirmed is skipped silently, so a late or
+        // A missing registration or one no longer going is skipped silently, so a late or
         // repeated job sends nothing.
-        if (reg is null || reg.Status != AssessRegistrationStatus.Confirmed) return;
+        if (reg is null || reg.Status != AssessRegistrationStatus.Going) return;
         // A guest without an email address has no one to mail, which also keeps the null-forgiving
         // use in TicketMailAsync valid.
         if (string.IsNullOrWhiteSpace(reg.Email)) return;

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using EvvoRix.Contracts.Assess;
 using System.Numerics;
 using System.Net.Mail;
 using System.Security.Cryptography;
@@ -24,9 +23,9 @@ public partial class AssessEventService : IAssessEventService
     /// cancelled event succeeds without saving, auditing or mailing anything, so repeated requests
     /// send no duplicate notices.
     /// </summary>
-    public async Task<Result<AssessEventDto>> CancelEventAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
+    public async Task<Result<AssessEventDto>> CancelAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
     {
-        AssessEvent? e = await LoadAsync(organizationId, id, tracked: true, cancellationToken);
+        AssessEvent? e = await LoadAsync(organizationId, id, track: true, cancellationToken);
         if (e == null) { return Result<AssessEventDto>.Failure("Event not found."); }
         if (e.Status == AssessEventStatus.Cancelled) { return Result<AssessEventDto>.Success(await ToDtoAsync(e, cancellationToken)); }
         // Drafts are refused here because the only way to remove a draft is to delete it.
@@ -36,24 +35,24 @@ public partial class AssessEventService : IAssessEventService
         // The status change is saved before the audit entry and the mails, so the event stays
         // cancelled even if a later step fails.
         await _db.SaveChangesAsync(cancellationToken);
-        await AssessAudit.RecordAndSaveAsync(_db, "event.cancelled", $"Cancelled the event {e.Title}.", organizationId: organizationId, severity: "Info", entityType: "event", entityId: e.Id, cancellationToken: cancellationToken);
+        await AssessAudit.RecordAndSaveAsync(_db, "event.cancelled", $"Cancelled the event {e.Title}.", organizationId: organizationId, outcome: "Info", entityType: "event", entityId: e.Id, cancellationToken: cancellationToken);
         string organisation = await _db.AssessOrganizations.AsNoTracking()
             .Where(o => o.Id == organizationId).Select(o => o.Name).FirstAsync(cancellationToken);
         // The phone number is used only when the event has no contact e-mail.
         string? contact = e.ContactEmail ?? e.ContactPhone;
         // Everyone who registered is told it's off.
         var regs = await _db.AssessEventRegistrations.AsNoTracking()
-            .Where(r => r.EventId == id && r.Status != AssessEventRegistrationStatus.Rejected && r.Email != null)
+            .Where(r => r.EventId == id && r.Status != AssessRegistrationStatus.Cancelled && r.Email != null)
             .Select(r => new { r.Name, Email = r.Email! }).ToListAsync(cancellationToken);
-        // Rejected registrants and those without an e-mail address were filtered out above, so an
+        // Cancelled registrants and those without an e-mail address were filtered out above, so an
         // event with no such registrants sends an empty batch.
-        await SendAsync(regs.Select(r => new PendingMail(r.Email, MailTemplates.EventCancelled(r.Name, organisation, e.Title, e.StartAt))).ToList(), cancellationToken);
+        await SendAsync(regs.Select(r => EventCancelledMail(e, r.Email, r.Name, organisation, contact ?? string.Empty)).ToList(), cancellationToken);
         return Result<AssessEventDto>.Success(await ToDtoAsync(e, cancellationToken));
     }
 
     // ---- Recipients: who a lifecycle notice is owed to ---- //
 
-    private async Task<List<(string Email, string Name)>> OwnerRecipientsAsync(AssessEvent e, CancellationToken ct)
+    private async Task<List<(string Email, string Name)>> DoorCodeRecipientsAsync(AssessEvent e, CancellationToken ct)
     {
         // Addresses are trimmed, checked against EmailPattern and deduplicated without regard to
         // case, so a creator whose address matches the contact address gets one notice.
@@ -87,6 +86,4 @@ public partial class AssessEventService : IAssessEventService
         }
         return list;
     }
-
-    private sealed record RegLite(Guid Id, string Name, string? Email, string? Phone, string Payment, string Pass, string Status);
 }

@@ -6,8 +6,16 @@ namespace RalleTo.Application.Assess;
 
 public partial class AssessEventService
 {
-    private sealed partial class RegisterAttempt
+    private sealed partial class RegisterAttempt(
+        AssessEventService service, AssessEvent found, RegisterForEventRequest request,
+        string name, string email, string? phone)
     {
+        public readonly List<PendingMail> mails = [];
+        public SitOutcome<RegisteredDto>? failed;
+        public string tokenOut = string.Empty;
+        public AssessRegistrationStatus statusOut = AssessRegistrationStatus.Going;
+        public Guid pendingRegId = Guid.Empty;
+
         /// <summary>One attempt at the registration. It starts from a clean slate each time: queued mails
         /// and any earlier failure are dropped. <c>false</c> leaves the reason in <c>failed</c>.</summary>
         public async Task<bool> RunAsync(CancellationToken ct)
@@ -76,13 +84,12 @@ public partial class AssessEventService
                 answers.Add(new AssessEventRegistrationAnswer { SortOrder = answers.Count, Label = f.Label, Value = given });
             }
 
-            // Emails are compared case-insensitively on both sides; cancelled and refunded
-            // registrations free the address for a new sign-up.
+            // Emails are compared case-insensitively on both sides; cancelled registrations free
+            // the address for a new sign-up.
             var lower = email.ToLowerInvariant();
             var sameEmail = await service._db.AssessEventRegistrations.AnyAsync(r =>
                 r.EventId == e.Id &&
                 r.Status != AssessRegistrationStatus.Cancelled &&
-                r.Status != AssessRegistrationStatus.Refunded &&
                 r.Email != null &&
                 r.Email.ToLower() == lower, ct);
             if (sameEmail)
@@ -166,7 +173,7 @@ public partial class AssessEventService
             }
             // A waitlisted free registration is still saved and still gets a ticket token; only
             // the email differs.
-            var status = overCapacity ? AssessRegistrationStatus.Waitlisted : AssessRegistrationStatus.Confirmed;
+            var status = overCapacity ? AssessRegistrationStatus.Waitlisted : AssessRegistrationStatus.Going;
 
             var r = await service.NewRegistrationAsync(e, t, name, email, phone, request.Guests, status,
                 AssessRegistrationSource.Online, null, answers, ct);
@@ -176,7 +183,7 @@ public partial class AssessEventService
             tokenOut = AssessTicketToken.Make(r.Id, service.TicketKey);
             statusOut = status;
             // The ticket follows the seat; a waitlisted attendee is told they are waiting.
-            mails.Add(status == AssessRegistrationStatus.Confirmed
+            mails.Add(status == AssessRegistrationStatus.Going
                 ? await service.TicketMailAsync(e, r, ct)
                 : await service.WaitlistMailAsync(e, r, ct));
             return true;

@@ -110,7 +110,7 @@ public partial class AssessEventService : IAssessEventService
 
     public async Task<AssessEventDto?> GetAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
     {
-        var e = await LoadAsync(organizationId, id, includeRegistrations: false, cancellationToken);
+        var e = await LoadAsync(organizationId, id, track: false, cancellationToken);
         return e is null ? null : await ToDtoAsync(e, cancellationToken);
     }
 
@@ -153,7 +153,7 @@ public partial class AssessEventService : IAssessEventService
         await _db.SaveChangesAsync(cancellationToken);
 
         await AssessAudit.RecordAndSaveAsync(_db, "event.created", $"Created the event {e.Title}.",
-            organizationId: organizationId, type: "event", id: e.Id, cancellationToken: cancellationToken);
+            organizationId: organizationId, entityType: "event", entityId: e.Id, cancellationToken: cancellationToken);
         return Result<AssessEventDto>.Success((await GetAsync(organizationId, e.Id, cancellationToken))!);
     }
 
@@ -167,28 +167,8 @@ public partial class AssessEventService : IAssessEventService
         // pass; only the outcome of the last pass counts.
         await RetryAsync(async ct =>
         {
-            mails.Clear();
-            failure = null;
-
-            var e = await LoadAsync(organizationId, id, includeRegistrations: true, ct);
-            if (e is null) { failure = "Event not found."; return false; }
-            var entitlements = await AssessEntitlements.ForAsync(_db, organizationId, ct);
-            // The current ticket types are copied before Apply runs, so ApplyTicketTypes can match
-            // requested types against what was there.
-            var oldTicketTypes = e.TicketTypes.ToList();
-            Apply(e, request);
-            ApplyTicketTypes(e, request, oldTicketTypes);
-            ApplyFields(e, request);
-
-            // The payment rule is checked on the ticket types after they are applied, and
-            // returning false skips the save, so refused changes stay unsaved.
-            if (e.TicketTypes.Any(t => t.PriceMinor > 0))
-            {
-                if (!entitlements.Payments) { failure = entitlements.Say("Your plan does not include taking payments, so tickets must stay free.", "Taking payments is"); return false; }
-                if (!await TermsAcceptedAsync(organizationId, ct)) { failure = "Accept the payment terms on the Wallet page before selling paid tickets."; return false; }
-            }
-            await _db.SaveChangesAsync(ct);
-            return true;
+            failure = await TryUpdateAsync(organizationId, id, request, mails, ct);
+            return failure is null;
         }, cancellationToken);
 
         if (failure is not null) return Result<AssessEventDto>.Failure(failure);
@@ -200,7 +180,7 @@ public partial class AssessEventService : IAssessEventService
 
     public async Task<Result<AssessEventDto>> PublishAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
     {
-        var e = await LoadAsync(organizationId, id, includeRegistrations: true, cancellationToken);
+        var e = await LoadAsync(organizationId, id, track: true, cancellationToken);
         if (e is null) return Result<AssessEventDto>.Failure("Event not found.");
         if (e.Status == AssessEventStatus.Cancelled) return Result<AssessEventDto>.Failure("A cancelled event cannot be published.");
         // Publishing an event that is already published succeeds without saving or writing a
@@ -218,13 +198,13 @@ public partial class AssessEventService : IAssessEventService
         e.UpdatedAt = DateTimeOffset.UtcNow;
         await _db.SaveChangesAsync(cancellationToken);
         await AssessAudit.RecordAndSaveAsync(_db, "event.published", $"Published the event {e.Title}.",
-            organizationId: organizationId, type: "event", id: e.Id, cancellationToken: cancellationToken);
+            organizationId: organizationId, entityType: "event", entityId: e.Id, cancellationToken: cancellationToken);
         return Result<AssessEventDto>.Success((await ToDtoAsync(e, cancellationToken))!);
     }
 
     public async Task<Result<AssessEventDto>> UnpublishAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
     {
-        var e = await LoadAsync(organizationId, id, includeRegistrations: true, cancellationToken);
+        var e = await LoadAsync(organizationId, id, track: true, cancellationToken);
         if (e is null) return Result<AssessEventDto>.Failure("Event not found.");
         // Unpublishing anything that is not published, whether a draft or cancelled, returns it
         // unchanged as a success.
@@ -242,7 +222,7 @@ public partial class AssessEventService : IAssessEventService
 
     public async Task<Result> DeleteAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
     {
-        var e = await LoadAsync(organizationId, id, includeRegistrations: true, cancellationToken);
+        var e = await LoadAsync(organizationId, id, track: true, cancellationToken);
         if (e is null) return Result.Failure("Event not found.");
         // Deletion is refused once anyone has registered; the event must be cancelled instead.
         if (await _db.AssessEventRegistrations.AnyAsync(r => r.EventId == id, cancellationToken))
@@ -283,7 +263,7 @@ public partial class AssessEventService : IAssessEventService
             mails.Clear();
             failure = null;
 
-            var e = await LoadAsync(organizationId, id, includeRegistrations: true, ct);
+            var e = await LoadAsync(organizationId, id, track: true, ct);
             if (e is null) { failure = "Event not found."; return false; }
             if (e.Status != AssessEventStatus.Published) { failure = "Only a published event takes registrations."; return false; }
             // Staff can still register people after registration closes, up until the event ends.
@@ -307,7 +287,7 @@ public partial class AssessEventService : IAssessEventService
             // otherwise the person is waitlisted, which is refused if the waitlist is off.
             var status = overCapacity && !request.OverrideCapacity
                 ? AssessRegistrationStatus.Waitlisted
-                : AssessRegistrationStatus.Registered;
+                : AssessRegistrationStatus.Going;
             if (status == AssessRegistrationStatus.Waitlisted && !e.WaitlistEnabled)
             { failure = "The event is full. Tick the box to take the places anyway, or turn on the waitlist."; return false; }
 
@@ -348,7 +328,7 @@ public partial class AssessEventService : IAssessEventService
 
     public async Task<Result<byte[]>> GuestTemplateAsync(Guid organizationId, Guid id, CancellationToken cancellationToken = default)
     {
-        var e = await LoadAsync(organizationId, id, includeRegistrations: false, cancellationToken);
+        var e = await LoadAsync(organizationId, id, track: false, cancellationToken);
         if (e is null) return Result<byte[]>.Failure("Event not found.");
 
         var types = e.TicketTypes

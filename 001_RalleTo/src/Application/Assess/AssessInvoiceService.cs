@@ -68,59 +68,56 @@ public class AssessInvoiceService : IAssessInvoiceService
         var (invoice, org, ent) = hit.Value;
         // The range is worked from the balance as it stands now, and a negative balance from
         // overpayment counts as zero.
-        var (paidIfFullOnly, minimum, remaining) = PartialRange(Math.Max(0, invoice.TotalMinor - invoice.PaidMinor), AssessCurrency.ForCode(invoice.Currency));
+        var (canSplit, minimum, maximum) = PartialRange(Math.Max(0, invoice.TotalMinor - invoice.PaidMinor), AssessCurrency.ForCode(invoice.Currency));
 
         // Online payment needs a plan that allows it and an organisation that has
         // accepted the payment terms.
         var canPayOnline = ent.Payments && org.PaymentTermsAcceptedAt is not null;
+        var balance = invoice.Status == AssessInvoiceStatus.Void ? 0 : Math.Max(0, invoice.TotalMinor - invoice.PaidMinor);
+        // The fee shown is the one the payment of the whole balance would carry.
+        var (payTotal, fee, _) = AssessMoney.Split(balance, false);
 
         var dto = new PublicInvoiceDto
         {
+            OrganisationName = org.Name,
+            LogoUrl = ent.Logo ? org.LogoUrl : null,
+            BrandColor = ent.CustomColour ? org.BrandColor : null,
+            OrganisationSlug = org.Slug,
+            ContactEmail = org.ContactEmail,
+            ContactPhone = org.ContactPhone,
             Reference = Reference(invoice.Number),
             Status = invoice.Status.ToString(),
             Overdue = IsOverdue(invoice.Status, invoice.DueDate, Today()),
-            Balance = invoice.Status == AssessInvoiceStatus.Void ? 0 : Math.Max(0, invoice.TotalMinor - invoice.PaidMinor),
+            Name = invoice.Name,
+            Email = invoice.Email,
+            Address = invoice.Address,
+            IssueDate = invoice.IssueDate,
+            DueDate = invoice.DueDate,
+            Lines = invoice.Lines.OrderBy(l => l.SortOrder).Select(l => new InvoiceLineDto
+            {
+                Description = l.Description,
+                QuantityHundredths = l.QuantityHundredths,
+                UnitPriceMinor = l.UnitPriceMinor,
+                LineTotalMinor = l.LineTotalMinor,
+            }).ToList(),
+            SubtotalMinor = invoice.SubtotalMinor,
+            DiscountMinor = invoice.DiscountMinor,
+            TaxMinor = invoice.TaxMinor,
+            TotalMinor = invoice.TotalMinor,
+            PaidMinor = invoice.PaidMinor,
+            BalanceMinor = balance,
+            Currency = invoice.Currency,
+            Note = invoice.Note,
+            Terms = invoice.Terms,
+            Taxes = TaxDtos(invoice),
             CanPay = canPayOnline
                 && invoice.Status is not AssessInvoiceStatus.Paid and not AssessInvoiceStatus.Void
                 && invoice.TotalMinor - invoice.PaidMinor > 0,
-            PaidIfFullOnly = paidIfFullOnly,
-            MinimumOnlineMinor = minimum,
-            RemainingHeadroomMinor = remaining,
-            Invoice = new OrganisationInvoiceDto
-            {
-                OrganisationName = org.Name,
-                InvoiceNumber = Reference(invoice.Number),
-                InvoiceTitle = "Invoice",
-                Currency = invoice.Currency,
-                ProductHeader = "Item",
-                BillToName = invoice.Name,
-                BillToEmail = invoice.Email,
-                BillToPhone = invoice.Phone,
-                BillToAddress = invoice.Address,
-                IssueDate = invoice.IssueDate,
-                DueDate = invoice.DueDate,
-                Note = invoice.Note,
-                Terms = invoice.Terms,
-                SubTotal = invoice.SubtotalMinor,
-                Discount = invoice.DiscountMinor > 0 ? invoice.DiscountMinor : null,
-                Paid = invoice.PaidMinor > 0 ? invoice.PaidMinor : null,
-                Balance = invoice.Status == AssessInvoiceStatus.Paid ? 0
-                    : invoice.Status == AssessInvoiceStatus.Void ? null
-                    : invoice.TotalMinor - invoice.PaidMinor,
-                InvoiceTotal = invoice.TotalMinor,
-                Taxes = TaxDtos(invoice),
-                ContactPhone = org.ContactPhone,
-                ContactEmail = org.ContactEmail,
-                PrimaryColor = ent.CustomColour ? org.BrandColor : null,
-                LogoHasContent = org.LogoImage is not null,
-                Lines = invoice.Lines.OrderBy(l => l.SortOrder).Select(l => new OrganisationInvoiceLineDto
-                {
-                    Description = l.Description,
-                    Quantity = l.QuantityHundredths / 100m,
-                    UnitPrice = l.UnitPriceMinor,
-                    LineTotal = l.LineTotalMinor,
-                }).ToList(),
-            },
+            FeeMinor = fee,
+            PayTotalMinor = payTotal,
+            AllowPartial = invoice.AllowPartialPayments && canSplit,
+            MinPartialMinor = minimum,
+            MaxPartialMinor = maximum,
         };
         return SitOutcome<PublicInvoiceDto>.Success(dto);
     }
@@ -282,9 +279,20 @@ public class AssessInvoiceService : IAssessInvoiceService
         var paidThisMonth = await baseQuery.Where(i => i.PaidAt >= monthStart)
             .SumAsync(i => (long?)i.PaidMinor, cancellationToken) ?? 0;
 
+        var org = await _db.AssessOrganizations.AsNoTracking().Include(o => o.AssessPlan)
+            .FirstOrDefaultAsync(o => o.Id == organizationId, cancellationToken);
+        var ent = org is null ? null : await AssessEntitlements.ForOrgAsync(_db, org, cancellationToken);
+        var currency = AssessCurrency.CodeFor(org?.Country ?? "GH");
+        var drafts = await baseQuery.CountAsync(i => i.Status == AssessInvoiceStatus.Draft, cancellationToken);
+        var createdThisMonth = await baseQuery.CountAsync(i => i.CreatedAt >= monthStart, cancellationToken);
+
         return new InvoiceListDto
         {
-            Invoices = rows.Select(i => new InvoiceRowDto
+            Enabled = ent?.Invoices ?? false,
+            MaxPerMonth = ent?.MaxInvoicesPerMonth,
+            Currency = currency,
+            CanTakePayments = ent is not null && ent.Payments && org!.PaymentTermsAcceptedAt is not null,
+            Items = rows.Select(i => new InvoiceRowDto
             {
                 Id = i.Id,
                 Number = i.Number,
@@ -302,7 +310,9 @@ public class AssessInvoiceService : IAssessInvoiceService
             }).ToList(),
             Summary = new InvoiceSummaryDto
             {
-                OpenCount = openRows.Count,
+                DraftCount = drafts,
+                CreatedThisMonth = createdThisMonth,
+                Currency = currency,
                 OutstandingMinor = openRows.Sum(r => Math.Max(0, r.TotalMinor - r.PaidMinor)),
                 OverdueCount = openRows.Count(r => r.DueDate < today),
                 OverdueMinor = openRows.Where(r => r.DueDate < today).Sum(r => Math.Max(0, r.TotalMinor - r.PaidMinor)),

@@ -1,3 +1,5 @@
+using FluentValidation;
+
 namespace RalleTo.Application.Assess;
 
 /// <summary>An organisation as the Assess side presents it.</summary>

@@ -189,7 +189,7 @@ public class AssessOrganizationService : IAssessOrganizationService
             var plan = string.IsNullOrEmpty(planCode) ? null
                 : await _db.AssessPlans.AsNoTracking().FirstOrDefaultAsync(p => p.Code == planCode && p.IsActive, cancellationToken);
 
-            if (plan is null || plan.Kind == AssessPlanKind.Free)
+            if (plan is null || plan.Kind == AssessPlanKind.Trial)
             {
                 return Result.Failure("Choose a paid or custom plan to invoice.");
             }
@@ -212,7 +212,7 @@ public class AssessOrganizationService : IAssessOrganizationService
             Stamp(org, request.Note, reviewer);
             await _db.SaveChangesAsync(cancellationToken);
 
-            var invoice = await _billing.IssueInvoiceAsync(org, plan, cycle, request.CustomAmountMajor, sendPrimaryEmail: true, cancellationToken: cancellationToken);
+            var invoice = await _billing.IssueInvoiceAsync(org, plan, cycle, request.CustomAmountMajor, activatesOnPayment: true, cancellationToken: cancellationToken);
             // On failure only the status is put back. The preferred plan, features and review
             // stamp saved above stay as they are.
             if (!invoice.Succeeded)
@@ -709,7 +709,7 @@ public class AssessOrganizationService : IAssessOrganizationService
             ResumeLater = o.ResumeLaterEnabledOverride ?? (o.AssessPlan == null || o.AssessPlan.ResumeLaterEnabled),
             Certificates = o.CertificatesEnabledOverride ?? (o.AssessPlan == null || o.AssessPlan.CertificatesEnabled),
             QuestionPools = o.QuestionPoolsEnabledOverride ?? (o.AssessPlan == null || o.AssessPlan.QuestionPoolsEnabled),
-            Payments = o.PaymentsEnabledOverride ?? (o.AssessPlan != null && o.AssessPlan.PaymentsEnabled && o.AssessPlan.Kind != AssessPlanKind.Free && o.SubscriptionStatus == AssessSubscriptionStatus.Active),
+            Payments = o.PaymentsEnabledOverride ?? (o.AssessPlan != null && o.AssessPlan.PaymentsEnabled && o.AssessPlan.Kind != AssessPlanKind.Trial && o.SubscriptionStatus == AssessSubscriptionStatus.Active),
             Events = o.EventsEnabledOverride ?? (o.AssessPlan == null || o.AssessPlan.EventsEnabled),
             Bookings = o.BookingsEnabledOverride ?? (o.AssessPlan == null || o.AssessPlan.BookingsEnabled),
             MaxCandidatesPerSitting = o.MaxCandidatesPerSittingOverride ?? (o.AssessPlan != null ? o.AssessPlan.MaxCandidatesPerSitting ?? 0 : 0),
@@ -728,7 +728,7 @@ public class AssessOrganizationService : IAssessOrganizationService
         AiMonthlyCredits = o.AiMonthlyCreditsOverride ?? (o.AssessPlan != null ? o.AssessPlan.AiMonthlyCredits ?? 0 : 0),
         AiUsedThisMonth = _db.AssessAiUsages.Count(u =>
             u.OrganizationId == o.Id
-            && u.Source == AssessAiUsageSource.SchoolAi
+            && u.Source == AssessAiCreditSource.Plan
             && u.RefundedAt == null
             && u.CreatedAt >= monthStart),
         AiCreditBalance = o.AiCreditBalance

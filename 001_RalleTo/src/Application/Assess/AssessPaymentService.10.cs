@@ -7,8 +7,8 @@ namespace RalleTo.Application.Assess;
 
 public partial class AssessPaymentService : IAssessPaymentService
 {
-    public async Task<Result<AssessSittingPaymentsDto>> GetPaymentsAsync(
-        Guid sittingId, Guid organizationId, CancellationToken cancellationToken)
+    public async Task<Result<AssessSittingPaymentsDto>> SittingPaymentsAsync(
+        Guid organizationId, Guid sittingId, CancellationToken cancellationToken = default)
     {
         // Matching on organizationId as well means another organisation's sitting reports "not
         // found" rather than leaking its payments.
@@ -16,10 +16,10 @@ public partial class AssessPaymentService : IAssessPaymentService
             .FirstOrDefaultAsync(s => s.Id == sittingId && s.OrganizationId == organizationId, cancellationToken);
         if (s is null) return Result<AssessSittingPaymentsDto>.Failure("Sitting not found.");
 
-        // The newest 1000 non-abandoned payments, newest first. The seat code is looked up per row
+        // The newest 1000 unexpired payments, newest first. The seat code is looked up per row
         // and comes back null when the payment has no matching candidate.
         var regs = await _db.AssessPayments.AsNoTracking()
-            .Where(p => p.SittingId == sittingId && p.Status != AssessPaymentStatus.Abandoned)
+            .Where(p => p.SittingId == sittingId && p.Status != AssessPaymentStatus.Expired)
             .OrderByDescending(p => p.CreatedAt).Take(1000)
             .Select(p => new {
                 p.Id, p.Name, p.Email, p.Phone, p.AmountMinor, p.FeeMinor, p.TotalMinor, p.CreditMinor,

@@ -3,7 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
-using RalleTo.Domain.Entities.Enums;
+using RalleTo.Domain.Enums;
 using Calsario.Hubtel;
 
 namespace RalleTo.Application.Assess;
@@ -17,7 +17,7 @@ public partial class AssessPaymentService : IAssessPaymentService
     /// The wallet page: balance, available and pending amounts in the org's currency, saved
     /// account, ledger, withdrawals, and whether the organisation has accepted the payment terms.
     /// </summary>
-    public async Task<AssessWalletDto> GetWalletAsync(
+    public async Task<AssessWalletDto> WalletAsync(
         Guid organizationId,
         CancellationToken cancellationToken = default)
     {
@@ -93,7 +93,7 @@ public partial class AssessPaymentService : IAssessPaymentService
     }
 
     /// <summary>Owner view: one withdrawal.</summary>
-    public async Task<AssessWithdrawalDto> GetWithdrawalAsync(
+    public async Task<AssessWithdrawalDto> WithdrawalAsync(
         Guid id,
         CancellationToken cancellationToken = default)
     {
@@ -114,7 +114,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         return dto;
     }
 
-    public async Task<IReadOnlyList<AssessWithdrawalDto>> GetWithdrawalsAsync(
+    public async Task<IReadOnlyList<AssessWithdrawalDto>> WithdrawalsAsync(
         string? status,
         CancellationToken cancellationToken = default)
     {

@@ -125,8 +125,8 @@ public partial class AssessPaymentService : IAssessPaymentService
             payment.AmountMismatch = true;
 
             AssessAudit.Record(_db, "payment.held", "A payment did not match the amount asked for and is held for review.",
-                organizationId: payment.OrganizationId, email: payment.Email, name: payment.Name, "Failed",
-                citation: new { Reference = reference, Asked = payment.TotalMinor, Received = paidAmountMinor, AskedCurrency = payment.Currency, ReceivedCurrency = paidCurrency });
+                organizationId: payment.OrganizationId, actorEmail: payment.Email, actorName: payment.Name, "Failed",
+                meta: new { Reference = reference, Asked = payment.TotalMinor, Received = paidAmountMinor, AskedCurrency = payment.Currency, ReceivedCurrency = paidCurrency });
 
             await _db.SaveChangesAsync(cancellationToken);
 
@@ -194,8 +194,8 @@ public partial class AssessPaymentService : IAssessPaymentService
         // The audit row is part of the confirmation, not of the end of the day — an unauditable
         // confirmation is one we cannot prove happened.
         AssessAudit.Record(_db, "payment.paid", $"{payment.Name} paid {AssessCurrency.Format(payment.TotalMinor, payment.Currency)} for {sitting.Title}.",
-            organizationId: payment.OrganizationId, email: payment.Email, name: payment.Name,
-            citation: new { Reference = reference, SittingId = sitting.Id, payment.TotalMinor, payment.CreditMinor, payment.FeeMinor });
+            organizationId: payment.OrganizationId, actorEmail: payment.Email, actorName: payment.Name,
+            meta: new { Reference = reference, SittingId = sitting.Id, payment.TotalMinor, payment.CreditMinor, payment.FeeMinor });
 
         // The credit goes to the wallet, available after a two-day hold.
         _db.AssessWalletEntries.Add(new AssessWalletEntry
@@ -244,8 +244,8 @@ public partial class AssessPaymentService : IAssessPaymentService
             payment.AmountMismatch = true;
 
             AssessAudit.Record(_db, "payment.held", "A payment did not match the amount asked for and is held for review.",
-                organizationId: payment.OrganizationId, email: payment.Email, name: payment.Name, "Failed",
-                citation: new { Reference = reference, Asked = payment.TotalMinor, Received = paidAmountMinor, AskedCurrency = payment.Currency, ReceivedCurrency = paidCurrency });
+                organizationId: payment.OrganizationId, actorEmail: payment.Email, actorName: payment.Name, "Failed",
+                meta: new { Reference = reference, Asked = payment.TotalMinor, Received = paidAmountMinor, AskedCurrency = payment.Currency, ReceivedCurrency = paidCurrency });
 
             await _db.SaveChangesAsync(cancellationToken);
 
@@ -273,16 +273,16 @@ public partial class AssessPaymentService : IAssessPaymentService
             || ev.Status == AssessEventStatus.Cancelled
             || (ev.EndsAt ?? ev.StartsAt) < now;
 
-        // A pay-on-the-day registration that is only interested becomes going — they have said
+        // A registration waiting on its payment becomes going — they have said
         // they will be there and paid the way they chose to pay.
-        if (reg.Status is AssessRegistrationStatus.Interested or AssessRegistrationStatus.Waitlisted)
+        if (reg.Status is AssessRegistrationStatus.PendingPayment or AssessRegistrationStatus.Waitlisted)
         {
             reg.Status = AssessRegistrationStatus.Going;
         }
 
         AssessAudit.Record(_db, "payment.paid", $"{payment.Name} paid {AssessCurrency.Format(payment.TotalMinor, payment.Currency)} for {ev.Title}.",
-            organizationId: payment.OrganizationId, email: payment.Email, name: payment.Name,
-            citation: new { Reference = reference, EventId = ev.Id, payment.TotalMinor, payment.CreditMinor, payment.FeeMinor });
+            organizationId: payment.OrganizationId, actorEmail: payment.Email, actorName: payment.Name,
+            meta: new { Reference = reference, EventId = ev.Id, payment.TotalMinor, payment.CreditMinor, payment.FeeMinor });
 
         _db.AssessWalletEntries.Add(new AssessWalletEntry
         {
@@ -324,8 +324,8 @@ public partial class AssessPaymentService : IAssessPaymentService
             payment.AmountMismatch = true;
 
             AssessAudit.Record(_db, "payment.held", "A payment did not match the amount asked for and is held for review.",
-                organizationId: payment.OrganizationId, email: payment.Email, name: payment.Name, "Failed",
-                citation: new { Reference = reference, Asked = payment.TotalMinor, Received = paidAmountMinor, AskedCurrency = payment.Currency, ReceivedCurrency = paidCurrency });
+                organizationId: payment.OrganizationId, actorEmail: payment.Email, actorName: payment.Name, "Failed",
+                meta: new { Reference = reference, Asked = payment.TotalMinor, Received = paidAmountMinor, AskedCurrency = payment.Currency, ReceivedCurrency = paidCurrency });
 
             await _db.SaveChangesAsync(cancellationToken);
 
@@ -388,8 +388,8 @@ public partial class AssessPaymentService : IAssessPaymentService
         booking.UpdatedAt = now;
 
         AssessAudit.Record(_db, "payment.paid", $"{payment.Name} paid {AssessCurrency.Format(payment.TotalMinor, payment.Currency)} for booking {booking.Code}.",
-            organizationId: payment.OrganizationId, email: payment.Email, name: payment.Name,
-            citation: new { Reference = reference, BookingId = booking.Id, payment.TotalMinor, payment.CreditMinor, payment.FeeMinor });
+            organizationId: payment.OrganizationId, actorEmail: payment.Email, actorName: payment.Name,
+            meta: new { Reference = reference, BookingId = booking.Id, payment.TotalMinor, payment.CreditMinor, payment.FeeMinor });
 
         _db.AssessWalletEntries.Add(new AssessWalletEntry
         {

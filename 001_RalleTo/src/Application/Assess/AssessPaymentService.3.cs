@@ -116,10 +116,10 @@ public partial class AssessPaymentService : IAssessPaymentService
 
         var ev = registration?.Event;
         var organization = ev?.Organization;
-        // The event ticket link is built only while the registration is still Pending, and only
+        // The event ticket link is built only once the registration is going, and only
         // when the event service is present.
         string? ticketUrl = registration != null
-                            && registration.Status == AssessRegistrationStatus.Pending
+                            && registration.Status == AssessRegistrationStatus.Going
                             && _events != null
             ? _events.BuildTicketUrl(registration.Id)
             : null;
@@ -362,7 +362,7 @@ public partial class AssessPaymentService : IAssessPaymentService
                 // Only a booking that is still reserved or confirmed is cancelled and its
                 // discounts released. A completed or already cancelled booking keeps its status
                 // and only has its paid amount reduced.
-                if (booking.Status is AssessBookingStatus.Reserved or AssessBookingStatus.Confirmed)
+                if (booking.Status is AssessBookingStatus.PendingPayment or AssessBookingStatus.Confirmed)
                 {
                     booking.Status = AssessBookingStatus.CancelledByOrganiser;
                     booking.CancelledAt = now;
@@ -391,7 +391,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         AssessAudit.Record(_db, "payment.refunded",
             $"{payment.Name}'s payment of {AssessCurrency.Format(payment.TotalMinor, payment.Currency)} was refunded.",
             organizationId: organizationId, actorName: payment.RefundedByName,
-            after: new { reference = payment.Reference, total = payment.TotalMinor, credit = payment.CreditMinor });
+            meta: new { reference = payment.Reference, total = payment.TotalMinor, credit = payment.CreditMinor });
 
         // The status change, wallet entry and audit record are saved together. If the save fails,
         // none of them is kept.

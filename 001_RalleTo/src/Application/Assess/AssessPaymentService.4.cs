@@ -1,7 +1,6 @@
 using System.Security.Cryptography;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
-using RalleTo.Application.Events;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 using EvvoRix.Payments;
@@ -165,7 +164,7 @@ public partial class AssessPaymentService : IAssessPaymentService
     public async Task<SitOutcome<InvoiceQuoteDto>> QuoteInvoiceAsync(Guid invoiceId, long? amountMinor, CancellationToken cancellationToken = default)
     {
         var invoice = await _db.AssessInvoices.AsNoTracking().FirstOrDefaultAsync(i => i.Id == invoiceId, cancellationToken);
-        if (invoice is null || invoice.Status is not (AssessInvoiceStatus.Open or AssessInvoiceStatus.PartiallyPaid))
+        if (invoice is null || invoice.Status is not (AssessInvoiceStatus.Sent or AssessInvoiceStatus.PartiallyPaid))
         {
             return SitOutcome<InvoiceQuoteDto>.Fail(404, "We could not find an invoice waiting to be paid.");
         }
@@ -200,7 +199,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         }
 
         var invoice = await _db.AssessInvoices.Include(i => i.Organization).ThenInclude(o => o.AssessPlan).FirstOrDefaultAsync(i => i.Id == invoiceId, cancellationToken);
-        if (invoice is null || invoice.Status is not (AssessInvoiceStatus.Open or AssessInvoiceStatus.PartiallyPaid))
+        if (invoice is null || invoice.Status is not (AssessInvoiceStatus.Sent or AssessInvoiceStatus.PartiallyPaid))
         {
             return SitOutcome<AssessPayStartedDto>.Fail(404, "We could not find an invoice waiting to be paid.");
         }
@@ -300,7 +299,7 @@ public partial class AssessPaymentService : IAssessPaymentService
             payment.AmountMismatch = true;
             AssessAudit.Record(_db, "payment.held", "A payment did not match the amount asked for and is held for review.",
                 organizationId: payment.OrganizationId, actorEmail: payment.Email, actorName: payment.Name,
-                outcome: "Failed", gateway: "GH", detail: new { reference, expected = payment.TotalMinor, paid = paidAmountMinor, expectedCur = payment.Currency, paidCur = paidCurrency });
+                outcome: "Failed", subjectCountry: "GH", meta: new { reference, expected = payment.TotalMinor, paid = paidAmountMinor, expectedCur = payment.Currency, paidCur = paidCurrency });
             await _db.SaveChangesAsync(cancellationToken);
             return Result.Failure("The amount paid does not match the amount asked for. It is being held for review.");
         }
@@ -350,7 +349,7 @@ public partial class AssessPaymentService : IAssessPaymentService
 
         AssessAudit.Record(_db, "payment.paid", $"{payment.Name} paid {AssessCurrency.Format(payment.TotalMinor, payment.Currency)} for invoice {AssessInvoiceService.Reference(invoice.Number)}.",
             organizationId: payment.OrganizationId, actorEmail: payment.Email, actorName: payment.Name,
-            outcome: "Success", gateway: "GH", detail: new { reference, invoiceId = invoice.Id, paid = payment.TotalMinor, credit = payment.CreditMinor, fee = payment.FeeMinor });
+            outcome: "Success", subjectCountry: "GH", meta: new { reference, invoiceId = invoice.Id, paid = payment.TotalMinor, credit = payment.CreditMinor, fee = payment.FeeMinor });
 
         // The organisation is credited with CreditMinor, not the amount paid, and the credit only
         // becomes available two days after confirmation. The idempotency key is what makes a
@@ -398,7 +397,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         invoice.PaidAt = null;
         invoice.Status = invoice.PaidMinor >= invoice.TotalMinor
             ? AssessInvoiceStatus.Paid
-            : invoice.PaidMinor > 0 ? AssessInvoiceStatus.PartiallyPaid : AssessInvoiceStatus.Open;
+            : invoice.PaidMinor > 0 ? AssessInvoiceStatus.PartiallyPaid : AssessInvoiceStatus.Sent;
         if (invoice.Status == AssessInvoiceStatus.Paid)
         {
             invoice.PaidAt = DateTimeOffset.UtcNow;

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using RalleTo.Application.Interfaces;
 using RalleTo.Domain.Enums;
 using EvvoRix.Email;
 

@@ -7,12 +7,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using RalleTo.Application.Common;
-using RalleTo.Application.Common.Exceptions;
-using RalleTo.Application.Common.Models;
-using RalleTo.Application.Tenants;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using EvvoRix.DTO;
 
 namespace RalleTo.Application.Assess;
 
@@ -23,7 +19,7 @@ public partial class AssessPaymentService : IAssessPaymentService
     /// and paid ones flagged as received after closing. At most 300 rows, newest first, so older
     /// matches are dropped rather than paged.
     /// </summary>
-    public async Task<IReadOnlyList<AssessPaymentCheckDto>> GetPaymentsToCheckAsync(CancellationToken cancellationToken)
+    public async Task<IReadOnlyList<AssessPaymentCheckDto>> PaymentChecksAsync(CancellationToken cancellationToken = default)
     {
         // The title falls back from sitting to event, then booking, then invoice, taking the first
         // non-null; if none match, it stays null.

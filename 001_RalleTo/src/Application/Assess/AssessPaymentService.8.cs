@@ -7,7 +7,6 @@ using RalleTo.Application.Common;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.BuildingBlocks.Files;
 
 
 namespace RalleTo.Application.Assess;
@@ -19,7 +18,7 @@ public partial class AssessPaymentService : IAssessPaymentService
     /// no return reference and "Returned" keeps those with one, compared case-insensitively; null
     /// or any other value applies no extra filter.
     /// </summary>
-    public async Task<IReadOnlyList<AssessRefundDto>> ListRefundsAsync(string? status, CancellationToken cancellationToken)
+    public async Task<IReadOnlyList<AssessRefundDto>> RefundsAsync(string? status, CancellationToken cancellationToken = default)
     {
         var query = _db.AssessPayments.AsNoTracking()
             .Where(p => p.Status == AssessPaymentStatus.Refunded);
@@ -67,21 +66,23 @@ public partial class AssessPaymentService : IAssessPaymentService
             .Where(o => ids.Contains(o.Id))
             .ToDictionaryAsync(o => o.Id, o => o.Name, cancellationToken);
 
-        // A payment whose organization is not found still appears, with a null organization name.
-        return rows.Select(r => new AssessRefundDto(
-            r.Id,
-            r.OrganizationId,
-            names.TryGetValue(r.OrganizationId, out var organizationName) ? organizationName : null,
-            r.SittingTitle,
-            r.Name,
-            r.Email,
-            r.Phone,
-            r.TotalMinor,
-            r.Currency,
-            r.Reference,
-            r.RefundedByName,
-            r.RefundedAt,
-            r.RefundReturnedAt,
-            r.RefundReturnReference)).ToList();
+        // A payment whose organization is not found still appears, with an empty organization name.
+        return rows.Select(r => new AssessRefundDto
+        {
+            PaymentId = r.Id,
+            OrganizationId = r.OrganizationId,
+            OrganisationName = names.TryGetValue(r.OrganizationId, out var organizationName) ? organizationName : string.Empty,
+            SittingTitle = r.SittingTitle ?? string.Empty,
+            Name = r.Name,
+            Email = r.Email,
+            Phone = r.Phone,
+            TotalMajor = AssessMoney.ToMajor(r.TotalMinor),
+            Currency = r.Currency,
+            Reference = r.Reference,
+            RefundedByName = r.RefundedByName,
+            RefundedAt = r.RefundedAt,
+            ReturnedAt = r.RefundReturnedAt,
+            ReturnReference = r.RefundReturnReference,
+        }).ToList();
     }
 }

@@ -1,5 +1,3 @@
-using RalleTo.Application.Abstractions;
-using EvvoRix.Data;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
@@ -44,54 +42,5 @@ public partial class AssessPaymentService : IAssessPaymentService
         catch
         {
         }
-    }
-
-    /// <summary>
-    /// Returns NotFound when the sitting does not belong to the organization. Payments are listed
-    /// newest first.
-    /// </summary>
-    public async Task<Result<AssessSittingPaymentsDto>> GetSittingPaymentsAsync(Guid sittingId, Guid organizationId, CancellationToken cancellationToken = default)
-    {
-        AssessSitting sitting = await GetOrgSittingAsync(organizationId, sittingId, cancellationToken);
-        // DurationMinutes drops any partial minute, so 90.5 minutes becomes 90.
-        return sitting == null ? Result<AssessSittingPaymentsDto>.NotFound("Sitting not found.") : Result<AssessSittingPaymentsDto>.Success(new AssessSittingPaymentsDto
-        {
-            Sitting = new AssessSittingItemDto
-            {
-                Id = sitting.Id,
-                Title = sitting.Title,
-                Slug = sitting.Slug,
-                Status = sitting.Status,
-                StartsAt = sitting.StartsAt,
-                EndsAt = sitting.EndsAt,
-                OpensAt = sitting.OpensAt,
-                ClosesAt = sitting.ClosesAt,
-                SeatCodesEnabled = sitting.SeatCodesEnabled,
-                DeviceBinding = AssessSittingService.EffectiveDeviceBinding(sitting.DeviceBinding),
-                DurationMinutes = (int)(sitting.EndsAt - sitting.StartsAt).TotalMinutes,
-                EffectiveStatus = AssessSittingService.EffectiveStatus(sitting.Status, sitting.OpensAt, sitting.ClosesAt, DateTimeOffset.UtcNow)
-            },
-            Payments = await _db.AssessPayments.AsNoTracking().Where((AssessPayment p) => p.SittingId == sittingId && p.OrganizationId == organizationId).OrderByDescending((AssessPayment p) => p.CreatedAt).Select((AssessPayment p) => new AssessPaymentDto
-            {
-                Id = p.Id,
-                Name = p.Name,
-                PhoneNumber = p.PhoneNumber,
-                Email = p.Email,
-                AmountPesewas = p.AmountPesewas,
-                TotalCharges = p.TotalCharges,
-                AmountPaid = p.AmountPaid,
-                RefundAmount = p.RefundAmount,
-                SeatNumber = p.SeatNumber,
-                SeatCode = p.SeatCode,
-                Status = p.Status,
-                LastStatusMessage = p.LastStatusMessage,
-                CreatedAt = p.CreatedAt,
-                LastPayoutAt = p.LastPayoutAt,
-                IsBanned = p.IsBanned,
-                IsHandedOut = p.IsHandedOut,
-                HandedOutAt = p.HandedOutAt,
-                LastStatusDescription = p.LastStatusDescription
-            }).ToListAsync(cancellationToken)
-        });
     }
 }

@@ -17,41 +17,6 @@ namespace RalleTo.Application.Assess;
 public partial class AssessPaymentService
 {
     /// <summary>
-    /// Refunded payments, optionally narrowed to those already returned to the payer or those
-    /// still awaiting the transfer.
-    /// </summary>
-    public async Task<IReadOnlyList<AssessRefundDto>> RefundsAsync(string? status, CancellationToken cancellationToken = default)
-    {
-        var query = _db.AssessPayments.AsNoTracking().Where(p => p.Status == AssessPaymentStatus.Refunded);
-        // Any other status value, including null, returns every refund.
-        if (string.Equals(status, "Returned", StringComparison.OrdinalIgnoreCase))
-            query = query.Where(p => p.RefundReturnedAt != null);
-        else if (string.Equals(status, "AwaitingTransfer", StringComparison.OrdinalIgnoreCase))
-            query = query.Where(p => p.RefundReturnedAt == null);
-
-        // Refunds without RefundedAt sort by when the payment was created.
-        var payments = await query.OrderByDescending(p => p.RefundedAt ?? p.CreatedAt).ToListAsync(cancellationToken);
-        var organisations = await _db.AssessOrganizations.AsNoTracking()
-            .ToDictionaryAsync(o => o.Id, o => o.Name, cancellationToken);
-
-        return payments.Select(p => new AssessRefundDto(
-            p.Id,
-            organisations.TryGetValue(p.OrganizationId, out var name) ? name : "(removed)",
-            p.Reference,
-            string.IsNullOrWhiteSpace(p.PaystackReference) ? p.Reference : p.PaystackReference,
-            AssessMoney.ToMajor(p.TotalMinor),
-            p.Currency,
-            string.Join(", ", p.Services.Select(s => s.Name)),
-            p.Name,
-            p.Email,
-            p.Phone,
-            p.RefundedAt ?? p.CreatedAt,
-            string.IsNullOrWhiteSpace(p.RefundError) ? null : p.RefundError,
-            p.RefundReturnedAt,
-            p.RefundReturnReference)).ToList();
-    }
-
-    /// <summary>
     /// Records that the money behind a refund was put back into the account by hand, with the
     /// reference of the transfer. Paystack is not told, because some of these refunds were not
     /// originated by it; refusing when the original was not there is exactly what stranded them.
@@ -89,23 +54,6 @@ public partial class AssessPaymentService
         // This re-reads through RefundsAsync so the result has the same shape and organisation
         // name as the list.
         return Result<AssessRefundDto>.Success((await RefundsAsync(null, cancellationToken)).First(r => r.PaymentId == paymentId));
-    }
-
-    /// <summary>
-    /// The payout wallet: what has been earned, what is still held, what can be withdrawn, and
-    /// the account the next withdrawal would be sent to.
-    /// </summary>
-    public async Task<AssessWalletDto> WalletAsync(Guid organizationId, CancellationToken cancellationToken = default)
-    {
-        var now = DateTimeOffset.UtcNow;
-        var totals = await TotalsAsync(organizationId, now, cancellationToken);
-        var account = await _db.AssessPayoutAccounts.AsNoTracking().FirstOrDefaultAsync(a => a.OrganizationId == organizationId, cancellationToken);
-
-        return new AssessWalletDto(
-            AssessMoney.ToMajor(totals.Earned),
-            AssessMoney.ToMajor(totals.Held),
-            AssessMoney.ToMajor(Math.Max(0L, totals.Earned - totals.Held)),
-            account is null ? null : ToDto(account));
     }
 
     /// <summary>
@@ -365,28 +313,6 @@ public partial class AssessPaymentService
         }
     }
 
-    private async Task<AssessWithdrawalDto> WithdrawalAsync(Guid id, CancellationToken cancellationToken)
-        => (await WithdrawalsAsync(null, cancellationToken)).First(w => w.Id == id);
-
-    public async Task<IReadOnlyList<AssessWithdrawalDto>> WithdrawalsAsync(string? status, CancellationToken cancellationToken = default)
-    {
-        var query = _db.AssessWithdrawals.AsNoTracking().AsQueryable();
-        // An unrecognised or null status returns all withdrawals.
-        if (Enum.TryParse<AssessWithdrawalStatus>(status, true, out var wanted))
-            query = query.Where(w => w.Status == wanted);
-
-        var withdrawals = await query.OrderByDescending(w => w.CreatedAt).ToListAsync(cancellationToken);
-        var organisations = await _db.AssessOrganizations.AsNoTracking().Select(o => new { o.Id, o.Name, o.Currency }).ToListAsync(cancellationToken);
-
-        return withdrawals.Select(w =>
-        {
-            var organisation = organisations.FirstOrDefault(o => o.Id == w.OrganizationId);
-            return new AssessWithdrawalDto(
-                w.Id, w.OrganizationId, organisation?.Name ?? string.Empty, w.Status.ToString(), AssessMoney.ToMajor(w.AmountMinor), organisation?.Currency ?? "GHS",
-                w.Kind.ToString(), w.BankName, w.AccountNumber, w.AccountName, w.CreatedAt, w.ReviewedAt);
-        }).ToList();
-    }
-
     /// <summary>
     /// Settles a pending withdrawal: marks it paid with the transfer reference, or rejects it
     /// with a reason and puts the money back into the wallet.
@@ -395,9 +321,9 @@ public partial class AssessPaymentService
     {
         var withdrawal = await _db.AssessWithdrawals.FirstOrDefaultAsync(w => w.Id == id, cancellationToken);
         if (withdrawal is null) return Result<AssessWithdrawalDto>.Failure("Withdrawal not found.");
-        // Only Pending withdrawals can be reviewed. Paid, Rejected and Processing are turned away,
+        // Only waiting withdrawals can be reviewed. Paid, Rejected and Processing are turned away,
         // so a reversal is written at most once per withdrawal through this path.
-        if (withdrawal.Status != AssessWithdrawalStatus.Pending)
+        if (withdrawal.Status != AssessWithdrawalStatus.Requested)
             return Result<AssessWithdrawalDto>.Failure(withdrawal.Status == AssessWithdrawalStatus.Processing
                 ? "This withdrawal is with Paystack. Wait for it to be confirmed." : "This withdrawal has already been dealt with.");
 

@@ -26,15 +26,20 @@ public partial class AssessPaymentService : IAssessPaymentService
     static readonly System.Linq.Expressions.Expression<Func<AssessWithdrawal, AssessWithdrawalDto>> ToWithdrawal = w => new AssessWithdrawalDto
     {
         Id = w.Id,
+        OrganizationId = w.OrganizationId,
+        AmountMajor = w.AmountMinor / 100m,
         Status = w.Status.ToString(),
-        AmountMinus = AssessMoney.Format(w.AmountMinor),
-        Recipient = w.RenvovexRecipientCode == null ? "—" : "•••" + (w.RenvovexRecipientCode.Length > 4
-            ? w.RenvovexRecipientCode[^4..] : w.RenvovexRecipientCode),
-        Reference = w.Reference,
-        ProviderMessage = w.ProviderMessage,
-        ApprovedBy = w.ApprovedBy,
-        Requested = w.RequestedAt.ToString("d MMM yyyy"),
-        CanRetry = w.Status == AssessWithdrawalStatus.Failed,
+        Kind = w.Kind.ToString(),
+        BankName = w.BankName,
+        AccountNumber = w.AccountNumber,
+        AccountName = w.AccountName,
+        RequestedByName = w.RequestedByName,
+        CanSendWithPaystack = w.Status == AssessWithdrawalStatus.Requested && w.BankCode != "",
+        TransferReference = w.TransferReference,
+        ReviewedBy = w.ReviewedBy,
+        ReviewedAt = w.ReviewedAt,
+        Note = w.Note,
+        CreatedAt = w.CreatedAt,
     };
 
     public static readonly TimeSpan HoldAfterPayoutChange;
@@ -117,7 +122,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         }
         if (sitting.PaymentMode != AssessPaymentMode.BeforeForm
             || sitting.PriceMinor is not > 0
-            || sitting.AccessMode != AssessAccessMode.Code)
+            || sitting.AccessMode != AssessAccessMode.SeatCodes)
         {
             return SitOutcome<AssessPayStartedDto>.Fail(409, "This sitting does not take payment for a code.");
         }
@@ -412,7 +417,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         var booking = await _db.AssessBookings
             .Include(b => b.Organization)
             .FirstOrDefaultAsync(b => b.Id == bookingId, cancellationToken);
-        if (booking == null || booking.Status != AssessBookingStatus.Pending)
+        if (booking == null || booking.Status != AssessBookingStatus.PendingPayment)
         {
             return SitOutcome<AssessPayStartedDto>.Fail(404, "We could not find a booking waiting to be paid for.");
         }

@@ -95,7 +95,7 @@ public class AssessQuestionBankService(IApplicationDbContext db) : IAssessQuesti
         // Any Kind other than the exact string "Survey" is treated as a quiz here; the validator
         // limits Kind to "Quiz" or "Survey" before this runs.
         var survey = request.Kind == "Survey";
-        var detached = request.Question.Detached(preserveId: false); // a bank question gets its own identity
+        var detached = request.Question.Detached(keepPlacement: false); // a bank question gets its own identity
         // The question is validated as the only question at index 0, so any error comes back
         // prefixed "Question 1: "; the next line strips that prefix because a bank question has no
         // position.

@@ -24,11 +24,7 @@ public static class AssessQuestionRules
         => t is AssessQuestionType.Matching or AssessQuestionType.Ordering;
 
     public static bool SurveyOnly(AssessQuestionType t)
-        => t is AssessQuestionType.Rating
-            or AssessQuestionType.OpinionScale
-            or AssessQuestionType.YesNoNA
-            or AssessQuestionType.Likert
-            or AssessQuestionType.NetPromoter;
+        => t is AssessQuestionType.Rating;
 
     /// <summary>A question another one can depend on.</summary>
     public static bool CanTrigger(AssessQuestionType t)

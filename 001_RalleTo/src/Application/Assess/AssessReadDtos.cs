@@ -1,31 +1,5 @@
-using RalleTo.Domain.Common;
 
 namespace RalleTo.Application.Assess;
-
-/// <summary>Everything the player page needs, from its route reference alone —
-/// the code is handled client-side and verified server-side at start.</summary>
-public sealed record SitInfoDto(
-    SitRef Reference,
-    string Title,
-    string? Description,
-    string OrganizationName,
-    DateTime OpensAt,
-    DateTime ClosesAt,
-    int DurationMinutes,
-    string? Venue,
-    bool VerificationRequired,
-    bool HasAccessCode,
-    bool Anonymous,
-    bool OrderingLocked,
-    AssessAccessRequirement RequiredTo,
-    long AmountMinor,
-    string Currency,
-    bool PaymentPreliminary,
-    bool Try,
-    bool ResultsReleased,
-    LocalAssessment? Local,
-    RevealLevel RevealLevel,
-    CertificateScope CertificateScope);
 
 /// <summary>One registration display field (email, phone, a label, course…).</summary>
 public sealed record AssessFieldFillDto(Guid FieldId, string? Text, List<string>? Values);
@@ -58,40 +32,6 @@ public sealed record SittingStaleNoticeDto(
     string Mode,
     DateTime FullStopAt,
     string? Text);
-
-/// <summary>Mutable state for one sitting: the student's attempt (null if they
-/// haven't entered) and their capabilities with a human reason for each.</summary>
-public sealed record SitAttemptDto(
-    AssessAttemptState State,
-    string? Token,
-    Guid? AttemptId,
-    DateTime? ExpiresAt,
-    string? Email,
-    string? Phone,
-    Dictionary<Guid, AssessFieldFillDto> Fields,
-    Guid? PausedQuestionId,
-    List<AssessAttemptListItem> Attempts,
-    int AttemptCount,
-    int PassesRemaining,
-    Dictionary<Guid, AssessAnswerDto> Answers,
-    ProgressVisibility Progress,
-    ProgressDto? ProgressData,
-    Dictionary<Guid, AssessBatteryScoresDto>? Scores,
-    bool Submitted,
-    bool ResultVisible,
-    decimal? Percent,
-    decimal? PassPercent,
-    string? Grade,
-    string? GradeRemark,
-    AssessGradeBandDto[] Bands,
-    SitCapabilities Capabilities,
-    SitFieldRule[] FieldRules,
-    bool HasDeliveryMethod,
-    bool DeliveryChangeRequested = false,
-    bool IsRetake = false,
-    SittingDeliveryOptionsDto? DeliveryOptions = null,
-    SittingStaleNoticeDto? StaleNotice = null,
-    SchoolAssessmentScaleDto? SchoolScale = null);
 
 /// <summary>
 /// A category on the student's progress page; MasteredAt is null where Mastered is false.
@@ -132,21 +72,6 @@ public sealed record AssessAssignmentGradeDto(
     DateTime? At,
     MarkingState State);
 
-/// <summary>
-/// Public certificate check by attempt id; it repeats only what the certificate shows.
-/// </summary>
-public sealed record AssessCertificateVerifyDto(
-    Guid AttemptId,
-    Guid SittingId,
-    Guid OrganizationId,
-    string OrganizationName,
-    string PersonName,
-    string SittingTitle,
-    DateTime At,
-    decimal? Percent,
-    string? Grade,
-    AssessAttemptState State);
-
 /// <summary>A student's own progress under one account: categories mastered,
 /// what they are close to mastering, their last tests, their best score, and
 /// how their marks line up with their graders' (calibration).</summary>
@@ -157,19 +82,3 @@ public sealed record AssessStudentProgressDto(
     List<AssessProgressTestDto> Recent,
     List<AssessGraderGapDto> Calibration);
 
-/// <summary>
-/// The public result card, which carries a logo and a completion time where the verify record does
-/// not.
-/// </summary>
-public sealed record AssessResultShareDto(
-    Guid AttemptId,
-    Guid SittingId,
-    Guid OrganizationId,
-    string LogoUrl,
-    string OrganizationName,
-    string PersonName,
-    string SittingTitle,
-    DateTime CompletedAt,
-    decimal? Percent,
-    string? Grade,
-    AssessAttemptState State);

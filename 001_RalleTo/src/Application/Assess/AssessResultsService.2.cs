@@ -2,14 +2,9 @@ namespace RalleTo.Application.Assess;
 
 using RalleTo.Application;
 using RalleTo.Application.AssessmentWeights;
-using RalleTo.Application.Abstractions;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
-using RalleTo.Domain.Entities.Assess;
 using RalleTo.Domain.Enums;
-using RalleTo.Domain.Enums.Assess;
-using RalleTo.Domain.Payments;
-using RalleTo.Domain.Questions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;

@@ -240,7 +240,7 @@ public class AssessResultsService(IApplicationDbContext db, IAssessSitService si
                 AverageRating = isSurvey && q.Type == AssessQuestionType.Rating && given.Any(a => a.SelectedOptionIndex != null)
                     ? Math.Round(given.Where(a => a.SelectedOptionIndex != null).Average(a => (decimal)(a.SelectedOptionIndex!.Value + 1)), 1)
                     : null,
-                TextAnswers = isSurvey && q.Type is AssessQuestionType.Text or AssessQuestionType.Essay
+                TextAnswers = isSurvey && q.Type is AssessQuestionType.ShortAnswer or AssessQuestionType.Essay
                     ? given.Where(a => !string.IsNullOrWhiteSpace(a.Text)).OrderByDescending(a => a.UpdatedAt ?? a.CreatedAt).Take(100).Select(a => a.Text!).ToList()
                     : []
             };
@@ -317,7 +317,7 @@ public class AssessResultsService(IApplicationDbContext db, IAssessSitService si
     private static List<AssessOptionCountDto> OptionCountsFor(AssessQuestion q, List<AssessAnswer> rows, bool survey)
     {
         if (q.Type is not (AssessQuestionType.MultipleChoice or AssessQuestionType.Checkboxes
-            or AssessQuestionType.TrueFalse or AssessQuestionType.Dropdown)) return [];
+            or AssessQuestionType.TrueFalse)) return [];
 
         return q.Options.Select((label, i) => new AssessOptionCountDto
         {
@@ -462,7 +462,7 @@ public class AssessResultsService(IApplicationDbContext db, IAssessSitService si
                 Feedback = answer?.Feedback,
                 CorrectAnswer = AssessAnswerText.Correct(q),
                 AttachmentId = attachmentId,
-                AttachmentName = upload?.Name
+                AttachmentName = upload?.FileName
             };
         }).ToList();
 

@@ -48,7 +48,7 @@ public sealed class AssessSebService : IAssessSebService
 		return attempt is null ? null : Decide(attempt.Require, attempt.OrgSlug, attempt.Slug, requestUrl, configKeyHash);
 	}
 
-	public async Task<(byte[] Content, string FileName)?> FileAsync(
+	public async Task<(byte[] Bytes, string FileName)?> FileAsync(
 		SitRef reference, CancellationToken cancellationToken = default)
 	{
 		var sitting = await Query(reference).FirstOrDefaultAsync(cancellationToken);

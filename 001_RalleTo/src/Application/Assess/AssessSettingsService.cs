@@ -297,4 +297,58 @@ public partial class AssessSettingsService(
         if (previous is not null) await _files.DeleteAsync(previous, cancellationToken);
         return Result<AssessOrgSettingsDto>.Success(await MapAsync(org, cancellationToken));
     }
+
+    /// <summary>The settings page's view of an organisation, with the features its plan gives it.</summary>
+    private async Task<AssessOrgSettingsDto> MapAsync(AssessOrganization org, CancellationToken cancellationToken)
+    {
+        var entitlements = await AssessEntitlements.ForOrgAsync(_db, org, cancellationToken);
+        var slugChangeable = org.SlugChangedAt is { } changed && changed + SlugCooldown > DateTimeOffset.UtcNow
+            ? changed + SlugCooldown
+            : (DateTimeOffset?)null;
+        return new AssessOrgSettingsDto
+        {
+            Name = org.Name,
+            Slug = org.Slug,
+            BaseAddress = _baseUrl,
+            LogoUrl = org.LogoUrl,
+            BannerUrl = org.BannerUrl,
+            BannerEnabled = entitlements.Banner,
+            BrandColor = org.BrandColor,
+            LogoEnabled = entitlements.Logo,
+            CustomColourEnabled = entitlements.CustomColour,
+            SchoolLinked = org.SchoolId is not null,
+            ContactName = org.ContactName,
+            ContactEmail = org.ContactEmail,
+            ContactPhone = org.ContactPhone,
+            ConfirmationEmailsEnabled = entitlements.ConfirmationEmails,
+            FileUploadsEnabled = entitlements.FileUploads,
+            StrictExamEnabled = entitlements.StrictExam,
+            ResumeLaterEnabled = entitlements.ResumeLater,
+            CertificatesEnabled = entitlements.Certificates,
+            QuestionPoolsEnabled = entitlements.QuestionPools,
+            PaymentsEnabled = entitlements.Payments,
+            PaymentTermsAccepted = org.PaymentTermsAcceptedAt is not null,
+            DefaultResultsVisibility = org.DefaultResultsVisibility.ToString(),
+            DefaultNavigationMode = org.DefaultNavigationMode.ToString(),
+            DefaultBlockCopyPaste = org.DefaultBlockCopyPaste,
+            DefaultShuffleQuestions = org.DefaultShuffleQuestions,
+            DefaultShuffleOptions = org.DefaultShuffleOptions,
+            DefaultRequireFullscreen = org.DefaultRequireFullscreen,
+            DefaultRequireSingleTab = org.DefaultRequireSingleTab,
+            DefaultRequireSafeExamBrowser = org.DefaultRequireSafeExamBrowser,
+            DefaultAllowContact = org.DefaultAllowContact,
+            DefaultAllowResultPrint = org.DefaultAllowResultPrint,
+            DefaultMaxTabSwitches = org.DefaultMaxTabSwitches,
+            DefaultShowTimer = org.DefaultShowTimer,
+            DefaultShowProgressBar = org.DefaultShowProgressBar,
+            DefaultShowQuestionNumbers = org.DefaultShowQuestionNumbers,
+            DefaultCollectName = org.DefaultCollectName,
+            DefaultNameRequired = org.DefaultNameRequired,
+            DefaultCollectEmail = org.DefaultCollectEmail,
+            DefaultEmailRequired = org.DefaultEmailRequired,
+            DefaultDurationMinutes = org.DefaultDurationMinutes,
+            DefaultAccessMode = org.DefaultAccessMode.ToString(),
+            SlugChangeableAt = slugChangeable,
+        };
+    }
 }

@@ -130,10 +130,10 @@ public partial class AssessSitService : IAssessSitService
     /// </summary>
     private async Task<bool> TurnedAwayAsync(AssessSitting sitting, string ipAddress)
     {
-        // Open and approval sittings have no code to guess, and an empty address cannot be told
-        // apart from others, so neither is ever turned away.
+        // Open sittings have no code to guess, and an empty address cannot be told apart from
+        // others, so neither is ever turned away.
         if (_throttle is null || string.IsNullOrEmpty(ipAddress)
-            || sitting.AccessMode is AssessAccessMode.Open or AssessAccessMode.Approval)
+            || sitting.AccessMode is AssessAccessMode.Open)
         {
             return false;
         }
@@ -288,7 +288,7 @@ public partial class AssessSitService : IAssessSitService
         var sitting = attempt.Sitting;
         // A results time still in the future holds the certificate back even when results are
         // otherwise shown.
-        var hidden = sitting.ResultsVisibility == AssessResultsVisibility.Hidden
+        var hidden = sitting.ResultsVisibility == AssessResultsVisibility.Nothing
             || sitting.ResultsReleaseAt is { } hide && hide > DateTimeOffset.UtcNow;
         // The same refusal covers hidden results and attempts that do not qualify.
         if (hidden || await CertificateForAsync(attempt.SittingId, attempt.Id, cancellationToken) is not { } pdf)
@@ -301,7 +301,7 @@ public partial class AssessSitService : IAssessSitService
     private static bool ResultIsPublic(AssessSitting sitting, AssessAttempt attempt) =>
         attempt.SubmittedAt is not null
         && attempt.PendingMarking == 0
-        && sitting.ResultsVisibility != AssessResultsVisibility.Hidden
+        && sitting.ResultsVisibility != AssessResultsVisibility.Nothing
         && (sitting.ResultsReleaseAt is not { } release
             || release <= DateTimeOffset.UtcNow);
 
@@ -481,10 +481,10 @@ public partial class AssessSitService : IAssessSitService
             .Select(o => o.Name)
             .FirstOrDefaultAsync(cancellationToken) ?? string.Empty;
         await _email.SendAsync(
-            to: attempt.Email,
-            displayName: attempt.Name,
+            toEmail: attempt.Email,
+            toName: attempt.Name ?? string.Empty,
             subject: $"We received your response to {sitting.Title}",
-            html: AssessEmails.ResponseReceivedHtml(organisation, sitting.Title, attempt.Name,
+            htmlBody: AssessEmails.ResponseReceivedHtml(organisation, sitting.Title, attempt.Name,
                 sitting.CompletionMessage),
             cancellationToken: cancellationToken);
     }

@@ -212,7 +212,7 @@ public partial class AssessSitService : IAssessSitService
 
         // Nothing else here awaits. This keeps the method async without a warning.
         await Task.CompletedTask;
-        return new Identity(name, email, details);
+        return new Identity(name, email, details, null);
     }
 
     private static string? ValidateField(AssessSittingField field, string value)

@@ -3,13 +3,8 @@ using System.Text.Json;
 using Hangfire;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using RalleTo.Application.Exams;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Features.Assess.Domain.Services;
-using RalleTo.Features.Inventory.Application;
-using RalleTo.Features.Students.Application.Students;
-using RalleTo.Persistence;
 using EvvoRix.Reports;
 
 namespace RalleTo.Application.Assess;
@@ -17,20 +12,6 @@ namespace RalleTo.Application.Assess;
 public partial class AssessSitService : IAssessSitService
 {
     private static readonly TimeSpan SaveGrace = TimeSpan.FromSeconds(5);
-
-    private static readonly TimeSpan GuessWindow = TimeSpan.FromMinutes(15);
-
-    // Upload extension → the content types it may claim.
-    private static readonly Dictionary<string, string[]> UploadTypes = new(StringComparer.OrdinalIgnoreCase)
-    {
-        [".pdf"] = ["application/pdf"],
-        [".png"] = ["image/png"],
-        [".jpg"] = ["image/jpeg"],
-        [".jpeg"] = ["image/jpeg"],
-        [".webp"] = ["image/webp"],
-        [".doc"] = ["application/msword"],
-        [".docx"] = ["application/vnd.openxmlformats-officedocument.wordprocessingml.document"],
-    };
 
     /// Whole marks print without a decimal point, fractional ones with one
     /// place; no value prints as nothing.
@@ -45,7 +26,7 @@ public partial class AssessSitService : IAssessSitService
     /// <summary>
     /// An error identity carries no name, email or details, only the message.
     /// </summary>
-    private static Identity IdentityError(string error) => new(null, null, [], error);
+    private static Identity Invalid(string error) => new(null, null, [], error);
 
     private sealed record Identity(
         string? Name, string? Email, List<(string Label, string Value)> Details, string? Error);
@@ -112,8 +93,18 @@ public partial class AssessSitService : IAssessSitService
                     // An unanswered question still gets a review row, but with no answer, no award
                     // and no correct text, so the key is only shown against an actual answer.
                     byQuestion.TryGetValue(q.Id, out var a);
-                    return new SitReviewDto(
-                        q.Text, a?.DisplayText, a is null ? null : CorrectText(q), q.Explanation, a?.Awarded, q.Marks);
+                    return new SitReviewDto
+                    {
+                        QuestionId = q.Id,
+                        Text = q.Text,
+                        Type = q.Type.ToString(),
+                        Marks = q.Marks,
+                        Awarded = a?.AwardedMarks,
+                        YourAnswer = a is null ? null : AssessAnswerText.Given(q, a),
+                        CorrectAnswer = a is null ? null : AssessAnswerText.Correct(q),
+                        Explanation = q.Explanation,
+                        Feedback = a?.Feedback,
+                    };
                 })
                 .ToList(),
         };

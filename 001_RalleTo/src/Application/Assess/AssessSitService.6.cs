@@ -1,9 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Domain.Entities;
-using RalleTo.Infrastructure.Storage;
-using RalleTo.Infrastructure.Time;
-using RalleTo.Infrastructure.Mailing.Assess;
-using RalleTo.Infrastructure.Identity;
 using EvvoRix.Reports;
 
 namespace RalleTo.Application.Assess;
@@ -14,7 +10,7 @@ public partial class AssessSitService : IAssessSitService
     /// Builds the certificate PDF for one attempt, or returns null when the attempt is missing,
     /// voided, belongs to another sitting or does not qualify.
     /// </summary>
-    private async Task<byte[]> CertificateBytesAsync(Guid attemptId, Guid sittingId, CancellationToken cancellationToken)
+    public async Task<byte[]?> CertificateForAsync(Guid sittingId, Guid attemptId, CancellationToken cancellationToken = default)
     {
         // Matching on both ids stops an attempt id from being used under a different sitting.
         var attempt = await _db.AssessAttempts.AsNoTracking()

@@ -13,7 +13,7 @@ public partial class AssessSitService : IAssessSitService
     {
         // The sitting is looked up first so that a draft and an unknown link can both be turned
         // away before anything else is read.
-        var sitting = await FindSittingAsync(reference, noTracking: false, cancellationToken);
+        var sitting = await FindSittingAsync(reference, track: true, cancellationToken);
         // Both cases give the same 404 and wording, so the answer never shows whether a draft
         // exists behind a link.
         if (sitting is null || sitting.Status == AssessSittingStatus.Draft)

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
-using RalleTo.Application.Persistence;
 using RalleTo.Domain.Entities;
 using EvvoRix.Reports;
 
@@ -11,7 +10,7 @@ public partial class AssessSitService : IAssessSitService
     /// <summary>
     /// Builds a PDF of the candidate's submitted result, where the sitting allows printing it.
     /// </summary>
-    public async Task<SitOutcome<byte[]>> GetAttemptResultPdfAsync(string token, CancellationToken cancellationToken = default)
+    public async Task<SitOutcome<byte[]>> ResultPdfAsync(string token, CancellationToken cancellationToken = default)
     {
         // 1. Find the candidate's attempt
         var attempt = await FindAttemptAsync(token, cancellationToken);
@@ -47,7 +46,7 @@ public partial class AssessSitService : IAssessSitService
             SittingTitle = sittingState.Title,
             CandidateName = attempt.Name,
             SubmittedAt = attempt.SubmittedAt?.ToString("dd MMM yyyy HH:mm"),
-            Score = $"{Format(sittingState.Result.Score)} of {Format(sittingState.Result.MaxScore)}",
+            Score = $"{FormatMarks(sittingState.Result.Score)} of {FormatMarks(sittingState.Result.MaxScore)}",
             Percent = sittingState.Result.Percent != null ? $"{sittingState.Result.Percent.Value:0.#}%" : null,
             Review = sittingState.Result.Review.Select((r, i) => new AssessCandidateResultReviewItem
             {
@@ -56,7 +55,7 @@ public partial class AssessSitService : IAssessSitService
                 YourAnswer = r.YourAnswer,
                 CorrectAnswer = r.CorrectAnswer,
                 Explanation = r.Explanation,
-                Marks = $"{Format(r.Awarded ?? 0m)} of {Format(r.Marks)}"
+                Marks = $"{FormatMarks(r.Awarded ?? 0m)} of {FormatMarks(r.Marks)}"
             }).ToList()
         };
 
@@ -71,7 +70,7 @@ public partial class AssessSitService : IAssessSitService
     /// Resolves an attempt id to a small, self-contained result summary page. Obeys
     /// the sitting's own result-visibility setting.
     /// </summary>
-    public async Task<AssessResultShareDto> ViewResultAsync(Guid attemptId, CancellationToken cancellationToken = default)
+    public async Task<AssessResultShareDto?> ShareCardAsync(Guid attemptId, CancellationToken cancellationToken = default)
     {
         // Voided attempts are filtered out in the query, so they look the same as unknown ids.
         var attempt = await _db.AssessAttempts
@@ -114,9 +113,9 @@ public partial class AssessSitService : IAssessSitService
     /// Resolves a certificate's verify link to a small, self-contained claim —
     /// it qualifies, this organisation issued it, this is who for.
     /// </summary>
-    public async Task<AssessCertificateVerifyDto> VerifyCertificateAsync(Guid attemptId, CancellationToken cancellationToken = default)
+    public async Task<AssessCertificateVerifyDto?> VerifyCertificateAsync(Guid attemptId, CancellationToken cancellationToken = default)
     {
-        // This uses the same lookup as ViewResultAsync, so voided attempts are never verified.
+        // This uses the same lookup as ShareCardAsync, so voided attempts are never verified.
         var attempt = await _db.AssessAttempts
             .AsNoTracking()
             .Include(a => a.Sitting)

@@ -64,91 +64,6 @@ public sealed record AssessSittingListItemDto(
     /// null = off.</summary>
     int? AutoSubmitHours);
 
-/// <summary>The organizer's whole sitting catalogue.</summary>
-public sealed record AssessSittingListDto(
-    AssessSittingListItemDto[] Sittings);
-
-/// <summary>One sitting with its full configuration for the editor.</summary>
-public sealed record AssessSittingDto(
-    Guid Id,
-    Guid? TemplateId,
-    string Title,
-    string? Description,
-    string State,
-    string Lifecycle,
-    bool AutoMarkPublish,
-    DateTime OpensAt,
-    DateTime ClosesAt,
-    int DurationMinutes,
-    string? Venue,
-    AssessAccessRequirement RequiredTo,
-    long AmountMinor,
-    string Currency,
-    PaperCueContent? Cue,
-    bool ResultsReleased,
-    bool AllowSelfLeave,
-    bool AllowBlanks,
-    int BlankThreshold,
-    bool AllowUnanswered,
-    string EvaluationType,
-    string GradingMode,
-    string GradingScheme,
-    decimal ExamPassMark,
-    bool Anonymous,
-    string OrderingSupervised,
-    DateTime ReviewOpensAt,
-    decimal? AutoReviewThresholdPercent,
-    string Calculator,
-    string ExplanationStyle,
-    int? ExplanationThresholdPercent,
-    string RevealLevel,
-    string CertificateScope,
-    string[] Languages,
-    Guid[] Presets,
-    SitFieldRule[] FieldRules,
-    int QuestionCount,
-    int? CutScore,
-    AssessFeeLineDto[] FeeLines,
-    string? DeliveryMethod,
-    decimal? DeliveryFee,
-    decimal? DeliveryDutyLimit,
-    string? DeliveryDonorAddress,
-    string? CustomsNote,
-    string? ServiceNote,
-    string? CustomsQuestionText,
-    string? CustomsChoices,
-    string AnnouncementMode,
-    DateTime? AnnouncementDate,
-    AssessAccessRequirement AnnouncementChannel,
-    string AnnouncementText,
-    bool SendCommunications,
-    bool RescueWindowOpen,
-    int AttemptsPerUser,
-    int? CheatingLimit,
-    AssessStudentAccessScope AccessScope,
-    bool InviteOnly,
-    string? GroupLabel,
-    string GenderPolicy,
-    int? CategoryCount,
-    string? CategorySelection,
-    string? CategoryLayout,
-    string? ScienceChecks,
-    string? PyschChecks,
-    decimal? ScienceYellowBelow,
-    decimal? ScienceGreenAt,
-    /// <summary>This organization's school grade scale (school orgs only).</summary>
-    SchoolAssessmentScaleDto? SchoolScale = null,
-    AssessPeerContingencyDto? PeerContingency = null,
-    string? SchoolNumber = null,
-    string? SchoolClass = null,
-    string SplitSplatMode = "room",
-    bool SplitRandomiseQuestions = true,
-    bool SplitRandomiseOptions = true,
-    bool SplitAdjustDifficulty = false,
-    /// <summary>Hours after the last save a learner draft submits itself
-    /// (null = off).</summary>
-    int? AutoSubmitHours = null);
-
 /// <summary>One quick-delivery target on the organization catalogue.</summary>
 public sealed record AssessQuickDeliveryTargetDto(
     Guid AuthorityOredrTargetId,
@@ -274,13 +189,3 @@ public sealed record UpdateAssessSittingDto(
     /// <summary>Null leaves the stored setting unchanged.</summary>
     int? AutoSubmitHours = null);
 
-/// <summary>A deleted (binned) sitting, with whether it is due for permanent
-/// removal.</summary>
-public sealed record AssessDeletedSittingDto(
-    Guid Id,
-    string Title,
-    DateTime CreatedAt,
-    DateTime DeletedAt,
-    int ResponseHorizonHours,
-    bool DueDestruction,
-    string? AccountabilityCharacter = null);

@@ -472,7 +472,7 @@ public class AssessSittingService : IAssessSittingService
             if (sitting.PaymentMode == AssessPaymentMode.None
                 && !await _db.AssessOrganizations.AnyAsync(o => o.Id == organizationId && o.PaymentTermsAcceptedAt != null, cancellationToken))
                 return "Accept the terms for taking payments first. You can do that on the Wallet page.";
-            if (paymentMode == AssessPaymentMode.BeforeForm && accessMode != AssessAccessMode.PersonalCode)
+            if (paymentMode == AssessPaymentMode.BeforeForm && accessMode != AssessAccessMode.SeatCodes)
                 return "Paying to get a code needs candidates to get in with their own code. Choose a personal code for each person.";
             if (paymentMode == AssessPaymentMode.AfterForm && accessMode is not (AssessAccessMode.SharedCode or AssessAccessMode.Open))
                 return "Paying when handing in needs the form to be open to anyone with the link, or to use one shared code.";
@@ -486,7 +486,7 @@ public class AssessSittingService : IAssessSittingService
         // are frozen together, even if only one of them is changing.
         if (sitting.Id != Guid.Empty
             && (sitting.PaymentMode != paymentMode || sitting.PriceMinor != priceMinor || sitting.OrganisationPaysFee != organisationPaysFee)
-            && await _db.AssessPayments.AnyAsync(p => p.SittingId == sitting.Id && p.Status == PaymentStatus.Paid, cancellationToken))
+            && await _db.AssessPayments.AnyAsync(p => p.SittingId == sitting.Id && p.Status == AssessPaymentStatus.Paid, cancellationToken))
             return "Somebody has paid for this sitting, so the price, when people pay and who covers the transaction fees cannot change. Make a copy of the sitting to change them.";
         sitting.PaymentMode = paymentMode;
         sitting.PriceMinor = priceMinor;
@@ -796,7 +796,7 @@ public class AssessSittingService : IAssessSittingService
         var fields = s.Fields.OrderBy(f => f.SortOrder);
         var className = s.SchoolClassId is null ? null : await _db.ClassRooms.AsNoTracking()
             .Where(c => c.Id == s.SchoolClassId).Select(c => c.ClassName).FirstOrDefaultAsync(cancellationToken);
-        var paymentLocked = await _db.AssessPayments.AsNoTracking().AnyAsync(p => p.SittingId == s.Id && p.Status == PaymentStatus.Paid, cancellationToken);
+        var paymentLocked = await _db.AssessPayments.AsNoTracking().AnyAsync(p => p.SittingId == s.Id && p.Status == AssessPaymentStatus.Paid, cancellationToken);
         var codesLocked = await _db.AssessCandidates.AsNoTracking().AnyAsync(c => c.SittingId == s.Id, cancellationToken);
         var confirmationEmailsAvailable = await ConfirmationEmailsAllowedAsync(s.OrganizationId, cancellationToken);
         var candidates = await _db.AssessCandidates.AsNoTracking().Where(c => c.SittingId == s.Id).CountAsync(cancellationToken);

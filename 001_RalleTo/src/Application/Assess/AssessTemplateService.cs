@@ -1,4 +1,5 @@
 using System.Text.Json;
+using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
@@ -78,7 +79,7 @@ public class AssessTemplateService : IAssessTemplateService
             Kind = t.Kind.ToString(),
             Category = t.Category,
             IsBuiltIn = true,
-            IsConditional = t.Questions.Any(q => q.AskWhen is not null),
+            IsConditional = t.Questions.Any(q => q.ShowIfPosition is not null),
             QuestionCount = t.Questions.Count,
             QuestionPreview = t.Questions.Take(5).Select(q => RichText.Plain(q.Text)).ToList(),
         });
@@ -230,7 +231,7 @@ public class AssessTemplateService : IAssessTemplateService
             Kind = t.Kind.ToString(),
             Category = "Yours",
             IsBuiltIn = false,
-            IsConditional = questions.Any(q => q.AskWhen is not null),
+            IsConditional = questions.Any(q => q.ShowIfPosition is not null),
             QuestionCount = questions.Count,
             QuestionPreview = questions.Take(5).Select(q => RichText.Plain(q.Text)).ToList(),
         };

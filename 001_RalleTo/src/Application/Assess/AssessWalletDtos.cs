@@ -51,12 +51,12 @@ public class AssessWithdrawalDto
 
     public Guid OrganizationId { get; init; }
 
-    public string OrganisationName { get; init; } = string.Empty;
+    public string OrganisationName { get; set; } = string.Empty;
 
     public decimal AmountMajor { get; init; }
     /// <summary>
-    /// Unlike the other properties, Currency has a public setter, so it can be changed after
-    /// construction.
+    /// Unlike the other properties, Currency and OrganisationName have public setters, so they can
+    /// be filled in after construction from the organisation.
     /// </summary>
     public string Currency { get; set; } = "GHS";
 
@@ -203,4 +203,97 @@ public class AssessOrgPaymentsPageDto
     public int Total { get; init; }
     public int Page { get; init; }
     public int PageSize { get; init; }
+}
+
+/// <summary>The account withdrawals are paid to.</summary>
+public class AssessPayoutAccountDto
+{
+    /// <summary>MobileMoney | Bank</summary>
+    public string Kind { get; init; } = string.Empty;
+    public string BankCode { get; init; } = string.Empty;
+    public string BankName { get; init; } = string.Empty;
+    public string AccountNumber { get; init; } = string.Empty;
+    public string AccountName { get; init; } = string.Empty;
+}
+
+public class SaveAssessPayoutAccountRequest
+{
+    /// <summary>MobileMoney | Bank</summary>
+    public string Kind { get; init; } = string.Empty;
+    /// <summary>The network or bank code; countries paid by hand send the bank's name instead.</summary>
+    public string? BankCode { get; init; }
+    public string? BankName { get; init; }
+    public string? AccountNumber { get; init; }
+    public string? AccountName { get; init; }
+    /// <summary>The 6-digit code that confirms the change.</summary>
+    public string? StepUpCode { get; init; }
+}
+
+/// <summary>A network or bank a payout account can be set up against.</summary>
+public class AssessBankDto
+{
+    public string Name { get; init; } = string.Empty;
+    public string Code { get; init; } = string.Empty;
+}
+
+/// <summary>One line of the wallet's ledger.</summary>
+public class AssessWalletEntryDto
+{
+    public Guid Id { get; init; }
+    public string Kind { get; init; } = string.Empty;
+    public decimal AmountMajor { get; init; }
+    public string Description { get; init; } = string.Empty;
+    public DateTimeOffset CreatedAt { get; init; }
+    /// <summary>When a sale's credit leaves its hold.</summary>
+    public DateTimeOffset AvailableAt { get; init; }
+}
+
+/// <summary>The payer's details for a sitting's payment.</summary>
+public class AssessPayRequest
+{
+    public string? Name { get; init; }
+    public string? Email { get; init; }
+    public string? Phone { get; init; }
+    public string? TurnstileToken { get; init; }
+}
+
+/// <summary>One payment as the organiser sees it.</summary>
+public class AssessPaymentRowDto
+{
+    public Guid Id { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public string Email { get; init; } = string.Empty;
+    public string Phone { get; init; } = string.Empty;
+    public decimal AmountMajor { get; init; }
+    public decimal FeeMajor { get; init; }
+    public decimal TotalMajor { get; init; }
+    public decimal CreditMajor { get; init; }
+    public bool OrganisationPaidFee { get; init; }
+    public string Status { get; init; } = string.Empty;
+    public string Reference { get; init; } = string.Empty;
+    public DateTimeOffset CreatedAt { get; init; }
+    public DateTimeOffset? PaidAt { get; init; }
+    /// <summary>The seat code the payment bought, if any.</summary>
+    public string? Code { get; init; }
+    public bool PaidAfterClosing { get; init; }
+    public bool AmountMismatch { get; init; }
+    public DateTimeOffset? RefundedAt { get; init; }
+}
+
+/// <summary>A payment the platform has to look at by hand.</summary>
+public class AssessPaymentCheckDto
+{
+    public Guid Id { get; init; }
+    public Guid OrganizationId { get; init; }
+    public string OrganizationName { get; init; } = string.Empty;
+    public string? SittingTitle { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public string Email { get; init; } = string.Empty;
+    public string Phone { get; init; } = string.Empty;
+    public long TotalMinor { get; init; }
+    public string Currency { get; init; } = string.Empty;
+    public RalleTo.Domain.Enums.AssessPaymentStatus Status { get; init; }
+    public string Reference { get; init; } = string.Empty;
+    public DateTimeOffset CreatedAt { get; init; }
+    public bool AmountMismatch { get; init; }
 }

@@ -29,3 +29,48 @@ public interface IAssessWhatsNewService
     Task<Result> MarkSeenAsync(Guid userId, MarkFeaturesSeenRequest request,
         CancellationToken cancellationToken = default);
 }
+
+/// <summary>The feature keys to record as seen; "intro" is the welcome intro.</summary>
+public sealed record MarkFeaturesSeenRequest(IReadOnlyList<string> Keys);
+
+public sealed class AssessWhatsNewService : IAssessWhatsNewService
+{
+    /// <summary>The key under which the welcome intro is recorded.</summary>
+    public const string IntroKey = "intro";
+
+    private const int MaxKeyLength = 60;
+
+    private readonly IApplicationDbContext _db;
+
+    public AssessWhatsNewService(IApplicationDbContext db) => _db = db;
+
+    public async Task<AssessWhatsNewStateDto> StateAsync(Guid userId, CancellationToken cancellationToken = default)
+    {
+        var seen = await _db.AssessFeatureSeen.AsNoTracking()
+            .Where(f => f.UserId == userId)
+            .OrderBy(f => f.SeenAt)
+            .ToListAsync(cancellationToken);
+        var intro = seen.FirstOrDefault(f => f.FeatureKey == IntroKey);
+        return new AssessWhatsNewStateDto(
+            intro is not null,
+            intro?.SeenAt.UtcDateTime,
+            seen.Where(f => f.FeatureKey != IntroKey).Select(f => new AssessSeenFeatureDto(f.FeatureKey, f.SeenAt.UtcDateTime)).ToList());
+    }
+
+    public async Task<Result> MarkSeenAsync(Guid userId, MarkFeaturesSeenRequest request, CancellationToken cancellationToken = default)
+    {
+        var keys = (request?.Keys ?? []).Select(k => (k ?? string.Empty).Trim().ToLowerInvariant()).Distinct().ToList();
+        if (keys.Count == 0 || keys.Count > 50 || keys.Any(k => k.Length == 0 || k.Length > MaxKeyLength))
+            return Result.Failure($"Send between 1 and 50 feature keys of at most {MaxKeyLength} characters.");
+
+        // A key seen before keeps its first date.
+        var known = await _db.AssessFeatureSeen
+            .Where(f => f.UserId == userId && keys.Contains(f.FeatureKey))
+            .Select(f => f.FeatureKey)
+            .ToListAsync(cancellationToken);
+        foreach (var key in keys.Except(known))
+            _db.AssessFeatureSeen.Add(new AssessFeatureSeen { UserId = userId, FeatureKey = key });
+        await _db.SaveChangesAsync(cancellationToken);
+        return Result.Success();
+    }
+}

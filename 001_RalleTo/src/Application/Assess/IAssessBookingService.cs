@@ -1,5 +1,4 @@
 using RalleTo.Application.Common;
-using RalleTo.Application.Contracts.Common;
 using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Assess;

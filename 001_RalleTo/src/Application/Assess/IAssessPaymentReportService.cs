@@ -1,5 +1,4 @@
 using RalleTo.Application.Common;
-using RalleTo.Application.Contracts.Common;
 
 namespace RalleTo.Application.Assess;
 
@@ -17,7 +16,7 @@ public interface IAssessPaymentReportService
     /// <summary>
     /// The receipt PDF for one payment, with its file name; null when there is none.
     /// </summary>
-    Task<(byte[] bytes, string fileName)?> ReceiptPdfAsync(
+    Task<(byte[] Content, string FileName)?> ReceiptPdfAsync(
         Guid organizationId,
         Guid paymentId,
         CancellationToken cancellationToken = default);

@@ -1,5 +1,4 @@
 using RalleTo.Application;
-using RalleTo.Application.Abstractions;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;

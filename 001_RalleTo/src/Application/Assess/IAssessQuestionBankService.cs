@@ -1,9 +1,7 @@
 using RalleTo.Application;
-using RalleTo.Application.Abstractions;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Domain.Questions;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
 

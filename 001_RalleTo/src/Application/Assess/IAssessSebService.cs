@@ -1,7 +1,5 @@
 using RalleTo.Application;
 using RalleTo.Application.Common;
-using RalleTo.Domain.Entities.Assess;
-using RalleTo.Security.Cryptography;
 using Microsoft.EntityFrameworkCore;
 
 namespace RalleTo.Application.Assess;

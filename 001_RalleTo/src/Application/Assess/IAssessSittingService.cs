@@ -1,16 +1,9 @@
 using RalleTo.Application;
 using System.Security.Cryptography;
-using RalleTo.Application.Abstractions;
 using RalleTo.Application.AssessmentWeights;
 using RalleTo.Application.Common;
-using RalleTo.Application.PsychologicalCategories;
-using RalleTo.Application.StudentCategories;
 using RalleTo.Domain.Entities;
-using RalleTo.Domain.Entities.Assess;
 using RalleTo.Domain.Enums;
-using RalleTo.Domain.Enums.Assess;
-using RalleTo.Domain.Questions;
-using RalleTo.Security.Cryptography;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;

@@ -1,8 +1,5 @@
 using RalleTo.Application;
-using RalleTo.Application.Abstractions;
 using RalleTo.Application.Common;
-using RalleTo.Domain.Entities.Assess;
-using RalleTo.Domain.Enums.Assess;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;

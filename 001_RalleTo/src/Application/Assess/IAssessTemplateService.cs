@@ -1,7 +1,6 @@
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Domain.Questions;
 
 namespace RalleTo.Application.Assess;
 

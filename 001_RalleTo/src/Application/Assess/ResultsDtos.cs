@@ -1,33 +1,7 @@
-using RalleTo.Domain.Assessments;
 using System;
 using System.Collections.Generic;
 
 namespace RalleTo.Application.Assess;
-
-/// <summary>One marked attempt row for the organizer's results table.</summary>
-public sealed record AssessResultRowDto(
-    Guid AttemptId,
-    string StudentLabel,
-    decimal? RowPercent,
-    decimal? TotalPercent,
-    string? Grade,
-    string? Remark,
-    AssessmentCriticalErrorStatus CriticalStatus,
-    MarkingState State,
-    bool Reviewed,
-    DateTime? CompletedAt,
-    string? Institution,
-    /// <summary>School assessment scale, null on non-school orgs.</summary>
-    decimal? Project = null,
-    decimal? Exam = null);
-
-/// <summary>The marked papers of a sitting.</summary>
-public sealed record AssessResultsDto(
-    Guid SittingId,
-    string Title,
-    string State,
-    AssessResultRowDto[] Rows,
-    string? Pass = null);
 
 /// <summary>One recorded manual mark (org-side read).</summary>
 public sealed record AssessAttemptMarkDto(
@@ -94,31 +68,6 @@ public sealed record AssessAttemptAnswerDto(
     AssessAttemptEvidenceDto[] Evidence,
     int StumbledAfter = 0,
     int AnsweredAfter = 0);
-
-/// <summary>One attempt's marking detail.</summary>
-public sealed record AssessAttemptReviewDto(
-    Guid AttemptId,
-    string StudentLabel,
-    decimal? Percent,
-    string? Grade,
-    MarkingState State,
-    /// <summary>The examiner's comment for this attempt overall.</summary>
-    string? ExaminerComment,
-    bool RecordAvailable,
-    Guid? RetakeOf,
-    Guid? RetakenBy,
-    /// <summary>The earlier attempts this one retook (oldest first).</summary>
-    AttemptPreviewItem[] RetakeHistory,
-    AssessAttemptAnswerDto[] Answers,
-    AssessCompetenceScoreDto[] Competences,
-    AssessClassificationDto[]? Classification = null,
-    decimal? Classified = null,
-    bool Anonymous = false,
-    AssessReviewFlagDto[]? Flags = null,
-    AssessReviewNoteDto[]? ReviewNotes = null,
-    /// <summary>The learner's account, when the attempt was signed in.</summary>
-    AssessAttemptAccountDto? Account = null,
-    string? Narrative = null);
 
 /// <summary>The learner's account details recorded on the attempt.</summary>
 public sealed record AssessAttemptAccountDto(

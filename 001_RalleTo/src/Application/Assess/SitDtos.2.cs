@@ -105,7 +105,7 @@ public class SitSavedAnswerDto
 }
 
 /// <summary>Released-answers config + a candidate's own marks.</summary>
-public class SitResultDto
+public record SitResultDto
 {
     /// <summary>How much of the result the sitter may see.</summary>
     public string Visibility { get; init; } = string.Empty;

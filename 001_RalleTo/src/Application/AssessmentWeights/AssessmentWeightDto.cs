@@ -12,3 +12,9 @@ public record AssessmentWeightDto
     public DateTimeOffset CreatedAt { get; init; }
     public DateTimeOffset? UpdatedAt { get; init; }
 }
+
+public record UpsertAssessmentWeightRequest
+{
+    public decimal ClassScore { get; init; }
+    public decimal ExamScore { get; init; }
+}

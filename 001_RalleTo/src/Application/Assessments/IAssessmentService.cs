@@ -1,10 +1,8 @@
 using System.Security.Cryptography;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.AssessmentWeights;
-using RalleTo.Application.Abstractions;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
-using RalleTo.Domain.Entities.Administration;
 using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Assessments;

@@ -1,9 +1,6 @@
 using Microsoft.EntityFrameworkCore;
-using RalleTo.Application.Abstractions;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
-using RalleTo.Domain.Entities.Administration;
-using RalleTo.Domain.Entities.Calendar;
 using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Attendance;

@@ -1,4 +1,4 @@
-using RalleTo.Shared.Enums;
+using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Certificates;
 

@@ -14,7 +14,7 @@ public static class Money
     /// <summary>
     /// Decimal division is exact: 1235 → 12.35.
     /// </summary>
-    public static decimal ToMajor(long pesewas) => pesewas / 100m;
+    public static decimal ToMajor(this long pesewas) => pesewas / 100m;
 
     public static long? ToMinor(decimal? ghs) => ghs is null ? null : ToMinor(ghs.Value);
 

@@ -6,7 +6,7 @@ public static class StringNormalization
 {
     private static readonly Regex EmailPattern = new(@"^[^@\s]+@[^@\s]+\.[^@\s]+$", RegexOptions.Compiled);
 
-    public static string? TrimToNull(string? value)
+    public static string? TrimToNull(this string? value)
     {
         var trimmed = value?.Trim();
         // Whitespace-only input becomes null as well.
@@ -14,7 +14,7 @@ public static class StringNormalization
     }
 
     /// <summary>Trims and returns null when the value is not a plausible email.</summary>
-    public static string? TrimToValidEmailOrNull(string? value)
+    public static string? TrimToValidEmailOrNull(this string? value)
     {
         var trimmed = TrimToNull(value);
         return trimmed is not null && EmailPattern.IsMatch(trimmed) ? trimmed : null;

@@ -19,7 +19,7 @@ public static class WorkerHealthRecorder
         IApplicationDbContext db,
         string workerName,
         bool succeeded,
-        string? error,
+        string? error = null,
         CancellationToken cancellationToken = default)
     {
         // LastError keeps at most 2000 characters.

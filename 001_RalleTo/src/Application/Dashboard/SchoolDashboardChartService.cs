@@ -60,7 +60,7 @@ public class SchoolDashboardChartService(IApplicationDbContext db) : ISchoolDash
         // Sums stay in minor units until after grouping so each week converts to major units once.
         return payments.GroupBy(p => WeekStart(p.PaymentDate))
             .Select(g => new MoneyChartPointDto(g.Key, Money.ToMajor(g.Sum(p => p.AmountPaid))))
-            .OrderBy(p => p.Date)
+            .OrderBy(p => p.Bucket)
             .ToList();
     }
 
@@ -69,7 +69,7 @@ public class SchoolDashboardChartService(IApplicationDbContext db) : ISchoolDash
         var scored = await db.StudentAssessments
             .Where(a => a.SchoolId == schoolId
                         && a.Enrollment!.AcademicYearId == academicYearId
-                        && (a.Status == AssessmentStatus.Grading || a.Status == AssessmentStatus.Graded)
+                        && (a.Status == ApprovalStatus.Approved || a.Status == ApprovalStatus.Closed)
                         && a.TotalScore != null)
             .Select(a => new { a.TermId, Score = a.TotalScore!.Value })
             .ToListAsync(cancellationToken);
@@ -112,7 +112,7 @@ public class SchoolDashboardChartService(IApplicationDbContext db) : ISchoolDash
         // inclusive on both ends.
         return expenses.GroupBy(e => new DateOnly(e.ExpenseDate.Year, e.ExpenseDate.Month, 1))
             .Select(g => new MoneyChartPointDto(g.Key, Money.ToMajor(g.Sum(e => e.AmountMinor))))
-            .OrderBy(p => p.Date)
+            .OrderBy(p => p.Bucket)
             .ToList();
     }
 

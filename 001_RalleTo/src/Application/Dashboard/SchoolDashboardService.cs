@@ -66,10 +66,10 @@ public class SchoolDashboardService(IApplicationDbContext db, IAppCache cache) :
                 SubjectCount = _db.Subjects.Count(x => x.SchoolId == schoolId),
                 ParentCount = _db.ParentStudents.Where(ps => _db.Students.Any(st => st.Id == ps.StudentId && st.SchoolId == schoolId)).Select(ps => ps.ParentId).Distinct().Count(),
                 LowStockInventoryCount = _db.InventoryItemVariants.Count(v => v.Item.SchoolId == schoolId && v.IsActive && v.ReorderThreshold != null && v.QuantityOnHand <= v.ReorderThreshold),
-                PendingAdmissionApplicationsCount = _db.AdmissionApplications.Count(a => a.SchoolId == schoolId && (a.Status == Domain.Enums.AdmissionStatus.Pending || a.Status == Domain.Enums.AdmissionStatus.UnderReview)),
+                PendingAdmissionApplicationsCount = _db.AdmissionApplications.Count(a => a.SchoolId == schoolId && (a.Status == Domain.Enums.AdmissionApplicationStatus.Submitted || a.Status == Domain.Enums.AdmissionApplicationStatus.UnderReview)),
                 BillCount = _db.StudentBills.Count(b => b.SchoolId == schoolId),
-                PendingBillsCount = _db.StudentBills.Count(b => b.SchoolId == schoolId && (b.Status == Domain.Enums.BillStatus.Unpaid || b.Status == Domain.Enums.BillStatus.PartiallyPaid)),
-                TotalOutstandingAmount = _db.StudentBills.Where(b => b.SchoolId == schoolId && b.Status != Domain.Enums.BillStatus.Waived).Sum(b => b.AmountDue),
+                PendingBillsCount = _db.StudentBills.Count(b => b.SchoolId == schoolId && (b.Status == Domain.Enums.BillStatus.Pending || b.Status == Domain.Enums.BillStatus.PartiallyPaid)),
+                TotalOutstandingAmount = _db.StudentBills.Where(b => b.SchoolId == schoolId && b.Status != Domain.Enums.BillStatus.Cancelled).Sum(b => b.AmountDue),
                 TotalCollectedAmount = _db.StudentBills.Where(b => b.SchoolId == schoolId).Sum(b => b.AmountPaid),
                 TotalExpensesAmount = _db.Expenses.Where(e => e.SchoolId == schoolId).Sum(e => e.AmountMinor),
                 PaymentCount = _db.FeePayments.Count(p => p.SchoolId == schoolId),
@@ -102,7 +102,7 @@ public class SchoolDashboardService(IApplicationDbContext db, IAppCache cache) :
         // When the school has no current year, activeYearId is null, no enrollment matches and the
         // list comes back empty, so the total is 0.
         var pendingAssessmentsPerClass = await _db.StudentAssessments.AsNoTracking()
-            .Where(a => a.SchoolId == schoolId && a.Status == Domain.Enums.RecordStatus.Active)
+            .Where(a => a.SchoolId == schoolId && a.Status == Domain.Enums.ApprovalStatus.Submitted)
             .Join(_db.Enrollments, a => a.EnrollmentId, e => e.Id, (a, e) => new { e.ClassRoomId, e.AcademicYearId })
             .Where(x => x.AcademicYearId == activeYearId)
             .Join(_db.ClassRooms, x => x.ClassRoomId, c => c.Id, (x, c) => new { c.Id, c.ClassName })
@@ -122,7 +122,7 @@ public class SchoolDashboardService(IApplicationDbContext db, IAppCache cache) :
         // This follows the same rules as the assessment query: Active remarks in the current
         // academic year, grouped by classroom with the busiest classes first.
         var pendingRemarksPerClass = await _db.StudentRemarks.AsNoTracking()
-            .Where(r => r.SchoolId == schoolId && r.Status == Domain.Enums.RecordStatus.Active)
+            .Where(r => r.SchoolId == schoolId && r.Status == Domain.Enums.ApprovalStatus.Submitted)
             .Join(_db.Enrollments, r => r.EnrollmentId, e => e.Id, (r, e) => new { e.ClassRoomId, e.AcademicYearId })
             .Where(x => x.AcademicYearId == activeYearId)
             .Join(_db.ClassRooms, x => x.ClassRoomId, c => c.Id, (x, c) => new { c.Id, c.ClassName })

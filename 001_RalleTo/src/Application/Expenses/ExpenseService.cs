@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Application.Files;
 using RalleTo.Domain.Entities;
-using EvvoRix.Enums;
+using RalleTo.Domain.Enums;
 using EvvoRix.Reports;
 
 namespace RalleTo.Application.Expenses;

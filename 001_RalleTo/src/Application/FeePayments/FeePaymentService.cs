@@ -127,7 +127,7 @@ public class FeePaymentService : IFeePaymentService
             await _announcements.CreateSystemAnnouncementAsync(
                 schoolId, "Payment Received",
                 $"GHS {Money.ToMajor(amountMinor):0.00} received for {bill.FeeCategoryName} ({bill.BillNumber}).",
-                new List<Guid> { bill.StudentId }, notifyEmail: true, cancellationToken);
+                new List<Guid> { bill.StudentId }, sendSms: true, cancellationToken);
             await _paymentAlerts.SendPaymentReceivedAlertAsync(schoolId, payment.Id, cancellationToken);
             await PushFeePaymentReceivedAsync(
                 schoolId, bill.StudentId, bill.Id, payment.Id, amountMinor, cancellationToken);

@@ -1,5 +1,5 @@
 using FluentValidation;
-using RalleTo.Application.Grading;
+using RalleTo.Application.GradingSystems;
 
 namespace RalleTo.Application.GradingSystemTemplates;
 

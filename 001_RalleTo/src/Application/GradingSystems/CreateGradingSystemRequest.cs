@@ -1,4 +1,3 @@
-using RalleTo.Application.Grading;
 
 namespace RalleTo.Application.GradingSystems;
 

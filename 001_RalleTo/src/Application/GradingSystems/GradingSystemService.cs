@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
-using RalleTo.Application.Grading;
 using RalleTo.Domain.Entities;
 
 namespace RalleTo.Application.GradingSystems;

@@ -1,5 +1,4 @@
 using FluentValidation;
-using RalleTo.Application.Grading;
 
 namespace RalleTo.Application.GradingSystems;
 

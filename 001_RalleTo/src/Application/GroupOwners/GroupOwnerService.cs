@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.GroupOwners;
 
@@ -79,7 +80,7 @@ public class GroupOwnerService : IGroupOwnerService
         var schoolIds = schools.Select(s => s.Id).ToList();
 
         var studentCounts = await _db.Students
-            .Where(s => schoolIds.Contains(s.SchoolId) && s.Status == LearnerStatus.Active)
+            .Where(s => schoolIds.Contains(s.SchoolId) && s.Status == StudentStatus.Active)
             .GroupBy(s => s.SchoolId)
             .Select(g => new { SchoolId = g.Key, Count = g.Count() })
             .ToDictionaryAsync(x => x.SchoolId, x => x.Count, cancellationToken);
@@ -101,7 +102,7 @@ public class GroupOwnerService : IGroupOwnerService
         // Arrears sum AmountDue over every unpaid bill in any term, not only the active one.
         // AmountPaid is not subtracted, so a bill of 500 with 200 paid adds 500.
         var arrears = await _db.StudentBills
-            .Where(b => schoolIds.Contains(b.SchoolId) && b.Status != PaymentStatus.Paid)
+            .Where(b => schoolIds.Contains(b.SchoolId) && b.Status != BillStatus.Paid)
             .GroupBy(b => b.SchoolId)
             .Select(g => new { SchoolId = g.Key, Total = g.Sum(b => b.AmountDue) })
             .ToDictionaryAsync(x => x.SchoolId, x => x.Total, cancellationToken);

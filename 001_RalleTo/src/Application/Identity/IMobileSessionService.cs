@@ -21,3 +21,26 @@ public interface IMobileSessionService
         TimeSpan accessDuration, TimeSpan rememberMeAccessDuration, TimeSpan refreshDuration,
         TimeSpan grace, CancellationToken cancellationToken = default);
 }
+
+/// <summary>
+/// Why a refresh exchange was refused.
+/// </summary>
+public enum RefreshFailure
+{
+    /// <summary>
+    /// The token is not recognised or cannot be used.
+    /// </summary>
+    Invalid,
+    /// <summary>
+    /// A superseded token presented again outside the grace window; the whole chain is revoked.
+    /// </summary>
+    Reused,
+    /// <summary>The owning account can no longer authenticate (deactivated,
+    /// suspended, dissociated). Its standing refresh material is revoked.</summary>
+    NotRefreshable
+}
+
+public record RefreshTokenRequest
+{
+    public string RefreshToken { get; init; } = string.Empty;
+}

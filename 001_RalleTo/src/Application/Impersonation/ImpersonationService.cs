@@ -1,6 +1,8 @@
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
+using RalleTo.Application.Identity;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Impersonation;
 
@@ -65,13 +67,18 @@ public class ImpersonationService : IImpersonationService
         CancellationToken cancellationToken = default)
     {
         var school = await _db.Schools
+            .Include(s => s.PlanRef)
             .FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
 
         if (school is null)
             return Result<ImpersonationContext>.Failure("School not found.");
 
         // Without an explicit account, the session runs as the school's OWNER.
-        var id = userId ?? school.OwnerId;
+        var id = userId ?? await _db.SchoolUsers
+            .Where(u => u.SchoolId == school.Id && u.Role == SchoolUserRole.SchoolAdmin && u.IsActive)
+            .OrderBy(u => u.CreatedAt)
+            .Select(u => (Guid?)u.Id)
+            .FirstOrDefaultAsync(cancellationToken);
 
         // Only active accounts qualify, so an inactive owner or chosen account fails the same way
         // as a missing one.
@@ -81,13 +88,11 @@ public class ImpersonationService : IImpersonationService
         if (owner is null)
             return Result<ImpersonationContext>.Failure("School owner account not found.");
 
-        // The principal carries both the platform admin and the impersonated account, so the
-        // session stays traceable to the admin.
-        var principal = RenvovexPrincipal.BuildPlatformAdminImpersonationPrincipal(
-            scheme, platformAdminId, platformAdminEmail,
-            schoolId: school.Id, schoolUserId: owner.Id,
-            email: owner.Email, name: owner.Name,
-            domain: school.Domain);
+        // The principal is the impersonated account's own; the sign-in ticket adds the platform
+        // admin as the impersonator, so the session stays traceable to the admin.
+        var principal = SchoolPrincipalFactory.Create(
+            owner, school.GetEffectiveLimits(), scheme,
+            school.SubscriptionEndsAt, setupComplete: school.SetupCompletedAt is not null);
 
         // One audit row per prepared session, written before the principal is handed back; if
         // saving throws, no context is returned.

@@ -1,4 +1,4 @@
-using RalleTo.Application.Common.Models;
+using RalleTo.Application.Common;
 using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Inventory;

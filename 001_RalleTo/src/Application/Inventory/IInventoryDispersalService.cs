@@ -1,3 +1,4 @@
+using RalleTo.Domain.Enums;
 using RalleTo.Application.Common;
 
 namespace RalleTo.Application.Inventory;

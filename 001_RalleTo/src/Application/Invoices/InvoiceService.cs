@@ -2,7 +2,7 @@ using System.Net.Http.Json;
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using RalleTo.Application.Common;
-using RalleTo.Application.Onboarding;
+using RalleTo.Application.Schools;
 using RalleTo.Application.PushNotifications;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;

@@ -371,6 +371,27 @@ public partial class LiteLicenceAdminService(
 		return Result.Success();
 	}
 
+	private static LiteLicenceAdminDto Map(LiteLicence l, int activeActivations) => new(
+		l.Id,
+		l.Reference,
+		l.BuyerName,
+		l.Email,
+		l.SchoolName,
+		l.Phone,
+		l.AmountMinor,
+		l.Currency,
+		l.Status.ToString(),
+		MaskKey(l.LicenceKey) ?? string.Empty,
+		l.CreatedAt,
+		l.PaidAt,
+		l.ExpiresAt,
+		l.KeyEmailedAt is not null,
+		activeActivations,
+		// A website purchase has no source label; a licence handed out by staff is marked as issued.
+		l.Source == LiteLicenceSource.Purchase ? null : "issued",
+		l.IssuedBy,
+		l.Note);
+
 	/// <summary>
 	/// Masks the middle of a licence key for the list view, keeping its shape so it can be
 	/// recognised.

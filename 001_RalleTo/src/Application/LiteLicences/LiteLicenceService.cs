@@ -191,13 +191,9 @@ public class LiteLicenceService(
         if (licence is null) return Result<LiteLicenceOrderStatusDto>.Failure("We couldn't find that order.");
 
         return Result<LiteLicenceOrderStatusDto>.Success(new LiteLicenceOrderStatusDto(
-            licence.Reference,
-            licence.Status,
-            licence.AmountMinor,
-            licence.Currency,
-            licence.PaidAt,
-            licence.ExpiresAt,
-            licence.LicenceKey is null ? null : MaskEmail(licence.Email)));
+            licence.Status.ToString(),
+            licence.LicenceKey is null ? null : MaskEmail(licence.Email),
+            licence.KeyEmailedAt is not null));
     }
 
     private async Task SendKeyEmailAsync(LiteLicence licence, CancellationToken cancellationToken)

@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.ParentApp;
 
@@ -30,7 +31,7 @@ public static class AssessmentTermQuery
 
         var assessments = await db.StudentAssessments
             .Where(a => a.EnrollmentId == enrollment.Id && a.TermId == termId
-                && (a.Status == AssessmentStatus.TeacherApproved || a.Status == AssessmentStatus.PrincipalApproved))
+                && (a.Status == ApprovalStatus.Approved || a.Status == ApprovalStatus.Closed))
             .Join(db.Subjects, a => a.SubjectId, s => s.Id, (a, s) => new { Assessment = a, Subject = s })
             .ToListAsync(cancellationToken);
 
@@ -66,7 +67,7 @@ public static class AssessmentTermQuery
         // arbitrary. When none exists, Remark is null and the result still succeeds.
         var remark = await db.StudentRemarks
             .Where(r => r.EnrollmentId == enrollment.Id && r.TermId == termId
-                && (r.Status == AssessmentStatus.TeacherApproved || r.Status == AssessmentStatus.PrincipalApproved))
+                && (r.Status == ApprovalStatus.Approved || r.Status == ApprovalStatus.Closed))
             .Select(r => new ParentRemarkDto
             {
                 Conduct = r.Conduct,

@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.ParentApp;
 
@@ -66,8 +67,8 @@ public static class ClassPositionQuery
                 Total = db.StudentAssessments
                     .Where(a => a.EnrollmentId == e.Id
                              && a.TermId       == termId
-                             && (a.Status == AssessmentStatus.Approved
-                              || a.Status == AssessmentStatus.Finalized))
+                             && (a.Status == ApprovalStatus.Approved
+                              || a.Status == ApprovalStatus.Closed))
                     .Sum(a => (decimal?)a.TotalScore),
             })
             .Where(x => x.Total != null)   // exclude enrollments with no graded work yet

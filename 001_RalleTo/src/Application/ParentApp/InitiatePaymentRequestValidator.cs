@@ -1,8 +1,8 @@
 using System.Net.Http.Json;
-using RenvovexDomain.Entities;
-using RenvovexDomain.Enums;
-using RenvovexDomain.Interfaces;
-using RenvovexDomain;
+using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
+using RalleTo.Application.Common;
+using RalleTo.Domain;
 using Microsoft.Extensions.Options;
 using System.Text.Json;
 using FluentValidation;

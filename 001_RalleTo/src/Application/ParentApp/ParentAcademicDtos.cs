@@ -50,3 +50,12 @@ public record ParentAssessmentsResultDto
     public List<ParentAssessmentDto> Assessments { get; init; } = new();
     public ParentRemarkDto? Remark { get; init; }
 }
+
+public record ParentAcademicYearDto
+{
+    public Guid Id { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public int StartYear { get; init; }
+    public int EndYear { get; init; }
+    public bool IsCurrent { get; init; }
+}

@@ -25,18 +25,6 @@ public record VerifyClaimOtpRequest
     public bool RememberMe { get; init; }
 }
 
-public interface IParentClaimService
-{
-    /// <summary>Sends an OTP to the contact phone the school has on file for the student.</summary>
-    Task<ParentOtpRequestResultDto> RequestOtpAsync(ClaimStudentOtpRequest request, CancellationToken cancellationToken = default);
-
-    /// <summary>
-    /// Verifies the OTP and links (or finds) the signing-in parent. On success returns the parent
-    /// the portal session is cut for; on failure a generic (non-enumerating) error.
-    /// </summary>
-    Task<Result<Parent>> VerifyOtpAsync(VerifyClaimOtpRequest request, CancellationToken cancellationToken = default);
-}
-
 /// <summary>
 /// Phone-is-identity auth for the parent portal: a parent proves a phone by entering the student's
 /// admission number, gets an OTP, and verifying creates/links the Parent.

@@ -9,6 +9,7 @@ using RalleTo.Application.Parents;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 using EvvoRix.Email;
+using RalleTo.Application.Notifications;
 
 namespace RalleTo.Application.Parents;
 
@@ -51,290 +52,308 @@ public partial class ParentService : IParentService
         _epochs = epochs;
     }
 
-    /// <summary>
-    /// Sends a link OTP to any 10-digit number, whether or not a parent already holds it.
-    /// ParentExists is always false here even when a matching parent is found, so callers cannot
-    /// use this endpoint to learn whether a number is registered.
-    /// </summary>
-    public async Task<ParentLinkOtpResultDto> RequestLinkOtpAsync(Guid schoolId, string phoneNumber, CancellationToken cancellationToken = default)
+    /// <inheritdoc />
+    public async Task<ParentLinkOtpResultDto> RequestLinkOtpAsync(
+        Guid schoolId, string phoneNumber, CancellationToken cancellationToken)
     {
-        var phone = NormalizePhone(phoneNumber);
-        // Same as Length != 10. An invalid number throws here, unlike the other methods, which
-        // return a BadRequest result.
-        if (phone.Length < 10 || phone.Length > 10)
-            throw new InvalidOperationException("Provide a 10-digit Ghana phone number.");
+        // Phone lookup is an exact string match, so only surrounding whitespace is forgiven.
+        var phone = phoneNumber.Trim();
+        var parent = await _db.Parents
+            .FirstOrDefaultAsync(p => p.PhoneNumber == phone, cancellationToken);
 
-        var parent = await _db.Parents.FirstOrDefaultAsync(
-            p => p.SchoolId == schoolId && p.DataStatus != DataStatus.Deleted && p.PhoneNumber == phone,
-            cancellationToken);
-
-        // A null parent (no match) passes a null email hint, so CreateOtpAsync gets no email to
-        // fall back to for this request.
-        var (recipient, code) = await CreateOtpAsync(schoolId, ParentOtpPurpose.ParentLink, parent?.EmailHint, phone, cancellationToken);
-        return new ParentLinkOtpResultDto
+        // Quiet no-op for an unknown number or one already linked to the school — the same
+        // response either way, so the endpoint can't answer "does this number have a linked
+        // child at that school?". The parent simply never gets a code.
+        if (parent is null)
         {
-            DeliveryStatus = recipient.Fallback
-                ? ParentLinkOtpResultDto.FallbackStatus
-                : ParentLinkOtpResultDto.DeliveredStatus,
-            MaskedRecipient = recipient.Masked,
-            OtpCode = CanExposeDevelopmentCode(phone) ? code : null,
-            ParentExists = false
-        };
+            return new ParentLinkOtpResultDto { RequiresConfirmation = false };
+        }
+
+        // Only links to students of this school count, so a parent linked elsewhere still gets a
+        // code.
+        var alreadyLinked = await _db.ParentStudents.AnyAsync(
+            l => l.ParentId == parent.Id
+                 && _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId),
+            cancellationToken);
+        if (alreadyLinked)
+        {
+            return new ParentLinkOtpResultDto { RequiresConfirmation = false };
+        }
+
+        var expiresAt = DateTimeOffset.UtcNow.Add(LinkOtpLifetime);
+        // Earlier codes are removed first so each parent has at most one live code and a resend
+        // voids the old one. This runs immediately, apart from the save below, so a failed save
+        // leaves the parent with no code.
+        await _db.ParentOtpRequests
+            .Where(o => o.ParentId == parent.Id)
+            .ExecuteDeleteAsync(cancellationToken);
+
+        // Only the hash is stored; the plain code exists only in the queued message.
+        var code = SecureCodeGenerator.GenerateNumericCode(6);
+        _db.ParentOtpRequests.Add(new ParentOtpRequest
+        {
+            ParentId = parent.Id,
+            CodeHash = SecureCodeGenerator.Hash(code),
+            ExpiresAt = expiresAt,
+        });
+        // Saved before queuing so the code is verifiable by the time the text arrives.
+        await _db.SaveChangesAsync(cancellationToken);
+
+        // In development every parent SMS goes to the sandbox number instead — nothing reaches a
+        // real inbox while building. In production it goes to the parent on file, rerouted to the
+        // owning school's test number if that school is flagged as a test account.
+        var recipient = _environment.IsDevelopment()
+            ? DevelopmentTestPhoneNumber
+            : TestAccountRedirect.ResolvePhone(_config, schoolId, parent.PhoneNumber);
+        // The job runs after the request ends, so it gets CancellationToken.None instead of the
+        // request token.
+        _backgroundJobs.Enqueue<IPlatformSmsService>(sms => sms.SendAsync(
+            (Guid?)schoolId,
+            new List<string> { recipient },
+            "A school on Renvovex wants to link a student to your parent account. If this is you, " +
+            string.Format("share this code with them: {0}. It expires in 5 minutes. If you don't recognise this, ignore it.", code),
+            "Parent Link OTP",
+            CancellationToken.None));
+
+        return new ParentLinkOtpResultDto { RequiresConfirmation = true, ExpiresAt = expiresAt };
     }
 
-    /// <summary>
-    /// Starts a phone-number change for an existing parent. The OTP goes to the new number and is
-    /// tied to this parent through targetGuardianId, so the code only applies to this parent's
-    /// change.
-    /// </summary>
+    // Changing a parent's phone number needs a fresh OTP sent to the new number first.
     public async Task<Result<ParentLinkOtpResultDto>> RequestPhoneChangeOtpAsync(
-        Guid schoolId, Guid parentId, string newPhoneNumber, CancellationToken cancellationToken = default)
+        Guid schoolId,
+        Guid parentId,
+        string newPhoneNumber,
+        CancellationToken cancellationToken)
     {
-        var newPhone = NormalizePhone(newPhoneNumber);
-        if (newPhone.Length != 10) return Result<ParentLinkOtpResultDto>.BadRequest("Phone number must be a 10-digit Ghana number.");
-
-        var parent = await _db.Parents.FirstOrDefaultAsync(
-            p => p.Id == parentId && p.SchoolId == schoolId && p.DataStatus != DataStatus.Deleted,
-            cancellationToken);
-        if (parent is null) return Result<ParentLinkOtpResultDto>.NotFound("Parent not found.");
-        // The comparison is on the normalized form, so "+233..." and "0..." versions of the
-        // parent's current number are both rejected here.
-        if (parent.PhoneNumber == newPhone)
-            return Result<ParentLinkOtpResultDto>.Conflict("That's already the parent's phone number.");
-
-        // Ensure the new number isn't already taken by another parent.
-        var conflictKey = PhoneIdentity.PhoneMatchKey(schoolId, newPhone);
-
-        // Fetch potential matches (not yet deleted)
-        var candidateParents = await _db.Parents
-            .Where(e => e.SchoolId == schoolId && e.DataStatus != DataStatus.Deleted && e.PhoneNumber != null)
-            .ToListAsync(cancellationToken);
-
-        // Local filter precisely to avoid cross-school matches
-        var conflict = candidateParents
-            .FirstOrDefault(e => e.Id != parentId && PhoneIdentity.PhoneMatchKey(schoolId, e.PhoneNumber!) == conflictKey);
-
-        // The parent being edited is excluded from the search above, so only a different parent
-        // holding the number blocks the change.
-        if (conflict is not null)
-            return Result<ParentLinkOtpResultDto>.Conflict("That phone number is already registered.");
-
-        var (recipient, code) = await CreateOtpAsync(
-            schoolId, ParentOtpPurpose.PhoneChange, parent.EmailHint, newPhone, cancellationToken,
-            targetGuardianId: parentId);
-        return Result<ParentLinkOtpResultDto>.Ok(new ParentLinkOtpResultDto
+        var phone = newPhoneNumber.Trim();
+        if (string.IsNullOrWhiteSpace(phone))
         {
-            DeliveryStatus = recipient.Fallback
-                ? ParentLinkOtpResultDto.FallbackStatus
-                : ParentLinkOtpResultDto.DeliveredStatus,
-            MaskedRecipient = recipient.Masked,
-            OtpCode = CanExposeDevelopmentCode(newPhone) ? code : null,
-            ParentExists = true
+            return Result<ParentLinkOtpResultDto>.Failure("Phone number is required.");
+        }
+
+        var parent = await _db.Parents.FirstOrDefaultAsync(p => p.Id == parentId, cancellationToken);
+        // A parent counts as belonging to the school only through a linked student there, so a
+        // parent with no children never matches.
+        var belongsToSchool = parent != null &&
+            await _db.ParentStudents.AnyAsync(
+                l => l.ParentId == parent.Id && _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId),
+                cancellationToken);
+        // Missing and other-school parents get the same message, so the reply does not reveal
+        // whether the ID exists elsewhere.
+        if (parent == null || !belongsToSchool)
+        {
+            return Result<ParentLinkOtpResultDto>.Failure("Parent not found.");
+        }
+
+        // Compared after trimming only. An unchanged number succeeds without sending a code, and
+        // RequiresConfirmation is false.
+        if (phone == parent.PhoneNumber)
+        {
+            return Result<ParentLinkOtpResultDto>.Success(new ParentLinkOtpResultDto { RequiresConfirmation = false });
+        }
+        // A null result means no conflict. Otherwise the string is returned as the failure
+        // message.
+        var phoneConflict = await DescribePhoneConflictAsync(schoolId, parent.Id, phone, cancellationToken);
+        if (phoneConflict != null)
+        {
+            return Result<ParentLinkOtpResultDto>.Failure(phoneConflict);
+        }
+
+        var expiresAt = DateTimeOffset.UtcNow.Add(LinkOtpLifetime);
+        // Removes any earlier OTP for this parent first, so only the newest code can ever match
+        // and a parent has at most one pending request.
+        await _db.ParentOtpRequests
+            .Where(o => o.ParentId == parent.Id)
+            .ExecuteDeleteAsync(cancellationToken);
+
+        var code = SecureCodeGenerator.GenerateNumericCode(6);
+        // Only the hash is stored; the plain code exists only in memory and in the queued SMS
+        // text.
+        _db.ParentOtpRequests.Add(new ParentOtpRequest
+        {
+            ParentId = parent.Id,
+            CodeHash = SecureCodeGenerator.Hash(code),
+            ExpiresAt = expiresAt
+        });
+        await _db.SaveChangesAsync(cancellationToken);
+
+        // In development every code goes to the fixed test number, never to the typed number.
+        var recipient = _environment.IsDevelopment()
+            ? DevelopmentTestPhoneNumber
+            : TestAccountRedirect.ResolvePhone(_config, schoolId, phone);
+        // Hangfire runs the send after the OTP row is committed. CancellationToken.None is passed
+        // because the request's token means nothing once the job runs later.
+        _backgroundJobs.Enqueue<IPlatformSmsService>(sms => sms.SendAsync(
+            schoolId,
+            new List<string> { recipient },
+            $"A school on Renvovex wants to use this number for {parent.Name}'s parent account. " +
+            $"If this is you, share this code with them: {code}. It expires in 5 minutes. " +
+            "If you don't recognise this, ignore it.",
+            "Parent Phone Change OTP",
+            CancellationToken.None));
+
+        return Result<ParentLinkOtpResultDto>.Success(new ParentLinkOtpResultDto
+        {
+            RequiresConfirmation = true,
+            ExpiresAt = expiresAt
         });
     }
 
     /// <summary>
-    /// Creates a parent, or adopts a matching legacy account, then links the requested students and
-    /// queues a welcome login. Checks run in order: phone, phone conflict, email conflict,
-    /// credentials, adoption. Nothing is written until all of them pass.
+    /// Returns a failure result, not an exception, for every validation problem; nothing is saved
+    /// before line 100.
     /// </summary>
-    public async Task<Result<ParentDto>> CreateAsync(
-        Guid schoolId, CreateParentRequest request, string? actorName,
-        CancellationToken cancellationToken = default)
+    public async Task<Result<ParentDto>> CreateAsync(Guid schoolId, CreateParentRequest request, string actorName, CancellationToken cancellationToken)
     {
-        var phone = NormalizePhone(request.PhoneNumber);
-        var email = NormalizeEmail(request.Email);
+        var phone = request.PhoneNumber.Trim();
+        var name = request.Name.Trim();
+        var email = string.IsNullOrWhiteSpace(request.Email) ? null : request.Email.Trim();
+        var relationship = string.IsNullOrWhiteSpace(request.Relationship) ? null : request.Relationship.Trim();
 
-        // Whitespace-only input normalizes to empty and is reported as missing, not as the wrong
-        // length.
         if (string.IsNullOrWhiteSpace(phone))
-            return Result<ParentDto>.BadRequest("Phone number is required.");
-        if (phone.Length != 10)
-            return Result<ParentDto>.BadRequest("Phone number must be a 10-digit Ghana number.");
+            return Result<ParentDto>.Failure("Phone number is required.");
+        if (string.IsNullOrWhiteSpace(name))
+            return Result<ParentDto>.Failure("Name is required.");
+        if (request.StudentIds.Count == 0)
+            return Result<ParentDto>.Failure("At least one student must be linked.");
+        if (request.EnablePasswordLogin && email is null)
+            return Result<ParentDto>.Failure("Email is required to enable password login.");
 
-        // Phone comparison uses the backfilled PhoneMatchKey to ignore
-        // +233/0 format noise.
-        // Load all school parents to perform normalized phone comparison precisely in process
-        var allParents = await _db.Parents
-            .Where(e => e.SchoolId == schoolId && e.DataStatus != DataStatus.Deleted && e.PhoneNumber != null)
-            .ToListAsync(cancellationToken);
+        var students = await _db.Students.Where(s => s.SchoolId == schoolId && request.StudentIds.Contains(s.Id)).ToListAsync(cancellationToken);
+        // Comparing with the distinct count lets duplicate ids in the request pass; a shorter list
+        // means an id is missing or belongs to another school.
+        if (students.Count != request.StudentIds.Distinct().Count())
+            return Result<ParentDto>.Failure("One or more students were not found.");
 
-        var phoneKey = PhoneIdentity.PhoneMatchKey(schoolId, phone);
-        // Matches on either the stored PhoneMatchKey or a key freshly computed from PhoneNumber,
-        // so rows whose stored key is stale or empty are still caught.
-        var conflict = allParents
-            .FirstOrDefault(p => p.PhoneMatchKey == phoneKey || PhoneIdentity.PhoneMatchKey(schoolId, p.PhoneNumber!) == phoneKey);
-
-        if (conflict is not null)
-        {
-            // DescribePhoneConflictAsync compares raw search digits and can miss a row that the
-            // key comparison matched. In that case it returns null and the generic message is
-            // used.
-            var detail = await DescribePhoneConflictAsync(schoolId, conflict.Id, phone, cancellationToken);
-            return Result<ParentDto>.Conflict(detail ?? "Phone number is already in use in this school.");
-        }
-
-        // This key is built but only its null-ness is used. A null email skips the whole
-        // email-uniqueness check.
-        var emailKey = email is null ? null : $"{schoolId}:{email.ToLowerInvariant()}";
-        if (emailKey is not null)
-        {
-            // Email comparison means: account email, legacy User email, or StaffEmail.
-            // EmailHint is intentionally excluded — we stash the original User's email
-            // there during adopt and must not use it to block a retry.
-            var emailInUse = await _db.Parents.AnyAsync(
-                    p => p.SchoolId == schoolId
-                        && p.DataStatus != DataStatus.Deleted
-                        && (p.Email == email || p.StaffEmail == email),
-                    cancellationToken)
-                || await _db.Users.AnyAsync(
-                    u => u.SchoolId == schoolId
-                        && (u.Email == email || u.StaffEmail == email),
-                    cancellationToken);
-            if (emailInUse)
-                return Result<ParentDto>.Conflict("Email is already in use in this school.");
-        }
-
-        try
-        {
-            await ValidateCredentialsForCreateAsync(request, schoolId, cancellationToken);
-        }
-        catch (InvalidOperationException ex)
-        {
-            return Result<ParentDto>.BadRequest(ex.Message);
-        }
-
-        var school = await _db.Schools.AsNoTracking().FirstAsync(s => s.Id == schoolId, cancellationToken);
-        Parent? parent;
-        try
-        {
-            // May return an existing legacy parent instead of null. Problems with the legacy
-            // account arrive as InvalidOperationException and are turned into a BadRequest.
-            parent = await AdoptLegacyAccountIfPresentAsync(schoolId, school.Code, phone, email, request.Password, cancellationToken);
-        }
-        catch (InvalidOperationException ex)
-        {
-            return Result<ParentDto>.BadRequest(ex.Message);
-        }
-
-        // Only an adopted parent can already hold credentials. A brand-new parent always has
-        // hasLoginBefore false.
-        var hasLoginBefore = parent is not null
-                           && (parent.Email is not null || parent.StaffEmail is not null || parent.Password is not null);
+        var parent = await _db.Parents.FirstOrDefaultAsync(p => p.PhoneNumber == phone, cancellationToken);
+        string? generatedPassword = null;
 
         if (parent is null)
         {
-            parent = new Parent { SchoolId = schoolId, DataStatus = DataStatus.Active };
+            if (email is not null && await _db.Parents.AnyAsync(p => p.Email == email, cancellationToken))
+                return Result<ParentDto>.Failure("A parent with this email already exists.");
+
+            parent = new Parent
+            {
+                Name = name,
+                PhoneNumber = phone,
+                Email = email,
+                Source = ParentSource.Admin,
+                Actor = actorName,
+            };
+
+            // An existing parent reached by phone never gets a password here, even when password
+            // login is requested.
+            if (request.EnablePasswordLogin)
+            {
+                generatedPassword = SecureCodeGenerator.GeneratePassword(10);
+                // The plain password lives only in memory until the email is sent; the stored
+                // value is the hash.
+                parent.PasswordHash = _passwordHasher.HashPassword(parent, generatedPassword);
+                parent.IsPasswordEnabled = true;
+            }
+
             _db.Parents.Add(parent);
         }
-
-        // These fields are written on both new and adopted parents, so an adopted record takes the
-        // request's profile data. Adoption also sets DataStatus back to Active.
-        parent.PhoneNumber = phone;
-        parent.FullName = request.FullName.Trim();
-        parent.FirstName = request.FirstName?.Trim();
-        parent.Surname = request.Surname?.Trim();
-        parent.Occupation = request.Occupation?.Trim();
-        parent.ResidentialAddress = request.ResidentialAddress?.Trim();
-        parent.DataStatus = DataStatus.Active;
-
-        // When parent already has credentials (either from the user they just
-        // adopted or from an earlier ops run), don't let this request stamp a
-        // new email/password on top of them.
-        if (!hasLoginBefore)
+        else
         {
-            if (email is not null)
+            // A parent already linked to any pupil of this school skips the code check, so adding
+            // siblings here needs no new confirmation.
+            var alreadyLinked = await _db.ParentStudents
+                .AnyAsync(l => l.ParentId == parent.Id && _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId), cancellationToken);
+
+            if (!alreadyLinked)
             {
-                // Log in by the school-specific address the admin chose.
-                // Keep the original personal email from usr_users on EmailHint
-                // as a fallback login and for notifications.
-                parent.Email = $"{email}@{school.Code}.edu.gh";
-                parent.EmailHint = email;
+                if (string.IsNullOrWhiteSpace(request.Code))
+                    return Result<ParentDto>.Failure(
+                        "This phone number already belongs to a parent registered elsewhere. Request a verification code first so they can confirm linking a student here.");
+
+                // Only the newest code for this parent is checked, so an older, still-unexpired
+                // code is rejected once a newer one exists.
+                var otpRequest = await _db.ParentOtpRequests
+                    .Where(o => o.ParentId == parent.Id)
+                    .OrderByDescending(o => o.CreatedAt)
+                    .FirstOrDefaultAsync(cancellationToken);
+
+                if (otpRequest is null || otpRequest.ExpiresAt < DateTimeOffset.UtcNow || otpRequest.CodeHash != SecureCodeGenerator.Hash(request.Code))
+                    return Result<ParentDto>.Failure("Invalid or expired verification code.");
+
+                // Removing the used code, saved with the links below, makes it single-use.
+                _db.ParentOtpRequests.Remove(otpRequest);
             }
 
-            if (!string.IsNullOrWhiteSpace(request.Password))
-            {
-                // Hashing uses the parent instance, so it must happen after the entity exists. The
-                // plain password is attached only for the welcome message.
-                parent.Password = _passwordHasher.HashPassword(parent, request.Password!);
-                PendingWelcomeCredentials.Attach(parent, email, request.Password);
-            }
+            parent.Name = name;
+            if (email is not null)
+                parent.Email = email;
         }
 
-        // The first save gives a new parent its Id before ParentStudent rows reference it. If the
-        // student check below fails, the parent is already saved but has no links.
-        await _db.SaveChangesAsync(cancellationToken);
-
-        var ids = request.StudentIds.Distinct().ToList();
-        var students = await _db.Students.Where(s => s.SchoolId == schoolId && ids.Contains(s.Id))
+        // Links the parent already has are skipped, so repeating the request adds no duplicate
+        // rows and keeps existing relationships.
+        var linkedStudentIds = await _db.ParentStudents
+            .Where(l => l.ParentId == parent.Id)
+            .Select(l => l.StudentId)
             .ToListAsync(cancellationToken);
-        // Duplicate student IDs are removed first, so repeating an ID in the request does not
-        // count as a missing student.
-        if (students.Count != ids.Count)
-            return Result<ParentDto>.BadRequest("One or more students were not found in this school.");
 
         foreach (var student in students)
         {
-            // IgnoreQueryFilters finds soft-deleted links too, so relinking revives the old row
-            // instead of inserting a duplicate pair. A revived row keeps its old Relationship.
-            var link = await _db.ParentStudents.IgnoreQueryFilters()
-                .FirstOrDefaultAsync(s => s.ParentId == parent.Id && s.StudentId == student.Id, cancellationToken);
-            if (link is null)
-                _db.ParentStudents.Add(new ParentStudent
-                {
-                    SchoolId = schoolId,
-                    ParentId = parent.Id,
-                    StudentId = student.Id,
-                    Role = ParentRole.Parent,
-                    Relationship = request.Relationship?.Trim(),
-                    DataStatus = DataStatus.Active
-                });
-            else
+            if (!linkedStudentIds.Contains(student.Id))
+                _db.ParentStudents.Add(new ParentStudent { ParentId = parent.Id, StudentId = student.Id, Relationship = relationship });
+        }
+
+        // Saving before emailing means the password email only goes out once the parent and links
+        // are stored.
+        await _db.SaveChangesAsync(cancellationToken);
+
+        if (generatedPassword is not null && email is not null)
+        {
+            var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+            // With no school row the account is still created but no email is sent.
+            if (school is not null)
             {
-                link.DataStatus = DataStatus.Active;
-                link.UpdatedAt = DateTime.UtcNow;
+                var parentOrigin = await SchoolUrlBuilder.BuildParentPortalOriginAsync(school, _config, _appInfo, cancellationToken);
+                var loginUrl = $"{parentOrigin}/auth/login";
+                var emailHtml = SchoolEmails.ParentPasswordLoginHtml(name, school.Name, email, generatedPassword, loginUrl);
+                await _email.SendAsync(email, name, $"Your {school.Name} parent portal login", emailHtml, cancellationToken);
             }
         }
 
-        PendingWelcomeDispatch? welcome = null;
-        // A welcome is queued only when a login exists (password plus email). This covers adopted
-        // parents whose credentials came from the legacy account.
-        if (parent.Password is not null && !string.IsNullOrWhiteSpace(parent.Email))
-        {
-            welcome = WelcomeQueuer.Enqueue(_db, parent, school, isCreated: true);
-        }
-
-        await _db.SaveChangesAsync(cancellationToken);
-        // The job is dispatched only after the save, so the background job never runs against rows
-        // that are not yet written.
-        WelcomeQueuer.Dispatch(_backgroundJobs, welcome);
-        return Result<ParentDto>.Created(await MapAsync(parent, schoolId, cancellationToken));
+        return Result<ParentDto>.Success(await MapAsync(parent, schoolId, cancellationToken));
     }
 
     /// <summary>
-    /// Explains a phone conflict as either another parent account or a phone field on a student
-    /// record. Returns null when neither query finds a match. The phone passed in must already be
-    /// normalized, because it is compared to SearchDigits output.
+    /// Phone numbers are unique across every school - a parent signs into the portal by phone number,
+    /// so it can only ever belong to one login identity platform-wide. Gives the most specific guidance
+    /// possible: if the phone belongs to a parent already linked at this school, the message names them
+    /// so they can be searched for instead. Otherwise, if it belongs to a parent at a different school,
+    /// they can't be named but the message still gives actionable guidance.
     /// </summary>
     private async Task<string?> DescribePhoneConflictAsync(Guid schoolId, Guid excludeParentId, string phone, CancellationToken cancellationToken)
     {
-        // Includes rows hidden by query filters, but still skips Deleted ones.
-        var withAccount = await _db.Parents.IgnoreQueryFilters()
-            .AnyAsync(p => p.SchoolId == schoolId && p.Id != excludeParentId && p.DataStatus != DataStatus.Deleted
-                        && PhoneNormalization.SearchDigits(p.PhoneNumber!) == phone,
-                cancellationToken);
-        if (withAccount) return $"Phone number {phone} is already added as a parent or another user.";
+        // excludeParentId keeps a record from conflicting with its own current number when it is
+        // edited. Only the first matching parent is used for the message.
+        var conflict = await _db.Parents.AsNoTracking()
+            .FirstOrDefaultAsync(p => p.Id != excludeParentId && p.PhoneNumber == phone, cancellationToken);
 
-        var onStudents = await _db.Students.IgnoreQueryFilters()
-            .AnyAsync(s => s.SchoolId == schoolId && s.DataStatus != DataStatus.Deleted
-                        && (s.FatherPhoneNumber != null || s.MotherPhoneNumber != null || s.GuardianPhoneNumber != null)
-                        && (s.FatherPhoneNumber != null && PhoneNormalization.SearchDigits(s.FatherPhoneNumber) == phone
-                         || s.MotherPhoneNumber != null && PhoneNormalization.SearchDigits(s.MotherPhoneNumber) == phone
-                         || s.GuardianPhoneNumber != null && PhoneNormalization.SearchDigits(s.GuardianPhoneNumber) == phone),
-                cancellationToken);
-        if (onStudents) return $"Phone number {phone} is added as a Guardian/Parent for another student.";
+        if (conflict == null)
+            return null;
 
-        return null;
+        // The link counts only when the linked student belongs to schoolId, so the parent can be
+        // named to staff of this school alone.
+        var linkedAtThisSchool = await _db.ParentStudents
+            .AnyAsync(l => l.ParentId == conflict.Id && _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId), cancellationToken);
+
+        if (linkedAtThisSchool)
+            return $"This phone number already belongs to \"{conflict.Name}\" at your school - search for them instead of creating a duplicate.";
+
+        // This runs only after the this-school check has failed, so any link found here is to a
+        // student at another school.
+        var elsewhere = await _db.ParentStudents.AnyAsync(l => l.ParentId == conflict.Id, cancellationToken);
+
+        // With no links at all, the number sits on a parent record that is connected to no student
+        // anywhere.
+        return elsewhere
+            ? "This phone number already belongs to a parent registered at a different school, so it can't be moved onto this record - phone numbers are each parent's unique portal login identity platform-wide. If this is genuinely the same parent, link them to a student here using \"Add Parent\" with this phone number instead of editing this record - that will connect the existing parent to your school automatically."
+            : "This phone number is already registered to a parent record that isn't linked to any student right now. Contact support if you believe this should be freed up or merged with this parent.";
     }
 
     /// <summary>
@@ -360,467 +379,293 @@ public partial class ParentService : IParentService
         return digitsOnly;
     }
 
+    /// <summary>
+    /// Returns one page of parents linked to at least one student of the given school, ordered by
+    /// name, with the total count of all matches so callers can compute page links.
+    /// </summary>
     public async Task<PagedResult<ParentListItemDto>> GetAllAsync(
-        Guid schoolId, int page = 1, int pageSize = 20, string? search = null,
-        ParentSearchCategory? searchCategory = null, ParentSource? source = null,
-        CancellationToken cancellationToken = default)
+        Guid schoolId,
+        int page,
+        int pageSize,
+        string? search,
+        ParentSearchCategory? searchCategory,
+        ParentSource? source,
+        CancellationToken cancellationToken)
     {
-        var query = _db.Parents.AsNoTracking().Where(p => p.SchoolId == schoolId && p.DataStatus != DataStatus.Deleted);
-        // The null check on source only narrows the query when a source is given. A null source
-        // lists every source.
-        if (source is { } s) query = query.Where(p => p.Source == s);
+        page = Math.Max(1, page);
+        // Out-of-range input is corrected, not rejected: page 0 becomes 1 and pageSize 500 becomes
+        // 100, so Skip never goes negative.
+        pageSize = Math.Clamp(pageSize, 1, 100);
+
+        // A parent linked to students in several schools appears once here, since the filter is an
+        // existence test rather than a join.
+        IQueryable<Parent> query = _db.Parents.Where(p =>
+            _db.ParentStudents.Any(l =>
+                l.ParentId == p.Id &&
+                _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId)));
+
+        if (source.HasValue)
+            query = query.Where(p => (int)p.Source == (int)source.Value);
+
         if (!string.IsNullOrWhiteSpace(search))
         {
-            var term = search.Trim();
-
-            // The term goes into the ILike pattern as-is, so any "%" or "_" the user types acts as
-            // a wildcard.
-            var pattern = $"%{term}%";
-
-            // If the category is explicitly phone, normalize the term up-front so the local,
-            // "233"-prefixed and "+233"-prefixed forms all match the same stored row.
-            var phonePattern = searchCategory == ParentSearchCategory.Phone
-                ? $"%{NormalizePhoneSearchTerm(term)}%"
-                : null;
-
-            // Restrict to the chosen category when supplied; fall back to the
-            // historical "match anywhere" behaviour for backwards compatibility.
-            query = searchCategory switch
+            var pattern = SearchPattern.Contains(search);
+            // Phone search uses its own normalized term, so the same input can match differently
+            // than in the other categories.
+            var phonePattern = SearchPattern.Contains(NormalizePhoneSearchTerm(search));
+            // A null category searches by name.
+            query = searchCategory.GetValueOrDefault() switch
             {
-                ParentSearchCategory.Phone => query.Where(p =>
-                    EF.Functions.ILike(p.PhoneNumber!, phonePattern!)),
-                ParentSearchCategory.Email => query.Where(p =>
-                    (p.Email != null && EF.Functions.ILike(p.Email, pattern)) ||
-                    (p.StaffEmail != null && EF.Functions.ILike(p.StaffEmail, pattern))),
-                ParentSearchCategory.Name => query.Where(p =>
-                    EF.Functions.ILike(p.FullName, pattern) ||
-                    EF.Functions.ILike((p.FirstName ?? "") + " " + (p.Surname ?? ""), pattern)),
-                ParentSearchCategory.Username => query.Where(p =>
-                    EF.Functions.ILike(p.Username!, pattern)),
-                _ => query.Where(p =>
-                    EF.Functions.ILike(p.FullName, pattern) ||
-                    EF.Functions.ILike((p.FirstName ?? "") + " " + (p.Surname ?? ""), pattern) ||
-                    (p.Email != null && EF.Functions.ILike(p.Email, pattern)) ||
-                    EF.Functions.ILike(p.PhoneNumber!, pattern) ||
-                    (p.StaffEmail != null && EF.Functions.ILike(p.StaffEmail, pattern)) ||
-                    EF.Functions.ILike(p.Username!, pattern) ||
-                    EF.Functions.ILike(p.Occupation!, pattern) ||
-                    EF.Functions.ILike(p.ResidentialAddress!, pattern)),
+                ParentSearchCategory.Email => query.Where(p => p.Email != null && EF.Functions.ILike(p.Email, pattern, "\\")),
+                ParentSearchCategory.Phone => query.Where(p => EF.Functions.ILike(p.PhoneNumber, phonePattern, "\\")),
+                ParentSearchCategory.AdmissionNumber => query.Where(p =>
+                    _db.ParentStudents.Any(l =>
+                        l.ParentId == p.Id &&
+                        _db.Students.Any(s =>
+                            s.Id == l.StudentId &&
+                            s.SchoolId == schoolId &&
+                            EF.Functions.ILike(s.AdmissionNumber, pattern, "\\")))),
+                _ => query.Where(p => EF.Functions.ILike(p.Name, pattern, "\\")),
             };
         }
 
-        // The count runs on the filtered query before paging, so TotalCount covers every match and
-        // not just the page.
-        var total = await query.CountAsync(cancellationToken);
-        // Page is 1-based. A page below 1 produces a negative Skip.
-        var rows = await query.OrderByDescending(p => p.UpdatedAt)
-            .Skip((page - 1) * pageSize).Take(pageSize)
-            .ToListAsync(cancellationToken);
-
-        var parentIds = rows.Select(p => p.Id).ToList();
-        var links = await _db.ParentStudents
-            .Where(s => s.SchoolId == schoolId && parentIds.Contains(s.ParentId) && s.DataStatus != DataStatus.Deleted)
-            .OrderBy(s => s.CreatedAt)
-            .ToListAsync(cancellationToken);
-
-        var studentIds = links.Select(s => s.StudentId).Distinct().ToList();
-        // This lookup is not filtered by school or status, so names of deleted students still
-        // show.
-        var studentNames = await _db.Students.Where(s => studentIds.Contains(s.Id))
-            .Select(s => new { s.Id, s.FullName })
-            .ToDictionaryAsync(s => s.Id, s => s.FullName, cancellationToken);
-
-        var items = rows.Select(p =>
+        // Counted before paging so TotalCount covers every match, not just this page.
+        var totalCount = await query.CountAsync(cancellationToken);
+        var paged = query.OrderBy(p => p.Name).Skip((page - 1) * pageSize).Take(pageSize);
+        var items = await paged.Select(p => new ParentListItemDto
         {
-            var chain = links.Where(l => l.ParentId == p.Id).ToList();
-            return new ParentListItemDto
-            {
-                Id = p.Id,
-                FullName = p.FullName,
-                FirstName = p.FirstName,
-                Surname = p.Surname,
-                Email = p.Email,
-                PhoneNumber = p.PhoneNumber,
-                EmailHint = p.EmailHint,
-                StaffEmail = p.StaffEmail,
-                Username = p.Username,
-                IsActive = p.IsActive,
-                Source = p.Source,
-                HasAccount = p.PasswordChanged || p.Password is not null,
-                CreatedAt = p.CreatedAt,
-                UpdatedAt = p.UpdatedAt,
-                LinkedStudentCount = chain.Count,
-                LinkedStudents = chain.Select(l => new LinkedStudentListItem
-                {
-                    LinkId = l.Id,
-                    StudentId = l.StudentId,
-                    StudentName = studentNames.TryGetValue(l.StudentId, out var name) ? name : "Unknown",
-                    Status = l.DataStatus,
-                    Relationship = l.Relationship
-                }).ToList(),
-                ChainDataStatus = chain.Count == 0
-                    ? DataStatus.Deleted
-                    : chain.Any(l => l.DataStatus == DataStatus.Inactive)
-                        ? DataStatus.Inactive
-                        : DataStatus.Active,
-                LinkedStudentName = chain.Count == 0
-                    ? null
-                    : string.Join(", ", chain.Select(l =>
-                        studentNames.TryGetValue(l.StudentId, out var name) ? name : "Unknown"))
-            };
-        }).ToList();
+            Id = p.Id,
+            Name = p.Name,
+            PhoneNumber = p.PhoneNumber,
+            Email = p.Email,
+            IsActive = p.IsActive,
+            Source = p.Source,
+            Actor = p.Actor,
+            StudentCount = _db.ParentStudents.Count(l =>
+                l.ParentId == p.Id &&
+                _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId)),
+            CreatedAt = p.CreatedAt
+        }).ToListAsync(cancellationToken);
 
-        return new PagedResult<ParentListItemDto> { Items = items, Page = page, PageSize = pageSize, TotalCount = total };
+        return new PagedResult<ParentListItemDto>
+        {
+            Items = items,
+            Page = page,
+            PageSize = pageSize,
+            TotalCount = totalCount
+        };
     }
 
-    public async Task<Result<ParentDto>> GetByIdAsync(Guid schoolId, Guid id, CancellationToken cancellationToken = default)
+    public async Task<Result<ParentDto>> GetByIdAsync(
+        Guid schoolId,
+        Guid id,
+        CancellationToken cancellationToken)
     {
-        var parent = await _db.Parents.FirstOrDefaultAsync(p => p.SchoolId == schoolId && p.Id == id, cancellationToken);
-        return parent is null ? Result<ParentDto>.NotFound("Parent not found.") : Result<ParentDto>.Ok(await MapAsync(parent, schoolId, cancellationToken));
+        var parent = await _db.Parents
+            .AsNoTracking()
+            .FirstOrDefaultAsync(p => p.Id == id, cancellationToken);
+
+        // A guardian with no link to a learner at this school gets the same "not found" failure as
+        // a missing guardian, so one school cannot see another school's guardians by id. Archived
+        // learners still count as a link.
+        if (parent == null || !await _db.ParentStudents.AnyAsync(
+            l => l.ParentId == parent.Id && _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId),
+            cancellationToken))
+        {
+            return Result<ParentDto>.Failure("Parent not found.");
+        }
+
+        var dto = await MapAsync(parent, schoolId, cancellationToken);
+        return Result<ParentDto>.Success(dto);
     }
 
-    /// <summary>
-    /// Partial update: null fields are left unchanged. Credential and activity changes are saved in
-    /// the first save. Links, the welcome message and the token epoch follow in a second save.
-    /// </summary>
     public async Task<Result<ParentDto>> UpdateAsync(
-        Guid schoolId, Guid id, UpdateParentRequest request,
+        Guid schoolId,
+        Guid id,
+        UpdateParentRequest request,
         CancellationToken cancellationToken = default)
     {
-        var parent = await _db.Parents.FirstOrDefaultAsync(p => p.SchoolId == schoolId && p.Id == id && p.DataStatus != DataStatus.Deleted, cancellationToken);
-        if (parent is null) return Result<ParentDto>.NotFound("Parent not found.");
-
-        if (!string.IsNullOrWhiteSpace(request.PhoneNumber))
+        var parent = await _db.Parents.FirstOrDefaultAsync(p => p.Id == id, cancellationToken);
+        // A parent with no link to a student at this school gets the same "not found" result as a
+        // missing parent, so parents at other schools stay out of reach.
+        if (parent is null || !await _db.ParentStudents.AnyAsync(
+            l => l.ParentId == parent.Id && _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId),
+            cancellationToken))
         {
-            var phone = NormalizePhone(request.PhoneNumber);
-            if (phone.Length != 10) return Result<ParentDto>.BadRequest("Phone number must be a 10-digit Ghana number.");
+            return Result<ParentDto>.Failure("Parent not found.");
+        }
 
-            // Precision filter for portable duplicate check
-            var allParents = await _db.Parents
-                .Where(e => e.SchoolId == schoolId && e.DataStatus != DataStatus.Deleted && e.PhoneNumber != null && e.Id != id)
-                .ToListAsync(cancellationToken);
+        var phone = request.PhoneNumber.Trim();
+        var name = request.Name.Trim();
+        // A blank email is stored as null, which clears it, and the uniqueness check below is
+        // skipped.
+        var email = string.IsNullOrWhiteSpace(request.Email) ? null : request.Email.Trim();
 
-            var phoneKey = PhoneIdentity.PhoneMatchKey(schoolId, phone);
-            var conflict = allParents
-                .FirstOrDefault(p => p.PhoneMatchKey == phoneKey || PhoneIdentity.PhoneMatchKey(schoolId, p.PhoneNumber!) == phoneKey);
+        if (string.IsNullOrWhiteSpace(phone))
+        {
+            return Result<ParentDto>.Failure("Phone number is required.");
+        }
 
+        if (string.IsNullOrWhiteSpace(name))
+        {
+            return Result<ParentDto>.Failure("Name is required.");
+        }
+
+        if (phone != parent.PhoneNumber)
+        {
+            var conflict = await DescribePhoneConflictAsync(schoolId, parent.Id, phone, cancellationToken);
             if (conflict is not null)
             {
-                var detail = await DescribePhoneConflictAsync(schoolId, id, phone, cancellationToken);
-                return Result<ParentDto>.Conflict(detail ?? "Phone number is already in use in this school.");
+                return Result<ParentDto>.Failure(conflict);
             }
 
-            parent.PhoneNumber = phone;
-        }
-        if (request.FullName is not null) parent.FullName = request.FullName.Trim();
-        if (request.FirstName is not null) parent.FirstName = request.FirstName.Trim();
-        if (request.Surname is not null) parent.Surname = request.Surname.Trim();
-        if (request.Occupation is not null) parent.Occupation = request.Occupation.Trim();
-        if (request.ResidentialAddress is not null) parent.ResidentialAddress = request.ResidentialAddress.Trim();
+            // Changing the phone number always needs a valid verification code.
+            if (string.IsNullOrWhiteSpace(request.Code))
+            {
+                return Result<ParentDto>.Failure(
+                    "Changing a parent's phone number needs their confirmation. Request a verification code first, then enter the code sent to the new number.");
+            }
 
-        var school = await _db.Schools.AsNoTracking().FirstAsync(s => s.Id == schoolId, cancellationToken);
-        string? email = null;
-        string? welcomePasswordToStage = null;
-        var welcomePasswordRequested = false;
-        if (!string.IsNullOrWhiteSpace(request.Email) ||
-            !string.IsNullOrWhiteSpace(request.Password))
-        {
-            welcomePasswordRequested = !string.IsNullOrWhiteSpace(request.Password);
-            try
+            // Only the newest code request counts. An older, still unexpired code fails once a
+            // newer one exists.
+            var otp = await _db.ParentOtpRequests
+                .Where(o => o.ParentId == parent.Id)
+                .OrderByDescending(o => o.CreatedAt)
+                .FirstOrDefaultAsync(cancellationToken);
+
+            if (otp is null || otp.ExpiresAt < DateTimeOffset.UtcNow ||
+                otp.CodeHash != SecureCodeGenerator.Hash(request.Code))
             {
-                email = await ValidateCredentialsForUpdateAsync(
-                    schoolId,
-                    parent,
-                    request.Email,
-                    request.Password,
-                    cancellationToken);
+                return Result<ParentDto>.Failure("Invalid or expired verification code.");
             }
-            catch (InvalidOperationException ex)
-            {
-                return Result<ParentDto>.BadRequest(ex.Message);
-            }
+
+            // Removing the request makes the code single-use. The removal is saved together with
+            // the update in the one SaveChanges call.
+            _db.ParentOtpRequests.Remove(otp);
         }
 
-        // Computed before IsActive is overwritten. Only a true-to-false change logs the parent
-        // out.
-        var epochMustBump = request.IsActive == false && parent.IsActive;
-        if (request.IsActive is bool requestedActive) parent.IsActive = requestedActive;
-
-        // Captured before ApplyCredentials clears the token, so the welcome kind below sees the
-        // state the parent was in before this update.
-        var welcomeWasPending = parent.PendingWelcomeToken is not null;
-        var emailSourceChanged = email is not null
-                                 && !string.Equals(parent.EmailHint, email, StringComparison.OrdinalIgnoreCase);
-        var passwordSet = false;
-
-        void ApplyCredentials()
+        // Email is unique across the whole platform, excluding this parent's own record.
+        if (email is not null && email != parent.Email && await _db.Parents.AnyAsync(
+            p => p.Id != parent.Id && p.Email == email,
+            cancellationToken))
         {
-            if (email is not null)
-            {
-                parent.Email = $"{email}@{school.Code}.edu.gh";
-                parent.EmailHint = email;
-
-                // If the parent recently changed their password, don't reset PasswordChanged back to false
-                // just because the admin is updating the email address
-                if (!parent.PasswordChanged)
-                {
-                    // This assignment writes the value the field already holds. The real effect is
-                    // clearing the pending welcome state for parents who have not changed their
-                    // password.
-                    parent.PasswordChanged = false;
-                    parent.PendingWelcomeToken = null;
-                    parent.PendingWelcomeTokenExpiry = null;
-                    parent.PendingTempPassword = null;
-                }
-
-                passwordSet = true;
-            }
-
-            if (welcomePasswordRequested)
-            {
-                // passwordSet here means an email was supplied in this request, so the hash is
-                // stored right away. Without a new email, the password is only staged when the
-                // account already has an email, and no new hash is written.
-                if (passwordSet)
-                {
-                    parent.Password = _passwordHasher.HashPassword(parent, request.Password!);
-                    welcomePasswordToStage = request.Password!;
-                }
-                else
-                {
-                    // Only stage if we already have an email on the account.
-                    if (parent.Email is not null)
-                    {
-                        welcomePasswordToStage = request.Password;
-                        passwordSet = true;
-                    }
-                }
-            }
+            return Result<ParentDto>.Failure(
+                "A parent with this email already exists. Phone/email are unique across the whole platform, not just your school - this parent may be registered elsewhere or not linked to any student here.");
         }
 
-        ApplyCredentials();
-
-        // Saves profile and credential changes before link processing. A later student-not-found
-        // result leaves these changes saved.
-        await _db.SaveChangesAsync(cancellationToken);
-
-        if (request.StudentIds is not null)
+        // An empty list is rejected because reconciliation would otherwise remove every link this
+        // parent has at this school.
+        if (request.Students.Count == 0)
         {
-            var ids = request.StudentIds.Distinct().ToList();
-            var students = await _db.Students.Where(s => s.SchoolId == schoolId && ids.Contains(s.Id)).ToListAsync(cancellationToken);
-            if (students.Count != ids.Count) return Result<ParentDto>.BadRequest("One or more students were not found.");
+            return Result<ParentDto>.Failure("A parent must stay linked to at least one student at your school. Remove the parent's remaining student only by deleting the link explicitly.");
+        }
 
-            var links = await _db.ParentStudents.IgnoreQueryFilters()
-                .Where(s => s.SchoolId == schoolId && s.ParentId == parent.Id)
-                .ToListAsync(cancellationToken);
-            var existingStudentIds = links.Select(s => s.StudentId).ToHashSet();
-            // Only students with no link row at all, deleted ones included, count as new. The
-            // branch below that handles an existing link therefore never runs for these students.
-            var studentIds = ids.Where(studentId => !existingStudentIds.Contains(studentId)).ToList();
-            // Links to students left out of the request are soft-deleted below. Sending an empty
-            // StudentIds list detaches every student.
-            var removedStudentIds = links.Where(l => !ids.Contains(l.StudentId)).Select(l => l.StudentId).ToList();
-            var relationship = request.Relationship?.Trim();
+        var studentIds = request.Students.Select(s => s.StudentId).Distinct().ToList();
+        var validStudentCount = await _db.Students.Where(s => s.SchoolId == schoolId && studentIds.Contains(s.Id)).ToListAsync(cancellationToken);
+        // The count is compared against distinct ids. A single id that is missing or belongs to
+        // another school fails the whole request.
+        if (validStudentCount.Count != studentIds.Count)
+        {
+            return Result<ParentDto>.Failure("One or more students were not found.");
+        }
 
-            // Per-student overrides keyed by student ID.
-            var overrides = request.Links?
-                .GroupBy(s => s.StudentId)
-                .ToDictionary(g => g.Key, g => g.Last())
-                     ?? new Dictionary<Guid, UpdateParentStudentLinkRequest>();
+        // Nothing reaches the database before SaveChanges, so every earlier failure leaves the
+        // parent unchanged.
+        parent.Name = name;
+        parent.PhoneNumber = phone;
+        parent.Email = email;
 
-            // Per-student link stays existing-student-based; new-student fields apply only to brand-new links.
-            var newStudents = students
-                .Where(s => studentIds.Contains(s.Id)).ToList();
-
-            foreach (var student in newStudents)
+        // Reconcile the links at this school: drop those not requested, update relationships
+        // of the kept ones and add the new ones.
+        var existingLinks = await _db.ParentStudents
+            .Where(l => l.ParentId == parent.Id)
+            .Join(_db.Students, l => l.StudentId, s => s.Id, (l, s) => new { Link = l, Student = s })
+            .Where(x => x.Student.SchoolId == schoolId)
+            .Select(x => x.Link)
+            .ToListAsync(cancellationToken);
+        var requestedById = request.Students.ToDictionary(s => s.StudentId, s => s.Relationship);
+        // Only links at this school were loaded, so links to students at other schools are left
+        // untouched.
+        foreach (var link in existingLinks)
+        {
+            if (!requestedById.TryGetValue(link.StudentId, out var relationship))
             {
-                var link = links.FirstOrDefault(l => l.StudentId == student.Id);
-
-                void ApplyLinkFields(ParentStudent target)
-                {
-                    target.Relationship = relationship;
-                    // This call blocks synchronously inside an async method for each new link.
-                    MarkChildrenForWelcomeMessage(schoolId, parent.Id, target.StudentId, cancellationToken).GetAwaiter().GetResult();
-                    if (overrides.TryGetValue(student.Id, out var ov))
-                    {
-                        target.IsPrimaryContact = ov.IsPrimaryContact ?? target.IsPrimaryContact;
-                        if (ov.CanPickupStudent is bool pickup) target.CanPickupStudent = pickup;
-                        if (ov.ReceiveSmsNotifications is bool sms) target.ReceiveSmsNotifications = sms;
-                        if (ov.ReceiveEmailNotifications is bool mail) target.ReceiveEmailNotifications = mail;
-                        if (ov.CreditToMomoEnabled is bool momo) target.CreditToMomoEnabled = momo;
-                    }
-                }
-
-                if (link is null)
-                {
-                    var newLink = new ParentStudent
-                    {
-                        SchoolId = schoolId,
-                        ParentId = parent.Id,
-                        StudentId = student.Id,
-                        Role = ParentRole.Parent,
-                        DataStatus = DataStatus.Active
-                    };
-                    ApplyLinkFields(newLink);
-                    _db.ParentStudents.Add(newLink);
-                }
-                else
-                {
-                    ApplyLinkFields(link);
-                    if (link.DataStatus != DataStatus.Active)
-                    {
-                        link.DataStatus = DataStatus.Active;
-                        link.UpdatedAt = DateTime.UtcNow;
-                    }
-                }
+                _db.ParentStudents.Remove(link);
             }
-
-            // Reactivate links that still match the request.
-            foreach (var link in links.Where(l => !studentIds.Contains(l.StudentId)))
+            else
             {
-                if (link.DataStatus != DataStatus.Active)
-                {
-                    link.DataStatus = DataStatus.Active;
-                    link.UpdatedAt = DateTime.UtcNow;
-                }
                 link.Relationship = relationship;
             }
-
-            // Soft-delete links that weren't included.
-            foreach (var link in links.Where(l => removedStudentIds.Contains(l.StudentId)))
-            {
-                if (link.DataStatus == DataStatus.Deleted) continue;
-                link.DataStatus = DataStatus.Deleted;
-                link.UpdatedAt = DateTime.UtcNow;
-            }
         }
 
-        // Clears leftover pending credentials when an email exists with no password and none was
-        // requested.
-        if (!welcomePasswordRequested && parent.Email is not null && parent.Password is null)
+        // This set is built from the links loaded before the removals, so kept links are updated
+        // in place and never added twice.
+        var existingStudentIds = existingLinks.Select(l => l.StudentId).ToHashSet();
+        foreach (var toAdd in request.Students.Where(s => !existingStudentIds.Contains(s.StudentId)))
         {
-            PendingWelcomeCredentials.Clear(parent);
-        }
-
-        PendingWelcomeDispatch? welcome = null;
-
-        if (parent.Email is not null && welcomePasswordToStage is not null)
-        {
-            PendingWelcomeCredentials.Attach(parent, email, welcomePasswordToStage);
-            // New email → send on Create. Same email → resend.
-            var kind = welcomeWasPending || emailSourceChanged
-                           ? WelcomeDispatchKind.Created
-                           : WelcomeDispatchKind.Resend;
-            welcome = WelcomeQueuer.Enqueue(_db, parent, school, kind == WelcomeDispatchKind.Created, kind);
-        }
-        else if (email is not null && parent.Email is not null)
-        {
-            PendingWelcomeCredentials.ClearLogin(parent);
-        }
-
-        if (epochMustBump)
-        {
-            // The epoch is incremented in memory and then saved, so the new value is stored with
-            // the parent row.
-            parent.TokenEpoch++;
+            _db.ParentStudents.Add(new ParentStudent { ParentId = parent.Id, StudentId = toAdd.StudentId, Relationship = toAdd.Relationship });
         }
 
         await _db.SaveChangesAsync(cancellationToken);
-
-        if (epochMustBump)
-        {
-            // Runs after the save, so the external store receives the committed value.
-            // Invalidation then drops cached sessions, which forces logout.
-            await _epochs.UpdateTokenEpochAsync(_db.GetConnection(), parent.Id, parent.TokenEpoch, cancellationToken);
-            await _epochs.InvalidateAsync(parent.Id);
-        }
-
-        // Dispatch after the saves, for the same reason as in CreateAsync.
-        WelcomeQueuer.Dispatch(_backgroundJobs, welcome);
-        return Result<ParentDto>.Ok(await MapAsync(parent, schoolId, cancellationToken));
+        return Result<ParentDto>.Success(await MapAsync(parent, schoolId, cancellationToken));
     }
 
-    public async Task<Result<ParentDto>> SetActiveAsync(
-        Guid schoolId, Guid id, bool isActive,
-        CancellationToken cancellationToken = default)
+    public async Task<Result<ParentDto>> SetActiveAsync(Guid schoolId, Guid id, bool isActive, CancellationToken cancellationToken)
     {
-        var parent = await _db.Parents.FirstOrDefaultAsync(p => p.SchoolId == schoolId && p.Id == id && p.DataStatus != DataStatus.Deleted, cancellationToken);
-        if (parent is null) return Result<ParentDto>.NotFound("Parent not found.");
-        var wasActive = parent.IsActive;
+        var parent = await _db.Parents.FirstOrDefaultAsync(p => p.Id == id, cancellationToken);
+        // Short-circuits on a missing guardian, so the link query runs only for an existing
+        // record.
+        var belongs = parent is not null && await _db.ParentStudents
+            .Where(l => l.ParentId == parent.Id)
+            .AnyAsync(l => _db.Students.Any(s => s.Id == l.StudentId && s.SchoolId == schoolId), cancellationToken);
+        if (parent is null || !belongs) return Result<ParentDto>.Failure("Parent not found.");
+
         parent.IsActive = isActive;
-
-        // Only a true-to-false change bumps the epoch. Deactivating an already inactive parent
-        // leaves existing tokens alone.
-        if (!isActive && wasActive)
-        {
-            parent.TokenEpoch++;
-        }
-
         await _db.SaveChangesAsync(cancellationToken);
+        await _epochs.BumpUserAsync("renvovex.portal", parent.Id);
 
-        if (!isActive && wasActive)
-        {
-            await _epochs.UpdateTokenEpochAsync(_db.GetConnection(), parent.Id, parent.TokenEpoch, cancellationToken);
-            await _epochs.InvalidateAsync(parent.Id);
-        }
-
-        return Result<ParentDto>.Ok(await MapAsync(parent, schoolId, cancellationToken));
+        return Result<ParentDto>.Success(await MapAsync(parent, schoolId, cancellationToken));
     }
 
-    /// <summary>
-    /// Lists all non-deleted links in creation order. LinkedStudent is the earliest link whose row
-    /// and student are both Active, or null when there is none.
-    /// </summary>
     private async Task<ParentDto> MapAsync(Parent parent, Guid schoolId, CancellationToken cancellationToken)
     {
-        var chain = await _db.ParentStudents.Where(l => l.SchoolId == schoolId && l.ParentId == parent.Id && l.DataStatus != DataStatus.Deleted).OrderBy(l => l.CreatedAt).ToListAsync(cancellationToken);
-        var ids = chain.Select(l => l.StudentId).ToList();
-        var students = await _db.Students.Where(s => ids.Contains(s.Id)).ToDictionaryAsync(s => s.Id, cancellationToken);
-        // A link counts as active only if it's Active itself AND the child is still Active.
-        var activeChildStudentIds = students.Values
-            .Where(s => s.DataStatus == DataStatus.Active)
-            .Select(s => s.Id)
-            .ToHashSet();
-        var effective = chain.Where(l => l.DataStatus == DataStatus.Active && activeChildStudentIds.Contains(l.StudentId)).ToList();
+        // Only links to learners at this school are returned; links to other schools are dropped,
+        // so the list can be empty only if a link is removed between the two queries.
+        var students = await _db.ParentStudents
+            .Where(l => l.ParentId == parent.Id)
+            .Join(
+                _db.Students,
+                l => l.StudentId,
+                s => s.Id,
+                (l, s) => new { Link = l, Student = s })
+            .Where(x => x.Student.SchoolId == schoolId)
+            .Select(x => new ParentLinkedStudentDto
+            {
+                StudentId = x.Student.Id,
+                FirstName = x.Student.FirstName,
+                LastName = x.Student.LastName,
+                AdmissionNumber = x.Student.AdmissionNumber,
+                Relationship = x.Link.Relationship,
+                ImageUrl = x.Student.ImageUrl,
+                ClassName = x.Student.Enrollments
+                    .Where(e => e.AcademicYear.IsCurrent)
+                    .Select(e => e.ClassRoom.ClassName)
+                    .FirstOrDefault(),
+                IsArchived = x.Student.IsArchived
+            })
+            .ToListAsync(cancellationToken);
+
         return new ParentDto
         {
-            Id = parent.Id, FullName = parent.FullName, Email = parent.Email, PhoneNumber = parent.PhoneNumber, IsActive = parent.IsActive,
-            Source = parent.Source, HasAccount = parent.PasswordChanged || parent.Password is not null,
-            CreatedAt = parent.CreatedAt,
-            LinkedStudents = chain.Select(l => new ParentStudentDto
-            {
-                Id = l.Id, StudentId = l.StudentId,
-                StudentName = students.TryGetValue(l.StudentId, out var st) ? st.FullName : null,
-                StudentSource = students.TryGetValue(l.StudentId, out var src) ? src.Source : StudentSource.Manual,
-                IsActive = l.DataStatus == DataStatus.Active,
-                StudentStatus = students.TryGetValue(l.StudentId, out var std) ? std.DataStatus : DataStatus.Deleted,
-                Grade = std?.Grade,
-                Gender = std?.Gender,
-                ProfilePicUrl = std?.ProfilePicUrl,
-                Role = l.Role, Relationship = l.Relationship,
-                IsPrimaryContact = l.IsPrimaryContact,
-                CanPickupStudent = l.CanPickupStudent,
-                ReceiveSmsNotifications = l.ReceiveSmsNotifications,
-                ReceiveEmailNotifications = l.ReceiveEmailNotifications,
-                CreditToMomoEnabled = l.CreditToMomoEnabled
-            }).ToList(),
-            LinkedStudent = effective.Count == 0 ? null : new ParentStudentDto
-            {
-                Id = effective[0].Id, StudentId = effective[0].StudentId,
-                StudentName = students.TryGetValue(effective[0].StudentId, out var first) ? first.FullName : null,
-                StudentSource = students.TryGetValue(effective[0].StudentId, out var source) ? source.Source : StudentSource.Manual,
-                IsActive = true,
-                Role = effective[0].Role, Relationship = effective[0].Relationship,
-                StudentStatus = students.TryGetValue(effective[0].StudentId, out var fst) ? fst.DataStatus : DataStatus.Deleted,
-                Grade = fst?.Grade,
-                Gender = fst?.Gender,
-                ProfilePicUrl = fst?.ProfilePicUrl,
-                IsPrimaryContact = effective[0].IsPrimaryContact,
-                CanPickupStudent = effective[0].CanPickupStudent,
-                ReceiveSmsNotifications = effective[0].ReceiveSmsNotifications,
-                ReceiveEmailNotifications = effective[0].ReceiveEmailNotifications,
-                CreditToMomoEnabled = effective[0].CreditToMomoEnabled
-            }
+            Id = parent.Id,
+            Name = parent.Name,
+            PhoneNumber = parent.PhoneNumber,
+            Email = parent.Email,
+            IsActive = parent.IsActive,
+            Source = parent.Source,
+            Actor = parent.Actor,
+            Students = students,
+            CreatedAt = parent.CreatedAt
         };
     }
 }

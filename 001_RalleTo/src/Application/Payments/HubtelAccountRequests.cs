@@ -1,5 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.Http;
+using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Payments;
 
@@ -40,4 +41,9 @@ public record RejectHubtelAccountRequest
 public record ResetHubtelVerificationRequest
 {
     public required string Reason { get; init; }
+}
+
+public record SwitchPaymentProviderRequest
+{
+    public PaymentProvider Provider { get; init; }
 }

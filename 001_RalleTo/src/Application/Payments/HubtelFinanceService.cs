@@ -432,7 +432,7 @@ public class HubtelFinanceService : IHubtelFinanceService
         // This runs on success and on failure alike, so a failed retry can mark a line
         // DisbursementFailed even though an earlier attempt paid it. PaidAt and PaymentMethod are
         // only ever set here, never cleared.
-        line.DisbursementStatus = success ? PayslipDisbursementStatus.Paid : PayslipDisbursementStatus.DisbursementFailed;
+        line.DisbursementStatus = success ? PayslipDisbursementStatus.Success : PayslipDisbursementStatus.Failed;
         line.DisbursementFailureReason = success ? null : failureReason;
         line.DisbursementClientReference = clientReference;
         line.HubtelTransactionId ??= hubtelTransactionId;

@@ -84,13 +84,11 @@ public class HubtelPayoutVerificationService : IHubtelPayoutVerificationService
             });
         }
 
-        // The secret is decrypted only here, just before use, and is never stored unencrypted. A
-        // BaseUrl of null leaves the endpoint choice to the verification service.
+        // The secret is decrypted only here, just before use, and is never stored unencrypted.
         return Result<HubtelCredentials>.Success(new HubtelCredentials(
             ApiKey: account.ApiKey,
             ApiSecret: _secretProtector.Unprotect(account.EncryptedApiSecret),
-            MerchantAccount: account.MerchantAccount,
-            BaseUrl: null));
+            MerchantAccountNumber: account.MerchantAccount));
     }
 
     /// <summary>

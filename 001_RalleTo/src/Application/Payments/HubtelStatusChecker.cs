@@ -49,8 +49,7 @@ public class HubtelStatusChecker : IHubtelStatusChecker
         var credentials = new HubtelCredentials(
             ApiKey: account.ApiKey,
             ApiSecret: _secretProtector.Unprotect(account.EncryptedApiSecret),
-            MerchantAccount: account.MerchantAccount,
-            BaseUrl: null);
+            MerchantAccountNumber: account.MerchantAccount);
 
         HubtelStatusCheckData? data = await _hubtel.CheckTransactionStatusAsync(credentials, reference, cancellationToken);
         // No data from Hubtel means the outcome is unknown. Nothing is processed, so a later check
@@ -65,9 +64,9 @@ public class HubtelStatusChecker : IHubtelStatusChecker
         bool isSuccessful = string.Equals(data.Status, "Paid", StringComparison.OrdinalIgnoreCase);
 
         await _processor.ProcessAsync(
-            gatewayReference: data.ClientReference ?? reference,
-            isSuccess: isSuccessful,
-            gatewayChannel: data.PaymentMethod,
+            clientReference: data.ClientReference ?? reference,
+            isSuccessful: isSuccessful,
+            channel: data.PaymentMethod,
             cancellationToken: cancellationToken);
 
         return isSuccessful;

@@ -435,7 +435,7 @@ public class SchoolTransferService : ISchoolTransferService
         // giving Failed or PartiallyCompleted; Completed is only set later, once callbacks finish.
         request.Status = request.Lines.Any(l => l.Status == SchoolTransferLineStatus.Pending)
             ? SchoolTransferRequestStatus.Executing
-            : (request.Lines.All(l => l.Status == SchoolTransferLineStatus.Failed) ? SchoolTransferRequestStatus.Failed : SchoolTransferRequestStatus.PartiallyCompleted);
+            : (request.Lines.All(l => l.Status == SchoolTransferLineStatus.Failed) ? SchoolTransferRequestStatus.Failed : SchoolTransferRequestStatus.PartiallyFailed);
 
         // Line outcomes and the request status are saved together here, after every gateway call
         // has returned. If the process stops before this point, the request stays Executing and
@@ -471,8 +471,8 @@ public class SchoolTransferService : ISchoolTransferService
             await DebitWalletAsync(
                 line.SchoolTransferRequest.SchoolId,
                 line.SchoolTransferRequest.Kind == SchoolTransferRequestKind.PayrollDisbursement
-                    ? WalletEntryReason.PayrollDisbursementDebit
-                    : WalletEntryReason.WithdrawalDebit,
+                    ? WalletEntryReason.PayrollDisbursement
+                    : WalletEntryReason.WalletWithdrawal,
                 referenceId: line.Id,
                 amountMinor: line.AmountMinor + line.FeeMinor,
                 idempotencyKey: $"paystack-transfer:{line.PaystackReference}",
@@ -529,7 +529,7 @@ public class SchoolTransferService : ISchoolTransferService
         {
             request.Status = request.Lines.All(l => l.Status == SchoolTransferLineStatus.Success)
                 ? SchoolTransferRequestStatus.Completed
-                : (request.Lines.All(l => l.Status == SchoolTransferLineStatus.Failed) ? SchoolTransferRequestStatus.Failed : SchoolTransferRequestStatus.PartiallyCompleted);
+                : (request.Lines.All(l => l.Status == SchoolTransferLineStatus.Failed) ? SchoolTransferRequestStatus.Failed : SchoolTransferRequestStatus.PartiallyFailed);
         }
 
         await _db.SaveChangesAsync(cancellationToken);

@@ -148,7 +148,7 @@ public class SchoolWalletService : ISchoolWalletService
                 Status = r.Status.ToString(),
                 AmountMajor = Money.ToMajor(r.TotalAmountMinor),
                 BalanceAfterMajor = null,
-                Description = r.Kind == SchoolTransferRequestKind.Payroll
+                Description = r.Kind == SchoolTransferRequestKind.PayrollDisbursement
                     ? $"Payroll disbursement ({r.LineCount} staff)"
                     : r.FirstLineDescription ?? "Wallet withdrawal",
                 CreatedAt = r.CreatedAt

@@ -152,7 +152,7 @@ public class TransactionFinalizer : ITransactionFinalizer
             await CreditWalletAsync(schoolId, WalletEntryReason.FeePayment, result.Data!.Id, amountMinor, school.PaystackPassFeesToParent, $"fee:{reference}", $"Fee payment {reference}", ct);
         }
         var schoolName = school?.Name ?? "A school";
-        await _platformNotifier.NotifyAsync("fee.paid", $"{schoolName} received a fee payment", $"GHS {Money.ToMajor(amountMinor):0.00} paid online{(string.IsNullOrWhiteSpace(channel) ? "" : $" via {channel}")}.", schoolId, ct: ct);
+        await _platformNotifier.NotifyAsync("fee.paid", $"{schoolName} received a fee payment", $"GHS {Money.ToMajor(amountMinor):0.00} paid online{(string.IsNullOrWhiteSpace(channel) ? "" : $" via {channel}")}.", schoolId, cancellationToken: ct);
 
         return Result<bool>.Success(true);
     }
@@ -195,7 +195,7 @@ public class TransactionFinalizer : ITransactionFinalizer
         // change.
         await _epochs.BumpSchoolAsync(school.Id);
 
-        await _platformNotifier.NotifyAsync("school.payment", $"{school.Name} paid a subscription invoice", $"Subscription extended to {newEndsAt:dd MMM yyyy}.", school.Id, ct: ct);
+        await _platformNotifier.NotifyAsync("school.payment", $"{school.Name} paid a subscription invoice", $"Subscription extended to {newEndsAt:dd MMM yyyy}.", school.Id, cancellationToken: ct);
 
         return Result<bool>.Success(true);
     }
@@ -225,7 +225,7 @@ public class TransactionFinalizer : ITransactionFinalizer
 
         await _db.SaveChangesAsync(ct);
 
-        await _platformNotifier.NotifyAsync("sms.topup", $"{school.Name} bought {purchase.Quantity} SMS credits", $"New balance: {school.SchoolSMSBalance} credits.", school.Id, ct: ct);
+        await _platformNotifier.NotifyAsync("sms.topup", $"{school.Name} bought {purchase.Quantity} SMS credits", $"New balance: {school.SchoolSMSBalance} credits.", school.Id, cancellationToken: ct);
 
         return Result<bool>.Success(true);
     }
@@ -256,7 +256,7 @@ public class TransactionFinalizer : ITransactionFinalizer
             await CreditWalletAsync(schoolId, WalletEntryReason.AdmissionPayment, payment.Id, school.AdmissionFormFee, school.AdmissionFormFeePassToParent, $"admission-fee:{reference}", $"Admission form fee {reference}", ct);
         }
         var schoolName = school?.Name ?? "A school";
-        await _platformNotifier.NotifyAsync("admission.fee.paid", $"{schoolName} received an admission form fee payment", $"GHS {Money.ToMajor(payment.AmountPaid):0.00} paid online.", schoolId, ct: ct);
+        await _platformNotifier.NotifyAsync("admission.fee.paid", $"{schoolName} received an admission form fee payment", $"GHS {Money.ToMajor(payment.AmountPaid):0.00} paid online.", schoolId, cancellationToken: ct);
 
         return Result<bool>.Success(true);
     }
@@ -289,7 +289,7 @@ public class TransactionFinalizer : ITransactionFinalizer
                 "inventory.order.late_payment",
                 $"{schoolName}: a paid inventory order arrived after its reservation expired",
                 $"Reference {reference} needs manual reconciliation (order status is {order.Status}).",
-                schoolId, ct: ct);
+                schoolId, cancellationToken: ct);
             return Result<bool>.Success(true);
         }
 
@@ -305,7 +305,7 @@ public class TransactionFinalizer : ITransactionFinalizer
             await CreditWalletAsync(schoolId, WalletEntryReason.StoreOrder, order.Id, order.TotalMinor, school.PaystackPassFeesToParent, $"inventory-purchase:{reference}", $"Store order {reference}", ct);
         }
 
-        await _platformNotifier.NotifyAsync("inventory.order.paid", $"{schoolName} received an inventory purchase", $"GHS {Money.ToMajor(order.TotalMinor):0.00} paid online.", schoolId, ct: ct);
+        await _platformNotifier.NotifyAsync("inventory.order.paid", $"{schoolName} received an inventory purchase", $"GHS {Money.ToMajor(order.TotalMinor):0.00} paid online.", schoolId, cancellationToken: ct);
 
         await SendInventoryOrderNotificationsAsync(order, schoolId, ct);
 

@@ -60,7 +60,7 @@ public class PayrollDisbursementService : IPayrollDisbursementService
         if (result.Succeeded)
         {
             await _notifications.NotifyPaymentMadeAsync(schoolId, PeriodLabel(run), 1, Money.ToMajor(line.NetPayMinor), cancellationToken);
-            await _activity.LogAsync(schoolId, actor, "payroll_payment.sent", $"sent a payroll payment of GHS {Money.ToMajor(line.NetPayMinor):0.00} to {line.StaffNameSnapshot}", ct: cancellationToken);
+            await _activity.LogAsync(schoolId, actor, "payroll_payment.sent", $"sent a payroll payment of GHS {Money.ToMajor(line.NetPayMinor):0.00} to {line.StaffNameSnapshot}", cancellationToken: cancellationToken);
         }
         return result;
     }
@@ -111,7 +111,7 @@ public class PayrollDisbursementService : IPayrollDisbursementService
         {
             var totalMajor = Money.ToMajor(sentTotalMinor);
             await _notifications.NotifyPaymentMadeAsync(schoolId, PeriodLabel(run), sent, totalMajor, cancellationToken);
-            await _activity.LogAsync(schoolId, actor, "payroll_payment.sent", $"sent a payroll payment of GHS {totalMajor:0.00} to {sent} staff member{(sent == 1 ? "" : "s")} for {PeriodLabel(run)}", ct: cancellationToken);
+            await _activity.LogAsync(schoolId, actor, "payroll_payment.sent", $"sent a payroll payment of GHS {totalMajor:0.00} to {sent} staff member{(sent == 1 ? "" : "s")} for {PeriodLabel(run)}", cancellationToken: cancellationToken);
         }
 
         return new DisburseRunResultDto { Sent = sent, Skipped = skipped, Errors = errors };
@@ -171,7 +171,7 @@ public class PayrollDisbursementService : IPayrollDisbursementService
                     Description = description
                 },
                 actor,
-                source: null,
+                actorName: null,
                 payslipLineId: line.Id,
                 clientReference: clientReference,
                 cancellationToken: cancellationToken)
@@ -186,7 +186,7 @@ public class PayrollDisbursementService : IPayrollDisbursementService
                     Description = description
                 },
                 actor,
-                source: null,
+                actorName: null,
                 payslipLineId: line.Id,
                 clientReference: clientReference,
                 cancellationToken: cancellationToken);

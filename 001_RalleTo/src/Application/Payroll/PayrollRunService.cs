@@ -271,7 +271,7 @@ public class PayrollRunService(IApplicationDbContext db, IPayrollNotificationSer
         line.UpdatedAt = DateTimeOffset.UtcNow;
 
         // Once every line in the run has been paid, the run itself is complete.
-        var allPaid = run.Lines.All(l => l.IsPaid);
+        var allPaid = run.Lines.All(l => l.PaidAt != null);
         if (allPaid)
         {
             run.Status = PayrollRunStatus.Completed;

@@ -14,7 +14,10 @@ internal static class PayslipModelFactory
 {
     public static PayslipModel Build(School school, PayrollRun run, PayslipLine line, byte[]? logoBytes, string requestedByLabel)
     {
-        var model = new PayslipModel
+        // Day 1 is used only to format the month and year.
+        var yearMonthDate = new DateOnly(run.Year, run.Month, 1);
+
+        return new PayslipModel
         {
             SchoolName = school.Name,
             SchoolMotto = school.Motto,
@@ -24,32 +27,27 @@ internal static class PayslipModelFactory
             SchoolLogo = logoBytes,
             StaffName = line.StaffNameSnapshot,
             EmployeeNumber = line.EmployeeNumberSnapshot,
+            // The month name follows the current culture.
+            PeriodLabel = yearMonthDate.ToString("MMMM yyyy"),
+            PayDate = run.PayDate,
+            BasicSalaryMajor = Money.ToMajor(line.BasicSalaryMinor),
+            Allowances = DeserializeLineItems(line.AllowancesJson),
+            Deductions = DeserializeLineItems(line.DeductionsJson),
+            GrossMajor = Money.ToMajor(line.GrossMinor),
+            SsnitEmployeeMajor = Money.ToMajor(line.SsnitEmployeeTier1Minor),
+            Tier2EmployeeMajor = Money.ToMajor(line.Tier2EmployeeMinor),
+            SsnitEmployerMajor = Money.ToMajor(line.SsnitEmployerMinor),
+            PayeMajor = Money.ToMajor(line.PayeMinor),
+            NetPayMajor = Money.ToMajor(line.NetPayMinor),
+            PaymentMethod = line.PaymentMethod?.ToString(),
+            PaidAt = line.PaidAt,
+            // A reference is shown only for Hubtel disbursements; other methods or an unpaid line give
+            // null.
+            DisbursementReference = line.PaymentMethod == PayslipPaymentMethod.HubtelDisbursement ? line.HubtelTransactionId : null,
+            PrimaryColor = school.PrimaryColor,
+            SecondaryColor = school.SecondaryColor,
+            RequestedByLabel = requestedByLabel
         };
-
-        // Day 1 is used only to format the month and year.
-        var yearMonthDate = new DateOnly(run.Year, run.Month, 1);
-        // The month name follows the current culture.
-        model.PeriodLabel = yearMonthDate.ToString("MMMM yyyy");
-
-        model.PayDate = run.PayDate;
-        model.BasicSalaryMajor = Money.ToMajor(line.BasicSalaryMinor);
-        model.Allowances = DeserializeLineItems(line.AllowancesJson);
-        model.Deductions = DeserializeLineItems(line.DeductionsJson);
-        model.GrossMajor = Money.ToMajor(line.GrossMinor);
-        model.SsnitEmployeeMajor = Money.ToMajor(line.SsnitEmployeeTier1Minor);
-        model.Tier2EmployeeMajor = Money.ToMajor(line.Tier2EmployeeMinor);
-        model.SsnitEmployerMajor = Money.ToMajor(line.SsnitEmployerMinor);
-        model.PayeMajor = Money.ToMajor(line.PayeMinor);
-        model.NetPayMajor = Money.ToMajor(line.NetPayMinor);
-        model.PaymentMethod = line.PaymentMethod?.ToString();
-        model.PaidAt = line.PaidAt;
-        // A reference is shown only for Hubtel disbursements; other methods or an unpaid line give
-        // null.
-        model.DisbursementReference = line.PaymentMethod == PayslipPaymentMethod.HubtelDisbursement ? line.HubtelTransactionId : null;
-        model.PrimaryColor = school.PrimaryColor;
-        model.SecondaryColor = school.SecondaryColor;
-        model.RequestedByLabel = requestedByLabel;
-        return model;
     }
 
     /// <summary>

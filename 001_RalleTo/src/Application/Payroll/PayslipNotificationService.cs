@@ -71,7 +71,7 @@ public class PayslipNotificationService : IPayslipNotificationService
             // POA 3.29: build the same payslip PDF the staff member would receive if they downloaded one, and attach it to the
             // notification email so it's available from their inbox as well as from the in-app bell.
             var payslipPdf = PayslipPdfBuilder.Build(PayslipModelFactory.Build(school, line.PayrollRun, line, logoBytes,
-                watermark: $"Emailed to {line.StaffNameSnapshot} - {DateTimeOffset.UtcNow:dd MMM yyyy}"));
+                requestedByLabel: $"Emailed to {line.StaffNameSnapshot} - {DateTimeOffset.UtcNow:dd MMM yyyy}"));
 
             // Email goes first, so if it throws, no SMS or push is sent for this line.
             await _email.SendAsync(

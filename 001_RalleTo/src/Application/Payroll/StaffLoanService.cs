@@ -60,7 +60,7 @@ public class StaffLoanService : IStaffLoanService
         // validation. A percentage must lie in (0, 100]; a fixed amount only has to be positive.
         if (request.DeductionType == LoanDeductionType.PercentageOfBasicSalary && (request.DeductionValue <= 0 || request.DeductionValue > 100))
             return Result<StaffLoanDto>.Failure("Percentage must be between 0 and 100.");
-        if (request.DeductionType == LoanDeductionType.FixedMonthlyAmount && request.DeductionValue <= 0)
+        if (request.DeductionType == LoanDeductionType.FixedAmount && request.DeductionValue <= 0)
             return Result<StaffLoanDto>.Failure("Fixed deduction amount must be greater than zero.");
 
         // Amounts are stored in minor units and converted back with Money.ToMajor for display and

@@ -150,7 +150,7 @@ public class PlatformDashboardChartService : IPlatformDashboardChartService
         // Start of the oldest bucket: the Monday six days before the first weekly end, or the
         // first day of the first month. Earlier payments would fall outside every bucket and are
         // not loaded.
-        var earliestStart = bucket == ChartBucket.Weekly
+        var earliestStart = bucket == ChartBucket.Week
             ? bucketEnds[0].AddDays(-6)
             : new DateOnly(bucketEnds[0].Year, bucketEnds[0].Month, 1);
 
@@ -178,7 +178,7 @@ public class PlatformDashboardChartService : IPlatformDashboardChartService
     {
         // Sunday-anchored week — matches BuildBucketEnds so every line on this
         // page shares identical x-axis tick dates.
-        ChartBucket.Weekly => date.AddDays((7 - (int)date.DayOfWeek) % 7),
+        ChartBucket.Week => date.AddDays((7 - (int)date.DayOfWeek) % 7),
         _ => new DateOnly(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month))
     };
 
@@ -210,7 +210,7 @@ public class PlatformDashboardChartService : IPlatformDashboardChartService
         var today = DateOnly.FromDateTime(DateTime.UtcNow);
         var ends = new List<DateOnly>(count);
 
-        if (bucket == ChartBucket.Weekly)
+        if (bucket == ChartBucket.Week)
         {
             // Anchor each bucket on the upcoming Sunday. Walking back from there
             // makes every weekly chart on this page share identical x-axis tick

@@ -69,3 +69,19 @@ public record DashboardStudentDto
     public string? ImageUrl { get; init; }
     public string SchoolName { get; init; } = string.Empty;
 }
+
+public record DashboardStaffDto
+{
+    public string Name { get; init; } = string.Empty;
+    public string Email { get; init; } = string.Empty;
+    public string? ImageUrl { get; init; }
+    public string SchoolName { get; init; } = string.Empty;
+}
+
+public record DashboardFeePaymentDto
+{
+    public decimal Amount { get; init; }
+    public string SchoolName { get; init; } = string.Empty;
+    public string? Reference { get; init; }
+    public string Method { get; init; } = string.Empty;
+}

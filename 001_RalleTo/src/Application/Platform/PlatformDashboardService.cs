@@ -70,9 +70,11 @@ public class PlatformDashboardService : IPlatformDashboardService
 
     public async Task<PlatformDashboardDto> GetAsync(CancellationToken cancellationToken = default)
     {
-        // Every call rebuilds the core figures straight from the database. The external balance
-        // fields below are always returned as null.
+        // Every call rebuilds the core figures straight from the database. The external balances
+        // come from the cache when fresh; a failed lookup leaves the figure unknown (null).
         var core = await BuildCoreAsync(cancellationToken);
+        var smsBalance = await GetCachedBalanceAsync(ArkeselBalanceCacheKey, _arkesel.GetBalanceAsync, cancellationToken);
+        var paystackBalanceMinor = await GetCachedBalanceAsync(PaystackBalanceCacheKey, FetchPaystackBalanceMinorAsync, cancellationToken);
 
         return new PlatformDashboardDto
         {
@@ -86,20 +88,19 @@ public class PlatformDashboardService : IPlatformDashboardService
             ActivePlanCount = core.ActivePlanCount,
             PlanBreakdown = core.PlanBreakdown,
             TotalOnlineFeePaymentsReceived = core.TotalOnlineFeePaymentsReceived,
-            ArkeselSmsBalance = null,
-            ArkeselEmailBalance = null,
-            HubtelBalance = null,
-            PaystackBalance = null,
+            ArkeselSmsBalance = smsBalance ?? 0,
+            PaystackBalance = paystackBalanceMinor is { } minor ? Money.ToMajor(minor) : null,
             // All money stored across every school wallet.
             // The withdrawal figures below are the money requested / awaiting
             // disbursement; the assess figures split assess income into the part
             // that has cleared its hold (eligible) and the part still held.
-            SchoolsWalletTotalMinor = core.SchoolsWalletTotalMinor,
+            SchoolsWalletTotal = Money.ToMajor(core.SchoolsWalletTotalMinor),
             PendingSchoolWithdrawalCount = core.PendingSchoolWithdrawalCount,
             PendingAssessWithdrawalCount = core.PendingAssessWithdrawalCount,
-            PendingWithdrawalMinor = core.PendingWithdrawalMinor,
-            AssessEligibleMinor = core.AssessEligibleMinor,
-            AssessNotEligibleMinor = core.AssessNotEligibleMinor,
+            PendingWithdrawalAmount = Money.ToMajor(core.PendingWithdrawalMinor),
+            AssessEligibleBalance = Money.ToMajor(core.AssessEligibleMinor),
+            AssessNotEligibleBalance = Money.ToMajor(core.AssessNotEligibleMinor),
+            AssessTotalBalance = Money.ToMajor(core.AssessEligibleMinor + core.AssessNotEligibleMinor),
 
             LatestSchools = core.LatestSchools,
             LatestStudents = core.LatestStudents,

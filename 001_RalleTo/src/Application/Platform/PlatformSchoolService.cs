@@ -454,7 +454,7 @@ public class PlatformSchoolService : IPlatformSchoolService
         // Tell the school their deletion was cancelled.
         var ownerEmails = await _db.SchoolUsers
             .AsNoTracking()
-            .Where(u => u.SchoolId == schoolId && u.Role == SchoolUserRole.Owner)
+            .Where(u => u.SchoolId == schoolId && u.Role == SchoolUserRole.SchoolAdmin)
             .ToListAsync(cancellationToken);
         var bodyHtml = SchoolEmails.SchoolDeletionCancelledHtml(school.Name);
         // Emails go out one owner at a time after the cancellation has been saved. If a send

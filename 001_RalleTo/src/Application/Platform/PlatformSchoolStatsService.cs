@@ -65,7 +65,7 @@ public class PlatformSchoolStatsService : IPlatformSchoolStatsService
         var templates = await _db.FeeTemplates.CountAsync(t => t.SchoolId == schoolId, cancellationToken);
 
         // ---------------- Billing / collection (Money: ints only)
-        var bills = _db.StudentBills.AsNoTracking().Where(b => b.SchoolId == schoolId && b.Status != StudentBillStatus.Void);
+        var bills = _db.StudentBills.AsNoTracking().Where(b => b.SchoolId == schoolId && b.Status != BillStatus.Cancelled);
         var billCount = await bills.CountAsync(cancellationToken);
         // Distinct students, so a student with many bills counts once.
         var studentsWithBills = await bills.Select(b => b.StudentId).Distinct().CountAsync(cancellationToken);

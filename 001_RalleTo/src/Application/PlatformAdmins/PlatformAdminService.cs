@@ -115,7 +115,7 @@ public class PlatformAdminService : IPlatformAdminService
             "admin.invited",
             $"{inviterName} invited {admin.Name}",
             $"{admin.Name} ({email}) was invited as {admin.Role}.",
-            adminId: admin.Id,
+            relatedEntityId: admin.Id,
             cancellationToken: cancellationToken);
 
         return Result<PlatformAdminDto>.Success(Map(admin));

@@ -7,3 +7,15 @@ public record BulkPublishPracticeQuestionsRequest
     /// </summary>
     public List<Guid> Ids { get; init; } = [];
 }
+
+public record BulkPublishResultDto
+{
+    public List<PracticeQuestionDto> Published { get; init; } = [];
+    public List<BulkPublishFailureDto> Failures { get; init; } = [];
+}
+
+public record BulkPublishFailureDto
+{
+    public Guid Id { get; init; }
+    public string Error { get; init; } = string.Empty;
+}

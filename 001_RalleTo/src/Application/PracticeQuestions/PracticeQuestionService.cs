@@ -413,7 +413,7 @@ public class PracticeQuestionService : IPracticeQuestionService
         return null;
     }
 
-    private static PracticeQuestionDto Map(PracticeQuestion q) => new()
+    internal static PracticeQuestionDto Map(PracticeQuestion q) => new()
     {
         Id = q.Id,
         Subject = q.Subject,

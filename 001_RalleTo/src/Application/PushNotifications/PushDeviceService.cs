@@ -113,13 +113,11 @@ public class PushDeviceService : IPushDeviceService
     public async Task<IReadOnlyList<string>> GetActiveTokensForSchoolAsync(Guid schoolId, string permission, CancellationToken cancellationToken = default)
     {
         // Everyone granted the permission at this school who has at least
-        // one active device.
-        IQueryable<Guid> userIds = _db.SchoolUserPermissions
-            .Where(sup => sup.Permission == permission)
-            .Select(sup => sup.SchoolUser!)
-            .Where(su => su.SchoolId == schoolId && su.IsActive && su.IsDefault)
-            .Select(su => su.Id)
-            .Distinct();
+        // one active device. A school admin holds every permission.
+        IQueryable<Guid> userIds = _db.SchoolUsers
+            .Where(su => su.SchoolId == schoolId && su.IsActive
+                         && (su.Role == SchoolUserRole.SchoolAdmin || su.Permissions.Contains(permission)))
+            .Select(su => su.Id);
 
         // Only active devices of the matching staff members count. Devices owned by parents or
         // platform admins are left out because SchoolUserId is null.
@@ -140,13 +138,13 @@ public class PushDeviceService : IPushDeviceService
 
     public async Task<IReadOnlyList<string>> GetActiveTokensForAllSchoolsAsync(string? permission = null, CancellationToken cancellationToken = default)
     {
-        // Every active, assigned school principal across all schools — optionally
+        // Every active school user across all schools — optionally
         // restricted to those granted a specific permission.
-        IQueryable<SchoolUser> users = _db.SchoolUsers.Where(su => su.IsActive && su.IsDefault);
-        // A null or blank permission means no filter, so every active default school user across
-        // all schools is included.
+        IQueryable<SchoolUser> users = _db.SchoolUsers.Where(su => su.IsActive);
+        // A null or blank permission means no filter, so every active school user across all
+        // schools is included. A school admin holds every permission.
         if (!string.IsNullOrWhiteSpace(permission))
-            users = users.Where(su => su.Permissions.Any(sup => sup.Permission == permission));
+            users = users.Where(su => su.Role == SchoolUserRole.SchoolAdmin || su.Permissions.Contains(permission));
 
         IQueryable<Guid> userIds = users.Select(su => su.Id).Distinct();
 

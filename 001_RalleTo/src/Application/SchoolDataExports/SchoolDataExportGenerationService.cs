@@ -41,7 +41,7 @@ public class SchoolDataExportGenerationService : ISchoolDataExportGenerationServ
             .FirstOrDefaultAsync(e => e.Id == requestId, cancellationToken);
         // Only a request still in Pending is built. A missing id or a request already taken by
         // another run returns without touching anything.
-        if (export == null || export.Status != ExportRequestStatus.Pending) return;
+        if (export == null || export.Status != ExportRequestStatus.Queued) return;
 
         // Status moves to Processing and is saved before any work starts, so a second call for the
         // same id stops at the Pending check above.

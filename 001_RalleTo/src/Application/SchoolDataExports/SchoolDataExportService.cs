@@ -25,7 +25,7 @@ public class SchoolDataExportService : ISchoolDataExportService
     {
         // A value of None means no category flags are set, so nothing would be exported; reject
         // before touching the database.
-        if (request.Categories == ExportCategories.None)
+        if (request.Categories == ExportCategory.None)
             return Result<SchoolDataExportRequestDto>.Failure("Select at least one category to export.");
 
         // Only one export may be queued or processing per school at a time. The check and the
@@ -61,7 +61,7 @@ public class SchoolDataExportService : ISchoolDataExportService
         // Schools without a notification address still get the export; only the email is skipped.
         if (!string.IsNullOrWhiteSpace(school.NotificationEmail))
         {
-            await _email.SendAsync(school.NotificationEmail,
+            await _email.SendAsync(school.NotificationEmail, null,
                 subject: $"Data export requested for {school.Name}",
                 htmlBody: SchoolEmails.DataExportRequestedHtml(school.Name, userName, categoryNames),
                 cancellationToken: cancellationToken);

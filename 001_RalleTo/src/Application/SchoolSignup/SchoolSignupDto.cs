@@ -39,3 +39,20 @@ public record EnterpriseInquiryRequest
     /// </summary>
     public string? Notes { get; init; }
 }
+
+public record StartSchoolSignupRequest
+{
+    public string SchoolName { get; init; } = string.Empty;
+    public string Email { get; init; } = string.Empty;
+    public string Phone { get; init; } = string.Empty;
+    public string AdminEmail { get; init; } = string.Empty;
+    public string AdminPhone { get; init; } = string.Empty;
+}
+
+public record PublicPlanDto(
+    Guid Id,
+    string Code,
+    string Name,
+    decimal AmountMajor,
+    string[] AvailableFeatures,
+    string[] NotAvailableFeatures);

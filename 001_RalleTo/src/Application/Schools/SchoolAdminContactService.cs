@@ -182,7 +182,7 @@ public class SchoolAdminContactService : ISchoolAdminContactService
         if (!string.IsNullOrWhiteSpace(newPhone))
         {
             var body = $"Renvovex: your code to confirm {school.Name}'s new admin contact is {code}. Expires in 10 minutes. If you did not request this, please ignore.";
-            await _sms.SendAsync(schoolId, new List<string> { newPhone }, body, title: "Admin Contact Confirmation", cancellationToken: cancellationToken);
+            await _sms.SendAsync(schoolId, new List<string> { newPhone }, body, messageType: "Admin Contact Confirmation", cancellationToken: cancellationToken);
         }
 
         return Result.Success();
@@ -338,7 +338,7 @@ public class SchoolAdminContactService : ISchoolAdminContactService
         if (smsRecipients.Count > 0)
         {
             var body = $"Renvovex: {school.Name}'s admin contact was just changed. If this wasn't you, contact support@schooladmin.example immediately.";
-            await _sms.SendAsync(school.Id, smsRecipients, body, title: "Admin Contact Changed", cancellationToken: cancellationToken);
+            await _sms.SendAsync(school.Id, smsRecipients, body, messageType: "Admin Contact Changed", cancellationToken: cancellationToken);
         }
     }
 

@@ -560,7 +560,7 @@ public class SchoolOnboardingService : ISchoolOnboardingService
             })
             .ToList();
 
-        return new PagedResult<PendingSchoolOnboardingDto>(items, total, page, pageSize);
+        return new PagedResult<PendingSchoolOnboardingDto> { Items = items, TotalCount = total, Page = page, PageSize = pageSize };
     }
 
     public async Task<Result<SchoolDto>> MarkPaidAsync(Guid onboardingRequestId, CancellationToken cancellationToken = default)

@@ -99,7 +99,7 @@ public class SmsTopupService : ISmsTopupService
         // The oldest active admin's email is used for the payment; the school email and then a
         // fixed billing address cover schools without one.
         var requesterEmail = await _db.SchoolUsers
-            .Where(u => u.SchoolId == schoolId && u.Role == SchoolUserRole.Admin && u.IsActive)
+            .Where(u => u.SchoolId == schoolId && u.Role == SchoolUserRole.SchoolAdmin && u.IsActive)
             .OrderBy(u => u.CreatedAt)
             .Select(u => u.Email)
             .FirstOrDefaultAsync(cancellationToken)
@@ -130,9 +130,9 @@ public class SmsTopupService : ISmsTopupService
             Email = requesterEmail,
             Reference = reference,
             AmountMinor = amountMinor,
-            Metadata = metadata
+            Metadata = metadata,
+            CallbackUrl = await BuildCallbackUrlAsync(school, reference, cancellationToken)
         };
-        paymentRequest.CallbackUrl = await BuildCallbackUrlAsync(school, reference, cancellationToken);
         var result = await gateway.InitializeTransactionAsync(paymentRequest, cancellationToken);
 
         // A success without a payment URL is treated as failure, since the caller has nowhere to

@@ -114,11 +114,11 @@ public class StaffDataReportService : IStaffDataReportService
         // file after the member.
         var downloadUrl = await _files.UploadAsync(
             schoolId: schoolId,
-            stream: new MemoryStream(bytes),
-            folder: "staff-data-bulk",
-            publicLeaf: "staff-data-bulk.pdf",
+            content: new MemoryStream(bytes),
+            category: "staff-data-bulk",
+            fileName: "staff-data-bulk.pdf",
             contentType: "application/pdf",
-            expiresIn: DownloadLinkLifetime,
+            expiry: DownloadLinkLifetime,
             cancellationToken: cancellationToken);
 
         return Result<FileDownloadDto>.Success(new FileDownloadDto
@@ -187,11 +187,11 @@ public class StaffDataReportService : IStaffDataReportService
 
         var downloadUrl = await _files.UploadAsync(
             schoolId: schoolId,
-            stream: new MemoryStream(bytes),
-            folder: "staff-data",
-            publicLeaf: publicLeaf,
+            content: new MemoryStream(bytes),
+            category: "staff-data",
+            fileName: publicLeaf,
             contentType: "application/pdf",
-            expiresIn: DownloadLinkLifetime,
+            expiry: DownloadLinkLifetime,
             cancellationToken: cancellationToken);
 
         return Result<FileDownloadDto>.Success(new FileDownloadDto

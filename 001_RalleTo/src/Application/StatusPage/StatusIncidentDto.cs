@@ -33,6 +33,10 @@ public record OpenIncidentDto
     /// </summary>
     public StatusIncidentStatus InitialStatus { get; init; }
     public Guid[] ComponentIds { get; init; } = Array.Empty<Guid>();
+    /// <summary>
+    /// Lets an incident that began earlier be back-dated; null means it starts now.
+    /// </summary>
+    public DateTimeOffset? StartedAt { get; init; }
 }
 
 /// <summary>

@@ -281,7 +281,7 @@ namespace RalleTo.Application.StatusPage
             // Publishing immediately is a deliberate admin action, so a first update body is
             // required rather than defaulted - an implicit "monitoring" placeholder would just add noise to
             // the public timeline for no benefit.
-            var body = (dto.InitialUpdateBody ?? string.Empty).Trim();
+            var body = (dto.InitialMessage ?? string.Empty).Trim();
             if (string.IsNullOrWhiteSpace(body))
             {
                 return Result<StatusIncidentDto>.Failure("A first public update message is required.");
@@ -290,7 +290,7 @@ namespace RalleTo.Application.StatusPage
             // Duplicate ids are removed first. Otherwise the known count would come up short
             // against the list length and valid input would be rejected, and duplicate link rows
             // would be added.
-            var distinctComponentIds = (dto.AffectedComponentIds ?? new List<Guid>()).Distinct().ToList();
+            var distinctComponentIds = (dto.ComponentIds ?? Array.Empty<Guid>()).Distinct().ToList();
             if (distinctComponentIds.Count > 0)
             {
                 var knownCount = await _db.StatusPageComponents.CountAsync(c => distinctComponentIds.Contains(c.Id), cancellationToken);
@@ -304,7 +304,7 @@ namespace RalleTo.Application.StatusPage
             {
                 Title = title,
                 Impact = dto.Impact,
-                Status = dto.Status,
+                Status = dto.InitialStatus,
                 StartedAt = dto.StartedAt ?? DateTimeOffset.UtcNow,
                 CreatedByPlatformAdminId = platformAdminId
             };
@@ -327,7 +327,7 @@ namespace RalleTo.Application.StatusPage
             {
                 StatusIncidentId = incident.Id,
                 Body = body,
-                Status = dto.Status,
+                Status = dto.InitialStatus,
                 PostedByPlatformAdminId = platformAdminId
             });
 

@@ -131,10 +131,10 @@ public class BulkStudentImportService : IBulkStudentImportService
         var key = await _files.UploadAsync(
             schoolId,
             new MemoryStream(ms.ToArray()),
-            folder: "student-bulk-import-template",
+            category: "student-bulk-import-template",
             fileName: "Renvovex Bulk Student Add Template.xlsx",
             contentType: "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
-            lifetime: DownloadLinkLifetime,
+            expiry: DownloadLinkLifetime,
             cancellationToken: cancellationToken);
 
         return Result<FileDownloadDto>.Success(new FileDownloadDto
@@ -418,11 +418,11 @@ public class BulkStudentImportService : IBulkStudentImportService
                 await _notifications.SendImportFailedAsync(
                     schoolId,
                     actorSchoolUserId,
-                    importTypeLabel: "Student",
-                    originalFileName: file.FileName,
-                    report: result,
-                    errorFileBytes: errorFile,
-                    errorFileName: $"{Path.GetFileNameWithoutExtension(file.FileName)}-errors.xlsx",
+                    importKind: "Student",
+                    fileName: file.FileName,
+                    result: result,
+                    annotatedFile: errorFile,
+                    annotatedFileName: $"{Path.GetFileNameWithoutExtension(file.FileName)}-errors.xlsx",
                     cancellationToken: cancellationToken);
 
                 // Validation failures still return Success. The report goes back in the result and
@@ -550,10 +550,10 @@ public class BulkStudentImportService : IBulkStudentImportService
         var key = await _files.UploadAsync(
             schoolId,
             new MemoryStream(ms.ToArray()),
-            folder: "student-bulk-import-test",
+            category: "student-bulk-import-test",
             fileName: $"Renvovex Bulk Student Test - {variant}.xlsx",
             contentType: "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet",
-            lifetime: DownloadLinkLifetime,
+            expiry: DownloadLinkLifetime,
             cancellationToken: cancellationToken);
 
         return Result<FileDownloadDto>.Success(new FileDownloadDto

@@ -4,6 +4,7 @@ using RalleTo.Application.Common;
 using RalleTo.Application.Files;
 using RalleTo.Domain.Enums;
 using EvvoRix.Reports;
+using QuestPDF.Fluent;
 
 namespace RalleTo.Application.Students;
 
@@ -56,7 +57,7 @@ public class StudentDataReportService : IStudentDataReportService
         // Projecting to an anonymous type keeps the query translatable to SQL; the type label
         // lookup runs in memory afterwards because the dictionary cannot be sent to the database.
         var certificates = (await _db.Certificates
-                .Where(c => c.StudentId == studentId && c.SchoolId == schoolId && c.Status == CertificateStatus.Approved)
+                .Where(c => c.StudentId == studentId && c.SchoolId == schoolId && c.Status == ApprovalStatus.Approved)
                 .OrderBy(c => c.ApprovedAt)
                 .Select(c => new
                 {
@@ -124,7 +125,7 @@ public class StudentDataReportService : IStudentDataReportService
             "student-data",
             fileName,
             "application/pdf",
-            expiresAfter: DownloadLinkLifetime,
+            expiry: DownloadLinkLifetime,
             cancellationToken: cancellationToken);
 
         return Result<FileDownloadDto>.Success(new FileDownloadDto
@@ -177,7 +178,7 @@ public class StudentDataReportService : IStudentDataReportService
         // student's rows oldest first, since GroupBy preserves source order.
         var approvedCertificates = await _db.Certificates
             .Where(c => studentIds.Contains(c.StudentId) && c.SchoolId == schoolId
-                        && c.Status == CertificateStatus.Approved)
+                        && c.Status == ApprovalStatus.Approved)
             .OrderBy(c => c.ApprovedAt)
             .Select(c => new { c.StudentId, c.Title, c.Type, c.CertificateNumber, AcademicYearName = c.AcademicYear.Name })
             .ToListAsync(cancellationToken);
@@ -262,7 +263,7 @@ public class StudentDataReportService : IStudentDataReportService
             "student-data-bulk",
             "student-data-bulk.pdf",
             "application/pdf",
-            expiresAfter: DownloadLinkLifetime,
+            expiry: DownloadLinkLifetime,
             cancellationToken: cancellationToken);
 
         return Result<FileDownloadDto>.Success(new FileDownloadDto

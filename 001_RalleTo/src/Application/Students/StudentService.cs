@@ -64,7 +64,7 @@ public class StudentService(IApplicationDbContext db, IFileProxyService files, I
             {
                 // If a later step fails, for example the save, the file already uploaded here is
                 // not removed by this method.
-                imageUrl = await _files.UploadAsync(schoolId, request.Photo.OpenReadStream(), "student", request.Photo.FileName, request.Photo.ContentType, ct: cancellationToken);
+                imageUrl = await _files.UploadAsync(schoolId, request.Photo.OpenReadStream(), "student", request.Photo.FileName, request.Photo.ContentType, cancellationToken: cancellationToken);
             }
             catch (FileUploadException ex)
             {
@@ -282,7 +282,7 @@ public class StudentService(IApplicationDbContext db, IFileProxyService files, I
             {
                 // A new photo replaces ImageUrl. Omitting a photo keeps the existing one, since
                 // the URL is never cleared here.
-                student.ImageUrl = await _files.UploadAsync(schoolId, request.Photo.OpenReadStream(), "student", request.Photo.FileName, request.Photo.ContentType, ct: cancellationToken);
+                student.ImageUrl = await _files.UploadAsync(schoolId, request.Photo.OpenReadStream(), "student", request.Photo.FileName, request.Photo.ContentType, cancellationToken: cancellationToken);
             }
             catch (FileUploadException ex)
             {
@@ -317,7 +317,7 @@ public class StudentService(IApplicationDbContext db, IFileProxyService files, I
         // been stored.
         await _activityLogger.LogAsync(schoolId, actor, "student.updated",
             $"updated {student.FirstName} {student.LastName}'s information",
-            ct: cancellationToken);
+            cancellationToken: cancellationToken);
 
         return Result<StudentDto>.Success(Map(student));
     }
@@ -587,7 +587,7 @@ public class StudentService(IApplicationDbContext db, IFileProxyService files, I
         return new StudentBillingSummaryDto
         {
             BillCount = totals.Count,
-            PendingBillCount = totals.Count(b => b.Status == BillStatus.Pending || b.Status == BillStatus.Partial),
+            PendingBillCount = totals.Count(b => b.Status == BillStatus.Pending || b.Status == BillStatus.PartiallyPaid),
             PaidBillCount = totals.Count(b => b.Status == BillStatus.Paid),
             CancelledBillCount = totals.Count(b => b.Status == BillStatus.Cancelled),
             TotalOriginalAmount = Money.ToMajor(totals.Sum(b => b.OriginalAmount)),
@@ -615,7 +615,7 @@ public class StudentService(IApplicationDbContext db, IFileProxyService files, I
         // on the row.
         var query = _db.StudentAssessments
             .Where(a => a.SchoolId == schoolId && a.Enrollment.StudentId == studentId
-                && (a.Status == ApprovalStatus.Approved || a.Status == ApprovalStatus.Published));
+                && (a.Status == ApprovalStatus.Approved || a.Status == ApprovalStatus.Closed));
 
         if (academicYearId.HasValue)
         {

@@ -73,3 +73,27 @@ public record CreateStudentRequest
     /// </summary>
     public Guid      CurrentClassId        { get; init; }
 }
+
+public record UpdateStudentRequest
+{
+    public string    FirstName             { get; init; } = string.Empty;
+    public string    LastName              { get; init; } = string.Empty;
+    public string?   OtherNames            { get; init; }
+    public DateTime  DateOfBirth           { get; init; }
+    public IFormFile? Photo                { get; init; }
+    public string    Gender                { get; init; } = string.Empty;
+    public string?   Religion              { get; init; }
+    public string?   PreviousSchool        { get; init; }
+    public string?   BloodGroup            { get; init; }
+    public string?   MotherName            { get; init; }
+    public string?   MotherNumber          { get; init; }
+    public string?   FatherName            { get; init; }
+    public string?   FatherNumber          { get; init; }
+    public string    Address               { get; init; } = string.Empty;
+    public string    EmergencyName         { get; init; } = string.Empty;
+    public string    EmergencyNumber       { get; init; } = string.Empty;
+    public string    EmergencyRelationship { get; init; } = string.Empty;
+    public string?   EmergencyAddress      { get; init; }
+    public string?   WhatsAppNumber        { get; init; }
+    public string?   Notes                 { get; init; }
+}

@@ -6,6 +6,7 @@ using RalleTo.Application.PlatformNotifications;
 using RalleTo.Application.Students;
 using RalleTo.Domain.Constants;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 using Microsoft.EntityFrameworkCore;
 using EvvoRix.Payments;
 
@@ -75,7 +76,7 @@ public class SubscriptionPaymentService : ISubscriptionPaymentService
                 "Pricing for this plan isn't set up yet. Contact Renvovex to renew.");
 
         var user = await _db.SchoolUsers
-            .Where(u => u.SchoolId == schoolId && u.Role == SchoolRole.Admin && u.IsActive)
+            .Where(u => u.SchoolId == schoolId && u.Role == SchoolUserRole.SchoolAdmin && u.IsActive)
             .OrderBy(u => u.CreatedAt)
             .FirstOrDefaultAsync(cancellationToken);
         // The receipt email comes from the earliest-created active admin first, then the school's
@@ -172,7 +173,7 @@ public class SubscriptionPaymentService : ISubscriptionPaymentService
         await _epochs.BumpSchoolAsync(school.Id);
 
         await _notifier.NotifyAsync("school.updated", $"{school.Name}: plan switched",
-            $"Self-service plan switch from {oldPlanCode ?? "(none)"} to {newPlan.Code}.", schoolId: school.Id, cancellationToken: cancellationToken);
+            $"Self-service plan switch from {oldPlanCode ?? "(none)"} to {newPlan.Code}.", relatedEntityId: school.Id, cancellationToken: cancellationToken);
 
         return Result.Success();
     }

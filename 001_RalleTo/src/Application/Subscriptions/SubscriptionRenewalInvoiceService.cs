@@ -129,7 +129,7 @@ public class SubscriptionRenewalInvoiceService : ISubscriptionRenewalInvoiceServ
                 toEmail: billingEmail,
                 toName: null,
                 subject: $"Subscription invoice for {school.Name}",
-                html: html,
+                htmlBody: html,
                 cancellationToken: cancellationToken);
         }
 

@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Activity;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 
 namespace RalleTo.Application.Terms;
 
@@ -177,7 +178,7 @@ public class TermService(IApplicationDbContext db, ITermStructureAlertService st
             // Both Approved and Locked count as closed; any other status blocks closing the year.
             var openAssessments = await _db.StudentAssessments
                 .Where(a => a.SchoolId == schoolId && activeTermIds.Contains(a.TermId)
-                            && a.Status != AssessmentStatus.Approved && a.Status != AssessmentStatus.Locked)
+                            && a.Status != ApprovalStatus.Approved && a.Status != ApprovalStatus.Closed)
                 .GroupBy(a => new { a.Enrollment.ClassRoom.ClassName, a.Subject.SubjectName })
                 .Select(g => new { g.Key.ClassName, g.Key.SubjectName, Count = g.Count() })
                 .OrderByDescending(g => g.Count)
@@ -196,7 +197,7 @@ public class TermService(IApplicationDbContext db, ITermStructureAlertService st
 
             var openRemarks = await _db.StudentRemarks
                 .Where(r => r.SchoolId == schoolId && activeTermIds.Contains(r.TermId)
-                            && r.Status != RemarkStatus.Approved && r.Status != RemarkStatus.Locked)
+                            && r.Status != ApprovalStatus.Approved && r.Status != ApprovalStatus.Closed)
                 .GroupBy(r => r.Enrollment.ClassRoom.ClassName)
                 .Select(g => new { ClassName = g.Key, Count = g.Count() })
                 .OrderByDescending(g => g.Count)

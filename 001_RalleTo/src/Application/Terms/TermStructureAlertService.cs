@@ -81,7 +81,7 @@ public class TermStructureAlertService : ITermStructureAlertService
                     schoolId,
                     new List<string> { school.NotificationPhone! },
                     smsBody,
-                    subject: "Term Structure Alert",
+                    messageType: "Term Structure Alert",
                     cancellationToken);
             }
 
@@ -95,10 +95,11 @@ public class TermStructureAlertService : ITermStructureAlertService
                 // The null-forgiving operator relies on hasEmail, which already excluded null and
                 // whitespace addresses.
                 await _email.SendAsync(
-                    to: school.NotificationEmail!,
+                    toEmail: school.NotificationEmail!,
+                    toName: school.Name,
                     subject: $"New term structure set up for {academicYearName}",
-                    html: html,
-                    ct: cancellationToken);
+                    htmlBody: html,
+                    cancellationToken: cancellationToken);
             }
         }
         catch (Exception ex)

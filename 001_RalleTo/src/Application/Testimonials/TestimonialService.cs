@@ -48,7 +48,7 @@ public class TestimonialService : ITestimonialService
             "testimonial.submitted",
             $"New testimonial from {schoolName}",
             $"{request.Name.Trim()} ({request.Position.Trim()}) submitted a testimonial.",
-            relatedId: testimonial.Id, cancellationToken: cancellationToken);
+            relatedEntityId: testimonial.Id, cancellationToken: cancellationToken);
 
         return Result.Success();
     }
@@ -111,7 +111,7 @@ public class TestimonialService : ITestimonialService
             "testimonial.approved",
             $"Testimonial from {schoolName ?? "a school"} approved",
             $"{actorName} approved {testimonial.Name}'s testimonial.",
-            relatedId: testimonial.Id, cancellationToken: cancellationToken);
+            relatedEntityId: testimonial.Id, cancellationToken: cancellationToken);
 
         // Unlike the notification text, the returned SchoolName is empty rather than "a school"
         // when the school is missing.

@@ -82,3 +82,59 @@ public record ParentVisitorLogEntryDto
     /// </summary>
     public bool IsUnmatchedPickup { get; init; }
 }
+
+public record VisitorLogEntryDto
+{
+    public Guid Id { get; init; }
+    public VisitorEntryType EntryType { get; init; }
+    public string VisitorName { get; init; } = string.Empty;
+    public string? VisitorPhone { get; init; }
+    public string? Purpose { get; init; }
+    public string? PhotoUrl { get; init; }
+    public DateTimeOffset CheckedInAt { get; init; }
+    public string CheckedInBy { get; init; } = string.Empty;
+    public DateTimeOffset? CheckedOutAt { get; init; }
+    public Guid? StudentId { get; init; }
+    public string? StudentName { get; init; }
+    public Guid? AuthorizedPickupPersonId { get; init; }
+    public string? AuthorizedPickupPersonName { get; init; }
+    public bool IsUnmatchedPickup { get; init; }
+}
+
+public record AuthorizedPickupPersonDto
+{
+    public Guid Id { get; init; }
+    public Guid StudentId { get; init; }
+    public string Name { get; init; } = string.Empty;
+    public string Relationship { get; init; } = string.Empty;
+    public string PhoneNumber { get; init; } = string.Empty;
+    public string? PhotoUrl { get; init; }
+    public bool IsActive { get; init; }
+    public DateTimeOffset CreatedAt { get; init; }
+}
+
+public record CreatePickupPersonRequest
+{
+    public string Name { get; init; } = string.Empty;
+    public string Relationship { get; init; } = string.Empty;
+    public string PhoneNumber { get; init; } = string.Empty;
+    public IFormFile? Photo { get; init; }
+}
+
+public record UpdatePickupPersonRequest
+{
+    public string Name { get; init; } = string.Empty;
+    public string Relationship { get; init; } = string.Empty;
+    public string PhoneNumber { get; init; } = string.Empty;
+    public bool IsActive { get; init; } = true;
+    public IFormFile? Photo { get; init; }
+}
+
+public record CheckInPickupRequest
+{
+    public Guid StudentId { get; init; }
+    public Guid? AuthorizedPickupPersonId { get; init; }
+    public string VisitorName { get; init; } = string.Empty;
+    public string? VisitorPhone { get; init; }
+    public IFormFile? Photo { get; init; }
+}

@@ -145,8 +145,8 @@ public class WaitlistService : IWaitlistService
         return new WaitlistSummaryDto(
             Total: rows.Count,
             NotContacted: rows.Count(r => !r.Contacted),
-            LastSevenDays: rows.Count(r => r.CreatedAt >= weekAgo),
-            Countries: countries);
+            Last7Days: rows.Count(r => r.CreatedAt >= weekAgo),
+            ByCountry: countries);
     }
 
     /// <inheritdoc />

@@ -5,7 +5,6 @@ using RalleTo.Application.Parents;
 using RalleTo.Application.ParentApp;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using RalleTo.Infrastructure.Persistence;
 using EvvoRix.PhoneNumbers;
 using EvvoRix.WhatsApp;
 using Microsoft.Extensions.Logging;
@@ -279,7 +278,7 @@ public class WhatsAppInboundService : IWhatsAppInboundService
 
     private async Task SendAttendanceAsync(string phone, Guid parentId, Guid studentId, CancellationToken ct)
     {
-        var result = await _attendance.GetRecentAsync(parentId, studentId, days: 7, ct);
+        var result = await _attendance.GetRecentAsync(parentId, studentId, count: 7, ct);
         if (!result.Succeeded || result.Data == null)
         {
             await _whatsApp.SendTextAsync(GhanaPhoneNumber.ToInternational(phone), "Couldn't load attendance right now.", ct);

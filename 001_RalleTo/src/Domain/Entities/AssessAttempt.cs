@@ -88,7 +88,7 @@ public class AssessAttempt : BaseEntity
     /// <summary>The randomized questions this attempt was served in order — frozen
     /// at start so a re-opened attempt keeps the same paper, and so we don't have
     /// to re-random the bank on every save.</summary>
-    public Guid[] QuestionIds { get; set; }
+    public Guid[]? QuestionIds { get; set; }
 
     /// <summary>
     /// Sum of the served questions' marks, fixed at start along with QuestionIds.

@@ -64,6 +64,6 @@ public class StudentBill : BaseEntity
             ? BillStatus.Paid
             : AmountPaid > 0
                 ? BillStatus.PartiallyPaid
-                : BillStatus.Unpaid;
+                : BillStatus.Pending;
     }
 }

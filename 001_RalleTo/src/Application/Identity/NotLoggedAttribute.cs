@@ -1,0 +1,7 @@
+namespace RalleTo.Application.Identity;
+
+/// <summary>
+/// Marks a value that must never be written to a log, such as a plaintext token.
+/// </summary>
+[AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field)]
+public sealed class NotLoggedAttribute : Attribute;
