@@ -5,6 +5,7 @@ using Microsoft.Extensions.Logging;
 using Npgsql;
 using RalleTo.Application.Common;
 using ZalraNex.Database;
+using ZalraNex.FileStorage;
 using ZalraNex.Storage;
 
 namespace ZalraNex;
@@ -38,7 +39,7 @@ public static class DependencyInjection
         {
             if (useCompiledModel)
             {
-                options.UseModel(CompiledModels.AppDbContextModel.Instance);
+                options.UseModel(Database.CompiledModels.AppDbContextModel.Instance);
             }
             // Up to 3 retries with at most 5 seconds between them; user-started transactions then
             // need an execution strategy.
@@ -52,6 +53,7 @@ public static class DependencyInjection
         services.AddScoped<IApplicationDbContext>(sp => sp.GetRequiredService<AppDbContext>());
 
         services.Configure<CloudStorageSettings>(configuration.GetSection("CloudStorageSettings"));
+        services.Configure<LocalFileStorageSettings>(configuration.GetSection("LocalFileStorage"));
         services.AddSingleton<IFileStorageService, R2FileStorageService>();
 
         return services;

@@ -2,8 +2,8 @@ using Microsoft.AspNetCore.DataProtection.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
-using File = RalleTo.Domain.Entities.File;
-using StatusComponent = RalleTo.Domain.Entities.StatusComponent;
+using File = RalleTo.Domain.Entities.StoredFile;
+using StatusComponent = RalleTo.Domain.Entities.StatusPageComponent;
 
 namespace ZalraNex.Database;
 

@@ -3,7 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using AssessmentEntity = RalleTo.Domain.Entities.Assessment;
+using AssessmentEntity = RalleTo.Domain.Entities.StudentAssessment;
 
 namespace ZalraNex.Database;
 
@@ -15,8 +15,6 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
 {
 
     // ── Staff ─────────────────────────────────────────────────────────────────
-
-    public DbSet<Staff> Staff => Set<Staff>();
 
     private static void ConfigureStaffPayrollProfiles(ModelBuilder builder)
     {

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.DataProtection.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using RalleTo.Application.Common;
-using RalleTo.Domain.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 

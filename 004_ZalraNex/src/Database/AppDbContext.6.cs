@@ -1,9 +1,7 @@
 using System.Text.Json;
 using RalleTo.Application.Common;
-using RalleTo.Domain.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
-using ZalraNex.Identity;
 using Microsoft.AspNetCore.DataProtection.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 

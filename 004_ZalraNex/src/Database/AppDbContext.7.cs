@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.DataProtection.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore;
 using Npgsql.EntityFrameworkCore.PostgreSQL;
 using RalleTo.Application.Common;
-using RalleTo.Domain.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 

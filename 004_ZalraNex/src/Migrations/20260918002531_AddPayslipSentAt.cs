@@ -3,4 +3,4 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 #nullable disable
-namespace ZalraNex.Migrations { [DbContext(typeof(ZalraNex.Database.AppDbContext))] [Migration("20260918002531_AddPayslipSentAt")] public partial class AddPayslipSentAt : Migration { protected override void Up(MigrationBuilder migrationBuilder) { migrationBuilder.AddColumn<DateTimeOffset>(name: "PayslipSentAt", table: "PayslipLines", type: "timestamp with time zone", nullable: true); } protected override void Down(MigrationBuilder migrationBuilder) { migrationBuilder.DropColumn(name: "PayslipSentAt", table: "PayslipLines"); } }}
+namespace ZalraNex.Migrations { public partial class AddPayslipSentAt : Migration { protected override void Up(MigrationBuilder migrationBuilder) { migrationBuilder.AddColumn<DateTimeOffset>(name: "PayslipSentAt", table: "PayslipLines", type: "timestamp with time zone", nullable: true); } protected override void Down(MigrationBuilder migrationBuilder) { migrationBuilder.DropColumn(name: "PayslipSentAt", table: "PayslipLines"); } }}

@@ -30,6 +30,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("Plans", "AiDraftingEnabled");
         }
 
         /// <inheritdoc />

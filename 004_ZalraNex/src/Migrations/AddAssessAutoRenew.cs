@@ -32,6 +32,8 @@ namespace ZalraNex.Migrations
                 precision: 10,
                 scale: 2,
                 nullable: true);
+
+            migrationBuilder.DropBackfillDefaults("AssessOrganizations", "AutoRenew");
         }
 
         protected override void Down(MigrationBuilder migrationBuilder)

@@ -83,6 +83,8 @@ namespace ZalraNex.Migrations
                 SET "TrialEndsAt" = now() + interval '30 days'
                 WHERE "Status" = 'Approved' AND "BillingSource" = 'AssessSubscription' AND "TrialEndsAt" IS NULL;
                 """);
+
+            migrationBuilder.DropBackfillDefaults("AssessOrganizations", "SubscriptionStatus");
         }
 
         /// <summary>

@@ -31,6 +31,9 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("AssessOrganizations", "DefaultAllowContact");
+            migrationBuilder.DropBackfillDefaults("AssessSittings", "AllowContact");
         }
 
         /// <inheritdoc />

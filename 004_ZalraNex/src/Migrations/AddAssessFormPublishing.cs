@@ -8,8 +8,6 @@ using ZalraNex.Database;
 namespace ZalraNex.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(AppDbContext))]
-    [Migration("20261007231306_AddAssessFormPublishing")]
     public partial class AddAssessFormPublishing : Migration
     {
         /// <inheritdoc />
@@ -35,6 +33,8 @@ namespace ZalraNex.Migrations
             // Auto-publish existing forms.
             migrationBuilder.Sql(
                 @"UPDATE ""AssessPapers"" SET ""IsPublished"" = TRUE, ""PublishedAt"" = NOW();");
+
+            migrationBuilder.DropBackfillDefaults("AssessPapers", "IsPublished");
         }
 
         /// <inheritdoc />

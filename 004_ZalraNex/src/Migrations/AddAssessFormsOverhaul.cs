@@ -1,4 +1,6 @@
 using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using ZalraNex.Database;
 
 
 #nullable disable
@@ -6,8 +8,194 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace ZalraNex.Migrations
 {
     /// <inheritdoc />
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261008210213_AddAssessFormsOverhaul")]
     public partial class AddAssessFormsOverhaul : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.CreateTable(
+                name: "AssessBankQuestions",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    OrganizationId = table.Column<Guid>(type: "uuid", nullable: false),
+                    Kind = table.Column<string>(type: "character varying(10)", maxLength: 10, nullable: false),
+                    Category = table.Column<string>(type: "character varying(60)", maxLength: 60, nullable: true),
+                    CreatedByUserId = table.Column<Guid>(type: "uuid", nullable: true),
+                    Type = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: false),
+                    Text = table.Column<string>(type: "character varying(4000)", maxLength: 4000, nullable: false),
+                    QuestionJson = table.Column<string>(type: "text", nullable: false),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_AssessBankQuestions", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_AssessBankQuestions_AssessOrganizations_OrganizationId",
+                        column: x => x.OrganizationId,
+                        principalTable: "AssessOrganizations",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "AssessFormTemplates",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    OrganizationId = table.Column<Guid>(type: "uuid", nullable: false),
+                    Name = table.Column<string>(type: "text", nullable: false),
+                    Description = table.Column<string>(type: "text", nullable: true),
+                    Kind = table.Column<string>(type: "character varying(10)", maxLength: 10, nullable: false),
+                    QuestionsJson = table.Column<string>(type: "text", nullable: false),
+                    Instructions = table.Column<string>(type: "text", nullable: true),
+                    CompletionMessage = table.Column<string>(type: "text", nullable: true),
+                    CreatedByUserId = table.Column<Guid>(type: "uuid", nullable: true),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_AssessFormTemplates", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_AssessFormTemplates_AssessOrganizations_OrganizationId",
+                        column: x => x.OrganizationId,
+                        principalTable: "AssessOrganizations",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
+
+            migrationBuilder.AddColumn<bool>(
+                name: "DrawPerCategory",
+                table: "AssessSittings",
+                type: "boolean",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<string>(
+                name: "Category",
+                table: "AssessQuestions",
+                type: "character varying(60)",
+                maxLength: 60,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "CorrectFeedback",
+                table: "AssessQuestions",
+                type: "character varying(500)",
+                maxLength: 500,
+                nullable: true);
+
+            migrationBuilder.AddColumn<int[]>(
+                name: "CorrectIndexes",
+                table: "AssessQuestions",
+                type: "integer[]",
+                nullable: false,
+                defaultValue: new int[0]);
+
+            migrationBuilder.AddColumn<string>(
+                name: "ImageUrl",
+                table: "AssessQuestions",
+                type: "character varying(500)",
+                maxLength: 500,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string>(
+                name: "IncorrectFeedback",
+                table: "AssessQuestions",
+                type: "character varying(500)",
+                maxLength: 500,
+                nullable: true);
+
+            migrationBuilder.AddColumn<string[]>(
+                name: "MatchTargets",
+                table: "AssessQuestions",
+                type: "text[]",
+                nullable: false,
+                defaultValue: new string[0]);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "NumberAnswer",
+                table: "AssessQuestions",
+                type: "numeric(18,6)",
+                precision: 18,
+                scale: 6,
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "NumberTolerance",
+                table: "AssessQuestions",
+                type: "numeric(18,6)",
+                precision: 18,
+                scale: 6,
+                nullable: true);
+
+            migrationBuilder.AddColumn<decimal>(
+                name: "PenaltyMarks",
+                table: "AssessQuestions",
+                type: "numeric(7,2)",
+                precision: 7,
+                scale: 2,
+                nullable: false,
+                defaultValue: 0m);
+
+            migrationBuilder.AddColumn<string>(
+                name: "SectionTitle",
+                table: "AssessQuestions",
+                type: "character varying(120)",
+                maxLength: 120,
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "ShowIfOptionIndex",
+                table: "AssessQuestions",
+                type: "integer",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "ShowIfPosition",
+                table: "AssessQuestions",
+                type: "integer",
+                nullable: true);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "IsArchived",
+                table: "AssessPapers",
+                type: "boolean",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<Guid>(
+                name: "LastEditedByUserId",
+                table: "AssessPapers",
+                type: "uuid",
+                nullable: true);
+
+            migrationBuilder.AddColumn<int>(
+                name: "Revision",
+                table: "AssessPapers",
+                type: "integer",
+                nullable: false,
+                defaultValue: 0);
+
+            migrationBuilder.CreateIndex(
+                name: "IX_AssessBankQuestions_OrganizationId_CreatedAt",
+                table: "AssessBankQuestions",
+                columns: new[] { "OrganizationId", "CreatedAt" });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_AssessFormTemplates_OrganizationId",
+                table: "AssessFormTemplates",
+                column: "OrganizationId");
+
+            migrationBuilder.DropBackfillDefaults("AssessPapers", "IsArchived", "Revision");
+            migrationBuilder.DropBackfillDefaults("AssessQuestions", "CorrectIndexes", "MatchTargets", "PenaltyMarks");
+            migrationBuilder.DropBackfillDefaults("AssessSittings", "DrawPerCategory");
+        }
+
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
@@ -86,6 +274,9 @@ namespace ZalraNex.Migrations
             migrationBuilder.DropColumn(
                 name: "Revision",
                 table: "AssessPapers");
+
+            migrationBuilder.DropTable(
+                name: "AssessFormTemplates");
         }
     }
 }

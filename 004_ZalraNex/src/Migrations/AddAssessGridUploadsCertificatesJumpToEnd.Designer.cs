@@ -41,6 +41,9 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("AssessPlans", "FileUploadsEnabled");
+            migrationBuilder.DropBackfillDefaults("AssessSittings", "CertificateEnabled");
         }
 
         /// <inheritdoc />

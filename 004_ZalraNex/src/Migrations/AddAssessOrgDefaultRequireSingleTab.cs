@@ -22,6 +22,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("AssessOrganizations", "DefaultRequireSingleTab");
         }
 
         /// <inheritdoc />

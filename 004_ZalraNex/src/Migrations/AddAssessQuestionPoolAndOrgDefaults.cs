@@ -133,6 +133,8 @@ namespace ZalraNex.Migrations
                 table: "AssessAttempts",
                 type: "uuid[]",
                 nullable: true);
+
+            migrationBuilder.DropBackfillDefaults("AssessOrganizations", "DefaultAccessMode", "DefaultCollectEmail", "DefaultCollectName", "DefaultEmailRequired", "DefaultNameRequired", "DefaultRequireFullscreen", "DefaultShowProgressBar", "DefaultShowQuestionNumbers", "DefaultShowTimer", "DefaultShuffleOptions", "DefaultShuffleQuestions");
         }
 
         /// <inheritdoc />

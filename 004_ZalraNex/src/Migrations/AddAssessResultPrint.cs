@@ -29,6 +29,9 @@ public partial class AddAssessResultPrint : Migration
             type: "boolean",
             nullable: false,
             defaultValue: false);
+
+        migrationBuilder.DropBackfillDefaults("AssessOrganizations", "DefaultAllowResultPrint");
+        migrationBuilder.DropBackfillDefaults("AssessSittings", "AllowResultPrint");
     }
 
     /// <inheritdoc />

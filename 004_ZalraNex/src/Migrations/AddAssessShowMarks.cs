@@ -23,6 +23,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: true);
+
+            migrationBuilder.DropBackfillDefaults("AssessSittings", "ShowMarks");
         }
 
         /// <inheritdoc />

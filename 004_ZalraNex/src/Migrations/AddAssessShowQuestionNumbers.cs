@@ -21,6 +21,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("AssessSittings", "ShowQuestionNumbers");
         }
 
         protected override void Down(MigrationBuilder migrationBuilder)

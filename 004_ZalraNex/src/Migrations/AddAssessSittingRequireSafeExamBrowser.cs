@@ -32,6 +32,9 @@ public partial class AddAssessSittingRequireSafeExamBrowser : Migration
             type: "boolean",
             nullable: false,
             defaultValue: false);
+
+        migrationBuilder.DropBackfillDefaults("AssessOrganizations", "DefaultRequireSafeExamBrowser");
+        migrationBuilder.DropBackfillDefaults("AssessSittings", "RequireSafeExamBrowser");
     }
 
     /// <inheritdoc />

@@ -66,25 +66,22 @@ namespace ZalraNex.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     OrganizationId = table.Column<Guid>(type: "uuid", nullable: false),
                     AssessOrgUserId = table.Column<Guid>(type: "uuid", nullable: true),
-                    Status = table.Column<string>(type: "character varying(60)", maxLength: 60, nullable: false),
-                    Quote = table.Column<string>(type: "character varying(200)", maxLength: 200, nullable: true),
-                    RejectionMessage = table.Column<string>(type: "character varying(250)", maxLength: 250, nullable: false),
-                    RejectionReplyTo = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: false),
+                    Name = table.Column<string>(type: "text", nullable: false),
+                    OrganisationName = table.Column<string>(type: "text", nullable: true),
+                    Message = table.Column<string>(type: "text", nullable: false),
+                    Status = table.Column<string>(type: "character varying(20)", maxLength: 20, nullable: false),
                     CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
                     UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_AssessTestimonials", x => x.Id);
-                    // Deleting an org user keeps the testimonial and clears AssessOrgUserId, which
-                    // is why that column is nullable.
                     table.ForeignKey(
                         name: "FK_AssessTestimonials_AssessOrgUsers_AssessOrgUserId",
                         column: x => x.AssessOrgUserId,
                         principalTable: "AssessOrgUsers",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.SetNull);
-                    // Deleting an organization deletes all of its testimonials with it.
                     table.ForeignKey(
                         name: "FK_AssessTestimonials_AssessOrganizations_OrganizationId",
                         column: x => x.OrganizationId,
@@ -109,6 +106,10 @@ namespace ZalraNex.Migrations
                 name: "IX_AssessTestimonials_Status_CreatedAt",
                 table: "AssessTestimonials",
                 columns: new[] { "Status", "CreatedAt" });
+
+            migrationBuilder.DropBackfillDefaults("AssessPlans", "ConfirmationEmailsEnabled");
+            migrationBuilder.DropBackfillDefaults("AssessQuestions", "AsDropdown");
+            migrationBuilder.DropBackfillDefaults("AssessSittings", "SendConfirmationEmail");
         }
 
         /// <inheritdoc />

@@ -41,6 +41,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("Plans", "ExpenseTrackingEnabled");
         }
 
         /// <inheritdoc />

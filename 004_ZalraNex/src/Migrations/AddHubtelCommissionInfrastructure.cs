@@ -50,6 +50,9 @@ namespace ZalraNex.Migrations
                 type: "integer",
                 nullable: false,
                 defaultValue: 0);
+
+            migrationBuilder.DropBackfillDefaults("AdmissionFormPayments", "Provider");
+            migrationBuilder.DropBackfillDefaults("Invoices", "Type");
         }
 
         /// <inheritdoc />

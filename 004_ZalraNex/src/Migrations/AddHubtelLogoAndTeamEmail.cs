@@ -44,6 +44,8 @@ namespace ZalraNex.Migrations
                 type: "text",
                 nullable: false,
                 defaultValue: "");
+
+            migrationBuilder.DropBackfillDefaults("SchoolHubtelAccounts", "HubtelTeamEmail", "LogoContentType", "LogoFileName", "LogoFileUrl");
         }
 
         /// <inheritdoc />

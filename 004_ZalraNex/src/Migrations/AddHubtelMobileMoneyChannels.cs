@@ -22,6 +22,7 @@ namespace ZalraNex.Migrations
             migrationBuilder.InsertData(
                 table: "HubtelBankChannels",
                 columns: new[] { "Id", "BankCode", "CreatedAt", "IsActive", "Name", "Type", "UpdatedAt" },
+                columnTypes: new[] { "uuid", "character varying(20)", "timestamp with time zone", "boolean", "character varying(100)", "character varying(20)", "timestamp with time zone" },
                 values: new object[,]
                 {
                     { new Guid("d0000000-0000-0000-0000-000000000200"), "mtn-gh", new DateTimeOffset(new DateTime(2026, 9, 17, 0, 0, 0, 0, DateTimeKind.Unspecified), TimeSpan.Zero), true, "MTN Mobile Money", "MobileMoney", null },
@@ -38,16 +39,19 @@ namespace ZalraNex.Migrations
             migrationBuilder.DeleteData(
                 table: "HubtelBankChannels",
                 keyColumn: "Id",
+                keyColumnType: "uuid",
                 keyValue: new Guid("d0000000-0000-0000-0000-000000000200"));
 
             migrationBuilder.DeleteData(
                 table: "HubtelBankChannels",
                 keyColumn: "Id",
+                keyColumnType: "uuid",
                 keyValue: new Guid("d0000000-0000-0000-0000-000000000201"));
 
             migrationBuilder.DeleteData(
                 table: "HubtelBankChannels",
                 keyColumn: "Id",
+                keyColumnType: "uuid",
                 keyValue: new Guid("d0000000-0000-0000-0000-000000000202"));
         }
     }

@@ -14,11 +14,22 @@ namespace ZalraNex.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.AddColumn<string>(
+                name: "HubtelTeamPhone",
+                table: "SchoolHubtelAccounts",
+                type: "text",
+                nullable: false,
+                defaultValue: "");
+
+            migrationBuilder.DropBackfillDefaults("SchoolHubtelAccounts", "HubtelTeamPhone");
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropColumn(
+                name: "HubtelTeamPhone",
+                table: "SchoolHubtelAccounts");
         }
     }
 }

@@ -31,6 +31,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("Plans", "LearningManagementEnabled");
         }
 
         /// <inheritdoc />

@@ -81,6 +81,8 @@ namespace ZalraNex.Migrations
                 column: "RefreshTokenHash",
                 unique: true,
                 filter: "\"RefreshTokenHash\" IS NOT NULL");
+
+            migrationBuilder.DropBackfillDefaults("AuthSessions", "IsPersistent");
         }
 
         /// <inheritdoc />

@@ -6,8 +6,6 @@ using ZalraNex.Database;
 
 namespace ZalraNex.Migrations
 {
-    [DbContext(typeof(AppDbContext))]
-    [Migration("20260917123550_AddPayrollEnabledOverrideToOnboarding")]
     public partial class AddPayrollEnabledOverrideToOnboarding : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)

@@ -27,6 +27,8 @@ public partial class AddPayrollFeatureGate : Migration
             type: "boolean",
             nullable: false,
             defaultValue: false);
+
+        migrationBuilder.DropBackfillDefaults("Plans", "PayrollEnabled");
     }
 
     /// <summary>

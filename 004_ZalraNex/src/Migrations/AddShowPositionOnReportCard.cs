@@ -16,28 +16,24 @@ namespace ZalraNex.Migrations
         public AddShowPositionOnReportCard()
         {
         }
+
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // The column is non-nullable, so existing ChurchConfigurations rows need a value when
-            // it is added; defaultValue false fills them, leaving the position hidden until a
-            // church turns it on.
             migrationBuilder.AddColumn<bool>(
-                name: "ShowPosition",
-                table: "ChurchConfigurations",
+                name: "ShowPositionOnReportCard",
+                table: "Schools",
                 type: "boolean",
                 nullable: false,
-                defaultValue: false);
+                defaultValue: true);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            // Dropping the column discards every church's stored ShowPosition choice; re-applying
-            // Up restores it as false for all rows.
             migrationBuilder.DropColumn(
-                name: "ShowPosition",
-                table: "ChurchConfigurations");
+                name: "ShowPositionOnReportCard",
+                table: "Schools");
         }
     }
 }

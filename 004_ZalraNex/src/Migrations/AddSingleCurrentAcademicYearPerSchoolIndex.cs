@@ -36,5 +36,13 @@ namespace ZalraNex.Migrations
                 name: "IX_AcademicYears_SchoolId",
                 table: "AcademicYears");
         }
+
+        /// <summary>
+        /// EF Core migration tooling creates migrations through a public parameterless constructor;
+        /// this one adds no setup.
+        /// </summary>
+        public AddSingleCurrentAcademicYearPerSchoolIndex()
+        {
+        }
     }
 }

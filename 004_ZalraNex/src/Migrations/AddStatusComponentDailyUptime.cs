@@ -25,21 +25,18 @@ namespace ZalraNex.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     StatusPageComponentId = table.Column<Guid>(type: "uuid", nullable: false),
                     Date = table.Column<DateOnly>(type: "date", nullable: false),
-                    UptimeOperational = table.Column<int>(type: "integer", nullable: false),
-                    UptimeDegradedPerformance = table.Column<int>(type: "integer", nullable: false),
-                    UptimePartialOutage = table.Column<int>(type: "integer", nullable: false),
-                    UptimeMajorOutage = table.Column<int>(type: "integer", nullable: false),
-                    UptimeMaintenance = table.Column<int>(type: "integer", nullable: false),
-                    UptimeTotalSeconds = table.Column<int>(type: "integer", nullable: false),
-                    CalculatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    TotalSamples = table.Column<int>(type: "integer", nullable: false),
+                    OperationalSamples = table.Column<int>(type: "integer", nullable: false),
+                    DegradedPerformanceSamples = table.Column<int>(type: "integer", nullable: false),
+                    PartialOutageSamples = table.Column<int>(type: "integer", nullable: false),
+                    MajorOutageSamples = table.Column<int>(type: "integer", nullable: false),
+                    MaintenanceSamples = table.Column<int>(type: "integer", nullable: false),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
                     UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_StatusComponentDailyUptimes", x => x.Id);
-                    // The constraint name is cut off with a tilde because PostgreSQL limits
-                    // identifiers to 63 bytes. Cascade deletes a component's daily rows when the
-                    // component is deleted.
                     table.ForeignKey(
                         name: "FK_StatusComponentDailyUptimes_StatusPageComponents_StatusPage~",
                         column: x => x.StatusPageComponentId,

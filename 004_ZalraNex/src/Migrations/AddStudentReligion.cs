@@ -14,13 +14,20 @@ namespace ZalraNex.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-
+            migrationBuilder.AddColumn<string>(
+                name: "Religion",
+                table: "Students",
+                type: "character varying(50)",
+                maxLength: 50,
+                nullable: true);
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-
+            migrationBuilder.DropColumn(
+                name: "Religion",
+                table: "Students");
         }
     }
 }

@@ -1,10 +1,13 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using ZalraNex.Database;
 #nullable disable
 
 namespace ZalraNex.Migrations
 {
     /// <inheritdoc />
-    [Microsoft.EntityFrameworkCore.Infrastructure.DbContext(typeof(ZalraNex.Database.AppDbContext))]
-    [Microsoft.EntityFrameworkCore.Migrations.Migration("20261017105242_AssessAccountsAndMemberships")]
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261010140000_AssessAccountsAndMemberships")]
     public partial class AssessAccountsAndMemberships : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         /// <inheritdoc />
@@ -112,25 +115,24 @@ FROM ""AssessOrgUsers"" WHERE ""SchoolUserId"" IS NULL;", suppressTransaction: f
                 name: "AssessOrgSelections",
                 columns: table => new
                 {
-                    Id = table.Column<System.Guid>(type: "uuid", nullable: false),
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
                     CodeHash = table.Column<string>(type: "character varying(64)", maxLength: 64, nullable: false),
-                    AccountId = table.Column<System.Guid>(type: "uuid", nullable: false),
-                    SelectedMembershipIdsEncrypted = table.Column<bool>(type: "boolean", nullable: false),
-                    ExpiresAt = table.Column<System.DateTimeOffset>(type: "timestamp with time zone", nullable: false),
-                    ConsumedAt = table.Column<System.DateTimeOffset>(type: "timestamp with time zone", nullable: true),
-                    CreatedAt = table.Column<System.DateTimeOffset>(type: "timestamp with time zone", nullable: false),
-                    UpdatedAt = table.Column<System.DateTimeOffset>(type: "timestamp with time zone", nullable: true)
+                    AccountId = table.Column<Guid>(type: "uuid", nullable: false),
+                    RememberMe = table.Column<bool>(type: "boolean", nullable: false),
+                    ExpiresAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UsedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_AssessOrgSelections", x => x.Id);
-                    // Deleting an account also deletes its pending selections.
                     table.ForeignKey(
                         name: "FK_AssessOrgSelections_AssessAccounts_AccountId",
                         column: x => x.AccountId,
                         principalTable: "AssessAccounts",
                         principalColumn: "Id",
-                        onDelete: Microsoft.EntityFrameworkCore.Migrations.ReferentialAction.Cascade);
+                        onDelete: ReferentialAction.Cascade);
                 });
 
             // Supports the foreign key added at the end and lookups of an account's memberships.
@@ -179,6 +181,110 @@ FROM ""AssessOrgUsers"" WHERE ""SchoolUserId"" IS NULL;", suppressTransaction: f
                 principalTable: "AssessAccounts",
                 principalColumn: "Id",
                 onDelete: Microsoft.EntityFrameworkCore.Migrations.ReferentialAction.Restrict);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(global::Microsoft.EntityFrameworkCore.Migrations.MigrationBuilder migrationBuilder)
+        {
+            // The three columns are added before the backfill so the UPDATE has somewhere to
+            // write. Being non-null, existing rows first get false or an empty string, and rows
+            // with no matching account keep those defaults.
+            migrationBuilder.AddColumn<bool>(
+                name: "CodeLoginEnabled",
+                table: "AssessOrgUsers",
+                type: "boolean",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<bool>(
+                name: "PasswordChangeRequired",
+                table: "AssessOrgUsers",
+                type: "boolean",
+                nullable: false,
+                defaultValue: false);
+
+            migrationBuilder.AddColumn<string>(
+                name: "PasswordHash",
+                table: "AssessOrgUsers",
+                type: "text",
+                nullable: false,
+                defaultValue: "");
+
+            // Backfill the collapsed fields from any existing AssessAccounts rows so nothing is lost.
+            migrationBuilder.Sql("UPDATE \"AssessOrgUsers\" u SET \"PasswordHash\" = a.\"PasswordHash\", \"PasswordChangeRequired\" = a.\"PasswordChangeRequired\", \"CodeLoginEnabled\" = a.\"CodeLoginEnabled\"\nFROM \"AssessAccounts\" a WHERE u.\"AccountId\" = a.\"Id\";");
+
+            // This must come after the backfill, because dropping AssessAccounts removes the
+            // source of the copied hash and flags.
+            migrationBuilder.DropForeignKey(
+                name: "FK_AssessOrgUsers_AssessAccounts_AccountId",
+                table: "AssessOrgUsers");
+
+            migrationBuilder.DropTable(
+                name: "AssessOrgSelections");
+
+            migrationBuilder.DropTable(
+                name: "AssessAccounts");
+
+            // The index on AccountId goes before the column itself is dropped.
+            migrationBuilder.DropIndex(
+                name: "IX_AssessOrgUsers_AccountId",
+                table: "AssessOrgUsers");
+
+            migrationBuilder.DropIndex(
+                name: "IX_AssessOrgUsers_OrganizationId_Email",
+                table: "AssessOrgUsers");
+
+            migrationBuilder.DropColumn(
+                name: "AccountId",
+                table: "AssessOrgUsers");
+
+            // Only the name changes here. Stored values are kept as they are and are not remapped
+            // to organization user ids.
+            migrationBuilder.RenameColumn(
+                name: "AccountId",
+                table: "AssessPasswordResetRequests",
+                newName: "AssessOrgUserId");
+
+            migrationBuilder.RenameIndex(
+                name: "IX_AssessPasswordResetRequests_AccountId",
+                table: "AssessPasswordResetRequests",
+                newName: "IX_AssessPasswordResetRequests_AssessOrgUserId");
+
+            migrationBuilder.RenameColumn(
+                name: "AccountId",
+                table: "AssessLoginCodes",
+                newName: "AssessOrgUserId");
+
+            migrationBuilder.RenameIndex(
+                name: "IX_AssessLoginCodes_AccountId",
+                table: "AssessLoginCodes",
+                newName: "IX_AssessLoginCodes_AssessOrgUserId");
+
+            migrationBuilder.RenameColumn(
+                name: "AccountId",
+                table: "AssessEmailChangeRequests",
+                newName: "AssessOrgUserId");
+
+            migrationBuilder.RenameIndex(
+                name: "IX_AssessEmailChangeRequests_AccountId",
+                table: "AssessEmailChangeRequests",
+                newName: "IX_AssessEmailChangeRequests_AssessOrgUserId");
+
+            // This index is unique on Email alone rather than per organization. Creating it fails
+            // if the same email exists under two organizations, which the dropped
+            // OrganizationId_Email index allowed.
+            migrationBuilder.CreateIndex(
+                name: "IX_AssessOrgUsers_Email",
+                table: "AssessOrgUsers",
+                column: "Email",
+                unique: true);
+
+            // This restores plain lookup by organization, which the dropped composite index used
+            // to cover.
+            migrationBuilder.CreateIndex(
+                name: "IX_AssessOrgUsers_OrganizationId",
+                table: "AssessOrgUsers",
+                column: "OrganizationId");
         }
     }
 }

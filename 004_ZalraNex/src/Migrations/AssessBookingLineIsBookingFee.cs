@@ -22,6 +22,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("AssessBookingLines", "IsBookingFee");
         }
 
         /// <inheritdoc />
@@ -33,5 +35,10 @@ namespace ZalraNex.Migrations
                 name: "IsBookingFee",
                 table: "AssessBookingLines");
         }
+
+	/// <summary>
+	/// EF Core creates migrations by reflection, which needs this parameterless constructor.
+	/// </summary>
+	public AssessBookingLineIsBookingFee() { }
     }
 }

@@ -66,6 +66,8 @@ namespace ZalraNex.Migrations
                 maxLength: 12,
                 nullable: false,
                 defaultValue: "Renvovex");
+
+            migrationBuilder.DropBackfillDefaults("AssessBookingSettings", "ManualPayKind", "PaymentHandling");
         }
 
         /// <inheritdoc />

@@ -32,6 +32,8 @@ namespace ZalraNex.Migrations
                 table: "AssessOrganizations",
                 type: "text",
                 nullable: true);
+
+            migrationBuilder.DropBackfillDefaults("AssessSittings", "AllowResume");
         }
 
         /// <inheritdoc />

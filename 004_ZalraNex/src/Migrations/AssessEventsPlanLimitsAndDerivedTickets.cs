@@ -72,6 +72,8 @@ public partial class AssessEventsPlanLimitsAndDerivedTickets : Migration
             table: "AssessOrganizations",
             type: "integer",
             nullable: true);
+
+        migrationBuilder.DropBackfillDefaults("AssessPlans", "EventsEnabled");
     }
 
     /// <inheritdoc />

@@ -9,6 +9,8 @@ using ZalraNex.Database;
 
 namespace ZalraNex.Migrations
 {
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261103094633_AssessInvoiceTaxPartialSms")]
     public partial class AssessInvoiceTaxPartialSms : Migration
     {
         /// <inheritdoc />

@@ -72,244 +72,111 @@ namespace ZalraNex.Migrations
             // organization. Next is the value the invoice numbering reads and advances for that
             // organization.
             migrationBuilder.CreateTable(
-                "AssessInvoiceNumberCounters",
-                table => new
+                name: "AssessInvoiceNumberCounters",
+                columns: table => new
                 {
-                    OrganizationId = table.Column<Guid>(
-                        "uuid",
-                        nullable: false),
-                    Id = table.Column<Guid>(
-                        "uuid",
-                        nullable: false),
-                    Next = table.Column<int>(
-                        "integer",
-                        nullable: false),
-                    CreatedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: false),
-                    UpdatedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: true)
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    OrganizationId = table.Column<Guid>(type: "uuid", nullable: false),
+                    LastNumber = table.Column<int>(type: "integer", nullable: false),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
                 },
                 constraints: table =>
                 {
-                    // The key is the surrogate Id, not OrganizationId. The one-per-organization
-                    // rule rests only on the unique index.
-                    table.PrimaryKey(
-                        "PK_AssessInvoiceNumberCounters",
-                        x => x.Id);
+                    table.PrimaryKey("PK_AssessInvoiceNumberCounters", x => x.Id);
                 });
 
             migrationBuilder.CreateTable(
-                "AssessInvoices",
-                table => new
+                name: "AssessInvoices",
+                columns: table => new
                 {
-                    Id = table.Column<Guid>(
-                        "uuid",
-                        nullable: false),
-                    OrganizationId = table.Column<Guid>(
-                        "uuid",
-                        nullable: false),
-                    Number = table.Column<int>(
-                        "integer",
-                        nullable: false),
-                    Status = table.Column<string>(
-                        "character varying(16)",
-                        maxLength: 16,
-                        nullable: false),
-                    BillToName = table.Column<string>(
-                        "character varying(200)",
-                        maxLength: 200,
-                        nullable: false),
-                    BillToEmail = table.Column<string>(
-                        "character varying(256)",
-                        maxLength: 256,
-                        nullable: false),
-                    BillToDocumentNumber = table.Column<string>(
-                        "character varying(30)",
-                        maxLength: 30,
-                        nullable: true),
-                    BillToAddress = table.Column<string>(
-                        "character varying(500)",
-                        maxLength: 500,
-                        nullable: true),
-                    EffectiveDate = table.Column<DateOnly>(
-                        "date",
-                        nullable: false),
-                    DueDate = table.Column<DateOnly>(
-                        "date",
-                        nullable: false),
-                    Currency = table.Column<string>(
-                        "character varying(3)",
-                        maxLength: 3,
-                        nullable: false),
-                    Subtotal = table.Column<long>(
-                        "bigint",
-                        nullable: false),
-                    Discount = table.Column<long>(
-                        "bigint",
-                        nullable: false),
-                    Tax = table.Column<long>(
-                        "bigint",
-                        nullable: false),
-                    Total = table.Column<long>(
-                        "bigint",
-                        nullable: false),
-                    Notes = table.Column<string>(
-                        "character varying(2000)",
-                        maxLength: 2000,
-                        nullable: true),
-                    Terms = table.Column<string>(
-                        "character varying(2000)",
-                        maxLength: 2000,
-                        nullable: true),
-                    BookingId = table.Column<Guid>(
-                        "uuid",
-                        nullable: true),
-                    IssuedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: true),
-                    RemindersEnabled = table.Column<bool>(
-                        "boolean",
-                        nullable: false),
-                    LastReminderAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: true),
-                    ReminderCount = table.Column<int>(
-                        "integer",
-                        nullable: false),
-                    PaidAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: true),
-                    VoidedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: true),
-                    VoidReason = table.Column<string>(
-                        "character varying(300)",
-                        maxLength: 300,
-                        nullable: true),
-                    PdfStorageKey = table.Column<string>(
-                        "character varying(200)",
-                        maxLength: 200,
-                        nullable: true),
-                    CreatedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: false),
-                    UpdatedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: true)
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    OrganizationId = table.Column<Guid>(type: "uuid", nullable: false),
+                    Number = table.Column<int>(type: "integer", nullable: false),
+                    Status = table.Column<string>(type: "character varying(16)", maxLength: 16, nullable: false),
+                    Name = table.Column<string>(type: "character varying(200)", maxLength: 200, nullable: false),
+                    Email = table.Column<string>(type: "character varying(256)", maxLength: 256, nullable: false),
+                    Phone = table.Column<string>(type: "character varying(30)", maxLength: 30, nullable: true),
+                    Address = table.Column<string>(type: "character varying(500)", maxLength: 500, nullable: true),
+                    Currency = table.Column<string>(type: "character varying(3)", maxLength: 3, nullable: false),
+                    IssueDate = table.Column<DateOnly>(type: "date", nullable: false),
+                    DueDate = table.Column<DateOnly>(type: "date", nullable: false),
+                    SubtotalMinor = table.Column<long>(type: "bigint", nullable: false),
+                    DiscountMinor = table.Column<long>(type: "bigint", nullable: false),
+                    TotalMinor = table.Column<long>(type: "bigint", nullable: false),
+                    PaidMinor = table.Column<long>(type: "bigint", nullable: false),
+                    Note = table.Column<string>(type: "character varying(2000)", maxLength: 2000, nullable: true),
+                    Terms = table.Column<string>(type: "character varying(2000)", maxLength: 2000, nullable: true),
+                    RemindersEnabled = table.Column<bool>(type: "boolean", nullable: false),
+                    BookingId = table.Column<Guid>(type: "uuid", nullable: true),
+                    SentAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true),
+                    LastReminderAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true),
+                    ReminderCount = table.Column<int>(type: "integer", nullable: false),
+                    PaidAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true),
+                    VoidedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true),
+                    VoidReason = table.Column<string>(type: "character varying(300)", maxLength: 300, nullable: true),
+                    CreatedByName = table.Column<string>(type: "character varying(200)", maxLength: 200, nullable: true),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
                 },
                 constraints: table =>
                 {
-                    // Invoices are keyed by Id. The per-organization Number is a separate column
-                    // with its own unique index.
-                    table.PrimaryKey(
-                        "PK_AssessInvoices",
-                        x => x.Id);
-                    // Deleting an organization removes its invoices. Through the cascades on lines
-                    // and invoice payments, it removes those rows too.
+                    table.PrimaryKey("PK_AssessInvoices", x => x.Id);
                     table.ForeignKey(
-                        "FK_AssessInvoices_AssessOrganizations_OrganizationId",
-                        x => x.OrganizationId,
-                        "AssessOrganizations",
-                        "Id",
+                        name: "FK_AssessInvoices_AssessOrganizations_OrganizationId",
+                        column: x => x.OrganizationId,
+                        principalTable: "AssessOrganizations",
+                        principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });
 
             migrationBuilder.CreateTable(
-                "AssessInvoiceLines",
-                table => new
+                name: "AssessInvoiceLines",
+                columns: table => new
                 {
-                    Id = table.Column<Guid>(
-                        "uuid",
-                        nullable: false),
-                    InvoiceId = table.Column<Guid>(
-                        "uuid",
-                        nullable: false),
-                    Description = table.Column<string>(
-                        "character varying(300)",
-                        maxLength: 300,
-                        nullable: false),
-                    Quantity = table.Column<int>(
-                        "integer",
-                        nullable: false),
-                    UnitPrice = table.Column<long>(
-                        "bigint",
-                        nullable: false),
-                    Total = table.Column<long>(
-                        "bigint",
-                        nullable: false),
-                    SortOrder = table.Column<int>(
-                        "integer",
-                        nullable: false),
-                    CreatedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: false),
-                    UpdatedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: true)
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    InvoiceId = table.Column<Guid>(type: "uuid", nullable: false),
+                    Description = table.Column<string>(type: "character varying(300)", maxLength: 300, nullable: false),
+                    QuantityHundredths = table.Column<int>(type: "integer", nullable: false),
+                    UnitPriceMinor = table.Column<long>(type: "bigint", nullable: false),
+                    LineTotalMinor = table.Column<long>(type: "bigint", nullable: false),
+                    SortOrder = table.Column<int>(type: "integer", nullable: false),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
                 },
                 constraints: table =>
                 {
-                    table.PrimaryKey(
-                        "PK_AssessInvoiceLines",
-                        x => x.Id);
-                    // Lines exist only with their invoice and are deleted along with it.
+                    table.PrimaryKey("PK_AssessInvoiceLines", x => x.Id);
                     table.ForeignKey(
-                        "FK_AssessInvoiceLines_AssessInvoices_InvoiceId",
-                        x => x.InvoiceId,
-                        "AssessInvoices",
-                        "Id",
+                        name: "FK_AssessInvoiceLines_AssessInvoices_InvoiceId",
+                        column: x => x.InvoiceId,
+                        principalTable: "AssessInvoices",
+                        principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });
 
             migrationBuilder.CreateTable(
-                "AssessInvoicePayments",
-                table => new
+                name: "AssessInvoicePayments",
+                columns: table => new
                 {
-                    Id = table.Column<Guid>(
-                        "uuid",
-                        nullable: false),
-                    InvoiceId = table.Column<Guid>(
-                        "uuid",
-                        nullable: false),
-                    Amount = table.Column<long>(
-                        "bigint",
-                        nullable: false),
-                    Status = table.Column<string>(
-                        "character varying(16)",
-                        maxLength: 16,
-                        nullable: false),
-                    ExternalReference = table.Column<string>(
-                        "character varying(100)",
-                        maxLength: 100,
-                        nullable: true),
-                    PaidAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: false),
-                    RecordedBy = table.Column<string>(
-                        "character varying(200)",
-                        maxLength: 200,
-                        nullable: false),
-                    CreatedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: false),
-                    UpdatedAt = table.Column<DateTimeOffset>(
-                        "timestamp with time zone",
-                        nullable: true)
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    InvoiceId = table.Column<Guid>(type: "uuid", nullable: false),
+                    AmountMinor = table.Column<long>(type: "bigint", nullable: false),
+                    Method = table.Column<string>(type: "character varying(16)", maxLength: 16, nullable: false),
+                    Reference = table.Column<string>(type: "character varying(100)", maxLength: 100, nullable: true),
+                    ReceivedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    RecordedByName = table.Column<string>(type: "character varying(200)", maxLength: 200, nullable: false),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
                 },
                 constraints: table =>
                 {
-                    table.PrimaryKey(
-                        "PK_AssessInvoicePayments",
-                        x => x.Id);
-                    // Recorded invoice payments are deleted with their invoice. They do not
-                    // survive the invoice as separate records.
+                    table.PrimaryKey("PK_AssessInvoicePayments", x => x.Id);
                     table.ForeignKey(
-                        "FK_AssessInvoicePayments_AssessInvoices_InvoiceId",
-                        x => x.InvoiceId,
-                        "AssessInvoices",
-                        "Id",
+                        name: "FK_AssessInvoicePayments_AssessInvoices_InvoiceId",
+                        column: x => x.InvoiceId,
+                        principalTable: "AssessInvoices",
+                        principalColumn: "Id",
                         onDelete: ReferentialAction.Cascade);
                 });
 
@@ -367,6 +234,66 @@ namespace ZalraNex.Migrations
                 "IX_AssessInvoices_Status_DueDate",
                 "AssessInvoices",
                 new[] { "Status", "DueDate" });
+
+            migrationBuilder.DropBackfillDefaults("AssessPlans", "InvoicesEnabled");
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            // Dropping these tables deletes every invoice row. Reapplying Up recreates the tables
+            // empty.
+            migrationBuilder.DropTable(
+                name: "AssessInvoiceLines");
+
+            migrationBuilder.DropTable(
+                name: "AssessInvoiceNumberCounters");
+
+            migrationBuilder.DropTable(
+                name: "AssessInvoicePayments");
+
+            migrationBuilder.DropTable(
+                name: "AssessInvoices");
+
+            // This index includes InvoiceId, so it is dropped before that column is removed below.
+            migrationBuilder.DropIndex(
+                name: "IX_AssessPayments_InvoiceId_Status",
+                table: "AssessPayments");
+
+            // The per-plan and per-organization invoice settings are lost. Reapplying Up does not
+            // restore earlier values.
+            migrationBuilder.DropColumn(
+                name: "InvoicesEnabled",
+                table: "AssessPlans");
+
+            migrationBuilder.DropColumn(
+                name: "MaxInvoicesPerMonth",
+                table: "AssessPlans");
+
+            migrationBuilder.DropColumn(
+                name: "InvoiceId",
+                table: "AssessPayments");
+
+            migrationBuilder.DropColumn(
+                name: "InvoicesEnabledOverride",
+                table: "AssessOrganizations");
+
+            migrationBuilder.DropColumn(
+                name: "MaxInvoicesPerMonthOverride",
+                table: "AssessOrganizations");
+
+            // Narrows Mode from varchar(24) to varchar(12). PostgreSQL rejects this change if any
+            // stored Mode value is longer than 12 characters, so such rows must be shortened or
+            // removed before rolling back.
+            migrationBuilder.AlterColumn<string>(
+                name: "Mode",
+                table: "AssessPayments",
+                type: "character varying(12)",
+                maxLength: 12,
+                nullable: false,
+                oldClrType: typeof(string),
+                oldType: "character varying(24)",
+                oldMaxLength: 24);
         }
     }
 }

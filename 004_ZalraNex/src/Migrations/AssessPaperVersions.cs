@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore.Migrations;
 #pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
 
 namespace ZalraNex.Migrations
@@ -16,47 +17,42 @@ namespace ZalraNex.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // Rows already present get version 0 because the column is non-nullable; new rows must
-            // supply their own value.
-            migrationBuilder.AddColumn<int>(
-                name: "version",
-                table: "student_paper_versions",
-                type: "integer",
-                nullable: false,
-                defaultValue: 0);
+            migrationBuilder.CreateTable(
+                name: "AssessPaperVersions",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    PaperId = table.Column<Guid>(type: "uuid", nullable: false),
+                    Revision = table.Column<int>(type: "integer", nullable: false),
+                    QuestionCount = table.Column<int>(type: "integer", nullable: false),
+                    SavedByUserId = table.Column<Guid>(type: "uuid", nullable: true),
+                    SnapshotJson = table.Column<string>(type: "text", nullable: false),
+                    Title = table.Column<string>(type: "character varying(200)", maxLength: 200, nullable: false),
+                    CreatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTimeOffset>(type: "timestamp with time zone", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_AssessPaperVersions", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_AssessPaperVersions_AssessPapers_PaperId",
+                        column: x => x.PaperId,
+                        principalTable: "AssessPapers",
+                        principalColumn: "Id",
+                        onDelete: ReferentialAction.Cascade);
+                });
 
-            migrationBuilder.AddColumn<string>(
-                name: "public_assess_token",
-                table: "student_papers",
-                type: "text",
-                nullable: true);
-
-            // PostgreSQL unique indexes treat NULLs as distinct, so any number of papers may lack
-            // a token while two papers can never share one.
             migrationBuilder.CreateIndex(
-                name: "ix_student_papers_public_assess_token",
-                table: "student_papers",
-                column: "public_assess_token",
-                unique: true);
+                name: "IX_AssessPaperVersions_PaperId_CreatedAt",
+                table: "AssessPaperVersions",
+                columns: new[] { "PaperId", "CreatedAt" });
         }
 
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
-            // Dropping the index first keeps it from depending on a column that is about to go
-            // away.
-            migrationBuilder.DropIndex(
-                name: "ix_student_papers_public_assess_token",
-                table: "student_papers");
-
-            migrationBuilder.DropColumn(
-                name: "version",
-                table: "student_paper_versions");
-
-            // Any stored public assessment tokens are lost when this migration is reverted.
-            migrationBuilder.DropColumn(
-                name: "public_assess_token",
-                table: "student_papers");
+            migrationBuilder.DropTable(
+                name: "AssessPaperVersions");
         }
     }
 }

@@ -58,6 +58,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("AssessCandidates", "IsRevoked");
         }
 
         /// <summary>

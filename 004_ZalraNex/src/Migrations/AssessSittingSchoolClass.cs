@@ -11,5 +11,22 @@ namespace ZalraNex.Migrations
     [Migration("20261013093352_AssessSittingSchoolClass")]
     public partial class AssessSittingSchoolClass : Migration
     {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.AddColumn<Guid>(
+                name: "SchoolClassId",
+                table: "AssessSittings",
+                type: "uuid",
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropColumn(
+                name: "SchoolClassId",
+                table: "AssessSittings");
+        }
     }
 }

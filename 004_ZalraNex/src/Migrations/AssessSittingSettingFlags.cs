@@ -85,6 +85,8 @@ namespace ZalraNex.Migrations
                     "CertificatesEnabled" = TRUE, "QuestionPoolsEnabled" = TRUE
                 WHERE "Kind" IN ('Paid', 'Custom');
                 """);
+
+            migrationBuilder.DropBackfillDefaults("AssessPlans", "CertificatesEnabled", "QuestionPoolsEnabled", "ResumeLaterEnabled", "StrictExamEnabled");
         }
 
         /// <inheritdoc />

@@ -50,6 +50,9 @@ public partial class AssessTransactionFeeBearer : Migration
             + "SET \"CreditMinor\" = \"AmountMinor\" "
             + "WHERE \"CreditMinor\" = 0;",
             suppressTransaction: false);
+
+        migrationBuilder.DropBackfillDefaults("AssessPayments", "CreditMinor", "OrganisationPaidFee");
+        migrationBuilder.DropBackfillDefaults("AssessSittings", "OrganisationPaysFee");
     }
 
     /// <inheritdoc />

@@ -55,5 +55,13 @@ namespace ZalraNex.Migrations
                 UPDATE "AssessOrgUsers" SET "Role" = 'Admin' WHERE "Role" = 'Owner';
                 """);
         }
+
+        /// <summary>
+        /// Entity Framework Core creates migration classes through a public parameterless
+        /// constructor, so this one must stay public and take no arguments.
+        /// </summary>
+        public BackfillAssessOwners()
+        {
+        }
     }
 }

@@ -12,6 +12,14 @@ using ZalraNex.Database;
 [Migration("20261006095248_BackfillTenantSlugRegistry")]
 public partial class BackfillTenantSlugRegistry : Migration
 {
+
+
+    /// <summary>
+    /// Deletes every School and Reserved row, including ones created after Up by the application,
+    /// not just the rows this migration inserted.
+    /// </summary>
+    protected override void Down(MigrationBuilder migrationBuilder) =>
+        migrationBuilder.Sql("DELETE FROM \"TenantSlugs\" WHERE \"Kind\" IN ('School', 'Reserved');");
     /// <summary>
     /// School slugs are inserted before reserved words, so a school already using a reserved word
     /// keeps it and the reserved insert skips that word. Slugs are lowercased; two schools
@@ -39,11 +47,4 @@ public partial class BackfillTenantSlugRegistry : Migration
             ON CONFLICT ("Slug") DO NOTHING;
             """);
     }
-
-    /// <summary>
-    /// Deletes every School and Reserved row, including ones created after Up by the application,
-    /// not just the rows this migration inserted.
-    /// </summary>
-    protected override void Down(MigrationBuilder migrationBuilder) =>
-        migrationBuilder.Sql("DELETE FROM \"TenantSlugs\" WHERE \"Kind\" IN ('School', 'Reserved');");
 }

@@ -39,6 +39,8 @@ namespace ZalraNex.Migrations
                 type: "boolean",
                 nullable: false,
                 defaultValue: false);
+
+            migrationBuilder.DropBackfillDefaults("Terms", "UseRemarksForAttendance");
         }
 
         /// <inheritdoc />

@@ -193,5 +193,13 @@ namespace ZalraNex.Migrations
                 table: "AttendanceRecords",
                 column: "SchoolId");
         }
+
+        /// <summary>
+        /// EF Core creates migrations through reflection, so this public parameterless constructor
+        /// must remain; it sets no state of its own.
+        /// </summary>
+        public PerformanceIndexesAndSetupLatch()
+        {
+        }
     }
 }

@@ -53,5 +53,13 @@ namespace ZalraNex.Migrations
                 table: "Plans",
                 newName: "LearningManagementEnabled");
         }
+
+        /// <summary>
+        /// EF Core creates migrations through reflection, so this public parameterless constructor
+        /// must stay and must not take arguments.
+        /// </summary>
+        public RenameLearningManagementGateToAssess()
+        {
+        }
     }
 }

@@ -6,8 +6,6 @@ using ZalraNex.Database;
 
 namespace ZalraNex.Migrations
 {
-    [DbContext(typeof(AppDbContext))]
-    [Migration("20261011094830_ReserveEventsSlug")]
     public partial class ReserveEventsSlug : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)

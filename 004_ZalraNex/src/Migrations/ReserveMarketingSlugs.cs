@@ -31,5 +31,11 @@ ON CONFLICT (""Slug"") DO NOTHING;");
 WHERE ""Kind"" = 'Reserved'
   AND ""Slug"" IN ('templates', 'template', 'use-cases', 'testimonials', 'try');");
         }
+
+        /// <summary>
+        /// EF Core creates migrations through a public parameterless constructor, so this must stay
+        /// public and take no arguments.
+        /// </summary>
+        public ReserveMarketingSlugs() {}
     }
 }

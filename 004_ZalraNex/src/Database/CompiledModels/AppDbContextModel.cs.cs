@@ -621,6 +621,9 @@ namespace ZalraNex.Database.CompiledModels
             // Model-level default for key value generation: identity columns of the BY DEFAULT
             // kind. In PostgreSQL, such a column still accepts an explicitly supplied value on
             // insert, unlike the ALWAYS kind.
+            // The citext extension used by the SchoolUsers email column, so a database created from
+            // this model has the type.
+            AddAnnotation("Npgsql:PostgresExtension:citext", ",,");
             AddAnnotation("Npgsql:ValueGenerationStrategy", Npgsql.EntityFrameworkCore.PostgreSQL.Metadata.NpgsqlValueGenerationStrategy.IdentityByDefaultColumn);
             AddAnnotation("ProductVersion", "10.0.10");
             // PostgreSQL truncates identifiers longer than 63 bytes. Table, key and index names

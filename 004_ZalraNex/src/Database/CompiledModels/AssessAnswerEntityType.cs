@@ -290,7 +290,8 @@ namespace ZalraNex.Database.CompiledModels
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AttemptId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
+                required: true);
 
             // The navigation is not eager loaded, so the attempt is populated only by explicit
             // includes or loading.
@@ -328,7 +329,8 @@ namespace ZalraNex.Database.CompiledModels
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("QuestionId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.NoAction);
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.NoAction,
+                required: true);
 
             var question = declaringEntityType.AddNavigation("Question",
                 runtimeForeignKey,

@@ -130,7 +130,8 @@ namespace ZalraNex.Database.CompiledModels
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("OrganizationId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.Cascade,
+                required: true);
 
             var organization = declaringEntityType.AddNavigation("Organization",
                 runtimeForeignKey,

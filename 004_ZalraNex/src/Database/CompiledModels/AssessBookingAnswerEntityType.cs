@@ -140,16 +140,13 @@ namespace ZalraNex.Database.CompiledModels
                 required: true,
                 requiredDependent: false);
 
-            // Both navigations are eager loaded, so queries for an answer bring its Booking and
-            // queries for a booking bring its Answers without an explicit Include. Together they
-            // can pull in sizeable object graphs.
             var booking = declaringEntityType.AddNavigation("Booking",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(global::RalleTo.Domain.Entities.AssessBooking),
                 propertyInfo: typeof(global::RalleTo.Domain.Entities.AssessBookingAnswer).GetProperty("Booking", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.AssessBookingAnswer).GetField("<Booking>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // Answers on AssessBooking is the inverse side of the same foreign key; it must stay
             // attached to runtimeForeignKey so both ends track one relationship.
@@ -159,7 +156,7 @@ namespace ZalraNex.Database.CompiledModels
                 typeof(global::System.Collections.Generic.ICollection<global::RalleTo.Domain.Entities.AssessBookingAnswer>),
                 propertyInfo: typeof(global::RalleTo.Domain.Entities.AssessBooking).GetProperty("Answers", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.AssessBooking).GetField("<Answers>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

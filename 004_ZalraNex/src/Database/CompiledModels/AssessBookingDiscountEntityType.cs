@@ -87,7 +87,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(AssessBookingDiscount).GetProperty("Kind", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(AssessBookingDiscount).GetField("<Kind>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 8,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             kind.SetSentinelFromProviderValue("Percent");
             kind.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 
@@ -153,7 +153,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(AssessBookingDiscount).GetProperty("Scope", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(AssessBookingDiscount).GetField("<Scope>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 12,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             scope.SetSentinelFromProviderValue("AllServices");
             scope.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 

@@ -240,7 +240,7 @@ namespace ZalraNex.Database.CompiledModels
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.AssessBooking).GetField("<Source>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 maxLength: 12,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             source.SetSentinelFromProviderValue("Online");
             source.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 
@@ -260,7 +260,7 @@ namespace ZalraNex.Database.CompiledModels
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.AssessBooking).GetField("<Status>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 propertyAccessMode: PropertyAccessMode.PreferField,
                 maxLength: 24,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             status.SetSentinelFromProviderValue("PendingPayment");
             status.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 

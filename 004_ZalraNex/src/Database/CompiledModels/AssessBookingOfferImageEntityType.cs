@@ -126,16 +126,13 @@ namespace ZalraNex.Database.CompiledModels
                 deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
-            // Both navigations are eager loaded, so loading an image brings its offer and loading
-            // an offer brings all its images. Any query over either type pays for the join unless
-            // it opts out.
             var offer = declaringEntityType.AddNavigation("Offer",
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(AssessBookingOffer),
                 propertyInfo: typeof(AssessBookingOfferImage).GetProperty("Offer", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(AssessBookingOfferImage).GetField("<Offer>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             // The inverse collection shares the same foreign key, so adding an image to Images or
             // setting Offer both set OfferId.
@@ -145,7 +142,7 @@ namespace ZalraNex.Database.CompiledModels
                 typeof(System.Collections.Generic.ICollection<AssessBookingOfferImage>),
                 propertyInfo: typeof(AssessBookingOffer).GetProperty("Images", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(AssessBookingOffer).GetField("<Images>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

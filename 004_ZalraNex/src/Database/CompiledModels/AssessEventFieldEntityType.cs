@@ -144,7 +144,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The sentinel is the enum value that converts to the stored string "Text"; an entity
             // whose Type still equals it is treated as unset, so the column default applies on
             // insert instead of the CLR value.

@@ -137,7 +137,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(AssessEventRegistration).GetProperty("Source", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(AssessEventRegistration).GetField("<Source>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 10,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             source.SetSentinelFromProviderValue("Online");
             source.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 
@@ -147,7 +147,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(AssessEventRegistration).GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 fieldInfo: typeof(AssessEventRegistration).GetField("<Status>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 16,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             status.SetSentinelFromProviderValue("Going");
             status.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 

@@ -413,7 +413,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 afterSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 maxLength: 16,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Status is stored as text up to 16 characters, so the enum is converted to and from
             // its string form on every read and write. Any enum member whose name is longer than
             // 16 characters cannot be saved. Renaming a member orphans rows that hold the old

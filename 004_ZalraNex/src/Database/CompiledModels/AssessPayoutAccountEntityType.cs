@@ -96,7 +96,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(AssessPayoutAccount).GetProperty("Kind", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(AssessPayoutAccount).GetField("<Kind>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly),
                 maxLength: 12,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             kind.SetSentinelFromProviderValue("MobileMoney");
             kind.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 

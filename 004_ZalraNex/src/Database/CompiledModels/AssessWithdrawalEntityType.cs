@@ -118,7 +118,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(global::RalleTo.Domain.Entities.AssessWithdrawal).GetProperty("Kind", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.AssessWithdrawal).GetField("<Kind>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 12,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The sentinel is the enum member whose stored text is "MobileMoney". EF Core treats a
             // property still holding its sentinel as unset, so a new row whose Kind equals that
             // member is saved with the column default if the table has one, rather than with the
@@ -200,7 +200,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(global::RalleTo.Domain.Entities.AssessWithdrawal).GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.AssessWithdrawal).GetField("<Status>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 12,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Status compares against the member stored as "Requested" in the same way. A new
             // withdrawal left at that status is treated as unset on insert, so the table default
             // and the enum member must agree.

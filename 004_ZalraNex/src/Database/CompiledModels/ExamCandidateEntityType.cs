@@ -213,12 +213,12 @@ namespace ZalraNex.Database.CompiledModels
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // Required with cascade, so deleting an AcademicYear deletes every candidate
-            // registered in it.
+            // Required with restrict, so an AcademicYear that still has candidates cannot be
+            // deleted.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AcademicYearId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade,
+                deleteBehavior: DeleteBehavior.Restrict,
                 required: true);
 
             var academicYear = declaringEntityType.AddNavigation("AcademicYear",
@@ -234,12 +234,11 @@ namespace ZalraNex.Database.CompiledModels
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             // The certificate link is optional because CertificateId is nullable and required is
-            // not set. Deleting the Certificate cascades and removes this candidate row too, not
-            // only the link.
+            // not set. A Certificate that a candidate still points at cannot be deleted.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("CertificateId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.Restrict);
 
             var certificate = declaringEntityType.AddNavigation("Certificate",
                 runtimeForeignKey,
@@ -254,11 +253,11 @@ namespace ZalraNex.Database.CompiledModels
         public static RuntimeForeignKey CreateForeignKey3(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             // This relationship has no navigation on ExamCandidate, so the school is reached only
-            // through SchoolId. No delete behavior is given here, so EF Core's default for a
-            // required relationship applies.
+            // through SchoolId. Deleting the school deletes its candidates.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SchoolId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             return runtimeForeignKey;
@@ -266,13 +265,11 @@ namespace ZalraNex.Database.CompiledModels
 
         public static RuntimeForeignKey CreateForeignKey4(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
-            // ClientSetNull only clears loaded, tracked references in memory, and StudentId is
-            // required. Deleting a Student that still has candidates therefore fails instead of
-            // removing or orphaning them.
+            // Deleting a Student deletes its candidates.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StudentId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.ClientSetNull,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             var student = declaringEntityType.AddNavigation("Student",

@@ -84,7 +84,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             method.SetSentinelFromProviderValue("Cash");
             method.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 

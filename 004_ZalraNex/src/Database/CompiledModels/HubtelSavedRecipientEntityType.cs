@@ -90,7 +90,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(global::RalleTo.Domain.Entities.HubtelSavedRecipient).GetProperty("Kind", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.HubtelSavedRecipient).GetField("<Kind>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Kind is stored as its enum name in a string column of at most 20 characters, so
             // renaming an enum member breaks existing rows. The sentinel comes from the stored
             // text "MobileMoney": a Kind equal to that value is treated as unset on insert, and a

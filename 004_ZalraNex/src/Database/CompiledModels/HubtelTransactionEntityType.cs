@@ -195,7 +195,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 nullable: false,
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Kind is stored as the enum member name in a text column of at most 20 characters, so
             // any new member whose name is longer than 20 characters cannot be stored. The
             // sentinel marks the value EF Core treats as "not set", which here is the member whose
@@ -265,7 +265,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 nullable: false,
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Status is stored as its enum member name, limited to 20 characters. The sentinel is
             // the member stored as "Pending", so a newly created object that is never assigned a
             // status reads as "not set" with that value.

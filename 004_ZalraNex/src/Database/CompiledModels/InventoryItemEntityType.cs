@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
-using Npgsql.EntityFrameworkCore.PostgreSQL.Storage.Internal.ValueConversion;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Storage.ValueConversion;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 

@@ -179,9 +179,9 @@ namespace ZalraNex.Database.CompiledModels
                 runtimeForeignKey,
                 onDependent: true,
                 typeof(InventoryItem),
-                propertyInfo: typeof(InventoryItemVariant).GetProperty("Item", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, typeof(InventoryItem), new Type[0]),
+                propertyInfo: typeof(InventoryItemVariant).GetProperty("Item", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, typeof(InventoryItem), new Type[0], null),
                 fieldInfo: typeof(InventoryItemVariant).GetField("<Item>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

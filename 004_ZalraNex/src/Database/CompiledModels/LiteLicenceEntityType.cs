@@ -182,7 +182,7 @@ namespace ZalraNex.Database.CompiledModels
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.LiteLicence).GetField("<Source>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 valueGenerated: global::Microsoft.EntityFrameworkCore.Metadata.ValueGenerated.OnAdd,
                 maxLength: 16,
-                providerClrType: typeof(string),
+                providerPropertyType: typeof(string),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField);
             // The sentinel is Purchase rather than the enum's zero value. When Source equals
             // Purchase on insert, EF leaves the column out and the database default supplies
@@ -205,7 +205,7 @@ namespace ZalraNex.Database.CompiledModels
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.LiteLicence).GetField("<Status>k__BackingField", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 concurrencyToken: true,
                 maxLength: 16,
-                providerClrType: typeof(string),
+                providerPropertyType: typeof(string),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField);
             status.SetSentinelFromProviderValue("Pending");
             status.AddAnnotation("Npgsql:ValueGenerationStrategy", global::Npgsql.EntityFrameworkCore.PostgreSQL.Metadata.NpgsqlValueGenerationStrategy.None);

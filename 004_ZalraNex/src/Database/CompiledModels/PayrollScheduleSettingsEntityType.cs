@@ -184,7 +184,6 @@ namespace ZalraNex.Database.CompiledModels
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Cascade,
-                unique: true,
                 required: true);
 
             var school = declaringEntityType.AddNavigation("School",

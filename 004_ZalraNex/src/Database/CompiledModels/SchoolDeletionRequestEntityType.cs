@@ -117,7 +117,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(SchoolDeletionRequest).GetProperty("Origin", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SchoolDeletionRequest).GetField("<Origin>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             Origin.SetSentinelFromProviderValue("School");
             Origin.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 
@@ -175,7 +175,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(SchoolDeletionRequest).GetProperty("Status", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SchoolDeletionRequest).GetField("<Status>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             Status.SetSentinelFromProviderValue("Pending");
             Status.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 
@@ -203,8 +203,7 @@ namespace ZalraNex.Database.CompiledModels
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
                 deleteBehavior: DeleteBehavior.Restrict,
-                required: true,
-                unique: true);
+                required: true);
 
             return runtimeForeignKey;
         }

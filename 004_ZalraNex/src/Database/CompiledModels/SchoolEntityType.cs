@@ -106,7 +106,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 nullable: false,
                 maxLength: 150,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The sentinel is given in provider form, so "None" is the stored text for the CLR
             // default and counts as unset on insert.
             property.SetSentinelFromProviderValue("None");
@@ -599,7 +599,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.PreferField,
                 nullable: false,
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // "Trial" is the stored text of the CLR default value of this enum, so a new row left
             // at that value is treated as unset when inserted.
             property41.SetSentinelFromProviderValue("Trial");

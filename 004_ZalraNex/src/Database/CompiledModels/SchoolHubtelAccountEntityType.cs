@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
-using Npgsql.EntityFrameworkCore.PostgreSQL.Storage.Internal.ValueConversion;
+using Npgsql.EntityFrameworkCore.PostgreSQL.Storage.ValueConversion;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 

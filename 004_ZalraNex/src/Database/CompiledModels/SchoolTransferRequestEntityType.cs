@@ -111,7 +111,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(SchoolTransferRequest).GetProperty("Kind", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SchoolTransferRequest).GetField("<Kind>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Kind is stored as its enum name in a string column of at most 20 characters, so the
             // sentinel is given as the stored text; a Kind equal to PayrollDisbursement counts as
             // unset when deciding whether a store default applies.
@@ -150,7 +150,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(SchoolTransferRequest).GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SchoolTransferRequest).GetField("<Status>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // Status is likewise stored by name, and PendingReview is the value EF treats as
             // unset, so a new request left at PendingReview looks the same as one never assigned a
             // status.

@@ -208,7 +208,7 @@ namespace ZalraNex.Database.CompiledModels
                 typeof(PayslipLine),
                 propertyInfo: typeof(SchoolTransferRequestLine).GetProperty("PayslipLine", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SchoolTransferRequestLine).GetField("<PayslipLine>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }
@@ -218,7 +218,8 @@ namespace ZalraNex.Database.CompiledModels
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SchoolTransferRequestId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Cascade);
+                deleteBehavior: DeleteBehavior.Cascade,
+                required: true);
 
             var schoolTransferRequest = declaringEntityType.AddNavigation("SchoolTransferRequest",
                 runtimeForeignKey,
@@ -226,7 +227,7 @@ namespace ZalraNex.Database.CompiledModels
                 typeof(SchoolTransferRequest),
                 propertyInfo: typeof(SchoolTransferRequestLine).GetProperty("SchoolTransferRequest", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SchoolTransferRequestLine).GetField("<SchoolTransferRequest>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             var lines = principalEntityType.AddNavigation("Lines",
                 runtimeForeignKey,
@@ -234,7 +235,7 @@ namespace ZalraNex.Database.CompiledModels
                 typeof(List<SchoolTransferRequestLine>),
                 propertyInfo: typeof(SchoolTransferRequest).GetProperty("Lines", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(SchoolTransferRequest).GetField("<Lines>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

@@ -192,8 +192,7 @@ namespace ZalraNex.Database.CompiledModels
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
-            // The School navigation is eager-loaded, so queries on entries bring in the owning
-            // school unless a query opts out. Its backing field is used during materialization.
+            // Its backing field is used during materialization.
             var school = declaringEntityType.AddNavigation("School",
                 runtimeForeignKey,
                 onDependent: true,
@@ -201,7 +200,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(global::RalleTo.Domain.Entities.SchoolWalletEntry).GetProperty("School", global::System.Reflection.BindingFlags.Public | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(global::RalleTo.Domain.Entities.SchoolWalletEntry).GetField("<School>k__BackingField", global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.DeclaredOnly),
                 propertyAccessMode: global::Microsoft.EntityFrameworkCore.PropertyAccessMode.FieldDuringConstruction,
-                eagerLoaded: true);
+                eagerLoaded: false);
 
             return runtimeForeignKey;
         }

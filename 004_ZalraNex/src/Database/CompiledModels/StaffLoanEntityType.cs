@@ -79,7 +79,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 maxLength: 30,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The sentinel is the CLR value EF Core treats as "not set"; it is given as the stored
             // string, so it must match how the converter writes the enum. An entity whose
             // DeductionType equals this value may be seen as unset when inserted, so a database
@@ -194,7 +194,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 maxLength: 30,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The sentinel is stated as the stored string, so renaming this enum member without
             // changing this value breaks the "not set" check. With this sentinel, a loan left at
             // AutoDeductFromPayroll is indistinguishable from one whose mode was never assigned.
@@ -228,7 +228,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // A new loan whose Status is Active matches the sentinel and counts as unset on
             // insert. If the enum member is renamed, this string has to change with it, or the
             // sentinel no longer maps to any value.

@@ -142,7 +142,7 @@ namespace ZalraNex.Database.CompiledModels
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("PayslipLineId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict);
+                deleteBehavior: DeleteBehavior.SetNull);
 
             return runtimeForeignKey;
         }

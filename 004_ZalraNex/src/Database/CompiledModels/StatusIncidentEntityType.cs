@@ -73,7 +73,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(RalleTo.Domain.Entities.StatusIncident).GetProperty("Impact", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(RalleTo.Domain.Entities.StatusIncident).GetField("<Impact>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The sentinel is given as the stored text "Minor" and converted back through the
             // string converter, so the enum value that maps to it is treated as "not set" when
             // deciding whether a store-generated default applies on insert.
@@ -107,7 +107,7 @@ namespace ZalraNex.Database.CompiledModels
                 propertyInfo: typeof(RalleTo.Domain.Entities.StatusIncident).GetProperty("Status", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 fieldInfo: typeof(RalleTo.Domain.Entities.StatusIncident).GetField("<Status>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly),
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // "Investigating" is the stored text for the CLR default of Status, so an incident
             // left at its default state still counts as unset for insert value generation.
             Status.SetSentinelFromProviderValue("Investigating");

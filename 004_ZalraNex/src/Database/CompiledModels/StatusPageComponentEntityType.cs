@@ -59,7 +59,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 afterSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 maxLength: 30,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The sentinel is given as the stored string, not the enum member, because this
             // property is converted to a string column. A ComputedStatus whose stored form is
             // "Operational" is treated as unset, so EF Core may omit it from an insert and let a
@@ -207,7 +207,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 afterSaveBehavior: global::Microsoft.EntityFrameworkCore.Metadata.PropertySaveBehavior.Save,
                 maxLength: 30,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             manualStatusOverride.AddAnnotation("Npgsql:ValueGenerationStrategy", global::Npgsql.EntityFrameworkCore.PostgreSQL.Metadata.NpgsqlValueGenerationStrategy.None);
 
             // Required and capped at 100 characters. No index is declared on it, so duplicate

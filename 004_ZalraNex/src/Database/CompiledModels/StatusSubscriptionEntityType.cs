@@ -98,7 +98,8 @@ namespace ZalraNex.Database.CompiledModels
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
                 deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
-                unique: true);
+                unique: true,
+                required: true);
 
             return runtimeForeignKey;
         }

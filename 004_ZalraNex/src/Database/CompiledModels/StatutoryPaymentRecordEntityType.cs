@@ -114,7 +114,7 @@ namespace ZalraNex.Database.CompiledModels
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 maxLength: 20,
                 valueGenerated: ValueGenerated.Never,
-                providerClrType: typeof(string),
+                providerPropertyType: typeof(string),
                 beforeSaveBehavior: PropertySaveBehavior.Save);
             // The sentinel is given as the stored string, so the enum member that converts to
             // "Ssnit" counts as "not set". A record whose PaymentType equals that member is

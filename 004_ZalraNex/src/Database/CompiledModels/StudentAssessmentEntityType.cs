@@ -152,7 +152,7 @@ namespace ZalraNex.Database.CompiledModels
                 typeof(StudentAssessment).GetField("<Status>k__BackingField", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)!,
                 PropertyAccessMode.PreferField,
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             status.SetSentinelFromProviderValue("Draft");
             status.AddAnnotation("Npgsql:ValueGenerationStrategy", NpgsqlValueGenerationStrategy.None);
 

@@ -366,7 +366,7 @@ namespace ZalraNex.Database.CompiledModels
                 beforeSaveBehavior: PropertySaveBehavior.Save,
                 afterSaveBehavior: PropertySaveBehavior.Save,
                 maxLength: 20,
-                providerClrType: typeof(string));
+                providerPropertyType: typeof(string));
             // The sentinel is given as the provider value, so the Status member stored as "Active"
             // counts as not set when a student is added. Renaming that text or the member it maps
             // from changes which status counts as unset.

@@ -24,7 +24,7 @@ namespace ZalraNex.Database.CompiledModels
                 baseEntityType,
                 propertyCount: 6,
                 keyCount: 1,
-                indexCount: 1);
+                unnamedIndexCount: 1);
 
             var id = runtimeEntityType.AddProperty(
                 "Id",

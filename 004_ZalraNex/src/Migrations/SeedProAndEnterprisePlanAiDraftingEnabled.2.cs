@@ -1,5 +1,0 @@
-using Microsoft.EntityFrameworkCore.Migrations;
-
-namespace ZalraNex.Migrations;
-
-public partial class SeedProAndEnterprisePlanAiDraftingEnabled : Migration { }
