@@ -15,7 +15,7 @@ public static class LitePermissionChecker
         }
 
         // Admins pass every check, including unknown keys.
-        if (user.Role == SchoolUserRole.Admin)
+        if (user.Role == SchoolUserRole.SchoolAdmin)
         {
             return true;
         }

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
-using RalleTo.Domain.Common;
 using RalleTo.Domain.Entities;
 using ZalraNex.Database;
 

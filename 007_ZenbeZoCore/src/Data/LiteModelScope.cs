@@ -1,4 +1,3 @@
-using RalleTo.Domain.Common;
 using RalleTo.Domain.Entities;
 
 namespace ZenbeZo.Core.Data;

@@ -62,7 +62,7 @@ public static class FeeChecks
 
             // A zero amount billed counts as Paid even with nothing paid, since 0 >= 0.
             var expected = b.AmountPaid >= due ? BillStatus.Paid
-                : b.AmountPaid > 0 ? BillStatus.Partial : BillStatus.Unpaid;
+                : b.AmountPaid > 0 ? BillStatus.PartiallyPaid : BillStatus.Pending;
             if (expected != b.Status)
                 findings.Add(F("status-wrong", Warning,
                     $"The bill is marked {b.Status}, but the amounts say it should be {expected}."));

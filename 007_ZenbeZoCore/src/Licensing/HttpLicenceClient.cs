@@ -26,7 +26,7 @@ public sealed class HttpLicenceClient(HttpClient http) : ILicenceClient
   {
    // The path is relative, so the HttpClient's BaseAddress decides which site receives the key;
    // the action is "activate" or "check-in".
-   using var response = await http.PostAsJsonAsync($"public/zenbezo/{action}", request, cancellationToken);
+   using var response = await http.PostAsJsonAsync($"public/renvovex-lite/{action}", request, cancellationToken);
 
    if (response.IsSuccessStatusCode)
    {

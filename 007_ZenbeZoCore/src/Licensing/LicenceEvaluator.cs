@@ -10,17 +10,6 @@ using System.Text.Json.Serialization;
 
 namespace ZenbeZo.Core.Licensing;
 
-public enum LicenceState
-{
-    NotSetUp,
-    Trial,
-    Active,
-    Expiring,
-    GracePeriod,
-    ReadOnly,
-    Invalid,
-}
-
 /// <param name="DaysLeft">Whole days of trial/licence left.</param>
 /// <param name="CheckInDue">Set when the computer has gone too long without checking in.</param>
 public sealed record LicenceStatus(
@@ -216,10 +205,4 @@ public static class LicenceEvaluator
     /// </summary>
     private static int DaysUntil(DateTimeOffset now, DateTimeOffset end) =>
         Math.Max(0, (int)Math.Ceiling((end - now).TotalDays));
-}
-
-/// <summary>Result of an activation, refresh or check-in call.</summary>
-public sealed record LicenceClientResult(LiteActivationDto? Data, string? Code, string? Message)
-{
-    public bool Succeeded => Data is not null;
 }

@@ -8,11 +8,11 @@ public enum LicenceState
     /// <summary>
     /// Members run in the order the states are listed.
     /// </summary>
-    NotStarted,
+    NotSetUp,
     Trial,
     Active,
     Expiring,
-    Grace,
+    GracePeriod,
     ReadOnly,
     Invalid,
 }

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using Renvovex.Infrastructure.Data;
 using ZenbeZo.Core.Data;
 using ZenbeZo.Core.Security;
 

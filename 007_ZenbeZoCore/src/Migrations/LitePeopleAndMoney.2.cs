@@ -7,6 +7,8 @@ using ZenbeZo.Core.Data;
 
 namespace ZenbeZo.Core.Migrations
 {
+    [DbContext(typeof(LiteDbContext))]
+    [Migration("20261104203015_LitePeopleAndMoney")]
     public partial class LitePeopleAndMoney : Migration
     {
     }

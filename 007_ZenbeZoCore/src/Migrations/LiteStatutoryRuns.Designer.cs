@@ -7,6 +7,8 @@ using ZenbeZo.Core.Data;
 
 namespace ZenbeZo.Core.Migrations
 {
+    [DbContext(typeof(LiteDbContext))]
+    [Migration("20261105091522_LiteStatutoryRuns")]
     public partial class LiteStatutoryRuns : Migration
     {
     }

@@ -50,9 +50,9 @@ public sealed class LiteUserService
     };
 
     /// <summary>
-    /// An Owner is any user with the SchoolAdministrator role.
+    /// An Owner is any user with the SchoolAdmin role.
     /// </summary>
-    private static bool IsOwner(SchoolUser u) => u.Role == SchoolUserRole.SchoolAdministrator;
+    private static bool IsOwner(SchoolUser u) => u.Role == SchoolUserRole.SchoolAdmin;
 
     /// <summary>A temporary password for a new account or a reset. It is seen once.</summary>
     public static string NewTemporaryPassword()
@@ -128,7 +128,7 @@ public sealed class LiteUserService
         CancellationToken cancellationToken = default)
     {
         var owners = await db.SchoolUsers.CountAsync(
-            u => u.Role == SchoolUserRole.SchoolAdministrator && u.IsActive, cancellationToken);
+            u => u.Role == SchoolUserRole.SchoolAdmin && u.IsActive, cancellationToken);
         var verification = await AuditChain.VerifyAsync(db, cancellationToken);
 
         // The flag reports whether there are at least two active Owners. The count itself is still
@@ -221,9 +221,9 @@ public sealed class LiteUserService
             Email = email,
             PasswordHash = PasswordHasher.Hash(temporary, _passwordIterations),
             Name = name,
-            Role = template.IsOwner ? SchoolUserRole.SchoolAdministrator : SchoolUserRole.Teacher,
+            Role = template.IsOwner ? SchoolUserRole.SchoolAdmin : SchoolUserRole.Member,
             IsActive = true,
-            InvitationStatus = InvitationStatus.NotInvited,
+            InvitationStatus = InvitationStatus.Pending,
             Permissions = template.IsOwner ? Array.Empty<string>() : keys,
             PermissionsUpdatedAt = now,
         };
@@ -443,7 +443,7 @@ public sealed class LiteUserService
             // is already inactive is allowed, because it does not lower the active count.
             if (IsOwner(target) && target.IsActive
                 && await db.SchoolUsers.CountAsync(
-                    u => u.Role == SchoolUserRole.SchoolAdministrator && u.IsActive && u.Id != target.Id,
+                    u => u.Role == SchoolUserRole.SchoolAdmin && u.IsActive && u.Id != target.Id,
                     cancellationToken) == 0)
             {
                 return Result<UserSummary>.Failure("Keep at least one active Owner. Make another Owner first.");

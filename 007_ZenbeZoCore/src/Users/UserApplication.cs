@@ -32,3 +32,12 @@ public sealed record AssignmentSummary(
 public sealed record SecurityStatus(
     int ActiveOwners, bool HasSecondOwner,
     bool AuditIntact, long AuditEntries, long? AuditBrokenAt);
+
+/// <summary>
+/// One account as the People screen shows it. Email is null for an account that signs in by
+/// username only; an Owner's Permissions list is empty because an Owner holds them all.
+/// </summary>
+public sealed record UserSummary(
+    Guid Id, string Username, string Name, string? Email, string? Template,
+    bool IsOwner, bool IsActive, IReadOnlyList<string> Permissions, DateTimeOffset? LastLoginAt,
+    bool LockedNow, bool MustChangePassword, string? PhoneNumber);
