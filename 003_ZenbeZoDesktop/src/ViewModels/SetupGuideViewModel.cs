@@ -252,7 +252,7 @@ public sealed class SetupGuideViewModel : ScreenViewModel
                     : new List<string>();
                 Intro = "Tick the subjects your school teaches. You can add more, or change them, later under Subjects.";
                 _save = f => _main.Api.PostAsync(School("/setup/one/subjects"),
-                    new { subjects = f.Field<MultiField>("Subjects").JsonValue });
+                    new { templateIds = f.Field<MultiField>("Subjects").JsonValue });
                 return new FormViewModel("Subjects", "", "Save", new[]
                 {
                     new MultiField("Subjects", "Subjects",
@@ -270,12 +270,12 @@ public sealed class SetupGuideViewModel : ScreenViewModel
                     Error = templates.Problems;
                     return null;
                 }
-                string current2 = current.Ok ? J.Str(current.Data, "templateId") : "";
+                string current2 = current.Ok ? J.Str(current.Data, "gradingId") : "";
                 var options = J.Items(templates.Data, "items")
                     .Select(t => new Option(J.Str(t, "id"), Describe(t))).ToList();
                 Intro = "Choose how marks turn into grades. The grades and score ranges are copied into your school, and you can adjust them later under Grading.";
                 _save = f => _main.Api.PostAsync(School("/setup/two/grading"),
-                    new { templateId = f.Field<ChoiceField>("Grading").Selected!.Id });
+                    new { gradingSystemTemplateId = f.Field<ChoiceField>("Grading").Selected!.Id });
                 return new FormViewModel("Grading", "", "Save", new[]
                 {
                     new ChoiceField("Grading", "Grading system", options,
