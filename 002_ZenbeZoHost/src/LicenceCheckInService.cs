@@ -68,9 +68,9 @@ public sealed class LicenceCheckInService(
 			db,
 			action: "licence.revoked",
 			detail: "Renvovex withdrew this licence at a check-in.",
-			targetId: null,
-			targetType: "Licence",
-			occurredAt: time.GetUtcNow(),
+			actorId: null,
+			actorName: "Licence",
+			when: time.GetUtcNow(),
 			ct);
 		// The appended entry is written only by this save, so both calls use the same context.
 		await db.SaveChangesAsync(ct);

@@ -35,7 +35,7 @@ internal static class LiteBackupEndpoints
             var result = await Task.Run(() => backups.Create(request.Path, school, now), ct);
             if (!result.Succeeded)
             {
-                return Results.BadRequest(new { error = result.Errors });
+                return Results.BadRequest(new { errors = result.Errors });
             }
             // The audit entry is written only after the backup file succeeded, so a failed backup
             // leaves no "backup.created" record for the status endpoint to report.
@@ -51,7 +51,7 @@ internal static class LiteBackupEndpoints
             var result = backups.Restore(request.Path, time.GetUtcNow());
             if (!result.Succeeded)
             {
-                return Results.BadRequest(new { error = result.Errors });
+                return Results.BadRequest(new { errors = result.Errors });
             }
 
             // After a restore the caller's session cookie is dropped, so the client must sign in

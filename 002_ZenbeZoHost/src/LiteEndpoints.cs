@@ -25,7 +25,7 @@ public static class LiteEndpoints
         lite.MapPost("/setup", async (FirstRunRequest request, LiteAppState state, FirstRunService firstRun,
             LiteSessionStore sessions, TimeProvider time, HttpContext http, CancellationToken ct) =>
         {
-            if (state.Status != LiteStatus.NotConfigured)
+            if (state.Status != LiteStatus.NotSetUp)
             {
                 return Results.Conflict(Errors("This computer is already set up."));
             }
@@ -330,10 +330,10 @@ public static class LiteEndpoints
         {
             try
             {
-                Stream stream = await storage.DownloadAsync(key, ct);
+                byte[] content = await storage.DownloadAsync(key, ct);
 
                 // `download` forces an attachment; otherwise the client picks inline vs save.
-                return Results.File(stream, LocalFileStorage.ContentTypeFor(key),
+                return Results.File(content, LocalFileStorage.ContentTypeFor(key),
                     string.IsNullOrWhiteSpace(download) ? null : download);
             }
             catch (Exception ex) when (ex is FileNotFoundException or ArgumentException)
@@ -351,9 +351,9 @@ public static class LiteEndpoints
             user.SchoolId,
             user.Name,
             account.Username,
-            isOwner = user.Role == SchoolUserRole.Owner,
+            isOwner = user.Role == SchoolUserRole.SchoolAdmin,
             template = account.Template,
-            permissions = user.Role == SchoolUserRole.Owner
+            permissions = user.Role == SchoolUserRole.SchoolAdmin
                 ? LitePermissions.All
                 : LitePermissions.Normalize(user.Permissions),
             account.MustChangePassword

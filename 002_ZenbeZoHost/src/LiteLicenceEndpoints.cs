@@ -109,9 +109,9 @@ public static class LiteLicenceEndpoints
 			db,
 			action: action,
 			detail: detail,
-			targetId: null,
-			targetType: "Licence",
-			occurredAt: time.GetUtcNow(),
+			actorId: null,
+			actorName: "Licence",
+			when: time.GetUtcNow(),
 			ct);
 		await db.SaveChangesAsync(ct);
 	}

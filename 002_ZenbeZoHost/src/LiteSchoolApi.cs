@@ -270,13 +270,12 @@ internal sealed class OfflineHubtel : IHubtelDisbursementService
 internal sealed class LocalAuthEpochService : IAuthEpochService
 {
 	/// <summary>
-	/// Fixed epochs of zero with no revocation mean a token never goes stale, and writes are always
-	/// allowed.
+	/// Fixed epochs of zero with no revocation, always available, mean a token never goes stale.
 	/// </summary>
 	public Task<AuthEpochSnapshot> GetAsync(string scheme, Guid userId, Guid? schoolId, Guid sessionId) =>
-		Task.FromResult(new AuthEpochSnapshot(0, 0, IsRevoked: false, CanWrite: true));
+		Task.FromResult(new AuthEpochSnapshot(0, 0, SessionRevoked: false, Available: true));
 
-	public Task<(long User, long School)> GetForIssueAsync(string scheme, Guid userId, Guid? schoolId) =>
+	public Task<(long UserEpoch, long SchoolEpoch)> GetForIssueAsync(string scheme, Guid userId, Guid? schoolId) =>
 		Task.FromResult((0L, 0L));
 
 	public Task BumpUserAsync(string scheme, Guid userId) => Task.CompletedTask;

@@ -69,19 +69,19 @@ internal sealed class TeacherScopeFilter : IAsyncActionFilter
         var isGet = HttpMethods.IsGet(method);
 
         // Templates are lowercased before matching, so these suffixes must stay lowercase.
-        if (template.EndsWith("/assessments/roster")) return ("context", TeacherArea.Assessment);
-        if (template.EndsWith("/assessments/scores")) return ("context", TeacherArea.Assessment);
-        if (template.EndsWith("/assessments/submit")) return ("assessmentIds", TeacherArea.Assessment);
+        if (template.EndsWith("/assessments/roster")) return ("context", TeacherArea.Marks);
+        if (template.EndsWith("/assessments/scores")) return ("context", TeacherArea.Marks);
+        if (template.EndsWith("/assessments/submit")) return ("assessmentIds", TeacherArea.Marks);
 
         if (template.EndsWith("/attendance/roster")) return ("context", TeacherArea.Attendance);
         if (template.EndsWith("/attendance/mark")) return ("context", TeacherArea.Attendance);
         if (template.EndsWith("/attendance/submit")) return ("context", TeacherArea.Attendance);
         if (template.EndsWith("/attendance/unsubmit")) return ("context", TeacherArea.Attendance);
 
-        if (template.EndsWith("/remarks/roster")) return ("context", TeacherArea.Remarks);
+        if (template.EndsWith("/remarks/roster")) return ("context", TeacherArea.RemarksRead);
         // Reading /remarks with GET falls through to null and is not checked here.
-        if (template.EndsWith("/remarks") && !isGet) return ("context", TeacherArea.RemarkWriting);
-        if (template.EndsWith("/remarks/submit")) return ("remarkIds", TeacherArea.RemarkWriting);
+        if (template.EndsWith("/remarks") && !isGet) return ("context", TeacherArea.RemarksWrite);
+        if (template.EndsWith("/remarks/submit")) return ("remarkIds", TeacherArea.RemarksWrite);
 
         return null;
     }

@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Threading.RateLimiting;
 using Hangfire;
 using Hangfire.PostgreSql;
+using FluentValidation;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.HttpOverrides;
 using Microsoft.AspNetCore.ResponseCompression;
@@ -10,17 +12,26 @@ using RennoRex.Authorization;
 using RennoRex.Caching;
 using RennoRex.Filters;
 using RennoRex.Hubs;
-using RennoRex.Hubtel;
-using RennoRex.Hubtel.Webhooks;
 using RennoRex.Jobs;
+using RennoRex.RateLimiting;
+using RalleTo;
 using RalleTo.Application.Common;
 using RalleTo.Application.PlatformAdmins;
-using RalleTo.Application.PaymentGateways;
 using RalleTo.Application.Schools;
+using RalleTo.Application.AI;
+using RalleTo.Application.Assess;
+using RalleTo.Application.Identity;
+using RalleTo.Application.TwoFactor;
+using ZalraNex;
 using ZalraNex.Database;
-using ZalraNex.EmailSecurity;
 using ZalraNex.FileStorage;
+using EvvoRix.AI;
+using EvvoRix.Email;
+using EvvoRix.Payments;
+using EvvoRix.Push;
+using EvvoRix.Sms;
 using EvvoRix.Turnstile;
+using EvvoRix.WhatsApp;
 using Serilog;
 
 public class Program
@@ -60,7 +71,7 @@ public class Program
         var appHost = (builder.Configuration["App:Host"] ?? "localhost").ToLowerInvariant();
         var consoleHost = (builder.Configuration["Console:Host"] ?? "localhost").ToLowerInvariant();
         var parentHost = (builder.Configuration["Parent:Host"] ?? "localhost").ToLowerInvariant();
-        var customDomains = builder.Services.BuildServiceProvider().GetRequiredService<CustomDomainCache>();
+        CustomDomainCache? customDomains = null;
 
         var redisConnection = builder.Configuration.GetConnectionString("Redis")
             ?? "localhost:6379";
@@ -69,6 +80,18 @@ public class Program
             ?? throw new InvalidOperationException("Connection string 'DefaultConnection' not found.");
 
         // --- Services ---
+        builder.Services.AddApplication();
+        builder.Services.AddInfrastructure(builder.Configuration);
+        builder.Services.AddRenvovexEmail(builder.Configuration);
+        builder.Services.AddRenvovexAi(builder.Configuration);
+        builder.Services.AddRenvovexPushNotifications(builder.Configuration);
+        builder.Services.AddRenvovexSms(builder.Configuration);
+        builder.Services.AddRenvovexWhatsApp(builder.Configuration);
+        builder.Services.AddRenvovexTurnstile(builder.Configuration);
+        builder.Services.AddRenvovexPayments(builder.Configuration);
+        builder.Services.AddValidatorsFromAssemblyContaining<RalleTo.Application.ClassRooms.IClassRoomService>();
+        builder.Services.Configure<JwtSettings>(builder.Configuration.GetSection(JwtSettings.SectionName));
+
         builder.Services.AddCors(options =>
         {
             options.AddPolicy("RenvovexCors", policy =>
@@ -149,34 +172,38 @@ public class Program
             });
         });
 
-        builder.Services.AddHealthChecks();
+        builder.Services.AddHealthChecks().AddCheck<RennoRex.HealthChecks.RedisHealthCheck>("redis");
         builder.Services.AddHttpContextAccessor();
 
+        builder.Services.AddSingleton<CustomDomainCache>();
         builder.Services.AddSingleton<ICustomDomainRegistry>(sp => sp.GetRequiredService<CustomDomainCache>());
-
-        builder.Services.AddScoped<IPlatformUserResolver, CookiePlatformUserResolver>();
-        builder.Services.AddSingleton<SessionClaimsTransformation>();
-
-        builder.Services.AddScoped<TenantResolver>();
-        builder.Services.AddSingleton<RennoRex.Telemetry.FrontendErrorCounter>();
-        builder.Services.AddSingleton<ZalraNex.EmailSecurity.IEmailSecurityMetricsWriter, RennoRex.Telemetry.EmailSecurityMetricsWriter>();
-        builder.Services.AddSingleton<IEmailSecurityService, EmailSecurityService>();
-        builder.Services.AddScoped<RennoRex.Tenant.ITenantContextSource, RennoRex.Tenant.HttpContextTenantSource>();
-        builder.Services.AddScoped<RennoRex.Tenant.RequestTenantContext>();
-        builder.Services.AddScoped<RennoRex.Tenant.SchoolAccessResolver>();
-        builder.Services.AddScoped<RennoRex.Tenant.SchoolAuthorizationFilter>();
+        builder.Services.AddSingleton<IAppCache, RedisAppCache>();
+        builder.Services.AddSingleton<ISchoolSelectListCache, RedisSchoolSelectListCache>();
+        builder.Services.AddSingleton<IPublicPlansCache, RedisPublicPlansCache>();
+        builder.Services.AddSingleton<IPublicStatusCache, RedisPublicStatusCache>();
+        builder.Services.AddSingleton<IPublicAssessPricingCache, RedisPublicAssessPricingCache>();
+        builder.Services.AddSingleton<IAuthEpochService, RedisAuthEpochService>();
+        builder.Services.AddSingleton<IMobileTokenService, MobileTokenService>();
+        builder.Services.AddSingleton<ISchoolSelectionChallengeService, SchoolSelectionChallengeService>();
+        builder.Services.AddSingleton<IPresenceTracker, RennoRex.Realtime.RedisPresenceTracker>();
+        builder.Services.AddSingleton<INotificationBroadcaster, SignalRNotificationBroadcaster>();
+        builder.Services.AddSingleton<ILoginLockoutService, RedisLoginLockoutService>();
+        builder.Services.AddSingleton<IOtpResendThrottleService, RedisOtpResendThrottleService>();
+        builder.Services.AddSingleton<IAssessDemoThrottle, RedisAssessDemoThrottle>();
+        builder.Services.AddSingleton<IAssessGuessThrottle, RedisAssessGuessThrottle>();
+        builder.Services.AddScoped<IAiRateLimiter, AiRateLimiter>();
+        builder.Services.AddScoped<ITwoFactorService, RennoRex.TwoFactor.TwoFactorService>();
+        builder.Services.AddSingleton<IAuthorizationPolicyProvider, PermissionPolicyProvider>();
+        builder.Services.AddSingleton<IAuthorizationHandler, PermissionAuthorizationHandler>();
+        builder.Services.AddSingleton<IAuthorizationHandler, AnyPermissionAuthorizationHandler>();
+        builder.Services.AddSingleton<IAuthorizationHandler, FeatureAuthorizationHandler>();
+        builder.Services.AddSingleton<IAuthorizationHandler, PlatformPermissionAuthorizationHandler>();
+        builder.Services.AddScoped<SchoolSubscriptionFilter>();
+        builder.Services.AddScoped<SchoolSetupFilter>();
+        builder.Services.AddScoped<MandatoryTwoFactorFilter>();
+        builder.Services.AddScoped<ParentSubscriptionFilter>();
+        builder.Services.AddScoped<AssessSubscriptionFilter>();
         builder.Services.AddScoped<IFileStorageService, ZalraNex.FileStorage.LocalFileStorageService>();
-        builder.Services.AddScoped<RalleTo.Application.PaystackIntegration.IPaystackClientFactory, RennoRex.PaystackIntegration.PaystackClientFactory>();
-        builder.Services.AddScoped<RalleTo.Application.PaystackIntegration.ICurrentClient, RennoRex.PaystackIntegration.CachedPaystackCurrentClient>();
-        builder.Services.AddScoped<IHubtelCommissionSettingsService, HubtelCommissionSettingsService>();
-        builder.Services.AddHttpClient<IHubtelCommissionHttpClient, HubtelCommissionHttpClient>();
-        builder.Services.AddScoped<IHubtelCommissionInvoiceGenerator, HubtelCommissionInvoiceGenerator>();
-        builder.Services.AddScoped<IHubtelOperationStateMachine, HubtelOperationStateMachine>();
-        builder.Services.AddScoped<IHubtelStatusCheckOrchestrator, HubtelStatusCheckOrchestrator>();
-        builder.Services.AddScoped<HubtelDisbursementStatusUpdater>();
-
-        builder.Services.AddScoped<IHubtelCommissionEnforcement, HubtelCommissionEnforcementService>();
-        builder.Services.AddHttpClient<HubtelAccountBalanceHttpClient>();
 
         builder.Services.AddMvc(options => options.Filters.Add<ValidationFilter>())
             .AddJsonOptions(options =>
@@ -201,32 +228,24 @@ public class Program
 
         // Session cookies, one scheme per audience.
         builder.Services
-            .AddAuthentication(SessionAuthenticationConstants.SessionScheme)
+            .AddAuthentication(AuthSchemes.School)
             .AddScheme<SessionAuthenticationOptions, SessionAuthenticationHandler>(
-                SessionAuthenticationConstants.NewDeskSessionScheme,
+                AuthSchemes.School,
                 o => o.CookieName = "renvovex.desk")
             .AddScheme<SessionAuthenticationOptions, SessionAuthenticationHandler>(
-                SessionAuthenticationConstants.NewConsoleSessionScheme,
+                AuthSchemes.Platform,
                 o => o.CookieName = "renvovex.console")
             .AddScheme<SessionAuthenticationOptions, SessionAuthenticationHandler>(
-                SessionAuthenticationConstants.NewPortalSessionScheme,
+                AuthSchemes.Parent,
                 o => o.CookieName = "renvovex.portal")
             .AddScheme<SessionAuthenticationOptions, SessionAuthenticationHandler>(
-                SessionAuthenticationConstants.NewGroupSessionScheme,
+                AuthSchemes.Group,
                 o => o.CookieName = "renvovex.group")
             .AddScheme<SessionAuthenticationOptions, SessionAuthenticationHandler>(
-                SessionAuthenticationConstants.NewAssessSessionScheme,
+                AuthSchemes.Assess,
                 o => o.CookieName = "renvovex.assess");
 
-        builder.Services.AddScoped<IResult2FAGate, Result2FAGate>();
-        builder.Services.AddScoped<IFeeSettingsService, FeeSettingsService>();
-        builder.Services.AddSingleton<ZalraNex.Providers.ProviderCatalog.IProviderCatalogCache, RennoRex.Caching.ProviderCatalogCache>();
-        builder.Services.AddScoped<ZalraNex.Providers.ProviderCatalog.IProviderCatalog, ZalraNex.Providers.ProviderCatalog.DbProviderCatalog>();
-        builder.Services.AddSingleton<ITurnstileVerifier, TurnstileVerifier>();
-        builder.Services.Configure<TurnstileSettings>(
-            builder.Configuration.GetSection(TurnstileSettings.SectionName));
-
-        var turnstileSecret = builder.Configuration.GetSection(TurnstileSettings.SectionName)["Secret"];
+        var turnstileSecret = builder.Configuration.GetSection(TurnstileSettings.SectionName)["SecretKey"];
         if (string.IsNullOrWhiteSpace(turnstileSecret))
         {
             builder.Configuration[$"{TurnstileSettings.SectionName}:BypassSecret"] = null;
@@ -234,15 +253,17 @@ public class Program
         }
 
         var app = builder.Build();
+        customDomains = app.Services.GetRequiredService<CustomDomainCache>();
+        await RennoRex.Startup.AppInformationInitializer.InitializeAsync(app.Services, app.Logger);
 
-        // Prewarm custom-domain cache so CORS and DomainRouting both see custom domains dynamically
+        // Prewarm custom-domain cache so CORS sees custom domains dynamically
         {
             using var prewarmScope = app.Services.CreateScope();
             var db = prewarmScope.ServiceProvider.GetRequiredService<ZalraNex.Database.AppDbContext>();
             var cache = prewarmScope.ServiceProvider.GetRequiredService<RennoRex.Caching.CustomDomainCache>();
             await cache.PrewarmAsync(
-                db.Schools.AsNoTracking().Where(s => s.CustomDomain != null).Select(s => s.CustomDomain!),
-                db.Portals.IgnoreQueryFilters().AsNoTracking().Where(p => p.CustomDomain != null).Select(p => p.CustomDomain!),
+                db.Schools.AsNoTracking().Where(s => s.Domain != null).Select(s => s.Domain!),
+                db.Schools.IgnoreQueryFilters().AsNoTracking().Where(p => p.ParentDomain != null).Select(p => p.ParentDomain!),
                 app.Configuration["App:Host"]);
         }
 
@@ -319,6 +340,14 @@ public class Program
         });
         app.UseRateLimiter();
 
+        // Files kept by LocalFileStorageService are served from its folder under its public URL prefix.
+        var localStorage = app.Services.GetRequiredService<Microsoft.Extensions.Options.IOptions<LocalFileStorageSettings>>().Value;
+        app.UseStaticFiles(new StaticFileOptions
+        {
+            FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(Directory.CreateDirectory(localStorage.RootPath).FullName),
+            RequestPath = localStorage.PublicBaseUrl,
+        });
+
         // /files serves public assets; every other response is marked "no-store".
         app.UseWhen(
             ctx => !ctx.Request.Path.StartsWithSegments("/files", StringComparison.OrdinalIgnoreCase),
@@ -332,21 +361,15 @@ public class Program
             });
 
         app.UseCors("RenvovexCors");
-        app.UseTenantKeepaliveProbes();
-        app.UseWebAppDomainRouting();
-        app.UseForgedHostGate();
         app.UseAuthentication();
-        app.UsePortalSubscriptionFetchLockGuard();
-        app.UseRoleVersionGuard();
-        app.UseActiveSchoolGuard();
-        app.UseSsoGrants();
         app.UseAuthorization();
 
         app.MapHealthChecks("/health").AllowAnonymous().RequireCors("RenvovexCors");
         app.MapControllers();
         app.MapStaticAssets();
-        app.MapHub<VerificationHub>("/hubs/verification").AllowAnonymous().RequireCors("RenvovexCors");
-        app.MapHub<HrmSettingsHub>("/hubs/hrm-settings").RequireAuthorization("SchoolStaff").RequireCors("RenvovexCors");
+        app.MapHub<SchoolHub>("/hubs/school").RequireCors("RenvovexCors");
+        app.MapHub<ParentHub>("/hubs/parent").RequireCors("RenvovexCors");
+        app.MapHub<PlatformHub>("/hubs/platform").RequireCors("RenvovexCors");
 
         if (builder.Environment.IsDevelopment())
         {
@@ -357,7 +380,7 @@ public class Program
             "/jobs",
             new DashboardOptions
             {
-                Authorization = [new NetworkAuthorizationFilter(app.Configuration)],
+                Authorization = [new HangfireDashboardAuthorizationFilter()],
                 DashboardTitle = "Renvovex — background jobs"
             }
         );

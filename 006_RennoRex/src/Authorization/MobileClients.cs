@@ -46,8 +46,8 @@ public static class MobileClients
         // key, so clients should branch on the error key.
         var key = failure switch
         {
-            RalleTo.Application.Identity.RefreshFailure.Revoked => "session_revoked",
-            RalleTo.Application.Identity.RefreshFailure.Impersonation => "impersonation_not_refreshable",
+            RalleTo.Application.Identity.RefreshFailure.Reused => "session_revoked",
+            RalleTo.Application.Identity.RefreshFailure.NotRefreshable => "impersonation_not_refreshable",
             _ => "invalid_refresh_token",
         };
         return new Microsoft.AspNetCore.Mvc.UnauthorizedObjectResult(new

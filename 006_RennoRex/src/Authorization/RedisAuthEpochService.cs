@@ -49,8 +49,8 @@ public sealed class RedisAuthEpochService(IConnectionMultiplexer redis, ILogger<
             // Without a school the revocation flag sits at index 1, with a school at index 2. The
             // school epoch is 0 when no school is given.
             return schoolId is null
-                ? new AuthEpochSnapshot(ToEpoch(values[0]), 0, values[1].HasValue)
-                : new AuthEpochSnapshot(ToEpoch(values[0]), ToEpoch(values[1]), values[2].HasValue);
+                ? new AuthEpochSnapshot(ToEpoch(values[0]), 0, values[1].HasValue, Available: true)
+                : new AuthEpochSnapshot(ToEpoch(values[0]), ToEpoch(values[1]), values[2].HasValue, Available: true);
         }
         catch (Exception exception)
         {

@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Primitives;
 using Microsoft.EntityFrameworkCore;
+using RalleTo.Application.Assess;
 using RalleTo.Application.Common;
 using RalleTo.Application.Identity;
 using RalleTo.Domain.Constants;
@@ -69,6 +70,150 @@ public partial class SessionAuthenticationHandler(
         long UserEpoch, long SchoolEpoch);
 
     private static string SchoolAuthCacheKey(string tokenHash) => "auth:cache:School:" + tokenHash;
+
+    /// <summary>
+    /// A bearer token is tried first on the token schemes; otherwise the session cookie is looked up
+    /// by its hash in AuthSessions and the principal is rebuilt from the current account rows, so a
+    /// deactivated account or school stops authenticating at once.
+    /// </summary>
+    protected override async Task<AuthenticateResult> HandleAuthenticateAsync()
+    {
+        if (ReadBearerToken() is { Length: > 0 } bearer)
+        {
+            var bearerResult = await AuthenticateBearerAsync(bearer);
+            if (!bearerResult.None)
+                return bearerResult;
+        }
+
+        if (!Request.Cookies.TryGetValue(Options.CookieName, out var token) || string.IsNullOrEmpty(token))
+            return AuthenticateResult.NoResult();
+
+        var tokenHash = HashToken(token);
+        var principal = Scheme.Name == "renvovex.desk"
+            ? await AuthenticateSchoolAsync(tokenHash)
+            : await AuthenticateAccountAsync(tokenHash);
+        return principal is null
+            ? AuthenticateResult.Fail("Invalid or expired session.")
+            : AuthenticateResult.Success(new AuthenticationTicket(principal, Scheme.Name));
+    }
+
+    private async Task<(SessionCore Core, Guid UserId)?> FindSessionAsync(string tokenHash)
+    {
+        var now = DateTimeOffset.UtcNow;
+        var row = await _db.AuthSessions.AsNoTracking()
+            .Where(s => s.TokenHash == tokenHash && s.Scheme == Scheme.Name && s.ExpiresAt > now)
+            .Select(s => new { s.Id, s.ExpiresAt, s.ImpersonatedByPlatformAdminId, s.IsPersistent, s.UserId })
+            .FirstOrDefaultAsync(Context.RequestAborted);
+        return row is null
+            ? null
+            : (new SessionCore(row.Id, row.ExpiresAt, row.ImpersonatedByPlatformAdminId, row.IsPersistent), row.UserId);
+    }
+
+    /// <summary>Console, portal, group and assess sessions: the account must still exist and be active.</summary>
+    private async Task<ClaimsPrincipal?> AuthenticateAccountAsync(string tokenHash)
+    {
+        if (await FindSessionAsync(tokenHash) is not { } session)
+            return null;
+        var (core, userId) = session;
+        var ct = Context.RequestAborted;
+        ClaimsPrincipal? principal = Scheme.Name switch
+        {
+            "renvovex.console" => await _db.PlatformAdmins.AsNoTracking().FirstOrDefaultAsync(a => a.Id == userId && a.IsActive, ct) is { } admin
+                ? PlatformPrincipalFactory.Create(admin, Scheme.Name) : null,
+            "renvovex.portal" => await _db.Parents.AsNoTracking().FirstOrDefaultAsync(p => p.Id == userId && p.IsActive, ct) is { } parent
+                ? ParentPrincipalFactory.Create(parent, Scheme.Name) : null,
+            "renvovex.group" => await _db.GroupOwners.AsNoTracking().FirstOrDefaultAsync(o => o.Id == userId && o.IsActive, ct) is { } owner
+                ? GroupPrincipalFactory.Create(owner, Scheme.Name) : null,
+            // An Assess member's role and permissions follow its school link, so they are resolved
+            // by the session read rather than taken from the row.
+            "renvovex.assess" => await Context.RequestServices.GetRequiredService<IAssessAuthService>().GetSessionAsync(userId, ct) is { } assess
+                ? AssessPrincipalFactory.Create(assess.UserId, assess.OrganisationId, assess.Email, assess.UserName,
+                    Enum.Parse<AssessOrgRole>(assess.Role), assess.Permissions, Scheme.Name, assess.TwoFactorRequired && !assess.TwoFactorEnabled) : null,
+            _ => null,
+        };
+        if (principal is not null)
+            AddSessionClaims(principal, core);
+        return principal;
+    }
+
+    /// <summary>
+    /// Desk sessions are served from a short cache keyed by the token hash; the cached entry
+    /// carries the epochs it was read under, so a user or school epoch bump forces a fresh read and
+    /// a revoked session fails.
+    /// </summary>
+    private async Task<ClaimsPrincipal?> AuthenticateSchoolAsync(string tokenHash)
+    {
+        var cacheKey = SchoolAuthCacheKey(tokenHash);
+        var auth = await _cache.GetAsync<CachedSchoolAuth>(cacheKey, Context.RequestAborted);
+        if (auth is not null)
+        {
+            var epoch = await _epochs.GetAsync(Scheme.Name, auth.UserId, auth.SchoolId, auth.SessionId);
+            if (epoch.SessionRevoked)
+            {
+                await _cache.RemoveAsync(cacheKey);
+                return null;
+            }
+            if (auth.SessionExpiresAt <= DateTimeOffset.UtcNow || epoch.IsStale(auth.UserEpoch, auth.SchoolEpoch))
+                auth = null;
+        }
+
+        if (auth is null)
+        {
+            auth = await LoadSchoolAuthAsync(tokenHash);
+            if (auth is null)
+                return null;
+            await _cache.SetAsync(cacheKey, auth, SchoolAuthCacheTtl);
+        }
+
+        if (!auth.UserIsActive || !auth.SchoolIsActive)
+            return null;
+
+        var principal = SchoolPrincipalFactory.Create(
+            new SchoolUserIdentity(auth.UserId, auth.SchoolId, auth.Email, auth.Name, auth.Role, auth.Permissions),
+            School.ResolveLimits(auth.Overrides, auth.Plan),
+            Scheme.Name,
+            auth.SubscriptionEndsAt,
+            auth.SetupComplete,
+            auth.TwoFactorRequired && !auth.TwoFactorEnabled);
+        AddSessionClaims(principal, new SessionCore(auth.SessionId, auth.SessionExpiresAt, auth.ImpersonatedByPlatformAdminId, auth.IsPersistent));
+        return principal;
+    }
+
+    private async Task<CachedSchoolAuth?> LoadSchoolAuthAsync(string tokenHash)
+    {
+        if (await FindSessionAsync(tokenHash) is not { } session)
+            return null;
+        var (core, userId) = session;
+        var ct = Context.RequestAborted;
+        var user = await _db.SchoolUsers.AsNoTracking().FirstOrDefaultAsync(u => u.Id == userId, ct);
+        if (user is null)
+            return null;
+        var school = await _db.Schools.AsNoTracking().Include(s => s.PlanRef).FirstOrDefaultAsync(s => s.Id == user.SchoolId, ct);
+        if (school is null)
+            return null;
+        var twoFactor = await _db.TwoFactorCredentials.AsNoTracking()
+            .Where(c => c.Scheme == Scheme.Name && c.OwnerId == user.Id)
+            .Select(c => new { c.Required, c.Enabled })
+            .FirstOrDefaultAsync(ct);
+        var epoch = await _epochs.GetAsync(Scheme.Name, user.Id, school.Id, core.Id);
+        return new CachedSchoolAuth(
+            user.Id, school.Id, user.Email, user.Name, user.Role, user.Permissions,
+            user.IsActive, school.IsActive, school.SubscriptionEndsAt, school.SetupCompletedAt is not null,
+            PlanOverrides.From(school), PlanSnapshot.From(school.PlanRef),
+            twoFactor?.Required ?? false, twoFactor?.Enabled ?? false,
+            core.Id, core.ExpiresAt, core.ImpersonatedByPlatformAdminId, core.IsPersistent,
+            epoch.UserEpoch, epoch.SchoolEpoch);
+    }
+
+    /// <summary>"sid" lets sign-out and the session lists find this session; "impersonator" marks a platform admin acting as the user.</summary>
+    private static void AddSessionClaims(ClaimsPrincipal principal, SessionCore session)
+    {
+        if (principal.Identity is not ClaimsIdentity identity)
+            return;
+        identity.AddClaim(new Claim("sid", session.Id.ToString()));
+        if (session.ImpersonatedByPlatformAdminId is { } impersonatorId)
+            identity.AddClaim(new Claim("impersonator", impersonatorId.ToString()));
+    }
 
     private async Task<AuthenticateResult> AuthenticateBearerAsync(string bearer)
     {

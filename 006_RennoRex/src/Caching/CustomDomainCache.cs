@@ -44,6 +44,18 @@ public sealed class CustomDomainCache : RalleTo.Application.Common.ICustomDomain
     }
 
     /// <summary>
+    /// Loads the snapshot once at start from the two address columns, so the first lookups need no
+    /// reload. The platform's own host is not a custom domain and is left out.
+    /// </summary>
+    public async Task PrewarmAsync(IQueryable<string> primary, IQueryable<string> secondary, string? appHost)
+    {
+        var loaded = (await primary.Concat(secondary).ToListAsync()).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        if (appHost is not null) loaded.Remove(appHost);
+        Volatile.Write(ref _domains, loaded);
+        _loadedAt = DateTimeOffset.UtcNow;
+    }
+
+    /// <summary>
     /// Forcing the load time back to the minimum makes the very next lookup stale, which triggers a
     /// reload.
     /// </summary>

@@ -26,7 +26,7 @@ public sealed class RedisAppCache : IAppCache
             var value = await _redis.GetDatabase().StringGetAsync(key);
             // An absent or empty value returns default(T), so a miss and a stored default cannot
             // be told apart.
-            return value.IsNullOrEmpty ? default : JsonSerializer.Deserialize<T>(value!);
+            return value.IsNullOrEmpty ? default : JsonSerializer.Deserialize<T>((string)value!);
         }
         catch (Exception ex)
         {

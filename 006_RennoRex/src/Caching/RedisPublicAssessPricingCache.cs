@@ -33,7 +33,7 @@ public sealed class RedisPublicAssessPricingCache : IPublicAssessPricingCache
             var value = await _redis.GetDatabase().StringGetAsync(Key);
             // A null result means either a miss or a Redis/JSON failure, and callers should handle
             // it by loading from the source.
-            return value.IsNullOrEmpty ? null : JsonSerializer.Deserialize<PublicAssessPricingDto>(value!);
+            return value.IsNullOrEmpty ? null : JsonSerializer.Deserialize<PublicAssessPricingDto>((string)value!);
         }
         catch (Exception ex)
         {

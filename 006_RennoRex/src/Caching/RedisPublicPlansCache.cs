@@ -36,7 +36,7 @@ public sealed class RedisPublicPlansCache : IPublicPlansCache
             var value = await _redis.GetDatabase().StringGetAsync(Key);
             // A list is stored and read back even though the interface exposes IReadOnlyList,
             // since List implements it.
-            return value.IsNullOrEmpty ? null : JsonSerializer.Deserialize<List<PlanDto>>(value!);
+            return value.IsNullOrEmpty ? null : JsonSerializer.Deserialize<List<PlanDto>>((string)value!);
         }
         catch (Exception ex)
         {

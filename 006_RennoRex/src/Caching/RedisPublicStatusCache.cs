@@ -39,7 +39,7 @@ public sealed class RedisPublicStatusCache : IPublicStatusCache
             var value = await _redis.GetDatabase().StringGetAsync(Key);
             // A null return covers a miss, an empty value and any read or deserialisation failure
             // alike.
-            return value.IsNullOrEmpty ? null : JsonSerializer.Deserialize<PublicStatusDto>(value!);
+            return value.IsNullOrEmpty ? null : JsonSerializer.Deserialize<PublicStatusDto>((string)value!);
         }
         catch (Exception ex)
         {

@@ -33,7 +33,7 @@ public sealed class RedisSchoolSelectListCache : ISchoolSelectListCache
         try
         {
             var value = await _redis.GetDatabase().StringGetAsync(Key(kind, schoolId));
-            return value.IsNullOrEmpty ? null : JsonSerializer.Deserialize<T>(value!);
+            return value.IsNullOrEmpty ? null : JsonSerializer.Deserialize<T>((string)value!);
         }
         catch (Exception ex)
         {

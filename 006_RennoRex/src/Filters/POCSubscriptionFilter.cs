@@ -57,6 +57,3 @@ public class ParentSubscriptionFilter(IApplicationDbContext db) : IAsyncActionFi
         await next();
     }
 }
-
-[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method)]
-public sealed class SkipSubscriptionCheckAttribute : Attribute;

@@ -71,7 +71,7 @@ public class AssessBillingJob(
                 continue;
 
             var org = await db.AssessOrganizations.FirstOrDefaultAsync(o => o.Id == pack.OrganizationId, cancellationToken);
-            if (org is null || org.Status != AssessOrganizationStatus.Active)
+            if (org is null || org.Status != AssessOrganizationStatus.Approved)
                 continue;
 
             var access = await AssessAccessState.EvaluateAsync(db, org, now, cancellationToken);
@@ -82,7 +82,7 @@ public class AssessBillingJob(
             var body = $"your {pack.PackName} seat pack still has {seatsLeft:N0} "
                        + (seatsLeft == 1 ? "seat" : "seats") + " that expire on "
                        + $"{pack.ExpiresAt:dd MMM yyyy}. Unused seats are not refunded or carried over."
-                       + (access.State == AssessAccessLevel.SeatPacksOnly
+                       + (access.State == AssessAccessLevel.Pack
                            ? " Your plan has ended, so your access ends then too unless you choose a plan or buy another pack."
                            : " Use them before then, or buy another pack.");
 
@@ -92,7 +92,7 @@ public class AssessBillingJob(
             var officeEmail = org.ContactEmail
                               ?? await db.AssessOrgUsers
                                   .Where(u => u.OrganizationId == org.Id && u.IsActive
-                                              && (u.Role == AssessOrgUserRole.Owner || u.Role == AssessOrgUserRole.OfficeAdmin))
+                                              && (u.Role == AssessOrgRole.Owner || u.Role == AssessOrgRole.Admin))
                                   .OrderBy(u => u.CreatedAt)
                                   .Select(u => u.Email)
                                   .FirstOrDefaultAsync(cancellationToken);
@@ -122,8 +122,8 @@ public class AssessBillingJob(
         // billing service.
         var horizon = DateTimeOffset.UtcNow.AddDays(3);
         var due = await db.AssessOrganizations
-            .Where(o => o.Status == AssessOrganizationStatus.Active && o.AutoRenew
-                        && o.BillingSource == ExpertBillingSource.Platform
+            .Where(o => o.Status == AssessOrganizationStatus.Approved && o.AutoRenew
+                        && o.BillingSource == AssessBillingSource.AssessSubscription
                         && o.SubscriptionStatus == AssessSubscriptionStatus.Active
                         && o.PeriodEndsAt != null && o.PeriodEndsAt <= horizon)
             .Select(o => o.Id)
@@ -164,10 +164,10 @@ public class AssessBillingJob(
             // slug is released, so the lapse stays recorded even if the release throws.
             if (latestInvoice is null || latestInvoice.DueAt <= now)
             {
-                // Unpaid is not Active or AwaitingPayment, so a lapsed org drops out of every
+                // Rejected is not Approved or AwaitingPayment, so a lapsed org drops out of every
                 // later step of this job.
                 logger.LogInformation("Assess invoice unpaid, releasing organisation {Id} {Name}", org.Id, org.Name);
-                org.Status = AssessOrganizationStatus.Unpaid;
+                org.Status = AssessOrganizationStatus.Rejected;
                 org.ReviewNote = "Invoice not paid in time.";
                 org.UpdatedAt = now;
                 await db.SaveChangesAsync(cancellationToken);
@@ -220,7 +220,7 @@ public class AssessBillingJob(
                          + "/app/billing";
 
         var orgs = await db.AssessOrganizations
-            .Where(o => o.Status == AssessOrganizationStatus.Active && o.BillingSource == ExpertBillingSource.Platform)
+            .Where(o => o.Status == AssessOrganizationStatus.Approved && o.BillingSource == AssessBillingSource.AssessSubscription)
             .ToListAsync(cancellationToken);
 
         foreach (var org in orgs)
@@ -234,12 +234,12 @@ public class AssessBillingJob(
             if (ends is null) continue;
 
             // The access state is checked before the days left. A Locked or Grace org gets its
-            // notice whatever its end date. A SeatPacksOnly org gets no period notice here,
+            // notice whatever its end date. A Pack org gets no period notice here,
             // because its seat packs carry their own warnings.
             string? notice = access.State switch
             {
                 AssessAccessLevel.Locked => "locked",
-                AssessAccessLevel.SeatPacksOnly => null,
+                AssessAccessLevel.Pack => null,
                 AssessAccessLevel.Grace => "grace",
                 _ when ends.Value - now <= TimeSpan.FromDays(3) => "ending",
                 _ => null,
@@ -281,7 +281,7 @@ public class AssessBillingJob(
             if (string.IsNullOrWhiteSpace(contactEmail))
                 contactEmail = await db.AssessOrgUsers
                     .Where(u => u.OrganizationId == org.Id && u.IsActive
-                                && (u.Role == AssessOrgUserRole.Owner || u.Role == AssessOrgUserRole.OfficeAdmin))
+                                && (u.Role == AssessOrgRole.Owner || u.Role == AssessOrgRole.Admin))
                     .OrderBy(u => u.CreatedAt)
                     .Select(u => u.Email)
                     .FirstOrDefaultAsync(cancellationToken);

@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 
 namespace RennoRex.Jobs;
 
@@ -84,7 +85,7 @@ public class ExpiredRecordCleanupJob
             var exportRequestCutoff = DateTimeOffset.UtcNow - ExportRequestRetention;
             var exportRequests = await DeleteAsync(
                 _db.SchoolDataExportRequests.Where(e =>
-                    e.Status is SchoolDataExportRequestStatus.Ready or SchoolDataExportRequestStatus.Failed
+                    (e.Status == ExportRequestStatus.Ready || e.Status == ExportRequestStatus.Failed)
                     && e.CreatedAt < exportRequestCutoff),
                 cancellationToken);
 

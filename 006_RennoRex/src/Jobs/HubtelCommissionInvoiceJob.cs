@@ -79,7 +79,7 @@ public class HubtelCommissionInvoiceJob
             .Distinct()
             .ToListAsync(cancellationToken))
             .Union(await _db.AdmissionFormPayments
-                .Where(p => p.Provider == PaymentProvider.Hubtel && p.Status == AdmissionFormPaymentStatus.Paid)
+                .Where(p => p.Provider == PaymentProvider.Hubtel && p.Status == AdmissionPaymentStatus.Success)
                 .Select(p => p.SchoolId)
                 .Distinct()
                 .ToListAsync(cancellationToken))
@@ -142,7 +142,7 @@ public class HubtelCommissionInvoiceJob
                 var admissionLetterPayments = await _db.AdmissionFormPayments
                     .Where(p => p.SchoolId == school.Id
                         && p.Provider == PaymentProvider.Hubtel
-                        && p.Status == AdmissionFormPaymentStatus.Paid
+                        && p.Status == AdmissionPaymentStatus.Success
                         && p.PaidAt > cutoff)
                     .Select(p => new { p.AmountPaid, Date = p.PaidAt!.Value.UtcDateTime })
                     .ToListAsync(cancellationToken);

@@ -51,7 +51,7 @@ public class HubtelDisbursementStatusCheckJob
                 // No answer from Hubtel after two days: fail the transaction.
                 if (txn.CreatedAt <= giveUpCutoff)
                 {
-                    if (txn.Kind == HubtelTransactionKind.Transfer)
+                    if (txn.Kind == HubtelTransactionKind.BalanceTransfer)
                     {
                         await _finance.FinalizeTransferAsync(txn.ClientReference, false, "No confirmation received from Hubtel.", cancellationToken);
                     }
@@ -68,7 +68,7 @@ public class HubtelDisbursementStatusCheckJob
                     continue; // no Hubtel credentials for the school; skip it.
                 }
 
-                if (txn.Kind == HubtelTransactionKind.Transfer)
+                if (txn.Kind == HubtelTransactionKind.BalanceTransfer)
                 {
                     var status = await _hubtel.CheckTransferStatusAsync(credentials, txn.ClientReference, cancellationToken);
                     if (string.Equals(status?.Status, "success", StringComparison.OrdinalIgnoreCase))

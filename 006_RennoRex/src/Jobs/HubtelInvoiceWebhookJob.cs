@@ -128,7 +128,7 @@ public class HubtelInvoiceWebhookJob
             return;
         }
 
-        if (invoice.Type != InvoiceType.RENEWAL)
+        if (invoice.Type != InvoiceType.Subscription)
         {
             invoice.PaidAt = DateTimeOffset.UtcNow;
             await _db.SaveChangesAsync(cancellationToken);
@@ -141,7 +141,7 @@ public class HubtelInvoiceWebhookJob
         var newEndsAt = baseDate.AddDays(30);
 
         school.SubscriptionEndsAt = newEndsAt;
-        school.SubscriptionStatus = SubscriptionStatus.ACTIVE;
+        school.SubscriptionStatus = SubscriptionStatus.Active;
         invoice.PaidAt = DateTimeOffset.UtcNow;
         await _db.SaveChangesAsync(cancellationToken);
         await _epochs.BumpSchoolAsync(school.Id);
@@ -156,7 +156,7 @@ public class HubtelInvoiceWebhookJob
             "subscription.renewed",
             $"{school.Name} renewed their subscription",
             $"Subscription extended to {newEndsAt:dd MMM yyyy}.",
-            schoolId: school.Id,
+            relatedEntityId: school.Id,
             cancellationToken: cancellationToken);
     }
 }

@@ -62,21 +62,21 @@ public class HubtelStatusCheckJob
         // Select only scalar columns, not whole entities, so this holds no tracked EF instances — the
         // checker runs its own reads/writes and must not race this outer context's change tracker.
         var pendingFeeIds = await _db.PendingFeePayments
-            .Where(p => (int)p.Provider == (int)PaymentProvider.HubtelOmni
+            .Where(p => (int)p.Provider == (int)PaymentProvider.Hubtel
                 && p.ConsumedAt == null
                 && p.CreatedAt <= staleCutoff && p.CreatedAt > giveUpCutoff)
             .Select(p => new { p.SchoolId, p.ReferenceNo })
             .ToListAsync(cancellationToken);
 
         var pendingAdmissionIds = await _db.AdmissionFormPayments
-            .Where(p => (int)p.Provider == (int)PaymentProvider.HubtelOmni
-                && (int)p.Status == (int)AdmissionPaymentStatus.AwaitingConfirmation
+            .Where(p => (int)p.Provider == (int)PaymentProvider.Hubtel
+                && (int)p.Status == (int)AdmissionPaymentStatus.Pending
                 && p.CreatedAt <= staleCutoff && p.CreatedAt > giveUpCutoff)
             .Select(p => new { p.SchoolId, p.ReferenceNo })
             .ToListAsync(cancellationToken);
 
         var pendingOrderIds = await _db.InventoryOrders
-            .Where(o => (int)o.Provider == (int)PaymentProvider.HubtelOmni
+            .Where(o => (int)o.Provider == (int)PaymentProvider.Hubtel
                 && (int)o.Status == (int)InventoryOrderStatus.PendingPayment
                 && o.CreatedAt <= staleCutoff && o.CreatedAt > giveUpCutoff)
             .Select(o => new { o.SchoolId, o.ReferenceNo })
@@ -95,7 +95,7 @@ public class HubtelStatusCheckJob
         // Health is still recorded on an empty sweep so an idle run reads as a live worker.
         if (staleIds.Count == 0)
         {
-            await WorkerHealthRecorder.RecordAsync(_db, "HubtelStatusCheckJob", healthy: true, cancellationToken: cancellationToken);
+            await WorkerHealthRecorder.RecordAsync(_db, "HubtelStatusCheckJob", succeeded: true, cancellationToken: cancellationToken);
             return;
         }
 
@@ -116,7 +116,7 @@ public class HubtelStatusCheckJob
 
         // Recorded as healthy even when individual checks threw, because per-reference failures
         // are logged and skipped rather than failing the run.
-        await WorkerHealthRecorder.RecordAsync(_db, "HubtelStatusCheckJob", healthy: true, cancellationToken: cancellationToken);
+        await WorkerHealthRecorder.RecordAsync(_db, "HubtelStatusCheckJob", succeeded: true, cancellationToken: cancellationToken);
     }
 
     /// <summary>
@@ -131,8 +131,8 @@ public class HubtelStatusCheckJob
         // giveUpCutoff, so each awaiting admission payment is either queried or failed, never
         // both.
         var abandonedCount = await _db.AdmissionFormPayments
-            .Where(p => (int)p.Provider == (int)PaymentProvider.HubtelOmni
-                && (int)p.Status == (int)AdmissionPaymentStatus.AwaitingConfirmation
+            .Where(p => (int)p.Provider == (int)PaymentProvider.Hubtel
+                && (int)p.Status == (int)AdmissionPaymentStatus.Pending
                 && p.CreatedAt <= giveUpCutoff)
             .ExecuteUpdateAsync(setters => setters.SetProperty(p => p.Status, AdmissionPaymentStatus.Failed), cancellationToken);
 

@@ -26,7 +26,7 @@ public class InventoryOrderExpiryJob
         // Variant is included because its quantity is changed in place for each order.
         var expired = await _db.InventoryOrders
             .Include(o => o.Variant)
-            .Where(o => o.Status == InventoryOrderStatus.Pending && o.ExpiresAt < now)
+            .Where(o => o.Status == InventoryOrderStatus.PendingPayment && o.ExpiresAt < now)
             .ToListAsync(cancellationToken);
 
         if (expired.Count == 0)
@@ -43,7 +43,7 @@ public class InventoryOrderExpiryJob
                 // An order without a variant stays Pending, so it is picked up again on every run.
                 if (order.Variant is null) continue;
 
-                // The stock increase, the Unreserve adjustment and the cancellation are saved
+                // The stock increase, the ReservationExpired adjustment and the cancellation are saved
                 // together per order. One failing order then does not undo the orders already
                 // released.
                 order.Variant.QuantityOnHand += order.Quantity;
@@ -52,7 +52,7 @@ public class InventoryOrderExpiryJob
                     SchoolId = order.SchoolId,
                     VariantId = order.VariantId,
                     QuantityDelta = order.Quantity,
-                    Reason = InventoryAdjustmentReason.Unreserve
+                    Reason = InventoryAdjustmentReason.ReservationExpired
                 });
                 order.Status = InventoryOrderStatus.Cancelled;
                 await _db.SaveChangesAsync(cancellationToken);

@@ -65,7 +65,7 @@ public class OnboardingInvoiceReminderJob
                 // can therefore resend the reminder next time.
                 await _email.SendAsync(
                     invoice.AdminEmail,
-                    fromName: null,
+                    toName: null,
                     subject: $"Payment reminder for {invoice.Name}",
                     htmlBody: htmlBody,
                     cancellationToken: cancellationToken);
@@ -75,9 +75,9 @@ public class OnboardingInvoiceReminderJob
                 {
                     await _sms.SendAsync(
                         schoolId: null,
-                        to: new List<string> { invoice.AdminPhone },
+                        phone: new List<string> { invoice.AdminPhone },
                         message: $"Reminder: pay your Renvovex invoice: {invoice.InvoicePaymentUrl}",
-                        senderId: "Onboarding Invoice Reminder",
+                        messageType: "Onboarding Invoice Reminder",
                         cancellationToken: cancellationToken);
                 }
 

@@ -15,7 +15,7 @@ namespace RennoRex.Jobs;
 
 /// <summary>
 /// Daily sweep over every school with AutoDisburseEnabled on. When today is the school's pay day,
-/// the run for the current period is looked up: a CheckerApproved run gets a payroll disbursement
+/// the run for the current period is looked up: an Approved run gets a payroll disbursement
 /// request queued, and a Draft run is marked as skipped once and the school is notified.
 /// </summary>
 public class PayrollAutoDisburseJob
@@ -105,7 +105,7 @@ public class PayrollAutoDisburseJob
             .FirstOrDefaultAsync(r => r.SchoolId == schoolId && r.Year == payDate.Year && r.Month == payDate.Month, cancellationToken);
         if (run is null) return;
 
-        if (run.Status == PayrollRunStatus.CheckerApproved)
+        if (run.Status == PayrollRunStatus.Approved)
         {
             // The result's success is not stored on the run. If this job runs again the same day,
             // it asks for the disbursement again.

@@ -20,7 +20,7 @@ public class PaystackFeeStatusCheckJob
     private static readonly TimeSpan StaleAfter = TimeSpan.FromMinutes(5);
 
     // Past this, a payment is no longer scanned, and pending admission payments older
-    // than this are marked Cancelled. It is also the lower edge of the scan window.
+    // than this are marked Failed. It is also the lower edge of the scan window.
     private static readonly TimeSpan GiveUpAfter = TimeSpan.FromHours(48);
 
     private readonly IApplicationDbContext _db;
@@ -73,7 +73,7 @@ public class PaystackFeeStatusCheckJob
         // dispatches to the right handler.
         var inventoryRefs = await _db.InventoryOrders
             .Where(o => o.Provider == RalleTo.Domain.Enums.PaymentProvider.Paystack
-                     && o.Status == InventoryOrderStatus.Pending
+                     && o.Status == InventoryOrderStatus.PendingPayment
                      && o.CreatedAt <= staleCutoff
                      && o.CreatedAt > giveUpCutoff)
             .Select(o => new { o.SchoolId, o.ReferenceNo })
@@ -88,7 +88,7 @@ public class PaystackFeeStatusCheckJob
         if (work.Count == 0)
         {
             // A run with nothing to check is still a healthy run.
-            await WorkerHealthRecorder.RecordAsync(_db, "PaystackFeeStatusCheckJob", success: true, cancellationToken: cancellationToken);
+            await WorkerHealthRecorder.RecordAsync(_db, "PaystackFeeStatusCheckJob", succeeded: true, cancellationToken: cancellationToken);
             return;
         }
 
@@ -122,11 +122,11 @@ public class PaystackFeeStatusCheckJob
 
         // Recorded as success even when individual checks or finalizes failed above, because those
         // failures are logged and the loop carries on.
-        await WorkerHealthRecorder.RecordAsync(_db, "PaystackFeeStatusCheckJob", success: true, cancellationToken: cancellationToken);
+        await WorkerHealthRecorder.RecordAsync(_db, "PaystackFeeStatusCheckJob", succeeded: true, cancellationToken: cancellationToken);
     }
 
     /// <summary>
-    /// Marks pending admission payments older than GiveUpAfter as Cancelled in a single
+    /// Marks pending admission payments older than GiveUpAfter as Failed in a single
     /// bulk update, without loading the rows.
     /// </summary>
     private async Task GiveUpOnStaleAdmissionPaymentsAsync(DateTimeOffset giveUpCutoff, CancellationToken cancellationToken)
@@ -140,7 +140,7 @@ public class PaystackFeeStatusCheckJob
                      && p.Status == AdmissionPaymentStatus.Pending
                      && p.CreatedAt <= giveUpCutoff)
             .ExecuteUpdateAsync(
-                setters => setters.SetProperty(p => p.Status, AdmissionPaymentStatus.Cancelled),
+                setters => setters.SetProperty(p => p.Status, AdmissionPaymentStatus.Failed),
                 cancellationToken);
 
         if (gaveUpCount > 0)

@@ -4,6 +4,7 @@ using RalleTo.Application.Common;
 using RalleTo.Application.Payments;
 using EvvoRix.Payments;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 
 namespace RennoRex.Jobs;
 
@@ -62,7 +63,7 @@ public class PaystackTransferStatusCheckJob
         // is pending.
         if (stuck.Count == 0)
         {
-            await WorkerHealthRecorder.RecordAsync(_db, "PaystackTransferStatusCheckJob", success: true, cancellationToken: cancellationToken);
+            await WorkerHealthRecorder.RecordAsync(_db, "PaystackTransferStatusCheckJob", succeeded: true, cancellationToken: cancellationToken);
             return;
         }
 
@@ -94,6 +95,6 @@ public class PaystackTransferStatusCheckJob
             }
         }
 
-        await WorkerHealthRecorder.RecordAsync(_db, "PaystackTransferStatusCheckJob", success: true, cancellationToken: cancellationToken);
+        await WorkerHealthRecorder.RecordAsync(_db, "PaystackTransferStatusCheckJob", succeeded: true, cancellationToken: cancellationToken);
     }
 }

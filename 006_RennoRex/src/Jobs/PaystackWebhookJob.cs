@@ -324,7 +324,7 @@ public class PaystackWebhookJob
                 if (school != null)
                 {
                     await _activityLogger.LogAsync(school.Id, "system@renvovex.com", "subscription.invoice_created",
-                        $"Invoice {invoice.Reference} created; due {invoice.DueAt:dd MMM yyyy}", ct: ct);
+                        $"Invoice {invoice.Reference} created; due {invoice.DueAt:dd MMM yyyy}", cancellationToken: ct);
                     await _platformNotifier.NotifyAsync("subscription.invoice_created",
                         "Invoice created for " + school.Name,
                         $"Invoice {invoice.Reference} due {invoice.DueAt:dd MMM yyyy}",
@@ -384,7 +384,7 @@ public class PaystackWebhookJob
             await _epochs.BumpSchoolAsync(school.Id);
 
             await _activityLogger.LogAsync(school.Id, "system@renvovex.com", "subscription.invoice_paid",
-                $"Invoice {invoice.Reference} was paid. Subscription extends to {newEndsAt:dd MMM yyyy}", ct: ct);
+                $"Invoice {invoice.Reference} was paid. Subscription extends to {newEndsAt:dd MMM yyyy}", cancellationToken: ct);
             await _platformNotifier.NotifyAsync("subscription.renewed",
                 school.Name + " renewed their subscription",
                 $"Subscription extended to {newEndsAt:dd MMM yyyy}.",
@@ -399,7 +399,7 @@ public class PaystackWebhookJob
             if (school != null)
             {
                 await _activityLogger.LogAsync(school.Id, "system@renvovex.com", "subscription.invoice_payment_failed",
-                    "Payment failed for invoice " + invoice.Reference + ".", ct: ct);
+                    "Payment failed for invoice " + invoice.Reference + ".", cancellationToken: ct);
                 await _platformNotifier.NotifyAsync("subscription.invoice_payment_failed",
                     "Invoice payment failed - " + school.Name,
                     "Invoice " + invoice.Reference + " failed to charge.",

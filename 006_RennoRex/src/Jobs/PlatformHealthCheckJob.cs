@@ -65,7 +65,7 @@ public class PlatformHealthCheckJob
                 $"{school.Name}'s subscription lapsed",
                 $"{school.Name}'s subscription ended on {school.SubscriptionEndsAt:dd MMM yyyy} and hasn't been renewed.",
                 relatedEntityId: school.Id,
-                dedupKey: $"sub-lapsed:{school.Id}:{school.SubscriptionEndsAt:O}",
+                dedupeKey: $"sub-lapsed:{school.Id}:{school.SubscriptionEndsAt:O}",
                 cancellationToken);
         }
     }
@@ -87,7 +87,7 @@ public class PlatformHealthCheckJob
                 $"Onboarding stalled: {request.Name}",
                 $"{request.Name} ({request.AdminEmail}) still hasn't paid their onboarding invoice after 24 hours.",
                 relatedEntityId: request.Id,
-                dedupKey: $"onboarding-stale:{request.Id}",
+                dedupeKey: $"onboarding-stale:{request.Id}",
                 cancellationToken);
         }
     }
@@ -109,7 +109,7 @@ public class PlatformHealthCheckJob
                 $"Background job failing: {worker.WorkerName}",
                 worker.LastError ?? $"{worker.WorkerName} failed its last run at {worker.LastRunAt:dd MMM yyyy HH:mm}.",
                 relatedEntityId: null,
-                dedupKey: $"worker-unhealthy:{worker.WorkerName}:{worker.LastRunAt:O}",
+                dedupeKey: $"worker-unhealthy:{worker.WorkerName}:{worker.LastRunAt:O}",
                 cancellationToken);
         }
     }

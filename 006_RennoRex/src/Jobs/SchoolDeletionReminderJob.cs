@@ -1,6 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 using EvvoRix.Email;
 
 namespace RennoRex.Jobs;
@@ -38,7 +39,7 @@ public class SchoolDeletionReminderJob
         {
             var pending = await _db.SchoolDeletionRequests
                 .Where(d => d.Status == DeletionRequestStatus.Pending
-                    && d.Origin == DeletionRequestOrigin.SelfServe)
+                    && d.Origin == DeletionRequestOrigin.School)
                 .ToListAsync(cancellationToken);
 
             var sent = 0;
@@ -58,7 +59,7 @@ public class SchoolDeletionReminderJob
                 // Also truncated and clamped, so a date already passed shows as 0 days remaining.
                 var daysRemaining = Math.Max(0, (deletion.ScheduledDeletionAt - DateTimeOffset.UtcNow).Days);
                 var admins = await _db.SchoolUsers.AsNoTracking()
-                    .Where(u => u.SchoolId == school.Id && u.Role == UserRole.Admin)
+                    .Where(u => u.SchoolId == school.Id && u.Role == SchoolUserRole.SchoolAdmin)
                     .ToListAsync(cancellationToken);
 
                 // The cancel link points at the school's admin desk (/deletion-cancel/{slug}).

@@ -139,11 +139,11 @@ public class SchoolHardDeleteJob
             }
 
             await _notifier.NotifyAsync(
-                type: "school.hard_deleted",
+                kind: "school.hard_deleted",
                 title: schoolName + ": permanently deleted",
                 message: schoolName +
                          " was permanently deleted from Renvovex. All remaining records have been removed.",
-                schoolId: schoolId,
+                relatedEntityId: schoolId,
                 cancellationToken: cancellationToken);
         }
         catch (Exception ex)

@@ -78,7 +78,7 @@ public class SchoolNightlyMaintenanceJob
                 // Pending exports are handled before any purge, oldest first, so a school's export
                 // is generated before its data can be purged.
                 var exportId = await _db.SchoolDataExportRequests
-                    .Where(e => e.Status == ExportStatus.Pending)
+                    .Where(e => e.Status == ExportRequestStatus.Queued)
                     .OrderBy(e => e.CreatedAt)
                     .Select(e => (Guid?)e.Id)
                     .FirstOrDefaultAsync(cancellationToken);
@@ -91,7 +91,7 @@ public class SchoolNightlyMaintenanceJob
 
                 var purgeId = await _db.SchoolDeletionRequests
                     .Where(d => d.ApprovedForPurgeAt != null
-                                && (d.Status == DeletionRequestStatus.AwaitingPurge
+                                && (d.Status == DeletionRequestStatus.Pending
                                     || d.Status == DeletionRequestStatus.Failed)
                                 && !attemptedDeletionIds.Contains(d.Id))
                     .OrderBy(d => d.ApprovedForPurgeAt)
@@ -116,13 +116,13 @@ public class SchoolNightlyMaintenanceJob
             // Health is recorded as a success even when single purges failed, because PurgeAsync
             // catches its own errors; only errors in the loop itself record a failure.
             await WorkerHealthRecorder.RecordAsync(
-                _db, "SchoolNightlyMaintenanceJob", success: true, cancellationToken: cancellationToken);
+                _db, "SchoolNightlyMaintenanceJob", succeeded: true, cancellationToken: cancellationToken);
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, "School nightly maintenance run failed.");
             await WorkerHealthRecorder.RecordAsync(
-                _db, "SchoolNightlyMaintenanceJob", success: false, failureMessage: ex.Message,
+                _db, "SchoolNightlyMaintenanceJob", succeeded: false, error: ex.Message,
                 cancellationToken: cancellationToken);
         }
     }
@@ -133,7 +133,7 @@ public class SchoolNightlyMaintenanceJob
             .FirstOrDefaultAsync(d => d.Id == deletionRequestId, cancellationToken);
         // The state is checked again because the row may have changed after the loop picked it.
         if (deletion is null
-            || (deletion.Status != DeletionRequestStatus.AwaitingPurge
+            || (deletion.Status != DeletionRequestStatus.Pending
                 && deletion.Status != DeletionRequestStatus.Failed)
             || deletion.ApprovedForPurgeAt is null)
         {

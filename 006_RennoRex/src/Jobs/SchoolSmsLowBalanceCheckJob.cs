@@ -69,7 +69,7 @@ public class SchoolSmsLowBalanceCheckJob
         }
 
         await WorkerHealthRecorder.RecordAsync(
-            _db, "SchoolSmsLowBalanceCheckJob", success: true, cancellationToken: cancellationToken);
+            _db, "SchoolSmsLowBalanceCheckJob", succeeded: true, cancellationToken: cancellationToken);
     }
 
     private async Task ProcessSchoolAsync(School school, CancellationToken cancellationToken)

@@ -1,5 +1,6 @@
 using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 using RalleTo.Application.PlatformNotifications;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
@@ -71,7 +72,7 @@ public class SchoolWalletReconciliationJob
         // stored balance is never checked by this loop.
         var computedTotals = await _db.SchoolWalletEntries
             .GroupBy(e => e.SchoolId)
-            .Select(g => new { SchoolId = g.Key, Computed = g.Sum(e => e.Direction == SchoolWalletEntryDirection.Credit ? e.AmountMinor : -e.AmountMinor) })
+            .Select(g => new { SchoolId = g.Key, Computed = g.Sum(e => e.Direction == WalletEntryDirection.Credit ? e.AmountMinor : -e.AmountMinor) })
             .ToListAsync(cancellationToken);
 
         var storedBalances = await _db.SchoolWallets
@@ -93,11 +94,11 @@ public class SchoolWalletReconciliationJob
             // The dedupe key includes the UTC day, so a persisting drift raises at most one alert
             // per school per day and raises a new one each day.
             await _platformNotifier.NotifyAsync(
-                type: "wallet.balance_drift",
+                kind: "wallet.balance_drift",
                 title: "A school wallet balance doesn't match its own ledger",
-                body: $"Stored balance GHS {Money.ToMajor(stored):0.00} does not match the ledger's computed total " +
+                message: $"Stored balance GHS {Money.ToMajor(stored):0.00} does not match the ledger's computed total " +
                       $"GHS {Money.ToMajor(row.Computed):0.00}. Needs manual reconciliation.",
-                resourceId: row.SchoolId,
+                relatedEntityId: row.SchoolId,
                 dedupeKey: $"wallet-drift:{row.SchoolId}:{DateTimeOffset.UtcNow:yyyyMMdd}",
                 cancellationToken: cancellationToken);
         }
@@ -136,9 +137,9 @@ public class SchoolWalletReconciliationJob
             totalWalletMinor, ghsBalance);
 
         await _platformNotifier.NotifyAsync(
-            type: "wallet.platform_balance_drift",
+            kind: "wallet.platform_balance_drift",
             title: "The total of every school wallet doesn't match Renvovex's live Paystack balance",
-            body: $"SUM(SchoolWallet.BalanceMinor) is GHS {Money.ToMajor(totalWalletMinor):0.00} but Paystack reports " +
+            message: $"SUM(SchoolWallet.BalanceMinor) is GHS {Money.ToMajor(totalWalletMinor):0.00} but Paystack reports " +
                   $"GHS {Money.ToMajor(ghsBalance):0.00}. Needs manual reconciliation.",
             dedupeKey: $"wallet-platform-drift:{DateTimeOffset.UtcNow:yyyyMMdd}",
             cancellationToken: cancellationToken);

@@ -82,9 +82,9 @@ public class SmsBalanceCheckJob
         // The platform notification is posted on every low run. Any repeat within the day is left
         // to the notifier's dedupe key.
         await _notifier.NotifyAsync(
-            type: "sms.balance-low",
+            kind: "sms.balance-low",
             title: $"{provider} SMS balance is low",
-            body: $"{provider} has {balance} credits remaining.",
+            message: $"{provider} has {balance} credits remaining.",
             dedupeKey: dedupeKey,
             cancellationToken: cancellationToken);
 
@@ -99,10 +99,10 @@ public class SmsBalanceCheckJob
         if (!string.IsNullOrWhiteSpace(adminPhone))
         {
             await _sms.SendAsync(
-                senderId: null,
-                recipients: [adminPhone],
+                schoolId: null,
+                phone: [adminPhone],
                 message: $"Renvovex alert: {provider} SMS balance is low ({balance} credits left).",
-                campaignName: "Platform Low SMS Balance Alert",
+                messageType: "Platform Low SMS Balance Alert",
                 cancellationToken: cancellationToken);
         }
 

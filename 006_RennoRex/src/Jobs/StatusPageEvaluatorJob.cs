@@ -178,12 +178,12 @@ public class StatusPageEvaluatorJob
     /// component *becomes* down (the recovery alert mirrors it on the way back up).
     /// </summary>
     private static bool IsDown(StatusComponentStatus status) =>
-        status is StatusComponentStatus.PartiallyDown or StatusComponentStatus.Down;
+        status is StatusComponentStatus.PartialOutage or StatusComponentStatus.MajorOutage;
 
     private static string StatusLabel(StatusComponentStatus status) => status switch
     {
-        StatusComponentStatus.PartiallyDown => "partially down",
-        StatusComponentStatus.Down => "down",
+        StatusComponentStatus.PartialOutage => "partially down",
+        StatusComponentStatus.MajorOutage => "down",
         StatusComponentStatus.DegradedPerformance => "degraded",
         StatusComponentStatus.Maintenance => "under maintenance",
         _ => "operational",
@@ -295,9 +295,9 @@ public class StatusPageEvaluatorJob
         {
             await _sms.SendAsync(
                 schoolId: null,
-                recipients: [adminPhone],
+                phone: [adminPhone],
                 message: $"Renvovex alert: {component.Name} is {label}. Check the platform status page.",
-                senderId: "Platform Service Down Alert",
+                messageType: "Platform Service Down Alert",
                 cancellationToken: cancellationToken);
         }
 
@@ -425,10 +425,10 @@ public class StatusPageEvaluatorJob
                 case StatusComponentStatus.DegradedPerformance:
                     sample.DegradedPerformanceSamples++;
                     break;
-                case StatusComponentStatus.PartiallyDown:
+                case StatusComponentStatus.PartialOutage:
                     sample.PartialOutageSamples++;
                     break;
-                case StatusComponentStatus.Down:
+                case StatusComponentStatus.MajorOutage:
                     sample.MajorOutageSamples++;
                     break;
                 case StatusComponentStatus.Maintenance:
@@ -486,12 +486,12 @@ public class StatusPageEvaluatorJob
             {
                 // A worker with no row at all is Down, which outranks a failed last run
                 // (PartiallyDown) and a stale one (DegradedPerformance).
-                return StatusComponentStatus.Down;
+                return StatusComponentStatus.MajorOutage;
             }
 
             if (!workerRun.LastRunSucceeded)
             {
-                return StatusComponentStatus.PartiallyDown;
+                return StatusComponentStatus.PartialOutage;
             }
 
             // StaleAfterMinutes of null, 0 or negative all fall back to six hours; e.g. 15 means a
@@ -513,7 +513,7 @@ public class StatusPageEvaluatorJob
     {
         HealthStatus.Healthy => StatusComponentStatus.Operational,
         HealthStatus.Degraded => StatusComponentStatus.DegradedPerformance,
-        _ => StatusComponentStatus.Down,
+        _ => StatusComponentStatus.MajorOutage,
     };
 
     /// <summary>
@@ -541,8 +541,8 @@ public class StatusPageEvaluatorJob
         return outcome switch
         {
             ExternalPingOutcome.Reachable => StatusComponentStatus.Operational,
-            ExternalPingOutcome.ServerError => StatusComponentStatus.PartiallyDown,
-            ExternalPingOutcome.Unreachable => StatusComponentStatus.Down,
+            ExternalPingOutcome.ServerError => StatusComponentStatus.PartialOutage,
+            ExternalPingOutcome.Unreachable => StatusComponentStatus.MajorOutage,
             _ => null, // NotConfigured: leave the last-known status untouched.
         };
     }
@@ -689,7 +689,7 @@ public class StatusPageEvaluatorJob
                     await _notifier.NotifyAsync(
                         "paystack.maintenance",
                         title: "Paystack maintenance announced",
-                        body: $"{name}. Starts {start ?? "at an unstated time"}. Not posted to the status page.",
+                        message: $"{name}. Starts {start ?? "at an unstated time"}. Not posted to the status page.",
                         dedupeKey: dedupeKey,
                         cancellationToken: cancellationToken);
 
@@ -700,9 +700,9 @@ public class StatusPageEvaluatorJob
                     {
                         await _sms.SendAsync(
                             schoolId: null,
-                            recipients: [adminPhone],
+                            phone: [adminPhone],
                             message: $"Renvovex: Paystack announced maintenance ({name}, starts {start ?? "unstated"}). Not on the status page, post one if needed.",
-                            senderId: "Paystack Maintenance Notice",
+                            messageType: "Paystack Maintenance Notice",
                             cancellationToken: cancellationToken);
                     }
 

@@ -3,6 +3,7 @@ using Microsoft.Extensions.Logging;
 using RalleTo.Application.Common;
 using RalleTo.Application.Notifications;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 using EvvoRix.Email;
 
 namespace RennoRex.Jobs;

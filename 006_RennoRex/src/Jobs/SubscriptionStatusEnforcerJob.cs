@@ -60,11 +60,11 @@ public class SubscriptionStatusEnforcerJob
             var daysOverdue = (now - endsAt).TotalDays;
             if (daysOverdue <= 7)
             {
-                school.SubscriptionStatus = SubscriptionStatus.Grace;
+                school.SubscriptionStatus = SubscriptionStatus.GracePeriod;
             }
             else
             {
-                school.SubscriptionStatus = SubscriptionStatus.Restricted;
+                school.SubscriptionStatus = SubscriptionStatus.Ended;
             }
         }
 

@@ -120,7 +120,7 @@ namespace RennoRex.Jobs
             // A tick with nothing due still counts as a healthy run.
             if (firing.Count == 0)
             {
-                await WorkerHealthRecorder.RecordAsync(_db, "TimetableClassReminderJob", success: true, cancellationToken: cancellationToken);
+                await WorkerHealthRecorder.RecordAsync(_db, "TimetableClassReminderJob", succeeded: true, cancellationToken: cancellationToken);
                 return;
             }
 
@@ -189,7 +189,7 @@ namespace RennoRex.Jobs
             if (sent > 0)
                 _logger.LogInformation("TimetableClassReminderJob sent {Count} class reminder(s).", sent);
 
-            await WorkerHealthRecorder.RecordAsync(_db, "TimetableClassReminderJob", success: true, cancellationToken: cancellationToken);
+            await WorkerHealthRecorder.RecordAsync(_db, "TimetableClassReminderJob", succeeded: true, cancellationToken: cancellationToken);
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ public sealed class RedisAssessDemoThrottle : IAssessDemoThrottle
             var allCount = (long?)await db.StringGetAsync(allKey);
             if (allCount.GetValueOrDefault() >= globalPerDay)
             {
-                return AssessDemoBudget.GlobalLimited;
+                return AssessDemoBudget.BudgetSpent;
             }
 
             // The counters are read and then incremented as separate steps, so requests arriving

@@ -3,7 +3,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ZalraNex.Database;
-using ZalraNex.Services;
 
 namespace RennoRex.Startup;
 
@@ -109,16 +108,16 @@ public static class AppInformationInitializer
         string[] obsoleteKeys = { "ZenbeZoPerTermPrice" };
         // Retired keys are deleted on every start, so a value set for them in the Admin UI is not
         // kept.
-        var obsoleteRows = await db.AppInformations
+        var obsoleteRows = await db.AppInformation
             .Where(x => obsoleteKeys.Contains(x.Key))
             .ToListAsync(ct);
-        db.AppInformations.RemoveRange(obsoleteRows);
+        db.AppInformation.RemoveRange(obsoleteRows);
 
         foreach (var (key, resolver) in SeedKeys)
         {
             // Existence is checked per key before resolving, so a row edited in the Admin UI
             // always wins over configuration.
-            var exists = await db.AppInformations.AnyAsync(x => x.Key == key, ct);
+            var exists = await db.AppInformation.AnyAsync(x => x.Key == key, ct);
             if (exists) continue;
 
             var value = resolver(configuration);
@@ -126,7 +125,7 @@ public static class AppInformationInitializer
             // with an empty default, such as ZenbeZoAnnualPrice, are never seeded by this loop.
             if (string.IsNullOrWhiteSpace(value)) continue;
 
-            db.AppInformations.Add(new RalleTo.Domain.Entities.AppInformation
+            db.AppInformation.Add(new RalleTo.Domain.Entities.AppInformation
             {
                 Key = key,
                 Value = value,

@@ -127,7 +127,7 @@ public partial class AssessPapersController : AssessScopedControllerBase
     /// Saves changes to a paper, author permission required.
     [HttpPut("{id:guid}")]
     [HasPermission("assess.author")]
-    [AssessAudit("form.saved", "Saved changes to a form.", resourceType: "paper", idRoute: "id")]
+    [AssessAudit("form.saved", "Saved changes to a form.", targetType: "paper", targetRoute: "id")]
     public async Task<IActionResult> Update(Guid id, SaveAssessPaperRequest request, CancellationToken cancellationToken)
     {
         var result = await _papers.UpdateAsync(CurrentOrganizationId, id, request, CurrentUserId, cancellationToken);
@@ -147,7 +147,7 @@ public partial class AssessPapersController : AssessScopedControllerBase
     /// Puts a paper away, so it leaves the active list and can no longer be started. Author permission required. Nothing is deleted.
     [HttpPost("{id:guid}/archive")]
     [HasPermission("assess.author")]
-    [AssessAudit("form.archived", "Put a form away.", resourceType: "paper", idRoute: "id")]
+    [AssessAudit("form.archived", "Put a form away.", targetType: "paper", targetRoute: "id")]
     public async Task<IActionResult> Archive(Guid id, CancellationToken cancellationToken)
     {
         var result = await _papers.SetArchivedAsync(CurrentOrganizationId, id, true, cancellationToken);
@@ -157,7 +157,7 @@ public partial class AssessPapersController : AssessScopedControllerBase
     /// Brings an archived paper back, so it can be started again. Author permission required.
     [HttpPost("{id:guid}/unarchive")]
     [HasPermission("assess.author")]
-    [AssessAudit("form.unarchived", "Brought a form back.", resourceType: "paper", idRoute: "id")]
+    [AssessAudit("form.unarchived", "Brought a form back.", targetType: "paper", targetRoute: "id")]
     public async Task<IActionResult> Unarchive(Guid id, CancellationToken cancellationToken)
     {
         var result = await _papers.SetArchivedAsync(CurrentOrganizationId, id, false, cancellationToken);
@@ -179,7 +179,7 @@ public partial class AssessPapersController : AssessScopedControllerBase
     /// Makes a paper available to start, author permission required.
     [HttpPost("{id:guid}/publish")]
     [HasPermission("assess.author")]
-    [AssessAudit("form.published", "Published a form.", resourceType: "paper", idRoute: "id")]
+    [AssessAudit("form.published", "Published a form.", targetType: "paper", targetRoute: "id")]
     public async Task<IActionResult> Publish(Guid id, CancellationToken cancellationToken)
     {
         var result = await _papers.PublishAsync(CurrentOrganizationId, id, cancellationToken);
@@ -189,7 +189,7 @@ public partial class AssessPapersController : AssessScopedControllerBase
     /// Takes a paper back to a draft, author permission required.
     [HttpPost("{id:guid}/unpublish")]
     [HasPermission("assess.author")]
-    [AssessAudit("form.unpublished", "Took a form back to a draft.", resourceType: "paper", idRoute: "id")]
+    [AssessAudit("form.unpublished", "Took a form back to a draft.", targetType: "paper", targetRoute: "id")]
     public async Task<IActionResult> Unpublish(Guid id, CancellationToken cancellationToken)
     {
         var result = await _papers.UnpublishAsync(CurrentOrganizationId, id, cancellationToken);
@@ -199,7 +199,7 @@ public partial class AssessPapersController : AssessScopedControllerBase
     /// An unpublished copy, author permission required.
     [HttpPost("{id:guid}/duplicate")]
     [HasPermission("assess.author")]
-    [AssessAudit("form.duplicated", "Copied a form.", resourceType: "paper", idRoute: "id")]
+    [AssessAudit("form.duplicated", "Copied a form.", targetType: "paper", targetRoute: "id")]
     public async Task<IActionResult> Duplicate(Guid id, CancellationToken cancellationToken)
     {
         var result = await _papers.DuplicateAsync(CurrentOrganizationId, CurrentUserId, id, cancellationToken);
@@ -208,7 +208,7 @@ public partial class AssessPapersController : AssessScopedControllerBase
 
     [HttpDelete("{id:guid}")]
     [HasPermission("assess.author")]
-    [AssessAudit("form.deleted", "Deleted a form.", resourceType: "paper", idRoute: "id")]
+    [AssessAudit("form.deleted", "Deleted a form.", targetType: "paper", targetRoute: "id")]
     public async Task<IActionResult> Delete(Guid id, CancellationToken cancellationToken)
     {
         var result = await _papers.DeleteAsync(CurrentOrganizationId, id, cancellationToken);

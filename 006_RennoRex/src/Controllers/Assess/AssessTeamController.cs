@@ -30,7 +30,7 @@ public class AssessTeamController(IAssessTeamService team) : AssessScopedControl
    }
 
    [HttpPut("{id:guid}")]
-   [Filters.AssessAudit("team.updated", "Changed a team member.", entityType: "team", entityIdParam: "id")]
+   [Filters.AssessAudit("team.updated", "Changed a team member.", targetType: "team", targetRoute: "id")]
    public async Task<IActionResult> Update(Guid id, UpdateAssessStaffRequest request, CancellationToken cancellationToken)
    {
       // The acting user's id is passed along with the target id, so the service can judge the
@@ -41,7 +41,7 @@ public class AssessTeamController(IAssessTeamService team) : AssessScopedControl
    }
 
    [HttpPost("{id:guid}/reset-password")]
-   [Filters.AssessAudit("team.password-reset", "Reset a team member's password.", entityType: "team", entityIdParam: "id")]
+   [Filters.AssessAudit("team.password-reset", "Reset a team member's password.", targetType: "team", targetRoute: "id")]
    public async Task<IActionResult> ResetPassword(Guid id, CancellationToken cancellationToken)
    {
       var result = await team.ResetPasswordAsync(CurrentOrganizationId, CurrentUserId, id, cancellationToken);
@@ -50,7 +50,7 @@ public class AssessTeamController(IAssessTeamService team) : AssessScopedControl
    }
 
    [HttpDelete("{id:guid}")]
-   [Filters.AssessAudit("team.removed", "Removed a team member.", entityType: "team", entityIdParam: "id")]
+   [Filters.AssessAudit("team.removed", "Removed a team member.", targetType: "team", targetRoute: "id")]
    public async Task<IActionResult> Remove(Guid id, CancellationToken cancellationToken)
    {
       var result = await team.RemoveAsync(CurrentOrganizationId, CurrentUserId, id, cancellationToken);
@@ -58,7 +58,7 @@ public class AssessTeamController(IAssessTeamService team) : AssessScopedControl
    }
 
    [HttpPost("{id:guid}/two-factor/require")]
-   [Filters.AssessAudit("team.two-factor-required", "Changed a team member's two-factor requirement.", entityType: "team", entityIdParam: "id")]
+   [Filters.AssessAudit("team.two-factor-required", "Changed a team member's two-factor requirement.", targetType: "team", targetRoute: "id")]
    public async Task<IActionResult> SetTwoFactorRequired(Guid id, SetAssessTwoFactorRequiredRequest request, CancellationToken cancellationToken)
    {
       // Only the Required flag is taken from the body. The rest of the request is ignored.
@@ -67,7 +67,7 @@ public class AssessTeamController(IAssessTeamService team) : AssessScopedControl
    }
 
    [HttpPost("{id:guid}/reset-two-factor")]
-   [Filters.AssessAudit("team.two-factor-reset", "Reset a team member's two-factor.", entityType: "team", entityIdParam: "id")]
+   [Filters.AssessAudit("team.two-factor-reset", "Reset a team member's two-factor.", targetType: "team", targetRoute: "id")]
    public async Task<IActionResult> ResetTwoFactor(Guid id, CancellationToken cancellationToken)
    {
       var result = await team.ResetTwoFactorAsync(CurrentOrganizationId, CurrentUserId, id, cancellationToken);

@@ -130,7 +130,7 @@ public class AssessWalletController(
    {
       // The payout account is always sensitive — it is where the money goes — so it always needs a code.
       var verified = await stepUp.VerifyAsync(
-         CurrentOrganizationId, CurrentUserId, AssessStepUpAction.SavePayoutAccount, 0, request, request.StepUpCode, cancellationToken);
+         CurrentOrganizationId, CurrentUserId, AssessStepUpAction.PayoutAccount, 0, request, request.StepUpCode, cancellationToken);
       // challengeRequired tells the client to ask for a code. The account is saved only after
       // verification passes.
       if (!verified.Succeeded)
@@ -148,7 +148,7 @@ public class AssessWalletController(
       // Verification is tied to the Withdraw action and to the amount in minor units. A code
       // issued for a different amount or action should not pass here.
       var verified = await stepUp.VerifyAsync(
-         CurrentOrganizationId, CurrentUserId, AssessStepUpAction.Withdraw, AssessMoney.ToMinor(request.Amount), null, request.StepUpCode, cancellationToken);
+         CurrentOrganizationId, CurrentUserId, AssessStepUpAction.Withdrawal, AssessMoney.ToMinor(request.Amount), null, request.StepUpCode, cancellationToken);
       // The withdrawal is requested only after the code is verified.
       if (!verified.Succeeded)
          return BadRequest(new { error = verified.Errors.FirstOrDefault(), errors = verified.Errors, challengeRequired = true });

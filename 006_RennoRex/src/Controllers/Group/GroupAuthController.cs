@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Mvc;
 using RalleTo.Application.GroupOwners;
 using RalleTo.Application.Identity;
+using RennoRex.Authorization;
 using RennoRex.Filters;
 using RennoRex.RateLimiting;
 
@@ -26,9 +27,9 @@ public class GroupAuthController(IGroupOwnerService groupOwners) : ControllerBas
         if (owner is null)
             return Unauthorized(new { errors = new[] { "Invalid email or password." } });
 
-        var principal = GroupPrincipalFactory.Create(owner, PortalAuthScheme.Group);
+        var principal = GroupPrincipalFactory.Create(owner, AuthSchemes.Group);
         // RememberMe decides whether the cookie outlives the browser session.
-        await HttpContext.SignInAsync(PortalAuthScheme.Group, principal, new AuthenticationProperties
+        await HttpContext.SignInAsync(AuthSchemes.Group, principal, new AuthenticationProperties
         {
             IsPersistent = request.RememberMe
         });
@@ -40,15 +41,15 @@ public class GroupAuthController(IGroupOwnerService groupOwners) : ControllerBas
     }
 
     [HttpPost("logout")]
-    [Authorize(AuthenticationSchemes = PortalAuthScheme.Group)]
+    [Authorize(AuthenticationSchemes = AuthSchemes.Group)]
     public async Task<IActionResult> Logout()
     {
-        await HttpContext.SignOutAsync(PortalAuthScheme.Group);
+        await HttpContext.SignOutAsync(AuthSchemes.Group);
         return NoContent();
     }
 
     [HttpGet("me")]
-    [Authorize(AuthenticationSchemes = PortalAuthScheme.Group)]
+    [Authorize(AuthenticationSchemes = AuthSchemes.Group)]
     public async Task<IActionResult> Me(CancellationToken cancellationToken)
     {
         // This literal is the value of ClaimTypes.NameIdentifier, the same claim the group base

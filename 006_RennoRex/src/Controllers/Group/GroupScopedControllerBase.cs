@@ -4,7 +4,7 @@ using System.Security.Claims;
 
 namespace RennoRex.Controllers.Group;
 
-[Authorize(AuthenticationSchemes = RalleTo.Application.Identity.PortalAuthScheme.Group)]
+[Authorize(AuthenticationSchemes = RennoRex.Authorization.AuthSchemes.Group)]
 [ApiController]
 public abstract class GroupScopedControllerBase : ControllerBase
 {
@@ -14,5 +14,5 @@ public abstract class GroupScopedControllerBase : ControllerBase
     /// Throws if the sign-in principal lacks a SchoolGroupId claim; group logins are expected to
     /// always add it.
     /// </summary>
-    protected Guid CurrentSchoolGroupId => Guid.Parse(User.FindFirstValue(RalleTo.Application.Identity.RenvovexClaimTypes.SchoolGroupId)!);
+    protected Guid CurrentSchoolGroupId => Guid.Parse(User.FindFirstValue(RalleTo.Domain.Constants.AppClaimTypes.SchoolGroupId)!);
 }

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Mvc;
 using RennoRex.Authorization;
 using RennoRex.Filters;
 using RennoRex.RateLimiting;
+using RalleTo.Application.Accounts;
 using RalleTo.Application.Common;
 using RalleTo.Application.PlatformAdmins;
 using RalleTo.Application.PlatformNotifications;
@@ -255,17 +256,17 @@ public class PlatformController : ControllerBase
     [HttpPatch("admins/{id:guid}/activate")]
     public async Task<IActionResult> Activate(Guid id, CancellationToken cancellationToken)
     {
-        // The caller may act if it is the owner, holds the SuperAdmin role, or has the
+        // The caller may act if it is the owner, holds the PlatformAdmin role, or has the
         // users.manage permission claim. The owner flag is a string claim compared
         // case-insensitively, so "True" and "true" both count.
         var meIsOwner = string.Equals(User.FindFirstValue("platform_is_owner"), "true", StringComparison.OrdinalIgnoreCase);
-        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.SuperAdmin.ToString());
+        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.PlatformAdmin.ToString());
         if (!(meIsOwner || meIsSuperAdmin || User.HasClaim("platform_permission", "users.manage")))
             return Forbid();
 
         var target = await _platformAdmins.GetByIdAsync(id, cancellationToken);
         // A null target is let through so the service call below reports the missing admin; only
-        // an owner may change another owner, even with users.manage or the SuperAdmin role.
+        // an owner may change another owner, even with users.manage or the PlatformAdmin role.
         if (target is not null && target.IsOwner && !meIsOwner)
             return Forbid();
 
@@ -278,7 +279,7 @@ public class PlatformController : ControllerBase
     public async Task<IActionResult> Deactivate(Guid id, CancellationToken cancellationToken)
     {
         var meIsOwner = string.Equals(User.FindFirstValue("platform_is_owner"), "true", StringComparison.OrdinalIgnoreCase);
-        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.SuperAdmin.ToString());
+        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.PlatformAdmin.ToString());
         if (!(meIsOwner || meIsSuperAdmin || User.HasClaim("platform_permission", "users.manage")))
             return Forbid();
 
@@ -295,7 +296,7 @@ public class PlatformController : ControllerBase
     public async Task<IActionResult> ActivateAsMember(Guid id, UpdatePlatformAdminPermissionsRequest request, CancellationToken cancellationToken)
     {
         var meIsOwner = string.Equals(User.FindFirstValue("platform_is_owner"), "true", StringComparison.OrdinalIgnoreCase);
-        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.SuperAdmin.ToString());
+        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.PlatformAdmin.ToString());
         if (!(meIsOwner || meIsSuperAdmin || User.HasClaim("platform_permission", "users.manage")))
             return Forbid();
 
@@ -312,7 +313,7 @@ public class PlatformController : ControllerBase
     public async Task<IActionResult> UpdatePermissions(Guid id, UpdatePlatformAdminPermissionsRequest request, CancellationToken cancellationToken)
     {
         var meIsOwner = string.Equals(User.FindFirstValue("platform_is_owner"), "true", StringComparison.OrdinalIgnoreCase);
-        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.SuperAdmin.ToString());
+        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.PlatformAdmin.ToString());
         if (!(meIsOwner || meIsSuperAdmin || User.HasClaim("platform_permission", "users.manage")))
             return Forbid();
 
@@ -334,7 +335,7 @@ public class PlatformController : ControllerBase
     public async Task<IActionResult> ResetTwoFactor(Guid id, CancellationToken cancellationToken)
     {
         var meIsOwner = string.Equals(User.FindFirstValue("platform_is_owner"), "true", StringComparison.OrdinalIgnoreCase);
-        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.SuperAdmin.ToString());
+        var meIsSuperAdmin = User.IsInRole(PlatformAdminRole.PlatformAdmin.ToString());
         if (!(meIsOwner || meIsSuperAdmin || User.HasClaim("platform_permission", "users.manage")))
             return Forbid();
 
@@ -356,8 +357,8 @@ public class PlatformController : ControllerBase
             "2fa.reset",
             $"{actorName} reset {target.Name}'s two-factor authentication",
             $"{target.Name} ({target.Email}) will need to set up two-factor authentication again on next login.",
-            targetAdminId: target.Id,
-            ct: cancellationToken);
+            relatedEntityId: target.Id,
+            cancellationToken: cancellationToken);
 
         return NoContent();
     }
@@ -390,7 +391,7 @@ public class PlatformController : ControllerBase
             "admin.deleted",
             $"{actorName} deleted {target.Name}",
             $"{target.Name} ({target.Email}) was removed from the platform console.",
-            ct: cancellationToken);
+            cancellationToken: cancellationToken);
 
         return NoContent();
     }
@@ -420,8 +421,8 @@ public class PlatformController : ControllerBase
             "admin.password-reset",
             $"{actorName} reset {target.Name}'s password",
             $"{target.Name} ({target.Email}) was issued a new password by email.",
-            targetAdminId: target.Id,
-            ct: cancellationToken);
+            relatedEntityId: target.Id,
+            cancellationToken: cancellationToken);
 
         return NoContent();
     }

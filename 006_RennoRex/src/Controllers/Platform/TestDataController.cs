@@ -27,16 +27,16 @@ public class TestDataController(
     {
         // The four files are generated in a fixed order and the first failure returns 400 with
         // only its errors, so later files are never produced.
-        var studentsPassing = await _studentImport.GenerateTestFileAsync(schoolId, shouldPass: true, cancellationToken);
+        var studentsPassing = await _studentImport.GenerateTestFileAsync(schoolId, valid: true, cancellationToken);
         if (!studentsPassing.Succeeded) return BadRequest(new { errors = studentsPassing.Errors });
 
-        var studentsFailing = await _studentImport.GenerateTestFileAsync(schoolId, shouldPass: false, cancellationToken);
+        var studentsFailing = await _studentImport.GenerateTestFileAsync(schoolId, valid: false, cancellationToken);
         if (!studentsFailing.Succeeded) return BadRequest(new { errors = studentsFailing.Errors });
 
-        var staffPassing = await _staffImport.GenerateTestFileAsync(schoolId, shouldPass: true, cancellationToken);
+        var staffPassing = await _staffImport.GenerateTestFileAsync(schoolId, valid: true, cancellationToken);
         if (!staffPassing.Succeeded) return BadRequest(new { errors = staffPassing.Errors });
 
-        var staffFailing = await _staffImport.GenerateTestFileAsync(schoolId, shouldPass: false, cancellationToken);
+        var staffFailing = await _staffImport.GenerateTestFileAsync(schoolId, valid: false, cancellationToken);
         if (!staffFailing.Succeeded) return BadRequest(new { errors = staffFailing.Errors });
 
         // The response is built only once all four calls succeed, so each Data is assumed

@@ -106,7 +106,7 @@ public class ParentAuthController : ControllerBase
             return invalid;
 
         var result = await _parentAuth.RequestOtpAsync(request, cancellationToken);
-        // Any outcome other than NotFound, Inactive or Cooldown is treated as success and returns
+        // Any outcome other than NotFound, Inactive or TooSoon is treated as success and returns
         // the service result unchanged.
         return result.Outcome switch
         {
@@ -114,7 +114,7 @@ public class ParentAuthController : ControllerBase
                 NotFound(new { errors = new[] { "No parent account found with this phone number." } }),
             ParentLoginRequestOutcome.Inactive =>
                 StatusCode(StatusCodes.Status403Forbidden, new { errors = new[] { "Your account is inactive. Please contact your school administrator." } }),
-            ParentLoginRequestOutcome.Cooldown =>
+            ParentLoginRequestOutcome.TooSoon =>
                 StatusCode(StatusCodes.Status429TooManyRequests, new { errors = new[] { $"Please wait {result.RetryAfterSeconds}s before requesting another code." }, retryAfterSeconds = result.RetryAfterSeconds }),
             _ => Ok(result),
         };
@@ -140,7 +140,7 @@ public class ParentAuthController : ControllerBase
                 NotFound(new { errors = new[] { "No parent account found with this phone number." } }),
             ParentLoginStartOutcome.Inactive =>
                 StatusCode(StatusCodes.Status403Forbidden, new { errors = new[] { "Your account is inactive. Please contact your school administrator." } }),
-            ParentLoginStartOutcome.Cooldown =>
+            ParentLoginStartOutcome.TooSoon =>
                 StatusCode(StatusCodes.Status429TooManyRequests, new { errors = new[] { $"Please wait {result.RetryAfterSeconds}s before requesting another code." }, retryAfterSeconds = result.RetryAfterSeconds }),
             _ => Ok(result),
         };
@@ -345,7 +345,7 @@ public class ParentAuthController : ControllerBase
         // while the refresh token is still valid.
         var parent = await _db.Parents.FirstOrDefaultAsync(p => p.Id == session.UserId, cancellationToken);
         if (parent == null || !parent.IsActive)
-            return MobileClients.RefreshFailed(RefreshFailure.InvalidToken);
+            return MobileClients.RefreshFailed(RefreshFailure.Invalid);
 
         // The principal is rebuilt from current account data, not copied from the old token.
         var principal = ParentPrincipalFactory.Create(parent, "renvovex.portal");

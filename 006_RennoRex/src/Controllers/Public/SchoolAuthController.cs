@@ -496,4 +496,65 @@ public partial class SchoolAuthController : ControllerBase
 
         return NoContent();
     }
+
+    /// <summary>Redeems a desk login challenge, then signs the user in as a login without a second factor would.</summary>
+    [HttpPost("/auth/2fa/verify")]
+    [AllowAnonymous]
+    [TwoFactorRateLimit]
+    public async Task<IActionResult> VerifyTwoFactor(VerifyChallengeRequest request, CancellationToken cancellationToken)
+    {
+        var result = await _twoFactor.VerifyLoginChallengeAsync(request.ChallengeToken, request.Code, cancellationToken);
+        if (!result.Succeeded)
+            return Unauthorized(new { errors = result.Errors });
+
+        // A challenge issued for another scheme cannot open a desk session.
+        var challenge = result.Data!;
+        if (challenge.Scheme != "renvovex.desk")
+            return Unauthorized();
+
+        var user = await _db.SchoolUsers.FirstOrDefaultAsync(u => u.Id == challenge.OwnerId, cancellationToken);
+        if (user is null)
+            return Unauthorized();
+
+        return await SignInSchoolUserAsync(user, challenge.RememberMe, twoFactorSetupRequired: false, cancellationToken);
+    }
+
+    /// <summary>
+    /// The end of every desk sign-in: an enrolled second factor turns it into a challenge (redeemed at
+    /// /auth/2fa/verify), otherwise the session is created at once.
+    /// </summary>
+    private async Task<IActionResult> CompleteSignInAsync(SchoolUser user, bool rememberMe, CancellationToken cancellationToken)
+    {
+        var twoFactor = await _twoFactor.GetStatusAsync("renvovex.desk", user.Id, cancellationToken);
+        if (twoFactor.Enabled)
+        {
+            var challengeToken = await _twoFactor.IssueLoginChallengeAsync("renvovex.desk", user.Id, rememberMe, cancellationToken);
+            return Ok(new SchoolLoginChallengeDto { ChallengeToken = challengeToken });
+        }
+
+        return await SignInSchoolUserAsync(user, rememberMe, twoFactor.Required, cancellationToken);
+    }
+
+    /// <summary>
+    /// Creates the desk session (tokens instead of a cookie for a mobile client), records the
+    /// sign-in and answers with the user's profile.
+    /// </summary>
+    private async Task<IActionResult> SignInSchoolUserAsync(SchoolUser user, bool rememberMe, bool twoFactorSetupRequired, CancellationToken cancellationToken)
+    {
+        var school = await _db.Schools.Include(s => s.PlanRef).FirstAsync(s => s.Id == user.SchoolId, cancellationToken);
+        var principal = SchoolPrincipalFactory.Create(
+            user, school.GetEffectiveLimits(), "renvovex.desk", school.SubscriptionEndsAt,
+            school.SetupCompletedAt is not null, twoFactorSetupRequired);
+
+        var props = new Microsoft.AspNetCore.Authentication.AuthenticationProperties { IsPersistent = rememberMe };
+        if (MobileClients.IsMobile(Request, _turnstile))
+            props.Items[SessionAuthenticationHandler.MobileClientItemKey] = "1";
+        await Microsoft.AspNetCore.Authentication.AuthenticationHttpContextExtensions.SignInAsync(HttpContext, "renvovex.desk", principal, props);
+
+        await _activityLogger.LogAsync(user.SchoolId, user.Email, RalleTo.Domain.Constants.ActivityActions.AuthLogin,
+            $"{user.Name} signed in.", cancellationToken: cancellationToken);
+
+        var me = await _accounts.BuildMeAsync(user, school);
+        return Ok(MobileClients.WithIssuedTokens(HttpContext, me, (m, t) => m with { Tokens = t }));
+    }
 }

@@ -52,10 +52,10 @@ public class AnnouncementsController : SchoolScopedControllerBase
         return Ok(result.Data);
     }
 
-    // AI-drafted announcement; requires the AI tools feature.
+    // AI-drafted announcement; requires the AI drafting feature.
     [HttpPost("draft")]
     [HasPermission("announcements.manage")]
-    [RequireFeature(RalleTo.Domain.Enums.SchoolFeature.AiTools)]
+    [RequireFeature(RalleTo.Domain.Enums.SchoolFeature.AiDrafting)]
     public async Task<IActionResult> Draft(
         Guid schoolId,
         DraftAnnouncementRequest request,

@@ -10,7 +10,7 @@ namespace RennoRex.Controllers.School;
 /// not have Expenses enabled.
 /// </summary>
 [Route("school/{schoolId:guid}/expenses/categories")]
-[RequireFeature(SchoolFeature.Expenses)]
+[RequireFeature(SchoolFeature.ExpenseTracking)]
 public class ExpenseCategoriesController : SchoolScopedControllerBase
 {
     private readonly IExpenseCategoryService _categories;

@@ -11,7 +11,7 @@ namespace RennoRex.Controllers.School;
 /// touching data; the guid constraint sends a malformed id to a 404 before any action runs.
 /// </summary>
 [Route("school/{schoolId:guid}/expenses")]
-[RequireFeature(SchoolFeature.Expenses)]
+[RequireFeature(SchoolFeature.ExpenseTracking)]
 public class ExpensesController : SchoolScopedControllerBase
 {
     private readonly IExpenseService _expenses;

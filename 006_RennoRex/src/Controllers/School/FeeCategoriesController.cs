@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Mvc;
 namespace RennoRex.Controllers.School;
 
 [Route("school/{schoolId:guid}/fee-categories")]
-[RequireFeature(SchoolFeature.Fees)]
+[RequireFeature(SchoolFeature.FeeManagement)]
 public class FeeCategoriesController : SchoolScopedControllerBase
 {
     private readonly IFeeCategoryService _categories;

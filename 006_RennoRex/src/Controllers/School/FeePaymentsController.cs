@@ -10,7 +10,7 @@ namespace RennoRex.Controllers.School;
 /// Payments have no update or delete endpoints here; once recorded they can only be read.
 /// </summary>
 [Route("school/{schoolId:guid}/payments")]
-[RequireFeature(SchoolFeature.Fees)]
+[RequireFeature(SchoolFeature.FeeManagement)]
 public class FeePaymentsController : SchoolScopedControllerBase
 {
     private readonly IFeePaymentService _payments;

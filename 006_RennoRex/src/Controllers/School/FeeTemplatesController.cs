@@ -8,7 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 namespace RennoRex.Controllers.School;
 
 [Route("school/{schoolId:guid}/fee-templates")]
-[RequireFeature(SchoolFeature.Fees)]
+[RequireFeature(SchoolFeature.FeeManagement)]
 public class FeeTemplatesController : SchoolScopedControllerBase
 {
     private readonly IFeeTemplateService _templates;

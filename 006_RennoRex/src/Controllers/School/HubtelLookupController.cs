@@ -14,10 +14,10 @@ namespace RennoRex.Controllers.School;
 ///      in the UI and the backend verifies them with Hubtel, surfacing the
 ///      result to the school admin for confirm-before-payout.
 ///
-/// All endpoints are gated on <c>RequireFeature(Payments)</c>.
+/// All endpoints are gated on <c>RequireFeature(FeeManagement)</c>.
 /// </summary>
 [Route("school/{schoolId:guid}/hubtel")]
-[RequireFeature(SchoolFeature.Payments)]
+[RequireFeature(SchoolFeature.FeeManagement)]
 public class HubtelLookupController : SchoolScopedControllerBase
 {
     private readonly IHubtelBankChannelService _channels;

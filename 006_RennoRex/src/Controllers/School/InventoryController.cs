@@ -10,7 +10,7 @@ namespace RennoRex.Controllers.School;
 /// inventory.manage, and fulfilment alone needs inventory.disperse.
 /// </summary>
 [Route("school/{schoolId:guid}/inventory")]
-[RequireFeature(RalleTo.Domain.Enums.SchoolFeature.Shop)]
+[RequireFeature(RalleTo.Domain.Enums.SchoolFeature.InventoryManagement)]
 public class InventoryController : SchoolScopedControllerBase
 {
     private readonly IInventoryCategoryService _categories;

@@ -12,7 +12,7 @@ namespace RennoRex.Controllers.School;
 /// Inventory item issuances from school store. Issue, history, my items, recipients search.
 /// </summary>
 [Route("school/{schoolId:guid}/inventory/dispersals")]
-[RequireFeature(SchoolFeature.Inventory)]
+[RequireFeature(SchoolFeature.InventoryManagement)]
 public class InventoryDispersalController(IInventoryDispersalService dispersals) : SchoolScopedControllerBase
 {
     /// <summary>Issue one or more item units to a recipient.</summary>

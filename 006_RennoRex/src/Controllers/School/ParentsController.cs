@@ -10,7 +10,7 @@ namespace RennoRex.Controllers.School;
 /// School parents: create (admin), list, get, update, activate/deactivate. Tenant: /school/{schoolId}/parents*
 /// </summary>
 [Route("school/{schoolId:guid}/parents")]
-[RequireFeature(SchoolFeature.ParentManagement)]
+[RequireFeature(SchoolFeature.ParentPortal)]
 public class ParentsController : SchoolScopedControllerBase
 {
     private readonly IParentService _parents;

@@ -14,7 +14,7 @@ namespace RennoRex.Controllers.School;
 /// Collections → disbursement balance moves, MoMo / bank transfers, and transaction log.
 /// </summary>
 [Route("school/{schoolId:guid}/payroll/finance")]
-[RequireFeature(SchoolFeature.PayRoll)]
+[RequireFeature(SchoolFeature.Payroll)]
 public class PayrollFinanceController : SchoolScopedControllerBase
 {
     private readonly IHubtelFinanceService _finance;
@@ -99,7 +99,7 @@ public class PayrollFinanceController : SchoolScopedControllerBase
         // TransferToDisbursement.
         var hash = TransferPayloadHash("internal", "collection-to-disbursement", request.AmountMajor, request.Description);
         var sent = await _confirmation.RequestCodeAsync(
-            schoolId, PayrollConfirmationAction.SchoolFinanceTransferToDisbursement, null, cancellationToken, hash);
+            schoolId, PayrollConfirmationAction.TransferToDisbursement, null, cancellationToken, hash);
         return sent.Succeeded ? Ok() : BadRequest(new { errors = sent.Errors });
     }
 
@@ -115,7 +115,7 @@ public class PayrollFinanceController : SchoolScopedControllerBase
         // description since the code was requested makes verification fail.
         var hash = TransferPayloadHash("internal", "collection-to-disbursement", request.AmountMajor, request.Description);
         var verified = await _confirmation.VerifyCodeAsync(
-            schoolId, PayrollConfirmationAction.SchoolFinanceTransferToDisbursement, null, request.Code, cancellationToken, hash);
+            schoolId, PayrollConfirmationAction.TransferToDisbursement, null, request.Code, cancellationToken, hash);
         // Money moves only after the code verifies. Keep this check ahead of the service call.
         if (!verified.Succeeded) return BadRequest(new { errors = verified.Errors });
         var result = await _finance.TransferToDisbursementAsync(schoolId, request, CurrentActor, CurrentActorName, cancellationToken);
@@ -134,7 +134,7 @@ public class PayrollFinanceController : SchoolScopedControllerBase
         // to another number or network.
         var hash = TransferPayloadHash(request.Channel, request.RecipientMsisdn, request.AmountMajor, request.Description);
         var sent = await _confirmation.RequestCodeAsync(
-            schoolId, PayrollConfirmationAction.SchoolFinanceSendMomo, null, cancellationToken, hash);
+            schoolId, PayrollConfirmationAction.SendMomo, null, cancellationToken, hash);
         return sent.Succeeded ? Ok() : BadRequest(new { errors = sent.Errors });
     }
 
@@ -150,12 +150,12 @@ public class PayrollFinanceController : SchoolScopedControllerBase
         // alone breaks every MoMo confirmation.
         var hash = TransferPayloadHash(request.Channel, request.RecipientMsisdn, request.AmountMajor, request.Description);
         var verified = await _confirmation.VerifyCodeAsync(
-            schoolId, PayrollConfirmationAction.SchoolFinanceSendMomo, null, request.Code, cancellationToken, hash);
+            schoolId, PayrollConfirmationAction.SendMomo, null, request.Code, cancellationToken, hash);
         if (!verified.Succeeded) return BadRequest(new { errors = verified.Errors });
         var result = await _finance.SendMoneyAsync(
             schoolId,
             request,
-            actorUserId: CurrentActor,
+            actor: CurrentActor,
             actorName: CurrentActorName,
             cancellationToken: cancellationToken);
         return result.Succeeded ? Ok(result.Data) : BadRequest(new { errors = result.Errors });
@@ -173,7 +173,7 @@ public class PayrollFinanceController : SchoolScopedControllerBase
         // account slot of the fingerprint.
         var hash = TransferPayloadHash(request.BankCode, request.BankAccountNumber, request.AmountMajor, request.Description);
         var sent = await _confirmation.RequestCodeAsync(
-            schoolId, PayrollConfirmationAction.SchoolFinanceSendToBank, null, cancellationToken, hash);
+            schoolId, PayrollConfirmationAction.SendToBank, null, cancellationToken, hash);
         return sent.Succeeded ? Ok() : BadRequest(new { errors = sent.Errors });
     }
 
@@ -189,13 +189,13 @@ public class PayrollFinanceController : SchoolScopedControllerBase
         // amount or description after requesting needs a new code.
         var hash = TransferPayloadHash(request.BankCode, request.BankAccountNumber, request.AmountMajor, request.Description);
         var verified = await _confirmation.VerifyCodeAsync(
-            schoolId, PayrollConfirmationAction.SchoolFinanceSendToBank, null, request.Code, cancellationToken, hash);
+            schoolId, PayrollConfirmationAction.SendToBank, null, request.Code, cancellationToken, hash);
         // Verification comes first, and the bank send runs only on success.
         if (!verified.Succeeded) return BadRequest(new { errors = verified.Errors });
         var result = await _finance.SendToBankAsync(
             schoolId,
             request,
-            actorUserId: CurrentActor,
+            actor: CurrentActor,
             actorName: CurrentActorName,
             cancellationToken: cancellationToken);
         return result.Succeeded ? Ok(result.Data) : BadRequest(new { errors = result.Errors });

@@ -6,7 +6,7 @@ using RalleTo.Domain.Enums;
 namespace RennoRex.Controllers.School;
 
 [Route("school/{schoolId:guid}/payroll/runs")]
-[RequireFeature(SchoolFeature.PayRoll)]
+[RequireFeature(SchoolFeature.Payroll)]
 public class PayrollRunsController : SchoolScopedControllerBase
 {
     private readonly IPayrollRunService _runs;
@@ -131,7 +131,7 @@ public class PayrollRunsController : SchoolScopedControllerBase
         if (CheckSchoolAccess(schoolId) is { } a) return a;
         // Unlike the finance endpoints, no payload hash is passed here. The code is bound only to
         // the action and the line id, so the line's amount is not part of the confirmation.
-        var result = await _confirmation.RequestCodeAsync(schoolId, PayrollConfirmationAction.SendPayrollLine, lineId, cancellationToken);
+        var result = await _confirmation.RequestCodeAsync(schoolId, PayrollConfirmationAction.DisburseLine, lineId, cancellationToken);
         return result.Succeeded ? Ok() : BadRequest(new { errors = result.Errors });
     }
 
@@ -148,7 +148,7 @@ public class PayrollRunsController : SchoolScopedControllerBase
         // The code is checked against the line id alone. A code requested for this line would
         // verify even under a different run id in the route.
         var verified = await _confirmation.VerifyCodeAsync(
-            schoolId, PayrollConfirmationAction.SendPayrollLine, lineId, request.Code, cancellationToken);
+            schoolId, PayrollConfirmationAction.DisburseLine, lineId, request.Code, cancellationToken);
         if (!verified.Succeeded) return BadRequest(new { errors = verified.Errors });
 
         // The send happens only after the code verifies, and a failed send returns before the run
@@ -168,7 +168,7 @@ public class PayrollRunsController : SchoolScopedControllerBase
         if (CheckSchoolAccess(schoolId) is { } a) return a;
         // For disbursing a whole run, the code is bound to the run id and to this action, and not
         // to any line.
-        var result = await _confirmation.RequestCodeAsync(schoolId, PayrollConfirmationAction.DisbursePayrollRun, runId, cancellationToken);
+        var result = await _confirmation.RequestCodeAsync(schoolId, PayrollConfirmationAction.DisburseRun, runId, cancellationToken);
         return result.Succeeded ? Ok() : BadRequest(new { errors = result.Errors });
     }
 
@@ -184,7 +184,7 @@ public class PayrollRunsController : SchoolScopedControllerBase
         // Verification uses the DisbursePayrollRun action with the run id. A code issued for a
         // single-line send carries a different action and id.
         var verified = await _confirmation.VerifyCodeAsync(
-            schoolId, PayrollConfirmationAction.DisbursePayrollRun, runId, request.Code, cancellationToken);
+            schoolId, PayrollConfirmationAction.DisburseRun, runId, request.Code, cancellationToken);
         if (!verified.Succeeded) return BadRequest(new { errors = verified.Errors });
 
         // The disbursement summary is returned with 200 as it comes from the service, with no

@@ -52,7 +52,7 @@ public class PayrollScheduleController : SchoolScopedControllerBase
         if (deny != null) return deny;
         // The code is requested with a null target, so it is tied only to the school and the
         // SetAutoDisburse action. The later verify call must pass the same pair.
-        var result = await _confirmation.RequestCodeAsync(schoolId, PayrollConfirmationAction.SetAutoDisburse, null, cancellationToken);
+        var result = await _confirmation.RequestCodeAsync(schoolId, PayrollConfirmationAction.ToggleAutoDisburse, null, cancellationToken);
         return result.Succeeded ? Ok() : BadRequest(new { errors = result.Errors });
     }
 
@@ -66,7 +66,7 @@ public class PayrollScheduleController : SchoolScopedControllerBase
         // The code is verified before the setting is written. A failed or mismatched code returns
         // 400 and leaves the schedule unchanged.
         var verified = await _confirmation.VerifyCodeAsync(
-            schoolId, PayrollConfirmationAction.SetAutoDisburse, null, request.Code, cancellationToken);
+            schoolId, PayrollConfirmationAction.ToggleAutoDisburse, null, request.Code, cancellationToken);
         if (!verified.Succeeded) return BadRequest(new { errors = verified.Errors });
 
         // This runs only after verification succeeds. CurrentActor is passed so the change is

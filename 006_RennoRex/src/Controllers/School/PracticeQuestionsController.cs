@@ -40,7 +40,7 @@ public class PracticeQuestionsController : SchoolScopedControllerBase
             Subject = subject,
             Level = level,
             Topic = topic,
-            Status = PracticeQuestionStatus.Active,
+            Status = PracticeQuestionStatus.Published,
             Page = page,
             PageSize = pageSize
         }, cancellationToken);

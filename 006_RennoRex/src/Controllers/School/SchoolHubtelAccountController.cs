@@ -17,7 +17,7 @@ namespace RennoRex.Controllers.School;
 /// from.
 /// </summary>
 [Route("school/{schoolId:guid}")]
-[RequireFeature(RalleTo.Domain.Enums.SchoolFeature.Payments)]
+[RequireFeature(RalleTo.Domain.Enums.SchoolFeature.FeeManagement)]
 public class SchoolHubtelAccountController : SchoolScopedControllerBase
 {
     private readonly IHubtelAccountService _hubtelAccounts;

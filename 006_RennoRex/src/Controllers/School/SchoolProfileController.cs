@@ -77,7 +77,7 @@ public class SchoolProfileController : SchoolScopedControllerBase
 
     // PUT /school/{schoolId}/fee-settings
     [HttpPut("fee-settings")]
-    [RequireFeature(RalleTo.Domain.Enums.SchoolFeature.Payments)]
+    [RequireFeature(RalleTo.Domain.Enums.SchoolFeature.FeeManagement)]
     [HasPermission("fees.manage")]
     public async Task<IActionResult> UpdateFeeSettings(
         Guid schoolId, UpdateFeeSettingsRequest request, CancellationToken cancellationToken)

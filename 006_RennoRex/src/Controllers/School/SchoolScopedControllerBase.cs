@@ -1,6 +1,5 @@
 using System.Security.Claims;
 using RennoRex.Filters;
-using ZalraNex.Subscriptions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

@@ -85,7 +85,7 @@ public class SchoolUsersController : SchoolScopedControllerBase
         if (guard is not null) return guard;
 
         // Activate and deactivate share one service call and differ only in the flag they pass.
-        var result = await _users.SetActiveAsync(schoolId, userId, active: true, cancellationToken);
+        var result = await _users.SetActiveAsync(schoolId, userId, isActive: true, cancellationToken);
         if (!result.Succeeded) return BadRequest(new { errors = result.Errors });
         return Ok(result.Data);
     }
@@ -97,7 +97,7 @@ public class SchoolUsersController : SchoolScopedControllerBase
         var guard = CheckSchoolAccess(schoolId);
         if (guard is not null) return guard;
 
-        var result = await _users.SetActiveAsync(schoolId, userId, active: false, cancellationToken);
+        var result = await _users.SetActiveAsync(schoolId, userId, isActive: false, cancellationToken);
         if (!result.Succeeded) return BadRequest(new { errors = result.Errors });
         return Ok(result.Data);
     }

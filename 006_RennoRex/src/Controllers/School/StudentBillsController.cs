@@ -11,7 +11,7 @@ namespace RennoRex.Controllers.School;
 /// audit and GET {id} do not clash. Bills and their payments come from two separate services.
 /// </summary>
 [Route("school/{schoolId:guid}/bills")]
-[RequireFeature(SchoolFeature.Billing)]
+[RequireFeature(SchoolFeature.FeeManagement)]
 public class StudentBillsController : SchoolScopedControllerBase
 {
     private readonly IStudentBillService _bills;

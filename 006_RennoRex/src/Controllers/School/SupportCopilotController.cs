@@ -12,7 +12,7 @@ namespace RennoRex.Controllers.School;
 /// </summary>
 [Route("school/{schoolId:guid}/support")]
 [Authorize(Roles = "SchoolAdmin")]
-[RequireFeature(SchoolFeature.Copilot)]
+[RequireFeature(SchoolFeature.AiDrafting)]
 public class SupportCopilotController : SchoolScopedControllerBase
 {
     /// <summary>
