@@ -11,9 +11,9 @@ public sealed class AppOptions
 
 public sealed class FirebaseApp
 {
-    private FirebaseApp(AppOptions options) => Options = options;
-
-    public AppOptions Options { get; }
+    private FirebaseApp()
+    {
+    }
 
     /// <summary>Creates an app; a credential is required.</summary>
     public static FirebaseApp Create(AppOptions options)
@@ -24,6 +24,6 @@ public sealed class FirebaseApp
             throw new ArgumentException("AppOptions.Credential is required.", nameof(options));
         }
 
-        return new FirebaseApp(new AppOptions { Credential = options.Credential, ProjectId = options.ProjectId });
+        return new FirebaseApp();
     }
 }

@@ -261,50 +261,30 @@ public static class ContainerExtensions
         container.Attach(new Padding { Right = value });
 
     // Border widths and colour set one after another on the same container shape one border.
-    private static Border BorderOf(IContainer container) =>
-        container is Border { Child: null } border ? border : container.Attach(new Border());
-
-    public static IContainer Border(this IContainer container, float value, Unit unit = Unit.Point)
+    private static IContainer Edge(IContainer container, Action<Border> set)
     {
-        var border = BorderOf(container);
-        border.Left = border.Top = border.Right = border.Bottom = value;
+        var border = container is Border { Child: null } existing ? existing : container.Attach(new Border());
+        set(border);
         return border;
     }
 
-    public static IContainer BorderTop(this IContainer container, float value, Unit unit = Unit.Point)
-    {
-        var border = BorderOf(container);
-        border.Top = value;
-        return border;
-    }
+    public static IContainer Border(this IContainer container, float value, Unit unit = Unit.Point) =>
+        Edge(container, border => border.Left = border.Top = border.Right = border.Bottom = value);
 
-    public static IContainer BorderBottom(this IContainer container, float value, Unit unit = Unit.Point)
-    {
-        var border = BorderOf(container);
-        border.Bottom = value;
-        return border;
-    }
+    public static IContainer BorderTop(this IContainer container, float value, Unit unit = Unit.Point) =>
+        Edge(container, border => border.Top = value);
 
-    public static IContainer BorderLeft(this IContainer container, float value, Unit unit = Unit.Point)
-    {
-        var border = BorderOf(container);
-        border.Left = value;
-        return border;
-    }
+    public static IContainer BorderBottom(this IContainer container, float value, Unit unit = Unit.Point) =>
+        Edge(container, border => border.Bottom = value);
 
-    public static IContainer BorderRight(this IContainer container, float value, Unit unit = Unit.Point)
-    {
-        var border = BorderOf(container);
-        border.Right = value;
-        return border;
-    }
+    public static IContainer BorderLeft(this IContainer container, float value, Unit unit = Unit.Point) =>
+        Edge(container, border => border.Left = value);
 
-    public static IContainer BorderColor(this IContainer container, Color color)
-    {
-        var border = BorderOf(container);
-        border.Color = color;
-        return border;
-    }
+    public static IContainer BorderRight(this IContainer container, float value, Unit unit = Unit.Point) =>
+        Edge(container, border => border.Right = value);
+
+    public static IContainer BorderColor(this IContainer container, Color color) =>
+        Edge(container, border => border.Color = color);
 
     public static IContainer Background(this IContainer container, Color color) =>
         container.Attach(new Background { Color = color });

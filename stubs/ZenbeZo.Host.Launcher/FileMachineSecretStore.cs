@@ -10,7 +10,7 @@ public sealed class FileMachineSecretStore(string storeFolder) : IMachineSecretS
 {
     private readonly object _gate = new();
 
-    public string SecretPath => Path.Combine(storeFolder, "zenbezo.machine-secret");
+    private string SecretPath => Path.Combine(storeFolder, "zenbezo.machine-secret");
 
     public byte[] GetOrCreate()
     {

@@ -8,14 +8,11 @@ namespace ZenbeZo.Host.Launcher;
 
 public static class Launcher
 {
-    public static async Task Main()
+    public static void Main()
     {
         using var host = new LiteHostFactory();
         host.UseKestrel();
         host.StartServer();
-
-        var stopped = new TaskCompletionSource();
-        host.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(() => stopped.TrySetResult());
-        await stopped.Task;
+        host.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.WaitHandle.WaitOne();
     }
 }

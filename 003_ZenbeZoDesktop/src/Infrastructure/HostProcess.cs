@@ -11,7 +11,7 @@ namespace ZenbeZo.Desktop.Infrastructure;
 /// </summary>
 public sealed class HostProcess : IDisposable
 {
-    public const string ExecutableName = "ZenbeZo.Host.exe";
+    private const string ExecutableName = "ZenbeZo.Host.exe";
     private const string HealthUrl = "http://127.0.0.1:5187/health";
     private static readonly TimeSpan StartLimit = TimeSpan.FromSeconds(60);
     private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(2) };

@@ -25,7 +25,6 @@ public sealed class TimetableViewModel : ScreenViewModel
     public TimetableViewModel(MainViewModel main, bool homeView = false)
     {
         _main = main;
-        HomeView = homeView;
         CanManage = main.Me.Can("timetable.manage");
         Show = new AsyncCommand(() => RunAsync(LoadAsync), () => Term is not null && Class is not null);
         Save = new AsyncCommand(() => RunAsync(SaveAsync), () => CanManage && Rows.Count > 0);
@@ -34,8 +33,6 @@ public sealed class TimetableViewModel : ScreenViewModel
         _ = StartAsync();
     }
 
-    /// <summary>Shown inside the home page's Timetable tab rather than as a page of its own.</summary>
-    public bool HomeView { get; }
     public bool CanManage { get; }
     public string Title => "Timetable";
     public string Help => "Choose the term and the class, then show its week.";

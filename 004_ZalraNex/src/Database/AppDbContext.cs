@@ -248,15 +248,8 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             school.HasIndex(s => s.Slug).IsUnique();
         });
 
-        builder.Entity<AppInformation>(info =>
-        {
-            info.HasIndex(i => i.Key).IsUnique();
-        });
-
-        builder.Entity<Invoice>(invoice =>
-        {
-            invoice.HasOne(i => i.School).WithMany().HasForeignKey(i => i.SchoolId).OnDelete(DeleteBehavior.SetNull);
-        });
+        builder.Entity<AppInformation>().HasIndex(i => i.Key).IsUnique();
+        builder.Entity<Invoice>().HasOne(i => i.School).WithMany().HasForeignKey(i => i.SchoolId).OnDelete(DeleteBehavior.SetNull);
 
         builder.Entity<Plan>(plan =>
         {
@@ -324,10 +317,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             group.Property(g => g.OwnerPhone).HasMaxLength(50);
         });
 
-        builder.Entity<GroupOwner>(owner =>
-        {
-            owner.HasIndex(o => o.Email).IsUnique();
-        });
+        builder.Entity<GroupOwner>().HasIndex(o => o.Email).IsUnique();
 
         builder.Entity<LiteLicence>(licence =>
         {
@@ -378,10 +368,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             alert.HasIndex(a => a.TargetType);
         });
 
-        builder.Entity<WorkerRun>(run =>
-        {
-            run.HasIndex(r => r.WorkerName).IsUnique();
-        });
+        builder.Entity<WorkerRun>().HasIndex(r => r.WorkerName).IsUnique();
 
         builder.Entity<PlatformNotification>(notification =>
         {
@@ -420,20 +407,9 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             request.HasIndex(r => new { r.SchoolId, r.Status });
         });
 
-        builder.Entity<SchoolDeletionCodeRequest>(request =>
-        {
-            request.HasOne<School>().WithMany().HasForeignKey(r => r.SchoolId).OnDelete(DeleteBehavior.Cascade);
-        });
-
-        builder.Entity<SchoolAdminContactChangeAuthorization>(authorization =>
-        {
-            authorization.HasOne<School>().WithMany().HasForeignKey(a => a.SchoolId).OnDelete(DeleteBehavior.Cascade);
-        });
-
-        builder.Entity<PendingSchoolAdminContactChange>(change =>
-        {
-            change.HasOne<School>().WithMany().HasForeignKey(c => c.SchoolId).OnDelete(DeleteBehavior.Cascade);
-        });
+        builder.Entity<SchoolDeletionCodeRequest>().HasOne<School>().WithMany().HasForeignKey(r => r.SchoolId).OnDelete(DeleteBehavior.Cascade);
+        builder.Entity<SchoolAdminContactChangeAuthorization>().HasOne<School>().WithMany().HasForeignKey(a => a.SchoolId).OnDelete(DeleteBehavior.Cascade);
+        builder.Entity<PendingSchoolAdminContactChange>().HasOne<School>().WithMany().HasForeignKey(c => c.SchoolId).OnDelete(DeleteBehavior.Cascade);
     }
 
     private static void ConfigureUsers(ModelBuilder builder)
@@ -469,7 +445,6 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
         {
             request.Property(r => r.CodeHash).HasMaxLength(64);
             request.HasOne<SchoolUser>().WithMany().HasForeignKey(r => r.SchoolUserId).OnDelete(DeleteBehavior.Cascade);
-            request.HasIndex(r => r.SchoolUserId);
         });
 
         builder.Entity<TwoFactorCredential>(credential =>
@@ -479,10 +454,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             credential.HasIndex(c => new { c.Scheme, c.OwnerId }).IsUnique();
         });
 
-        builder.Entity<PendingSchoolUserEmailChange>(change =>
-        {
-            change.HasOne<SchoolUser>().WithMany().HasForeignKey(c => c.SchoolUserId).OnDelete(DeleteBehavior.Cascade);
-        });
+        builder.Entity<PendingSchoolUserEmailChange>().HasOne<SchoolUser>().WithMany().HasForeignKey(c => c.SchoolUserId).OnDelete(DeleteBehavior.Cascade);
 
         builder.Entity<Parent>(parent =>
         {
@@ -499,19 +471,12 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
         {
             link.HasOne<Parent>().WithMany().HasForeignKey(l => l.ParentId).OnDelete(DeleteBehavior.Cascade);
             link.HasOne<Student>().WithMany().HasForeignKey(l => l.StudentId).OnDelete(DeleteBehavior.Cascade);
-            // One link per parent and student; a removed link is revived rather than added again.
+            // One link per parent and student.
             link.HasIndex(l => new { l.ParentId, l.StudentId }).IsUnique();
         });
 
-        builder.Entity<ParentOtpRequest>(request =>
-        {
-            request.HasOne<Parent>().WithMany().HasForeignKey(r => r.ParentId).OnDelete(DeleteBehavior.Cascade);
-        });
-
-        builder.Entity<ParentClaimRequest>(request =>
-        {
-            request.HasOne<Student>().WithMany().HasForeignKey(r => r.StudentId).OnDelete(DeleteBehavior.Cascade);
-        });
+        builder.Entity<ParentOtpRequest>().HasOne<Parent>().WithMany().HasForeignKey(r => r.ParentId).OnDelete(DeleteBehavior.Cascade);
+        builder.Entity<ParentClaimRequest>().HasOne<Student>().WithMany().HasForeignKey(r => r.StudentId).OnDelete(DeleteBehavior.Cascade);
 
         builder.Entity<WhatsAppSession>(session =>
         {
@@ -582,10 +547,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             year.HasIndex(y => y.SchoolId).IsUnique().HasFilter("\"IsCurrent\" = true");
         });
 
-        builder.Entity<Term>(term =>
-        {
-            term.HasOne<School>().WithMany().HasForeignKey(t => t.SchoolId).OnDelete(DeleteBehavior.Cascade);
-        });
+        builder.Entity<Term>().HasOne<School>().WithMany().HasForeignKey(t => t.SchoolId).OnDelete(DeleteBehavior.Cascade);
 
         builder.Entity<ClassSubject>(subject =>
         {
@@ -593,10 +555,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             subject.HasOne(s => s.Teacher).WithMany().HasForeignKey(s => s.TeacherId).OnDelete(DeleteBehavior.SetNull);
         });
 
-        builder.Entity<TimetablePeriodGroup>(group =>
-        {
-            group.HasOne<School>().WithMany().HasForeignKey(g => g.SchoolId).OnDelete(DeleteBehavior.Cascade);
-        });
+        builder.Entity<TimetablePeriodGroup>().HasOne<School>().WithMany().HasForeignKey(g => g.SchoolId).OnDelete(DeleteBehavior.Cascade);
 
         builder.Entity<TimetablePeriod>(period =>
         {
@@ -604,7 +563,6 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             period.Property(p => p.Name).HasMaxLength(50);
             period.Property(p => p.Order).HasDefaultValue(0);
             period.HasOne<School>().WithMany().HasForeignKey(p => p.SchoolId).OnDelete(DeleteBehavior.Cascade);
-            period.HasIndex(p => p.SchoolId);
             period.HasIndex(p => new { p.TimetablePeriodGroupId, p.Order });
         });
 
@@ -613,7 +571,6 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             slot.Property(s => s.RoomLabel).HasMaxLength(100);
             slot.HasOne<School>().WithMany().HasForeignKey(s => s.SchoolId).OnDelete(DeleteBehavior.Cascade);
             slot.HasOne(s => s.TimetablePeriod).WithMany().HasForeignKey(s => s.TimetablePeriodId).OnDelete(DeleteBehavior.Restrict);
-            slot.HasIndex(s => s.SchoolId);
             slot.HasIndex(s => new { s.TermId, s.ClassRoomId, s.DayOfWeek, s.TimetablePeriodId }).IsUnique();
         });
 
@@ -652,10 +609,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             payment.HasIndex(p => new { p.SchoolId, p.CreatedAt });
         });
 
-        builder.Entity<AssessmentWeight>(weight =>
-        {
-            weight.HasOne<School>().WithMany().HasForeignKey(w => w.SchoolId).OnDelete(DeleteBehavior.Cascade);
-        });
+        builder.Entity<AssessmentWeight>().HasOne<School>().WithMany().HasForeignKey(w => w.SchoolId).OnDelete(DeleteBehavior.Cascade);
 
         builder.Entity<StudentAssessment>(assessment =>
         {
@@ -710,8 +664,6 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             submission.HasOne<School>().WithMany().HasForeignKey(s => s.SchoolId).OnDelete(DeleteBehavior.Cascade);
             submission.HasOne<Term>().WithMany().HasForeignKey(s => s.TermId).OnDelete(DeleteBehavior.ClientSetNull);
             submission.HasIndex(s => new { s.ClassRoomId, s.Date }).IsUnique();
-            submission.HasIndex(s => s.SchoolId);
-            submission.HasIndex(s => s.TermId);
         });
 
         builder.Entity<ClassReportCardBulkJob>(job =>
@@ -760,7 +712,6 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             conversation.Property(c => c.Title).HasMaxLength(200);
             conversation.HasOne<School>().WithMany().HasForeignKey(c => c.SchoolId).OnDelete(DeleteBehavior.Restrict);
             conversation.HasOne(c => c.SchoolUser).WithMany().HasForeignKey(c => c.SchoolUserId).OnDelete(DeleteBehavior.Restrict);
-            conversation.HasIndex(c => c.SchoolId);
             conversation.HasIndex(c => new { c.SchoolUserId, c.LastMessageAt });
         });
 
@@ -789,15 +740,8 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             category.HasIndex(c => new { c.SchoolId, c.Name }).IsUnique();
         });
 
-        builder.Entity<FeeTemplate>(template =>
-        {
-            template.HasOne<School>().WithMany().HasForeignKey(t => t.SchoolId).OnDelete(DeleteBehavior.Cascade);
-        });
-
-        builder.Entity<FeeTemplateClass>(templateClass =>
-        {
-            templateClass.HasOne<School>().WithMany().HasForeignKey(c => c.SchoolId).OnDelete(DeleteBehavior.Cascade);
-        });
+        builder.Entity<FeeTemplate>().HasOne<School>().WithMany().HasForeignKey(t => t.SchoolId).OnDelete(DeleteBehavior.Cascade);
+        builder.Entity<FeeTemplateClass>().HasOne<School>().WithMany().HasForeignKey(c => c.SchoolId).OnDelete(DeleteBehavior.Cascade);
 
         builder.Entity<StudentBill>(bill =>
         {
@@ -954,10 +898,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             code.HasIndex(c => c.ExpiresAt);
         });
 
-        builder.Entity<AssessEmailChangeRequest>(request =>
-        {
-            request.HasIndex(r => r.AccountId);
-        });
+        builder.Entity<AssessEmailChangeRequest>().HasIndex(r => r.AccountId);
 
         builder.Entity<AssessPaper>(paper =>
         {
@@ -970,10 +911,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             paper.Property(p => p.Title).HasMaxLength(200);
         });
 
-        builder.Entity<AssessFormTemplate>(template =>
-        {
-            template.Property(t => t.Kind).HasConversion<string>().HasMaxLength(10);
-        });
+        builder.Entity<AssessFormTemplate>().Property(t => t.Kind).HasConversion<string>().HasMaxLength(10);
 
         builder.Entity<AssessBankQuestion>(question =>
         {
@@ -981,7 +919,6 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             question.Property(q => q.Kind).HasConversion<string>().HasMaxLength(10);
             question.Property(q => q.Text).HasMaxLength(4000);
             question.Property(q => q.Type).HasMaxLength(20);
-            question.HasOne(q => q.Organization).WithMany().HasForeignKey(q => q.OrganizationId).OnDelete(DeleteBehavior.Cascade);
             question.HasIndex(q => new { q.OrganizationId, q.CreatedAt });
         });
 
@@ -1067,7 +1004,6 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             answer.Property(a => a.AwardedMarks).HasPrecision(7, 2);
             answer.Property(a => a.Feedback).HasMaxLength(2000);
             answer.Property(a => a.Text).HasMaxLength(10000);
-            answer.HasOne(a => a.Attempt).WithMany(p => p.Answers).HasForeignKey(a => a.AttemptId).OnDelete(DeleteBehavior.Cascade);
             answer.HasOne(a => a.Question).WithMany().HasForeignKey(a => a.QuestionId).OnDelete(DeleteBehavior.NoAction);
             answer.HasIndex(a => new { a.AttemptId, a.QuestionId }).IsUnique();
         });
@@ -1134,11 +1070,8 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             entry.HasIndex(e => e.Email).IsUnique();
         });
 
-        builder.Entity<AssessFeatureSeen>(seen =>
-        {
-            // A feature is marked seen once per user.
-            seen.HasIndex(s => new { s.UserId, s.FeatureKey }).IsUnique();
-        });
+        // A feature is marked seen once per user.
+        builder.Entity<AssessFeatureSeen>().HasIndex(s => new { s.UserId, s.FeatureKey }).IsUnique();
 
         builder.Entity<AssessPaperVersion>(version =>
         {
@@ -1283,15 +1216,8 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             image.HasIndex(i => new { i.OfferId, i.SortOrder });
         });
 
-        builder.Entity<AssessBookingHours>(hours =>
-        {
-            hours.HasIndex(h => h.OrganizationId);
-        });
-
-        builder.Entity<AssessBookingBlock>(block =>
-        {
-            block.HasIndex(b => new { b.OrganizationId, b.StartsAt });
-        });
+        builder.Entity<AssessBookingHours>().HasIndex(h => h.OrganizationId);
+        builder.Entity<AssessBookingBlock>().HasIndex(b => new { b.OrganizationId, b.StartsAt });
 
         builder.Entity<AssessBookingField>(field =>
         {
@@ -1357,10 +1283,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             payment.Property(p => p.Reference).HasMaxLength(100);
         });
 
-        builder.Entity<AssessInvoiceNumberCounter>(counter =>
-        {
-            counter.HasIndex(c => c.OrganizationId).IsUnique();
-        });
+        builder.Entity<AssessInvoiceNumberCounter>().HasIndex(c => c.OrganizationId).IsUnique();
 
         builder.Entity<AssessInvoiceTax>(tax =>
         {
@@ -1374,10 +1297,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             code.HasIndex(c => new { c.OrganizationId, c.UserId });
         });
 
-        builder.Entity<AssessTaxRate>(rate =>
-        {
-            rate.HasIndex(r => r.OrganizationId);
-        });
+        builder.Entity<AssessTaxRate>().HasIndex(r => r.OrganizationId);
 
         builder.Entity<AssessSmsCreditEntry>(entry =>
         {
@@ -1403,10 +1323,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             discount.HasIndex(d => new { d.OrganizationId, d.Code });
         });
 
-        builder.Entity<AssessBookingDiscountOffer>(offer =>
-        {
-            offer.HasIndex(o => new { o.DiscountId, o.OfferId }).IsUnique();
-        });
+        builder.Entity<AssessBookingDiscountOffer>().HasIndex(o => new { o.DiscountId, o.OfferId }).IsUnique();
 
         builder.Entity<AssessBookingDiscountRedemption>(redemption =>
         {

@@ -4,7 +4,8 @@ namespace ZenbeZo.Core.Files;
 
 /// <summary>
 /// Seals the files kept beside the database (AES-GCM under the file key), so they are as useless
-/// to a thief as the database itself. A sealed file is nonce, tag and ciphertext.
+/// to a thief as the database itself. The key file and the keyed machine protector seal with it
+/// too. A sealed value is nonce, tag and ciphertext.
 /// </summary>
 public static class FileCipher
 {

@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using ZenbeZo.Core.Files;
 
 namespace ZenbeZo.Core.Security;
 
@@ -11,8 +12,6 @@ namespace ZenbeZo.Core.Security;
 public sealed class KeyEnvelope
 {
     private const int KeySize = 32;
-    private const int NonceSize = 12;
-    private const int TagSize = 16;
 
     private static readonly JsonSerializerOptions Json = new() { WriteIndented = true };
 
@@ -25,18 +24,11 @@ public sealed class KeyEnvelope
     public static KeyEnvelope Wrap(byte[] databaseKey, string recoveryKey, IMachineKeyProtector machine, int kdfIterations)
     {
         var salt = RandomNumberGenerator.GetBytes(16);
-        var sealedKey = new byte[NonceSize + TagSize + databaseKey.Length];
-        RandomNumberGenerator.Fill(sealedKey.AsSpan(0, NonceSize));
-        using (var aes = new AesGcm(Derive(recoveryKey, salt, kdfIterations), TagSize))
-        {
-            aes.Encrypt(sealedKey.AsSpan(0, NonceSize), databaseKey, sealedKey.AsSpan(NonceSize + TagSize), sealedKey.AsSpan(NonceSize, TagSize));
-        }
-
         return new KeyEnvelope
         {
             KdfIterations = kdfIterations,
             Salt = Convert.ToBase64String(salt),
-            RecoveryWrapped = Convert.ToBase64String(sealedKey),
+            RecoveryWrapped = Convert.ToBase64String(FileCipher.Seal(Derive(recoveryKey, salt, kdfIterations), databaseKey)),
             MachineWrapped = Convert.ToBase64String(machine.Protect(databaseKey)),
         };
     }
@@ -59,16 +51,9 @@ public sealed class KeyEnvelope
     {
         try
         {
-            var sealedKey = Convert.FromBase64String(RecoveryWrapped);
-            if (sealedKey.Length != NonceSize + TagSize + KeySize)
-            {
-                return null;
-            }
-
-            var key = new byte[KeySize];
-            using var aes = new AesGcm(Derive(RecoveryKey.Normalize(typedRecoveryKey), Convert.FromBase64String(Salt), KdfIterations), TagSize);
-            aes.Decrypt(sealedKey.AsSpan(0, NonceSize), sealedKey.AsSpan(NonceSize + TagSize), sealedKey.AsSpan(NonceSize, TagSize), key);
-            return key;
+            var key = FileCipher.Open(Derive(RecoveryKey.Normalize(typedRecoveryKey), Convert.FromBase64String(Salt), KdfIterations),
+                Convert.FromBase64String(RecoveryWrapped));
+            return key.Length == KeySize ? key : null;
         }
         catch (Exception exception) when (exception is CryptographicException or FormatException or ArgumentException)
         {

@@ -15,9 +15,9 @@ public sealed record LoginResult(SchoolUser User, LiteUser Account);
 /// </summary>
 public sealed class LoginService(int passwordIterations = 600_000)
 {
-    public const int MaxFailedAttempts = 5;
+    private const int MaxFailedAttempts = 5;
 
-    public static readonly TimeSpan LockoutDuration = TimeSpan.FromMinutes(15);
+    private static readonly TimeSpan LockoutDuration = TimeSpan.FromMinutes(15);
 
     private const string WrongDetails = "The username or password is not right.";
 

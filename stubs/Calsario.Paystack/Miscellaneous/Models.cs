@@ -17,6 +17,5 @@ public sealed class Bank
     public string? Slug { get; init; }
     public string? Code { get; init; }
     public string? Currency { get; init; }
-    public string? Type { get; init; }
     public bool? Active { get; init; }
 }

@@ -27,7 +27,6 @@ public sealed class UpdateSubaccountRequest
 public sealed class Subaccount
 {
     public string? SubaccountCode { get; init; }
-    public string? BusinessName { get; init; }
     public string? AccountNumber { get; init; }
     public string? SettlementBank { get; init; }
     public decimal PercentageCharge { get; init; }

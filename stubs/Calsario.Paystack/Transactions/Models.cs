@@ -23,14 +23,12 @@ public sealed class InitializeTransactionRequest
 public sealed class TransactionInitialization
 {
     public string? AuthorizationUrl { get; init; }
-    public string? AccessCode { get; init; }
     public string? Reference { get; init; }
 }
 
 public sealed class Transaction
 {
     public string? Status { get; init; }
-    public string? Reference { get; init; }
     public long? Amount { get; init; }
     public string? Currency { get; init; }
 

@@ -14,7 +14,6 @@ public sealed class CreateTransferRecipientRequest
 public sealed class TransferRecipient
 {
     public string? RecipientCode { get; init; }
-    public string? Name { get; init; }
 }
 
 public sealed class BulkTransferRequest
@@ -36,17 +35,11 @@ public sealed class BulkTransferItem
 public sealed class BulkTransferResult
 {
     public string? Reference { get; init; }
-    public string? Recipient { get; init; }
-    public long Amount { get; init; }
     public string? TransferCode { get; init; }
-    public string? Status { get; init; }
 }
 
 public sealed class Transfer
 {
-    public string? Reference { get; init; }
-    public string? TransferCode { get; init; }
-    public long Amount { get; init; }
     public string? Status { get; init; }
 }
 

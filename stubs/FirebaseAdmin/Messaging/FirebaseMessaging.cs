@@ -7,11 +7,6 @@ public enum MessagingErrorCode
 {
     InvalidArgument,
     Unregistered,
-    SenderIdMismatch,
-    QuotaExceeded,
-    Unavailable,
-    Internal,
-    ThirdPartyAuthError,
 }
 
 public sealed class FirebaseMessagingException(MessagingErrorCode? messagingErrorCode, string message) : Exception(message)
@@ -19,16 +14,9 @@ public sealed class FirebaseMessagingException(MessagingErrorCode? messagingErro
     public MessagingErrorCode? MessagingErrorCode { get; } = messagingErrorCode;
 }
 
-public sealed class SendResponse
+public sealed class SendResponse(FirebaseMessagingException? exception)
 {
-    internal SendResponse(string? messageId, FirebaseMessagingException? exception)
-    {
-        MessageId = messageId;
-        Exception = exception;
-    }
-
-    public string? MessageId { get; }
-    public FirebaseMessagingException? Exception { get; }
+    public FirebaseMessagingException? Exception { get; } = exception;
     public bool IsSuccess => Exception is null;
 }
 
@@ -36,20 +24,20 @@ public sealed class BatchResponse(IReadOnlyList<SendResponse> responses)
 {
     public IReadOnlyList<SendResponse> Responses { get; } = responses;
     public int SuccessCount => Responses.Count(r => r.IsSuccess);
-    public int FailureCount => Responses.Count - SuccessCount;
 }
 
 public sealed class FirebaseMessaging
 {
     private const int MaxTokensPerBatch = 500;
-    private readonly FirebaseApp _app;
 
-    private FirebaseMessaging(FirebaseApp app) => _app = app;
+    private FirebaseMessaging()
+    {
+    }
 
     public static FirebaseMessaging GetMessaging(FirebaseApp app)
     {
         ArgumentNullException.ThrowIfNull(app);
-        return new FirebaseMessaging(app);
+        return new FirebaseMessaging();
     }
 
     /// <summary>One response per token, in token order.</summary>
@@ -65,8 +53,8 @@ public sealed class FirebaseMessaging
         cancellationToken.ThrowIfCancellationRequested();
         var responses = tokens
             .Select(token => string.IsNullOrWhiteSpace(token)
-                ? new SendResponse(null, new FirebaseMessagingException(MessagingErrorCode.InvalidArgument, "The registration token is not valid."))
-                : new SendResponse($"projects/{_app.Options.ProjectId}/messages/{Guid.NewGuid():N}", null))
+                ? new SendResponse(new FirebaseMessagingException(MessagingErrorCode.InvalidArgument, "The registration token is not valid."))
+                : new SendResponse(null))
             .ToList();
         return Task.FromResult(new BatchResponse(responses));
     }

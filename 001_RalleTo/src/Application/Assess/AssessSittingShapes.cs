@@ -1,7 +1,7 @@
 namespace RalleTo.Application.Assess;
 
-// The types the sitting-editor, reader and results records name. Nothing reads a value of them
-// yet, so they carry no members until a caller needs one.
+// The types the sitting-editor, reader and results records name. Nothing reads a value of them,
+// so they carry no members.
 
 public enum AssessAccessRequirement { }
 

@@ -50,15 +50,7 @@ public class AssessTestimonialService : IAssessTestimonialService
         var query = _db.AssessTestimonials.AsNoTracking().OrderByDescending(t => t.CreatedAt);
         var total = await query.CountAsync(cancellationToken);
         var items = await query.Skip((page - 1) * pageSize).Take(pageSize)
-            .Select(t => new AssessTestimonialDto
-            {
-                Id = t.Id,
-                Name = t.Name,
-                OrganisationName = t.OrganisationName,
-                Message = t.Message,
-                Status = t.Status,
-                CreatedAt = t.CreatedAt,
-            })
+            .Select(t => ToDto(t))
             .ToListAsync(cancellationToken);
 
         return new PagedResult<AssessTestimonialDto> { Items = items, Page = page, PageSize = pageSize, TotalCount = total };
@@ -74,16 +66,18 @@ public class AssessTestimonialService : IAssessTestimonialService
         testimonial.UpdatedAt = DateTimeOffset.UtcNow;
         await _db.SaveChangesAsync(cancellationToken);
 
-        return Result<AssessTestimonialDto>.Success(new AssessTestimonialDto
-        {
-            Id = testimonial.Id,
-            Name = testimonial.Name,
-            OrganisationName = testimonial.OrganisationName,
-            Message = testimonial.Message,
-            Status = testimonial.Status,
-            CreatedAt = testimonial.CreatedAt,
-        });
+        return Result<AssessTestimonialDto>.Success(ToDto(testimonial));
     }
+
+    private static AssessTestimonialDto ToDto(AssessTestimonial t) => new()
+    {
+        Id = t.Id,
+        Name = t.Name,
+        OrganisationName = t.OrganisationName,
+        Message = t.Message,
+        Status = t.Status,
+        CreatedAt = t.CreatedAt,
+    };
 
     public async Task<Result> DeleteAsync(Guid id, CancellationToken cancellationToken = default)
     {

@@ -36,7 +36,7 @@ public sealed record MarkFeaturesSeenRequest(IReadOnlyList<string> Keys);
 public sealed class AssessWhatsNewService : IAssessWhatsNewService
 {
     /// <summary>The key under which the welcome intro is recorded.</summary>
-    public const string IntroKey = "intro";
+    private const string IntroKey = "intro";
 
     private const int MaxKeyLength = 60;
 

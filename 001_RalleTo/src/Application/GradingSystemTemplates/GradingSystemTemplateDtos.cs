@@ -1,4 +1,4 @@
-using RalleTo.Application.GradingSystems;
+using RalleTo.Application.Grading;
 
 namespace RalleTo.Application.GradingSystemTemplates;
 

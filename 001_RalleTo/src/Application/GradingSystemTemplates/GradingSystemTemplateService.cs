@@ -1,7 +1,7 @@
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
-using RalleTo.Application.GradingSystems;
+using RalleTo.Application.Grading;
 using RalleTo.Domain.Entities;
 
 namespace RalleTo.Application.GradingSystemTemplates;

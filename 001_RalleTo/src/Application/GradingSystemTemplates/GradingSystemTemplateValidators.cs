@@ -1,5 +1,5 @@
 using FluentValidation;
-using RalleTo.Application.GradingSystems;
+using RalleTo.Application.Grading;
 
 namespace RalleTo.Application.GradingSystemTemplates;
 

@@ -1,3 +1,4 @@
+using RalleTo.Application.Grading;
 
 namespace RalleTo.Application.GradingSystems;
 

@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
+using RalleTo.Application.Grading;
 using RalleTo.Domain.Entities;
 
 namespace RalleTo.Application.GradingSystems;

@@ -1,4 +1,5 @@
 using FluentValidation;
+using RalleTo.Application.Grading;
 
 namespace RalleTo.Application.GradingSystems;
 

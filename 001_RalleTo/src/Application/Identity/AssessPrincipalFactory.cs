@@ -31,7 +31,7 @@ public static class AssessPrincipalFactory
         foreach (var p in permissions)
             claims.Add(new Claim(AppClaimTypes.Permission, p));
         if (twoFactorSetupRequired)
-            claims.Add(new Claim("two_factor_setup_required", "true"));
+            claims.Add(new Claim(AppClaimTypes.TwoFactorSetupRequired, "true"));
 
         return new ClaimsPrincipal(new ClaimsIdentity(claims, authenticationScheme));
     }

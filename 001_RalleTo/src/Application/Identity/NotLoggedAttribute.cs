@@ -3,5 +3,5 @@ namespace RalleTo.Application.Identity;
 /// <summary>
 /// Marks a value that must never be written to a log, such as a plaintext token.
 /// </summary>
-[AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field)]
+[AttributeUsage(AttributeTargets.Constructor | AttributeTargets.Parameter)]
 public sealed class NotLoggedAttribute : Attribute;

@@ -1,4 +1,4 @@
-namespace RalleTo.Application.GradingSystems;
+namespace RalleTo.Application.Grading;
 
 /// <summary>
 /// One grade band as sent by a caller, shared by school grading systems and platform templates.
