@@ -13,17 +13,18 @@ public partial class AppDbContext
     private static void SeedStatutoryRateTable(ModelBuilder builder)
     {
         // Each band's lower bound equals the previous band's upper bound, and the last band's null
-        // upper bound leaves it open-ended. The JSON keys come out as the lowercase names from, to
-        // and rate. For example, an amount of 55000 falls in the 49000–60000 band at 5%.
+        // upper bound leaves it open-ended. The JSON keys are FromMinor, ToMinor and RatePercent,
+        // the names PayrollCalculator and PayeBandJson read. For example, an amount of 55000 falls
+        // in the 49000–60000 band at 5%.
         var ratesJson = JsonSerializer.Serialize(new object[]
         {
-            new { from = 0L, to = (long?)49000L, rate = 0m },
-            new { from = 49000L, to = (long?)60000L, rate = 5m },
-            new { from = 60000L, to = (long?)73000L, rate = 10m },
-            new { from = 73000L, to = (long?)389667L, rate = 17.5m },
-            new { from = 389667L, to = (long?)1989667L, rate = 25m },
-            new { from = 1989667L, to = (long?)5041667L, rate = 30m },
-            new { from = 5041667L, to = (long?)null, rate = 35m },
+            new { FromMinor = 0L, ToMinor = (long?)49000L, RatePercent = 0m },
+            new { FromMinor = 49000L, ToMinor = (long?)60000L, RatePercent = 5m },
+            new { FromMinor = 60000L, ToMinor = (long?)73000L, RatePercent = 10m },
+            new { FromMinor = 73000L, ToMinor = (long?)389667L, RatePercent = 17.5m },
+            new { FromMinor = 389667L, ToMinor = (long?)1989667L, RatePercent = 25m },
+            new { FromMinor = 1989667L, ToMinor = (long?)5041667L, RatePercent = 30m },
+            new { FromMinor = 5041667L, ToMinor = (long?)null, RatePercent = 35m },
         });
 
         // HasData needs constant values, so the Id and CreatedAt are fixed literals; computed

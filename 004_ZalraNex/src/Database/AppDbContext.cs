@@ -393,7 +393,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
         builder.Entity<SchoolCensusSupplement>(supplement =>
         {
             supplement.Property(s => s.UpdatedBy).HasMaxLength(256);
-            supplement.HasOne(s => s.AcademicYear).WithMany().HasForeignKey(s => s.AcademicYearId).OnDelete(DeleteBehavior.Restrict);
+            supplement.HasOne(s => s.AcademicYear).WithMany().HasForeignKey(s => s.AcademicYearId).OnDelete(DeleteBehavior.Cascade);
             supplement.HasOne<School>().WithMany().HasForeignKey(s => s.SchoolId).OnDelete(DeleteBehavior.Cascade);
             supplement.HasIndex(s => new { s.SchoolId, s.AcademicYearId }).IsUnique();
         });
@@ -403,7 +403,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
             request.Property(r => r.FailureReason).HasMaxLength(1000);
             request.Property(r => r.Origin).HasConversion<string>().HasMaxLength(20);
             request.Property(r => r.Status).HasConversion<string>().HasMaxLength(20);
-            request.HasOne<School>().WithMany().HasForeignKey(r => r.SchoolId).OnDelete(DeleteBehavior.Restrict);
+            request.HasOne<School>().WithMany().HasForeignKey(r => r.SchoolId).OnDelete(DeleteBehavior.Cascade);
             request.HasIndex(r => new { r.SchoolId, r.Status });
         });
 
@@ -585,7 +585,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
         {
             enrollment.Property(e => e.Status).HasConversion<string>().HasMaxLength(20);
             enrollment.HasOne<School>().WithMany().HasForeignKey(e => e.SchoolId).OnDelete(DeleteBehavior.Restrict);
-            enrollment.HasOne(e => e.Student).WithMany(s => s.Enrollments).HasForeignKey(e => e.StudentId).OnDelete(DeleteBehavior.Restrict);
+            enrollment.HasOne(e => e.Student).WithMany(s => s.Enrollments).HasForeignKey(e => e.StudentId).OnDelete(DeleteBehavior.Cascade);
             enrollment.HasIndex(e => new { e.ClassRoomId, e.AcademicYearId });
             enrollment.HasIndex(e => new { e.SchoolId, e.AcademicYearId });
             enrollment.HasIndex(e => new { e.StudentId, e.AcademicYearId }).IsUnique();
@@ -691,7 +691,7 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
         {
             log.Property(l => l.Feature).HasMaxLength(60);
             log.Property(l => l.RequestedBy).HasMaxLength(256);
-            log.HasOne<School>().WithMany().HasForeignKey(l => l.SchoolId).OnDelete(DeleteBehavior.Restrict);
+            log.HasOne<School>().WithMany().HasForeignKey(l => l.SchoolId).OnDelete(DeleteBehavior.Cascade);
             log.HasIndex(l => new { l.SchoolId, l.CreatedAt });
         });
 
@@ -710,8 +710,8 @@ public partial class AppDbContext : DbContext, IApplicationDbContext, IDataProte
         builder.Entity<SupportConversation>(conversation =>
         {
             conversation.Property(c => c.Title).HasMaxLength(200);
-            conversation.HasOne<School>().WithMany().HasForeignKey(c => c.SchoolId).OnDelete(DeleteBehavior.Restrict);
-            conversation.HasOne(c => c.SchoolUser).WithMany().HasForeignKey(c => c.SchoolUserId).OnDelete(DeleteBehavior.Restrict);
+            conversation.HasOne<School>().WithMany().HasForeignKey(c => c.SchoolId).OnDelete(DeleteBehavior.Cascade);
+            conversation.HasOne(c => c.SchoolUser).WithMany().HasForeignKey(c => c.SchoolUserId).OnDelete(DeleteBehavior.Cascade);
             conversation.HasIndex(c => new { c.SchoolUserId, c.LastMessageAt });
         });
 

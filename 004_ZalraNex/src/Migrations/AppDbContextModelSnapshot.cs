@@ -9606,7 +9606,7 @@ namespace ZalraNex.Migrations
                             Id = new Guid("e0000000-0000-0000-0000-000000000001"),
                             CreatedAt = new DateTimeOffset(new DateTime(2026, 9, 17, 0, 0, 0, 0, DateTimeKind.Unspecified), new TimeSpan(0, 0, 0, 0, 0)),
                             EffectiveFrom = new DateOnly(2026, 1, 1),
-                            PayeBandsJson = "[{\"from\":0,\"to\":49000,\"rate\":0},{\"from\":49000,\"to\":60000,\"rate\":5},{\"from\":60000,\"to\":73000,\"rate\":10},{\"from\":73000,\"to\":389667,\"rate\":17.5},{\"from\":389667,\"to\":1989667,\"rate\":25},{\"from\":1989667,\"to\":5041667,\"rate\":30},{\"from\":5041667,\"to\":null,\"rate\":35}]",
+                            PayeBandsJson = "[{\"FromMinor\":0,\"ToMinor\":49000,\"RatePercent\":0},{\"FromMinor\":49000,\"ToMinor\":60000,\"RatePercent\":5},{\"FromMinor\":60000,\"ToMinor\":73000,\"RatePercent\":10},{\"FromMinor\":73000,\"ToMinor\":389667,\"RatePercent\":17.5},{\"FromMinor\":389667,\"ToMinor\":1989667,\"RatePercent\":25},{\"FromMinor\":1989667,\"ToMinor\":5041667,\"RatePercent\":30},{\"FromMinor\":5041667,\"ToMinor\":null,\"RatePercent\":35}]",
                             SourceNote = "Seeded 2026-09-17 from published Ghana payroll guides (SSNIT 18.5% total = 13% employer + 5.5% employee, Tier 2's 5% carved out of that 5.5%; 2026 monthly PAYE bands). Not yet confirmed against a live GRA/SSNIT circular or signed off by an accountant - verify before the first real run.",
                             SsnitEmployeeTier1RatePercent = 0.5m,
                             SsnitEmployerRatePercent = 13m,
@@ -10742,7 +10742,7 @@ namespace ZalraNex.Migrations
                     b.HasOne("RalleTo.Domain.Entities.School", null)
                         .WithMany()
                         .HasForeignKey("SchoolId")
-                        .OnDelete(DeleteBehavior.Restrict);
+                        .OnDelete(DeleteBehavior.Cascade);
                 });
 
             modelBuilder.Entity("RalleTo.Domain.Entities.Announcement", b =>
@@ -11412,7 +11412,7 @@ namespace ZalraNex.Migrations
                     b.HasOne("RalleTo.Domain.Entities.Student", "Student")
                         .WithMany("Enrollments")
                         .HasForeignKey("StudentId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.Navigation("AcademicYear");
@@ -11969,7 +11969,7 @@ namespace ZalraNex.Migrations
                     b.HasOne("RalleTo.Domain.Entities.AcademicYear", "AcademicYear")
                         .WithMany()
                         .HasForeignKey("AcademicYearId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.HasOne("RalleTo.Domain.Entities.School", null)
@@ -12004,7 +12004,7 @@ namespace ZalraNex.Migrations
                     b.HasOne("RalleTo.Domain.Entities.School", null)
                         .WithMany()
                         .HasForeignKey("SchoolId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
                 });
 
@@ -12359,13 +12359,13 @@ namespace ZalraNex.Migrations
                     b.HasOne("RalleTo.Domain.Entities.School", null)
                         .WithMany()
                         .HasForeignKey("SchoolId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.HasOne("RalleTo.Domain.Entities.SchoolUser", "SchoolUser")
                         .WithMany()
                         .HasForeignKey("SchoolUserId")
-                        .OnDelete(DeleteBehavior.Restrict)
+                        .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
 
                     b.Navigation("SchoolUser");

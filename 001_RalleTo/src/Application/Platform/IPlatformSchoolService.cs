@@ -83,8 +83,8 @@ public interface IPlatformSchoolService
     /// proceed without a link only the school's on-file admin can confirm. This method
     /// only ever creates that request and sends the code email; the purge itself
     /// happens later, once the code is confirmed. Nothing here destroys the school
-    /// row itself — a platform-initiated hard delete is no less <c>Restrict</c>-bounded
-    /// than the school's own request, and <c>Schools.Delete</c> still would not go through.
+    /// row itself; the hard delete job does, and the rows that still refer to the school go
+    /// with it.
     /// </summary>
     Task<Result> RequestHardDeleteAsync(Guid schoolId, Guid adminId, CancellationToken cancellationToken = default, string? verificationNote = null);
 }

@@ -140,11 +140,11 @@ namespace ZalraNex.Database.CompiledModels
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             // SchoolId is nullable, so a log may belong to no school; when set, it must match an
-            // existing school Id or the insert fails.
+            // existing school Id or the insert fails. Deleting the school deletes its logs.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SchoolId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.Cascade,
                 unique: false);
 
             return runtimeForeignKey;

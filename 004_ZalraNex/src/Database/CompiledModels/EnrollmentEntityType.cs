@@ -254,15 +254,14 @@ namespace ZalraNex.Database.CompiledModels
         }
 
         /// <summary>
-        /// Restrict also applies to students, so a student with enrollments cannot be deleted
-        /// directly. Removing the enrollments first is required, because they will not be cascaded.
+        /// Unlike the school link, deleting a student deletes the student's enrollments with it.
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey4(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("StudentId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             var student = declaringEntityType.AddNavigation("Student",

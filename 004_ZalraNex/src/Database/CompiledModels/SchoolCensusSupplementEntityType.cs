@@ -252,13 +252,11 @@ namespace ZalraNex.Database.CompiledModels
         /// </summary>
         public static global::Microsoft.EntityFrameworkCore.Metadata.RuntimeForeignKey CreateForeignKey1(global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType declaringEntityType, global::Microsoft.EntityFrameworkCore.Metadata.RuntimeEntityType principalEntityType)
         {
-            // Deleting an academic year is restricted: the delete is refused while census rows
-            // still point at it, so a year's records must be removed or moved before the year
-            // itself can go.
+            // Deleting an academic year deletes its census rows with it.
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("AcademicYearId")! },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id")! })!,
                 principalEntityType,
-                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Restrict,
+                deleteBehavior: global::Microsoft.EntityFrameworkCore.DeleteBehavior.Cascade,
                 required: true);
 
             // Navigation on the dependent side for the year link only; it is not eager-loaded, so

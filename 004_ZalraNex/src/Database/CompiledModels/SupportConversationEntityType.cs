@@ -131,30 +131,30 @@ namespace ZalraNex.Database.CompiledModels
         }
 
         /// <summary>
-        /// Links SchoolId to the principal's Id with no navigation on this side. Restrict makes
-        /// deleting a school that still has conversations fail instead of cascading.
+        /// Links SchoolId to the principal's Id with no navigation on this side. Deleting a school
+        /// deletes its conversations with it.
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey1(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SchoolId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             return runtimeForeignKey;
         }
 
         /// <summary>
-        /// Links SchoolUserId to the principal's Id, also with Restrict, so a user with
-        /// conversations cannot be deleted until they are removed first.
+        /// Links SchoolUserId to the principal's Id; deleting the user deletes their
+        /// conversations too.
         /// </summary>
         public static RuntimeForeignKey CreateForeignKey2(RuntimeEntityType declaringEntityType, RuntimeEntityType principalEntityType)
         {
             var runtimeForeignKey = declaringEntityType.AddForeignKey(new[] { declaringEntityType.FindProperty("SchoolUserId") },
                 principalEntityType.FindKey(new[] { principalEntityType.FindProperty("Id") }),
                 principalEntityType,
-                deleteBehavior: DeleteBehavior.Restrict,
+                deleteBehavior: DeleteBehavior.Cascade,
                 required: true);
 
             // onDependent means SupportConversation.SchoolUser points at the principal; it is the
