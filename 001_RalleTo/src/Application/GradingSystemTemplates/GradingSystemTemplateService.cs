@@ -120,6 +120,7 @@ public class GradingSystemTemplateService : IGradingSystemTemplateService
         // across an update.
         _db.GradingScaleTemplates.RemoveRange(template.Scales);
         template.Scales = BuildScales(request.Scales);
+        _db.GradingScaleTemplates.AddRange(template.Scales);
 
         // When IsDefault is false nothing else changes, so the set may end up with no default
         // template.

@@ -143,6 +143,7 @@ public class GradingSystemService : IGradingSystemService
         // Replace the scale bands wholesale.
         _db.GradingScales.RemoveRange(system.Scales);
         system.Scales = BuildScales(schoolId, request.Scales);
+        _db.GradingScales.AddRange(system.Scales);
 
         // Sending IsDefault false never clears an existing default; a school leaves one default
         // only by promoting another.

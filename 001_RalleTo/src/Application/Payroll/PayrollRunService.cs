@@ -142,6 +142,7 @@ public class PayrollRunService(IApplicationDbContext db, IPayrollNotificationSer
         // nothing may hold a draft line id across a recalculate.
         db.PayslipLines.RemoveRange(run.Lines);
         run.Lines = await BuildLinesAsync(schoolId, rates, cancellationToken);
+        db.PayslipLines.AddRange(run.Lines);
         ApplyTotals(run);
         run.UpdatedAt = DateTimeOffset.UtcNow;
 

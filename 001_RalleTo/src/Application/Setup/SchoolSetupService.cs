@@ -246,6 +246,7 @@ public class SchoolSetupService : ISchoolSetupService
             Interpretation = s.Interpretation,
             Order = s.Order
         }).ToList();
+        _db.GradingScales.AddRange(gradingSystem.Scales);
 
         await _db.SaveChangesAsync(cancellationToken);
 
