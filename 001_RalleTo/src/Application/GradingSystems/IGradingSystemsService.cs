@@ -9,10 +9,10 @@ namespace RalleTo.Application.GradingSystems;
 public record UpdateGradingSystemRequest
 {
     public string Name { get; init; } = string.Empty;
-    public string Type { get; init; }
-    public string Description { get; init; }
+    public string? Type { get; init; }
+    public string? Description { get; init; }
     public bool IsDefault { get; init; }
-    public string Config { get; init; }
+    public string? Config { get; init; }
     public List<GradingScaleInput> Scales { get; init; } = [];
 }
 

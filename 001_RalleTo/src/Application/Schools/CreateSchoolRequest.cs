@@ -8,10 +8,10 @@ public record CreateSchoolRequest
 {
     public string Name { get; init; } = string.Empty;
     public string Slug { get; init; } = string.Empty;
-    public string Email { get; init; }
+    public string? Email { get; init; }
     public string? Phone { get; init; }
     public string Address { get; init; } = string.Empty;
-    public string Motto { get; init; }
+    public string? Motto { get; init; }
     public string AdminEmail { get; init; } = string.Empty;
     /// <summary>
     /// Defaults to an empty string rather than null when the caller omits it.
@@ -30,7 +30,7 @@ public record CreateSchoolRequest
     public bool? PayrollEnabledOverride { get; init; }
     public bool? ExpenseTrackingEnabledOverride { get; init; }
     public bool? InventoryManagementEnabledOverride { get; init; }
-    public string Domain { get; init; }
+    public string? Domain { get; init; }
     /// <summary>
     /// Overrides the plan price; null keeps the plan's amount.
     /// </summary>
