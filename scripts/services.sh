@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Installs (where missing) and starts the local services that the tests and RennoRex need:
-# PostgreSQL 15 on 127.0.0.1:$PGPORT and Redis on 127.0.0.1:$REDIS_PORT. Safe to run again.
+# PostgreSQL 15 on 127.0.0.1:$PGPORT, Redis on 127.0.0.1:$REDIS_PORT, and the stand-in for outside
+# servers (stubs/OutsideServices: SMTP on 127.0.0.1:1025, HTTP on 127.0.0.1:5999). Safe to run again.
 set -euo pipefail
 
 PGPORT="${PGPORT:-5432}"
@@ -36,4 +37,11 @@ fi
 if ! (exec 3<>"/dev/tcp/127.0.0.1/$REDIS_PORT") 2>/dev/null; then
   redis-server --bind 127.0.0.1 --port "$REDIS_PORT" --save '' --appendonly no --daemonize yes >/dev/null
 fi
-echo "services: PostgreSQL on 127.0.0.1:$PGPORT, Redis on 127.0.0.1:$REDIS_PORT"
+# The outside-servers stand-in, built into a folder of its own so that later builds leave it alone.
+if ! (exec 3<>/dev/tcp/127.0.0.1/5999) 2>/dev/null; then
+  OUTSIDE_BIN="${OUTSIDE_BIN:-/tmp/program-outside-services-bin}"
+  dotnet build "$(dirname "$0")/../stubs/OutsideServices/OutsideServices.csproj" --disable-build-servers -nologo -v q -clp:ErrorsOnly -o "$OUTSIDE_BIN"
+  (cd "$OUTSIDE_BIN" && setsid nohup dotnet OutsideServices.dll >outside-services.log 2>&1 </dev/null &)
+  for _ in $(seq 120); do (exec 3<>/dev/tcp/127.0.0.1/5999) 2>/dev/null && break; sleep 0.5; done
+fi
+echo "services: PostgreSQL on 127.0.0.1:$PGPORT, Redis on 127.0.0.1:$REDIS_PORT, outside-servers stand-in on 127.0.0.1:1025 and :5999"

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts RennoRex (the web API) on a loopback port: the local PostgreSQL and Redis it needs
+# Starts RennoRex (the web API) on a loopback port: the local PostgreSQL, Redis and outside-servers stand-in it needs
 # (scripts/services.sh), the database schema (ZalraNex's migrations), then the server.
 set -euo pipefail
 cd "$(dirname "$0")/.."

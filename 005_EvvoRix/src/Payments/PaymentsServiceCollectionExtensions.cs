@@ -64,6 +64,14 @@ public static class PaymentsServiceCollectionExtensions
         services.AddHttpClient("Hubtel").AddStandardResilienceHandler();
         services.AddHttpClient("Paystack").AddStandardResilienceHandler();
 
+        // Every client, the Hubtel package's own included, reaches Hubtel's hosts at HubtelSettings:BaseUrl
+        // when it is set.
+        var hubtelBaseUrl = configuration["HubtelSettings:BaseUrl"];
+        if (!string.IsNullOrWhiteSpace(hubtelBaseUrl))
+        {
+            services.ConfigureHttpClientDefaults(client => client.AddHttpMessageHandler(() => new HubtelBaseUrlHandler(new Uri(hubtelBaseUrl))));
+        }
+
         // Application services.
         services.AddScoped<IHubtelPaymentService, HubtelService>();
         services.AddScoped<IHubtelVerificationService, HubtelVerificationService>();
