@@ -11,7 +11,7 @@ namespace RennoRex.Tests;
 /// on a database of its own made and migrated for this run and dropped afterwards. Everything the
 /// program writes to the console is kept in <see cref="Log"/>.
 /// </summary>
-public sealed class RennoRexApp : WebApplicationFactory<Program>, IAsyncLifetime
+public class RennoRexApp : WebApplicationFactory<Program>, IAsyncLifetime
 {
     private const string ServerConnection = "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres";
     private readonly string _database = "renvovex_test_" + Guid.NewGuid().ToString("N")[..12];
@@ -22,7 +22,7 @@ public sealed class RennoRexApp : WebApplicationFactory<Program>, IAsyncLifetime
         get { lock (_log) return _log.ToString(); }
     }
 
-    public async Task InitializeAsync()
+    public virtual async Task InitializeAsync()
     {
         var connectionString = $"{ServerConnection};Database={_database}";
         // Read by Program before the host is built, so it is handed over through the environment.
