@@ -275,11 +275,6 @@ internal sealed class LiteBackupService
         {
             return File.Exists(path) ? null : "That backup file was not found.";
         }
-        var folder = Path.GetDirectoryName(path);
-        if (folder is null || !Directory.Exists(folder))
-        {
-            return "That folder does not exist.";
-        }
         // Inside the app's own data folder, only its backup folder may hold a backup.
         var livingIn = Path.GetFullPath(Paths.Root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         var target = Path.GetFullPath(path);
@@ -295,6 +290,11 @@ internal sealed class LiteBackupService
             // The backup folder is created only when the target is inside it, so other
             // destinations must already exist.
             Directory.CreateDirectory(Paths.BackupFolder);
+        }
+        var folder = Path.GetDirectoryName(path);
+        if (folder is null || !Directory.Exists(folder))
+        {
+            return "That folder does not exist.";
         }
         return null;
     }
