@@ -49,7 +49,7 @@ internal sealed class TeacherScopeFilter : IAsyncActionFilter
             context.Result = new ObjectResult(new
             {
                 error = "forbidden",
-                issues = new[]
+                errors = new[]
                 {
                     "You can only do this for the classes and subjects you were given. "
                     + "Ask the Owner or the head teacher to add this class to your account under People.",
