@@ -537,7 +537,7 @@ public static class SchoolModules
                         "Unpaid bills of the old class are cancelled and bills for the new class are made.", "Move student",
                         [new ChoiceField("NewClassRoomId", "New class", classes) { Required = true }],
                         form => m.Api.PostAsync(m.School("/enrollments/change-class"),
-                            new { studentId = row.Str("studentId"), form.Field<ChoiceField>("NewClassRoomId").Selected!.Id }));
+                            new { studentId = row.Str("studentId"), newClassRoomId = form.Field<ChoiceField>("NewClassRoomId").Selected!.Id }));
                 },
                 done: "Student moved.")));
             actions.Add(new("Promote to next year", row: true,
@@ -553,9 +553,9 @@ public static class SchoolModules
                         ],
                         form => m.Api.PostAsync(m.School("/enrollments/promote"), new
                         {
-                            ids = new[] { row.Id },
-                            classRoomId = form.Field<ChoiceField>("Class").Selected!.Id,
-                            academicYearId = form.Field<ChoiceField>("Year").Selected!.Id,
+                            enrollmentIds = new[] { row.Id },
+                            targetClassRoomId = form.Field<ChoiceField>("Class").Selected!.Id,
+                            targetAcademicYearId = form.Field<ChoiceField>("Year").Selected!.Id,
                         }));
                 },
                 done: "Student promoted.")));
@@ -564,7 +564,7 @@ public static class SchoolModules
                 {
                     // Nothing is sent unless the user confirms.
                     if (!m.Confirm($"Graduate {row}?", "They leave the active roster. Their records are kept.", "Graduate")) return;
-                    var r = await m.Api.PostAsync(m.School("/enrollments/graduate"), new { ids = new[] { row.Id } });
+                    var r = await m.Api.PostAsync(m.School("/enrollments/graduate"), new { enrollmentIds = new[] { row.Id } });
                     if (!r.Ok) { m.Error = r.Problems; return; }
                     await m.ReloadAsync();
                     m.Say("Student graduated.");
@@ -574,7 +574,7 @@ public static class SchoolModules
                 {
                     // Nothing is sent unless the user confirms.
                     if (!m.Confirm($"Withdraw {row}?", "They leave the school. Their records are kept.", "Withdraw")) return;
-                    var r = await m.Api.PostAsync(m.School("/enrollments/withdraw"), new { ids = new[] { row.Id } });
+                    var r = await m.Api.PostAsync(m.School("/enrollments/withdraw"), new { enrollmentIds = new[] { row.Id } });
                     if (!r.Ok) { m.Error = r.Problems; return; }
                     await m.ReloadAsync();
                     m.Say("Student withdrawn.");
@@ -638,9 +638,9 @@ public static class SchoolModules
                 ],
                 form => m.Api.PostAsync(m.School("/enrollments/promote"), new
                 {
-                    ids = rows.Select(r => r.Id).ToList(),
-                    classRoomId = form.Field<ChoiceField>("Class").Selected!.Id,
-                    academicYearId = form.Field<ChoiceField>("Year").Selected!.Id,
+                    enrollmentIds = rows.Select(r => r.Id).ToList(),
+                    targetClassRoomId = form.Field<ChoiceField>("Class").Selected!.Id,
+                    targetAcademicYearId = form.Field<ChoiceField>("Year").Selected!.Id,
                 }));
         }, done: $"{count:N0} student{(count == 1 ? "" : "s")} promoted.");
     }
@@ -654,7 +654,7 @@ public static class SchoolModules
         // Nothing is sent unless the user confirms. The count is pluralised, so 1 gives "student"
         // and 3 gives "students".
         if (!m.Confirm($"{verb} {count:N0} student{(count == 1 ? "" : "s")}?", consequence, verb)) return;
-        var r = await m.Api.PostAsync(m.School("/enrollments/" + endpoint), new { ids = rows.Select(x => x.Id).ToList() });
+        var r = await m.Api.PostAsync(m.School("/enrollments/" + endpoint), new { enrollmentIds = rows.Select(x => x.Id).ToList() });
         if (!r.Ok) { m.Error = r.Problems; return; }
         await m.ReloadAsync();
         m.Say($"{count:N0} student{(count == 1 ? "" : "s")} {done}.");
@@ -1081,7 +1081,7 @@ public static class SchoolModules
                     if (!r.Ok) { m.Error = r.Problems; return; }
                     await m.ReloadAsync();
                     // A response that is not an object counts as nothing made.
-                    var created = r.Data.ValueKind == JsonValueKind.Object ? J.Int(r.Data, "created") : 0;
+                    var created = r.Data.ValueKind == JsonValueKind.Object ? J.Int(r.Data, "generatedCount") : 0;
                     m.Say(created == 0 ? "Nothing was missing. Every student is already billed."
                         : $"{created:N0} bills made.");
                 }));
