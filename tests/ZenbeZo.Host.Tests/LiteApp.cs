@@ -6,21 +6,18 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using ZenbeZo.Core.Licensing;
 using ZenbeZo.Host.Launcher;
 
 namespace ZenbeZo.Host.Tests;
 
 /// <summary>
-/// The real host through the Linux launcher's factory, on a store folder of its own, with a clock the
-/// test can move and a licence server that knows no key.
+/// The real host through the Linux launcher's factory, on a store folder of its own, with a licence
+/// server that knows no key.
 /// </summary>
 public sealed class LiteApp(string? storeFolder = null) : LiteHostFactory
 {
     public string StoreFolder { get; } = storeFolder ?? Path.Combine(Path.GetTempPath(), "zenbezo-host-" + Guid.NewGuid().ToString("N"));
-
-    public TestClock Clock { get; } = new();
 
     public RefusingLicenceServer LicenceServer { get; } = new();
 
@@ -30,7 +27,6 @@ public sealed class LiteApp(string? storeFolder = null) : LiteHostFactory
         builder.UseSetting("Lite:StorePath", StoreFolder);
         builder.ConfigureTestServices(services =>
         {
-            services.Replace(ServiceDescriptor.Singleton<TimeProvider>(Clock));
             services.AddHttpClient<ILicenceClient, HttpLicenceClient>().ConfigurePrimaryHttpMessageHandler(() => LicenceServer);
         });
     }
@@ -51,13 +47,6 @@ public sealed class LiteApp(string? storeFolder = null) : LiteHostFactory
             Directory.Delete(folder, recursive: true);
         }
     }
-}
-
-public sealed class TestClock : TimeProvider
-{
-    public DateTimeOffset Now { get; set; } = DateTimeOffset.UtcNow;
-
-    public override DateTimeOffset GetUtcNow() => Now;
 }
 
 /// <summary>Stands in for RennoRex's licence endpoints: it knows no key, so it refuses every one.</summary>
