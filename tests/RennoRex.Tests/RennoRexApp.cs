@@ -22,16 +22,27 @@ public class RennoRexApp : WebApplicationFactory<Program>, IAsyncLifetime
         get { lock (_log) return _log.ToString(); }
     }
 
+    // Fixtures of test classes start side by side; the environment is shared, so one host starts at a time.
+    private static readonly SemaphoreSlim Starting = new(1, 1);
+
     public virtual async Task InitializeAsync()
     {
         var connectionString = $"{ServerConnection};Database={_database}";
-        // Read by Program before the host is built, so it is handed over through the environment.
-        Environment.SetEnvironmentVariable("ConnectionStrings__DefaultConnection", connectionString);
         await using (var db = new AppDbContext(new DbContextOptionsBuilder<AppDbContext>().UseNpgsql(connectionString).Options))
             await db.Database.MigrateAsync();
 
-        Console.SetOut(new Tee(Console.Out, _log));
-        _ = Services;
+        await Starting.WaitAsync();
+        try
+        {
+            // Read by Program before the host is built, so it is handed over through the environment.
+            Environment.SetEnvironmentVariable("ConnectionStrings__DefaultConnection", connectionString);
+            Console.SetOut(new Tee(Console.Out, _log));
+            _ = Services;
+        }
+        finally
+        {
+            Starting.Release();
+        }
     }
 
     public HttpClient CreateHttpsClient() =>
