@@ -1,0 +1,210 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using OtpNet;
+using ZalraNex.Database;
+
+namespace RennoRex.Tests;
+
+/// <summary>
+/// Jobs that rest on the delete rules, on new child rows being inserted and on optional request fields:
+/// deleting students and a year, permanently deleting a school, editing grading systems and templates and
+/// setting grading up again, recalculating a payroll run, and creating a school without a custom domain.
+/// </summary>
+public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<SchoolApp>
+{
+    private static readonly object[] NewScales =
+    [
+        new { Grade = "A", MinScore = 70m, MaxScore = 100m, Remark = "Very good", Order = 1 },
+        new { Grade = "B", MinScore = 40m, MaxScore = 69.99m, Remark = "Pass", Order = 2 },
+        new { Grade = "F", MinScore = 0m, MaxScore = 39.99m, Remark = "Fail", Order = 3 },
+    ];
+
+    [Fact]
+    public async Task Deleting_two_enrolled_students_removes_them_and_their_enrolments()
+    {
+        var classId = (await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("classes"),
+            new { ClassName = "Basic 4", SubjectIds = app.SubjectIds }))).GetProperty("id").GetGuid();
+        var ids = new List<Guid>();
+        foreach (var name in new[] { "Ama", "Kojo" })
+            ids.Add((await SchoolApp.ReadAsync(await app.Admin.PostAsync(app.School("students"), Form(
+                ("FirstName", name), ("LastName", "Owusu"), ("DateOfBirth", "2016-03-01"), ("Gender", "Female"), ("Address", "Accra"),
+                ("EmergencyName", "Akos Owusu"), ("EmergencyNumber", "0241234567"), ("EmergencyRelationship", "Mother"),
+                ("CurrentClassId", classId.ToString()))))).GetProperty("id").GetGuid());
+        Assert.Equal(2, await DbAsync(db => db.Enrollments.CountAsync(e => ids.Contains(e.StudentId))));
+
+        var deleted = await SchoolApp.ReadAsync(await app.Admin.SendAsync(
+            new HttpRequestMessage(HttpMethod.Delete, app.School("students")) { Content = JsonContent.Create(new { Ids = ids }) }));
+
+        Assert.Equal(2, deleted.GetProperty("deleted").GetInt32());
+        Assert.Empty(deleted.GetProperty("failed").EnumerateArray());
+        Assert.Equal(HttpStatusCode.NotFound, (await app.Admin.GetAsync(app.School($"students/{ids[0]}/profile"))).StatusCode);
+        Assert.Equal(0, await DbAsync(db => db.Enrollments.CountAsync(e => ids.Contains(e.StudentId))));
+    }
+
+    [Fact]
+    public async Task A_year_with_a_census_supplement_and_no_classes_is_deleted()
+    {
+        var next = DateTime.UtcNow.Year + 1;
+        var yearId = (await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("academic-years"),
+            new { Name = $"{next}/{next + 1}", StartYear = next, EndYear = next + 1, IsCurrent = true }))).GetProperty("id").GetGuid();
+        await SchoolApp.ReadAsync(await app.Admin.PutAsJsonAsync(app.School("data-exports/census-supplement"), new { ClassroomCount = 6, ToiletCountBoys = 2, ToiletCountGirls = 2 }));
+
+        await SchoolApp.ReadAsync(await app.Admin.DeleteAsync(app.School($"academic-years/{yearId}")));
+
+        // The fixture's year is made current again for the other tests.
+        var year = await SchoolApp.ReadAsync(await app.Admin.GetAsync(app.School($"academic-years/{app.AcademicYearId}")));
+        await SchoolApp.ReadAsync(await app.Admin.PutAsJsonAsync(app.School($"academic-years/{app.AcademicYearId}"), new
+        {
+            Name = year.GetProperty("name").GetString(), StartYear = year.GetProperty("startYear").GetInt32(),
+            EndYear = year.GetProperty("endYear").GetInt32(), IsCurrent = true,
+        }));
+        Assert.Equal(HttpStatusCode.NotFound, (await app.Admin.GetAsync(app.School($"academic-years/{yearId}"))).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_purged_school_is_deleted_for_good_and_the_owners_are_told()
+    {
+        var name = "Riverside " + app.Tag;
+        var schoolId = (await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/schools", new
+        {
+            Name = name, Slug = "riverside-" + app.Tag, Phone = Outside.NewPhone(), Address = "2 River Road, Kumasi",
+            AdminEmail = $"river-{app.Tag}@school.test", AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial",
+        }))).GetProperty("school").GetProperty("id").GetGuid();
+
+        // No route makes a platform admin an Owner; the first admin is made one here as an operator would.
+        await DbAsync(db => db.PlatformAdmins.Where(a => a.Email == app.OwnerEmail).ExecuteUpdateAsync(a => a.SetProperty(x => x.IsOwner, true)));
+        var owner = app.Platform;
+        var enrolment = await SchoolApp.ReadAsync(await owner.PostAsync("/platform/auth/2fa/begin", null));
+        var totp = new Totp(Base32Encoding.ToBytes(enrolment.GetProperty("secret").GetString()!));
+        await SchoolApp.ReadAsync(await owner.PostAsJsonAsync("/platform/auth/2fa/confirm",
+            new { PendingToken = enrolment.GetProperty("pendingToken").GetString(), Code = totp.ComputeTotp() }));
+        object Reauth() => new { Password = SchoolApp.OwnerPassword, Code = totp.ComputeTotp(), VerificationNote = "Called the head teacher back on the number on file." };
+
+        await SchoolApp.ReadAsync(await owner.PostAsJsonAsync($"/platform/schools/{schoolId}/approve-purge", Reauth()));
+        await SchoolApp.ReadAsync(await owner.PostAsync("/platform/schools/maintenance-job/run", null));
+        await WaitAsync(async () => (await SchoolApp.ReadAsync(await owner.GetAsync($"/platform/schools/{schoolId}/deletion-requests/current")))
+            .GetProperty("status").GetString() == "Purged");
+
+        Assert.Equal(HttpStatusCode.NoContent, (await owner.PostAsJsonAsync($"/platform/schools/{schoolId}/delete", Reauth())).StatusCode);
+
+        await WaitAsync(async () => (await owner.GetAsync($"/platform/schools/{schoolId}")).StatusCode == HttpStatusCode.NotFound);
+        await Outside.MailAsync(app.OwnerEmail, $"{name} has been permanently deleted");
+    }
+
+    [Fact]
+    public async Task A_grading_system_is_edited_with_new_scales_sending_back_what_it_read()
+    {
+        var id = (await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("grading-systems"), new
+        {
+            Name = "Mock exams",
+            Scales = new[] { new { Grade = "P", MinScore = 50m, MaxScore = 100m, Order = 1 }, new { Grade = "F", MinScore = 0m, MaxScore = 49.99m, Order = 2 } },
+        }))).GetProperty("id").GetGuid();
+        var read = JsonNode.Parse((await SchoolApp.ReadAsync(await app.Admin.GetAsync(app.School($"grading-systems/{id}")))).GetRawText())!;
+        Assert.Null(read["config"]);
+
+        read["scales"] = JsonSerializer.SerializeToNode(NewScales);
+        await SchoolApp.ReadAsync(await app.Admin.PutAsJsonAsync(app.School($"grading-systems/{id}"), read));
+
+        var saved = await SchoolApp.ReadAsync(await app.Admin.GetAsync(app.School($"grading-systems/{id}")));
+        Assert.Equal(["A", "B", "F"], saved.GetProperty("scales").EnumerateArray().OrderBy(s => s.GetProperty("order").GetInt32()).Select(s => s.GetProperty("grade").GetString()));
+        Assert.Equal(70m, saved.GetProperty("scales").EnumerateArray().Single(s => s.GetProperty("grade").GetString() == "A").GetProperty("minScore").GetDecimal());
+    }
+
+    [Fact]
+    public async Task A_grading_template_is_edited_with_new_scales()
+    {
+        var id = (await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/grading-system-templates", new
+        {
+            Name = "Pass or fail " + app.Tag, Type = "Percentage",
+            Scales = new[] { new { Grade = "P", MinScore = 50m, MaxScore = 100m, Order = 1 }, new { Grade = "F", MinScore = 0m, MaxScore = 49.99m, Order = 2 } },
+        }))).GetProperty("id").GetGuid();
+
+        await SchoolApp.ReadAsync(await app.Platform.PutAsJsonAsync($"/platform/grading-system-templates/{id}",
+            new { Name = "Three bands " + app.Tag, Type = "Percentage", Scales = NewScales }));
+
+        var saved = await SchoolApp.ReadAsync(await app.Platform.GetAsync($"/platform/grading-system-templates/{id}"));
+        Assert.Equal("Three bands " + app.Tag, saved.GetProperty("name").GetString());
+        Assert.Equal(["A", "B", "F"], saved.GetProperty("scales").EnumerateArray().OrderBy(s => s.GetProperty("order").GetInt32()).Select(s => s.GetProperty("grade").GetString()));
+    }
+
+    [Fact]
+    public async Task Setting_up_grading_again_from_its_template_replaces_the_scales()
+    {
+        var standard = (await SchoolApp.ReadAsync(await app.Platform.GetAsync("/platform/grading-system-templates")))
+            .EnumerateArray().Single(t => t.GetProperty("name").GetString() == "Standard");
+
+        await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("setup/two/grading"), new { GradingSystemTemplateId = standard.GetProperty("id").GetGuid() }));
+
+        var system = (await SchoolApp.ReadAsync(await app.Admin.GetAsync(app.School("grading-systems"))))
+            .EnumerateArray().Single(s => s.GetProperty("name").GetString() == "Standard");
+        Assert.Equal(4, system.GetProperty("scales").GetArrayLength());
+    }
+
+    [Fact]
+    public async Task A_draft_run_recalculated_after_a_raise_pays_the_new_salary_with_PAYE_on_the_default_bands()
+    {
+        var staffId = (await SchoolApp.ReadAsync(await app.Admin.PostAsync(app.School("staff"), Form(
+            ("FirstName", "Yaw"), ("LastName", "Boateng"), ("Gender", "Male"), ("Email", $"yaw-{app.Tag}@school.test"), ("PhoneNumber", Outside.NewPhone()),
+            ("Address", "Accra"), ("EmergencyName", "Esi Boateng"), ("EmergencyNumber", "0241234567"))))).GetProperty("id").GetGuid();
+        Task<HttpResponseMessage> PaySalary(decimal salary) => app.Admin.PutAsJsonAsync(app.School($"payroll/staff/{staffId}/profile"),
+            new { BasicSalaryMajor = salary, PayoutChannel = "BankAccount", BankCode = "GCB", BankAccountNumber = "1234567890" });
+
+        await SchoolApp.ReadAsync(await PaySalary(3000m));
+        var run = await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("payroll/runs"), new { Year = 2026, Month = 10 }));
+        // Taxable 3000 - 15 - 150 = 2835: 0% to 490, 5% of 110, 10% of 130, 17.5% of 2105 = 0 + 5.50 + 13.00 + 368.38.
+        Assert.Equal(386.88m, Line(run, staffId).GetProperty("payeMajor").GetDecimal());
+
+        await SchoolApp.ReadAsync(await PaySalary(5000m));
+        var recalculated = await SchoolApp.ReadAsync(await app.Admin.PostAsync(app.School($"payroll/runs/{run.GetProperty("id").GetGuid()}/recalculate"), null));
+
+        // Taxable 5000 - 25 - 250 = 4725: 5.50 + 13.00 + 17.5% of 3166.67 (554.17) + 25% of 828.33 (207.08).
+        var line = Line(recalculated, staffId);
+        Assert.Equal(5000m, line.GetProperty("grossMajor").GetDecimal());
+        Assert.Equal(779.75m, line.GetProperty("payeMajor").GetDecimal());
+        Assert.Equal(3945.25m, line.GetProperty("netPayMajor").GetDecimal());
+    }
+
+    [Fact]
+    public async Task A_school_is_created_without_a_domain_on_a_plan_without_custom_domains()
+    {
+        var name = "Lakeview " + app.Tag;
+        var created = await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/schools", new
+        {
+            Name = name, Slug = "lakeview-" + app.Tag, Phone = Outside.NewPhone(), Address = "3 Lake Road, Ho",
+            AdminEmail = $"lake-{app.Tag}@school.test", AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial",
+        }));
+
+        var school = await SchoolApp.ReadAsync(await app.Platform.GetAsync($"/platform/schools/{created.GetProperty("school").GetProperty("id").GetGuid()}"));
+        Assert.Equal(name, school.GetProperty("name").GetString());
+        Assert.Equal(JsonValueKind.Null, school.GetProperty("domain").ValueKind);
+    }
+
+    private static MultipartFormDataContent Form(params (string Name, string Value)[] fields)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var (name, value) in fields) form.Add(new StringContent(value), name);
+        return form;
+    }
+
+    private static JsonElement Line(JsonElement run, Guid staffId) =>
+        run.GetProperty("lines").EnumerateArray().Single(l => l.GetProperty("staffId").GetGuid() == staffId);
+
+    private async Task<T> DbAsync<T>(Func<AppDbContext, Task<T>> query)
+    {
+        await using var scope = app.Services.CreateAsyncScope();
+        return await query(scope.ServiceProvider.GetRequiredService<AppDbContext>());
+    }
+
+    private static async Task WaitAsync(Func<Task<bool>> done)
+    {
+        for (var tries = 0; !await done(); tries++)
+        {
+            if (tries == 150) throw new TimeoutException("The background job did not finish.");
+            await Task.Delay(200);
+        }
+    }
+}
