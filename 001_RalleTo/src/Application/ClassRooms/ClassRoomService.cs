@@ -95,6 +95,7 @@ public class ClassRoomService : IClassRoomService
             Id = classRoom.Id,
             ClassName = classRoom.ClassName,
             ClassCode = classRoom.ClassCode,
+            IsActive = classRoom.IsActive,
             SubjectCount = subjects.Count,
             Subjects = subjects,
             CreatedAt = classRoom.CreatedAt,
@@ -186,12 +187,19 @@ public class ClassRoomService : IClassRoomService
 
         await _db.SaveChangesAsync(cancellationToken);
 
+        var subjects = await _db.Subjects
+            .Where(s => subjectIds.Contains(s.Id))
+            .Select(s => new ClassRoomSubjectDto { Id = s.Id, SubjectName = s.SubjectName })
+            .ToListAsync(cancellationToken);
+
         return Result<ClassRoomDto>.Success(new ClassRoomDto
         {
             Id = classRoom.Id,
             ClassName = classRoom.ClassName,
             ClassCode = classRoom.ClassCode,
             IsActive = classRoom.IsActive,
+            SubjectCount = subjects.Count,
+            Subjects = subjects,
             CreatedAt = classRoom.CreatedAt,
             UpdatedAt = classRoom.UpdatedAt
         });

@@ -83,6 +83,17 @@ public class AssessmentsController : SchoolScopedControllerBase
         return result.Succeeded ? Ok(new { approved = result.Data }) : BadRequest(new { result.Errors });
     }
 
+    [HttpPost("unapprove")]
+    [HasPermission("assessments.approve")]
+    public async Task<IActionResult> Unapprove(Guid schoolId, AssessmentActionRequest request,
+        CancellationToken cancellationToken)
+    {
+        if (CheckSchoolAccess(schoolId) is { } denied) return denied;
+
+        var result = await _assessments.UnapproveAsync(schoolId, request, CurrentActor, cancellationToken);
+        return result.Succeeded ? Ok(new { unapproved = result.Data }) : BadRequest(new { result.Errors });
+    }
+
     [HttpPost("close")]
     [HasPermission("assessments.approve")]
     public async Task<IActionResult> Close(Guid schoolId, AssessmentActionRequest request,

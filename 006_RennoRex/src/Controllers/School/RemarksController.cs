@@ -89,6 +89,17 @@ public class RemarksController : SchoolScopedControllerBase
         return result.Succeeded ? Ok(new { approved = result.Data }) : BadRequest(new { errors = result.Errors });
     }
 
+    [HttpPost("unapprove")]
+    [HasPermission("remarks.approve")]
+    public async Task<IActionResult> Unapprove(Guid schoolId, [FromBody] RemarkActionRequest request, CancellationToken cancellationToken)
+    {
+        var deny = CheckSchoolAccess(schoolId);
+        if (deny != null) return deny;
+
+        var result = await _remarks.UnapproveAsync(schoolId, request, CurrentActor, cancellationToken);
+        return result.Succeeded ? Ok(new { unapproved = result.Data }) : BadRequest(new { errors = result.Errors });
+    }
+
     [HttpPost("close")]
     [HasPermission("remarks.approve")]
     public async Task<IActionResult> Close(Guid schoolId, [FromBody] RemarkActionRequest request, CancellationToken cancellationToken)
