@@ -33,6 +33,7 @@ public class FileProxyService : IFileProxyService
     private readonly IHostEnvironment _environment;
     private readonly IConfiguration _config;
     private readonly ILogger<FileProxyService> _logger;
+    private readonly SemaphoreSlim _lookupGate = new(1, 1);
 
     public FileProxyService(
         IApplicationDbContext db,
@@ -153,7 +154,12 @@ public class FileProxyService : IFileProxyService
             return null;
         }
 
-        var file = await FindLiveAsync(id, cancellationToken);
+        // Reports fetch several files side by side through this one scoped service, so its database
+        // context is used by one lookup at a time; the storage downloads still run in parallel.
+        StoredFile? file;
+        await _lookupGate.WaitAsync(cancellationToken);
+        try { file = await FindLiveAsync(id, cancellationToken); }
+        finally { _lookupGate.Release(); }
         return file is null ? null : await _storage.DownloadAsync(file.Key, cancellationToken);
     }
 
