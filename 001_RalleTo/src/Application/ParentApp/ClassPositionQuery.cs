@@ -58,7 +58,10 @@ public static class ClassPositionQuery
         var enrollmentTotals = await db.Enrollments
             .Where(e => e.SchoolId     == schoolId
                      && e.ClassRoomId  == classRoomId
-                     && e.AcademicYearId == academicYearId)
+                     && e.AcademicYearId == academicYearId
+                     // exclude enrollments with no graded work yet (the summed total reads 0 for them, not null)
+                     && db.StudentAssessments.Any(a => a.EnrollmentId == e.Id && a.TermId == termId
+                             && (a.Status == ApprovalStatus.Approved || a.Status == ApprovalStatus.Closed)))
             .Select(e => new
             {
                 EnrollmentId = e.Id,
@@ -71,7 +74,6 @@ public static class ClassPositionQuery
                               || a.Status == ApprovalStatus.Closed))
                     .Sum(a => (decimal?)a.TotalScore),
             })
-            .Where(x => x.Total != null)   // exclude enrollments with no graded work yet
             .ToListAsync(cancellationToken);
 
         // Rank: position is one more than the number of students with a higher total.
