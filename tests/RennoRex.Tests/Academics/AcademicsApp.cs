@@ -14,14 +14,16 @@ public class AcademicsApp : SchoolApp
     public static readonly byte[] Photo = Convert.FromBase64String(
         "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
 
-    public Guid Maths => SubjectIds[0];
-    public Guid English => SubjectIds[1];
+    public Guid Maths { get; private set; }
+    public Guid English { get; private set; }
     public Guid TermId => TermIds[0];
 
     public override async Task InitializeAsync()
     {
         await base.InitializeAsync();
         await PutAsync("assessment-weight", new { classScore = 30, examScore = 70 });
+        var subjects = (await GetAsync("subjects/select")).EnumerateArray().ToDictionary(s => s.GetProperty("subjectName").GetString()!, Id);
+        (Maths, English) = (subjects["Mathematics"], subjects["English Language"]);
     }
 
     /// <summary>
@@ -130,14 +132,14 @@ public class AcademicsApp : SchoolApp
 
     public static string Str(JsonElement row, string name) => row.GetProperty(name).ToString();
 
-    /// <summary>The text of a PDF in reading order (pdftotext), each run of white space made one space.</summary>
+    /// <summary>The text of a PDF in the order it was drawn (pdftotext -raw), each run of white space made one space.</summary>
     public static string PdfText(byte[] pdf)
     {
         var file = Path.GetTempFileName();
         try
         {
             File.WriteAllBytes(file, pdf);
-            using var process = Process.Start(new ProcessStartInfo("pdftotext", $"-layout {file} -") { RedirectStandardOutput = true })!;
+            using var process = Process.Start(new ProcessStartInfo("pdftotext", $"-raw {file} -") { RedirectStandardOutput = true })!;
             var output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             Assert.Equal(0, process.ExitCode);

@@ -100,11 +100,11 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     }
 
     [Fact]
-    public async Task Student_data_sheets_are_printed_for_one_student_and_for_several()
+    public async Task Student_data_sheets_are_printed_for_one_student_and_for_several_with_their_photos()
     {
         var classId = await app.NewClassAsync("Data sheet class");
-        var ama = await app.NewStudentAsync(classId, "Ama", "Darko");
-        var kofi = await app.NewStudentAsync(classId, "Kofi", "Annan");
+        var ama = await app.NewStudentAsync(classId, "Ama", "Darko", Photo);
+        var kofi = await app.NewStudentAsync(classId, "Kofi", "Annan", Photo);
 
         var one = PdfText(await app.DownloadAsync(await app.GetAsync($"students/{Id(ama)}/data")));
         var both = PdfText(await app.DownloadAsync(await app.PostAsync("students/data/bulk", new { ids = new[] { Id(ama), Id(kofi) } })));
