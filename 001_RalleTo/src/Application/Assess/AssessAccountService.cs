@@ -219,8 +219,7 @@ public partial class AssessAccountService : IAssessAccountService
         // notice includes.
         await _email.SendAsync(oldEmail, user.Name, "Your Renvovex Assess email was changed",
             AssessEmails.EmailChangedNoticeHtml(user.Name, user.Email), cancellationToken);
-        // The country is fixed as "GH" here rather than looked up for the organisation.
-        return Result<AssessAccountDto>.Success(Map(user, "GH"));
+        return Result<AssessAccountDto>.Success(Map(user, await CountryAsync(user.OrganizationId, cancellationToken)));
     }
 
     private async Task<bool> IsEmailTakenAsync(Guid accountId, string email, CancellationToken cancellationToken)
