@@ -178,6 +178,7 @@ public class AssessPaperService : IAssessPaperService
                 MatchTargets = q.MatchTargets,
                 CorrectOptions = q.CorrectIndexes.Length == 0
                     ? (q.CorrectOptionIndex is { } correct ? new[] { correct } : Array.Empty<int>()) : q.CorrectIndexes,
+                AcceptedAnswers = q.AcceptedAnswers,
                 CorrectText = AssessAnswerText.Correct(new AssessQuestion
                 {
                     Type = Enum.Parse<AssessQuestionType>(q.Type),
