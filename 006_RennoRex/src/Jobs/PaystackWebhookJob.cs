@@ -172,6 +172,10 @@ public class PaystackWebhookJob
             return; // Already marked as paid
         }
 
+        // An Assess invoice is marked paid by its own activation, which does nothing for one
+        // already marked paid.
+        if (await ActivateAssessIfApplicableAsync(invoice, ct)) return;
+
         invoice.PaidAt = paidAt;
         // PaidAt is saved before onboarding finalization runs. A failure in finalization leaves
         // the invoice marked paid and is only logged.
