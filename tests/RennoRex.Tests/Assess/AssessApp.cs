@@ -1,0 +1,282 @@
+using System.Diagnostics;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+
+namespace RennoRex.Tests.Assess;
+
+[CollectionDefinition(Name)]
+public class AssessCollection : ICollectionFixture<AssessApp>
+{
+    public const string Name = "Assess";
+}
+
+/// <summary>
+/// RennoRex with Renvovex Assess set up as its users set it up: the platform owner creates the
+/// "starter" plan and a seat pack, an organisation in Ghana signs itself up (codes read from the
+/// mail and SMS stand-ins), its owner signs in and pays the plan (a signed Paystack webhook), and
+/// runs one exam: a paper with six question types, a sitting with four candidates, Kofi's attempt
+/// with one wrong answer and an essay the owner marks by hand.
+/// </summary>
+public class AssessApp : SchoolApp
+{
+    public const string OrgOwnerPassword = "Assess!Pass123";
+    public const string EssayFeedback = "Good start";
+
+    private static readonly HttpClient OutsideHttp = new() { BaseAddress = new Uri("http://127.0.0.1:5999/") };
+
+    public HttpClient Owner { get; private set; } = null!;
+    public string OrgOwnerEmail { get; private set; } = string.Empty;
+    public Guid OrgId { get; private set; }
+    public string OrgSlug { get; private set; } = string.Empty;
+    public Guid AssessPlanId { get; private set; }
+    public string PlanCode => "starter";
+
+    public Guid PaperId { get; private set; }
+    public Dictionary<string, Guid> Questions { get; } = [];
+    public JsonElement Sitting { get; private set; }
+    public Guid SittingId => Sitting.GetProperty("id").GetGuid();
+    public string SittingShortId => Sitting.GetProperty("shortLink").GetString()!.Split('/')[^1];
+    /// <summary>Seat codes by candidate name.</summary>
+    public Dictionary<string, string> Seats { get; } = [];
+    public Guid KofiAttemptId { get; private set; }
+    public string KofiToken { get; private set; } = string.Empty;
+
+    private readonly Lazy<Task<(HttpClient Client, string Email)>> _nigeria;
+
+    public AssessApp() =>
+        _nigeria = new(() => SignUpAsync("Lagos Prep " + Tag, "NG", null));
+
+    /// <summary>A second organisation, in Nigeria, made when a test first asks for it.</summary>
+    public Task<(HttpClient Client, string Email)> NigeriaOrgAsync() => _nigeria.Value;
+
+    public override async Task InitializeAsync()
+    {
+        await base.InitializeAsync();
+
+        AssessPlanId = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/assess/plans", new
+        {
+            Code = PlanCode, Name = "Starter", Kind = "Paid", AmountMajor = 50m, AnnualAmountMajor = 500m,
+            IncludedSeatsPerMonth = 100, LogoEnabled = true, CustomColourEnabled = true, ExcelExportEnabled = true,
+            AiEnabled = true, AiMonthlyCredits = 20, CertificatesEnabled = true, PaymentsEnabled = true, FileUploadsEnabled = true,
+        }))).GetProperty("id").GetGuid();
+
+        (Owner, OrgOwnerEmail) = await SignUpAsync("Lakeside Academy " + Tag, "GH", Outside.NewPhone());
+        var me = await ReadAsync(await Owner.GetAsync("/assess/auth/me"));
+        OrgId = me.GetProperty("organisationId").GetGuid();
+        OrgSlug = me.GetProperty("organisationSlug").GetString()!;
+
+        // The owner pays the plan: a Paystack payment request, paid as Paystack reports it.
+        var subscribed = await ReadAsync(await Owner.PostAsJsonAsync("/assess/billing/subscribe", new { PlanCode, Cycle = "Monthly" }));
+        await PaymentRequestPaidAsync(subscribed.GetProperty("paymentUrl").GetString()!);
+        await WaitForAsync(async () => (await ReadAsync(await Owner.GetAsync("/assess/billing"))).GetProperty("subscriptionStatus").GetString() == "Active");
+
+        await RunExamAsync();
+    }
+
+    private async Task RunExamAsync()
+    {
+        var paper = await ReadAsync(await Owner.PostAsJsonAsync("/assess/papers", new
+        {
+            Title = "Science test", Description = "End of term", Instructions = "Answer every question.",
+            Questions = ExamQuestions,
+        }));
+        PaperId = paper.GetProperty("id").GetGuid();
+        foreach (var q in paper.GetProperty("questions").EnumerateArray())
+            Questions[q.GetProperty("type").GetString()!] = q.GetProperty("id").GetGuid();
+        await ReadAsync(await Owner.PostAsync($"/assess/papers/{PaperId}/publish", null));
+
+        var sitting = await ReadAsync(await Owner.PostAsJsonAsync("/assess/sittings", new
+        {
+            Title = "Term 1 science", PaperId, AccessMode = "SeatCodes", DurationMinutes = 30,
+            ResultsVisibility = "ScoreAndAnswers", AllowResultPrint = true, CertificateEnabled = true, PassMarkPercent = 50,
+        }));
+        var candidates = await ReadAsync(await Owner.PostAsJsonAsync($"/assess/sittings/{sitting.GetProperty("id")}/candidates", new
+        {
+            Candidates = new[] { new { Name = "Kofi Mensah" }, new { Name = "Abena Asante" }, new { Name = "Yaw Boateng" }, new { Name = "Esi Owusu" } },
+        }));
+        foreach (var c in candidates.GetProperty("candidates").EnumerateArray())
+            Seats[c.GetProperty("name").GetString()!] = c.GetProperty("seatCode").GetString()!;
+        Sitting = await ReadAsync(await Owner.PostAsync($"/assess/sittings/{sitting.GetProperty("id")}/publish", null));
+
+        // Kofi sits: True/False wrong, the rest right, and an essay for the owner to mark.
+        var kofi = await EnterAsync("Kofi Mensah");
+        KofiToken = kofi.DefaultRequestHeaders.GetValues("X-Attempt-Token").Single();
+        await ReadAsync(await kofi.PutAsJsonAsync("/assess/attempt/answers", new
+        {
+            TabId = "tab-1",
+            Answers = new object[]
+            {
+                new { QuestionId = Questions["MultipleChoice"], SelectedOptionIndex = 1 },
+                new { QuestionId = Questions["TrueFalse"], SelectedOptionIndex = 1 },
+                new { QuestionId = Questions["ShortAnswer"], Text = "au" },
+                new { QuestionId = Questions["Checkboxes"], Text = "0,2" },
+                new { QuestionId = Questions["Number"], Text = "56" },
+            },
+        }));
+        await ReadAsync(await kofi.PostAsJsonAsync("/assess/attempt/submit", new
+        {
+            TabId = "tab-1",
+            Answers = new[] { new { QuestionId = Questions["Essay"], Text = "Plants use sunlight to make sugar from water and carbon dioxide." } },
+        }));
+        var results = await ReadAsync(await Owner.GetAsync($"/assess/sittings/{SittingId}/results"));
+        KofiAttemptId = results.GetProperty("rows").EnumerateArray()
+            .Single(r => r.GetProperty("name").GetString() == "Kofi Mensah").GetProperty("attemptId").GetGuid();
+        await ReadAsync(await Owner.PutAsJsonAsync($"/assess/sittings/{SittingId}/results/attempts/{KofiAttemptId}/answers/{Questions["Essay"]}",
+            new { Marks = 3m, Feedback = EssayFeedback }));
+    }
+
+    /// <summary>The six question types of the exam: 13 marks, the essay (5) marked by hand.</summary>
+    public static object[] ExamQuestions =>
+    [
+        new { Type = "MultipleChoice", Text = "Which planet is red?", Marks = 2, Options = new[] { "Venus", "Mars", "Jupiter" }, CorrectOptionIndex = 1 },
+        new { Type = "TrueFalse", Text = "Water boils at 100 C at sea level.", Marks = 1, Options = new[] { "True", "False" }, CorrectOptionIndex = 0 },
+        new { Type = "ShortAnswer", Text = "What is the chemical symbol of gold?", Marks = 2, AcceptedAnswers = new[] { "Au" } },
+        new { Type = "Checkboxes", Text = "Which of these are mammals?", Marks = 2, Options = new[] { "Whale", "Shark", "Bat" }, CorrectIndexes = new[] { 0, 2 } },
+        new { Type = "Number", Text = "What is 7 x 8?", Marks = 1, NumberAnswer = 56 },
+        new { Type = "Essay", Text = "Explain photosynthesis.", Marks = 5 },
+    ];
+
+    /// <summary>A candidate's browser on the exam sitting, entered with their seat code; the attempt token rides along.</summary>
+    public async Task<HttpClient> EnterAsync(string candidate, string? shortId = null)
+    {
+        var client = Client();
+        var entered = await ReadAsync(await client.PostAsJsonAsync($"/assess/sit/s/{shortId ?? SittingShortId}/enter",
+            new { Code = Seats[candidate], TabId = "tab-1" }));
+        client.DefaultRequestHeaders.Add("X-Attempt-Token", entered.GetProperty("token").GetString());
+        return client;
+    }
+
+    /// <summary>
+    /// A new browser-like client from an address of its own, so the per-address limits on sign-in and
+    /// sign-up (kept in the shared Redis) are not spent by other tests.
+    /// </summary>
+    public HttpClient Client()
+    {
+        var client = NewClient();
+        client.DefaultRequestHeaders.Add("CF-Connecting-IP", $"10.{Random.Shared.Next(256)}.{Random.Shared.Next(256)}.{Random.Shared.Next(1, 255)}");
+        return client;
+    }
+
+    /// <summary>
+    /// An organisation signs itself up as on the Assess page: the application, the emailed code (and
+    /// the SMS code for a Ghana phone), the chosen plan, then the owner's first sign-in with the
+    /// mailed password, changed to <see cref="OrgOwnerPassword"/>.
+    /// </summary>
+    public async Task<(HttpClient Client, string Email)> SignUpAsync(string name, string country, string? phone)
+    {
+        var email = $"owner-{Guid.NewGuid():N}"[..20] + "@assess.test";
+        var visitor = Client();
+        var started = await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications", new
+        {
+            OrganisationName = name, Slug = Slugify(name), ContactName = "Ama Owusu", Email = email, Phone = phone,
+            Country = country, Usage = "School", TurnstileToken,
+        }));
+        var applicationId = started.GetProperty("applicationId").GetGuid();
+        var code = SixDigits(Outside.Text(await Outside.MailAsync(email, "Verify your email")));
+        string? phoneCode = null;
+        if (phone is not null)
+            phoneCode = SixDigits((await WaitForSmsAsync(phone)).GetProperty("message").GetString()!);
+        (await visitor.PostAsJsonAsync($"/assess/applications/{applicationId}/verify", new { Code = code, PhoneCode = phoneCode })).EnsureSuccessStatusCode();
+        (await visitor.PostAsJsonAsync($"/assess/applications/{applicationId}/complete", new { PlanCode })).EnsureSuccessStatusCode();
+
+        var approved = Outside.Text(await Outside.MailAsync(email, "is approved on Renvovex Assess"));
+        var temporary = approved[(approved.IndexOf("Temporary password:") + "Temporary password:".Length)..].Trim().Split(' ')[0];
+        var owner = await AssessSignInAsync(email, temporary);
+        (await owner.PostAsJsonAsync("/assess/auth/change-password", new { CurrentPassword = temporary, NewPassword = OrgOwnerPassword })).EnsureSuccessStatusCode();
+        return (owner, email);
+    }
+
+    /// <summary>A team member the owner invites, signed in with the mailed password and changed to <paramref name="password"/>.</summary>
+    public async Task<(HttpClient Client, string Email, Guid Id)> NewMemberAsync(string password, string role = "Staff")
+    {
+        var email = $"staff-{Guid.NewGuid():N}"[..20] + "@assess.test";
+        var member = await ReadAsync(await Owner.PostAsJsonAsync("/assess/team", new { Name = "Kwame Asare", Email = email, Role = role }));
+        var temporary = TemporaryPassword(await Outside.MailAsync(email, "You were added to"));
+        var client = await AssessSignInAsync(email, temporary);
+        (await client.PostAsJsonAsync("/assess/auth/change-password", new { CurrentPassword = temporary, NewPassword = password })).EnsureSuccessStatusCode();
+        return (client, email, member.GetProperty("id").GetGuid());
+    }
+
+    public async Task<HttpClient> AssessSignInAsync(string email, string password)
+    {
+        var client = Client();
+        await ReadAsync(await client.PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = password, TurnstileToken }));
+        return client;
+    }
+
+    /// <summary>Paystack's "paymentrequest.success" for a payment request whose pay page is <paramref name="paymentUrl"/>.</summary>
+    public async Task PaymentRequestPaidAsync(string paymentUrl) =>
+        (await Outside.PaystackWebhookAsync(CreateHttpsClient(), new
+        {
+            @event = "paymentrequest.success",
+            data = new { request_code = paymentUrl.Split('/')[^1], status = "success", paid = true },
+        })).EnsureSuccessStatusCode();
+
+    /// <summary>
+    /// Paystack's "charge.success" for a checkout started at <paramref name="paymentUrl"/>: the amount,
+    /// currency and metadata are those the checkout was started with at the Paystack stand-in.
+    /// </summary>
+    public async Task<long> ChargePaidAsync(string paymentUrl)
+    {
+        var reference = paymentUrl.Split('/')[^1];
+        var started = (await OutsideHttp.GetFromJsonAsync<JsonElement>($"transaction/verify/{reference}")).GetProperty("data");
+        var amount = started.GetProperty("amount").GetInt64();
+        (await Outside.PaystackWebhookAsync(CreateHttpsClient(), new
+        {
+            @event = "charge.success",
+            data = new { reference, amount, currency = started.GetProperty("currency").GetString(), status = "success", metadata = started.GetProperty("metadata") },
+        })).EnsureSuccessStatusCode();
+        return amount;
+    }
+
+    /// <summary>Waits for a background job (webhooks run on Hangfire) to show its effect.</summary>
+    public static async Task WaitForAsync(Func<Task<bool>> done)
+    {
+        for (var tries = 0; !await done(); tries++)
+        {
+            if (tries == 100) throw new TimeoutException("The expected change did not happen.");
+            await Task.Delay(200);
+        }
+    }
+
+    /// <summary>The text of a PDF answer, through pdftotext.</summary>
+    public static async Task<string> PdfTextAsync(HttpResponseMessage response)
+    {
+        var bytes = await response.Content.ReadAsByteArrayAsync();
+        if (!response.IsSuccessStatusCode)
+            throw new HttpRequestException($"{(int)response.StatusCode} {response.RequestMessage?.RequestUri?.PathAndQuery}: {System.Text.Encoding.UTF8.GetString(bytes)}");
+        Assert.Equal("application/pdf", response.Content.Headers.ContentType?.MediaType);
+        using var process = Process.Start(new ProcessStartInfo("pdftotext", "-layout - -")
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+        })!;
+        await process.StandardInput.BaseStream.WriteAsync(bytes);
+        process.StandardInput.Close();
+        var text = await process.StandardOutput.ReadToEndAsync();
+        await process.WaitForExitAsync();
+        return Regex.Replace(text, @"\s+", " ");
+    }
+
+    /// <summary>The SMS kept for a local number (platform messages go to Arkesel in the form they were given).</summary>
+    public static async Task<JsonElement> WaitForSmsAsync(string phone)
+    {
+        for (var tries = 0; ; tries++)
+        {
+            var kept = await Outside.ReadAsync("arkesel/messages?to=" + phone);
+            if (kept.Count > 0) return kept[^1];
+            if (tries == 100) throw new TimeoutException($"No SMS to {phone}.");
+            await Task.Delay(200);
+        }
+    }
+
+    public static string SixDigits(string text) => Regex.Match(text, @"\b\d{6}\b").Value;
+
+    public static string TemporaryPassword(JsonElement mail)
+    {
+        var text = Outside.Text(mail);
+        return Regex.Match(text, @"Temporary password:\s*(\S+)").Groups[1].Value;
+    }
+
+    private static string Slugify(string name) => Regex.Replace(name.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');
+}
