@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Hangfire;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace RennoRex.Tests.Assess;
 
@@ -147,15 +149,18 @@ public class AssessApp : SchoolApp
         return client;
     }
 
+    /// <summary>A new browser-like client (with an address of its own, see <see cref="ConfigureClient"/>).</summary>
+    public HttpClient Client() => NewClient();
+
     /// <summary>
-    /// A new browser-like client from an address of its own, so the per-address limits on sign-in and
-    /// sign-up (kept in the shared Redis) are not spent by other tests.
+    /// Every client of this host, the school fixture's too, calls from an address of its own (the
+    /// Cloudflare header the program reads), so the per-address limits on sign-in and sign-up, kept
+    /// in the Redis all test hosts share, are not spent by other tests and hosts.
     /// </summary>
-    public HttpClient Client()
+    protected override void ConfigureClient(HttpClient client)
     {
-        var client = NewClient();
+        base.ConfigureClient(client);
         client.DefaultRequestHeaders.Add("CF-Connecting-IP", $"10.{Random.Shared.Next(256)}.{Random.Shared.Next(256)}.{Random.Shared.Next(1, 255)}");
-        return client;
     }
 
     /// <summary>
@@ -205,9 +210,20 @@ public class AssessApp : SchoolApp
         return client;
     }
 
+    /// <summary>
+    /// The webhook controller queues its work through Hangfire's static client, which uses the
+    /// process-wide <see cref="JobStorage.Current"/>: the storage of whichever test host started last.
+    /// Pointed back at this host's own storage before each webhook, so the job lands in its database.
+    /// </summary>
+    private HttpClient WebhookClient()
+    {
+        JobStorage.Current = Services.GetRequiredService<JobStorage>();
+        return CreateHttpsClient();
+    }
+
     /// <summary>Paystack's "paymentrequest.success" for a payment request whose pay page is <paramref name="paymentUrl"/>.</summary>
     public async Task PaymentRequestPaidAsync(string paymentUrl) =>
-        (await Outside.PaystackWebhookAsync(CreateHttpsClient(), new
+        (await Outside.PaystackWebhookAsync(WebhookClient(), new
         {
             @event = "paymentrequest.success",
             data = new { request_code = paymentUrl.Split('/')[^1], status = "success", paid = true },
@@ -222,7 +238,7 @@ public class AssessApp : SchoolApp
         var reference = paymentUrl.Split('/')[^1];
         var started = (await OutsideHttp.GetFromJsonAsync<JsonElement>($"transaction/verify/{reference}")).GetProperty("data");
         var amount = started.GetProperty("amount").GetInt64();
-        (await Outside.PaystackWebhookAsync(CreateHttpsClient(), new
+        (await Outside.PaystackWebhookAsync(WebhookClient(), new
         {
             @event = "charge.success",
             data = new { reference, amount, currency = started.GetProperty("currency").GetString(), status = "success", metadata = started.GetProperty("metadata") },
