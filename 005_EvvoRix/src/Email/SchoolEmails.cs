@@ -209,8 +209,8 @@ public static class SchoolEmails
 
     // ── Payroll ───────────────────────────────────────────────────────────────
 
-    public static string PayrollActionConfirmationCodeHtml(string schoolName, string code, string description) => Mail(
-        "Confirm this payroll action",
+    public static string PayrollActionConfirmationCodeHtml(string schoolName, string code, string description, string heading = "Confirm this payroll action") => Mail(
+        heading,
         P($"Use this code to confirm {E(description)} for {E(schoolName)}:"),
         Code(code),
         P("This code expires in 10 minutes. If you did not ask for this, ignore this email."));

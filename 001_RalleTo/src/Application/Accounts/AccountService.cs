@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using RalleTo.Application.Common;
 using RalleTo.Domain.Constants;
 using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
 using RalleTo.Application.Identity;
 using RalleTo.Application.TwoFactor;
 using EvvoRix.Email;
@@ -169,10 +170,11 @@ public class AccountService : IAccountService
         if (!VerifyPassword(user, request.CurrentPassword))
             return Result.Failure("Current password is incorrect.");
 
-        // Setting a new password also clears the forced-change flag. Sessions are not revoked
-        // here, unlike the reset flow.
+        // Setting a new password also clears the forced-change flag, which accepts an invitation.
+        // Sessions are not revoked here, unlike the reset flow.
         user.PasswordHash = _passwordHasher.HashPassword(user, request.NewPassword);
         user.PasswordChangeRequired = false;
+        user.InvitationStatus = InvitationStatus.Accepted;
         await _db.SaveChangesAsync(cancellationToken);
 
         // Security alert — goes to the user's own address.
@@ -366,6 +368,7 @@ public class AccountService : IAccountService
 
         user.PasswordHash = _passwordHasher.HashPassword(user, request.NewPassword);
         user.PasswordChangeRequired = false;
+        user.InvitationStatus = InvitationStatus.Accepted;
         // The reset row is removed in the same save as the new hash, so a link works once only.
         _db.PasswordResetRequests.Remove(reset);
         await _db.SaveChangesAsync(cancellationToken);

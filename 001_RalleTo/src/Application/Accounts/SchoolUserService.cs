@@ -134,6 +134,15 @@ public class SchoolUserService : ISchoolUserService
         var user = await FindInSchoolAsync(schoolId, userId, cancellationToken);
         if (user is null) return Result<SchoolUserDto>.Failure("User not found.");
 
+        // No staff id unlinks the account from its staff member.
+        if (request.StaffId is null)
+        {
+            user.StaffId = null;
+            user.UpdatedAt = DateTimeOffset.UtcNow;
+            await _db.SaveChangesAsync(cancellationToken);
+            return Result<SchoolUserDto>.Success(Map(user, null));
+        }
+
         var staff = await _db.Staff.FirstOrDefaultAsync(s => s.Id == request.StaffId && s.SchoolId == schoolId, cancellationToken);
         if (staff is null) return Result<SchoolUserDto>.Failure("Staff member not found.");
 
