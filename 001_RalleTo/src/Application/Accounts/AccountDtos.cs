@@ -109,6 +109,7 @@ public record ConfirmEmailChangeRequest
 public record ForgotPasswordRequest
 {
     public string Email { get; init; } = string.Empty;
+    public string? TurnstileToken { get; init; }
 }
 
 public record ResetPasswordRequest
@@ -116,6 +117,7 @@ public record ResetPasswordRequest
     public string Token { get; init; } = string.Empty;
     public string NewPassword { get; init; } = string.Empty;
     public string ConfirmPassword { get; init; } = string.Empty;
+    public string? TurnstileToken { get; init; }
 }
 
 /// <summary>

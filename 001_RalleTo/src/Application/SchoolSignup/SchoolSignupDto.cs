@@ -47,6 +47,7 @@ public record StartSchoolSignupRequest
     public string Phone { get; init; } = string.Empty;
     public string AdminEmail { get; init; } = string.Empty;
     public string AdminPhone { get; init; } = string.Empty;
+    public string? TurnstileToken { get; init; }
 }
 
 public record PublicPlanDto(
