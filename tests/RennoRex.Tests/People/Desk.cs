@@ -32,6 +32,46 @@ public static class Desk
         return (client, me);
     }
 
+    /// <summary>The staff form as the desk sends it (multipart), with a PNG photo when one is given.</summary>
+    public static MultipartFormDataContent StaffForm(string first, string last, string email, string phone, byte[]? photo = null, string? whatsApp = null)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var (name, value) in new[]
+        {
+            ("FirstName", first), ("LastName", last), ("Gender", "Female"), ("Email", email), ("PhoneNumber", phone),
+            ("Address", "4 Palm Street, Accra"), ("EmergencyName", "Kojo Mensah"), ("EmergencyNumber", "0201234567"), ("IsTeacher", "true"),
+        })
+            form.Add(new StringContent(value), name);
+        if (whatsApp is not null)
+            form.Add(new StringContent(whatsApp), "WhatsAppNumber");
+        if (photo is not null)
+        {
+            var file = new ByteArrayContent(photo);
+            file.Headers.ContentType = new("image/png");
+            form.Add(file, "Photo", "photo.png");
+        }
+        return form;
+    }
+
+    public static async Task<JsonElement> AddStaffAsync(SchoolApp app, string first, string last = "Mensah", string? phone = null, string? whatsApp = null) =>
+        await SchoolApp.ReadAsync(await app.Admin.PostAsync(app.School("staff"),
+            StaffForm(first, last, $"{first.ToLowerInvariant()}-{Guid.NewGuid():N}@staff.test", phone ?? Outside.NewPhone(), whatsApp: whatsApp)));
+
+    /// <summary>
+    /// The SMS messages sent to a number as the school desk stores it (0XXXXXXXXX): the desk texts
+    /// staff and admins at their stored number, which the stand-in keeps as sent.
+    /// </summary>
+    public static async Task<List<JsonElement>> SmsAsync(string phone, int count = 1)
+    {
+        for (var tries = 0; ; tries++)
+        {
+            var kept = await Outside.ReadAsync("arkesel/messages?to=" + phone);
+            if (kept.Count >= count) return kept;
+            if (tries == 100) throw new TimeoutException($"Only {kept.Count} of {count} SMS to {phone}.");
+            await Task.Delay(200);
+        }
+    }
+
     /// <summary>The six-digit code in a mail.</summary>
     public static string Code(JsonElement mail) => Regex.Match(Outside.Text(mail), @"\b\d{6}\b").Value;
 

@@ -49,7 +49,7 @@ public class DeskAccountTests(DeskApp app) : IClassFixture<DeskApp>
         var requestId = started.GetProperty("onboardingRequestId").GetGuid();
         var code = Desk.Code(await Outside.MailAsync(adminEmail, "Verify your email"));
         // The same code is texted to the admin's phone, as entered.
-        Assert.Contains(code, (await Outside.ReadAsync("arkesel/messages?to=" + adminPhone)).Last().GetProperty("message").GetString());
+        Assert.Contains(code, (await Desk.SmsAsync(adminPhone)).Last().GetProperty("message").GetString());
 
         Assert.Equal(HttpStatusCode.BadRequest, (await browser.PostAsJsonAsync("/auth/school-signup/verify", new { OnboardingRequestId = requestId, Code = "000000" })).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await browser.PostAsJsonAsync("/auth/school-signup/verify", new { OnboardingRequestId = requestId, Code = code })).StatusCode);

@@ -18,27 +18,10 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
 
     private HttpClient Admin => app.Admin;
 
-    private static MultipartFormDataContent StaffForm(string first, string last, string email, string phone, bool photo = false)
-    {
-        var form = new MultipartFormDataContent();
-        foreach (var (name, value) in new[]
-        {
-            ("FirstName", first), ("LastName", last), ("Gender", "Female"), ("Email", email), ("PhoneNumber", phone),
-            ("Address", "4 Palm Street, Accra"), ("EmergencyName", "Kojo Mensah"), ("EmergencyNumber", "0201234567"), ("IsTeacher", "true"),
-        })
-            form.Add(new StringContent(value), name);
-        if (photo)
-        {
-            var file = new ByteArrayContent(Png);
-            file.Headers.ContentType = new("image/png");
-            form.Add(file, "Photo", "photo.png");
-        }
-        return form;
-    }
+    private static MultipartFormDataContent StaffForm(string first, string last, string email, string phone, bool photo = false) =>
+        Desk.StaffForm(first, last, email, phone, photo ? Png : null);
 
-    private async Task<JsonElement> AddStaffAsync(string first, string? email = null, string? phone = null) =>
-        await SchoolApp.ReadAsync(await Admin.PostAsync(app.School("staff"),
-            StaffForm(first, "Mensah", email ?? $"{first.ToLowerInvariant()}-{Guid.NewGuid():N}@staff.test", phone ?? Outside.NewPhone())));
+    private Task<JsonElement> AddStaffAsync(string first, string? phone = null) => Desk.AddStaffAsync(app, first, phone: phone);
 
     private async Task<(JsonElement User, string Password)> InviteAsync(string name, string[] permissions, Guid? staffId = null)
     {
@@ -183,7 +166,7 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
         Assert.Equal("Abena Mensah", linked.GetProperty("staffName").GetString());
         Assert.Equal("Pending", linked.GetProperty("invitationStatus").GetString());
         // The invitation is texted to the number as the staff record holds it.
-        Assert.Contains(linkedPassword, (await Outside.ReadAsync("arkesel/messages?to=" + phone)).Last().GetProperty("message").GetString());
+        Assert.Contains(linkedPassword, (await Desk.SmsAsync(phone)).Last().GetProperty("message").GetString());
         Assert.True((await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"staff/{staff.GetProperty("id")}")))).GetProperty("isUser").GetBoolean());
 
         var (standalone, password) = await InviteAsync("Yaa", ["students.view"]);

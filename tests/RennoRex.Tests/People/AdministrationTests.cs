@@ -1,0 +1,275 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using ClosedXML.Excel;
+
+namespace RennoRex.Tests.People;
+
+/// <summary>
+/// The school's administration from the desk: announcements to staff by SMS and WhatsApp and their AI
+/// drafts, the activity feed, data exports and the census supplement, the school's deletion request,
+/// its profile and settings, and a change of its admin contact.
+/// </summary>
+public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
+{
+    // A 1×1 PNG.
+    private static readonly byte[] Png = Convert.FromBase64String(
+        "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+
+    private HttpClient Admin => app.Admin;
+
+    private async Task<int> SmsBalanceAsync() =>
+        (await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("profile")))).GetProperty("schoolSMSBalance").GetInt32();
+
+    /// <summary>The school's admin contact as it stands (codes for school-wide actions go there).</summary>
+    private async Task<(string Email, string Phone)> AdminContactAsync()
+    {
+        var contact = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("admin-contact")));
+        return (contact.GetProperty("adminEmail").GetString()!, contact.GetProperty("adminPhone").GetString()!);
+    }
+
+    [Fact]
+    public async Task Staff_SMS_announcement_texts_each_staff_member_and_spends_the_schools_credit()
+    {
+        var (firstPhone, secondPhone) = (Outside.NewPhone(), Outside.NewPhone());
+        var first = await Desk.AddStaffAsync(app, "Adwoa", phone: firstPhone);
+        var second = await Desk.AddStaffAsync(app, "Kweku", phone: secondPhone);
+        var staffIds = new[] { first.GetProperty("id").GetGuid(), second.GetProperty("id").GetGuid() };
+
+        var count = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"announcements/recipient-count?targetType=SpecificStaff&staffIds={staffIds[0]}&staffIds={staffIds[1]}")));
+        Assert.Equal(2, count.GetProperty("recipientCount").GetInt32());
+        Assert.Equal(2, count.GetProperty("recipientsWithPhone").GetInt32());
+
+        var before = await SmsBalanceAsync();
+        var created = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements"), new
+        {
+            Title = "Staff meeting", Body = "Friday at 2pm in the hall.", TargetType = "SpecificStaff", StaffIds = staffIds,
+            NotifyBySms = true, NotifyByPortal = false,
+        }));
+        Assert.Equal(2, created.GetProperty("recipientCount").GetInt32());
+
+        Assert.Equal("Hillside School " + app.Tag + ": Hello Adwoa, Staff meeting - Friday at 2pm in the hall.", Assert.Single(await Desk.SmsAsync(firstPhone)).GetProperty("message").GetString());
+        Assert.Contains("Hello Kweku, Staff meeting", Assert.Single(await Desk.SmsAsync(secondPhone)).GetProperty("message").GetString());
+        for (var tries = 0; await SmsBalanceAsync() != before - 2 && tries < 50; tries++)
+            await Task.Delay(200);
+        Assert.Equal(before - 2, await SmsBalanceAsync());
+
+        var listed = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("announcements?page=1&pageSize=50")));
+        Assert.Contains(listed.GetProperty("items").EnumerateArray(), a => a.GetProperty("id").GetGuid() == created.GetProperty("id").GetGuid() && a.GetProperty("isActive").GetBoolean());
+        var off = await SchoolApp.ReadAsync(await Admin.PatchAsJsonAsync(app.School($"announcements/{created.GetProperty("id")}/status"), new { IsActive = false }));
+        Assert.False(off.GetProperty("isActive").GetBoolean());
+        listed = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("announcements?page=1&pageSize=50")));
+        Assert.False(listed.GetProperty("items").EnumerateArray().Single(a => a.GetProperty("id").GetGuid() == created.GetProperty("id").GetGuid()).GetProperty("isActive").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Staff_WhatsApp_announcement_sends_the_announcement_template()
+    {
+        var whatsApp = Outside.NewPhone();
+        var staff = await Desk.AddStaffAsync(app, "Yaaba", whatsApp: whatsApp);
+        var created = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements"), new
+        {
+            Title = "Uniform day", Body = "Wear the school cloth on Monday.", TargetType = "SpecificStaff", StaffIds = new[] { staff.GetProperty("id").GetGuid() },
+            NotifyByWhatsApp = true, NotifyByPortal = false,
+        }));
+        Assert.True(created.GetProperty("whatsAppSent").GetBoolean());
+
+        var message = Assert.Single(await Outside.WhatsAppAsync(whatsApp));
+        Assert.Equal("school_announcement", message.GetProperty("template").GetProperty("name").GetString());
+        Assert.Contains("Hello Yaaba, Uniform day - Wear the school cloth on Monday.", message.GetProperty("template").GetRawText());
+    }
+
+    [Fact]
+    public async Task Announcement_is_drafted_by_the_AI_from_a_rough_note()
+    {
+        (await app.Platform.PutAsJsonAsync("/platform/app-information", new { Key = "AiDraftingEnabled", Value = "true" })).EnsureSuccessStatusCode();
+        var note = $"sports day friday {app.Tag} bring water";
+        await Outside.LeaveAiReplyAsync(note, "Title: Sports Day on Friday\nBody: Sports day is this Friday. Please bring water and a cap.");
+
+        var draft = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements/draft"), new { Prompt = note }));
+        Assert.Equal("Sports Day on Friday", draft.GetProperty("title").GetString());
+        Assert.Equal("Sports day is this Friday. Please bring water and a cap.", draft.GetProperty("body").GetString());
+    }
+
+    [Fact]
+    public async Task Activity_feed_lists_what_was_done_and_is_marked_read()
+    {
+        var staff = await Desk.AddStaffAsync(app, "Feed", phone: Outside.NewPhone());
+        await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements"), new
+        {
+            Title = "Feed check " + app.Tag, Body = "Seen in the feed.", TargetType = "SpecificStaff", StaffIds = new[] { staff.GetProperty("id").GetGuid() },
+            NotifyBySms = true, NotifyByPortal = false, IsActive = false,
+        }));
+
+        var feed = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("activity?page=1&pageSize=50")));
+        Assert.Contains(feed.GetProperty("items").EnumerateArray(), a => a.GetProperty("action").GetString() == "announcement.created" && a.GetProperty("summary").GetString()!.Contains("Feed check " + app.Tag));
+        Assert.True((await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("activity/summary")))).GetProperty("unreadCount").GetInt32() > 0);
+
+        Assert.Equal(HttpStatusCode.NoContent, (await Admin.PostAsync(app.School("activity/mark-read"), null)).StatusCode);
+        var summary = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("activity/summary")));
+        Assert.Equal(0, summary.GetProperty("unreadCount").GetInt32());
+        Assert.NotEqual(JsonValueKind.Null, summary.GetProperty("lastSeenAt").ValueKind);
+    }
+
+    [Fact]
+    public async Task Data_export_is_made_by_the_maintenance_job_and_holds_the_staff()
+    {
+        var staff = await Desk.AddStaffAsync(app, "Exported" + app.Tag);
+        var requested = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("data-exports"), new { Categories = "Staff" }));
+        Assert.Equal("Queued", requested.GetProperty("status").GetString());
+        Assert.Equal(HttpStatusCode.BadRequest, (await Admin.PostAsJsonAsync(app.School("data-exports"), new { Categories = "Staff" })).StatusCode);
+
+        Assert.Equal(HttpStatusCode.Accepted, (await app.Platform.PostAsync("/platform/schools/maintenance-job/run", null)).StatusCode);
+        JsonElement export = default;
+        for (var tries = 0; tries < 100; tries++)
+        {
+            export = (await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("data-exports")))).EnumerateArray().Single(e => e.GetProperty("id").GetGuid() == requested.GetProperty("id").GetGuid());
+            if (export.GetProperty("status").GetString() != "Queued" && export.GetProperty("status").GetString() != "Processing") break;
+            await Task.Delay(200);
+        }
+        Assert.Equal("Ready", export.GetProperty("status").GetString());
+        await Outside.MailAsync(app.AdminEmail, "data export is ready");
+
+        using var workbook = new XLWorkbook(new MemoryStream(await Desk.DownloadAsync(Admin, export.GetProperty("fileProxyUrl").GetString()!)));
+        var sheet = Assert.Single(workbook.Worksheets);
+        Assert.Contains(sheet.CellsUsed(), c => c.GetString() == staff.GetProperty("employeeNumber").GetString());
+        Assert.Contains(sheet.CellsUsed(), c => c.GetString() == "Exported" + app.Tag);
+    }
+
+    [Fact]
+    public async Task Census_supplement_is_saved_for_the_current_year()
+    {
+        var empty = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("data-exports/census-supplement")));
+        Assert.Equal(app.AcademicYearId, empty.GetProperty("academicYearId").GetGuid());
+
+        await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(app.School("data-exports/census-supplement"), new
+        {
+            ClassroomCount = 12, ToiletCountBoys = 4, ToiletCountGirls = 5, HasLibrary = true, HasComputerLab = false, HasElectricity = true, HasPotableWaterSource = true,
+        }));
+        var read = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("data-exports/census-supplement")));
+        Assert.Equal(12, read.GetProperty("classroomCount").GetInt32());
+        Assert.Equal(5, read.GetProperty("toiletCountGirls").GetInt32());
+        Assert.True(read.GetProperty("hasLibrary").GetBoolean());
+        Assert.False(read.GetProperty("hasComputerLab").GetBoolean());
+        Assert.Equal(app.AdminEmail, read.GetProperty("updatedBy").GetString());
+    }
+
+    [Fact]
+    public async Task School_deletion_is_requested_with_a_code_and_cancelled_from_the_public_link()
+    {
+        // Confirming a deletion switches the school off and signs everyone out, so this runs on a
+        // school of its own.
+        var slug = "closing-" + app.Tag;
+        var (office, head) = ($"closing-office-{app.Tag}@school.test", $"closing-head-{app.Tag}@school.test");
+        var schoolId = (await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/schools", new
+        {
+            Name = "Closing School " + app.Tag, Slug = slug, Email = office, Phone = Outside.NewPhone(), Address = "3 Bay Road, Accra", Motto = "Farewell",
+            AdminEmail = head, AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial", Domain = "",
+        }))).GetProperty("school").GetProperty("id").GetGuid();
+        var password = Desk.After(await Outside.MailAsync(head, "is Live"), "Temporary password:");
+        var (admin, _) = await Desk.SignInAsync(app, head, password);
+        var path = $"/school/{schoolId}/deletion-requests";
+
+        Assert.Equal(HttpStatusCode.NoContent, (await admin.PostAsync(path + "/start", null)).StatusCode);
+        var code = Desk.Code(await Outside.MailAsync(office, "Confirm account deletion"));
+        var confirmed = await SchoolApp.ReadAsync(await admin.PostAsJsonAsync(path + "/confirm", new { Code = code }));
+        Assert.Equal("Pending", confirmed.GetProperty("status").GetString());
+        Assert.InRange(confirmed.GetProperty("scheduledDeletionAt").GetDateTimeOffset(), DateTimeOffset.UtcNow.AddDays(29), DateTimeOffset.UtcNow.AddDays(31));
+        await Outside.MailAsync(office, "Deletion scheduled");
+        // During the cooling-off period the school is closed to its desk.
+        Assert.Equal(HttpStatusCode.Forbidden, (await app.NewClient().PostAsJsonAsync("/auth/login", new { Email = head, Password = password, SchoolApp.TurnstileToken })).StatusCode);
+
+        var visitor = app.NewClient();
+        Assert.Equal(HttpStatusCode.NoContent, (await visitor.PostAsync($"/public/{slug}/deletion-requests/cancel/start", null)).StatusCode);
+        var cancelCode = Desk.Code(await Outside.MailAsync(office, "Confirm cancelling deletion"));
+        Assert.Equal(HttpStatusCode.NoContent, (await visitor.PostAsJsonAsync($"/public/{slug}/deletion-requests/cancel/confirm", new { Code = cancelCode })).StatusCode);
+
+        (admin, _) = await Desk.SignInAsync(app, head, password);
+        var current = await SchoolApp.ReadAsync(await admin.GetAsync(path + "/current"));
+        Assert.Equal(confirmed.GetProperty("id").GetGuid(), current.GetProperty("id").GetGuid());
+        Assert.Equal("Cancelled", current.GetProperty("status").GetString());
+        Assert.NotEqual(JsonValueKind.Null, current.GetProperty("cancelledAt").ValueKind);
+    }
+
+    [Fact]
+    public async Task School_profile_is_updated_with_a_logo()
+    {
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent("Hillside School " + app.Tag), "Name" },
+            { new StringContent($"office-{app.Tag}@school.test"), "Email" },
+            { new StringContent("0302123456"), "Phone" },
+            { new StringContent("9 Ridge Road, Accra"), "Address" },
+            { new StringContent("Ever upward"), "Motto" },
+        };
+        var logo = new ByteArrayContent(Png);
+        logo.Headers.ContentType = new("image/png");
+        form.Add(logo, "Logo", "logo.png");
+        await SchoolApp.ReadAsync(await Admin.PutAsync(app.School("profile"), form));
+
+        var profile = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("profile")));
+        Assert.Equal("9 Ridge Road, Accra", profile.GetProperty("address").GetString());
+        Assert.Equal("Ever upward", profile.GetProperty("motto").GetString());
+        Assert.Equal("0302123456", profile.GetProperty("phone").GetString());
+        Assert.Equal(Png, await Desk.DownloadAsync(Admin, profile.GetProperty("logoUrl").GetString()!));
+    }
+
+    [Fact]
+    public async Task Colour_fee_notification_and_report_card_settings_are_saved()
+    {
+        await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(app.School("settings"), new { PrimaryColor = "#1D4ED8", SecondaryColor = "#DBEAFE" }));
+        var colours = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("settings")));
+        Assert.Equal("#1D4ED8", colours.GetProperty("primaryColor").GetString());
+        Assert.Equal("#DBEAFE", colours.GetProperty("secondaryColor").GetString());
+
+        var notifyEmail = $"notify-{app.Tag}@school.test";
+        await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(app.School("notification-settings"), new
+        {
+            NotificationEmail = notifyEmail, NotificationPhone = "0241231234", AttendanceAbsentSmsEnabled = true, ClassReminderPushEnabled = true, SmsLowBalanceAlertThreshold = 25,
+        }));
+        var notifications = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("notification-settings")));
+        Assert.Equal(notifyEmail, notifications.GetProperty("notificationEmail").GetString());
+        Assert.True(notifications.GetProperty("attendanceAbsentSmsEnabled").GetBoolean());
+        Assert.False(notifications.GetProperty("attendanceAbsentPushEnabled").GetBoolean());
+        Assert.Equal(25, notifications.GetProperty("smsLowBalanceAlertThreshold").GetInt32());
+
+        await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(app.School("fee-settings"), new { CollectFees = true, PassCollectionFeesTaxToParent = true }));
+        var fees = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("fee-settings")));
+        Assert.True(fees.GetProperty("collectFees").GetBoolean());
+        Assert.True(fees.GetProperty("passCollectionFeesTaxToParent").GetBoolean());
+        Assert.True(fees.GetProperty("hasNotificationContact").GetBoolean());
+
+        await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(app.School("report-card-settings"), new { ShowPositionOnReportCard = true }));
+        Assert.True((await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("report-card-settings")))).GetProperty("showPositionOnReportCard").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Admin_contact_is_changed_after_the_old_and_the_new_contact_confirm()
+    {
+        var (oldEmail, oldPhone) = await AdminContactAsync();
+        var newEmail = $"new-head-{app.Tag}@school.test";
+        var newPhone = Outside.NewPhone();
+
+        await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("admin-contact/old-contact/request-code"), new { CurrentPassword = SchoolApp.AdminPassword }));
+        var oldMail = await Outside.MailAsync(oldEmail, "Confirm changing this school's admin contact");
+        Assert.Contains("Confirm this admin contact change", Outside.Text(oldMail));
+        Assert.DoesNotContain("payroll", Outside.Text(oldMail), StringComparison.OrdinalIgnoreCase);
+        var authorization = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("admin-contact/old-contact/verify"), new { Code = Desk.Code(oldMail) }));
+
+        await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("admin-contact/request-code"), new
+        {
+            CurrentPassword = SchoolApp.AdminPassword, NewEmail = newEmail, NewPhone = newPhone, AuthorizationToken = authorization.GetProperty("authorizationToken").GetString(),
+        }));
+        var code = Desk.Code(await Outside.MailAsync(newEmail, "Confirm your school's new admin contact"));
+        Assert.Contains(code, (await Desk.SmsAsync(newPhone)).Last().GetProperty("message").GetString());
+        await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("admin-contact/confirm"), new { Code = code }));
+
+        Assert.Equal((newEmail, newPhone), await AdminContactAsync());
+        await Outside.MailAsync(oldEmail, "admin contact was changed");
+        Assert.Contains((await Desk.SmsAsync(oldPhone)).Select(s => s.GetProperty("message").GetString()), m => m!.Contains("admin contact was just changed"));
+
+        // The platform's identity check reaches the new contact, under the same heading.
+        (await app.Platform.PostAsync($"/platform/schools/{app.SchoolId}/verify-identity/request-code", null)).EnsureSuccessStatusCode();
+        Assert.Contains("Confirm this admin contact change", Outside.Text(await Outside.MailAsync(newEmail, "Confirm changing this school's admin contact")));
+    }
+}
