@@ -43,10 +43,10 @@ public static class SchoolEmails
         P("You will be asked to change this password when you next sign in."),
         Button(loginUrl, "Sign in to Renvovex"));
 
-    public static string ParentPasswordLoginHtml(string parentName, string schoolName, string email, string password, string loginUrl) => Mail(
+    public static string ParentPasswordLoginHtml(string parentName, string schoolName, string phone, string password, string loginUrl) => Mail(
         $"Your {E(schoolName)} parent portal login",
         P($"Hi {E(parentName)}, {E(schoolName)} has set up your parent portal account. Here are your sign-in details:"),
-        P($"<strong>Email:</strong> {E(email)}<br><strong>Password:</strong> {E(password)}"),
+        P($"<strong>Phone number:</strong> {E(phone)}<br><strong>Password:</strong> {E(password)}"),
         Button(loginUrl, "Sign in to the parent portal"));
 
     public static string AdminCredentialsHtml(string schoolName, string email, string password, string schoolUrl, string? subscriptionNote) => Mail(

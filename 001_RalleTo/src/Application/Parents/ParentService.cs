@@ -312,7 +312,7 @@ public partial class ParentService : IParentService
             {
                 var parentOrigin = await SchoolUrlBuilder.BuildParentPortalOriginAsync(school, _config, _appInfo, cancellationToken);
                 var loginUrl = $"{parentOrigin}/auth/login";
-                var emailHtml = SchoolEmails.ParentPasswordLoginHtml(name, school.Name, email, generatedPassword, loginUrl);
+                var emailHtml = SchoolEmails.ParentPasswordLoginHtml(name, school.Name, phone, generatedPassword, loginUrl);
                 await _email.SendAsync(email, name, $"Your {school.Name} parent portal login", emailHtml, cancellationToken);
             }
         }
