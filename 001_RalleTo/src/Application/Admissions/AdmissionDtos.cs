@@ -69,7 +69,7 @@ public record SubmitAdmissionApplicationRequest
     public string? BloodGroup { get; init; }
 
     // Proof of fee payment.
-    public string PaymentReference { get; init; }
+    public string? PaymentReference { get; init; }
 }
 
 public record AdmissionSubmissionResultDto
