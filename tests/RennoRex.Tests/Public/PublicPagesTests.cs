@@ -1,0 +1,366 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using static RennoRex.Tests.SchoolApp;
+
+namespace RennoRex.Tests.Public;
+
+/// <summary>
+/// The school with a student holding an approved certificate, and a second school (Riverside) on its
+/// own domain, created from the console and signed in to by its admin.
+/// </summary>
+public class PublicApp : PortalApp
+{
+    /// <summary>
+    /// The landing page's token. Platform settings are cached in the Redis that every test host shares,
+    /// so every test that sets it should set this same value.
+    /// </summary>
+    public const string LandingToken = "local-landing-page";
+
+    public Guid CertificateId { get; private set; }
+    public string CertificateNumber { get; private set; } = "";
+    public string CertificateUrl { get; private set; } = "";
+    public string Slug => "hillside-" + Tag;
+    public string OtherSlug => "riverside-" + Tag;
+    public string OtherDomain => $"riverside-{Tag}.school.test";
+    public string OtherEmail => $"office-{Tag}@riverside.test";
+    public Guid OtherSchoolId { get; private set; }
+    public Guid OtherClassId { get; private set; }
+    public HttpClient OtherAdmin { get; private set; } = null!;
+
+    public override async Task InitializeAsync()
+    {
+        await base.InitializeAsync();
+        var (studentId, _) = await AddStudentAsync("Adwoa");
+        CertificateId = (await ReadAsync(await Admin.PostAsJsonAsync(School("certificates"), new
+        {
+            StudentId = studentId, Type = "Conduct", Title = "Good Conduct", AchievementText = "For kindness all year", AcademicYearId,
+        }))).GetProperty("id").GetGuid();
+        CertificateNumber = (await ReadAsync(await Admin.PostAsync(School($"certificates/{CertificateId}/approve"), null))).GetProperty("certificateNumber").GetString()!;
+        CertificateUrl = (await ReadAsync(await Admin.GetAsync(School($"certificates/{CertificateId}/download")))).GetProperty("downloadUrl").GetString()!;
+
+        var adminEmail = $"head-{Tag}@riverside.test";
+        OtherSchoolId = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", new
+        {
+            Name = "Riverside School " + Tag, Slug = OtherSlug, Email = OtherEmail, Phone = Outside.NewPhone(), Address = "4 River Road, Kumasi", Motto = "Onward",
+            AdminEmail = adminEmail, AdminPhone = Outside.NewPhone(), PlanId, SubscriptionStatus = "Trial", Domain = OtherDomain, CustomDomainEnabledOverride = true,
+        }))).GetProperty("school").GetProperty("id").GetGuid();
+        var welcome = Outside.Text(await Outside.MailAsync(adminEmail, "is Live"));
+        var temporary = welcome[(welcome.IndexOf("Temporary password:") + "Temporary password:".Length)..].Trim().Split(' ')[0];
+        OtherAdmin = await SignInAsync(adminEmail, temporary);
+        await ReadAsync(await OtherAdmin.PutAsJsonAsync($"/school/{OtherSchoolId}/auth/password-change",
+            new { CurrentPassword = temporary, NewPassword = AdminPassword, ConfirmPassword = AdminPassword }));
+        var subjectTemplates = (await ReadAsync(await OtherAdmin.GetAsync("/setup/subjects"))).EnumerateArray().Select(t => t.GetProperty("id").GetGuid());
+        await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/setup/one/subjects", new { TemplateIds = subjectTemplates }));
+        var gradingTemplate = (await ReadAsync(await OtherAdmin.GetAsync("/setup/grading"))).EnumerateArray().First().GetProperty("id").GetGuid();
+        await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/setup/two/grading", new { GradingSystemTemplateId = gradingTemplate }));
+        var year = DateTime.UtcNow.Year;
+        await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/setup/three/academic-year", new { Name = $"{year}/{year + 1}", StartYear = year, EndYear = year + 1 }));
+        await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/setup/four/terms", new { Terms = new[] { new { Name = "Term 1", Order = 1 } } }));
+        OtherClassId = (await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/classes", new { ClassName = "Primary 1", SubjectIds = Array.Empty<Guid>() }))).GetProperty("id").GetGuid();
+    }
+
+    /// <summary>The landing page's settings, as the platform owner sets them from the console.</summary>
+    public async Task SetLandingAsync(string key, string value) =>
+        await ReadAsync(await Platform.PutAsJsonAsync("/platform/app-information", new { Key = key, Value = value }));
+
+    public HttpClient LandingClient()
+    {
+        var client = NewClient();
+        client.DefaultRequestHeaders.Add("x-landing-page", LandingToken);
+        return client;
+    }
+
+    /// <summary>Sets the admission form fee and starts paying it; returns the payment reference.</summary>
+    public async Task<string> StartAdmissionPaymentAsync()
+    {
+        await ReadAsync(await Admin.PutAsJsonAsync(School("admissions/settings"), new { FeeAmount = 20m, PassFeeToParent = false }));
+        var started = await ReadAsync(await NewClient().PostAsJsonAsync($"/public/{Slug}/admissions/payment", new { PayerEmail = $"payer-{Tag}@home.test", PayerPhone = Outside.NewPhone() }));
+        return started.GetProperty("reference").GetString()!;
+    }
+
+    public async Task<string> AdmissionPaymentStatusAsync(string reference) =>
+        (await ReadAsync(await NewClient().GetAsync($"/public/{Slug}/admissions/payment/{reference}/status"))).GetProperty("status").GetString()!;
+
+    public static object AdmissionPaid(string reference, Guid schoolId) => new
+    {
+        @event = "charge.success",
+        data = new { reference, amount = 2000, currency = "GHS", metadata = new { paymentType = "admission-fee", schoolId = schoolId.ToString() } },
+    };
+}
+
+public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
+{
+    private object Application(string parentPhone, string? paymentReference = null) => new
+    {
+        FirstName = "Nana", LastName = "Owusu", DateOfBirth = "2018-05-04", Gender = "Male", DesiredClassRoomId = app.ClassId,
+        ParentName = "Yaw Owusu", ParentPhone = parentPhone, ParentEmail = $"yaw-{app.Tag}@home.test", ParentRelationship = "Father",
+        Address = "9 Palm Street, Accra", PaymentReference = paymentReference,
+    };
+
+    [Fact]
+    public async Task School_brand_is_read_by_slug_and_by_domain()
+    {
+        var bySlug = await ReadAsync(await app.NewClient().GetAsync($"/public/{app.Slug}/auth/brand"));
+        Assert.Equal("Hillside School " + app.Tag, bySlug.GetProperty("name").GetString());
+        Assert.Equal("Upward", bySlug.GetProperty("motto").GetString());
+        var byDomain = await ReadAsync(await app.NewClient().GetAsync($"/public/by-domain/{app.OtherDomain.ToUpperInvariant()}/brand"));
+        Assert.Equal(app.OtherSchoolId, byDomain.GetProperty("id").GetGuid());
+        Assert.Equal(app.OtherSlug, byDomain.GetProperty("slug").GetString());
+        Assert.Equal(HttpStatusCode.NotFound, (await app.NewClient().GetAsync($"/public/no-such-school-{app.Tag}/auth/brand")).StatusCode);
+    }
+
+    [Fact]
+    public async Task Landing_page_reads_settings_plans_status_and_countries_with_its_token()
+    {
+        await app.SetLandingAsync("LandingPageToken", PublicApp.LandingToken);
+        var landing = app.LandingClient();
+
+        Assert.Equal("support@localhost", (await ReadAsync(await app.NewClient().GetAsync("/public/settings"))).GetProperty("email").GetString());
+        Assert.Contains((await ReadAsync(await landing.GetAsync("/public/plans"))).EnumerateArray(),
+            p => p.GetProperty("code").GetString() == "ALL" && p.GetProperty("name").GetString() == "Everything");
+        var status = await ReadAsync(await landing.GetAsync("/public/status"));
+        Assert.Equal(JsonValueKind.String, status.GetProperty("overallStatus").ValueKind);
+        Assert.Equal(JsonValueKind.Array, status.GetProperty("components").ValueKind);
+        var countries = (await ReadAsync(await landing.GetAsync("/public/waitlist/countries"))).EnumerateArray().ToList();
+        Assert.Contains(countries, c => c.GetProperty("code").GetString() == "GH" && c.GetProperty("name").GetString() == "Ghana");
+        Assert.Equal("XX", countries[^1].GetProperty("code").GetString());
+
+        foreach (var path in new[] { "/public/plans", "/public/status", "/public/waitlist/countries" })
+            Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().GetAsync(path)).StatusCode);
+    }
+
+    [Fact]
+    public async Task Renvovex_Lite_is_bought_through_checkout_and_the_signed_webhook_but_activation_stays_refused()
+    {
+        await app.SetLandingAsync("LandingPageToken", PublicApp.LandingToken);
+        await app.SetLandingAsync("ZenbeZoAnnualPrice", "450");
+        var landing = app.LandingClient();
+        var pricing = await ReadAsync(await landing.GetAsync("/public/renvovex-lite/pricing"));
+        Assert.Equal(450m, pricing.GetProperty("annualPrice").GetDecimal());
+        Assert.Equal("GHS", pricing.GetProperty("currency").GetString());
+
+        var email = $"lite-{app.Tag}@school.test";
+        var checkout = await ReadAsync(await landing.PostAsJsonAsync("/public/renvovex-lite/checkout", new { Email = email, BuyerName = "Ama Owusu", SchoolName = "Little Stars", Phone = Outside.NewPhone() }));
+        var reference = checkout.GetProperty("reference").GetString()!;
+        async Task<JsonElement> OrderAsync() => await ReadAsync(await landing.GetAsync($"/public/renvovex-lite/orders/{reference}"));
+        Assert.Equal("Pending", (await OrderAsync()).GetProperty("status").GetString());
+        // The Paystack stand-in says it is unpaid.
+        Assert.Equal("Pending", (await ReadAsync(await landing.PostAsync($"/public/renvovex-lite/orders/{reference}/verify", null))).GetProperty("status").GetString());
+
+        await ReadAsync(await Outside.PaystackWebhookAsync(app.WebhookClient(), new
+        {
+            @event = "charge.success", data = new { reference, amount = 45000, currency = "GHS", metadata = new { paymentType = "renvovex-lite" } },
+        }));
+        var order = await PortalApp.WaitForAsync(OrderAsync, o => o.GetProperty("keyEmailed").GetBoolean());
+        Assert.Equal("Active", order.GetProperty("status").GetString());
+        var mail = Outside.Text(await Outside.MailAsync(email, "Renvovex Lite licence key"));
+        var key = Regex.Matches(mail, @"\b[A-Z0-9]{4,}(?:-[A-Z0-9]{4,})+\b").Single().Value;
+
+        // No signing key is configured here, so a key that was sold is answered "unavailable"; an unknown key is not valid.
+        var activation = await app.NewClient().PostAsJsonAsync("/public/renvovex-lite/activate", new { LicenceKey = key, InstallationId = Guid.NewGuid(), FingerprintHash = "fp", AppVersion = "1.0.0" });
+        Assert.Equal(HttpStatusCode.ServiceUnavailable, activation.StatusCode);
+        Assert.Equal("unavailable", (await activation.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
+        var unknown = await app.NewClient().PostAsJsonAsync("/public/renvovex-lite/activate", new { LicenceKey = "ABCD-EFGH-IJKL-MNOP", InstallationId = Guid.NewGuid(), FingerprintHash = "fp", AppVersion = "1.0.0" });
+        Assert.Equal("invalid_key", (await unknown.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
+    }
+
+    [Fact]
+    public async Task Applicant_applies_to_a_school_by_slug_with_the_free_form_and_is_texted_the_reference()
+    {
+        await ReadAsync(await app.Admin.PutAsJsonAsync(app.School("admissions/settings"), new { FeeAmount = 0m, PassFeeToParent = false }));
+        var info = await ReadAsync(await app.NewClient().GetAsync($"/public/{app.Slug}/admissions/info"));
+        Assert.Equal(0m, info.GetProperty("feeAmount").GetDecimal());
+        Assert.Contains(info.GetProperty("classes").EnumerateArray(), c => c.GetProperty("id").GetGuid() == app.ClassId);
+
+        var phone = Outside.NewPhone();
+        var submitted = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(phone)));
+        var reference = submitted.GetProperty("referenceNumber").GetString()!;
+        Assert.Contains($"Reference: {reference}", (await PortalApp.TextsToAsync(phone)).Single().GetProperty("message").GetString());
+        await Outside.MailAsync($"alerts-{app.Tag}@school.test", "New admission application from Nana Owusu");
+    }
+
+    [Fact]
+    public async Task Applicant_pays_the_admission_form_fee_confirmed_by_the_signed_Paystack_webhook_then_applies()
+    {
+        var reference = await app.StartAdmissionPaymentAsync();
+        Assert.Equal(20m, (await ReadAsync(await app.NewClient().GetAsync($"/public/{app.Slug}/admissions/info"))).GetProperty("feeAmount").GetDecimal());
+        Assert.Equal("Pending", await app.AdmissionPaymentStatusAsync(reference));
+        var phone = Outside.NewPhone();
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(phone, reference))).StatusCode);
+
+        await ReadAsync(await Outside.PaystackWebhookAsync(app.WebhookClient(), PublicApp.AdmissionPaid(reference, app.SchoolId)));
+        Assert.Equal("Success", await PortalApp.WaitForAsync(() => app.AdmissionPaymentStatusAsync(reference), s => s == "Success"));
+
+        var submitted = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(phone, reference)));
+        Assert.False(string.IsNullOrEmpty(submitted.GetProperty("referenceNumber").GetString()));
+        Assert.True((await ReadAsync(await app.NewClient().GetAsync($"/public/{app.Slug}/admissions/payment/{reference}/status"))).GetProperty("consumed").GetBoolean());
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(Outside.NewPhone(), reference))).StatusCode);
+    }
+
+    [Fact]
+    public async Task Paystack_webhook_with_a_wrong_signature_is_refused_and_changes_nothing()
+    {
+        var reference = await app.StartAdmissionPaymentAsync();
+        var body = JsonSerializer.Serialize(PublicApp.AdmissionPaid(reference, app.SchoolId));
+        var forged = new HttpRequestMessage(HttpMethod.Post, "/webhooks/paystack") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+        forged.Headers.Add("x-paystack-signature", Convert.ToHexStringLower(HMACSHA512.HashData("sk_other"u8.ToArray(), Encoding.UTF8.GetBytes(body))));
+
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.WebhookClient().SendAsync(forged)).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsync("/webhooks/paystack", new StringContent(body, Encoding.UTF8, "application/json"))).StatusCode);
+        await Task.Delay(1000);
+        Assert.Equal("Pending", await app.AdmissionPaymentStatusAsync(reference));
+    }
+
+    [Fact]
+    public async Task Hubtel_webhook_from_the_allowed_address_confirms_a_payment_and_from_elsewhere_is_refused()
+    {
+        var reference = await app.StartAdmissionPaymentAsync();
+        HttpRequestMessage Callback(string from)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/hubtel")
+            {
+                Content = JsonContent.Create(new { ResponseCode = "0000", Status = "Success", Data = new { ClientReference = reference, Status = "Success", Amount = 20m, PaymentDetails = new { Channel = "mtn-gh" } } }),
+            };
+            request.Headers.Add("CF-Connecting-IP", from);
+            return request;
+        }
+
+        Assert.Equal(HttpStatusCode.Forbidden, (await app.WebhookClient().SendAsync(Callback("203.0.113.7"))).StatusCode);
+        await Task.Delay(1000);
+        Assert.Equal("Pending", await app.AdmissionPaymentStatusAsync(reference));
+        await ReadAsync(await app.WebhookClient().SendAsync(Callback("127.0.0.1")));
+        Assert.Equal("Success", await PortalApp.WaitForAsync(() => app.AdmissionPaymentStatusAsync(reference), s => s == "Success"));
+    }
+
+    [Fact]
+    public async Task WhatsApp_webhook_is_verified_with_its_token_and_answers_a_signed_message()
+    {
+        var verify = await app.NewClient().GetAsync("/webhooks/renvovex/whatsapp?hub.mode=subscribe&hub.verify_token=local&hub.challenge=1158201444");
+        Assert.Equal("1158201444", await verify.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.Forbidden, (await app.NewClient().GetAsync("/webhooks/renvovex/whatsapp?hub.mode=subscribe&hub.verify_token=wrong&hub.challenge=1")).StatusCode);
+
+        var phone = Outside.International(Outside.NewPhone());
+        var body = JsonSerializer.Serialize(new
+        {
+            @object = "whatsapp_business_account",
+            entry = new[] { new { changes = new[] { new { field = "messages", value = new
+            {
+                contacts = new[] { new { profile = new { name = "Yaw Owusu" }, wa_id = phone } },
+                messages = new[] { new { from = phone, id = "wamid." + Guid.NewGuid().ToString("N"), type = "text", text = new { body = "Hello" } } },
+            } } } } },
+        });
+        HttpRequestMessage Post(string secret)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/renvovex/whatsapp") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+            request.Headers.Add("X-Hub-Signature-256", "sha256=" + Convert.ToHexStringLower(HMACSHA256.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(body))));
+            return request;
+        }
+
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().SendAsync(Post("not-the-secret"))).StatusCode);
+        await ReadAsync(await app.WebhookClient().SendAsync(Post("local")));
+        var reply = Assert.Single(await Outside.WhatsAppAsync(phone));
+        Assert.Contains("reply with their admission number", reply.GetProperty("text").GetProperty("body").GetString());
+    }
+
+    [Fact]
+    public async Task Certificate_is_verified_publicly_by_number_and_by_the_token_printed_on_it()
+    {
+        var byNumber = await ReadAsync(await app.NewClient().GetAsync($"/public/certificates/verify?number={app.CertificateNumber}"));
+        Assert.True(byNumber.GetProperty("found").GetBoolean());
+        Assert.Equal("Adwoa Mensah", byNumber.GetProperty("studentName").GetString());
+        Assert.Equal("Good Conduct", byNumber.GetProperty("title").GetString());
+
+        var printed = await PortalApp.PdfTextAsync(await app.DownloadAsync(app.CertificateUrl));
+        var token = Regex.Match(printed, @"/verify/c/(\w+)").Groups[1].Value;
+        var byToken = await ReadAsync(await app.NewClient().GetAsync($"/public/certificates/verify/{token}"));
+        Assert.Equal(app.CertificateNumber, byToken.GetProperty("certificateNumber").GetString());
+        Assert.False((await ReadAsync(await app.NewClient().GetAsync("/public/certificates/verify?number=NO-SUCH-NUMBER"))).GetProperty("found").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Files_are_served_from_their_stable_address()
+    {
+        var response = await app.NewClient().GetAsync(new Uri(app.CertificateUrl).PathAndQuery);
+        var pdf = await response.Content.ReadAsByteArrayAsync();
+        Assert.Equal("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
+        Assert.Contains(app.CertificateNumber, await PortalApp.PdfTextAsync(pdf));
+        Assert.Equal(HttpStatusCode.NotFound, (await app.NewClient().GetAsync($"/files/{Guid.NewGuid()}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task School_deletion_is_cancelled_from_the_public_page_with_a_mailed_code()
+    {
+        static string Code(JsonElement mail) => Regex.Match(Outside.Text(mail), @"\b\d{6}\b").Value;
+        var school = $"/school/{app.OtherSchoolId}/deletion-requests";
+        await ReadAsync(await app.OtherAdmin.PostAsync($"{school}/start", null));
+        await ReadAsync(await app.OtherAdmin.PostAsJsonAsync($"{school}/confirm", new { Code = Code(await Outside.MailAsync(app.OtherEmail, "Confirm account deletion")) }));
+        Assert.Equal("Pending", (await ReadAsync(await app.Platform.GetAsync($"/platform/schools/{app.OtherSchoolId}/deletion-requests/current"))).GetProperty("status").GetString());
+
+        var cancel = $"/public/{app.OtherSlug}/deletion-requests/cancel";
+        await ReadAsync(await app.NewClient().PostAsync($"{cancel}/start", null));
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsJsonAsync($"{cancel}/confirm", new { Code = "000000" })).StatusCode);
+        await ReadAsync(await app.NewClient().PostAsJsonAsync($"{cancel}/confirm", new { Code = Code(await Outside.MailAsync(app.OtherEmail, "Confirm cancelling deletion")) }));
+
+        await Outside.MailAsync(app.OtherEmail, "Deletion cancelled for Riverside School " + app.Tag);
+        Assert.Equal("Cancelled", (await ReadAsync(await app.Platform.GetAsync($"/platform/schools/{app.OtherSchoolId}/deletion-requests/current"))).GetProperty("status").GetString());
+        // The school is open again to its admin.
+        Assert.Equal("Cancelled", (await ReadAsync(await app.OtherAdmin.GetAsync($"{school}/current"))).GetProperty("status").GetString());
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsync($"{cancel}/start", null)).StatusCode);
+    }
+
+    [Fact]
+    public async Task School_links_a_parent_known_at_another_school_by_texted_code_adds_a_sibling_and_deactivates_and_activates_them()
+    {
+        var phone = Outside.NewPhone();
+        var (parentId, password) = await app.AddParentAsync(phone, (await app.AddStudentAsync("Ato")).Id);
+        var riverside = (app.OtherAdmin, app.OtherSchoolId);
+        var (childId, _) = await app.AddStudentAsync("Esi", classId: app.OtherClassId, at: riverside);
+        string Parents(string path = "") => $"/school/{app.OtherSchoolId}/parents{path}";
+        object Link(Guid studentId, string? code = null) => new { Name = "Kwame Mensah", PhoneNumber = phone, Relationship = "Father", StudentIds = new[] { studentId }, Code = code };
+
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(childId))).StatusCode);
+        Assert.True((await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents("/link-otp"), new { PhoneNumber = phone }))).GetProperty("requiresConfirmation").GetBoolean());
+        var linked = await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(childId, await PortalApp.CodeTextedToAsync(phone))));
+        Assert.Equal(parentId, linked.GetProperty("id").GetGuid());
+
+        // A sibling needs no new code once the parent is linked at this school.
+        var (siblingId, _) = await app.AddStudentAsync("Kwesi", classId: app.OtherClassId, at: riverside);
+        var both = await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(siblingId)));
+        Assert.Equal(new[] { childId, siblingId }.Order(), both.GetProperty("students").EnumerateArray().Select(s => s.GetProperty("studentId").GetGuid()).Order());
+
+        Assert.False((await ReadAsync(await app.OtherAdmin.PostAsync(Parents($"/{parentId}/deactivate"), null))).GetProperty("isActive").GetBoolean());
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/parent/auth/password-login", new { PhoneNumber = phone, Password = password })).StatusCode);
+        Assert.True((await ReadAsync(await app.OtherAdmin.PostAsync(Parents($"/{parentId}/activate"), null))).GetProperty("isActive").GetBoolean());
+        var me = await ReadAsync(await (await app.ParentSignInAsync(phone, password)).GetAsync("/parent/auth/me"));
+        Assert.Equal(3, me.GetProperty("students").GetArrayLength());
+    }
+
+    [Fact]
+    public async Task School_group_owner_signs_in_to_the_dashboard_until_unlinked_and_deactivated()
+    {
+        var group = await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/school-groups", new { Name = "Mensah Schools " + app.Tag, OwnerName = "Ama Mensah", OwnerEmail = $"group-{app.Tag}@owner.test" }));
+        var groupId = group.GetProperty("id").GetGuid();
+        foreach (var schoolId in new[] { app.SchoolId, app.OtherSchoolId })
+            await ReadAsync(await app.Platform.PostAsJsonAsync($"/platform/school-groups/{groupId}/schools", new { SchoolId = schoolId }));
+        var owner = await ReadAsync(await app.Platform.PostAsJsonAsync($"/platform/school-groups/{groupId}/owners", new { Email = $"owner-{app.Tag}@owner.test", Name = "Ama Mensah", Password = "Group#Pass2026" }));
+
+        var client = app.NewClient();
+        await ReadAsync(await client.PostAsJsonAsync("/group/auth/login", new { Email = $"owner-{app.Tag}@owner.test", Password = "Group#Pass2026", TurnstileToken }));
+        Assert.Equal("Mensah Schools " + app.Tag, (await ReadAsync(await client.GetAsync("/group/auth/me"))).GetProperty("schoolGroupName").GetString());
+        async Task<List<Guid>> SchoolsAsync() => (await ReadAsync(await client.GetAsync("/group/dashboard"))).GetProperty("schools").EnumerateArray().Select(s => s.GetProperty("schoolId").GetGuid()).ToList();
+        var dashboard = await ReadAsync(await client.GetAsync("/group/dashboard"));
+        var hillside = dashboard.GetProperty("schools").EnumerateArray().Single(s => s.GetProperty("schoolId").GetGuid() == app.SchoolId);
+        Assert.True(hillside.GetProperty("activeStudentCount").GetInt32() >= 1);
+        Assert.Equal(new[] { app.SchoolId, app.OtherSchoolId }.Order(), (await SchoolsAsync()).Order());
+
+        await ReadAsync(await app.Platform.DeleteAsync($"/platform/school-groups/{groupId}/schools/{app.OtherSchoolId}"));
+        Assert.Equal([app.SchoolId], await SchoolsAsync());
+        await ReadAsync(await app.Platform.PostAsync($"/platform/school-groups/{groupId}/owners/{owner.GetProperty("id").GetGuid()}/deactivate", null));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/group/auth/me")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/group/auth/login", new { Email = $"owner-{app.Tag}@owner.test", Password = "Group#Pass2026", TurnstileToken })).StatusCode);
+    }
+}
