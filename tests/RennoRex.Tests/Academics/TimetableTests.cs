@@ -43,7 +43,7 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task Period_structures_and_their_periods_are_made_edited_listed_and_deleted()
     {
-        var (group, first, pause, second) = await NewStructureAsync("Morning");
+        var (group, _, pause, _) = await NewStructureAsync("Morning");
 
         await app.PutAsync($"timetable/period-groups/{group}", new { name = "Morning session " + app.Tag });
         await app.PutAsync($"timetable/periods/{pause}", new { name = "Long break", startTime = "08:45", endTime = "09:30", order = 2, isTeachingPeriod = false });
@@ -62,7 +62,6 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         var (unused, _, _, _) = await NewStructureAsync("Unused");
         Assert.Equal(HttpStatusCode.NoContent, (await app.Admin.DeleteAsync(app.School($"timetable/period-groups/{unused}"))).StatusCode);
         Assert.DoesNotContain((await app.GetAsync("timetable/period-groups")).EnumerateArray(), g => Id(g) == unused);
-        Assert.NotEqual(first, second);
     }
 
     [Fact]
@@ -85,7 +84,7 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task A_timetable_is_generated_saved_checked_for_teacher_clashes_and_copied_to_the_next_term()
     {
-        var (group, first, pause, second) = await NewStructureAsync("Generated");
+        var (group, _, pause, _) = await NewStructureAsync("Generated");
         var (maths, english) = (await NewTeacherAsync("Yaw"), await NewTeacherAsync("Efo"));
         var (classA, a) = await TimetabledClassAsync("Class A", group, maths, english);
         var (classB, b) = await TimetabledClassAsync("Class B", group, maths, english);
@@ -114,7 +113,6 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal($"Yaw Agyeman is already teaching Class A {app.Tag} at this time.", Str(clash, "message"));
         Assert.Contains("already teaching", await RefusedAsync(await app.Admin.PutAsJsonAsync(app.School($"timetable/classes/{classB}"), new { termId = app.TermId, slots = new[] { Slot(day, period, b["Mathematics"]) } })));
         Assert.Contains("non-teaching period", await RefusedAsync(await app.Admin.PutAsJsonAsync(app.School($"timetable/classes/{classB}"), new { termId = app.TermId, slots = new[] { Slot(1, pause, b["English Language"]) } })));
-        Assert.NotEqual(first, second);
 
         var copied = await app.PostAsync($"timetable/classes/{classA}/copy", new { sourceTermId = app.TermId, destinationTermId = app.TermIds[1] });
         var copies = copied.GetProperty("slots").EnumerateArray().ToList();
