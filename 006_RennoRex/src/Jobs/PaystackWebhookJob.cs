@@ -173,8 +173,8 @@ public class PaystackWebhookJob
         }
 
         invoice.PaidAt = paidAt;
-        // PaidAt is saved before onboarding finalization runs. A failure in finalization leaves
-        // the invoice marked paid and is only logged.
+        // PaidAt is saved before the onboarding or renewal follow-up runs. A failure in
+        // finalization leaves the invoice marked paid and is only logged.
         await _db.SaveChangesAsync(ct);
 
         await FinalizeOnboardingIfApplicableAsync(invoice, ct);
@@ -364,31 +364,8 @@ public class PaystackWebhookJob
             }
 
             // Otherwise it's a renewal invoice: extend the school's subscription.
-            var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == invoice.SchoolId, ct);
-            if (school == null) return;
-
-            // Renewal stacks on any time left, otherwise it starts from now. For example, with 10
-            // days left the new end is now + 40 days; a subscription that lapsed a week ago ends
-            // now + 30 days.
-            var newEndsAt = (school.SubscriptionEndsAt is { } curEnd && curEnd > DateTimeOffset.UtcNow
-                ? curEnd
-                : DateTimeOffset.UtcNow).AddDays(30);
-
-            school.SubscriptionEndsAt = newEndsAt;
-            school.SubscriptionStatus = SubscriptionStatus.Active;
             invoice.PaidAt = DateTimeOffset.UtcNow;
-            await _db.SaveChangesAsync(ct);
-
-            // The school's auth epoch is bumped only after the save succeeds, so the new
-            // subscription state is persisted before it is observed.
-            await _epochs.BumpSchoolAsync(school.Id);
-
-            await _activityLogger.LogAsync(school.Id, "system@renvovex.com", "subscription.invoice_paid",
-                $"Invoice {invoice.Reference} was paid. Subscription extends to {newEndsAt:dd MMM yyyy}", cancellationToken: ct);
-            await _platformNotifier.NotifyAsync("subscription.renewed",
-                school.Name + " renewed their subscription",
-                $"Subscription extended to {newEndsAt:dd MMM yyyy}.",
-                school.Id, null, ct);
+            await ExtendSubscriptionAsync(invoice, ct);
             return;
         }
 
@@ -406,6 +383,36 @@ public class PaystackWebhookJob
                     school.Id, null, ct);
             }
         }
+    }
+
+    /// A paid renewal invoice, whether Paystack reports it as invoice.paid or as
+    /// paymentrequest.success, extends the school's subscription.
+    private async Task ExtendSubscriptionAsync(RalleTo.Domain.Entities.Invoice invoice, CancellationToken ct)
+    {
+        var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == invoice.SchoolId, ct);
+        if (school == null) return;
+
+        // Renewal stacks on any time left, otherwise it starts from now. For example, with 10
+        // days left the new end is now + 40 days; a subscription that lapsed a week ago ends
+        // now + 30 days.
+        var newEndsAt = (school.SubscriptionEndsAt is { } curEnd && curEnd > DateTimeOffset.UtcNow
+            ? curEnd
+            : DateTimeOffset.UtcNow).AddDays(30);
+
+        school.SubscriptionEndsAt = newEndsAt;
+        school.SubscriptionStatus = SubscriptionStatus.Active;
+        await _db.SaveChangesAsync(ct);
+
+        // The school's auth epoch is bumped only after the save succeeds, so the new
+        // subscription state is persisted before it is observed.
+        await _epochs.BumpSchoolAsync(school.Id);
+
+        await _activityLogger.LogAsync(school.Id, "system@renvovex.com", "subscription.invoice_paid",
+            $"Invoice {invoice.Reference} was paid. Subscription extends to {newEndsAt:dd MMM yyyy}", cancellationToken: ct);
+        await _platformNotifier.NotifyAsync("subscription.renewed",
+            school.Name + " renewed their subscription",
+            $"Subscription extended to {newEndsAt:dd MMM yyyy}.",
+            school.Id, null, ct);
     }
 
     private static bool TryGetGuid(JsonElement metadata, string propertyName, out Guid value)
@@ -435,9 +442,12 @@ public class PaystackWebhookJob
     {
         if (await ActivateAssessIfApplicableAsync(invoice, ct)) return;
 
-        // Invoices with no onboarding request need nothing more after being marked paid on this
-        // path. No subscription extension happens here.
-        if (invoice.OnboardingRequestId is Guid onboardingId)
+        // An invoice with no onboarding request is a renewal: it extends the subscription.
+        if (invoice.OnboardingRequestId is not Guid onboardingId)
+        {
+            await ExtendSubscriptionAsync(invoice, ct);
+        }
+        else
         {
             var finalizeResult = await _services.GetRequiredService<ISchoolOnboardingService>().FinalizePaidAsync(onboardingId, invoice.Reference, ct);
             if (!finalizeResult.Succeeded)

@@ -274,6 +274,12 @@ public class FeePaymentService : IFeePaymentService
         var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
         if (school == null) return Result<FileDownloadDto>.Failure("School not found.");
 
+        // The balance after this payment counts the bill's payments up to and including this one,
+        // so a receipt printed after later payments still shows the balance it left.
+        var paidThrough = await _db.FeePayments
+            .Where(p => p.StudentBillId == payment.StudentBillId && p.CreatedAt <= payment.CreatedAt)
+            .SumAsync(p => p.AmountPaid, cancellationToken);
+
         // The logo is fetched on every receipt because nothing is cached or persisted per receipt.
         var logo = await _files.DownloadAsync(school.LogoUrl, cancellationToken);
 
@@ -300,7 +306,7 @@ public class FeePaymentService : IFeePaymentService
             Method = payment.Method.ToString(),
             Note = payment.Note,
             AmountPaid = Money.ToMajor(payment.AmountPaid),
-            BillBalance = Money.ToMajor(payment.StudentBill.AmountDue),
+            BillBalance = Money.ToMajor(Math.Max(0, Math.Max(0, payment.StudentBill.OriginalAmount - payment.StudentBill.ExclusionAmount) - paidThrough)),
 
             PrimaryColor = school.PrimaryColor,
             SecondaryColor = school.SecondaryColor,

@@ -125,10 +125,12 @@ public class InventoryOrderService : IInventoryOrderService
         CancellationToken cancellationToken = default)
     {
         // The variant and its item are loaded so the issue record can snapshot the cost and the
-        // returned DTO can carry the item name and label.
+        // returned DTO can carry the item name and label; the student and parent give its names.
         var order = await _db.InventoryOrders
             .Include(o => o.Variant)
                 .ThenInclude(v => v.Item)
+            .Include(o => o.Student)
+            .Include(o => o.Parent)
             .FirstOrDefaultAsync(
                 o => o.Id == orderId && o.SchoolId == schoolId,
                 cancellationToken);
@@ -185,12 +187,13 @@ public class InventoryOrderService : IInventoryOrderService
                 .FirstOrDefaultAsync(cancellationToken);
         }
 
-        // StudentName and ParentName are left empty here because the student and parent were not
-        // loaded.
         return Result<InventoryOrderDto>.Success(new InventoryOrderDto
         {
             Id = order.Id,
             StudentId = order.StudentId,
+            StudentName = order.Student.FirstName + " " + order.Student.LastName,
+            ParentId = order.ParentId,
+            ParentName = order.Parent.Name,
             VariantId = order.VariantId,
             ItemName = order.Variant?.Item?.Name ?? string.Empty,
             VariantLabel = order.Variant?.Label ?? string.Empty,

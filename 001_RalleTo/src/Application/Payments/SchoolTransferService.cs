@@ -276,7 +276,7 @@ public class SchoolTransferService : ISchoolTransferService
         page = Math.Max(1, page);
         pageSize = Math.Clamp(pageSize, 1, 100);
 
-        var query = _db.SchoolTransferRequests.AsNoTracking().Where(r => r.SchoolId == schoolId);
+        var query = _db.SchoolTransferRequests.AsNoTracking().Include(r => r.Lines).Where(r => r.SchoolId == schoolId);
         var totalCount = await query.CountAsync(cancellationToken);
         // Sorted newest first for the school's own view; the pending queue below is sorted oldest
         // first, so the earliest requests come up first for review.
@@ -298,7 +298,7 @@ public class SchoolTransferService : ISchoolTransferService
         pageSize = Math.Clamp(pageSize, 1, 100);
 
         // Pending here covers both PendingReview and Executing, across all schools.
-        var query = _db.SchoolTransferRequests.AsNoTracking()
+        var query = _db.SchoolTransferRequests.AsNoTracking().Include(r => r.Lines)
             .Where(r => r.Status == SchoolTransferRequestStatus.PendingReview || r.Status == SchoolTransferRequestStatus.Executing);
         var totalCount = await query.CountAsync(cancellationToken);
         var items = await query.OrderBy(r => r.CreatedAt).Skip((page - 1) * pageSize).Take(pageSize)
