@@ -84,9 +84,9 @@ public class MoneyApp : SchoolApp
 
     /// <summary>
     /// Paystack's charge.success for a payment started here, signed as Paystack signs it, with what the
-    /// Paystack stand-in was given when the payment started (amount, currency and metadata).
+    /// Paystack stand-in was given when the payment started (amount, currency and metadata), which it returns.
     /// </summary>
-    public async Task PaystackPaidAsync(string reference)
+    public async Task<JsonElement> PaystackPaidAsync(string reference)
     {
         var kept = (await OutsideHttp.GetFromJsonAsync<JsonElement>("transaction/verify/" + reference)).GetProperty("data");
         var response = await Outside.PaystackWebhookAsync(NewClient(), new
@@ -99,6 +99,7 @@ public class MoneyApp : SchoolApp
             },
         });
         response.EnsureSuccessStatusCode();
+        return kept;
     }
 
     /// <summary>Webhooks are handled by a background job: waits until <paramref name="done"/> holds.</summary>
