@@ -1,5 +1,7 @@
 using System.Net.Http.Json;
 using System.Text.Json;
+using Hangfire;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace RennoRex.Tests.Money;
 
@@ -89,7 +91,7 @@ public class MoneyApp : SchoolApp
     public async Task<JsonElement> PaystackPaidAsync(string reference)
     {
         var kept = (await OutsideHttp.GetFromJsonAsync<JsonElement>("transaction/verify/" + reference)).GetProperty("data");
-        var response = await Outside.PaystackWebhookAsync(NewClient(), new
+        var response = await WebhookAsync(client => Outside.PaystackWebhookAsync(client, new
         {
             @event = "charge.success",
             data = new
@@ -97,9 +99,30 @@ public class MoneyApp : SchoolApp
                 reference, status = "success", channel = "mobile_money", paid_at = DateTimeOffset.UtcNow.ToString("O"),
                 amount = kept.GetProperty("amount").GetInt64(), currency = kept.GetProperty("currency").GetString(), metadata = kept.GetProperty("metadata"),
             },
-        });
+        }));
         response.EnsureSuccessStatusCode();
         return kept;
+    }
+
+    private static readonly SemaphoreSlim Webhooks = new(1, 1);
+
+    /// <summary>
+    /// Sends a provider's webhook. The webhook controllers queue their work through Hangfire's static
+    /// BackgroundJob, which uses the process-wide JobStorage.Current that the test host started last has set;
+    /// it is pointed at this host's storage while the call is made, as it is in a process that runs one host.
+    /// </summary>
+    public async Task<HttpResponseMessage> WebhookAsync(Func<HttpClient, Task<HttpResponseMessage>> send)
+    {
+        await Webhooks.WaitAsync();
+        try
+        {
+            JobStorage.Current = Services.GetRequiredService<JobStorage>();
+            return await send(NewClient());
+        }
+        finally
+        {
+            Webhooks.Release();
+        }
     }
 
     /// <summary>Webhooks are handled by a background job: waits until <paramref name="done"/> holds.</summary>

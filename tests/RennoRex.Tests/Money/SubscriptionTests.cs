@@ -110,7 +110,7 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
     {
         var first = await SchoolInvoiceAsync(await InvoiceAsync(100m));
         var second = await SchoolInvoiceAsync(await InvoiceAsync(100m));
-        async Task SendAsync(string evt, JsonElement invoice) => (await Outside.PaystackWebhookAsync(app.NewClient(), new
+        async Task SendAsync(string evt, JsonElement invoice) => (await app.WebhookAsync(client => Outside.PaystackWebhookAsync(client, new
         {
             @event = evt,
             data = new
@@ -118,7 +118,7 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
                 invoice_number = long.Parse(invoice.GetProperty("reference").GetString()!), request_code = invoice.GetProperty("requestCode").GetString(),
                 amount = invoice.GetProperty("amount").GetInt64(), status = evt == "paymentrequest.pending" ? "pending" : "success", paid_at = DateTimeOffset.UtcNow.ToString("O"),
             },
-        })).EnsureSuccessStatusCode();
+        }))).EnsureSuccessStatusCode();
         async Task<bool> PaidAsync(JsonElement invoice) => (await SchoolInvoiceAsync(invoice)).GetProperty("paidAt").ValueKind != JsonValueKind.Null;
 
         await SendAsync("paymentrequest.pending", first);

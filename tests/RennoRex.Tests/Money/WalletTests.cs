@@ -119,8 +119,8 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
             return request;
         }
 
-        var forged = await app.NewClient().SendAsync(Callback(null));
-        var fromHubtel = await app.NewClient().SendAsync(Callback("127.0.0.1"));
+        var forged = await app.WebhookAsync(client => client.SendAsync(Callback(null)));
+        var fromHubtel = await app.WebhookAsync(client => client.SendAsync(Callback("127.0.0.1")));
 
         Assert.Equal(HttpStatusCode.Forbidden, forged.StatusCode);
         Assert.Equal(HttpStatusCode.OK, fromHubtel.StatusCode);
@@ -175,7 +175,7 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
         using (var scope = app.Services.CreateScope())
             reference = await scope.ServiceProvider.GetRequiredService<AppDbContext>().SchoolTransferRequestLines
                 .Where(l => l.SchoolTransferRequestId == requested.GetProperty("id").GetGuid()).Select(l => l.PaystackReference).SingleAsync();
-        (await Outside.PaystackWebhookAsync(app.NewClient(), new { @event = "transfer.success", data = new { reference, amount = 2000, status = "success" } })).EnsureSuccessStatusCode();
+        (await app.WebhookAsync(client => Outside.PaystackWebhookAsync(client, new { @event = "transfer.success", data = new { reference, amount = 2100, status = "success" } }))).EnsureSuccessStatusCode();
 
         var done = await MoneyApp.EventuallyAsync(async () => (await Read(_admin.GetAsync(app.School("transfers")))).GetProperty("items")[0],
             r => r.GetProperty("status").GetString() == "Completed");
