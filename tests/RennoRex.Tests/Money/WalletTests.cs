@@ -151,6 +151,7 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
     {
         await app.PaidOnlineAsync(60m);
         var balance = await app.BalanceAsync();
+        var available = (await Read(_admin.GetAsync(app.School("wallet/balance")))).GetProperty("availableBalanceMajor").GetDecimal();
         var withdrawal = new
         {
             AmountMajor = 20m, RecipientType = "mobile_money", RecipientAccountNumber = "0241234567", RecipientBankOrMomoCode = "MTN",
@@ -167,7 +168,7 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
         var queued = (await Read(app.Platform.GetAsync("/platform/transfers?pageSize=100"))).GetProperty("items").EnumerateArray()
             .Single(r => r.GetProperty("id").GetGuid() == requested.GetProperty("id").GetGuid());
         Assert.Equal(1, queued.GetProperty("lineCount").GetInt32());
-        Assert.Equal(balance - 21m, (await Read(_admin.GetAsync(app.School("wallet/balance")))).GetProperty("availableBalanceMajor").GetDecimal());
+        Assert.Equal(available - 21m, (await Read(_admin.GetAsync(app.School("wallet/balance")))).GetProperty("availableBalanceMajor").GetDecimal());
 
         // The platform's execution (owner, password and two-factor code) sends the line to Paystack under its
         // reference, read here from the store; Paystack then reports the transfer under that reference.
@@ -183,6 +184,36 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
         Assert.Equal(balance - 21m, await app.BalanceAsync());
         var debit = (await Read(_admin.GetAsync(app.School("wallet/entries")))).GetProperty("items")[0];
         Assert.Equal(("Debit", "WalletWithdrawal", 21m), (debit.GetProperty("direction").GetString(), debit.GetProperty("reason").GetString(), debit.GetProperty("amountMajor").GetDecimal()));
+    }
+
+    [Fact]
+    public async Task An_approved_payroll_run_is_sent_for_payout_review_with_a_line_for_each_staff_member_with_a_payout_account()
+    {
+        await app.PaidOnlineAsync(40m);
+        var staff = (await Read(_admin.PostAsync(app.School("staff"), new MultipartFormDataContent
+        {
+            { new StringContent("Abena"), "FirstName" }, { new StringContent("Asante"), "LastName" }, { new StringContent("Female"), "Gender" },
+            { new StringContent($"abena-{app.Tag}@school.test"), "Email" }, { new StringContent(Outside.NewPhone()), "PhoneNumber" },
+            { new StringContent("3 School Lane"), "Address" }, { new StringContent("Kojo Asante"), "EmergencyName" }, { new StringContent(Outside.NewPhone()), "EmergencyNumber" },
+        }))).GetProperty("id").GetGuid();
+        await Read(_admin.PutAsJsonAsync(app.School($"payroll/staff/{staff}/profile"), new
+        {
+            BasicSalaryMajor = 40m, PayoutChannel = "MobileMoney", MomoNetwork = "MTN", MomoNumber = "0241234567", ResolvedAccountName = "Abena Asante",
+        }));
+        await Read(app.Platform.PostAsJsonAsync("/platform/statutory-rate-tables", new
+        {
+            SsnitEmployeeTier1RatePercent = 5.5m, Tier2EmployeeRatePercent = 0m, SsnitEmployerRatePercent = 13m,
+            PayeBands = new[] { new { FromMajor = 0m, ToMajor = (decimal?)null, RatePercent = 0m } }, EffectiveFrom = new DateOnly(2020, 1, 1),
+        }));
+        var run = await Read(_admin.PostAsJsonAsync(app.School("payroll/runs"), new { DateTime.UtcNow.Year, DateTime.UtcNow.Month }));
+        await Read(_admin.PostAsync(app.School($"payroll/runs/{run.GetProperty("id")}/approve"), null));
+
+        var requested = await Read(_admin.PostAsJsonAsync(app.School($"transfers/payroll-runs/{run.GetProperty("id")}"), new { }));
+
+        Assert.Equal(("PayrollDisbursement", "PendingReview", 1), (requested.GetProperty("kind").GetString(), requested.GetProperty("status").GetString(), requested.GetProperty("lineCount").GetInt32()));
+        Assert.Equal(37.80m, requested.GetProperty("totalAmountMajor").GetDecimal());
+        var again = await _admin.PostAsJsonAsync(app.School($"transfers/payroll-runs/{run.GetProperty("id")}"), new { });
+        Assert.Contains("already in progress", await again.Content.ReadAsStringAsync());
     }
 
     [Fact]
