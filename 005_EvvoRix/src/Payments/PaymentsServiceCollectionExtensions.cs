@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Calsario.Hubtel.DependencyInjection;
 using Calsario.Hubtel.Invoices;
 using Calsario.Paystack;
@@ -62,7 +63,12 @@ public static class PaymentsServiceCollectionExtensions
         // The named clients get the standard retry, timeout and circuit-breaker pipeline only when
         // resolved by the names "Hubtel" and "Paystack".
         services.AddHttpClient("Hubtel").AddStandardResilienceHandler();
-        services.AddHttpClient("Paystack").AddStandardResilienceHandler();
+        services.AddHttpClient("Paystack", (sp, client) =>
+        {
+            var paystack = sp.GetRequiredService<IOptions<PaystackSettings>>().Value;
+            client.BaseAddress = new Uri(string.IsNullOrWhiteSpace(paystack.BaseUrl) ? "https://api.paystack.co" : paystack.BaseUrl);
+            client.DefaultRequestHeaders.Authorization = new("Bearer", paystack.SecretKey);
+        }).AddStandardResilienceHandler();
 
         // Every client, the Hubtel package's own included, reaches Hubtel's hosts at HubtelSettings:BaseUrl
         // when it is set.

@@ -48,6 +48,14 @@ public sealed class SchoolSignupRateLimitAttribute : TypeFilterAttribute
     }
 }
 
+public sealed class WaitlistRateLimitAttribute : TypeFilterAttribute
+{
+    public WaitlistRateLimitAttribute() : base(typeof(RateLimitFilter))
+    {
+        Arguments = ["waitlist", 600, TimeSpan.FromHours(1)];
+    }
+}
+
 public sealed class TwoFactorRateLimitAttribute : TypeFilterAttribute
 {
     public TwoFactorRateLimitAttribute() : base(typeof(RateLimitFilter))

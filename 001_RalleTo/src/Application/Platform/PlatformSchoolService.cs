@@ -164,7 +164,7 @@ public class PlatformSchoolService : IPlatformSchoolService
 
     public async Task<Result<PlatformSchoolDetailDto>> UpdatePlanAsync(Guid schoolId, UpdateSchoolPlanRequest request, CancellationToken cancellationToken = default)
     {
-        var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+        var school = await _db.Schools.Include(s => s.PlanRef).FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
         if (school is null)
             return Result<PlatformSchoolDetailDto>.Failure("School not found.");
         var oldPlanCode = school.PlanRef?.Code;
@@ -216,7 +216,7 @@ public class PlatformSchoolService : IPlatformSchoolService
         CancellationToken cancellationToken = default,
         string? verificationNote = null)
     {
-        var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+        var school = await _db.Schools.Include(s => s.PlanRef).FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
         if (school is null)
             return Result<PlatformSchoolDetailDto>.Failure("School not found.");
 
@@ -246,7 +246,7 @@ public class PlatformSchoolService : IPlatformSchoolService
 
     public async Task<Result<PlatformSchoolDetailDto>> UpdateSubscriptionAsync(Guid schoolId, UpdateSchoolSubscriptionRequest request, CancellationToken cancellationToken = default)
     {
-        var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+        var school = await _db.Schools.Include(s => s.PlanRef).FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
         if (school is null)
             return Result<PlatformSchoolDetailDto>.Failure("School not found.");
 
@@ -273,7 +273,7 @@ public class PlatformSchoolService : IPlatformSchoolService
 
     public async Task<Result<PlatformSchoolDetailDto>> SetDomainAsync(Guid schoolId, SetSchoolDomainRequest request, CancellationToken cancellationToken = default)
     {
-        var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+        var school = await _db.Schools.Include(s => s.PlanRef).FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
         if (school is null)
             return Result<PlatformSchoolDetailDto>.Failure("School not found.");
 
@@ -302,7 +302,7 @@ public class PlatformSchoolService : IPlatformSchoolService
     /// </summary>
     public async Task<Result<PlatformSchoolDetailDto>> RemoveDomainAsync(Guid schoolId, CancellationToken cancellationToken = default)
     {
-        var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+        var school = await _db.Schools.Include(s => s.PlanRef).FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
         if (school is null)
             return Result<PlatformSchoolDetailDto>.Failure("School not found.");
 
@@ -315,7 +315,7 @@ public class PlatformSchoolService : IPlatformSchoolService
 
     public async Task<Result<PlatformSchoolDetailDto>> SetParentDomainAsync(Guid schoolId, SetSchoolParentDomainRequest request, CancellationToken cancellationToken = default)
     {
-        var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+        var school = await _db.Schools.Include(s => s.PlanRef).FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
         if (school is null)
             return Result<PlatformSchoolDetailDto>.Failure("School not found.");
 
@@ -340,7 +340,7 @@ public class PlatformSchoolService : IPlatformSchoolService
 
     public async Task<Result<PlatformSchoolDetailDto>> RemoveParentDomainAsync(Guid schoolId, CancellationToken cancellationToken = default)
     {
-        var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
+        var school = await _db.Schools.Include(s => s.PlanRef).FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
         if (school is null)
             return Result<PlatformSchoolDetailDto>.Failure("School not found.");
 

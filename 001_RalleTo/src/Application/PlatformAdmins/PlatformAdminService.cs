@@ -29,11 +29,11 @@ public class PlatformAdminService : IPlatformAdminService
     }
 
     /// <summary>
-    /// Created admins are active PlatformAdmins right away. Registered ones start as inactive
-    /// Members until they are activated.
+    /// Created admins (the first admin, made by bootstrap) are active PlatformAdmins and the owner
+    /// right away. Registered ones start as inactive Members until they are activated.
     /// </summary>
     public Task<Result<PlatformAdminDto>> CreateAsync(CreatePlatformAdminRequest request, CancellationToken cancellationToken = default)
-        => CreateInternalAsync(request.Email, request.Name, request.Password, PlatformAdminRole.PlatformAdmin, isActive: true, cancellationToken);
+        => CreateInternalAsync(request.Email, request.Name, request.Password, PlatformAdminRole.PlatformAdmin, isActive: true, cancellationToken, isOwner: true);
 
     public Task<Result<PlatformAdminDto>> RegisterAsync(RegisterPlatformAdminRequest request, CancellationToken cancellationToken = default)
         => CreateInternalAsync(request.Email, request.Name, request.Password, PlatformAdminRole.Member, isActive: false, cancellationToken);
@@ -136,7 +136,7 @@ public class PlatformAdminService : IPlatformAdminService
         return Result<PlatformAdminDto>.Success(Map(admin));
     }
 
-    private async Task<Result<PlatformAdminDto>> SetStatusAsync(Guid id, PlatformAdminRole role, bool isActive, CancellationToken cancellationToken)
+    private async Task<Result<PlatformAdminDto>> SetStatusAsync(Guid id, PlatformAdminRole role, bool isActive, CancellationToken cancellationToken, bool isOwner = false)
     {
         var admin = await _db.PlatformAdmins.FirstOrDefaultAsync(a => a.Id == id, cancellationToken);
         if (admin is null)
@@ -150,7 +150,7 @@ public class PlatformAdminService : IPlatformAdminService
         return Result<PlatformAdminDto>.Success(Map(admin));
     }
 
-    private async Task<Result<PlatformAdminDto>> CreateInternalAsync(string email, string name, string password, PlatformAdminRole role, bool isActive, CancellationToken cancellationToken)
+    private async Task<Result<PlatformAdminDto>> CreateInternalAsync(string email, string name, string password, PlatformAdminRole role, bool isActive, CancellationToken cancellationToken, bool isOwner = false)
     {
         var normalizedEmail = email.Trim();
         // This uses the same case-insensitive duplicate rule as InviteAsync. The original casing
@@ -166,7 +166,8 @@ public class PlatformAdminService : IPlatformAdminService
             Name = name.Trim(),
             PasswordHash = string.Empty,
             Role = role,
-            IsActive = isActive
+            IsActive = isActive,
+            IsOwner = isOwner
         };
         admin.PasswordHash = _passwordHasher.HashPassword(admin, password);
         _db.PlatformAdmins.Add(admin);

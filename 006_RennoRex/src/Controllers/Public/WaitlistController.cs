@@ -46,7 +46,7 @@ public class WaitlistController : ControllerBase
     /// </summary>
     [HttpPost]
     [AllowAnonymous]
-    [TypeFilter(typeof(RateLimitFilter), Arguments = new object[] { "waitlist", 600, "01:00:00" })]
+    [WaitlistRateLimit]
     public async Task<IActionResult> Join(JoinWaitlistRequest request, CancellationToken cancellationToken)
     {
         if (!await IsLandingAsync(cancellationToken)) return Unauthorized();
