@@ -33,6 +33,7 @@ public class PlatformStartTests(RennoRexApp app) : IClassFixture<RennoRexApp>
 
         var created = await client.PostAsJsonAsync("/platform/auth/bootstrap", admin);
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+        Assert.True((await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("isOwner").GetBoolean());
         var again = await client.PostAsJsonAsync("/platform/auth/bootstrap", admin with { Email = "second@renvovex.test" });
         Assert.Equal(HttpStatusCode.Conflict, again.StatusCode);
 

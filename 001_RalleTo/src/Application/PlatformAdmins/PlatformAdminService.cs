@@ -225,7 +225,7 @@ public class PlatformAdminService : IPlatformAdminService
     }
 
     public Task<int> CountAdminsAsync(CancellationToken cancellationToken = default)
-        => _db.PlatformAdmins.CountAsync(a => a.Role == PlatformAdminRole.PlatformAdmin, cancellationToken);
+        => _db.PlatformAdmins.CountAsync(cancellationToken);
 
     public async Task<Result> ChangePasswordAsync(Guid adminId, ChangePlatformAdminPasswordRequest request, CancellationToken cancellationToken = default)
     {

@@ -1,0 +1,320 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
+
+namespace RennoRex.Tests.Platform;
+
+/// <summary>
+/// Schools from the console: plans, onboarding, the school list and detail, plan, domains and
+/// subscription, the owner-only actions (ban, admin contact, purge, delete, impersonation) and groups.
+/// </summary>
+public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
+{
+    private static Task<JsonElement> ReadAsync(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
+
+    private HttpClient Platform => app.Platform;
+
+    private object NewSchool(string name, object status, string domain = "", bool? customDomains = null) => new
+    {
+        Name = $"{name} {app.Tag}", Slug = $"{name.ToLowerInvariant().Replace(' ', '-')}-{app.Tag}", Email = $"{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant(),
+        Phone = Outside.NewPhone(), Address = "5 Market Street, Tamale", Motto = "Together", AdminEmail = $"head.{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant(),
+        AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = status, Domain = domain, CustomDomainEnabledOverride = customDomains,
+    };
+
+    private async Task<JsonElement> SchoolAsync(Guid id) => await ReadAsync(await Platform.GetAsync($"/platform/schools/{id}"));
+
+    private async Task<Guid> PlanAsync(string code, decimal amount, bool customDomains = false) =>
+        (await ReadAsync(await Platform.PostAsJsonAsync("/platform/plans", new
+        {
+            Code = code + app.Tag, Name = code + " plan", AmountMajor = amount, StudentCount = 50, StaffCount = 5, RecordYears = 1,
+            ParentPortalEnabled = true, CustomDomainEnabled = customDomains, SmsCredit = 10, FeeBillingEnabled = false,
+        }))).GetProperty("id").GetGuid();
+
+    [Fact]
+    public async Task Plans_are_created_read_updated_and_deleted()
+    {
+        var id = await PlanAsync("CRUD", 45m);
+
+        var listed = await ReadAsync(await Platform.GetAsync("/platform/plans?search=CRUD" + app.Tag));
+        Assert.Equal(45m, Assert.Single(listed.GetProperty("items").EnumerateArray()).GetProperty("amountMajor").GetDecimal());
+        var updated = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/plans/{id}", new
+        {
+            Code = "CRUD" + app.Tag, Name = "CRUD plan", AmountMajor = 60m, StudentCount = 80, StaffCount = 5, RecordYears = 1, ParentPortalEnabled = true, SmsCredit = 10,
+        }));
+        Assert.Equal((60m, 80), (updated.GetProperty("amountMajor").GetDecimal(), updated.GetProperty("studentCount").GetInt32()));
+        Assert.Equal(80, (await ReadAsync(await Platform.GetAsync($"/platform/plans/{id}"))).GetProperty("studentCount").GetInt32());
+
+        Assert.Equal(HttpStatusCode.NoContent, (await Platform.DeleteAsync($"/platform/plans/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await Platform.GetAsync($"/platform/plans/{id}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task School_with_a_custom_domain_is_refused_when_the_plan_has_custom_domains_off()
+    {
+        var refused = await Platform.PostAsJsonAsync("/platform/schools", NewSchool("Domain Refused", "Trial", domain: "portal.refused.test"));
+
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Contains("Custom domains are not enabled", await refused.Content.ReadAsStringAsync());
+        Assert.False(await app.DbAsync(db => db.Schools.AnyAsync(s => s.Name == "Domain Refused " + app.Tag)));
+    }
+
+    [Fact]
+    public async Task School_without_a_custom_domain_is_created_when_the_plan_has_custom_domains_off()
+    {
+        // As the console form sends it when the optional fields are left empty.
+        var created = await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", new
+        {
+            Name = "No Domain " + app.Tag, Slug = "no-domain-" + app.Tag, Address = "7 Lake Road, Ho",
+            AdminEmail = $"head.nodomain-{app.Tag}@school.test", AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial",
+        }));
+
+        var school = await SchoolAsync(created.GetProperty("school").GetProperty("id").GetGuid());
+        Assert.Null(school.GetProperty("domain").GetString());
+        await Outside.MailAsync($"head.nodomain-{app.Tag}@school.test", "is Live");
+    }
+
+    [Fact]
+    public async Task Active_school_waits_on_its_first_invoice_then_is_marked_paid_or_deleted()
+    {
+        var pending = new List<Guid>();
+        foreach (var name in new[] { "Paid Later", "Never Paid" })
+        {
+            var request = NewSchool(name, "Active");
+            var started = await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", request));
+            pending.Add(started.GetProperty("onboardingRequestId").GetGuid());
+            var mail = Outside.Text(await Outside.MailAsync($"head.{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant(), "Subscription invoice for"));
+            Assert.Contains("100.00", mail);
+        }
+        var list = await ReadAsync(await Platform.GetAsync("/platform/schools/pending?pageSize=100"));
+        Assert.Equal(2, list.GetProperty("items").EnumerateArray().Count(p => pending.Contains(p.GetProperty("id").GetGuid())));
+
+        var school = await ReadAsync(await Platform.PostAsync($"/platform/schools/pending/{pending[0]}/mark-paid", null));
+        Assert.Equal("Paid Later " + app.Tag, school.GetProperty("name").GetString());
+        Assert.Equal("Active", (await SchoolAsync(school.GetProperty("id").GetGuid())).GetProperty("subscriptionStatus").GetString());
+        Assert.Equal(HttpStatusCode.NoContent, (await Platform.DeleteAsync($"/platform/schools/pending/{pending[1]}")).StatusCode);
+
+        var left = await ReadAsync(await Platform.GetAsync("/platform/schools/pending?pageSize=100"));
+        Assert.DoesNotContain(left.GetProperty("items").EnumerateArray(), p => pending.Contains(p.GetProperty("id").GetGuid()));
+    }
+
+    [Fact]
+    public async Task Onboarding_verification_refuses_a_code_that_was_not_issued()
+    {
+        var started = await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", NewSchool("Verify Code", "Active")));
+        var id = started.GetProperty("onboardingRequestId").GetGuid();
+
+        var verify = await Platform.PostAsJsonAsync("/platform/schools/verify", new { OnboardingRequestId = id, Code = "123456" });
+
+        Assert.Equal(HttpStatusCode.BadRequest, verify.StatusCode);
+        Assert.Contains("Invalid or expired onboarding", await verify.Content.ReadAsStringAsync());
+        Assert.True(await app.DbAsync(db => db.SchoolOnboardingRequests.AnyAsync(r => r.Id == id)));
+    }
+
+    [Fact]
+    public async Task Schools_are_listed_searched_filtered_and_shown_with_stats()
+    {
+        var otherPlan = await PlanAsync("LIST", 10m);
+        await app.NewSchoolAsync("Riverside");
+
+        var byName = await ReadAsync(await Platform.GetAsync($"/platform/schools?searchField=Name&search=Hillside School {app.Tag}"));
+        Assert.Equal(app.SchoolId, Assert.Single(byName.GetProperty("items").EnumerateArray()).GetProperty("id").GetGuid());
+        var byPlan = await ReadAsync(await Platform.GetAsync($"/platform/schools?planId={app.PlanId}&pageSize=100"));
+        Assert.Contains(byPlan.GetProperty("items").EnumerateArray(), s => s.GetProperty("name").GetString() == "Riverside " + app.Tag);
+        Assert.Equal(0, (await ReadAsync(await Platform.GetAsync($"/platform/schools?planId={otherPlan}"))).GetProperty("totalCount").GetInt32());
+
+        var detail = await SchoolAsync(app.SchoolId);
+        Assert.Equal(("ALL", app.AdminEmail), (detail.GetProperty("planCode").GetString(), detail.GetProperty("adminEmail").GetString()));
+        var stats = await ReadAsync(await Platform.GetAsync($"/platform/schools/{app.SchoolId}/stats"));
+        Assert.Equal(app.SchoolId, stats.GetProperty("schoolId").GetGuid());
+        Assert.Equal(0, stats.GetProperty("totalStudents").GetInt32());
+    }
+
+    [Fact]
+    public async Task Plan_change_with_overrides_is_replied_and_noticed_with_the_plan_codes()
+    {
+        var basic = await PlanAsync("BASIC", 20m);
+        var id = await app.NewSchoolAsync("Plan Change");
+
+        var changed = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/plan", new { PlanId = basic, MaxActiveStudentsOverride = 75, PayrollEnabledOverride = true }));
+
+        Assert.Equal("BASIC" + app.Tag, changed.GetProperty("planCode").GetString());
+        Assert.Equal((75, true), (changed.GetProperty("maxActiveStudents").GetInt32(), changed.GetProperty("payrollEnabled").GetBoolean()));
+        Assert.Equal(5, changed.GetProperty("maxStaff").GetInt32());
+        var notice = (await app.NotificationsAsync("school.updated")).First(n => n.GetProperty("relatedEntityId").GetGuid() == id && n.GetProperty("title").GetString()!.Contains("plan"));
+        Assert.Equal($"Plan changed from ALL to BASIC{app.Tag}.", notice.GetProperty("message").GetString());
+    }
+
+    [Fact]
+    public async Task Custom_and_parent_domains_are_set_and_removed()
+    {
+        var id = await app.NewSchoolAsync("Domains");
+        Assert.Equal(HttpStatusCode.BadRequest, (await Platform.PutAsJsonAsync($"/platform/schools/{id}/domain", new { Domain = "portal.nope.test" })).StatusCode);
+        await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/plan", new { PlanId = await PlanAsync("DOMAINS", 30m, customDomains: true) }));
+
+        var set = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/domain", new { Domain = $" Portal.{app.Tag}.test " }));
+        Assert.Equal(($"portal.{app.Tag}.test", "DOMAINS" + app.Tag), (set.GetProperty("domain").GetString(), set.GetProperty("planCode").GetString()));
+        var parent = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/parent-domain", new { Domain = $"family.{app.Tag}.test" }));
+        Assert.Equal($"family.{app.Tag}.test", parent.GetProperty("parentDomain").GetString());
+        var brand = await ReadAsync(await app.NewClient().GetAsync($"/public/by-domain/portal.{app.Tag}.test/brand"));
+        Assert.Equal("Domains " + app.Tag, brand.GetProperty("name").GetString());
+
+        Assert.Null((await ReadAsync(await Platform.DeleteAsync($"/platform/schools/{id}/domain"))).GetProperty("domain").GetString());
+        Assert.Null((await ReadAsync(await Platform.DeleteAsync($"/platform/schools/{id}/parent-domain"))).GetProperty("parentDomain").GetString());
+    }
+
+    [Fact]
+    public async Task Subscription_is_set_and_the_school_suspended_and_reactivated()
+    {
+        var id = await app.NewSchoolAsync("Subscription");
+        var endsAt = DateTimeOffset.UtcNow.AddDays(40);
+
+        var subscription = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/subscription",
+            new { SubscriptionStatus = "Active", SubscriptionEndsAt = endsAt, ManageSubscriptionManually = true, SubscriptionPriceOverrideMajor = 80m }));
+        Assert.Equal(("Active", 80m, "ALL"), (subscription.GetProperty("subscriptionStatus").GetString(), subscription.GetProperty("subscriptionPriceOverrideMajor").GetDecimal(), subscription.GetProperty("planCode").GetString()));
+        Assert.True(subscription.GetProperty("manageSubscriptionManually").GetBoolean());
+
+        Assert.False((await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/status", new { IsActive = false }))).GetProperty("isActive").GetBoolean());
+        Assert.Contains(await app.NotificationsAsync("school.updated"), n => n.GetProperty("title").GetString() == $"Subscription {app.Tag}: suspended");
+        Assert.True((await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/status", new { IsActive = true }))).GetProperty("isActive").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Console_adds_a_school_admin_who_can_sign_in()
+    {
+        var email = $"second.head-{app.Tag}@school.test";
+
+        await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{app.SchoolId}/admins",
+            new { Name = "Second Head", Email = email, PhoneNumber = Outside.NewPhone(), Password = "Sec0nd!Head" }));
+
+        var admin = await app.SignInAsync(email, "Sec0nd!Head");
+        var me = await ReadAsync(await admin.GetAsync("/auth/me"));
+        Assert.Contains(app.SchoolId.ToString(), me.GetRawText());
+    }
+
+    [Fact]
+    public async Task Caller_identity_is_verified_with_a_code_sent_to_the_school_admin()
+    {
+        Assert.Equal(HttpStatusCode.OK, (await Platform.PostAsync($"/platform/schools/{app.SchoolId}/verify-identity/request-code", null)).StatusCode);
+        var mail = Outside.Text(await Outside.MailAsync(app.AdminEmail, "Confirm changing this school's admin contact"));
+        var code = Regex.Match(mail, @"\b\d{6}\b").Value;
+
+        Assert.Equal(HttpStatusCode.BadRequest, (await Platform.PostAsJsonAsync($"/platform/schools/{app.SchoolId}/verify-identity/verify-code", new { Code = "000000", Reason = "Caller on phone" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await Platform.PostAsJsonAsync($"/platform/schools/{app.SchoolId}/verify-identity/verify-code", new { Code = code, Reason = "Caller on phone" })).StatusCode);
+
+        var titles = (await app.NotificationsAsync("identity-verification.used")).Select(n => n.GetProperty("title").GetString()).ToList();
+        Assert.Contains($"Identity verified for Hillside School {app.Tag}", titles);
+        Assert.Contains($"Identity verification FAILED for Hillside School {app.Tag}", titles);
+    }
+
+    [Fact]
+    public async Task Owner_bans_and_unbans_a_school()
+    {
+        var id = await app.NewSchoolAsync("Banned");
+
+        var wrongCode = await Platform.PostAsJsonAsync($"/platform/schools/{id}/ban", new { Password = SchoolApp.OwnerPassword, Code = "000000", VerificationNote = "Called the head on the number on file." });
+        Assert.Equal(HttpStatusCode.BadRequest, wrongCode.StatusCode);
+        var banned = await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/ban", app.OwnerReauth()));
+        Assert.False(banned.GetProperty("isActive").GetBoolean());
+        Assert.Contains(await app.NotificationsAsync("school.banned"), n => n.GetProperty("message").GetString()!.Contains("Called the head"));
+
+        Assert.True((await ReadAsync(await Platform.PostAsync($"/platform/schools/{id}/unban", null))).GetProperty("isActive").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Owner_force_sets_the_school_admin_contact()
+    {
+        var id = await app.NewSchoolAsync("Contact");
+        var old = (await SchoolAsync(id)).GetProperty("adminEmail").GetString()!;
+        var newEmail = $"new.head-{app.Tag}@school.test";
+
+        Assert.Equal(HttpStatusCode.OK, (await Platform.PutAsJsonAsync($"/platform/schools/{id}/admin-contact",
+            new { Password = SchoolApp.OwnerPassword, Code = app.OwnerCode(), NewEmail = newEmail, VerificationNote = "Met the proprietor at the office." })).StatusCode);
+
+        Assert.Equal(newEmail, (await SchoolAsync(id)).GetProperty("adminEmail").GetString());
+        await Outside.MailAsync(old, "Your school's admin contact was changed");
+        await Outside.MailAsync(newEmail, "Your school's admin contact was changed");
+    }
+
+    [Fact]
+    public async Task Owner_approves_a_purge_and_the_maintenance_job_purges_the_school()
+    {
+        var id = await app.NewSchoolAsync("Purged");
+
+        var approved = await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
+        Assert.False((await SchoolAsync(id)).GetProperty("isActive").GetBoolean());
+        Assert.Equal(HttpStatusCode.Accepted, (await Platform.PostAsync("/platform/schools/maintenance-job/run", null)).StatusCode);
+
+        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+        var current = await ReadAsync(await Platform.GetAsync($"/platform/schools/{id}/deletion-requests/current"));
+        Assert.Equal((approved.GetProperty("id").GetGuid(), "Purged"), (current.GetProperty("id").GetGuid(), current.GetProperty("status").GetString()));
+        Assert.Equal(0, await app.DbAsync(db => db.SchoolUsers.CountAsync(u => u.SchoolId == id)));
+        var requests = await ReadAsync(await Platform.GetAsync("/platform/schools/deletion-requests?pageSize=100"));
+        Assert.Contains(requests.GetProperty("items").EnumerateArray(), r => r.GetProperty("schoolId").GetGuid() == id);
+    }
+
+    [Fact]
+    public async Task Owner_hard_deletes_a_purged_school_and_owners_are_told()
+    {
+        var id = await app.NewSchoolAsync("Deleted");
+        await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
+        await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
+        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+
+        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync($"/platform/schools/{id}/delete", app.OwnerReauth())).StatusCode);
+
+        await PlatformApp.EventuallyAsync(async () => (await Platform.GetAsync($"/platform/schools/{id}")).StatusCode == HttpStatusCode.NotFound, "school deleted");
+        var mail = Outside.Text(await Outside.MailAsync(app.OwnerEmail, $"Deleted {app.Tag} has been permanently deleted"));
+        Assert.Contains("Platform Owner", mail);
+    }
+
+    [Fact]
+    public async Task Owner_impersonates_the_school_admin_and_the_session_is_audited()
+    {
+        var owner = await app.ConsoleSignInAsync(app.OwnerEmail, SchoolApp.OwnerPassword, app.OwnerCode);
+
+        var started = await ReadAsync(await owner.PostAsync($"/platform/schools/{app.SchoolId}/impersonate", null));
+
+        Assert.Equal(app.AdminEmail, started.GetProperty("impersonatedUserEmail").GetString());
+        Assert.Contains(app.AdminEmail, (await ReadAsync(await owner.GetAsync("/auth/me"))).GetRawText());
+        var audit = await ReadAsync(await owner.GetAsync("/platform/impersonations"));
+        Assert.Contains(audit.GetProperty("items").EnumerateArray(), a => a.GetProperty("schoolId").GetGuid() == app.SchoolId && a.GetProperty("platformAdminEmail").GetString() == app.OwnerEmail);
+    }
+
+    [Fact]
+    public async Task School_groups_are_set_up_linked_and_given_owners()
+    {
+        var second = await app.NewSchoolAsync("Group Member");
+        var group = await ReadAsync(await Platform.PostAsJsonAsync("/platform/school-groups",
+            new { Name = "Coastal Trust " + app.Tag, OwnerName = "Nana Owner", OwnerEmail = $"trust-{app.Tag}@group.test", OwnerPhone = Outside.NewPhone() }));
+        var id = group.GetProperty("id").GetGuid();
+        var route = $"/platform/school-groups/{id}";
+
+        await ReadAsync(await Platform.PutAsJsonAsync(route, new { Name = "Coastal Schools Trust " + app.Tag, OwnerName = "Nana Owner", OwnerEmail = $"trust-{app.Tag}@group.test" }));
+        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync(route + "/schools", new { SchoolId = app.SchoolId })).StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync(route + "/schools", new { SchoolId = second })).StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, (await Platform.DeleteAsync($"{route}/schools/{second}")).StatusCode);
+        var owner = await ReadAsync(await Platform.PostAsJsonAsync(route + "/owners", new { Email = $"director-{app.Tag}@group.test", Name = "Director", Password = "Gr0up!Owner" }));
+        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsync($"{route}/owners/{owner.GetProperty("id")}/deactivate", null)).StatusCode);
+
+        var detail = await ReadAsync(await Platform.GetAsync(route));
+        Assert.Equal("Coastal Schools Trust " + app.Tag, detail.GetProperty("name").GetString());
+        Assert.Equal([app.SchoolId], detail.GetProperty("memberSchools").EnumerateArray().Select(s => s.GetProperty("id").GetGuid()));
+        Assert.False(detail.GetProperty("owners").EnumerateArray().Single(o => o.GetProperty("email").GetString() == $"director-{app.Tag}@group.test").GetProperty("isActive").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Bulk_import_test_files_are_made_for_a_school()
+    {
+        var files = await ReadAsync(await Platform.PostAsync($"/platform/test-data/schools/{app.SchoolId}/bulk-import-test-files", null));
+
+        var urls = new[] { "studentsPassing", "studentsFailing", "staffPassing", "staffFailing" }.Select(n => files.GetProperty(n).GetProperty("downloadUrl").GetString()!).ToList();
+        Assert.Equal(4, urls.Distinct().Count());
+        var download = await app.NewClient().GetAsync(new Uri(urls[2]).PathAndQuery);
+        using var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await download.Content.ReadAsByteArrayAsync()));
+        var sheet = workbook.Worksheet("Staff");
+        Assert.True(sheet.LastRowUsed()!.RowNumber() > 1);
+        Assert.False(string.IsNullOrWhiteSpace(sheet.Cell(2, 1).GetString()));
+    }
+}
