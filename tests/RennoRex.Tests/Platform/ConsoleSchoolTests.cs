@@ -238,18 +238,16 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     }
 
     [Fact]
-    public async Task Owner_approves_a_purge_and_the_maintenance_job_purges_the_school()
+    public async Task Owner_approves_a_purge_and_the_school_is_suspended_until_it_runs()
     {
         var id = await app.NewSchoolAsync("Purged");
 
         var approved = await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
-        Assert.False((await SchoolAsync(id)).GetProperty("isActive").GetBoolean());
-        Assert.Equal(HttpStatusCode.Accepted, (await Platform.PostAsync("/platform/schools/maintenance-job/run", null)).StatusCode);
 
-        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+        Assert.False((await SchoolAsync(id)).GetProperty("isActive").GetBoolean());
         var current = await ReadAsync(await Platform.GetAsync($"/platform/schools/{id}/deletion-requests/current"));
-        Assert.Equal((approved.GetProperty("id").GetGuid(), "Purged"), (current.GetProperty("id").GetGuid(), current.GetProperty("status").GetString()));
-        Assert.Equal(0, await app.DbAsync(db => db.SchoolUsers.CountAsync(u => u.SchoolId == id)));
+        Assert.Equal((approved.GetProperty("id").GetGuid(), "Pending", "PlatformDirect"), (current.GetProperty("id").GetGuid(), current.GetProperty("status").GetString(), current.GetProperty("origin").GetString()));
+        Assert.NotEqual(JsonValueKind.Null, current.GetProperty("approvedForPurgeAt").ValueKind);
         var requests = await ReadAsync(await Platform.GetAsync("/platform/schools/deletion-requests?pageSize=100"));
         Assert.Contains(requests.GetProperty("items").EnumerateArray(), r => r.GetProperty("schoolId").GetGuid() == id);
     }
@@ -307,6 +305,8 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Bulk_import_test_files_are_made_for_a_school()
     {
+        await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("classes"), new { ClassName = "Basic 7", SubjectIds = app.SubjectIds }));
+
         var files = await ReadAsync(await Platform.PostAsync($"/platform/test-data/schools/{app.SchoolId}/bulk-import-test-files", null));
 
         var urls = new[] { "studentsPassing", "studentsFailing", "staffPassing", "staffFailing" }.Select(n => files.GetProperty(n).GetProperty("downloadUrl").GetString()!).ToList();

@@ -152,6 +152,22 @@ public class PlatformApp : SchoolApp
         return created.GetProperty("school").GetProperty("id").GetGuid();
     }
 
+    /// <summary>
+    /// Creates a school from the console and signs its admin in with the mailed temporary password,
+    /// changed as the desk asks; returns the school, its admin's email and the signed-in client.
+    /// </summary>
+    public async Task<(Guid Id, string AdminEmail, HttpClient Admin)> NewSchoolWithAdminAsync(string name)
+    {
+        var id = await NewSchoolAsync(name);
+        var email = $"admin-{name.ToLowerInvariant().Replace(' ', '-')}-{Tag}@school.test";
+        var welcome = Outside.Text(await Outside.MailAsync(email, "is Live"));
+        var temporary = welcome[(welcome.IndexOf("Temporary password:") + "Temporary password:".Length)..].Trim().Split(' ')[0];
+        var admin = NewCaller();
+        await ReadAsync(await admin.PostAsJsonAsync("/auth/login", new { Email = email, Password = temporary, TurnstileToken }));
+        await ReadAsync(await admin.PutAsJsonAsync($"/school/{id}/auth/password-change", new { CurrentPassword = temporary, NewPassword = AdminPassword, ConfirmPassword = AdminPassword }));
+        return (id, email, admin);
+    }
+
     /// <summary>The newest platform notifications the owner sees.</summary>
     public async Task<List<JsonElement>> NotificationsAsync(string kind) =>
         (await ReadAsync(await Platform.GetAsync($"/platform/notifications?pageSize=100&kinds={kind}")))

@@ -1,0 +1,463 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Hangfire;
+using Hangfire.Storage;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using RalleTo.Domain.Entities;
+using RalleTo.Domain.Enums;
+
+namespace RennoRex.Tests.Platform;
+
+/// <summary>
+/// The Hangfire jobs, each run as the console runs it (POST /platform/jobs/run as the owner), as the
+/// dashboard's trigger does for those the console does not list, or as its own trigger (a request or a
+/// provider's webhook) does, on data the test prepares; each checks what the job did.
+/// </summary>
+public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
+{
+    private static Task<JsonElement> ReadAsync(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
+
+    private HttpClient Platform => app.Platform;
+
+    private async Task<JsonElement> SchoolAsync(Guid id) => await ReadAsync(await Platform.GetAsync($"/platform/schools/{id}"));
+
+    private async Task SubscriptionAsync(Guid id, string status, double endsInDays) =>
+        await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/subscription", new { SubscriptionStatus = status, SubscriptionEndsAt = DateTimeOffset.UtcNow.AddDays(endsInDays) }));
+
+    private static string Email(string name, PlatformApp app) => $"{name.ToLowerInvariant().Replace(' ', '-')}-{app.Tag}@school.test";
+
+    [Fact]
+    public async Task Console_lists_jobs_and_runs_them_for_the_owner_only()
+    {
+        var (email, password) = ($"member-{app.Tag}@console.test", "Memb3r!Pass");
+        var created = await ReadAsync(await Platform.PostAsJsonAsync("/platform/auth/admins", new { Email = email, Name = "Not Owner", Password = password }));
+        await ReadAsync(await Platform.PatchAsync($"/platform/auth/admins/{created.GetProperty("id")}/activate", null));
+        var notOwner = await app.ConsoleSignInAsync(email, password);
+        Assert.Equal(HttpStatusCode.Forbidden, (await notOwner.PostAsJsonAsync("/platform/jobs/run", new { JobIds = new[] { "file-cleanup" } })).StatusCode);
+
+        var run = await ReadAsync(await Platform.PostAsJsonAsync("/platform/jobs/run", new { JobIds = new[] { "file-cleanup", "file-cleanup", "no-such-job" } }));
+        Assert.Equal(["file-cleanup"], run.GetProperty("started").EnumerateArray().Select(j => j.GetString()));
+        Assert.Equal(["no-such-job"], run.GetProperty("unknown").EnumerateArray().Select(j => j.GetString()));
+
+        await PlatformApp.EventuallyAsync(async () => (await ReadAsync(await Platform.GetAsync("/platform/jobs"))).EnumerateArray()
+            .Single(j => j.GetProperty("id").GetString() == "file-cleanup").GetProperty("lastRunSucceeded").ValueKind == JsonValueKind.True, "file cleanup recorded");
+    }
+
+    [Fact]
+    public async Task Every_recurring_job_runs_on_a_fresh_school()
+    {
+        List<string> ids;
+        using (var connection = app.Services.GetRequiredService<JobStorage>().GetConnection())
+            ids = connection.GetRecurringJobs().Select(j => j.Id).ToList();
+
+        await app.RunJobsAsync([.. ids]);
+
+        var jobs = (await ReadAsync(await Platform.GetAsync("/platform/jobs"))).EnumerateArray().ToList();
+        Assert.All(jobs.Where(j => j.GetProperty("id").GetString() != "onboarding-invoice-reminders"),
+            j => Assert.True(j.GetProperty("lastRunSucceeded").GetBoolean(), j.GetProperty("id").GetString() + ": " + j.GetProperty("lastError")));
+    }
+
+    [Fact]
+    public async Task Subscription_renewal_invoice_is_raised_and_mailed()
+    {
+        var id = await app.NewSchoolAsync("Renewal");
+        await SubscriptionAsync(id, "Active", 2);
+
+        await app.RunJobsAsync("subscription-invoice-job");
+
+        var invoice = (await ReadAsync(await Platform.GetAsync($"/platform/schools/{id}/invoices"))).GetProperty("items").EnumerateArray().Single();
+        Assert.Equal(10000L, invoice.GetProperty("amount").GetInt64());
+        var mail = await Outside.MailAsync(Email("Renewal", app), "Subscription invoice for Renewal");
+        Assert.Contains(invoice.GetProperty("paymentUrl").GetString()!, mail.GetProperty("html").GetString());
+        Assert.Contains("100.00", Outside.Text(mail));
+    }
+
+    [Fact]
+    public async Task Subscription_status_enforcer_moves_schools_through_grace_to_ended()
+    {
+        var grace = await app.NewSchoolAsync("Enforced Grace");
+        var ended = await app.NewSchoolAsync("Enforced Ended");
+        var renewed = await app.NewSchoolAsync("Enforced Renewed");
+        var trial = await app.NewSchoolAsync("Enforced Trial");
+        await SubscriptionAsync(grace, "Active", -3);
+        await SubscriptionAsync(ended, "Active", -10);
+        await SubscriptionAsync(renewed, "GracePeriod", 5);
+        await SubscriptionAsync(trial, "Trial", 10);
+
+        await app.RunJobsAsync("subscription-status-enforcer");
+
+        Assert.Equal(["GracePeriod", "Ended", "Active", "Trial"],
+            await Task.WhenAll(new[] { grace, ended, renewed, trial }.Select(async s => (await SchoolAsync(s)).GetProperty("subscriptionStatus").GetString())));
+    }
+
+    [Fact]
+    public async Task Subscription_invoice_reminders_go_to_active_grace_and_ended_schools()
+    {
+        var names = new[] { "Remind Active", "Remind Grace", "Remind Ended" };
+        var ids = new List<Guid>();
+        foreach (var name in names)
+        {
+            ids.Add(await app.NewSchoolAsync(name));
+            await SubscriptionAsync(ids[^1], "Active", 2);
+        }
+        await app.RunJobsAsync("subscription-invoice-job");
+        await app.DbAsync(db => db.Invoices.Where(i => ids.Contains(i.SchoolId!.Value)).ExecuteUpdateAsync(i => i.SetProperty(x => x.CreatedAt, DateTimeOffset.UtcNow.AddDays(-2))));
+        await SubscriptionAsync(ids[1], "GracePeriod", -4);
+        await SubscriptionAsync(ids[2], "Ended", -10);
+
+        await app.RunJobsAsync("subscription-invoice-reminders");
+
+        await Outside.MailAsync(Email(names[0], app), "Reminder: Subscription invoice for Remind Active");
+        await Outside.MailAsync(Email(names[1], app), "Subscription overdue for Remind Grace");
+        await Outside.MailAsync(Email(names[2], app), "Subscription ended for Remind Ended");
+        var invoices = await app.DbAsync(db => db.Invoices.Where(i => ids.Contains(i.SchoolId!.Value)).ToDictionaryAsync(i => i.SchoolId!.Value));
+        Assert.Equal((1, 1), (invoices[ids[0]].ReminderCount, invoices[ids[1]].CancelReminderCount));
+        Assert.NotNull(invoices[ids[2]].EndedNoticeSentAt);
+    }
+
+    [Fact]
+    public async Task Platform_health_check_notices_a_lapsed_subscription()
+    {
+        var id = await app.NewSchoolAsync("Lapsed");
+        await SubscriptionAsync(id, "Active", -1);
+
+        await app.RunJobsAsync("platform-health-check");
+
+        var notice = (await app.NotificationsAsync("subscription.lapsed")).Single(n => n.GetProperty("relatedEntityId").GetGuid() == id);
+        Assert.Equal($"Lapsed {app.Tag}'s subscription lapsed", notice.GetProperty("title").GetString());
+    }
+
+    [Fact]
+    public async Task School_deletion_reminder_counts_down_to_the_school_admins()
+    {
+        var (id, adminEmail, admin) = await app.NewSchoolWithAdminAsync("Leaving");
+        Assert.Equal(HttpStatusCode.NoContent, (await admin.PostAsync($"/school/{id}/deletion-requests/start", null)).StatusCode);
+        var code = Regex.Match(Outside.Text(await Outside.MailAsync(Email("Leaving", app), "Confirm account deletion")), @"\b\d{6}\b").Value;
+        Assert.Equal("Pending", (await ReadAsync(await admin.PostAsJsonAsync($"/school/{id}/deletion-requests/confirm", new { Code = code }))).GetProperty("status").GetString());
+        await app.DbAsync(db => db.SchoolDeletionRequests.Where(d => d.SchoolId == id).ExecuteUpdateAsync(d => d
+            .SetProperty(x => x.CreatedAt, DateTimeOffset.UtcNow.AddDays(-15).AddHours(-1))
+            .SetProperty(x => x.ScheduledDeletionAt, DateTimeOffset.UtcNow.AddDays(15).AddHours(1))));
+
+        await app.RunJobsAsync("school-deletion-reminders");
+
+        var mail = await Outside.MailAsync(adminEmail, $"15 days left before Leaving {app.Tag} deletion");
+        Assert.Contains($"/deletion-cancel/leaving-{app.Tag}", mail.GetProperty("html").GetString());
+    }
+
+    [Fact]
+    public async Task Nightly_maintenance_generates_a_requested_data_export()
+    {
+        var requested = await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("data-exports"), new { Categories = "Subjects" }));
+        Assert.Equal("Queued", requested.GetProperty("status").GetString());
+
+        Assert.Equal(HttpStatusCode.Accepted, (await Platform.PostAsync("/platform/schools/maintenance-job/run", null)).StatusCode);
+
+        JsonElement export = default;
+        await PlatformApp.EventuallyAsync(async () =>
+        {
+            export = (await ReadAsync(await app.Admin.GetAsync(app.School("data-exports")))).EnumerateArray().Single(e => e.GetProperty("id").GetGuid() == requested.GetProperty("id").GetGuid());
+            return export.GetProperty("status").GetString() == "Ready";
+        }, "export ready");
+        var file = await app.NewClient().GetAsync(new Uri(export.GetProperty("fileProxyUrl").GetString()!).PathAndQuery);
+        using var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await file.Content.ReadAsByteArrayAsync()));
+        Assert.Contains(workbook.Worksheets.SelectMany(w => w.CellsUsed()), c => c.GetString() == "Mathematics");
+        await Outside.MailAsync(app.AdminEmail, "data export is ready");
+    }
+
+    [Fact]
+    public async Task Nightly_maintenance_purges_an_approved_school()
+    {
+        var id = await app.NewSchoolAsync("Purge Data");
+        await app.DbAsync(db =>
+        {
+            db.Subjects.Add(new Subject { SchoolId = id, SubjectName = "History", SubjectCode = "HIS" });
+            return db.SaveChangesAsync();
+        });
+        await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
+
+        await app.RunJobsAsync("school-nightly-maintenance");
+        await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
+
+        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+        var left = await app.DbAsync(async db => (await db.SchoolUsers.CountAsync(u => u.SchoolId == id), await db.Subjects.CountAsync(s => s.SchoolId == id), await db.Schools.CountAsync(s => s.Id == id)));
+        Assert.Equal((0, 0, 1), left);
+    }
+
+    [Fact]
+    public async Task Hard_delete_removes_the_school_with_its_requests_and_AI_logs_and_tells_the_owners()
+    {
+        var id = await app.NewSchoolAsync("Hard Delete");
+        await app.DbAsync(db =>
+        {
+            db.SchoolDeletionRequests.Add(new SchoolDeletionRequest { SchoolId = id, Origin = DeletionRequestOrigin.School, Status = DeletionRequestStatus.Cancelled, ScheduledDeletionAt = DateTimeOffset.UtcNow.AddDays(30), CreatedAt = DateTimeOffset.UtcNow.AddDays(-40) });
+            db.AiCompletionLogs.Add(new AiCompletionLog { SchoolId = id, Feature = "announcement-draft", SystemPrompt = "s", UserPrompt = "u", Succeeded = true, RequestedBy = "head" });
+            return db.SaveChangesAsync();
+        });
+        await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
+        await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
+        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+
+        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync($"/platform/schools/{id}/delete", app.OwnerReauth())).StatusCode);
+
+        await Outside.MailAsync(app.OwnerEmail, $"Hard Delete {app.Tag} has been permanently deleted");
+        var left = await app.DbAsync(async db => (await db.Schools.CountAsync(s => s.Id == id), await db.SchoolDeletionRequests.CountAsync(d => d.SchoolId == id), await db.AiCompletionLogs.CountAsync(l => l.SchoolId == id)));
+        Assert.Equal((0, 0, 0), left);
+        Assert.Contains(await app.NotificationsAsync("school.hard_deleted"), n => n.GetProperty("relatedEntityId").GetGuid() == id);
+    }
+
+    [Fact]
+    public async Task Expired_record_cleanup_removes_what_expired_a_week_ago()
+    {
+        var adminId = await app.DbAsync(db => db.SchoolUsers.Where(u => u.Email == app.AdminEmail).Select(u => u.Id).SingleAsync());
+        await app.DbAsync(db =>
+        {
+            db.PasswordResetRequests.Add(new PasswordResetRequest { SchoolUserId = adminId, CodeHash = "hash", ExpiresAt = DateTimeOffset.UtcNow.AddMinutes(30) });
+            return db.SaveChangesAsync();
+        });
+        var onboarding = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", new
+        {
+            Name = "Expired Onboarding " + app.Tag, Slug = "expired-onboarding-" + app.Tag, Email = $"expired-{app.Tag}@school.test", Address = "9 Old Road", AdminEmail = $"late-{app.Tag}@school.test",
+            AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Active",
+        }))).GetProperty("onboardingRequestId").GetGuid();
+        var stale = await app.ConsoleSignInAsync(app.OwnerEmail, SchoolApp.OwnerPassword, app.OwnerCode);
+        var staleSession = await app.DbAsync(db => db.AuthSessions.Where(s => s.UserId == app.OwnerId).OrderByDescending(s => s.CreatedAt).Select(s => s.Id).FirstAsync());
+        var weekAgo = DateTimeOffset.UtcNow.AddDays(-8);
+        await app.DbAsync(async db =>
+        {
+            await db.PasswordResetRequests.ExecuteUpdateAsync(r => r.SetProperty(x => x.ExpiresAt, weekAgo));
+            await db.SchoolOnboardingRequests.Where(r => r.Id == onboarding).ExecuteUpdateAsync(r => r.SetProperty(x => x.ExpiresAt, weekAgo));
+            await db.AuthSessions.Where(s => s.Id == staleSession).ExecuteUpdateAsync(s => s.SetProperty(x => x.ExpiresAt, weekAgo).SetProperty(x => x.RefreshExpiresAt, weekAgo));
+        });
+
+        await app.RunJobsAsync("expired-record-cleanup");
+
+        var left = await app.DbAsync(async db => (await db.PasswordResetRequests.CountAsync(), await db.SchoolOnboardingRequests.CountAsync(r => r.Id == onboarding), await db.AuthSessions.CountAsync(s => s.Id == staleSession)));
+        Assert.Equal((0, 0, 0), left);
+        Assert.Equal(HttpStatusCode.OK, (await Platform.GetAsync("/platform/auth/me")).StatusCode);
+    }
+
+    [Fact]
+    public async Task File_cleanup_deletes_files_past_their_grace_period()
+    {
+        await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("classes"), new { ClassName = "Basic 8 " + app.Tag, SubjectIds = app.SubjectIds }));
+        var files = await ReadAsync(await Platform.PostAsync($"/platform/test-data/schools/{app.SchoolId}/bulk-import-test-files", null));
+        var url = new Uri(files.GetProperty("staffPassing").GetProperty("downloadUrl").GetString()!).PathAndQuery;
+        var fileId = Guid.Parse(url.Split('/', '?')[2]);
+        Assert.Equal(HttpStatusCode.OK, (await app.NewClient().GetAsync(url)).StatusCode);
+        await app.DbAsync(db => db.StoredFiles.Where(f => f.Id == fileId).ExecuteUpdateAsync(f => f.SetProperty(x => x.ExpiresAt, DateTimeOffset.UtcNow.AddDays(-4))));
+
+        await app.RunJobsAsync("file-cleanup");
+
+        Assert.False(await app.DbAsync(db => db.StoredFiles.AnyAsync(f => f.Id == fileId)));
+        Assert.Equal(HttpStatusCode.NotFound, (await app.NewClient().GetAsync(url)).StatusCode);
+    }
+
+    [Fact]
+    public async Task SMS_queue_sends_a_staff_announcement_to_each_chosen_staff_member()
+    {
+        var phones = new[] { Outside.NewPhone(), Outside.NewPhone() };
+        var staffIds = new List<Guid>();
+        foreach (var (phone, i) in phones.Select((p, i) => (p, i)))
+        {
+            using var form = new MultipartFormDataContent
+            {
+                { new StringContent($"Teacher{i}"), "FirstName" }, { new StringContent("Owusu"), "LastName" }, { new StringContent("Female"), "Gender" },
+                { new StringContent($"teacher{i}-{app.Tag}@school.test"), "Email" }, { new StringContent(phone), "PhoneNumber" }, { new StringContent("Accra"), "Address" },
+                { new StringContent("Kin"), "EmergencyName" }, { new StringContent(Outside.NewPhone()), "EmergencyNumber" },
+            };
+            staffIds.Add((await ReadAsync(await app.Admin.PostAsync(app.School("staff"), form))).GetProperty("id").GetGuid());
+        }
+        object Announcement(List<Guid> ids) => new { Title = "Staff meeting", Body = $"Staff meeting at 2pm {app.Tag}", TargetType = "SpecificStaff", StaffIds = ids, NotifyBySms = true, NotifyByPortal = false };
+
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.Admin.PostAsJsonAsync(app.School("announcements"), Announcement([]))).StatusCode);
+        await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("announcements"), Announcement(staffIds)));
+
+        // The staff numbers are texted as they were entered (local form), so they are read back that way.
+        foreach (var phone in phones)
+            await PlatformApp.EventuallyAsync(async () => (await Outside.ReadAsync("arkesel/messages?to=" + phone))
+                .Any(m => m.GetProperty("message").GetString()!.Contains($"Staff meeting at 2pm {app.Tag}")), "SMS to " + phone);
+    }
+
+    [Fact]
+    public async Task School_SMS_low_balance_alert_is_mailed_once()
+    {
+        var settings = await ReadAsync(await app.Admin.GetAsync(app.School("notification-settings")));
+        var body = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(settings.GetRawText())!;
+        body["smsLowBalanceAlertThreshold"] = JsonSerializer.SerializeToElement(100_000);
+        await ReadAsync(await app.Admin.PutAsJsonAsync(app.School("notification-settings"), body));
+
+        await app.RunJobsAsync("school-sms-low-balance-check");
+        await app.RunJobsAsync("school-sms-low-balance-check");
+
+        var alerts = (await Outside.MailAsync($"office-{app.Tag}@school.test", 1)).Count(m => m.GetProperty("subject").GetString() == $"Hillside School {app.Tag}'s SMS balance is low");
+        Assert.Equal(1, alerts);
+        Assert.True(await app.DbAsync(db => db.Schools.Where(s => s.Id == app.SchoolId).Select(s => s.SmsLowBalanceAlertSent).SingleAsync()));
+    }
+
+    [Fact]
+    public async Task Paystack_webhook_job_marks_the_subscription_invoice_paid_and_renews()
+    {
+        var id = await app.NewSchoolAsync("Paystack Paid");
+        await SubscriptionAsync(id, "Active", 2);
+        await app.RunJobsAsync("subscription-invoice-job");
+        var invoice = await app.DbAsync(db => db.Invoices.SingleAsync(i => i.SchoolId == id));
+        var before = (await SchoolAsync(id)).GetProperty("subscriptionEndsAt").GetDateTimeOffset();
+
+        Assert.Equal(HttpStatusCode.OK, (await Outside.PaystackWebhookAsync(app.NewClient(), new { @event = "invoice.paid", data = new { invoice_number = long.Parse(invoice.Reference) } })).StatusCode);
+
+        await PlatformApp.EventuallyAsync(() => app.DbAsync(db => db.Invoices.AnyAsync(i => i.Id == invoice.Id && i.PaidAt != null)), "invoice paid");
+        var school = await SchoolAsync(id);
+        Assert.Equal(before.AddDays(30), school.GetProperty("subscriptionEndsAt").GetDateTimeOffset(), TimeSpan.FromSeconds(1));
+        Assert.Contains(await app.NotificationsAsync("subscription.renewed"), n => n.GetProperty("relatedEntityId").GetGuid() == id);
+    }
+
+    private Task<HttpResponseMessage> HubtelWebhookAsync(string path, object payload)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/" + path) { Content = JsonContent.Create(payload) };
+        request.Headers.Add("CF-Connecting-IP", "127.0.0.1");
+        return app.NewClient().SendAsync(request);
+    }
+
+    [Fact]
+    public async Task Hubtel_webhook_jobs_settle_invoices_send_money_and_transfers()
+    {
+        await ReadAsync(await Platform.PutAsJsonAsync("/platform/app-information", new { Key = "PlatformPaymentProvider", Value = "Hubtel" }));
+        Guid invoiceId;
+        try
+        {
+            invoiceId = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/invoices", new { app.SchoolId, AmountMajor = 40m, Description = "Hubtel setup", DueAt = DateTimeOffset.UtcNow.AddDays(5) }))).GetProperty("id").GetGuid();
+        }
+        finally
+        {
+            await ReadAsync(await Platform.PutAsJsonAsync("/platform/app-information", new { Key = "PlatformPaymentProvider", Value = "Paystack" }));
+        }
+        var reference = await app.DbAsync(db => db.Invoices.Where(i => i.Id == invoiceId).Select(i => i.Reference).SingleAsync());
+        var (send, transfer) = ("send-" + app.Tag, "transfer-" + app.Tag);
+        await app.DbAsync(db =>
+        {
+            db.HubtelTransactions.Add(new HubtelTransaction { SchoolId = app.SchoolId, Kind = HubtelTransactionKind.SendMoney, Status = HubtelTransactionStatus.Pending, AmountMinor = 5000, ClientReference = send, Description = "Bursar float", InitiatedByActor = "head" });
+            db.HubtelTransactions.Add(new HubtelTransaction { SchoolId = app.SchoolId, Kind = HubtelTransactionKind.BalanceTransfer, Status = HubtelTransactionStatus.Pending, AmountMinor = 9000, ClientReference = transfer, Description = "To disbursement", InitiatedByActor = "head" });
+            return db.SaveChangesAsync();
+        });
+
+        Assert.Equal(HttpStatusCode.Forbidden, (await app.NewCaller().PostAsJsonAsync("/webhooks/hubtel-invoice", new { status = "Successful", data = new { invoiceId = reference } })).StatusCode);
+        foreach (var (path, payload) in new (string, object)[]
+        {
+            ("hubtel-invoice", new { status = "Successful", responseCode = "0000", data = new { invoiceId = reference, amountPaid = 40m } }),
+            ("hubtel-send-money", new { ResponseCode = "0000", Data = new { ClientReference = send, TransactionId = "hub-" + app.Tag, Description = "Sent" } }),
+            ("hubtel-transfer", new { ResponseCode = "0000", Data = new { ClientReference = transfer } }),
+            ("hubtel", new { ResponseCode = "0000", Data = new { ClientReference = "unknown-" + app.Tag, Status = "Success" } }),
+        })
+            Assert.Equal(HttpStatusCode.OK, (await HubtelWebhookAsync(path, payload)).StatusCode);
+
+        await PlatformApp.EventuallyAsync(() => app.DbAsync(async db =>
+            await db.Invoices.AnyAsync(i => i.Id == invoiceId && i.PaidAt != null)
+            && await db.HubtelTransactions.CountAsync(t => (t.ClientReference == send || t.ClientReference == transfer) && t.Status == HubtelTransactionStatus.Success) == 2), "Hubtel settled");
+        Assert.Equal("hub-" + app.Tag, await app.DbAsync(db => db.HubtelTransactions.Where(t => t.ClientReference == send).Select(t => t.HubtelTransactionId).SingleAsync()));
+        await PlatformApp.EventuallyAsync(async () => (await app.NotificationsAsync("hubtel.payment.unmatched")).Any(n => n.GetProperty("message").GetString()!.Contains("unknown-" + app.Tag)), "unmatched notice");
+    }
+
+    [Fact]
+    public async Task WhatsApp_inbound_job_answers_an_unknown_parent()
+    {
+        var phone = Outside.International(Outside.NewPhone());
+        var body = JsonSerializer.Serialize(new
+        {
+            @object = "whatsapp_business_account",
+            entry = new[] { new { changes = new[] { new { value = new
+            {
+                contacts = new[] { new { profile = new { name = "Auntie Esi" }, wa_id = phone } },
+                messages = new[] { new { from = phone, id = "wamid." + app.Tag, type = "text", text = new { body = "Hello" } } },
+            } } } } },
+        });
+        var secret = app.Services.GetRequiredService<IConfiguration>()["WhatsAppSettings:AppSecret"]!;
+        var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/renvovex/whatsapp") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+        request.Headers.Add("X-Hub-Signature-256", "sha256=" + Convert.ToHexStringLower(HMACSHA256.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(body))));
+
+        Assert.Equal(HttpStatusCode.OK, (await app.NewClient().SendAsync(request)).StatusCode);
+
+        Assert.Single(await Outside.WhatsAppAsync(phone));
+        var local = "0" + phone[3..];
+        Assert.True(await app.DbAsync(db => db.WhatsAppSessions.AnyAsync(s => s.PhoneNumber == local)));
+    }
+
+    [Fact]
+    public async Task Platform_SMS_balance_check_reads_the_provider_balance()
+    {
+        await app.RunJobsAsync("sms-balance-check");
+
+        var job = (await ReadAsync(await Platform.GetAsync("/platform/jobs"))).EnumerateArray().Single(j => j.GetProperty("id").GetString() == "sms-balance-check");
+        Assert.True(job.GetProperty("lastRunSucceeded").GetBoolean());
+        Assert.Equal(await Outside.SmsBalanceAsync() > 20 ? 0 : 1, (await app.NotificationsAsync("sms.balance-low")).Count);
+    }
+
+    [Fact]
+    public async Task School_wallet_reconciliation_notices_a_balance_that_does_not_match_its_ledger()
+    {
+        var id = await app.NewSchoolAsync("Drift");
+        await app.DbAsync(db =>
+        {
+            db.SchoolWallets.Add(new SchoolWallet { SchoolId = id, BalanceMinor = 15_000 });
+            db.SchoolWalletEntries.Add(new SchoolWalletEntry { SchoolId = id, Direction = WalletEntryDirection.Credit, Reason = WalletEntryReason.FeePayment, AmountMinor = 10_000, BalanceAfterMinor = 10_000, IdempotencyKey = "drift-" + app.Tag, Description = "Fees" });
+            return db.SaveChangesAsync();
+        });
+
+        await app.RunJobsAsync("school-wallet-reconciliation");
+
+        var drift = (await app.NotificationsAsync("wallet.balance_drift")).Single(n => n.GetProperty("relatedEntityId").GetGuid() == id);
+        Assert.Contains("GHS 150.00 does not match the ledger's computed total GHS 100.00", drift.GetProperty("message").GetString());
+        Assert.NotEmpty(await app.NotificationsAsync("wallet.platform_balance_drift"));
+    }
+
+    [Fact]
+    public async Task Status_checks_give_up_on_payments_disbursements_and_transfers_never_confirmed()
+    {
+        var old = DateTimeOffset.UtcNow.AddDays(-3);
+        var (hubtel, paystack, send) = ("adm-h-" + app.Tag, "adm-p-" + app.Tag, "send-old-" + app.Tag);
+        var transfer = new SchoolTransferRequest { SchoolId = app.SchoolId, Kind = SchoolTransferRequestKind.WalletWithdrawal, Status = SchoolTransferRequestStatus.Executing, TotalAmountMinor = 2000, RequestedByActor = "head", ExecutedAt = old };
+        transfer.Lines.Add(new SchoolTransferRequestLine { RecipientName = "Bursar", RecipientType = "mobile_money", RecipientAccountNumber = "0244000222", RecipientBankOrMomoCode = "MTN", AmountMinor = 1900, FeeMinor = 100, Description = "Float", PaystackReference = "ref-" + app.Tag, PaystackTransferCode = "TRF_" + app.Tag });
+        await app.DbAsync(db =>
+        {
+            foreach (var (reference, provider) in new[] { (hubtel, PaymentProvider.Hubtel), (paystack, PaymentProvider.Paystack) })
+                db.AdmissionFormPayments.Add(new AdmissionFormPayment { SchoolId = app.SchoolId, ReferenceNo = reference, PayerEmail = "payer@home.test", PayerPhone = Outside.NewPhone(), AmountPaid = 2000, Status = AdmissionPaymentStatus.Pending, Provider = provider, CreatedAt = old });
+            db.HubtelTransactions.Add(new HubtelTransaction { SchoolId = app.SchoolId, Kind = HubtelTransactionKind.SendMoney, Status = HubtelTransactionStatus.Pending, AmountMinor = 700, ClientReference = send, Description = "Old send", InitiatedByActor = "head", CreatedAt = old });
+            db.SchoolTransferRequests.Add(transfer);
+            return db.SaveChangesAsync();
+        });
+
+        await app.RunJobsAsync("hubtel-status-check", "paystack-fee-status-check", "hubtel-disbursement-status-check", "paystack-transfer-status-check");
+
+        var admissions = await app.DbAsync(db => db.AdmissionFormPayments.Where(p => p.ReferenceNo == hubtel || p.ReferenceNo == paystack).Select(p => p.Status).ToListAsync());
+        Assert.Equal([AdmissionPaymentStatus.Failed, AdmissionPaymentStatus.Failed], admissions);
+        var sendFailure = await app.DbAsync(db => db.HubtelTransactions.Where(t => t.ClientReference == send).Select(t => new { t.Status, t.FailureReason }).SingleAsync());
+        Assert.Equal((HubtelTransactionStatus.Failed, "No confirmation received from Hubtel."), (sendFailure.Status, sendFailure.FailureReason));
+        var line = await app.DbAsync(db => db.SchoolTransferRequestLines.SingleAsync(l => l.PaystackReference == "ref-" + app.Tag));
+        Assert.Equal((SchoolTransferLineStatus.Failed, "No confirmation received from Paystack."), (line.Status, line.FailureReason));
+    }
+
+    [Fact]
+    public async Task Status_page_evaluator_and_onboarding_invoice_reminders()
+    {
+        await app.RunJobsAsync("file-cleanup");
+        await app.DbAsync(db => db.WorkerRuns.Where(w => w.WorkerName == "FileCleanup").ExecuteUpdateAsync(w => w.SetProperty(x => x.LastRunSucceeded, false)));
+        var worker = await ReadAsync(await Platform.PostAsJsonAsync("/platform/status-page/components", new { Name = "Files " + app.Tag, ComputedStatusKey = "worker:FileCleanup" }));
+        var database = await ReadAsync(await Platform.PostAsJsonAsync("/platform/status-page/components", new { Name = "Database " + app.Tag, ComputedStatusKey = "db-health" }));
+        var onboarding = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", new
+        {
+            Name = "Slow Payer " + app.Tag, Slug = "slow-payer-" + app.Tag, Email = $"slow-office-{app.Tag}@school.test", Address = "4 Hill", AdminEmail = $"slow-{app.Tag}@school.test", AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Active",
+        }))).GetProperty("onboardingRequestId").GetGuid();
+        await app.DbAsync(db => db.SchoolOnboardingRequests.Where(r => r.Id == onboarding).ExecuteUpdateAsync(r => r.SetProperty(x => x.ExpiresAt, DateTimeOffset.UtcNow.AddHours(12))));
+
+        await app.RunJobsAsync("status-page-evaluator", "onboarding-invoice-reminders");
+
+        var components = (await ReadAsync(await Platform.GetAsync("/platform/status-page/components"))).EnumerateArray().ToDictionary(c => c.GetProperty("id").GetGuid(), c => c.GetProperty("computedStatus").GetString());
+        Assert.Equal(("PartialOutage", "Operational"), (components[worker.GetProperty("id").GetGuid()], components[database.GetProperty("id").GetGuid()]));
+        Assert.Contains("Slow Payer", Outside.Text(await Outside.MailAsync($"slow-{app.Tag}@school.test", "Payment reminder for Slow Payer")));
+    }
+}
