@@ -309,6 +309,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         var invoice = await app.DbAsync(db => db.Invoices.SingleAsync(i => i.SchoolId == id));
         var before = (await SchoolAsync(id)).GetProperty("subscriptionEndsAt").GetDateTimeOffset();
 
+        app.UseThisHostsJobStorage();
         Assert.Equal(HttpStatusCode.OK, (await Outside.PaystackWebhookAsync(app.NewClient(), new { @event = "invoice.paid", data = new { invoice_number = long.Parse(invoice.Reference) } })).StatusCode);
 
         await PlatformApp.EventuallyAsync(() => app.DbAsync(db => db.Invoices.AnyAsync(i => i.Id == invoice.Id && i.PaidAt != null)), "invoice paid");
@@ -321,6 +322,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     {
         var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/" + path) { Content = JsonContent.Create(payload) };
         request.Headers.Add("CF-Connecting-IP", "127.0.0.1");
+        app.UseThisHostsJobStorage();
         return app.NewClient().SendAsync(request);
     }
 
@@ -380,11 +382,12 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/renvovex/whatsapp") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
         request.Headers.Add("X-Hub-Signature-256", "sha256=" + Convert.ToHexStringLower(HMACSHA256.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(body))));
 
+        app.UseThisHostsJobStorage();
         Assert.Equal(HttpStatusCode.OK, (await app.NewClient().SendAsync(request)).StatusCode);
 
         Assert.Single(await Outside.WhatsAppAsync(phone));
         var local = "0" + phone[3..];
-        Assert.True(await app.DbAsync(db => db.WhatsAppSessions.AnyAsync(s => s.PhoneNumber == local)));
+        await PlatformApp.EventuallyAsync(() => app.DbAsync(db => db.WhatsAppSessions.AnyAsync(s => s.PhoneNumber == local)), "WhatsApp session kept");
     }
 
     [Fact]

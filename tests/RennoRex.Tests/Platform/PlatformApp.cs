@@ -126,6 +126,13 @@ public class PlatformApp : SchoolApp
         return ids.ToDictionary(id => id, id => jobs.FirstOrDefault(j => j.Id == id)?.LastJobId);
     }
 
+    /// <summary>
+    /// The webhook controllers enqueue through Hangfire's static JobStorage.Current, which the host
+    /// started last in this test process has set; a webhook test points it back at this host's
+    /// storage just before it posts, so that the job runs here, on this fixture's database.
+    /// </summary>
+    public void UseThisHostsJobStorage() => JobStorage.Current = Services.GetRequiredService<JobStorage>();
+
     /// <summary>Works on the fixture's database directly, to prepare data the way time would (dates moved back).</summary>
     public async Task DbAsync(Func<AppDbContext, Task> work)
     {
