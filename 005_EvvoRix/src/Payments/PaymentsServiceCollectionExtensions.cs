@@ -66,7 +66,7 @@ public static class PaymentsServiceCollectionExtensions
         services.AddHttpClient("Paystack", (sp, client) =>
         {
             var paystack = sp.GetRequiredService<IOptions<PaystackSettings>>().Value;
-            client.BaseAddress = new Uri(string.IsNullOrWhiteSpace(paystack.BaseUrl) ? "https://api.paystack.co" : paystack.BaseUrl);
+            client.BaseAddress = new Uri(paystack.BaseUrl);
             client.DefaultRequestHeaders.Authorization = new("Bearer", paystack.SecretKey);
         }).AddStandardResilienceHandler();
 
