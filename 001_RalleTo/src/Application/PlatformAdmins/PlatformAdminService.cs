@@ -136,7 +136,7 @@ public class PlatformAdminService : IPlatformAdminService
         return Result<PlatformAdminDto>.Success(Map(admin));
     }
 
-    private async Task<Result<PlatformAdminDto>> SetStatusAsync(Guid id, PlatformAdminRole role, bool isActive, CancellationToken cancellationToken, bool isOwner = false)
+    private async Task<Result<PlatformAdminDto>> SetStatusAsync(Guid id, PlatformAdminRole role, bool isActive, CancellationToken cancellationToken)
     {
         var admin = await _db.PlatformAdmins.FirstOrDefaultAsync(a => a.Id == id, cancellationToken);
         if (admin is null)
