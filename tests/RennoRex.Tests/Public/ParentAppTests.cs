@@ -374,10 +374,13 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         var statementText = await PortalApp.PdfTextAsync(await app.DownloadAsync(statement.GetProperty("downloadUrl").GetString()!));
         Assert.Contains(category, statementText);
         Assert.Contains("300.00", statementText);
+        // A later payment leaves the first receipt's "balance after payment" at what that payment left.
+        await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("payments"), new { StudentBillId = billId, AmountPaid = 100m, Method = "Cash" }));
         var receipt = await ReadAsync(await app.Parent.GetAsync(app.Read($"payments/{payment.GetProperty("id").GetGuid()}/receipt")));
         var receiptText = await PortalApp.PdfTextAsync(await app.DownloadAsync(receipt.GetProperty("downloadUrl").GetString()!));
         Assert.Contains($"CASH-{app.Tag}", receiptText);
         Assert.Contains("200.00", receiptText);
+        Assert.Contains("300.00", receiptText);
     }
 
     [Fact]

@@ -306,7 +306,7 @@ public class FeePaymentService : IFeePaymentService
             Method = payment.Method.ToString(),
             Note = payment.Note,
             AmountPaid = Money.ToMajor(payment.AmountPaid),
-            BillBalance = Money.ToMajor(Math.Max(0, Math.Max(0, payment.StudentBill.OriginalAmount - payment.StudentBill.ExclusionAmount) - paidThrough)),
+            BillBalance = Money.ToMajor(Math.Max(0, payment.StudentBill.OriginalAmount - payment.StudentBill.ExclusionAmount - paidThrough)),
 
             PrimaryColor = school.PrimaryColor,
             SecondaryColor = school.SecondaryColor,

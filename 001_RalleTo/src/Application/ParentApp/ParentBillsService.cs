@@ -167,6 +167,12 @@ public class ParentBillsService : IParentBillsService
 
         var schoolLogo = await _files.DownloadAsync(school.LogoUrl, cancellationToken);
 
+        // The balance after this payment counts the bill's payments up to and including this one,
+        // as the school's receipt does.
+        var paidThrough = await _db.FeePayments
+            .Where(p => p.StudentBillId == payment.StudentBillId && p.CreatedAt <= payment.CreatedAt)
+            .SumAsync(p => p.AmountPaid, cancellationToken);
+
         var model = new ReceiptModel
         {
             SchoolName = school.Name,
@@ -187,7 +193,7 @@ public class ParentBillsService : IParentBillsService
             Method = payment.Method.ToString(),
             Note = payment.Note,
             AmountPaid = payment.AmountPaid.ToMajor(),
-            BillBalance = payment.StudentBill.AmountDue.ToMajor(),
+            BillBalance = Math.Max(0, payment.StudentBill.OriginalAmount - payment.StudentBill.ExclusionAmount - paidThrough).ToMajor(),
             PrimaryColor = school.PrimaryColor,
             SecondaryColor = school.SecondaryColor,
             RequestedByLabel = $"Downloaded by {parent?.Name ?? "Parent"} (Parent) - {DateTimeOffset.UtcNow:dd MMM yyyy}",
