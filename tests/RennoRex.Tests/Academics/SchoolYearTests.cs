@@ -229,4 +229,21 @@ public class SchoolYearTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Contains("Set another grading system as default", await RefusedAsync(await app.Admin.DeleteAsync(app.School($"grading-systems/{Id(custom)}"))));
         Assert.Contains("cannot be deleted", await RefusedAsync(await app.Admin.DeleteAsync(app.School($"grading-systems/{Id(copied)}"))));
     }
+
+    [Fact]
+    public async Task The_current_year_is_switched_back_and_forth_by_edit_and_by_the_setup_step()
+    {
+        var (first, second) = (await NewYearAsync(2610, isCurrent: true), await NewYearAsync(2611, isCurrent: true));
+        foreach (var (year, start) in new[] { (first, 2610), (second, 2611) })
+        {
+            Assert.True((await app.PutAsync($"academic-years/{year}", new { name = $"{start}/{start + 1}", startYear = start, endYear = start + 1, isCurrent = true })).GetProperty("isCurrent").GetBoolean());
+            Assert.Equal(year, Id(Assert.Single(await YearsAsync(), y => y.GetProperty("isCurrent").GetBoolean())));
+        }
+
+        foreach (var (year, start) in new[] { (first, 2610), (second, 2611) })
+        {
+            await app.PostAsync("setup/three/academic-year", new { name = $"{start}/{start + 1}", startYear = start, endYear = start + 1 });
+            Assert.Equal(year, Id(Assert.Single(await YearsAsync(), y => y.GetProperty("isCurrent").GetBoolean())));
+        }
+    }
 }

@@ -158,9 +158,9 @@ public class AcademicYearService : IAcademicYearService
     }
 
     /// <summary>
-    /// Only flips the flag on tracked entities and never saves. The caller's SaveChangesAsync
-    /// writes the unset and the new current year in one call, so the one-current-year rule holds
-    /// once that call succeeds.
+    /// Clears the flag and saves it before the caller sets the new current year: in one
+    /// SaveChanges call EF may write the new current year first, which the one-current-year
+    /// unique index refuses.
     /// </summary>
     private async Task UnsetCurrentAsync(Guid schoolId, CancellationToken cancellationToken)
     {
@@ -172,6 +172,7 @@ public class AcademicYearService : IAcademicYearService
         {
             year.IsCurrent = false;
         }
+        await _db.SaveChangesAsync(cancellationToken);
     }
 
     public async Task<List<AcademicYearSelectDto>> GetSelectAsync(Guid schoolId, CancellationToken cancellationToken = default)

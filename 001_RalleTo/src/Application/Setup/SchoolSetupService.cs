@@ -330,7 +330,8 @@ public class SchoolSetupService : ISchoolSetupService
 
         var name = request.Name.Trim();
 
-        // Clear any prior current
+        // Clear any prior current, saved first: the one-current-year unique index refuses the new
+        // current year if EF writes it before this in one save
         var prior = await _db.AcademicYears
             .Where(a => a.SchoolId == schoolId && a.IsCurrent)
             .ToListAsync(cancellationToken);
@@ -339,6 +340,7 @@ public class SchoolSetupService : ISchoolSetupService
         {
             a.IsCurrent = false;
         }
+        await _db.SaveChangesAsync(cancellationToken);
 
         // Find existing by name or create new
         var academicYear = prior.FirstOrDefault(a => a.Name == name)
