@@ -185,6 +185,12 @@ public class SchoolNightlyMaintenanceJob
             // school id of their own.
             await DeleteAsync(_db.Announcements.Where(a => a.SchoolId == schoolId), cancellationToken);
 
+            // Payments, bills, visitor log entries and store orders refer to students (and bills to
+            // enrolments) with Restrict, so they go before them.
+            await DeleteAsync(_db.FeePayments.Where(p => p.SchoolId == schoolId), cancellationToken);
+            await DeleteAsync(_db.StudentBills.Where(b => b.SchoolId == schoolId), cancellationToken);
+            await DeleteAsync(_db.VisitorLogEntries.Where(e => e.SchoolId == schoolId), cancellationToken);
+            await DeleteAsync(_db.InventoryOrders.Where(o => o.SchoolId == schoolId), cancellationToken);
             await DeleteAsync(_db.Enrollments.Where(e => e.SchoolId == schoolId), cancellationToken);
             await DeleteAsync(_db.Students.Where(s => s.SchoolId == schoolId), cancellationToken);
             await DeleteAsync(_db.Staff.Where(s => s.SchoolId == schoolId), cancellationToken);

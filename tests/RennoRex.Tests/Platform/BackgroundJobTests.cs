@@ -463,4 +463,44 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.Equal(("PartialOutage", "Operational"), (components[worker.GetProperty("id").GetGuid()], components[database.GetProperty("id").GetGuid()]));
         Assert.Contains("Slow Payer", Outside.Text(await Outside.MailAsync($"slow-{app.Tag}@school.test", "Payment reminder for Slow Payer")));
     }
+
+    [Fact]
+    public async Task Nightly_maintenance_purges_a_school_with_a_bill_a_payment_a_visit_and_a_store_order()
+    {
+        var id = await app.NewSchoolAsync("Purge Money");
+        await app.DbAsync(db =>
+        {
+            var year = new AcademicYear { SchoolId = id, Name = "2030/2031", StartYear = 2030, EndYear = 2031, IsCurrent = true };
+            var term = new Term { SchoolId = id, AcademicYear = year, Name = "Term 1", Order = 1, IsActive = true };
+            var room = new ClassRoom { SchoolId = id, ClassName = "Basic 1" };
+            var student = new Student
+            {
+                SchoolId = id, CurrentClass = room, AdmissionNumber = "PM001", FirstName = "Ama", LastName = "Mensah", DateOfBirth = new DateTime(2018, 1, 1, 0, 0, 0, DateTimeKind.Utc),
+                Gender = "Female", Address = "Kumasi", EmergencyName = "Kofi Mensah", EmergencyNumber = "0240000001", EmergencyRelationship = "Father",
+            };
+            var template = new FeeTemplate { SchoolId = id, FeeCategory = new FeeCategory { SchoolId = id, Name = "Tuition" }, AcademicYear = year, Term = term, Amount = 50000 };
+            var bill = new StudentBill
+            {
+                SchoolId = id, Enrollment = new Enrollment { SchoolId = id, Student = student, ClassRoom = room, AcademicYear = year }, Student = student, FeeTemplate = template,
+                Term = term, BillNumber = "PM0001", FeeCategoryName = "Tuition", ClassName = "Basic 1", OriginalAmount = 50000, AmountDue = 30000, AmountPaid = 20000,
+            };
+            db.FeePayments.Add(new FeePayment { SchoolId = id, StudentBill = bill, Student = student, AmountPaid = 20000, PaymentDate = DateOnly.FromDateTime(DateTime.UtcNow), Method = PaymentMethod.Cash });
+            db.VisitorLogEntries.Add(new VisitorLogEntry { SchoolId = id, VisitorName = "Kofi Mensah", CheckedInBy = "Front desk", Student = student });
+            var item = new InventoryItem { SchoolId = id, Category = new InventoryCategory { SchoolId = id, Name = "Uniform" }, Name = "Sweater", UnitOfMeasure = "piece" };
+            db.InventoryOrders.Add(new InventoryOrder
+            {
+                SchoolId = id, Student = student, Parent = new Parent { Name = "Kofi Mensah", PhoneNumber = Outside.NewPhone(), Actor = "test" },
+                Variant = new InventoryItemVariant { Item = item, Label = "Age 6" }, Quantity = 1, ReferenceNo = "PM-ORDER-1", ExpiresAt = DateTimeOffset.UtcNow.AddDays(1),
+            });
+            return db.SaveChangesAsync();
+        });
+        await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
+
+        await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
+
+        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+        var left = await app.DbAsync(async db => (await db.StudentBills.CountAsync(b => b.SchoolId == id), await db.FeePayments.CountAsync(p => p.SchoolId == id),
+            await db.VisitorLogEntries.CountAsync(e => e.SchoolId == id), await db.InventoryOrders.CountAsync(o => o.SchoolId == id), await db.Students.CountAsync(s => s.SchoolId == id)));
+        Assert.Equal((0, 0, 0, 0, 0), left);
+    }
 }
