@@ -358,7 +358,7 @@ public class AssessTeamService(IApplicationDbContext db, IEmailSender email, IPl
     }
 
     private Task<AssessOrgUser?> FindAsync(Guid organizationId, Guid memberId, CancellationToken cancellationToken) =>
-        db.AssessOrgUsers.FirstOrDefaultAsync(u => u.Id == memberId && u.OrganizationId == organizationId, cancellationToken);
+        db.AssessOrgUsers.Include(u => u.Account).FirstOrDefaultAsync(u => u.Id == memberId && u.OrganizationId == organizationId, cancellationToken);
 
     /// <summary>Whether any active admin-level member other than the given one exists in the organisation.</summary>
     private Task<bool> AnotherActiveAdminExistsAsync(Guid organizationId, Guid exceptUserId, CancellationToken cancellationToken) =>
