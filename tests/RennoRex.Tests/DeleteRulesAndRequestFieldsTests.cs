@@ -3,9 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
 using OtpNet;
-using ZalraNex.Database;
 
 namespace RennoRex.Tests;
 
@@ -26,15 +24,11 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
     [Fact]
     public async Task Deleting_two_enrolled_students_removes_them_and_their_enrolments()
     {
-        var classId = (await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("classes"),
-            new { ClassName = "Basic 4", SubjectIds = app.SubjectIds }))).GetProperty("id").GetGuid();
+        var classId = await app.AddClassAsync("Basic 4", [.. app.SubjectIds]);
         var ids = new List<Guid>();
         foreach (var name in new[] { "Ama", "Kojo" })
-            ids.Add((await SchoolApp.ReadAsync(await app.Admin.PostAsync(app.School("students"), Form(
-                ("FirstName", name), ("LastName", "Owusu"), ("DateOfBirth", "2016-03-01"), ("Gender", "Female"), ("Address", "Accra"),
-                ("EmergencyName", "Akos Owusu"), ("EmergencyNumber", "0241234567"), ("EmergencyRelationship", "Mother"),
-                ("CurrentClassId", classId.ToString()))))).GetProperty("id").GetGuid());
-        Assert.Equal(2, await DbAsync(db => db.Enrollments.CountAsync(e => ids.Contains(e.StudentId))));
+            ids.Add(SchoolApp.Id(await app.AddStudentAsync(classId, name, "Owusu")));
+        Assert.Equal(2, await app.DbAsync(db => db.Enrollments.CountAsync(e => ids.Contains(e.StudentId))));
 
         var deleted = await SchoolApp.ReadAsync(await app.Admin.SendAsync(
             new HttpRequestMessage(HttpMethod.Delete, app.School("students")) { Content = JsonContent.Create(new { Ids = ids }) }));
@@ -42,7 +36,7 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
         Assert.Equal(2, deleted.GetProperty("deleted").GetInt32());
         Assert.Empty(deleted.GetProperty("failed").EnumerateArray());
         Assert.Equal(HttpStatusCode.NotFound, (await app.Admin.GetAsync(app.School($"students/{ids[0]}/profile"))).StatusCode);
-        Assert.Equal(0, await DbAsync(db => db.Enrollments.CountAsync(e => ids.Contains(e.StudentId))));
+        Assert.Equal(0, await app.DbAsync(db => db.Enrollments.CountAsync(e => ids.Contains(e.StudentId))));
     }
 
     [Fact]
@@ -76,7 +70,7 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
         }))).GetProperty("school").GetProperty("id").GetGuid();
 
         // No route makes a platform admin an Owner; the first admin is made one here as an operator would.
-        await DbAsync(db => db.PlatformAdmins.Where(a => a.Email == app.OwnerEmail).ExecuteUpdateAsync(a => a.SetProperty(x => x.IsOwner, true)));
+        await app.DbAsync(db => db.PlatformAdmins.Where(a => a.Email == app.OwnerEmail).ExecuteUpdateAsync(a => a.SetProperty(x => x.IsOwner, true)));
         var owner = app.Platform;
         var enrolment = await SchoolApp.ReadAsync(await owner.PostAsync("/platform/auth/2fa/begin", null));
         var totp = new Totp(Base32Encoding.ToBytes(enrolment.GetProperty("secret").GetString()!));
@@ -86,12 +80,12 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
 
         await SchoolApp.ReadAsync(await owner.PostAsJsonAsync($"/platform/schools/{schoolId}/approve-purge", Reauth()));
         await SchoolApp.ReadAsync(await owner.PostAsync("/platform/schools/maintenance-job/run", null));
-        await WaitAsync(async () => (await SchoolApp.ReadAsync(await owner.GetAsync($"/platform/schools/{schoolId}/deletion-requests/current")))
-            .GetProperty("status").GetString() == "Purged");
+        await SchoolApp.EventuallyAsync(async () => (await SchoolApp.ReadAsync(await owner.GetAsync($"/platform/schools/{schoolId}/deletion-requests/current")))
+            .GetProperty("status").GetString() == "Purged", "school purged");
 
         Assert.Equal(HttpStatusCode.NoContent, (await owner.PostAsJsonAsync($"/platform/schools/{schoolId}/delete", Reauth())).StatusCode);
 
-        await WaitAsync(async () => (await owner.GetAsync($"/platform/schools/{schoolId}")).StatusCode == HttpStatusCode.NotFound);
+        await SchoolApp.EventuallyAsync(async () => (await owner.GetAsync($"/platform/schools/{schoolId}")).StatusCode == HttpStatusCode.NotFound, "school deleted");
         await Outside.MailAsync(app.OwnerEmail, $"{name} has been permanently deleted");
     }
 
@@ -147,9 +141,7 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
     [Fact]
     public async Task A_draft_run_recalculated_after_a_raise_pays_the_new_salary_with_PAYE_on_the_default_bands()
     {
-        var staffId = (await SchoolApp.ReadAsync(await app.Admin.PostAsync(app.School("staff"), Form(
-            ("FirstName", "Yaw"), ("LastName", "Boateng"), ("Gender", "Male"), ("Email", $"yaw-{app.Tag}@school.test"), ("PhoneNumber", Outside.NewPhone()),
-            ("Address", "Accra"), ("EmergencyName", "Esi Boateng"), ("EmergencyNumber", "0241234567"))))).GetProperty("id").GetGuid();
+        var staffId = SchoolApp.Id(await app.AddStaffAsync("Yaw", "Boateng"));
         Task<HttpResponseMessage> PaySalary(decimal salary) => app.Admin.PutAsJsonAsync(app.School($"payroll/staff/{staffId}/profile"),
             new { BasicSalaryMajor = salary, PayoutChannel = "BankAccount", BankCode = "GCB", BankAccountNumber = "1234567890" });
 
@@ -183,28 +175,6 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
         Assert.Equal(JsonValueKind.Null, school.GetProperty("domain").ValueKind);
     }
 
-    private static MultipartFormDataContent Form(params (string Name, string Value)[] fields)
-    {
-        var form = new MultipartFormDataContent();
-        foreach (var (name, value) in fields) form.Add(new StringContent(value), name);
-        return form;
-    }
-
     private static JsonElement Line(JsonElement run, Guid staffId) =>
         run.GetProperty("lines").EnumerateArray().Single(l => l.GetProperty("staffId").GetGuid() == staffId);
-
-    private async Task<T> DbAsync<T>(Func<AppDbContext, Task<T>> query)
-    {
-        await using var scope = app.Services.CreateAsyncScope();
-        return await query(scope.ServiceProvider.GetRequiredService<AppDbContext>());
-    }
-
-    private static async Task WaitAsync(Func<Task<bool>> done)
-    {
-        for (var tries = 0; !await done(); tries++)
-        {
-            if (tries == 150) throw new TimeoutException("The background job did not finish.");
-            await Task.Delay(200);
-        }
-    }
 }

@@ -13,9 +13,9 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     /// <summary>A class taking both subjects, with a student for each first name; the enrolment ids by first name.</summary>
     private async Task<(Guid ClassId, Dictionary<string, JsonElement> Students, Dictionary<string, Guid> Enrolments)> ClassAsync(string name, params string[] firstNames)
     {
-        var classId = await app.NewClassAsync(name, app.Maths, app.English);
+        var classId = await app.AddClassAsync(name, [app.Maths, app.English]);
         var students = new Dictionary<string, JsonElement>();
-        foreach (var first in firstNames) students[first] = await app.NewStudentAsync(classId, first, "Tetteh");
+        foreach (var first in firstNames) students[first] = await app.AddStudentAsync(classId, first, "Tetteh");
         var enrolments = (await app.EnrolmentsAsync(classId)).ToDictionary(e => Str(e, "studentName").Split(' ')[0], e => Id(e));
         return (classId, students, enrolments);
     }
@@ -180,7 +180,7 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     {
         var (_, students) = await ReportedClassAsync("Report class");
 
-        var edem = PdfText(await app.DownloadAsync(await app.GetAsync($"students/{Id(students["Edem"])}/report-card?termId={app.TermId}")));
+        var edem = await PdfTextAsync(await app.DownloadAsync(await app.GetAsync($"students/{Id(students["Edem"])}/report-card?termId={app.TermId}")));
 
         Assert.Contains("EDEM TETTEH", edem);
         Assert.Contains("Mathematics 20.0 30.0 50.0 C", edem);
@@ -206,7 +206,7 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal("Ready", Str(status, "status"));
         Assert.Equal((3, 2), (status.GetProperty("totalStudents").GetInt32(), status.GetProperty("includedCount").GetInt32()));
         Assert.Contains("Selasi", Assert.Single(status.GetProperty("notReady").EnumerateArray()).ToString());
-        var text = PdfText(await app.DownloadAsync(status));
+        var text = await PdfTextAsync(await app.DownloadAsync(status));
         Assert.Contains("ABLA TETTEH", text);
         Assert.Contains("Mathematics 25.0 60.0 85.0 A", text);
         Assert.Contains("EDEM TETTEH", text);
@@ -218,13 +218,13 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     {
         var (_, students) = await ReportedClassAsync("Hidden position class");
         var path = $"students/{Id(students["Abla"])}/report-card?termId={app.TermId}";
-        Assert.Contains("POSITION 1 out of 2", PdfText(await app.DownloadAsync(await app.GetAsync(path))));
+        Assert.Contains("POSITION 1 out of 2", await PdfTextAsync(await app.DownloadAsync(await app.GetAsync(path))));
 
         await app.PutAsync("report-card-settings", new { showPositionOnReportCard = false });
         try
         {
             Assert.False((await app.GetAsync("report-card-settings")).GetProperty("showPositionOnReportCard").GetBoolean());
-            var hidden = PdfText(await app.DownloadAsync(await app.GetAsync(path)));
+            var hidden = await PdfTextAsync(await app.DownloadAsync(await app.GetAsync(path)));
             Assert.DoesNotContain("POSITION", hidden);
             Assert.Contains("Mathematics 25.0 60.0 85.0 A", hidden);
         }
@@ -295,9 +295,9 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         var dzifa = await ConfirmedAsync(byName["Dzifa"], "2020001" + app.Tag[..3]);
         var elikem = await ConfirmedAsync(byName["Elikem"], "2020002" + app.Tag[..3]);
 
-        var slip = PdfText(await app.DownloadAsync(await app.GetAsync($"exam-candidates/{Id(dzifa)}/download")));
-        var list = PdfText(await app.BytesAsync($"exam-candidates/class-list?classRoomId={classId}&academicYearId={app.AcademicYearId}"));
-        var slips = PdfText(await app.BytesAsync($"exam-candidates/bulk-download?ids={Id(dzifa)}&ids={Id(elikem)}&ids={Id(byName["Fafa"])}"));
+        var slip = await PdfTextAsync(await app.DownloadAsync(await app.GetAsync($"exam-candidates/{Id(dzifa)}/download")));
+        var list = await PdfTextAsync(await app.BytesAsync($"exam-candidates/class-list?classRoomId={classId}&academicYearId={app.AcademicYearId}"));
+        var slips = await PdfTextAsync(await app.BytesAsync($"exam-candidates/bulk-download?ids={Id(dzifa)}&ids={Id(elikem)}&ids={Id(byName["Fafa"])}"));
 
         Assert.Contains("2020001" + app.Tag[..3], slip);
         Assert.Contains("Dzifa Tetteh", slip);
@@ -323,7 +323,7 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         var (_, students, _) = await ClassAsync("Certificate class", "Gifty");
         var gifty = Id(students["Gifty"]);
 
-        var preview = PdfText(await ReadBytesAsync(await app.Admin.PostAsJsonAsync(app.School("certificates/preview"), new
+        var preview = await PdfTextAsync(await ReadBytesAsync(await app.Admin.PostAsJsonAsync(app.School("certificates/preview"), new
         {
             studentId = gifty, type = "AcademicExcellence", title = "Best in Maths", achievementText = "for coming first in Mathematics.", academicYearId = app.AcademicYearId, paperSize = "A4",
         })));
@@ -341,7 +341,7 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
 
         Assert.Equal("Approved", Str(approved, "status"));
         Assert.Contains("can no longer be edited", await RefusedAsync(await app.Admin.PutAsJsonAsync(app.School($"certificates/{Id(created)}"), Certificate(gifty, "Changed"))));
-        var pdf = PdfText(await app.DownloadAsync(await app.GetAsync($"certificates/{Id(created)}/download")));
+        var pdf = await PdfTextAsync(await app.DownloadAsync(await app.GetAsync($"certificates/{Id(created)}/download")));
         Assert.Contains("BEST IN MATHEMATICS", pdf);
         Assert.Contains($"CERTIFICATE NO. {Str(approved, "certificateNumber")}", pdf);
         Assert.Contains("Mrs Adjoa Boateng", pdf);
@@ -373,7 +373,7 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal(["Hawa Tetteh", "Issah Tetteh", "Jemima Tetteh"], listed.Select(c => Str(c, "studentName")).Order());
         Assert.Equal(3, listed.Select(c => Str(c, "certificateNumber")).Distinct().Count());
         var jemima = listed.Single(c => Str(c, "studentName") == "Jemima Tetteh");
-        var pdf = PdfText(await app.DownloadAsync(await app.GetAsync($"certificates/{Id(jemima)}/download")));
+        var pdf = await PdfTextAsync(await app.DownloadAsync(await app.GetAsync($"certificates/{Id(jemima)}/download")));
         Assert.Contains("PERFECT ATTENDANCE", pdf);
         Assert.Contains("Jemima Tetteh", pdf);
         Assert.Contains(Str(jemima, "certificateNumber"), pdf);
@@ -394,7 +394,7 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
             zip.Entries.Select(e => e.FullName).Order());
         using var entry = new MemoryStream();
         await zip.GetEntry($"Neatest Books - {Str(second, "certificateNumber")}.pdf")!.Open().CopyToAsync(entry);
-        Assert.Contains("NEATEST BOOKS", PdfText(entry.ToArray()));
+        Assert.Contains("NEATEST BOOKS", await PdfTextAsync(entry.ToArray()));
         Assert.Equal(2, (await app.GetAsync($"students/{kukua}/profile")).GetProperty("approvedCertCount").GetInt32());
     }
 }

@@ -47,7 +47,7 @@ public class SchoolYearTests(AcademicsApp app) : IClassFixture<AcademicsApp>
 
         var edited = await app.PutAsync($"subjects/{Id(made)}", new { subjectName = "Integrated Science " + app.Tag, subjectCode = "ISC", isCore = false, isActive = true });
         Assert.Equal(("Integrated Science " + app.Tag, "ISC", false), (Str(edited, "subjectName"), Str(edited, "subjectCode"), edited.GetProperty("isCore").GetBoolean()));
-        var classId = await app.NewClassAsync("Science class " + app.Tag, Id(made));
+        var classId = await app.AddClassAsync("Science class " + app.Tag, [Id(made)]);
         var offered = await app.GetAsync($"subjects/select?academicYearId={(await YearsAsync()).First(y => y.GetProperty("isCurrent").GetBoolean()).GetProperty("id")}&classRoomId={classId}");
         Assert.Equal(["Integrated Science " + app.Tag], offered.EnumerateArray().Select(s => Str(s, "subjectName")));
 
@@ -68,7 +68,7 @@ public class SchoolYearTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Single(await YearsAsync(), y => y.GetProperty("isCurrent").GetBoolean());
 
         var used = await NewYearAsync(2045, isCurrent: false);
-        var student = await app.NewStudentAsync(await app.NewClassAsync("Year class " + app.Tag), "Nhyira");
+        var student = await app.AddStudentAsync(await app.AddClassAsync("Year class " + app.Tag), "Nhyira");
         await app.PostAsync("enrollments", new { studentId = Id(student), classRoomId = student.GetProperty("currentClassId"), academicYearId = used });
 
         Assert.Equal(HttpStatusCode.NoContent, (await app.Admin.DeleteAsync(app.School($"academic-years/{year}"))).StatusCode);
@@ -80,7 +80,7 @@ public class SchoolYearTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     public async Task A_new_current_year_is_backfilled_with_the_class_subjects_of_the_year_before()
     {
         await NewYearAsync(2100, isCurrent: true);
-        var classId = await app.NewClassAsync("Backfill class " + app.Tag, app.Maths, app.English);
+        var classId = await app.AddClassAsync("Backfill class " + app.Tag, [app.Maths, app.English]);
         var next = await NewYearAsync(2101, isCurrent: true);
         Assert.Equal(0, (await app.GetAsync($"classes/{classId}")).GetProperty("subjectCount").GetInt32());
 
@@ -108,7 +108,7 @@ public class SchoolYearTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task The_next_academic_year_is_opened_with_new_terms_and_the_class_subjects_carried_over()
     {
-        await app.NewClassAsync("Carried class " + app.Tag, app.Maths, app.English);
+        await app.AddClassAsync("Carried class " + app.Tag, [app.Maths, app.English]);
         var links = (await app.GetAsync("classes?pageSize=100")).GetProperty("items").EnumerateArray().Sum(c => c.GetProperty("subjectCount").GetInt32());
 
         var opened = await app.PostAsync("terms/change-structure", new
@@ -140,11 +140,11 @@ public class SchoolYearTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task Students_are_enrolled_moved_graduated_and_withdrawn()
     {
-        var from = await app.NewClassAsync("Enrol from " + app.Tag);
-        var to = await app.NewClassAsync("Enrol to " + app.Tag);
-        var moved = await app.NewStudentAsync(from, "Moved");
-        var graduated = await app.NewStudentAsync(from, "Graduated");
-        var withdrawn = await app.NewStudentAsync(from, "Withdrawn");
+        var from = await app.AddClassAsync("Enrol from " + app.Tag);
+        var to = await app.AddClassAsync("Enrol to " + app.Tag);
+        var moved = await app.AddStudentAsync(from, "Moved");
+        var graduated = await app.AddStudentAsync(from, "Graduated");
+        var withdrawn = await app.AddStudentAsync(from, "Withdrawn");
         Guid EnrolmentOf(List<JsonElement> rows, JsonElement student) => Id(rows.Single(e => e.GetProperty("studentId").GetGuid() == Id(student)));
         var rows = await app.EnrolmentsAsync(from);
 
@@ -169,10 +169,10 @@ public class SchoolYearTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task A_class_is_promoted_into_the_next_current_year()
     {
-        var from = await app.NewClassAsync("Promote from " + app.Tag);
-        var to = await app.NewClassAsync("Promote to " + app.Tag);
-        var ekua = await app.NewStudentAsync(from, "Ekua");
-        await app.NewStudentAsync(from, "Kweku");
+        var from = await app.AddClassAsync("Promote from " + app.Tag);
+        var to = await app.AddClassAsync("Promote to " + app.Tag);
+        var ekua = await app.AddStudentAsync(from, "Ekua");
+        await app.AddStudentAsync(from, "Kweku");
         var enrolments = (await app.EnrolmentsAsync(from)).Select(Id).ToList();
         var next = await NewYearAsync(2200, isCurrent: true);
 

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using ClosedXML.Excel;
 using static RennoRex.Tests.Academics.AcademicsApp;
 using static RennoRex.Tests.SchoolApp;
@@ -14,13 +13,13 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task A_student_added_by_form_with_a_photo_gets_an_admission_number_and_is_enrolled_in_the_class()
     {
-        var classId = await app.NewClassAsync("Add class");
+        var classId = await app.AddClassAsync("Add class");
 
-        var student = await app.NewStudentAsync(classId, "Kojo", photo: Photo);
+        var student = await app.AddStudentAsync(classId, "Kojo", photo: Png);
 
         Assert.Matches("^S[0-9]{4}$", Str(student, "admissionNumber"));
         Assert.Equal("Active", Str(student, "status"));
-        Assert.Equal(Photo, await app.DownloadAsync(Str(student, "imageUrl")));
+        Assert.Equal(Png, await app.DownloadAsync(Str(student, "imageUrl")));
         var enrolment = Assert.Single(await app.EnrolmentsAsync(classId));
         Assert.Equal(("Kojo Mensah", "Active", app.AcademicYearId),
             (Str(enrolment, "studentName"), Str(enrolment, "status"), enrolment.GetProperty("academicYearId").GetGuid()));
@@ -29,12 +28,12 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task Students_are_searched_by_last_name_filtered_by_class_and_viewed()
     {
-        var classId = await app.NewClassAsync("Search class");
-        var other = await app.NewClassAsync("Search other class");
-        var ama = await app.NewStudentAsync(classId, "Ama", app.Tag + "Owusu");
-        await app.NewStudentAsync(classId, "Kofi", app.Tag + "Owusuansah");
-        await app.NewStudentAsync(classId, "Yaw", app.Tag + "Boateng");
-        await app.NewStudentAsync(other, "Esi", app.Tag + "Owusu");
+        var classId = await app.AddClassAsync("Search class");
+        var other = await app.AddClassAsync("Search other class");
+        var ama = await app.AddStudentAsync(classId, "Ama", app.Tag + "Owusu");
+        await app.AddStudentAsync(classId, "Kofi", app.Tag + "Owusuansah");
+        await app.AddStudentAsync(classId, "Yaw", app.Tag + "Boateng");
+        await app.AddStudentAsync(other, "Esi", app.Tag + "Owusu");
 
         var found = await app.GetAsync($"students?searchField=LastName&search={app.Tag}owu");
         var inClass = await app.GetAsync($"students?classId={classId}");
@@ -50,8 +49,8 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task A_student_is_edited_by_form_with_a_new_photo()
     {
-        var student = await app.NewStudentAsync(await app.NewClassAsync("Edit class"), "Abena");
-        var photo = Photo.Concat(new byte[] { 0 }).ToArray();
+        var student = await app.AddStudentAsync(await app.AddClassAsync("Edit class"), "Abena");
+        var photo = Png.Concat(new byte[] { 0 }).ToArray();
 
         var form = Form(new()
         {
@@ -71,9 +70,9 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task A_suspended_student_stays_on_the_roll_and_cannot_be_suspended_twice()
     {
-        var classId = await app.NewClassAsync("Suspend class");
-        var student = await app.NewStudentAsync(classId, "Kwesi");
-        await app.NewStudentAsync(classId, "Adjoa");
+        var classId = await app.AddClassAsync("Suspend class");
+        var student = await app.AddStudentAsync(classId, "Kwesi");
+        await app.AddStudentAsync(classId, "Adjoa");
 
         var suspended = await app.PostAsync($"students/{Id(student)}/suspend");
         var again = await AcademicsApp.RefusedAsync(await app.Admin.PostAsync(app.School($"students/{Id(student)}/suspend"), null));
@@ -87,9 +86,9 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task A_withdrawn_student_leaves_the_list_for_the_archive()
     {
-        var classId = await app.NewClassAsync("Archive class");
-        var leaver = await app.NewStudentAsync(classId, "Fiifi", app.Tag + "Leaver");
-        await app.NewStudentAsync(classId, "Stayer", app.Tag + "Stayer");
+        var classId = await app.AddClassAsync("Archive class");
+        var leaver = await app.AddStudentAsync(classId, "Fiifi", app.Tag + "Leaver");
+        await app.AddStudentAsync(classId, "Stayer", app.Tag + "Stayer");
 
         await app.PostAsync("enrollments/withdraw", new { enrollmentIds = new[] { await app.EnrolmentOfAsync(classId, leaver) } });
 
@@ -102,12 +101,12 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task Student_data_sheets_are_printed_for_one_student_and_for_several_with_their_photos()
     {
-        var classId = await app.NewClassAsync("Data sheet class");
-        var ama = await app.NewStudentAsync(classId, "Ama", "Darko", Photo);
-        var kofi = await app.NewStudentAsync(classId, "Kofi", "Annan", Photo);
+        var classId = await app.AddClassAsync("Data sheet class");
+        var ama = await app.AddStudentAsync(classId, "Ama", "Darko", photo: Png);
+        var kofi = await app.AddStudentAsync(classId, "Kofi", "Annan", photo: Png);
 
-        var one = PdfText(await app.DownloadAsync(await app.GetAsync($"students/{Id(ama)}/data")));
-        var both = PdfText(await app.DownloadAsync(await app.PostAsync("students/data/bulk", new { ids = new[] { Id(ama), Id(kofi) } })));
+        var one = await PdfTextAsync(await app.DownloadAsync(await app.GetAsync($"students/{Id(ama)}/data")));
+        var both = await PdfTextAsync(await app.DownloadAsync(await app.PostAsync("students/data/bulk", new { ids = new[] { Id(ama), Id(kofi) } })));
 
         Assert.Contains(Str(ama, "admissionNumber"), one);
         Assert.Contains("Efua Darko", one);
@@ -120,10 +119,10 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task Selected_students_are_exported_to_a_workbook()
     {
-        var classId = await app.NewClassAsync("Export class");
-        var ama = await app.NewStudentAsync(classId, "Ama", "Adjei");
-        var kofi = await app.NewStudentAsync(classId, "Kofi", "Frimpong");
-        await app.NewStudentAsync(classId, "Left", "Out");
+        var classId = await app.AddClassAsync("Export class");
+        var ama = await app.AddStudentAsync(classId, "Ama", "Adjei");
+        var kofi = await app.AddStudentAsync(classId, "Kofi", "Frimpong");
+        await app.AddStudentAsync(classId, "Left", "Out");
 
         var file = await app.PostAsync("students/excel/bulk", new { ids = new[] { Id(ama), Id(kofi) } });
 
@@ -140,7 +139,7 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task The_bulk_import_template_names_the_columns_and_the_schools_classes()
     {
-        await app.NewClassAsync("Template class");
+        await app.AddClassAsync("Template class");
 
         using var book = new XLWorkbook(new MemoryStream(await app.DownloadAsync(await app.GetAsync("students/bulk-import/template"))));
 
@@ -153,7 +152,7 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task Students_are_imported_from_a_workbook_and_a_row_naming_an_unknown_class_stops_the_file()
     {
-        var classId = await app.NewClassAsync("Import class " + app.Tag);
+        var classId = await app.AddClassAsync("Import class " + app.Tag);
         string[] header = ["First Name*", "Last Name*", "Date of Birth*", "Gender*", "Class*", "Address*", "Emergency Name*", "Emergency Phone*", "Emergency Relationship*"];
         string[][] rows =
         [
@@ -192,10 +191,10 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     [Fact]
     public async Task Pickup_persons_are_added_edited_and_deactivated_for_a_student()
     {
-        var student = await app.NewStudentAsync(await app.NewClassAsync("Pickup class"), "Ekow");
+        var student = await app.AddStudentAsync(await app.AddClassAsync("Pickup class"), "Ekow");
         var path = app.School($"students/{Id(student)}/pickup-persons");
 
-        var uncle = await ReadAsync(await app.Admin.PostAsync(path, Form(new() { ["name"] = "Kobby Mensah", ["relationship"] = "Uncle", ["phoneNumber"] = "0245550001" }, Photo)));
+        var uncle = await ReadAsync(await app.Admin.PostAsync(path, Form(new() { ["name"] = "Kobby Mensah", ["relationship"] = "Uncle", ["phoneNumber"] = "0245550001" }, Png)));
         var driver = await ReadAsync(await app.Admin.PostAsync(path, Form(new() { ["name"] = "Ato Driver", ["relationship"] = "Driver", ["phoneNumber"] = "0245550002" })));
         await ReadAsync(await app.Admin.PutAsync($"{path}/{Id(uncle)}", Form(new() { ["name"] = "Kobby Mensah", ["relationship"] = "Uncle", ["phoneNumber"] = "0245550009", ["isActive"] = "true" })));
         Assert.Equal(HttpStatusCode.NoContent, (await app.Admin.PostAsync($"{path}/{Id(driver)}/deactivate", null)).StatusCode);
@@ -203,21 +202,18 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         var listed = (await ReadAsync(await app.Admin.GetAsync(path))).EnumerateArray()
             .Select(p => $"{Str(p, "name")} {Str(p, "phoneNumber")} {p.GetProperty("isActive").GetBoolean()}").ToList();
         Assert.Equal(["Kobby Mensah 0245550009 True", "Ato Driver 0245550002 False"], listed);
-        Assert.Equal(Photo, await app.DownloadAsync(Str(uncle, "photoUrl")));
+        Assert.Equal(Png, await app.DownloadAsync(Str(uncle, "photoUrl")));
     }
 
     // ── Parents ─────────────────────────────────────────────────────────────────────────────
 
     private async Task<(JsonElement Parent, string Phone, string Email, JsonElement[] Children)> NewParentAsync(string name)
     {
-        var classId = await app.NewClassAsync($"{name} class");
-        JsonElement[] children = [await app.NewStudentAsync(classId, "Nana", name), await app.NewStudentAsync(classId, "Kakra", name)];
+        var classId = await app.AddClassAsync($"{name} class");
+        JsonElement[] children = [await app.AddStudentAsync(classId, "Nana", name), await app.AddStudentAsync(classId, "Kakra", name)];
         var phone = Outside.NewPhone();
         var email = $"{name.ToLowerInvariant()}-{app.Tag}@parents.test";
-        var parent = await app.PostAsync("parents", new
-        {
-            name = $"{name} {app.Tag}", phoneNumber = phone, email, relationship = "Mother", studentIds = children.Select(Id), enablePasswordLogin = true,
-        });
+        var (parent, _) = await app.AddParentAsync(phone, children.Select(Id), $"{name} {app.Tag}", "Mother", email);
         return (parent, phone, email, children);
     }
 
@@ -231,8 +227,7 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
 
         Assert.Equal(children.Select(Id).Order(), parent.GetProperty("students").EnumerateArray().Select(s => s.GetProperty("studentId").GetGuid()).Order());
         Assert.All(parent.GetProperty("students").EnumerateArray(), s => Assert.Equal("Mother", Str(s, "relationship")));
-        var mail = Outside.Text(await Outside.MailAsync(email, "parent portal login"));
-        var password = Regex.Match(mail, @"Password:\s*(\S+)").Groups[1].Value;
+        var password = Outside.ValueAfter(await Outside.MailAsync(email, "parent portal login"), "Password:");
         Assert.Equal(HttpStatusCode.Unauthorized, (await ParentSignInAsync(phone, "not-the-password")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await ParentSignInAsync(phone, password)).StatusCode);
     }
@@ -242,22 +237,16 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     {
         var phone = Outside.NewPhone();
         await ParentAtAnotherSchoolAsync(phone);
-        var student = await app.NewStudentAsync(await app.NewClassAsync("Linked class"), "Linked", "Owusu");
+        var student = await app.AddStudentAsync(await app.AddClassAsync("Linked class"), "Linked", "Owusu");
         var body = new { name = "Mansa Owusu", phoneNumber = phone, studentIds = new[] { Id(student) }, code = (string?)null };
 
         Assert.Contains("registered elsewhere", await RefusedAsync(await app.Admin.PostAsJsonAsync(app.School("parents"), body)));
-        var sent = await SentToDevelopmentNumberAsync();
         var otp = await app.PostAsync("parents/link-otp", new { phoneNumber = phone });
         Assert.True(otp.GetProperty("requiresConfirmation").GetBoolean());
-        var codes = await CodesSentAsync(sent.Count, "link a student to your parent account");
+        var code = await Outside.CodeTextedToAsync(phone, "link a student to your parent account");
         Assert.Contains("Invalid or expired", await RefusedAsync(await app.Admin.PostAsJsonAsync(app.School("parents"), body with { code = "000000" })));
 
-        JsonElement linked = default;
-        foreach (var code in codes)
-        {
-            var answer = await app.Admin.PostAsJsonAsync(app.School("parents"), body with { code = code });
-            if (answer.IsSuccessStatusCode) { linked = await ReadAsync(answer); break; }
-        }
+        var linked = await app.PostAsync("parents", body with { code = code });
 
         Assert.Equal(phone, Str(linked, "phoneNumber"));
         Assert.Equal([Id(student)], linked.GetProperty("students").EnumerateArray().Select(s => s.GetProperty("studentId").GetGuid()));
@@ -282,9 +271,8 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         var change = new { name = renamed, phoneNumber = newPhone, email = $"boakye2-{app.Tag}@parents.test", code = (string?)null,
             students = children.Select(c => new { studentId = Id(c), relationship = "Aunt" }) };
         Assert.Contains("needs their confirmation", await RefusedAsync(await app.Admin.PutAsJsonAsync(app.School($"parents/{Id(parent)}"), change)));
-        var sent = await SentToDevelopmentNumberAsync();
         await app.PostAsync($"parents/{Id(parent)}/phone-change-otp", new { phoneNumber = newPhone });
-        var code = (await CodesSentAsync(sent.Count, renamed)).Single();
+        var code = await Outside.CodeTextedToAsync(newPhone, renamed);
         await app.PutAsync($"parents/{Id(parent)}", change with { code = code });
 
         var read = await app.GetAsync($"parents/{Id(parent)}");
@@ -296,7 +284,7 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     public async Task Parents_are_listed_by_name_viewed_and_deactivated_which_stops_their_sign_in()
     {
         var (parent, phone, email, _) = await NewParentAsync("Quaye");
-        var password = Regex.Match(Outside.Text(await Outside.MailAsync(email, "parent portal login")), @"Password:\s*(\S+)").Groups[1].Value;
+        var password = Outside.ValueAfter(await Outside.MailAsync(email, "parent portal login"), "Password:");
 
         var listed = Assert.Single((await app.GetAsync($"parents?search=Quaye {app.Tag}")).GetProperty("items").EnumerateArray());
         Assert.Equal((Id(parent), 2, true), (Id(listed), listed.GetProperty("studentCount").GetInt32(), listed.GetProperty("isActive").GetBoolean()));
@@ -308,46 +296,13 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal(HttpStatusCode.OK, (await ParentSignInAsync(phone, password)).StatusCode);
     }
 
-    /// <summary>The number RennoRex sends parents' confirmation codes to while it runs as Development (tests).</summary>
-    private const string DevelopmentSmsNumber = "0200000000";
-
-    /// <summary>The six-digit codes in messages sent to the development number after the first <paramref name="before"/>, newest first.</summary>
-    private static async Task<List<string>> CodesSentAsync(int before, string text)
-    {
-        for (var tries = 0; ; tries++)
-        {
-            var codes = (await SentToDevelopmentNumberAsync()).Skip(before).Select(m => m.ToString()).Where(m => m.Contains(text)).Reverse()
-                .Select(m => Regex.Match(m, @"code with them: (\d{6})").Groups[1].Value).ToList();
-            if (codes.Count > 0 || tries == 100) return codes;
-            await Task.Delay(200);
-        }
-    }
-
-    /// <summary>The SMS kept for the development number, which the stand-in keeps in the local form the code sends.</summary>
-    private static Task<List<JsonElement>> SentToDevelopmentNumberAsync() => Outside.ReadAsync("arkesel/messages?to=" + DevelopmentSmsNumber);
-
     /// <summary>Another school, set up from the console, whose admin adds a parent with this phone number.</summary>
     private async Task ParentAtAnotherSchoolAsync(string phone)
     {
-        var adminEmail = $"other-head-{app.Tag}@school.test";
-        var school = (await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/schools", new
-        {
-            Name = "Riverside " + app.Tag, Slug = "riverside-" + app.Tag, Email = $"riverside-{app.Tag}@school.test", Phone = Outside.NewPhone(),
-            Address = "2 River Road, Accra", Motto = "Onward", AdminEmail = adminEmail, AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial", Domain = "",
-        }))).GetProperty("school").GetProperty("id").GetGuid();
-        var welcome = Outside.Text(await Outside.MailAsync(adminEmail, "is Live"));
-        var admin = await app.SignInAsync(adminEmail, Regex.Match(welcome, @"Temporary password:\s*(\S+)").Groups[1].Value);
-        async Task<JsonElement> Setup(string step, object body) => await ReadAsync(await admin.PostAsJsonAsync($"/school/{school}/setup/{step}", body));
-        await Setup("one/subjects", new { templateIds = new[] { Id((await ReadAsync(await admin.GetAsync("/setup/subjects")))[0]) } });
-        await Setup("two/grading", new { gradingSystemTemplateId = Id((await ReadAsync(await admin.GetAsync("/setup/grading")))[0]) });
-        await Setup("three/academic-year", new { name = "2030/2031", startYear = 2030, endYear = 2031 });
-        await Setup("four/terms", new { terms = new[] { new { name = "Term 1", order = 1 } } });
-        var classId = (await ReadAsync(await admin.PostAsJsonAsync($"/school/{school}/classes", new { className = "River class" }))).GetProperty("id").GetGuid();
-        var child = await ReadAsync(await admin.PostAsync($"/school/{school}/students", Form(new()
-        {
-            ["firstName"] = "River", ["lastName"] = "Owusu", ["dateOfBirth"] = "2012-01-01", ["gender"] = "Male", ["address"] = "Accra",
-            ["emergencyName"] = "Mansa Owusu", ["emergencyNumber"] = phone, ["emergencyRelationship"] = "Mother", ["currentClassId"] = classId.ToString(),
-        })));
+        var (school, _, admin) = await app.AddSchoolWithAdminAsync("Riverside");
+        await SetUpSchoolAsync(admin, school);
+        var classId = await app.AddClassAsync("River class", at: (admin, school));
+        var child = await app.AddStudentAsync(classId, "River", "Owusu", new() { ["Gender"] = "Male", ["EmergencyName"] = "Mansa Owusu", ["EmergencyNumber"] = phone }, at: (admin, school));
         await ReadAsync(await admin.PostAsJsonAsync($"/school/{school}/parents", new { name = "Mansa Owusu", phoneNumber = phone, studentIds = new[] { Id(child) } }));
     }
 }

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using static RennoRex.Tests.Academics.AcademicsApp;
 using static RennoRex.Tests.SchoolApp;
 
@@ -10,12 +9,7 @@ namespace RennoRex.Tests.Academics;
 /// <summary>Class timetables from period structures to the printed grid and a teacher's week; and the BECE practice questions.</summary>
 public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
 {
-    private async Task<JsonElement> NewTeacherAsync(string firstName) =>
-        await ReadAsync(await app.Admin.PostAsync(app.School("staff"), Form(new()
-        {
-            ["firstName"] = firstName, ["lastName"] = "Agyeman", ["gender"] = "Male", ["email"] = $"{firstName.ToLowerInvariant()}-{app.Tag}@staff.test",
-            ["phoneNumber"] = Outside.NewPhone(), ["address"] = "Accra", ["emergencyName"] = "Ama Agyeman", ["emergencyNumber"] = "0241112223", ["isTeacher"] = "true",
-        })));
+    private Task<JsonElement> NewTeacherAsync(string firstName) => app.AddStaffAsync(firstName, "Agyeman");
 
     /// <summary>A structure of two lessons around a break.</summary>
     private async Task<(Guid Group, Guid First, Guid Break, Guid Second)> NewStructureAsync(string name)
@@ -29,7 +23,7 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     /// <summary>A class on the structure with Maths taught by one teacher and English by another; its class-subject ids by subject name.</summary>
     private async Task<(Guid ClassId, Dictionary<string, Guid> Subjects)> TimetabledClassAsync(string name, Guid group, JsonElement mathsTeacher, JsonElement englishTeacher)
     {
-        var classId = await app.NewClassAsync(name + " " + app.Tag, app.Maths, app.English);
+        var classId = await app.AddClassAsync(name + " " + app.Tag, [app.Maths, app.English]);
         Assert.Equal(HttpStatusCode.NoContent, (await app.Admin.PutAsJsonAsync(app.School($"timetable/classes/{classId}/period-group"), new { timetablePeriodGroupId = group })).StatusCode);
         var subjects = (await app.GetAsync($"timetable/classes/{classId}/subjects")).EnumerateArray().ToDictionary(s => Str(s, "subjectName"), s => s.GetProperty("classSubjectId").GetGuid());
         await app.PutAsync($"timetable/subjects/{subjects["Mathematics"]}/teacher", new { teacherId = Id(mathsTeacher) });
@@ -53,7 +47,7 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         var periods = (await app.GetAsync($"timetable/period-groups/{group}/periods")).EnumerateArray()
             .Select(p => $"{Str(p, "order")} {Str(p, "name")} {Str(p, "startTime")}-{Str(p, "endTime")} {p.GetProperty("isTeachingPeriod").GetBoolean()}").ToList();
         Assert.Equal(["1 Lesson 1 08:00:00-08:45:00 True", "2 Long break 08:45:00-09:30:00 False", "3 Lesson 2 09:15:00-10:00:00 True"], periods);
-        var classId = await app.NewClassAsync("Structured class " + app.Tag);
+        var classId = await app.AddClassAsync("Structured class " + app.Tag);
         await ReadAsync(await app.Admin.PutAsJsonAsync(app.School($"timetable/classes/{classId}/period-group"), new { timetablePeriodGroupId = group }));
         var listed = (await app.GetAsync("timetable/period-groups")).EnumerateArray().Single(g => Id(g) == group);
         Assert.Equal(("Morning session " + app.Tag, 1), (Str(listed, "name"), listed.GetProperty("classRoomCount").GetInt32()));
@@ -140,7 +134,7 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     {
         var (classId, _) = await SavedTimetableAsync("Printed");
 
-        var text = PdfText(await app.BytesAsync($"timetable/classes/{classId}/pdf?termId={app.TermId}"));
+        var text = await PdfTextAsync(await app.BytesAsync($"timetable/classes/{classId}/pdf?termId={app.TermId}"));
 
         Assert.Contains(("Timetable - Printed class " + app.Tag).ToUpperInvariant(), text);
         Assert.Contains("Term 1", text);
@@ -159,8 +153,7 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         var (_, teacher) = await SavedTimetableAsync("Scheduled");
         var email = Str(teacher, "email");
         await app.PostAsync($"users/invite/staff/{Id(teacher)}", new { role = "Member", permissions = new[] { "timetable.view" } });
-        var invitation = Outside.Text(await Outside.MailAsync(email, "Invitation to"));
-        var temporary = Regex.Match(invitation, @"Temporary password:\s*(\S+)").Groups[1].Value;
+        var temporary = Outside.ValueAfter(await Outside.MailAsync(email, "Invitation to"), "Temporary password:");
         var client = await app.SignInAsync(email, temporary);
         await ReadAsync(await client.PutAsJsonAsync(app.School("auth/password-change"), new { currentPassword = temporary, newPassword = "T3acher!Pass", confirmPassword = "T3acher!Pass" }));
 
@@ -215,8 +208,8 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
 
         var browsed = (await app.GetAsync($"practice-questions?topic={Uri.EscapeDataString(topic)}&level=Jhs3")).GetProperty("items").EnumerateArray().ToList();
         var query = string.Join("&", ids.Select(id => $"ids={id}"));
-        var worksheet = PdfText(await app.BytesAsync($"practice-questions/worksheet-pdf?{query}"));
-        var answers = PdfText(await app.BytesAsync($"practice-questions/answer-key-pdf?{query}"));
+        var worksheet = await PdfTextAsync(await app.BytesAsync($"practice-questions/worksheet-pdf?{query}"));
+        var answers = await PdfTextAsync(await app.BytesAsync($"practice-questions/answer-key-pdf?{query}"));
 
         Assert.Equal(ids.Order(), browsed.Select(Id).Order());
         Assert.All(browsed, q => Assert.Equal("Published", Str(q, "status")));

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using OtpNet;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Assess;
 
@@ -14,24 +15,6 @@ public class AssessAccountTests(AssessApp app)
 {
     private const string MemberPassword = "Member!Pass123";
 
-    private static Task<JsonElement> Read(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
-
-    /// <summary>
-    /// The public pricing, read after a plan write has dropped the cached copy: the cache is one
-    /// Redis key shared by every RennoRex on this machine, so another test host may have filled it.
-    /// </summary>
-    private async Task<JsonElement> PricingAsync(HttpClient visitor, string path, string expectedPlan)
-    {
-        var plan = await Read(await app.Platform.GetAsync($"/platform/assess/plans/{app.AssessPlanId}"));
-        for (var tries = 0; ; tries++)
-        {
-            (await app.Platform.PutAsJsonAsync($"/platform/assess/plans/{app.AssessPlanId}", plan)).EnsureSuccessStatusCode();
-            var pricing = await Read(await visitor.GetAsync(path));
-            if (tries == 5 || pricing.GetProperty("plans").EnumerateArray().Any(p => p.GetProperty("code").GetString() == expectedPlan))
-                return pricing;
-        }
-    }
-
     [Fact]
     public async Task Platform_creates_and_edits_a_plan_and_a_seat_pack_and_the_public_pricing_follows()
     {
@@ -39,15 +22,15 @@ public class AssessAccountTests(AssessApp app)
         var plan = new { Code = code, Name = "Pro " + app.Tag, Kind = "Paid", AmountMajor = 120m, AnnualAmountMajor = 1200m, IncludedSeatsPerMonth = 500, CertificatesEnabled = true };
         var created = await app.Platform.PostAsJsonAsync("/platform/assess/plans", plan);
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
-        var id = (await Read(created)).GetProperty("id").GetGuid();
-        var edited = await Read(await app.Platform.PutAsJsonAsync($"/platform/assess/plans/{id}", plan with { AmountMajor = 150m }));
+        var id = (await ReadAsync(created)).GetProperty("id").GetGuid();
+        var edited = await ReadAsync(await app.Platform.PutAsJsonAsync($"/platform/assess/plans/{id}", plan with { AmountMajor = 150m }));
         Assert.Equal(150m, edited.GetProperty("amountMajor").GetDecimal());
 
         var pack = await app.Platform.PostAsJsonAsync("/platform/assess/seat-packs", new { Name = "Seats " + app.Tag, Seats = 200, PriceMajor = 100m, ValidityMonths = 6 });
         Assert.Equal(HttpStatusCode.Created, pack.StatusCode);
-        Assert.Equal(0.5m, (await Read(pack)).GetProperty("pricePerSeatMajor").GetDecimal());
+        Assert.Equal(0.5m, (await ReadAsync(pack)).GetProperty("pricePerSeatMajor").GetDecimal());
 
-        var pricing = await PricingAsync(app.Client(), "/public/assess-pricing/signup", code);
+        var pricing = await ReadAsync(await app.NewClient().GetAsync("/public/assess-pricing/signup"));
         var pro = pricing.GetProperty("plans").EnumerateArray().Single(p => p.GetProperty("code").GetString() == code);
         Assert.Equal(150m, pro.GetProperty("amountMajor").GetDecimal());
         Assert.Equal(33, pro.GetProperty("annualSavingPercent").GetInt32()); // 1200 a year against 12 x 150
@@ -59,12 +42,12 @@ public class AssessAccountTests(AssessApp app)
     {
         var token = "landing-" + app.Tag;
         (await app.Platform.PutAsJsonAsync("/platform/app-information", new { Key = "LandingPageToken", Value = token })).EnsureSuccessStatusCode();
-        var visitor = app.Client();
+        var visitor = app.NewClient();
         Assert.Equal(HttpStatusCode.Unauthorized, (await visitor.GetAsync("/public/assess-pricing")).StatusCode);
 
         visitor.DefaultRequestHeaders.Add("x-landing-page", token);
-        var landing = await PricingAsync(visitor, "/public/assess-pricing", app.PlanCode);
-        var signup = await PricingAsync(app.Client(), "/public/assess-pricing/signup", app.PlanCode);
+        var landing = await ReadAsync(await visitor.GetAsync("/public/assess-pricing"));
+        var signup = await ReadAsync(await app.NewClient().GetAsync("/public/assess-pricing/signup"));
         foreach (var pricing in new[] { landing, signup })
         {
             Assert.Equal("GHS", pricing.GetProperty("currency").GetString());
@@ -77,7 +60,7 @@ public class AssessAccountTests(AssessApp app)
     [Fact]
     public async Task Organisation_signs_itself_up_and_is_approved_on_a_trial_of_the_starter_plan()
     {
-        var org = await Read(await app.Platform.GetAsync($"/platform/assess/organizations/{app.OrgId}"));
+        var org = await ReadAsync(await app.Platform.GetAsync($"/platform/assess/organizations/{app.OrgId}"));
         Assert.Equal("Approved", org.GetProperty("status").GetString());
         Assert.Equal("Automatic", org.GetProperty("reviewedBy").GetString());
         Assert.Equal("GH", org.GetProperty("country").GetString());
@@ -85,12 +68,12 @@ public class AssessAccountTests(AssessApp app)
         Assert.NotEqual(JsonValueKind.Null, org.GetProperty("contactPhoneVerifiedAt").ValueKind);
         Assert.Equal("starter", org.GetProperty("planCode").GetString());
 
-        var visitor = app.Client();
-        var taken = await Read(await visitor.GetAsync($"/assess/applications/check-slug?slug={app.OrgSlug}"));
+        var visitor = app.NewClient();
+        var taken = await ReadAsync(await visitor.GetAsync($"/assess/applications/check-slug?slug={app.OrgSlug}"));
         Assert.False(taken.GetProperty("available").GetBoolean());
         var email = $"next-{app.Tag}@assess.test";
-        Assert.True((await Read(await visitor.PostAsJsonAsync("/assess/applications/check-contact", new { Email = email, Country = "GH" }))).GetProperty("available").GetBoolean());
-        var started = await Read(await visitor.PostAsJsonAsync("/assess/applications", new
+        Assert.True((await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications/check-contact", new { Email = email, Country = "GH" }))).GetProperty("available").GetBoolean());
+        var started = await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications", new
         {
             OrganisationName = "Hilltop " + app.Tag, Slug = "hilltop-" + app.Tag, ContactName = "Yaa", Email = email, Country = "GH", SchoolApp.TurnstileToken,
         }));
@@ -98,14 +81,14 @@ public class AssessAccountTests(AssessApp app)
         var resend = await visitor.PostAsync($"/assess/applications/{started.GetProperty("applicationId")}/resend", null);
         Assert.Equal(HttpStatusCode.TooManyRequests, resend.StatusCode);
         // The started application holds its web address until it is finished or expires.
-        Assert.False((await Read(await visitor.GetAsync($"/assess/applications/check-slug?slug=hilltop-{app.Tag}"))).GetProperty("available").GetBoolean());
+        Assert.False((await ReadAsync(await visitor.GetAsync($"/assess/applications/check-slug?slug=hilltop-{app.Tag}"))).GetProperty("available").GetBoolean());
     }
 
     [Fact]
     public async Task Member_signs_in_reads_who_they_are_changes_password_and_signs_out()
     {
         var (member, email, _) = await app.NewMemberAsync(MemberPassword);
-        var me = await Read(await member.GetAsync("/assess/auth/me"));
+        var me = await ReadAsync(await member.GetAsync("/assess/auth/me"));
         Assert.Equal(email, me.GetProperty("email").GetString());
         Assert.Equal(app.OrgId, me.GetProperty("organisationId").GetGuid());
         Assert.False(me.GetProperty("passwordChangeRequired").GetBoolean());
@@ -114,10 +97,10 @@ public class AssessAccountTests(AssessApp app)
         Assert.Equal(HttpStatusCode.NoContent, (await member.PostAsync("/assess/auth/logout", null)).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await member.GetAsync("/assess/auth/me")).StatusCode);
 
-        var wrong = await app.Client().PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = MemberPassword, SchoolApp.TurnstileToken });
+        var wrong = await app.NewClient().PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = MemberPassword, SchoolApp.TurnstileToken });
         Assert.Equal(HttpStatusCode.Unauthorized, wrong.StatusCode);
         var again = await app.AssessSignInAsync(email, "Changed!Pass456");
-        Assert.Equal("Staff", (await Read(await again.GetAsync("/assess/auth/me"))).GetProperty("role").GetString());
+        Assert.Equal("Staff", (await ReadAsync(await again.GetAsync("/assess/auth/me"))).GetProperty("role").GetString());
     }
 
     [Fact]
@@ -125,14 +108,14 @@ public class AssessAccountTests(AssessApp app)
     {
         var (member, email, _) = await app.NewMemberAsync(MemberPassword);
         var phone = Outside.NewPhone();
-        var updated = await Read(await member.PutAsJsonAsync("/assess/account", new { Name = "Kwame Asare-Bediako", Phone = phone }));
+        var updated = await ReadAsync(await member.PutAsJsonAsync("/assess/account", new { Name = "Kwame Asare-Bediako", Phone = phone }));
         Assert.Equal("Kwame Asare-Bediako", updated.GetProperty("name").GetString());
 
-        var account = await Read(await member.GetAsync("/assess/account"));
+        var account = await ReadAsync(await member.GetAsync("/assess/account"));
         Assert.Equal(email, account.GetProperty("email").GetString());
         Assert.Equal(phone, account.GetProperty("phone").GetString());
         Assert.Equal("GH", account.GetProperty("country").GetString());
-        Assert.Equal("Kwame Asare-Bediako", (await Read(await member.GetAsync("/assess/auth/me"))).GetProperty("userName").GetString());
+        Assert.Equal("Kwame Asare-Bediako", (await ReadAsync(await member.GetAsync("/assess/auth/me"))).GetProperty("userName").GetString());
     }
 
     [Fact]
@@ -140,20 +123,20 @@ public class AssessAccountTests(AssessApp app)
     {
         var (owner, _) = await app.NigeriaOrgAsync();
         var slug = "lagos-prep-school-" + app.Tag;
-        var settings = await Read(await owner.PutAsJsonAsync("/assess/organisation", new { Name = "Lagos Prep School", BrandColor = "#1F6FEB", DefaultDurationMinutes = 40 }));
+        var settings = await ReadAsync(await owner.PutAsJsonAsync("/assess/organisation", new { Name = "Lagos Prep School", BrandColor = "#1F6FEB", DefaultDurationMinutes = 40 }));
         Assert.Equal("#1F6FEB", settings.GetProperty("brandColor").GetString());
-        Assert.Equal(slug, (await Read(await owner.PutAsJsonAsync("/assess/organisation/slug", new { Slug = slug }))).GetProperty("slug").GetString());
+        Assert.Equal(slug, (await ReadAsync(await owner.PutAsJsonAsync("/assess/organisation/slug", new { Slug = slug }))).GetProperty("slug").GetString());
 
-        var logo = await Read(await owner.PostAsync("/assess/organisation/logo", Png("logo.png", 64, 64)));
-        await Read(await owner.PostAsync("/assess/organisation/banner", Png("banner.png", 600, 200)));
+        var logo = await ReadAsync(await owner.PostAsync("/assess/organisation/logo", Png("logo.png", 64, 64)));
+        await ReadAsync(await owner.PostAsync("/assess/organisation/banner", Png("banner.png", 600, 200)));
 
-        var read = await Read(await owner.GetAsync("/assess/organisation"));
+        var read = await ReadAsync(await owner.GetAsync("/assess/organisation"));
         Assert.Equal("Lagos Prep School", read.GetProperty("name").GetString());
         Assert.Equal(40, read.GetProperty("defaultDurationMinutes").GetInt32());
         Assert.NotEqual(JsonValueKind.Null, read.GetProperty("bannerUrl").ValueKind);
-        var file = await app.Client().GetAsync(new Uri(logo.GetProperty("logoUrl").GetString()!).AbsolutePath);
+        var file = await app.NewClient().GetAsync(new Uri(logo.GetProperty("logoUrl").GetString()!).AbsolutePath);
         Assert.Equal("image/png", file.Content.Headers.ContentType?.MediaType);
-        Assert.Equal("Lagos Prep School", (await Read(await app.Client().GetAsync($"/assess/book/public/{slug}"))).GetProperty("organisationName").GetString());
+        Assert.Equal("Lagos Prep School", (await ReadAsync(await app.NewClient().GetAsync($"/assess/book/public/{slug}"))).GetProperty("organisationName").GetString());
     }
 
     private static MultipartFormDataContent Png(string name, int width, int height)
@@ -170,17 +153,17 @@ public class AssessAccountTests(AssessApp app)
     public async Task Team_member_is_invited_given_a_role_reset_required_to_use_two_factor_and_removed()
     {
         var email = $"team-{app.Tag}@assess.test";
-        var invited = await Read(await app.Owner.PostAsJsonAsync("/assess/team", new { Name = "Efua Mensah", Email = email, Role = "Staff" }));
+        var invited = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/team", new { Name = "Efua Mensah", Email = email, Role = "Staff" }));
         var id = invited.GetProperty("id").GetGuid();
-        var first = AssessApp.TemporaryPassword(await Outside.MailAsync(email, "You were added to"));
+        var first = Outside.ValueAfter(await Outside.MailAsync(email, "You were added to"), "Temporary password:");
 
-        Assert.Equal("Admin", (await Read(await app.Owner.PutAsJsonAsync($"/assess/team/{id}", new { Role = "Admin", IsActive = true }))).GetProperty("role").GetString());
+        Assert.Equal("Admin", (await ReadAsync(await app.Owner.PutAsJsonAsync($"/assess/team/{id}", new { Role = "Admin", IsActive = true }))).GetProperty("role").GetString());
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsJsonAsync($"/assess/team/{id}/two-factor/require", new { Required = true })).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsync($"/assess/team/{id}/reset-password", null)).StatusCode);
-        var reset = AssessApp.TemporaryPassword(await Outside.MailAsync(email, "password was reset"));
+        var reset = Outside.ValueAfter(await Outside.MailAsync(email, "password was reset"), "Temporary password:");
         Assert.NotEqual(first, reset);
 
-        var listed = (await Read(await app.Owner.GetAsync("/assess/team"))).GetProperty("members").EnumerateArray().Single(m => m.GetProperty("id").GetGuid() == id);
+        var listed = (await ReadAsync(await app.Owner.GetAsync("/assess/team"))).GetProperty("members").EnumerateArray().Single(m => m.GetProperty("id").GetGuid() == id);
         Assert.Equal("Admin", listed.GetProperty("role").GetString());
         Assert.True(listed.GetProperty("twoFactorRequired").GetBoolean());
         Assert.True(listed.GetProperty("invitePending").GetBoolean());
@@ -188,8 +171,8 @@ public class AssessAccountTests(AssessApp app)
         Assert.Equal(428, (int)(await member.GetAsync("/assess/papers")).StatusCode);
 
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.DeleteAsync($"/assess/team/{id}")).StatusCode);
-        Assert.DoesNotContain((await Read(await app.Owner.GetAsync("/assess/team"))).GetProperty("members").EnumerateArray(), m => m.GetProperty("id").GetGuid() == id);
-        var refused = await app.Client().PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = reset, SchoolApp.TurnstileToken });
+        Assert.DoesNotContain((await ReadAsync(await app.Owner.GetAsync("/assess/team"))).GetProperty("members").EnumerateArray(), m => m.GetProperty("id").GetGuid() == id);
+        var refused = await app.NewClient().PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = reset, SchoolApp.TurnstileToken });
         Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
     }
 
@@ -197,21 +180,21 @@ public class AssessAccountTests(AssessApp app)
     public async Task Two_factor_is_enrolled_asked_for_at_sign_in_and_turned_off()
     {
         var (member, email, _) = await app.NewMemberAsync(MemberPassword);
-        var begun = await Read(await member.PostAsync("/assess/account/2fa/begin", null));
+        var begun = await ReadAsync(await member.PostAsync("/assess/account/2fa/begin", null));
         var totp = new Totp(Base32Encoding.ToBytes(begun.GetProperty("secret").GetString()));
-        var confirmed = await Read(await member.PostAsJsonAsync("/assess/account/2fa/confirm", new { PendingToken = begun.GetProperty("pendingToken").GetString(), Code = totp.ComputeTotp() }));
+        var confirmed = await ReadAsync(await member.PostAsJsonAsync("/assess/account/2fa/confirm", new { PendingToken = begun.GetProperty("pendingToken").GetString(), Code = totp.ComputeTotp() }));
         Assert.Equal(10, confirmed.GetProperty("recoveryCodes").GetArrayLength());
 
-        var browser = app.Client();
-        var challenge = await Read(await browser.PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = MemberPassword, SchoolApp.TurnstileToken }));
+        var browser = app.NewClient();
+        var challenge = await ReadAsync(await browser.PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = MemberPassword, SchoolApp.TurnstileToken }));
         Assert.True(challenge.GetProperty("requiresTwoFactor").GetBoolean());
         Assert.Equal(HttpStatusCode.Unauthorized, (await browser.GetAsync("/assess/auth/me")).StatusCode);
-        await Read(await browser.PostAsJsonAsync("/assess/auth/2fa/verify", new { ChallengeToken = challenge.GetProperty("challengeToken").GetString(), Code = totp.ComputeTotp() }));
-        Assert.True((await Read(await browser.GetAsync("/assess/auth/me"))).GetProperty("twoFactorEnabled").GetBoolean());
+        await ReadAsync(await browser.PostAsJsonAsync("/assess/auth/2fa/verify", new { ChallengeToken = challenge.GetProperty("challengeToken").GetString(), Code = totp.ComputeTotp() }));
+        Assert.True((await ReadAsync(await browser.GetAsync("/assess/auth/me"))).GetProperty("twoFactorEnabled").GetBoolean());
 
         Assert.Equal(HttpStatusCode.NoContent, (await browser.PostAsJsonAsync("/assess/account/2fa/disable", new { Password = MemberPassword, Code = totp.ComputeTotp() })).StatusCode);
-        Assert.False((await Read(await browser.GetAsync("/assess/account/2fa/status"))).GetProperty("enabled").GetBoolean());
-        var plain = await Read(await app.Client().PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = MemberPassword, SchoolApp.TurnstileToken }));
+        Assert.False((await ReadAsync(await browser.GetAsync("/assess/account/2fa/status"))).GetProperty("enabled").GetBoolean());
+        var plain = await ReadAsync(await app.NewClient().PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = MemberPassword, SchoolApp.TurnstileToken }));
         Assert.Equal(email, plain.GetProperty("email").GetString());
     }
 
@@ -219,17 +202,17 @@ public class AssessAccountTests(AssessApp app)
     public async Task Member_signs_in_with_an_emailed_code_once_turned_on()
     {
         var (member, email, _) = await app.NewMemberAsync(MemberPassword);
-        var visitor = app.Client();
+        var visitor = app.NewClient();
         // Asked for before code sign-in is turned on: nothing is sent.
         (await visitor.PostAsJsonAsync("/assess/auth/code/request", new { Email = email, SchoolApp.TurnstileToken })).EnsureSuccessStatusCode();
 
-        Assert.True((await Read(await member.PutAsJsonAsync("/assess/account/code-login", new { Enabled = true, CurrentPassword = MemberPassword }))).GetProperty("codeLoginEnabled").GetBoolean());
+        Assert.True((await ReadAsync(await member.PutAsJsonAsync("/assess/account/code-login", new { Enabled = true, CurrentPassword = MemberPassword }))).GetProperty("codeLoginEnabled").GetBoolean());
         (await visitor.PostAsJsonAsync("/assess/auth/code/request", new { Email = email, SchoolApp.TurnstileToken })).EnsureSuccessStatusCode();
-        var code = AssessApp.SixDigits(Outside.Text(await Outside.MailAsync(email, "sign-in code")));
-        var session = await Read(await visitor.PostAsJsonAsync("/assess/auth/code/verify", new { Email = email, Code = code }));
+        var code = Outside.SixDigitCode(await Outside.MailAsync(email, "sign-in code"));
+        var session = await ReadAsync(await visitor.PostAsJsonAsync("/assess/auth/code/verify", new { Email = email, Code = code }));
         Assert.Equal(email, session.GetProperty("email").GetString());
-        Assert.Equal(email, (await Read(await visitor.GetAsync("/assess/auth/me"))).GetProperty("email").GetString());
-        Assert.Equal(HttpStatusCode.Unauthorized, (await app.Client().PostAsJsonAsync("/assess/auth/code/verify", new { Email = email, Code = code })).StatusCode);
+        Assert.Equal(email, (await ReadAsync(await visitor.GetAsync("/assess/auth/me"))).GetProperty("email").GetString());
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/assess/auth/code/verify", new { Email = email, Code = code })).StatusCode);
         Assert.Single(await Outside.MailAsync(email, 2), m => m.GetProperty("subject").GetString()!.Contains("sign-in code"));
     }
 
@@ -237,15 +220,15 @@ public class AssessAccountTests(AssessApp app)
     public async Task Forgotten_password_is_reset_from_the_mailed_link()
     {
         var (_, email, _) = await app.NewMemberAsync(MemberPassword);
-        var visitor = app.Client();
+        var visitor = app.NewClient();
         (await visitor.PostAsJsonAsync("/assess/auth/forgot-password", new { Email = email, SchoolApp.TurnstileToken })).EnsureSuccessStatusCode();
         var link = System.Text.RegularExpressions.Regex.Match(Outside.Text(await Outside.MailAsync(email, "Reset your")), @"reset-password\?token=(\w+)");
         var reset = await visitor.PostAsJsonAsync("/assess/auth/reset-password", new { Token = link.Groups[1].Value, NewPassword = "Reset!Pass789", ConfirmPassword = "Reset!Pass789", SchoolApp.TurnstileToken });
         Assert.Equal(HttpStatusCode.NoContent, reset.StatusCode);
 
-        Assert.Equal(HttpStatusCode.Unauthorized, (await app.Client().PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = MemberPassword, SchoolApp.TurnstileToken })).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = MemberPassword, SchoolApp.TurnstileToken })).StatusCode);
         var signedIn = await app.AssessSignInAsync(email, "Reset!Pass789");
-        Assert.Equal(email, (await Read(await signedIn.GetAsync("/assess/auth/me"))).GetProperty("email").GetString());
+        Assert.Equal(email, (await ReadAsync(await signedIn.GetAsync("/assess/auth/me"))).GetProperty("email").GetString());
     }
 
     [Fact]
@@ -254,29 +237,29 @@ public class AssessAccountTests(AssessApp app)
         var (owner, email) = await app.NigeriaOrgAsync();
         var newEmail = $"lagos-{app.Tag}@assess.test";
         Assert.Equal(HttpStatusCode.NoContent, (await owner.PostAsJsonAsync("/assess/account/email/request", new { NewEmail = newEmail, CurrentPassword = AssessApp.OrgOwnerPassword })).StatusCode);
-        var code = AssessApp.SixDigits(Outside.Text((await Outside.MailAsync(newEmail, 1))[^1]));
+        var code = Outside.SixDigitCode((await Outside.MailAsync(newEmail, 1))[^1]);
 
-        var confirmed = await Read(await owner.PostAsJsonAsync("/assess/account/email/confirm", new { Code = code }));
+        var confirmed = await ReadAsync(await owner.PostAsJsonAsync("/assess/account/email/confirm", new { Code = code }));
         Assert.Equal(newEmail, confirmed.GetProperty("email").GetString());
         Assert.Equal("NG", confirmed.GetProperty("country").GetString());
-        Assert.Equal("NG", (await Read(await owner.GetAsync("/assess/account"))).GetProperty("country").GetString());
+        Assert.Equal("NG", (await ReadAsync(await owner.GetAsync("/assess/account"))).GetProperty("country").GetString());
         Assert.Contains(newEmail, Outside.Text(await Outside.MailAsync(email, "email was changed")));
     }
 
     [Fact]
     public async Task Dashboard_counts_the_sittings_and_whats_new_remembers_what_was_seen()
     {
-        var dashboard = await Read(await app.Owner.GetAsync("/assess/dashboard"));
-        var sittings = (await Read(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings").EnumerateArray().ToList();
+        var dashboard = await ReadAsync(await app.Owner.GetAsync("/assess/dashboard"));
+        var sittings = (await ReadAsync(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings").EnumerateArray().ToList();
         Assert.Equal(sittings.Count, dashboard.GetProperty("sittings").GetInt32());
         Assert.Equal(sittings.Sum(s => s.GetProperty("candidates").GetInt32()), dashboard.GetProperty("candidates").GetInt32());
         Assert.True(dashboard.GetProperty("hasPublishedSitting").GetBoolean());
         Assert.True(dashboard.GetProperty("hasResponse").GetBoolean());
 
         var (member, _, _) = await app.NewMemberAsync(MemberPassword);
-        Assert.False((await Read(await member.GetAsync("/assess/whats-new"))).GetProperty("hasSeenIntro").GetBoolean());
+        Assert.False((await ReadAsync(await member.GetAsync("/assess/whats-new"))).GetProperty("hasSeenIntro").GetBoolean());
         Assert.Equal(HttpStatusCode.NoContent, (await member.PostAsJsonAsync("/assess/whats-new/seen", new { Keys = new[] { "intro", "AI-Drafting" } })).StatusCode);
-        var seen = await Read(await member.GetAsync("/assess/whats-new"));
+        var seen = await ReadAsync(await member.GetAsync("/assess/whats-new"));
         Assert.True(seen.GetProperty("hasSeenIntro").GetBoolean());
         Assert.Equal(["ai-drafting"], seen.GetProperty("features").EnumerateArray().Select(f => f.GetProperty("key").GetString()));
     }
@@ -285,15 +268,15 @@ public class AssessAccountTests(AssessApp app)
     public async Task Feedback_is_reviewed_and_shown_as_a_public_testimonial()
     {
         var message = $"Marking a whole class takes minutes now ({app.Tag}).";
-        await Read(await app.Owner.PostAsJsonAsync("/assess/feedback", new { Name = "Ama Owusu", IncludeOrganisation = true, Message = message }));
-        var pending = (await Read(await app.Platform.GetAsync("/platform/assess-testimonials"))).GetProperty("items").EnumerateArray()
+        await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/feedback", new { Name = "Ama Owusu", IncludeOrganisation = true, Message = message }));
+        var pending = (await ReadAsync(await app.Platform.GetAsync("/platform/assess-testimonials"))).GetProperty("items").EnumerateArray()
             .Single(t => t.GetProperty("message").GetString() == message);
         Assert.Equal("Pending", pending.GetProperty("status").GetString());
         Assert.Equal($"Lakeside Academy {app.Tag}", pending.GetProperty("organisationName").GetString());
-        Assert.DoesNotContain(message, await (await app.Client().GetAsync("/public/assess-testimonials?take=100")).Content.ReadAsStringAsync());
+        Assert.DoesNotContain(message, await (await app.NewClient().GetAsync("/public/assess-testimonials?take=100")).Content.ReadAsStringAsync());
 
         (await app.Platform.PostAsync($"/platform/assess-testimonials/{pending.GetProperty("id")}/activate", null)).EnsureSuccessStatusCode();
-        Assert.Contains(message, await (await app.Client().GetAsync("/public/assess-testimonials?take=100")).Content.ReadAsStringAsync());
+        Assert.Contains(message, await (await app.NewClient().GetAsync("/public/assess-testimonials?take=100")).Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -306,7 +289,7 @@ public class AssessAccountTests(AssessApp app)
             questions = new[] { new { type = "ShortAnswer", text = "What is molten rock called above ground?", marks = 1, acceptedAnswers = new[] { "Lava" } } },
         }));
 
-        var demo = await Read(await app.Client().PostAsJsonAsync("/assess/demo", new { Topic = topic, Kind = "Quiz", SchoolApp.TurnstileToken }));
+        var demo = await ReadAsync(await app.NewClient().PostAsJsonAsync("/assess/demo", new { Topic = topic, Kind = "Quiz", SchoolApp.TurnstileToken }));
         Assert.False(demo.GetProperty("sample").GetBoolean());
         var question = Assert.Single(demo.GetProperty("questions").EnumerateArray());
         Assert.Equal("What is molten rock called above ground?", question.GetProperty("text").GetString());

@@ -1,9 +1,6 @@
-using System.Diagnostics;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using Hangfire;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace RennoRex.Tests.Assess;
 
@@ -25,13 +22,10 @@ public class AssessApp : SchoolApp
     public const string OrgOwnerPassword = "Assess!Pass123";
     public const string EssayFeedback = "Good start";
 
-    private static readonly HttpClient OutsideHttp = new() { BaseAddress = new Uri("http://127.0.0.1:5999/") };
-
     public HttpClient Owner { get; private set; } = null!;
     public string OrgOwnerEmail { get; private set; } = string.Empty;
     public Guid OrgId { get; private set; }
     public string OrgSlug { get; private set; } = string.Empty;
-    public Guid AssessPlanId { get; private set; }
     public string PlanCode => "starter";
 
     public Guid PaperId { get; private set; }
@@ -56,12 +50,12 @@ public class AssessApp : SchoolApp
     {
         await base.InitializeAsync();
 
-        AssessPlanId = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/assess/plans", new
+        await ReadAsync(await Platform.PostAsJsonAsync("/platform/assess/plans", new
         {
             Code = PlanCode, Name = "Starter", Kind = "Paid", AmountMajor = 50m, AnnualAmountMajor = 500m,
             IncludedSeatsPerMonth = 100, LogoEnabled = true, CustomColourEnabled = true, ExcelExportEnabled = true,
             AiEnabled = true, AiMonthlyCredits = 20, CertificatesEnabled = true, PaymentsEnabled = true, FileUploadsEnabled = true,
-        }))).GetProperty("id").GetGuid();
+        }));
 
         (Owner, OrgOwnerEmail) = await SignUpAsync("Lakeside Academy " + Tag, "GH", Outside.NewPhone());
         var me = await ReadAsync(await Owner.GetAsync("/assess/auth/me"));
@@ -71,7 +65,7 @@ public class AssessApp : SchoolApp
         // The owner pays the plan: a Paystack payment request, paid as Paystack reports it.
         var subscribed = await ReadAsync(await Owner.PostAsJsonAsync("/assess/billing/subscribe", new { PlanCode, Cycle = "Monthly" }));
         await PaymentRequestPaidAsync(subscribed.GetProperty("paymentUrl").GetString()!);
-        await WaitForAsync(async () => (await ReadAsync(await Owner.GetAsync("/assess/billing"))).GetProperty("subscriptionStatus").GetString() == "Active");
+        await EventuallyAsync(async () => (await ReadAsync(await Owner.GetAsync("/assess/billing"))).GetProperty("subscriptionStatus").GetString() == "Active", "plan active");
 
         await RunExamAsync();
     }
@@ -142,25 +136,11 @@ public class AssessApp : SchoolApp
     /// <summary>A candidate's browser on the exam sitting, entered with their seat code; the attempt token rides along.</summary>
     public async Task<HttpClient> EnterAsync(string candidate, string? shortId = null)
     {
-        var client = Client();
+        var client = NewClient();
         var entered = await ReadAsync(await client.PostAsJsonAsync($"/assess/sit/s/{shortId ?? SittingShortId}/enter",
             new { Code = Seats[candidate], TabId = "tab-1" }));
         client.DefaultRequestHeaders.Add("X-Attempt-Token", entered.GetProperty("token").GetString());
         return client;
-    }
-
-    /// <summary>A new browser-like client (with an address of its own, see <see cref="ConfigureClient"/>).</summary>
-    public HttpClient Client() => NewClient();
-
-    /// <summary>
-    /// Every client of this host, the school fixture's too, calls from an address of its own (the
-    /// Cloudflare header the program reads), so the per-address limits on sign-in and sign-up, kept
-    /// in the Redis all test hosts share, are not spent by other tests and hosts.
-    /// </summary>
-    protected override void ConfigureClient(HttpClient client)
-    {
-        base.ConfigureClient(client);
-        client.DefaultRequestHeaders.Add("CF-Connecting-IP", $"10.{Random.Shared.Next(256)}.{Random.Shared.Next(256)}.{Random.Shared.Next(1, 255)}");
     }
 
     /// <summary>
@@ -171,22 +151,19 @@ public class AssessApp : SchoolApp
     public async Task<(HttpClient Client, string Email)> SignUpAsync(string name, string country, string? phone)
     {
         var email = $"owner-{Guid.NewGuid():N}"[..20] + "@assess.test";
-        var visitor = Client();
+        var visitor = NewClient();
         var started = await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications", new
         {
             OrganisationName = name, Slug = Slugify(name), ContactName = "Ama Owusu", Email = email, Phone = phone,
             Country = country, Usage = "School", TurnstileToken,
         }));
         var applicationId = started.GetProperty("applicationId").GetGuid();
-        var code = SixDigits(Outside.Text(await Outside.MailAsync(email, "Verify your email")));
-        string? phoneCode = null;
-        if (phone is not null)
-            phoneCode = SixDigits((await WaitForSmsAsync(phone)).GetProperty("message").GetString()!);
+        var code = Outside.SixDigitCode(await Outside.MailAsync(email, "Verify your email"));
+        var phoneCode = phone is null ? null : await Outside.CodeTextedToAsync(phone);
         (await visitor.PostAsJsonAsync($"/assess/applications/{applicationId}/verify", new { Code = code, PhoneCode = phoneCode })).EnsureSuccessStatusCode();
         (await visitor.PostAsJsonAsync($"/assess/applications/{applicationId}/complete", new { PlanCode })).EnsureSuccessStatusCode();
 
-        var approved = Outside.Text(await Outside.MailAsync(email, "is approved on Renvovex Assess"));
-        var temporary = approved[(approved.IndexOf("Temporary password:") + "Temporary password:".Length)..].Trim().Split(' ')[0];
+        var temporary = Outside.ValueAfter(await Outside.MailAsync(email, "is approved on Renvovex Assess"), "Temporary password:");
         var owner = await AssessSignInAsync(email, temporary);
         (await owner.PostAsJsonAsync("/assess/auth/change-password", new { CurrentPassword = temporary, NewPassword = OrgOwnerPassword })).EnsureSuccessStatusCode();
         return (owner, email);
@@ -197,7 +174,7 @@ public class AssessApp : SchoolApp
     {
         var email = $"staff-{Guid.NewGuid():N}"[..20] + "@assess.test";
         var member = await ReadAsync(await Owner.PostAsJsonAsync("/assess/team", new { Name = "Kwame Asare", Email = email, Role = role }));
-        var temporary = TemporaryPassword(await Outside.MailAsync(email, "You were added to"));
+        var temporary = Outside.ValueAfter(await Outside.MailAsync(email, "You were added to"), "Temporary password:");
         var client = await AssessSignInAsync(email, temporary);
         (await client.PostAsJsonAsync("/assess/auth/change-password", new { CurrentPassword = temporary, NewPassword = password })).EnsureSuccessStatusCode();
         return (client, email, member.GetProperty("id").GetGuid());
@@ -205,93 +182,31 @@ public class AssessApp : SchoolApp
 
     public async Task<HttpClient> AssessSignInAsync(string email, string password)
     {
-        var client = Client();
+        var client = NewClient();
         await ReadAsync(await client.PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = password, TurnstileToken }));
         return client;
     }
 
-    /// <summary>
-    /// The webhook controller queues its work through Hangfire's static client, which uses the
-    /// process-wide <see cref="JobStorage.Current"/>: the storage of whichever test host started last.
-    /// Pointed back at this host's own storage before each webhook, so the job lands in its database.
-    /// </summary>
-    private HttpClient WebhookClient()
-    {
-        JobStorage.Current = Services.GetRequiredService<JobStorage>();
-        return CreateHttpsClient();
-    }
-
     /// <summary>Paystack's "paymentrequest.success" for a payment request whose pay page is <paramref name="paymentUrl"/>.</summary>
     public async Task PaymentRequestPaidAsync(string paymentUrl) =>
-        (await Outside.PaystackWebhookAsync(WebhookClient(), new
+        (await Outside.PaystackWebhookAsync(NewClient(), new
         {
             @event = "paymentrequest.success",
             data = new { request_code = paymentUrl.Split('/')[^1], status = "success", paid = true },
         })).EnsureSuccessStatusCode();
 
-    /// <summary>
-    /// Paystack's "charge.success" for a checkout started at <paramref name="paymentUrl"/>: the amount,
-    /// currency and metadata are those the checkout was started with at the Paystack stand-in.
-    /// </summary>
-    public async Task<long> ChargePaidAsync(string paymentUrl)
-    {
-        var reference = paymentUrl.Split('/')[^1];
-        var started = (await OutsideHttp.GetFromJsonAsync<JsonElement>($"transaction/verify/{reference}")).GetProperty("data");
-        var amount = started.GetProperty("amount").GetInt64();
-        (await Outside.PaystackWebhookAsync(WebhookClient(), new
-        {
-            @event = "charge.success",
-            data = new { reference, amount, currency = started.GetProperty("currency").GetString(), status = "success", metadata = started.GetProperty("metadata") },
-        })).EnsureSuccessStatusCode();
-        return amount;
-    }
+    /// <summary>Paystack's "charge.success" for a checkout started at <paramref name="paymentUrl"/>; the amount it was started with.</summary>
+    public async Task<long> ChargePaidAsync(string paymentUrl) =>
+        (await Outside.PaystackChargeSuccessAsync(NewClient(), paymentUrl.Split('/')[^1])).GetProperty("amount").GetInt64();
 
-    /// <summary>Waits for a background job (webhooks run on Hangfire) to show its effect.</summary>
-    public static async Task WaitForAsync(Func<Task<bool>> done)
-    {
-        for (var tries = 0; !await done(); tries++)
-        {
-            if (tries == 100) throw new TimeoutException("The expected change did not happen.");
-            await Task.Delay(200);
-        }
-    }
-
-    /// <summary>The text of a PDF answer, through pdftotext.</summary>
+    /// <summary>The text of a PDF answer (one that fails throws with its status and body).</summary>
     public static async Task<string> PdfTextAsync(HttpResponseMessage response)
     {
         var bytes = await response.Content.ReadAsByteArrayAsync();
         if (!response.IsSuccessStatusCode)
             throw new HttpRequestException($"{(int)response.StatusCode} {response.RequestMessage?.RequestUri?.PathAndQuery}: {System.Text.Encoding.UTF8.GetString(bytes)}");
         Assert.Equal("application/pdf", response.Content.Headers.ContentType?.MediaType);
-        using var process = Process.Start(new ProcessStartInfo("pdftotext", "-layout - -")
-        {
-            RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
-        })!;
-        await process.StandardInput.BaseStream.WriteAsync(bytes);
-        process.StandardInput.Close();
-        var text = await process.StandardOutput.ReadToEndAsync();
-        await process.WaitForExitAsync();
-        return Regex.Replace(text, @"\s+", " ");
-    }
-
-    /// <summary>The SMS kept for a local number (platform messages go to Arkesel in the form they were given).</summary>
-    public static async Task<JsonElement> WaitForSmsAsync(string phone)
-    {
-        for (var tries = 0; ; tries++)
-        {
-            var kept = await Outside.ReadAsync("arkesel/messages?to=" + phone);
-            if (kept.Count > 0) return kept[^1];
-            if (tries == 100) throw new TimeoutException($"No SMS to {phone}.");
-            await Task.Delay(200);
-        }
-    }
-
-    public static string SixDigits(string text) => Regex.Match(text, @"\b\d{6}\b").Value;
-
-    public static string TemporaryPassword(JsonElement mail)
-    {
-        var text = Outside.Text(mail);
-        return Regex.Match(text, @"Temporary password:\s*(\S+)").Groups[1].Value;
+        return await SchoolApp.PdfTextAsync(bytes);
     }
 
     private static string Slugify(string name) => Regex.Replace(name.ToLowerInvariant(), "[^a-z0-9]+", "-").Trim('-');

@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Assess;
 
@@ -11,29 +12,27 @@ namespace RennoRex.Tests.Assess;
 [Collection(AssessCollection.Name)]
 public class AssessBusinessTests(AssessApp app)
 {
-    private static Task<JsonElement> Read(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
-
     [Fact]
     public async Task Plan_is_paid_through_paystack_and_a_seat_pack_is_bought()
     {
-        var billing = await Read(await app.Owner.GetAsync("/assess/billing"));
+        var billing = await ReadAsync(await app.Owner.GetAsync("/assess/billing"));
         Assert.Equal("Active", billing.GetProperty("subscriptionStatus").GetString());
         Assert.Equal("Monthly", billing.GetProperty("cycle").GetString());
         Assert.InRange(billing.GetProperty("periodEndsAt").GetDateTimeOffset(), DateTimeOffset.UtcNow.AddDays(27), DateTimeOffset.UtcNow.AddDays(32));
-        var invoices = (await Read(await app.Owner.GetAsync("/assess/billing/invoices"))).GetProperty("items");
+        var invoices = (await ReadAsync(await app.Owner.GetAsync("/assess/billing/invoices"))).GetProperty("items");
         var plan = invoices.EnumerateArray().Single(i => i.GetProperty("description").GetString() == "Starter (monthly)");
         Assert.Equal("Paid", plan.GetProperty("status").GetString());
         Assert.Equal(50m, plan.GetProperty("amountMajor").GetDecimal());
         Assert.Contains("Starter", Outside.Text(await Outside.MailAsync(app.OrgOwnerEmail, "Payment received")));
 
-        var pack = await Read(await app.Platform.PostAsJsonAsync("/platform/assess/seat-packs", new { Name = "Exam week " + app.Tag, Seats = 150, PriceMajor = 90m }));
-        var bought = await Read(await app.Owner.PostAsync($"/assess/billing/seat-packs/{pack.GetProperty("id")}/buy", null));
+        var pack = await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/assess/seat-packs", new { Name = "Exam week " + app.Tag, Seats = 150, PriceMajor = 90m }));
+        var bought = await ReadAsync(await app.Owner.PostAsync($"/assess/billing/seat-packs/{pack.GetProperty("id")}/buy", null));
         Assert.Equal(90m, bought.GetProperty("amountMajor").GetDecimal());
-        var before = (await Read(await app.Owner.GetAsync("/assess/billing/seat-packs"))).GetProperty("seatsLeft").GetInt32();
+        var before = (await ReadAsync(await app.Owner.GetAsync("/assess/billing/seat-packs"))).GetProperty("seatsLeft").GetInt32();
 
         await app.PaymentRequestPaidAsync(bought.GetProperty("paymentUrl").GetString()!);
-        await AssessApp.WaitForAsync(async () => (await Read(await app.Owner.GetAsync("/assess/billing/seat-packs"))).GetProperty("seatsLeft").GetInt32() == before + 150);
-        var packs = await Read(await app.Owner.GetAsync("/assess/billing/seat-packs"));
+        await SchoolApp.EventuallyAsync(async () => (await ReadAsync(await app.Owner.GetAsync("/assess/billing/seat-packs"))).GetProperty("seatsLeft").GetInt32() == before + 150, "seats added");
+        var packs = await ReadAsync(await app.Owner.GetAsync("/assess/billing/seat-packs"));
         Assert.Equal(JsonValueKind.Null, packs.GetProperty("openInvoice").ValueKind);
         Assert.Contains(packs.GetProperty("purchases").EnumerateArray(), p => p.GetProperty("packName").GetString() == "Exam week " + app.Tag);
     }
@@ -41,50 +40,50 @@ public class AssessBusinessTests(AssessApp app)
     [Fact]
     public async Task Event_is_published_a_guest_registers_gets_a_ticket_and_is_admitted()
     {
-        var created = await Read(await app.Owner.PostAsJsonAsync("/assess/events", new
+        var created = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/events", new
         {
             Title = "Open day " + app.Tag, StartsAt = DateTimeOffset.UtcNow.AddDays(7), VenueName = "Main hall", Capacity = 50,
             MaxGuestsPerRegistration = 2, RequirePhone = false, TicketTypes = new[] { new { Name = "General", PriceMinor = 0L } },
         }));
         var id = created.GetProperty("id").GetGuid();
-        var published = await Read(await app.Owner.PostAsync($"/assess/events/{id}/publish", null));
+        var published = await ReadAsync(await app.Owner.PostAsync($"/assess/events/{id}/publish", null));
         Assert.Equal("Open", published.GetProperty("status").GetString());
 
-        var guest = app.Client();
+        var guest = app.NewClient();
         var eventPath = $"/assess/events/public/{app.OrgSlug}/{published.GetProperty("slug").GetString()}";
-        var info = await Read(await guest.GetAsync(eventPath));
+        var info = await ReadAsync(await guest.GetAsync(eventPath));
         Assert.True(info.GetProperty("canRegister").GetBoolean());
         var email = $"guest-{app.Tag}@assess.test";
-        var registered = await Read(await guest.PostAsJsonAsync(eventPath + "/register", new
+        var registered = await ReadAsync(await guest.PostAsJsonAsync(eventPath + "/register", new
         {
             Name = "Esi Guest", Email = email, Guests = 1, TicketTypeId = info.GetProperty("ticketTypes")[0].GetProperty("id").GetGuid(), SchoolApp.TurnstileToken,
         }));
         Assert.Equal("Going", registered.GetProperty("status").GetString());
         Assert.Contains("Open day " + app.Tag, Outside.Text(await Outside.MailAsync(email, "Your ticket")));
 
-        var ticket = await Read(await guest.GetAsync($"/assess/events/ticket/{registered.GetProperty("token").GetString()}"));
+        var ticket = await ReadAsync(await guest.GetAsync($"/assess/events/ticket/{registered.GetProperty("token").GetString()}"));
         Assert.Equal(2, ticket.GetProperty("places").GetInt32());
-        var registration = Assert.Single((await Read(await app.Owner.GetAsync($"/assess/events/{id}/registrations"))).GetProperty("items").EnumerateArray());
+        var registration = Assert.Single((await ReadAsync(await app.Owner.GetAsync($"/assess/events/{id}/registrations"))).GetProperty("items").EnumerateArray());
         Assert.Equal(ticket.GetProperty("code").GetString(), registration.GetProperty("ticketCode").GetString());
 
-        var admitted = await Read(await app.Owner.PostAsJsonAsync($"/assess/events/{id}/registrations/{registration.GetProperty("id")}/admit", new { Count = 2 }));
+        var admitted = await ReadAsync(await app.Owner.PostAsJsonAsync($"/assess/events/{id}/registrations/{registration.GetProperty("id")}/admit", new { Count = 2 }));
         Assert.Equal(2, admitted.GetProperty("admittedCount").GetInt32());
-        var counts = (await Read(await app.Owner.GetAsync($"/assess/events/{id}"))).GetProperty("counts");
+        var counts = (await ReadAsync(await app.Owner.GetAsync($"/assess/events/{id}"))).GetProperty("counts");
         Assert.Equal(2, counts.GetProperty("going").GetInt32());
         Assert.Equal(2, counts.GetProperty("admitted").GetInt32());
-        Assert.Equal(2, (await Read(await guest.GetAsync($"/assess/events/ticket/{registered.GetProperty("token").GetString()}"))).GetProperty("admittedCount").GetInt32());
+        Assert.Equal(2, (await ReadAsync(await guest.GetAsync($"/assess/events/ticket/{registered.GetProperty("token").GetString()}"))).GetProperty("admittedCount").GetInt32());
     }
 
     private async Task<(JsonElement Invoice, string Token, string Email)> SentInvoiceAsync()
     {
         var email = $"client-{Guid.NewGuid():N}"[..20] + "@assess.test";
         var today = DateOnly.FromDateTime(DateTime.UtcNow);
-        var created = await Read(await app.Owner.PostAsJsonAsync("/assess/invoices", new
+        var created = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/invoices", new
         {
             Name = "Client Ltd", Email = email, IssueDate = today, DueDate = today.AddDays(14), DiscountMinor = 1000,
             Lines = new[] { new { Description = "Exam setting", QuantityHundredths = 200, UnitPriceMinor = 15000L }, new { Description = "Marking", QuantityHundredths = 100, UnitPriceMinor = 5000L } },
         }));
-        var sent = await Read(await app.Owner.PostAsync($"/assess/invoices/{created.GetProperty("id")}/send", null));
+        var sent = await ReadAsync(await app.Owner.PostAsync($"/assess/invoices/{created.GetProperty("id")}/send", null));
         return (sent, sent.GetProperty("link").GetString()!.Split('/')[^1], email);
     }
 
@@ -97,7 +96,7 @@ public class AssessBusinessTests(AssessApp app)
         var mail = Outside.Text(await Outside.MailAsync(email, invoice.GetProperty("reference").GetString()!));
         Assert.Contains("GHS 340.00", mail);
 
-        var paid = await Read(await app.Owner.PostAsJsonAsync($"/assess/invoices/{invoice.GetProperty("id")}/payments", new { AmountMinor = 9000L, Method = "Cash", Reference = "R1" }));
+        var paid = await ReadAsync(await app.Owner.PostAsJsonAsync($"/assess/invoices/{invoice.GetProperty("id")}/payments", new { AmountMinor = 9000L, Method = "Cash", Reference = "R1" }));
         Assert.Equal("PartiallyPaid", paid.GetProperty("status").GetString());
         Assert.Equal(25000, paid.GetProperty("balanceMinor").GetInt64());
 
@@ -105,11 +104,11 @@ public class AssessBusinessTests(AssessApp app)
         Assert.Contains("Still to pay GHS 250.00", pdf);
         Assert.Contains("Discount -GHS 10.00", pdf);
 
-        var client = app.Client();
-        var view = await Read(await client.GetAsync($"/assess/invoice/public/{token}"));
+        var client = app.NewClient();
+        var view = await ReadAsync(await client.GetAsync($"/assess/invoice/public/{token}"));
         Assert.Equal(25000, view.GetProperty("balanceMinor").GetInt64());
         Assert.Equal(2, view.GetProperty("lines").GetArrayLength());
-        var quote = await Read(await client.GetAsync($"/assess/invoice/public/{token}/quote"));
+        var quote = await ReadAsync(await client.GetAsync($"/assess/invoice/public/{token}/quote"));
         Assert.Equal(25000, quote.GetProperty("amountMinor").GetInt64());
         Assert.Equal(quote.GetProperty("amountMinor").GetInt64() + quote.GetProperty("feeMinor").GetInt64(), quote.GetProperty("totalMinor").GetInt64());
         Assert.Contains("GHS 250.00", await AssessApp.PdfTextAsync(await client.GetAsync($"/assess/invoice/public/{token}/pdf")));
@@ -121,16 +120,16 @@ public class AssessBusinessTests(AssessApp app)
         (await app.Owner.PostAsync("/assess/wallet/terms", null)).EnsureSuccessStatusCode();
         var (invoice, token, _) = await SentInvoiceAsync();
 
-        var started = await Read(await app.Client().PostAsJsonAsync($"/assess/invoice/public/{token}/pay", new { AmountMinor = 14000L }));
+        var started = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/assess/invoice/public/{token}/pay", new { AmountMinor = 14000L }));
         var charged = await app.ChargePaidAsync(started.GetProperty("paymentUrl").GetString()!);
         Assert.True(charged > 14000);
 
         var path = $"/assess/invoices/{invoice.GetProperty("id")}";
-        await AssessApp.WaitForAsync(async () => (await Read(await app.Owner.GetAsync(path))).GetProperty("paidMinor").GetInt64() == 14000);
-        var paid = await Read(await app.Owner.GetAsync(path));
+        await SchoolApp.EventuallyAsync(async () => (await ReadAsync(await app.Owner.GetAsync(path))).GetProperty("paidMinor").GetInt64() == 14000, "invoice part paid");
+        var paid = await ReadAsync(await app.Owner.GetAsync(path));
         Assert.Equal("PartiallyPaid", paid.GetProperty("status").GetString());
         Assert.Equal(20000, paid.GetProperty("balanceMinor").GetInt64());
-        var payment = (await Read(await app.Owner.GetAsync("/assess/payments"))).GetProperty("items").EnumerateArray()
+        var payment = (await ReadAsync(await app.Owner.GetAsync("/assess/payments"))).GetProperty("items").EnumerateArray()
             .Single(p => p.GetProperty("reference").GetString() == started.GetProperty("paymentUrl").GetString()!.Split('/')[^1]);
         Assert.Equal("Paid", payment.GetProperty("status").GetString());
         Assert.Equal(140m, payment.GetProperty("creditMajor").GetDecimal());
@@ -139,14 +138,14 @@ public class AssessBusinessTests(AssessApp app)
     [Fact]
     public async Task AI_credit_pack_is_bought_and_its_credits_added_once_paid()
     {
-        var pack = await Read(await app.Platform.PostAsJsonAsync("/platform/assess/ai-packs", new { Name = "AI boost " + app.Tag, Credits = 40, PriceMajor = 25m }));
-        var before = (await Read(await app.Owner.GetAsync("/assess/billing/ai"))).GetProperty("status").GetProperty("balance").GetInt32();
+        var pack = await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/assess/ai-packs", new { Name = "AI boost " + app.Tag, Credits = 40, PriceMajor = 25m }));
+        var before = (await ReadAsync(await app.Owner.GetAsync("/assess/billing/ai"))).GetProperty("status").GetProperty("balance").GetInt32();
 
-        var bought = await Read(await app.Owner.PostAsync($"/assess/billing/ai/packs/{pack.GetProperty("id")}/buy", null));
+        var bought = await ReadAsync(await app.Owner.PostAsync($"/assess/billing/ai/packs/{pack.GetProperty("id")}/buy", null));
         Assert.Equal(25m, bought.GetProperty("amountMajor").GetDecimal());
         await app.PaymentRequestPaidAsync(bought.GetProperty("paymentUrl").GetString()!);
 
-        await AssessApp.WaitForAsync(async () => (await Read(await app.Owner.GetAsync("/assess/billing/ai"))).GetProperty("status").GetProperty("balance").GetInt32() == before + 40);
+        await SchoolApp.EventuallyAsync(async () => (await ReadAsync(await app.Owner.GetAsync("/assess/billing/ai"))).GetProperty("status").GetProperty("balance").GetInt32() == before + 40, "AI credits added");
         Assert.Contains("40", Outside.Text(await Outside.MailAsync(app.OrgOwnerEmail, "AI credits added")));
     }
 
@@ -155,27 +154,27 @@ public class AssessBusinessTests(AssessApp app)
     {
         (await app.Owner.PostAsync("/assess/wallet/terms", null)).EnsureSuccessStatusCode();
         var (invoice, token, _) = await SentInvoiceAsync();
-        var started = await Read(await app.Client().PostAsJsonAsync($"/assess/invoice/public/{token}/pay", new { AmountMinor = 34000L }));
+        var started = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/assess/invoice/public/{token}/pay", new { AmountMinor = 34000L }));
         await app.ChargePaidAsync(started.GetProperty("paymentUrl").GetString()!);
         var path = $"/assess/invoices/{invoice.GetProperty("id")}";
-        await AssessApp.WaitForAsync(async () => (await Read(await app.Owner.GetAsync(path))).GetProperty("status").GetString() == "Paid");
+        await SchoolApp.EventuallyAsync(async () => (await ReadAsync(await app.Owner.GetAsync(path))).GetProperty("status").GetString() == "Paid", "invoice paid");
         var reference = started.GetProperty("paymentUrl").GetString()!.Split('/')[^1];
-        var payment = (await Read(await app.Owner.GetAsync("/assess/payments"))).GetProperty("items").EnumerateArray().Single(p => p.GetProperty("reference").GetString() == reference);
-        var balance = (await Read(await app.Owner.GetAsync("/assess/wallet"))).GetProperty("balanceMajor").GetDecimal();
+        var payment = (await ReadAsync(await app.Owner.GetAsync("/assess/payments"))).GetProperty("items").EnumerateArray().Single(p => p.GetProperty("reference").GetString() == reference);
+        var balance = (await ReadAsync(await app.Owner.GetAsync("/assess/wallet"))).GetProperty("balanceMajor").GetDecimal();
 
-        var refunded = await Read(await app.Owner.PostAsync($"/assess/payments/{payment.GetProperty("id")}/refund", null));
+        var refunded = await ReadAsync(await app.Owner.PostAsync($"/assess/payments/{payment.GetProperty("id")}/refund", null));
         Assert.Equal("Refunded", refunded.GetProperty("status").GetString());
-        var reopened = await Read(await app.Owner.GetAsync(path));
+        var reopened = await ReadAsync(await app.Owner.GetAsync(path));
         Assert.Equal(34000, reopened.GetProperty("balanceMinor").GetInt64());
         Assert.NotEqual("Paid", reopened.GetProperty("status").GetString());
-        Assert.Equal(balance - 340m, (await Read(await app.Owner.GetAsync("/assess/wallet"))).GetProperty("balanceMajor").GetDecimal());
+        Assert.Equal(balance - 340m, (await ReadAsync(await app.Owner.GetAsync("/assess/wallet"))).GetProperty("balanceMajor").GetDecimal());
     }
 
     [Fact]
     public async Task Wallet_and_payments_add_up()
     {
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsync("/assess/wallet/terms", null)).StatusCode);
-        var wallet = await Read(await app.Owner.GetAsync("/assess/wallet"));
+        var wallet = await ReadAsync(await app.Owner.GetAsync("/assess/wallet"));
         Assert.True(wallet.GetProperty("termsAccepted").GetBoolean());
         Assert.True(wallet.GetProperty("paymentsEnabled").GetBoolean());
         Assert.Equal("GHS", wallet.GetProperty("currency").GetString());
@@ -183,7 +182,7 @@ public class AssessBusinessTests(AssessApp app)
         Assert.Equal(wallet.GetProperty("entries").EnumerateArray().Sum(e => e.GetProperty("amountMajor").GetDecimal()), wallet.GetProperty("balanceMajor").GetDecimal());
         Assert.Equal(wallet.GetProperty("balanceMajor").GetDecimal(), wallet.GetProperty("availableMajor").GetDecimal() + wallet.GetProperty("pendingMajor").GetDecimal());
 
-        var payments = await Read(await app.Owner.GetAsync("/assess/payments"));
+        var payments = await ReadAsync(await app.Owner.GetAsync("/assess/payments"));
         var paid = payments.GetProperty("items").EnumerateArray().Where(p => p.GetProperty("status").GetString() == "Paid").ToList();
         Assert.Equal(paid.Count, payments.GetProperty("totals").GetProperty("paidCount").GetInt32());
         Assert.Equal(paid.Sum(p => p.GetProperty("amountMajor").GetDecimal()), payments.GetProperty("totals").GetProperty("collectedMajor").GetDecimal());
@@ -193,18 +192,18 @@ public class AssessBusinessTests(AssessApp app)
     [Fact]
     public async Task Booking_page_offers_free_slots_takes_a_booking_and_refuses_a_double_booking()
     {
-        var offer = await Read(await app.Owner.PostAsJsonAsync("/assess/bookings/offers", new { Name = "Consultation", DurationMinutes = 60, PriceMinor = 0L }));
-        await Read(await app.Owner.PutAsJsonAsync("/assess/bookings/hours", new
+        var offer = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/bookings/offers", new { Name = "Consultation", DurationMinutes = 60, PriceMinor = 0L }));
+        await ReadAsync(await app.Owner.PutAsJsonAsync("/assess/bookings/hours", new
         {
             Windows = Enumerable.Range(0, 7).Select(d => new { DayOfWeek = d, StartMinute = 9 * 60, EndMinute = 17 * 60 }),
         }));
-        Assert.True((await Read(await app.Owner.PutAsJsonAsync("/assess/bookings/settings", new { IsOpen = true, MinNoticeHours = 1 }))).GetProperty("isOpen").GetBoolean());
+        Assert.True((await ReadAsync(await app.Owner.PutAsJsonAsync("/assess/bookings/settings", new { IsOpen = true, MinNoticeHours = 1 }))).GetProperty("isOpen").GetBoolean());
 
-        var visitor = app.Client();
-        var page = await Read(await visitor.GetAsync($"/assess/book/public/{app.OrgSlug}"));
+        var visitor = app.NewClient();
+        var page = await ReadAsync(await visitor.GetAsync($"/assess/book/public/{app.OrgSlug}"));
         Assert.True(page.GetProperty("canBook").GetBoolean());
         var day = DateOnly.FromDateTime(DateTime.UtcNow.AddDays(3));
-        var slots = await Read(await visitor.GetAsync($"/assess/book/public/{app.OrgSlug}/slots?offers={offer.GetProperty("id")}&from={day:yyyy-MM-dd}&to={day:yyyy-MM-dd}"));
+        var slots = await ReadAsync(await visitor.GetAsync($"/assess/book/public/{app.OrgSlug}/slots?offers={offer.GetProperty("id")}&from={day:yyyy-MM-dd}&to={day:yyyy-MM-dd}"));
         var times = Assert.Single(slots.GetProperty("days").EnumerateArray()).GetProperty("times").EnumerateArray().Select(t => t.GetDateTimeOffset()).ToList();
         // Africa/Accra is UTC: nine to five in half-hour steps, the last start an hour before closing.
         Assert.Equal(15, times.Count);
@@ -212,13 +211,13 @@ public class AssessBusinessTests(AssessApp app)
 
         var email = $"booker-{app.Tag}@assess.test";
         var booking = new { OfferIds = new[] { offer.GetProperty("id").GetGuid() }, Name = "Kojo Client", Email = email, StartsAt = times[2], SchoolApp.TurnstileToken };
-        var booked = await Read(await visitor.PostAsJsonAsync($"/assess/book/public/{app.OrgSlug}/book", booking));
+        var booked = await ReadAsync(await visitor.PostAsJsonAsync($"/assess/book/public/{app.OrgSlug}/book", booking));
         Assert.Equal("Confirmed", booked.GetProperty("status").GetString());
         Assert.Contains("Consultation", Outside.Text(await Outside.MailAsync(email, "Your booking")));
 
-        var clash = await app.Client().PostAsJsonAsync($"/assess/book/public/{app.OrgSlug}/book", booking with { Email = $"other-{app.Tag}@assess.test", StartsAt = times[3] });
+        var clash = await app.NewClient().PostAsJsonAsync($"/assess/book/public/{app.OrgSlug}/book", booking with { Email = $"other-{app.Tag}@assess.test", StartsAt = times[3] });
         Assert.Equal(HttpStatusCode.Conflict, clash.StatusCode);
-        var listed = Assert.Single((await Read(await app.Owner.GetAsync("/assess/bookings"))).GetProperty("items").EnumerateArray());
+        var listed = Assert.Single((await ReadAsync(await app.Owner.GetAsync("/assess/bookings"))).GetProperty("items").EnumerateArray());
         Assert.Equal(times[2].AddHours(1), listed.GetProperty("endsAt").GetDateTimeOffset());
     }
 
@@ -226,21 +225,21 @@ public class AssessBusinessTests(AssessApp app)
     public async Task School_desk_links_its_school_to_assess_and_opens_it()
     {
         var status = app.School("assess/status");
-        Assert.Equal("NotLinked", (await Read(await app.Admin.GetAsync(status))).GetProperty("state").GetString());
+        Assert.Equal("NotLinked", (await ReadAsync(await app.Admin.GetAsync(status))).GetProperty("state").GetString());
 
-        var started = await Read(await app.Admin.PostAsync(app.School("assess/link/start"), null));
+        var started = await ReadAsync(await app.Admin.PostAsync(app.School("assess/link/start"), null));
         Assert.NotEqual(JsonValueKind.Null, started.GetProperty("sentToEmail").ValueKind);
-        var code = AssessApp.SixDigits(Outside.Text(await Outside.MailAsync(app.AdminEmail, "to Renvovex Assess")));
+        var code = Outside.SixDigitCode(await Outside.MailAsync(app.AdminEmail, "to Renvovex Assess"));
         Assert.Equal(HttpStatusCode.NoContent, (await app.Admin.PostAsJsonAsync(app.School("assess/link/verify"), new { Code = code })).StatusCode);
-        Assert.Equal("Linked", (await Read(await app.Admin.GetAsync(status))).GetProperty("state").GetString());
+        Assert.Equal("Linked", (await ReadAsync(await app.Admin.GetAsync(status))).GetProperty("state").GetString());
 
-        var handoff = await Read(await app.Admin.PostAsync(app.School("assess/handoff"), null));
-        var assess = app.Client();
-        var session = await Read(await assess.PostAsJsonAsync("/assess/auth/handoff", new { Code = handoff.GetProperty("code").GetString() }));
+        var handoff = await ReadAsync(await app.Admin.PostAsync(app.School("assess/handoff"), null));
+        var assess = app.NewClient();
+        var session = await ReadAsync(await assess.PostAsJsonAsync("/assess/auth/handoff", new { Code = handoff.GetProperty("code").GetString() }));
         Assert.True(session.GetProperty("schoolLinked").GetBoolean());
         Assert.Equal("Owner", session.GetProperty("role").GetString());
-        Assert.Equal(app.AdminEmail, (await Read(await assess.GetAsync("/assess/auth/me"))).GetProperty("email").GetString());
+        Assert.Equal(app.AdminEmail, (await ReadAsync(await assess.GetAsync("/assess/auth/me"))).GetProperty("email").GetString());
         // The code opens one session only.
-        Assert.Equal(HttpStatusCode.Unauthorized, (await app.Client().PostAsJsonAsync("/assess/auth/handoff", new { Code = handoff.GetProperty("code").GetString() })).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/assess/auth/handoff", new { Code = handoff.GetProperty("code").GetString() })).StatusCode);
     }
 }

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using ClosedXML.Excel;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Assess;
 
@@ -12,15 +13,13 @@ namespace RennoRex.Tests.Assess;
 [Collection(AssessCollection.Name)]
 public class AssessExamTests(AssessApp app)
 {
-    private static Task<JsonElement> Read(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
-
     private static JsonElement Find(JsonElement array, string property, string value) =>
         array.EnumerateArray().Single(e => e.GetProperty(property).GetString() == value);
 
     [Fact]
     public async Task Exam_marks_a_wrong_answer_and_a_hand_marked_essay_and_the_candidate_passes()
     {
-        var results = await Read(await app.Owner.GetAsync($"/assess/sittings/{app.SittingId}/results"));
+        var results = await ReadAsync(await app.Owner.GetAsync($"/assess/sittings/{app.SittingId}/results"));
         var kofi = Find(results.GetProperty("rows"), "name", "Kofi Mensah");
         // 2 + 0 (True/False wrong) + 2 + 2 + 1 = 7 marked by the program, and 3 of 5 for the essay.
         Assert.Equal(10m, kofi.GetProperty("score").GetDecimal());
@@ -29,7 +28,7 @@ public class AssessExamTests(AssessApp app)
         Assert.Equal(0, kofi.GetProperty("pendingMarking").GetInt32());
         Assert.Equal(50, results.GetProperty("certificatePassMark").GetInt32());
 
-        var attempt = await Read(await app.Owner.GetAsync($"/assess/sittings/{app.SittingId}/results/attempts/{app.KofiAttemptId}"));
+        var attempt = await ReadAsync(await app.Owner.GetAsync($"/assess/sittings/{app.SittingId}/results/attempts/{app.KofiAttemptId}"));
         var answers = attempt.GetProperty("answers");
         var trueFalse = Find(answers, "type", "TrueFalse");
         Assert.Equal(0m, trueFalse.GetProperty("awarded").GetDecimal());
@@ -39,14 +38,14 @@ public class AssessExamTests(AssessApp app)
         Assert.Equal(3m, essay.GetProperty("awarded").GetDecimal());
         Assert.Equal(AssessApp.EssayFeedback, essay.GetProperty("feedback").GetString());
 
-        var share = await Read(await app.Client().GetAsync($"/public/assess/result/{app.KofiAttemptId}"));
+        var share = await ReadAsync(await app.NewClient().GetAsync($"/public/assess/result/{app.KofiAttemptId}"));
         Assert.True(share.GetProperty("passed").GetBoolean());
     }
 
     [Fact]
     public async Task Paper_with_six_question_types_keeps_its_answers_and_total()
     {
-        var paper = await Read(await app.Owner.GetAsync($"/assess/papers/{app.PaperId}"));
+        var paper = await ReadAsync(await app.Owner.GetAsync($"/assess/papers/{app.PaperId}"));
 
         Assert.Equal(13m, paper.GetProperty("totalMarks").GetDecimal());
         var questions = paper.GetProperty("questions");
@@ -61,18 +60,18 @@ public class AssessExamTests(AssessApp app)
     [Fact]
     public async Task Paper_edits_need_the_latest_revision_and_publishing_keeps_a_version()
     {
-        var paper = await Read(await app.Owner.PostAsJsonAsync("/assess/papers", new { Title = "Quick quiz", Questions = AssessApp.ExamQuestions.Take(2) }));
+        var paper = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/papers", new { Title = "Quick quiz", Questions = AssessApp.ExamQuestions.Take(2) }));
         var id = paper.GetProperty("id").GetGuid();
         var edit = new { Title = "Quick quiz (final)", Questions = AssessApp.ExamQuestions.Take(3), ExpectedRevision = paper.GetProperty("revision").GetInt32() };
 
-        var saved = await Read(await app.Owner.PutAsJsonAsync($"/assess/papers/{id}", edit));
+        var saved = await ReadAsync(await app.Owner.PutAsJsonAsync($"/assess/papers/{id}", edit));
         Assert.Equal(1, saved.GetProperty("revision").GetInt32());
         Assert.Equal(5m, saved.GetProperty("totalMarks").GetDecimal());
         // A second save from the same (now stale) revision is refused.
         Assert.Equal(HttpStatusCode.Conflict, (await app.Owner.PutAsJsonAsync($"/assess/papers/{id}", edit)).StatusCode);
 
-        Assert.True((await Read(await app.Owner.PostAsync($"/assess/papers/{id}/publish", null))).GetProperty("isPublished").GetBoolean());
-        var version = Assert.Single((await Read(await app.Owner.GetAsync($"/assess/papers/{id}/versions"))).EnumerateArray());
+        Assert.True((await ReadAsync(await app.Owner.PostAsync($"/assess/papers/{id}/publish", null))).GetProperty("isPublished").GetBoolean());
+        var version = Assert.Single((await ReadAsync(await app.Owner.GetAsync($"/assess/papers/{id}/versions"))).EnumerateArray());
         Assert.Equal("Quick quiz (final)", version.GetProperty("title").GetString());
         Assert.Equal(3, version.GetProperty("questionCount").GetInt32());
     }
@@ -89,13 +88,13 @@ public class AssessExamTests(AssessApp app)
         using (var reader = new StreamReader(docx.GetEntry("word/document.xml")!.Open()))
             Assert.Contains("Explain photosynthesis.", await reader.ReadToEndAsync());
 
-        var copy = (await Read(await app.Owner.PostAsync($"/assess/papers/{app.PaperId}/duplicate", null))).GetProperty("id").GetGuid();
-        Assert.True((await Read(await app.Owner.PostAsync($"/assess/papers/{copy}/archive", null))).GetProperty("isArchived").GetBoolean());
-        Assert.False((await Read(await app.Owner.PostAsync($"/assess/papers/{copy}/unarchive", null))).GetProperty("isArchived").GetBoolean());
-        var bulk = await Read(await app.Owner.PostAsJsonAsync("/assess/papers/bulk", new { Action = "archive", Ids = new[] { copy } }));
+        var copy = (await ReadAsync(await app.Owner.PostAsync($"/assess/papers/{app.PaperId}/duplicate", null))).GetProperty("id").GetGuid();
+        Assert.True((await ReadAsync(await app.Owner.PostAsync($"/assess/papers/{copy}/archive", null))).GetProperty("isArchived").GetBoolean());
+        Assert.False((await ReadAsync(await app.Owner.PostAsync($"/assess/papers/{copy}/unarchive", null))).GetProperty("isArchived").GetBoolean());
+        var bulk = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/papers/bulk", new { Action = "archive", Ids = new[] { copy } }));
         Assert.True(bulk.GetProperty("results")[0].GetProperty("succeeded").GetBoolean());
 
-        var list = await Read(await app.Owner.GetAsync("/assess/papers"));
+        var list = await ReadAsync(await app.Owner.GetAsync("/assess/papers"));
         var listed = Find(list.GetProperty("papers"), "id", copy.ToString());
         Assert.True(listed.GetProperty("isArchived").GetBoolean());
         Assert.Equal(6, listed.GetProperty("questionCount").GetInt32());
@@ -109,11 +108,11 @@ public class AssessExamTests(AssessApp app)
         using (var book = new XLWorkbook(new MemoryStream(bytes)))
             Assert.NotEmpty(book.Worksheets);
 
-        var fromExcel = await Read(await app.Owner.PostAsync("/assess/papers/import/extract", File("questions.xlsx", bytes)));
+        var fromExcel = await ReadAsync(await app.Owner.PostAsync("/assess/papers/import/extract", File("questions.xlsx", bytes)));
         Assert.Contains("Answer:", fromExcel.GetProperty("text").GetString());
 
         var word = await (await app.Owner.GetAsync($"/assess/papers/{app.PaperId}/docx")).Content.ReadAsByteArrayAsync();
-        var fromWord = await Read(await app.Owner.PostAsync("/assess/papers/import/extract", File("science.docx", word)));
+        var fromWord = await ReadAsync(await app.Owner.PostAsync("/assess/papers/import/extract", File("science.docx", word)));
         Assert.Contains("1. Which planet is red?", fromWord.GetProperty("text").GetString());
         Assert.False(fromWord.GetProperty("truncated").GetBoolean());
     }
@@ -124,7 +123,7 @@ public class AssessExamTests(AssessApp app)
     public async Task AI_drafts_questions_from_a_brief_and_spends_one_credit()
     {
         (await app.Platform.PutAsJsonAsync("/platform/app-information", new { Key = "AssessQuestionImportEnabled", Value = "true" })).EnsureSuccessStatusCode();
-        var before = await Read(await app.Owner.GetAsync("/assess/papers/import/ai"));
+        var before = await ReadAsync(await app.Owner.GetAsync("/assess/papers/import/ai"));
         Assert.True(before.GetProperty("available").GetBoolean());
 
         var topic = "Photosynthesis " + app.Tag;
@@ -153,72 +152,72 @@ public class AssessExamTests(AssessApp app)
     [Fact]
     public async Task Question_bank_keeps_finds_and_deletes_a_question()
     {
-        var saved = await Read(await app.Owner.PostAsJsonAsync("/assess/question-bank", new { Kind = "Quiz", Question = AssessApp.ExamQuestions[0] }));
-        var found = await Read(await app.Owner.GetAsync("/assess/question-bank?search=planet"));
+        var saved = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/question-bank", new { Kind = "Quiz", Question = AssessApp.ExamQuestions[0] }));
+        var found = await ReadAsync(await app.Owner.GetAsync("/assess/question-bank?search=planet"));
         var kept = Assert.Single(found.GetProperty("questions").EnumerateArray());
         Assert.Equal(["Venus", "Mars", "Jupiter"], kept.GetProperty("question").GetProperty("options").EnumerateArray().Select(o => o.GetString()));
 
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.DeleteAsync($"/assess/question-bank/{saved.GetProperty("id")}")).StatusCode);
-        Assert.Empty((await Read(await app.Owner.GetAsync("/assess/question-bank?search=planet"))).GetProperty("questions").EnumerateArray());
+        Assert.Empty((await ReadAsync(await app.Owner.GetAsync("/assess/question-bank?search=planet"))).GetProperty("questions").EnumerateArray());
     }
 
     [Fact]
     public async Task Template_saved_from_a_paper_makes_a_new_paper_and_is_deleted()
     {
-        var template = await Read(await app.Owner.PostAsJsonAsync($"/assess/templates/from-form/{app.PaperId}", new { Name = "Science template" }));
+        var template = await ReadAsync(await app.Owner.PostAsJsonAsync($"/assess/templates/from-form/{app.PaperId}", new { Name = "Science template" }));
         Assert.Equal(6, template.GetProperty("questionCount").GetInt32());
-        var templates = (await Read(await app.Owner.GetAsync("/assess/templates"))).GetProperty("templates");
+        var templates = (await ReadAsync(await app.Owner.GetAsync("/assess/templates"))).GetProperty("templates");
         Assert.Contains(templates.EnumerateArray(), t => t.GetProperty("id").GetString() == template.GetProperty("id").GetString());
 
-        var paper = await Read(await app.Owner.PostAsJsonAsync("/assess/templates/use", new { TemplateId = template.GetProperty("id").GetString(), Title = "Science, again" }));
+        var paper = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/templates/use", new { TemplateId = template.GetProperty("id").GetString(), Title = "Science, again" }));
         Assert.Equal("Science, again", paper.GetProperty("title").GetString());
         Assert.Equal(13m, paper.GetProperty("totalMarks").GetDecimal());
 
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.DeleteAsync($"/assess/templates/{template.GetProperty("id")}")).StatusCode);
-        Assert.DoesNotContain((await Read(await app.Owner.GetAsync("/assess/templates"))).GetProperty("templates").EnumerateArray(),
+        Assert.DoesNotContain((await ReadAsync(await app.Owner.GetAsync("/assess/templates"))).GetProperty("templates").EnumerateArray(),
             t => t.GetProperty("id").GetString() == template.GetProperty("id").GetString());
     }
 
     [Fact]
     public async Task Sitting_is_created_as_a_draft_with_its_links()
     {
-        var sitting = await Read(await app.Owner.PostAsJsonAsync("/assess/sittings", new { Title = "Mock exam", app.PaperId, DurationMinutes = 45 }));
+        var sitting = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/sittings", new { Title = "Mock exam", app.PaperId, DurationMinutes = 45 }));
 
         Assert.Equal("Draft", sitting.GetProperty("status").GetString());
         Assert.Equal("mock-exam", sitting.GetProperty("slug").GetString());
         Assert.EndsWith($"/{app.OrgSlug}/mock-exam", sitting.GetProperty("link").GetString());
         Assert.Equal(6, sitting.GetProperty("paperQuestionCount").GetInt32());
-        var listed = (await Read(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings");
+        var listed = (await ReadAsync(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings");
         Assert.Equal(45, Find(listed, "id", sitting.GetProperty("id").GetString()!).GetProperty("durationMinutes").GetInt32());
     }
 
     [Fact]
     public async Task Candidates_are_listed_generated_edited_and_removed()
     {
-        var sitting = (await Read(await app.Owner.PostAsJsonAsync("/assess/sittings", new { Title = "Practice round", app.PaperId }))).GetProperty("id");
+        var sitting = (await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/sittings", new { Title = "Practice round", app.PaperId }))).GetProperty("id");
         var path = $"/assess/sittings/{sitting}/candidates";
 
-        await Read(await app.Owner.PostAsJsonAsync(path, new { Candidates = new[] { new { Name = "Ama" }, new { Name = "Kwesi" }, new { Name = "Efua" } } }));
-        var generated = await Read(await app.Owner.PostAsJsonAsync(path + "/generate", new { Count = 2 }));
+        await ReadAsync(await app.Owner.PostAsJsonAsync(path, new { Candidates = new[] { new { Name = "Ama" }, new { Name = "Kwesi" }, new { Name = "Efua" } } }));
+        var generated = await ReadAsync(await app.Owner.PostAsJsonAsync(path + "/generate", new { Count = 2 }));
         var seats = generated.GetProperty("candidates").EnumerateArray().ToList();
         Assert.Equal(5, seats.Count);
         Assert.Equal(5, seats.Select(s => s.GetProperty("seatCode").GetString()).Distinct().Count());
         var unnamed = seats.Where(s => s.GetProperty("name").ValueKind == JsonValueKind.Null).ToList();
         Assert.Equal(2, unnamed.Count);
 
-        await Read(await app.Owner.PutAsJsonAsync($"{path}/{unnamed[0].GetProperty("id")}", new { Name = "Adjoa" }));
-        var left = await Read(await app.Owner.DeleteAsync($"{path}/{unnamed[1].GetProperty("id")}"));
+        await ReadAsync(await app.Owner.PutAsJsonAsync($"{path}/{unnamed[0].GetProperty("id")}", new { Name = "Adjoa" }));
+        var left = await ReadAsync(await app.Owner.DeleteAsync($"{path}/{unnamed[1].GetProperty("id")}"));
 
         Assert.Equal(["Adjoa", "Ama", "Efua", "Kwesi"], left.GetProperty("candidates").EnumerateArray().Select(c => c.GetProperty("name").GetString()).Order());
-        Assert.Equal(4, (await Read(await app.Owner.GetAsync(path))).GetProperty("candidates").GetArrayLength());
+        Assert.Equal(4, (await ReadAsync(await app.Owner.GetAsync(path))).GetProperty("candidates").GetArrayLength());
     }
 
     [Fact]
     public async Task Published_sitting_shows_its_information_and_checks_seat_codes()
     {
-        var visitor = app.Client();
-        var bySlug = await Read(await visitor.GetAsync($"/assess/sit/{app.OrgSlug}/{app.Sitting.GetProperty("slug").GetString()}"));
-        var byShort = await Read(await visitor.GetAsync($"/assess/sit/s/{app.SittingShortId}"));
+        var visitor = app.NewClient();
+        var bySlug = await ReadAsync(await visitor.GetAsync($"/assess/sit/{app.OrgSlug}/{app.Sitting.GetProperty("slug").GetString()}"));
+        var byShort = await ReadAsync(await visitor.GetAsync($"/assess/sit/s/{app.SittingShortId}"));
         Assert.Equal("Term 1 science", bySlug.GetProperty("title").GetString());
         Assert.Equal("Open", byShort.GetProperty("status").GetString());
         Assert.Equal(6, byShort.GetProperty("questionCount").GetInt32());
@@ -226,7 +225,7 @@ public class AssessExamTests(AssessApp app)
 
         var wrong = await visitor.PostAsJsonAsync($"/assess/sit/s/{app.SittingShortId}/check", new { Code = Enumerable.Range(0, 10000).Select(i => i.ToString("D4")).First(c => !app.Seats.ContainsValue(c)) });
         Assert.Equal(HttpStatusCode.Forbidden, wrong.StatusCode);
-        var kofi = await Read(await visitor.PostAsJsonAsync($"/assess/sit/s/{app.SittingShortId}/check", new { Code = app.Seats["Kofi Mensah"] }));
+        var kofi = await ReadAsync(await visitor.PostAsJsonAsync($"/assess/sit/s/{app.SittingShortId}/check", new { Code = app.Seats["Kofi Mensah"] }));
         Assert.Equal("Kofi Mensah", kofi.GetProperty("greetingName").GetString());
         Assert.True(kofi.GetProperty("submitted").GetBoolean());
     }
@@ -235,21 +234,21 @@ public class AssessExamTests(AssessApp app)
     public async Task Candidate_saves_answers_reports_leaving_the_tab_and_submits()
     {
         var abena = await app.EnterAsync("Abena Asante");
-        var state = await Read(await abena.GetAsync("/assess/attempt?tab=tab-1"));
+        var state = await ReadAsync(await abena.GetAsync("/assess/attempt?tab=tab-1"));
         Assert.Equal("InProgress", state.GetProperty("state").GetString());
         Assert.Equal(6, state.GetProperty("questions").GetArrayLength());
         Assert.Equal(1800, state.GetProperty("totalSeconds").GetInt32());
 
-        await Read(await abena.PutAsJsonAsync("/assess/attempt/answers", new
+        await ReadAsync(await abena.PutAsJsonAsync("/assess/attempt/answers", new
         {
             TabId = "tab-1", Answers = new[] { new { QuestionId = app.Questions["MultipleChoice"], SelectedOptionIndex = 0 } },
         }));
-        await Read(await abena.PostAsJsonAsync("/assess/attempt/events", new { Type = "TabHidden", TabId = "tab-1" }));
-        state = await Read(await abena.GetAsync("/assess/attempt?tab=tab-1"));
+        await ReadAsync(await abena.PostAsJsonAsync("/assess/attempt/events", new { Type = "TabHidden", TabId = "tab-1" }));
+        state = await ReadAsync(await abena.GetAsync("/assess/attempt?tab=tab-1"));
         Assert.Equal(1, state.GetProperty("tabSwitches").GetInt32());
         Assert.Equal(0, Assert.Single(state.GetProperty("answers").EnumerateArray()).GetProperty("selectedOptionIndex").GetInt32());
 
-        var submitted = await Read(await abena.PostAsJsonAsync("/assess/attempt/submit", new
+        var submitted = await ReadAsync(await abena.PostAsJsonAsync("/assess/attempt/submit", new
         {
             TabId = "tab-1", Answers = new[] { new { QuestionId = app.Questions["Number"], Text = "56" } },
         }));
@@ -263,17 +262,17 @@ public class AssessExamTests(AssessApp app)
     public async Task Live_monitor_gives_a_candidate_more_time_and_ends_the_paper()
     {
         var yaw = await app.EnterAsync("Yaw Boateng");
-        var deadline = (await Read(await yaw.GetAsync("/assess/attempt?tab=tab-1"))).GetProperty("deadlineAt").GetDateTimeOffset();
-        var live = await Read(await app.Owner.GetAsync($"/assess/sittings/{app.SittingId}/live"));
+        var deadline = (await ReadAsync(await yaw.GetAsync("/assess/attempt?tab=tab-1"))).GetProperty("deadlineAt").GetDateTimeOffset();
+        var live = await ReadAsync(await app.Owner.GetAsync($"/assess/sittings/{app.SittingId}/live"));
         var attempt = Find(live.GetProperty("attempts"), "name", "Yaw Boateng");
         Assert.Equal("InProgress", attempt.GetProperty("state").GetString());
 
-        var extended = await Read(await app.Owner.PostAsJsonAsync($"/assess/sittings/{app.SittingId}/live/attempts/{attempt.GetProperty("id")}/extend", new { Minutes = 10 }));
+        var extended = await ReadAsync(await app.Owner.PostAsJsonAsync($"/assess/sittings/{app.SittingId}/live/attempts/{attempt.GetProperty("id")}/extend", new { Minutes = 10 }));
         Assert.Equal(deadline.AddMinutes(10), extended.GetProperty("clockEndsAt").GetDateTimeOffset());
-        Assert.Equal(deadline.AddMinutes(10), (await Read(await yaw.GetAsync("/assess/attempt?tab=tab-1"))).GetProperty("deadlineAt").GetDateTimeOffset());
+        Assert.Equal(deadline.AddMinutes(10), (await ReadAsync(await yaw.GetAsync("/assess/attempt?tab=tab-1"))).GetProperty("deadlineAt").GetDateTimeOffset());
 
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsync($"/assess/sittings/{app.SittingId}/live/attempts/{attempt.GetProperty("id")}/submit", null)).StatusCode);
-        var ended = await Read(await yaw.GetAsync("/assess/attempt?tab=tab-1"));
+        var ended = await ReadAsync(await yaw.GetAsync("/assess/attempt?tab=tab-1"));
         Assert.Equal("Submitted", ended.GetProperty("state").GetString());
         Assert.Equal("EndedByStaff", ended.GetProperty("submitReason").GetString());
     }
@@ -281,10 +280,10 @@ public class AssessExamTests(AssessApp app)
     [Fact]
     public async Task Candidate_sees_the_marked_result_and_downloads_result_and_certificate()
     {
-        var kofi = app.Client();
+        var kofi = app.NewClient();
         kofi.DefaultRequestHeaders.Add("X-Attempt-Token", app.KofiToken);
 
-        var result = (await Read(await kofi.GetAsync("/assess/attempt?tab=tab-1"))).GetProperty("result");
+        var result = (await ReadAsync(await kofi.GetAsync("/assess/attempt?tab=tab-1"))).GetProperty("result");
         Assert.Equal(10m, result.GetProperty("score").GetDecimal());
         Assert.Equal(76.9m, result.GetProperty("percent").GetDecimal());
         Assert.True(result.GetProperty("certificateAvailable").GetBoolean());
@@ -317,13 +316,13 @@ public class AssessExamTests(AssessApp app)
     [Fact]
     public async Task Result_and_certificate_are_verified_publicly()
     {
-        var visitor = app.Client();
-        var share = await Read(await visitor.GetAsync($"/public/assess/result/{app.KofiAttemptId}"));
+        var visitor = app.NewClient();
+        var share = await ReadAsync(await visitor.GetAsync($"/public/assess/result/{app.KofiAttemptId}"));
         Assert.True(share.GetProperty("found").GetBoolean());
         Assert.Equal(10m, share.GetProperty("score").GetDecimal());
         Assert.Equal(76.9m, share.GetProperty("percent").GetDecimal());
 
-        var verified = await Read(await visitor.GetAsync($"/public/assess/verify/{app.KofiAttemptId}"));
+        var verified = await ReadAsync(await visitor.GetAsync($"/public/assess/verify/{app.KofiAttemptId}"));
         Assert.Equal("Kofi Mensah", verified.GetProperty("candidateName").GetString());
         Assert.Equal("76.9%", verified.GetProperty("percent").GetString());
         Assert.Equal("Term 1 science", verified.GetProperty("sittingTitle").GetString());
@@ -333,45 +332,45 @@ public class AssessExamTests(AssessApp app)
     public async Task Retake_lets_a_candidate_sit_again()
     {
         var esi = await app.EnterAsync("Esi Owusu");
-        await Read(await esi.PostAsJsonAsync("/assess/attempt/submit", new { TabId = "tab-1" }));
-        var results = await Read(await app.Owner.GetAsync($"/assess/sittings/{app.SittingId}/results"));
+        await ReadAsync(await esi.PostAsJsonAsync("/assess/attempt/submit", new { TabId = "tab-1" }));
+        var results = await ReadAsync(await app.Owner.GetAsync($"/assess/sittings/{app.SittingId}/results"));
         var attempt = Find(results.GetProperty("rows"), "name", "Esi Owusu").GetProperty("attemptId");
 
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsync($"/assess/sittings/{app.SittingId}/results/attempts/{attempt}/retake", null)).StatusCode);
 
-        var check = await Read(await app.Client().PostAsJsonAsync($"/assess/sit/s/{app.SittingShortId}/check", new { Code = app.Seats["Esi Owusu"] }));
+        var check = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/assess/sit/s/{app.SittingShortId}/check", new { Code = app.Seats["Esi Owusu"] }));
         Assert.False(check.GetProperty("hasAttempt").GetBoolean());
         var again = await app.EnterAsync("Esi Owusu");
-        Assert.Equal("InProgress", (await Read(await again.GetAsync("/assess/attempt?tab=tab-1"))).GetProperty("state").GetString());
+        Assert.Equal("InProgress", (await ReadAsync(await again.GetAsync("/assess/attempt?tab=tab-1"))).GetProperty("state").GetString());
     }
 
     [Fact]
     public async Task Candidate_attaches_a_file_and_the_organiser_opens_it()
     {
-        var paper = await Read(await app.Owner.PostAsJsonAsync("/assess/papers", new
+        var paper = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/papers", new
         {
             Title = "Project hand-in", Questions = new[] { new { Type = "FileUpload", Text = "Attach your project report.", Marks = 10 } },
         }));
         var question = paper.GetProperty("questions")[0].GetProperty("id").GetGuid();
-        await Read(await app.Owner.PostAsync($"/assess/papers/{paper.GetProperty("id")}/publish", null));
-        var sitting = await Read(await app.Owner.PostAsJsonAsync("/assess/sittings", new { Title = "Project hand-in", PaperId = paper.GetProperty("id").GetGuid(), AccessMode = "SharedCode", SharedCode = "2468" }));
-        var shortId = (await Read(await app.Owner.PostAsync($"/assess/sittings/{sitting.GetProperty("id")}/publish", null))).GetProperty("shortLink").GetString()!.Split('/')[^1];
+        await ReadAsync(await app.Owner.PostAsync($"/assess/papers/{paper.GetProperty("id")}/publish", null));
+        var sitting = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/sittings", new { Title = "Project hand-in", PaperId = paper.GetProperty("id").GetGuid(), AccessMode = "SharedCode", SharedCode = "2468" }));
+        var shortId = (await ReadAsync(await app.Owner.PostAsync($"/assess/sittings/{sitting.GetProperty("id")}/publish", null))).GetProperty("shortLink").GetString()!.Split('/')[^1];
 
-        var candidate = app.Client();
-        var entered = await Read(await candidate.PostAsJsonAsync($"/assess/sit/s/{shortId}/enter", new { Code = "2468", Name = "Akua", TabId = "tab-1" }));
+        var candidate = app.NewClient();
+        var entered = await ReadAsync(await candidate.PostAsJsonAsync($"/assess/sit/s/{shortId}/enter", new { Code = "2468", Name = "Akua", TabId = "tab-1" }));
         candidate.DefaultRequestHeaders.Add("X-Attempt-Token", entered.GetProperty("token").GetString());
         var report = "%PDF-1.4 project report"u8.ToArray();
         var file = new ByteArrayContent(report);
         file.Headers.ContentType = new("application/pdf");
-        await Read(await candidate.PostAsync("/assess/attempt/upload", new MultipartFormDataContent
+        await ReadAsync(await candidate.PostAsync("/assess/attempt/upload", new MultipartFormDataContent
         {
             { new StringContent(question.ToString()), "questionId" }, { new StringContent("tab-1"), "tab" }, { file, "file", "report.pdf" },
         }));
-        await Read(await candidate.PostAsJsonAsync("/assess/attempt/submit", new { TabId = "tab-1" }));
+        await ReadAsync(await candidate.PostAsJsonAsync("/assess/attempt/submit", new { TabId = "tab-1" }));
 
-        var results = await Read(await app.Owner.GetAsync($"/assess/sittings/{sitting.GetProperty("id")}/results"));
+        var results = await ReadAsync(await app.Owner.GetAsync($"/assess/sittings/{sitting.GetProperty("id")}/results"));
         var attempt = results.GetProperty("rows")[0].GetProperty("attemptId");
-        var answer = (await Read(await app.Owner.GetAsync($"/assess/sittings/{sitting.GetProperty("id")}/results/attempts/{attempt}"))).GetProperty("answers")[0];
+        var answer = (await ReadAsync(await app.Owner.GetAsync($"/assess/sittings/{sitting.GetProperty("id")}/results/attempts/{attempt}"))).GetProperty("answers")[0];
         Assert.Equal("report.pdf", answer.GetProperty("attachmentName").GetString());
         Assert.True(answer.GetProperty("needsMarking").GetBoolean());
 
@@ -382,28 +381,28 @@ public class AssessExamTests(AssessApp app)
     [Fact]
     public async Task Sitting_is_duplicated_updated_closed_binned_and_restored()
     {
-        var copy = await Read(await app.Owner.PostAsync($"/assess/sittings/{app.SittingId}/duplicate", null));
+        var copy = await ReadAsync(await app.Owner.PostAsync($"/assess/sittings/{app.SittingId}/duplicate", null));
         var id = copy.GetProperty("id").GetGuid();
-        var updated = await Read(await app.Owner.PutAsJsonAsync($"/assess/sittings/{id}", new
+        var updated = await ReadAsync(await app.Owner.PutAsJsonAsync($"/assess/sittings/{id}", new
         {
             Title = "Term 1 science (resit)", app.PaperId, AccessMode = "SharedCode", SharedCode = "4321", DurationMinutes = 20,
         }));
         Assert.Equal("SharedCode", updated.GetProperty("accessMode").GetString());
-        var shortId = (await Read(await app.Owner.PostAsync($"/assess/sittings/{id}/publish", null))).GetProperty("shortLink").GetString()!.Split('/')[^1];
+        var shortId = (await ReadAsync(await app.Owner.PostAsync($"/assess/sittings/{id}/publish", null))).GetProperty("shortLink").GetString()!.Split('/')[^1];
 
-        var candidate = app.Client();
-        var entered = await Read(await candidate.PostAsJsonAsync($"/assess/sit/s/{shortId}/enter", new { Code = "4321", Name = "Kwabena", TabId = "tab-1" }));
+        var candidate = app.NewClient();
+        var entered = await ReadAsync(await candidate.PostAsJsonAsync($"/assess/sit/s/{shortId}/enter", new { Code = "4321", Name = "Kwabena", TabId = "tab-1" }));
         candidate.DefaultRequestHeaders.Add("X-Attempt-Token", entered.GetProperty("token").GetString());
-        await Read(await candidate.PostAsJsonAsync("/assess/attempt/submit", new { TabId = "tab-1" }));
+        await ReadAsync(await candidate.PostAsJsonAsync("/assess/attempt/submit", new { TabId = "tab-1" }));
 
-        Assert.Equal("Closed", (await Read(await app.Owner.PostAsync($"/assess/sittings/{id}/close", null))).GetProperty("status").GetString());
+        Assert.Equal("Closed", (await ReadAsync(await app.Owner.PostAsync($"/assess/sittings/{id}/close", null))).GetProperty("status").GetString());
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.DeleteAsync($"/assess/sittings/{id}")).StatusCode);
-        var binned = Find(await Read(await app.Owner.GetAsync("/assess/sittings/bin")), "id", id.ToString());
+        var binned = Find(await ReadAsync(await app.Owner.GetAsync("/assess/sittings/bin")), "id", id.ToString());
         Assert.Equal(1, binned.GetProperty("responses").GetInt32());
-        Assert.DoesNotContain((await Read(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings").EnumerateArray(), s => s.GetProperty("id").GetGuid() == id);
+        Assert.DoesNotContain((await ReadAsync(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings").EnumerateArray(), s => s.GetProperty("id").GetGuid() == id);
 
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsync($"/assess/sittings/{id}/restore", null)).StatusCode);
-        var restored = Find((await Read(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings"), "id", id.ToString());
+        var restored = Find((await ReadAsync(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings"), "id", id.ToString());
         Assert.Equal("Term 1 science (resit)", restored.GetProperty("title").GetString());
         Assert.Equal("Closed", restored.GetProperty("status").GetString());
     }

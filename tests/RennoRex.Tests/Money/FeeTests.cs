@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Money;
 
@@ -13,63 +14,50 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
 {
     private readonly HttpClient _admin = app.Admin;
 
-    private static Task<JsonElement> Read(Task<HttpResponseMessage> response) => response.ContinueWith(r => SchoolApp.ReadAsync(r.Result)).Unwrap();
-
     private static decimal Dec(JsonElement e, string name) => e.GetProperty(name).GetDecimal();
 
     /// <summary>A new class with the named students in it (girls), enrolled in the current year.</summary>
     private async Task<(Guid ClassId, List<Guid> Students)> ClassAsync(params string[] students)
     {
-        var name = "Class " + Guid.NewGuid().ToString("N")[..6];
-        var classId = (await Read(_admin.PostAsJsonAsync(app.School("classes"), new { ClassName = name, app.SubjectIds }))).GetProperty("id").GetGuid();
+        var classId = await app.AddClassAsync("Class " + Guid.NewGuid().ToString("N")[..6], [.. app.SubjectIds]);
         var ids = new List<Guid>();
-        foreach (var student in students) ids.Add(await app.AddStudentAsync(student, "Owusu", classId));
+        foreach (var student in students) ids.Add(SchoolApp.Id(await app.AddStudentAsync(classId, student, "Owusu")));
         return (classId, ids);
     }
 
     private async Task<Guid> CategoryAsync(string name) =>
-        (await Read(_admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = name + " " + Guid.NewGuid().ToString("N")[..4] }))).GetProperty("id").GetGuid();
+        (await ReadAsync(_admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = name + " " + Guid.NewGuid().ToString("N")[..4] }))).GetProperty("id").GetGuid();
 
     private Task<JsonElement> TemplateAsync(Guid categoryId, decimal amount, int term, params Guid[] classIds) =>
-        Read(_admin.PostAsJsonAsync(app.School("fee-templates"), new { FeeCategoryId = categoryId, app.AcademicYearId, TermId = app.TermIds[term], Amount = amount, ClassRoomIds = classIds }));
+        ReadAsync(_admin.PostAsJsonAsync(app.School("fee-templates"), new { FeeCategoryId = categoryId, app.AcademicYearId, TermId = app.TermIds[term], Amount = amount, ClassRoomIds = classIds }));
 
     private async Task<List<JsonElement>> BillsAsync(string query) =>
-        (await Read(_admin.GetAsync(app.School("bills?pageSize=100&" + query)))).GetProperty("items").EnumerateArray().ToList();
+        (await ReadAsync(_admin.GetAsync(app.School("bills?pageSize=100&" + query)))).GetProperty("items").EnumerateArray().ToList();
 
     private Task<JsonElement> PayAsync(Guid billId, decimal amount, string method = "Cash", string? reference = null, string? date = null) =>
-        Read(_admin.PostAsJsonAsync(app.School("payments"), new { StudentBillId = billId, AmountPaid = amount, Method = method, ReferenceNo = reference, PaymentDate = date }));
+        ReadAsync(_admin.PostAsJsonAsync(app.School("payments"), new { StudentBillId = billId, AmountPaid = amount, Method = method, ReferenceNo = reference, PaymentDate = date }));
 
-    /// <summary>The text of a PDF that a reply's download link leads to.</summary>
-    private async Task<string> PdfTextAsync(JsonElement file)
-    {
-        var pdf = await _admin.GetByteArrayAsync(file.GetProperty("downloadUrl").GetString());
-        using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("pdftotext", "-layout - -")
-            { RedirectStandardInput = true, RedirectStandardOutput = true })!;
-        await process.StandardInput.BaseStream.WriteAsync(pdf);
-        process.StandardInput.Close();
-        var text = await process.StandardOutput.ReadToEndAsync();
-        await process.WaitForExitAsync();
-        return text;
-    }
+    /// <summary>The text of a PDF that a reply's download link leads to, as laid out on the page.</summary>
+    private async Task<string> PdfTextAsync(JsonElement file) => await SchoolApp.PdfTextAsync(await app.DownloadAsync(file), layout: true);
 
     [Fact]
     public async Task Fee_categories_are_created_listed_searched_selected_renamed_and_deleted()
     {
         var tag = Guid.NewGuid().ToString("N")[..6];
-        var feeding = await Read(_admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = "Feeding " + tag, Description = "Lunch" }));
-        var library = await Read(_admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = "Library " + tag }));
+        var feeding = await ReadAsync(_admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = "Feeding " + tag, Description = "Lunch" }));
+        var library = await ReadAsync(_admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = "Library " + tag }));
 
-        var found = await Read(_admin.GetAsync(app.School("fee-categories?search=" + tag)));
+        var found = await ReadAsync(_admin.GetAsync(app.School("fee-categories?search=" + tag)));
         Assert.Equal(2, found.GetProperty("totalCount").GetInt32());
-        Assert.Contains((await Read(_admin.GetAsync(app.School("fee-categories/select")))).EnumerateArray(), c => c.GetProperty("id").GetGuid() == feeding.GetProperty("id").GetGuid());
+        Assert.Contains((await ReadAsync(_admin.GetAsync(app.School("fee-categories/select")))).EnumerateArray(), c => c.GetProperty("id").GetGuid() == feeding.GetProperty("id").GetGuid());
 
-        var renamed = await Read(_admin.PutAsJsonAsync(app.School($"fee-categories/{feeding.GetProperty("id")}"), new { Name = "School Feeding " + tag, Description = "Lunch and snack" }));
+        var renamed = await ReadAsync(_admin.PutAsJsonAsync(app.School($"fee-categories/{feeding.GetProperty("id")}"), new { Name = "School Feeding " + tag, Description = "Lunch and snack" }));
         Assert.Equal("School Feeding " + tag, renamed.GetProperty("name").GetString());
-        Assert.Equal("Lunch and snack", (await Read(_admin.GetAsync(app.School($"fee-categories/{feeding.GetProperty("id")}")))).GetProperty("description").GetString());
+        Assert.Equal("Lunch and snack", (await ReadAsync(_admin.GetAsync(app.School($"fee-categories/{feeding.GetProperty("id")}")))).GetProperty("description").GetString());
 
         Assert.Equal(HttpStatusCode.NoContent, (await _admin.DeleteAsync(app.School($"fee-categories/{library.GetProperty("id")}"))).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await _admin.GetAsync(app.School($"fee-categories/{library.GetProperty("id")}"))).StatusCode);
-        Assert.Equal(1, (await Read(_admin.GetAsync(app.School("fee-categories?search=" + tag)))).GetProperty("totalCount").GetInt32());
+        Assert.Equal(1, (await ReadAsync(_admin.GetAsync(app.School("fee-categories?search=" + tag)))).GetProperty("totalCount").GetInt32());
     }
 
     [Fact]
@@ -98,10 +86,10 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
         var (classId, _) = await ClassAsync("Adjoa");
         var category = await CategoryAsync("Excursion");
         await TemplateAsync(category, 35m, 0, classId);
-        var newcomer = await app.AddStudentAsync("Efia", "Owusu", classId);
+        var newcomer = SchoolApp.Id(await app.AddStudentAsync(classId, "Efia", "Owusu"));
         Assert.DoesNotContain(await BillsAsync($"feeCategoryId={category}"), b => b.GetProperty("studentId").GetGuid() == newcomer);
 
-        var generated = await Read(_admin.PostAsync(app.School("bills/generate"), null));
+        var generated = await ReadAsync(_admin.PostAsync(app.School("bills/generate"), null));
 
         Assert.Equal(1, generated.GetProperty("generatedCount").GetInt32());
         var bill = Assert.Single(await BillsAsync($"feeCategoryId={category}"), b => b.GetProperty("studentId").GetGuid() == newcomer);
@@ -118,15 +106,15 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
         object Update(decimal amount, bool active, params Guid[] classes) =>
             new { FeeCategoryId = category, app.AcademicYearId, TermId = app.TermIds[0], Amount = amount, IsActive = active, ClassRoomIds = classes };
 
-        var widened = await Read(_admin.PutAsJsonAsync(app.School($"fee-templates/{id}"), Update(90m, true, first, second)));
+        var widened = await ReadAsync(_admin.PutAsJsonAsync(app.School($"fee-templates/{id}"), Update(90m, true, first, second)));
         Assert.Equal(2, widened.GetProperty("billCount").GetInt32());
         Assert.Contains(await BillsAsync($"feeCategoryId={category}"), b => Dec(b, "originalAmount") == 90m);
 
-        await Read(_admin.PutAsJsonAsync(app.School($"fee-templates/{id}"), Update(90m, true, first)));
+        await ReadAsync(_admin.PutAsJsonAsync(app.School($"fee-templates/{id}"), Update(90m, true, first)));
         Assert.Single(await BillsAsync($"feeCategoryId={category}&status=Cancelled"));
-        var inactive = await Read(_admin.PutAsJsonAsync(app.School($"fee-templates/{id}"), Update(90m, false, first)));
+        var inactive = await ReadAsync(_admin.PutAsJsonAsync(app.School($"fee-templates/{id}"), Update(90m, false, first)));
         Assert.False(inactive.GetProperty("isActive").GetBoolean());
-        var active = await Read(_admin.GetAsync(app.School($"fee-templates?activeOnly=true&pageSize=100")));
+        var active = await ReadAsync(_admin.GetAsync(app.School($"fee-templates?activeOnly=true&pageSize=100")));
         Assert.DoesNotContain(active.GetProperty("items").EnumerateArray(), t => t.GetProperty("id").GetGuid() == id);
 
         var refused = await _admin.DeleteAsync(app.School($"fee-templates/{id}"));
@@ -145,13 +133,13 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
         var id = (await TemplateAsync(category, 30m, 0, classId)).GetProperty("id").GetGuid();
         var copy = new { TemplateIds = new[] { id }, TargetAcademicYearId = app.AcademicYearId, TargetTermId = app.TermIds[1] };
 
-        var copied = await Read(_admin.PostAsJsonAsync(app.School("fee-templates/copy"), copy));
-        var again = await Read(_admin.PostAsJsonAsync(app.School("fee-templates/copy"), copy));
+        var copied = await ReadAsync(_admin.PostAsJsonAsync(app.School("fee-templates/copy"), copy));
+        var again = await ReadAsync(_admin.PostAsJsonAsync(app.School("fee-templates/copy"), copy));
 
         Assert.Equal(1, copied.GetProperty("copied").GetInt32());
         Assert.Equal(0, again.GetProperty("copied").GetInt32());
         Assert.Contains("already has an active fee template", again.GetProperty("skipped")[0].GetProperty("reason").GetString());
-        var secondTerm = await Read(_admin.GetAsync(app.School($"fee-templates?termId={app.TermIds[1]}&pageSize=100")));
+        var secondTerm = await ReadAsync(_admin.GetAsync(app.School($"fee-templates?termId={app.TermIds[1]}&pageSize=100")));
         var template = Assert.Single(secondTerm.GetProperty("items").EnumerateArray(), t => t.GetProperty("feeCategoryId").GetGuid() == category);
         Assert.Equal(30m, Dec(template, "amount"));
         Assert.Equal(classId, template.GetProperty("classes")[0].GetProperty("classRoomId").GetGuid());
@@ -183,21 +171,21 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
         await TemplateAsync(category, 200m, 0, classId);
         var billId = Assert.Single(await BillsAsync($"feeCategoryId={category}")).GetProperty("id").GetGuid();
 
-        var excluded = await Read(_admin.PostAsJsonAsync(app.School($"bills/{billId}/exclude"), new { ExclusionAmount = 50m, ExclusionReason = "Sibling discount" }));
+        var excluded = await ReadAsync(_admin.PostAsJsonAsync(app.School($"bills/{billId}/exclude"), new { ExclusionAmount = 50m, ExclusionReason = "Sibling discount" }));
         Assert.Equal(150m, Dec(excluded, "amountDue"));
-        var changed = await Read(_admin.PatchAsJsonAsync(app.School($"bills/{billId}/amount"), new { NewAmount = 180m, Reason = "Fewer papers" }));
+        var changed = await ReadAsync(_admin.PatchAsJsonAsync(app.School($"bills/{billId}/amount"), new { NewAmount = 180m, Reason = "Fewer papers" }));
         Assert.Equal(180m, Dec(changed, "originalAmount"));
         Assert.Equal(130m, Dec(changed, "amountDue"));
-        var cancelled = await Read(_admin.PostAsJsonAsync(app.School($"bills/{billId}/cancel"), new { CancellationReason = "Left the school" }));
+        var cancelled = await ReadAsync(_admin.PostAsJsonAsync(app.School($"bills/{billId}/cancel"), new { CancellationReason = "Left the school" }));
         Assert.Equal("Cancelled", cancelled.GetProperty("status").GetString());
 
-        var audit = (await Read(_admin.GetAsync(app.School($"bills/{billId}/audit")))).EnumerateArray().ToList();
+        var audit = (await ReadAsync(_admin.GetAsync(app.School($"bills/{billId}/audit")))).EnumerateArray().ToList();
         Assert.Equal(["BillGenerated", "BillExcluded", "AmountUpdated", "BillCancelled"], audit.Select(a => a.GetProperty("action").GetString()));
         var amountChange = audit.Single(a => a.GetProperty("action").GetString() == "AmountUpdated");
         Assert.Equal(200m, Dec(amountChange, "oldAmount"));
         Assert.Equal(180m, Dec(amountChange, "amount"));
-        Assert.Equal(4, (await Read(_admin.GetAsync(app.School($"bills/audit?studentBillId={billId}")))).GetProperty("totalCount").GetInt32());
-        var one = await Read(_admin.GetAsync(app.School($"bills/audit/{amountChange.GetProperty("id")}")));
+        Assert.Equal(4, (await ReadAsync(_admin.GetAsync(app.School($"bills/audit?studentBillId={billId}")))).GetProperty("totalCount").GetInt32());
+        var one = await ReadAsync(_admin.GetAsync(app.School($"bills/audit/{amountChange.GetProperty("id")}")));
         Assert.Equal("Fewer papers", one.GetProperty("note").GetString());
     }
 
@@ -214,7 +202,7 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
 
         Assert.Equal(150m, Dec(payment, "amountPaid"));
         Assert.Equal(HttpStatusCode.BadRequest, over.StatusCode);
-        var bill = await Read(_admin.GetAsync(app.School($"bills/{billId}")));
+        var bill = await ReadAsync(_admin.GetAsync(app.School($"bills/{billId}")));
         Assert.Equal(150m, Dec(bill, "amountPaid"));
         Assert.Equal(250m, Dec(bill, "amountDue"));
         Assert.Equal("PartiallyPaid", bill.GetProperty("status").GetString());
@@ -231,15 +219,15 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
         var first = await PayAsync(billId, 40m, "Cheque", reference);
         await PayAsync(billId, 60m);
 
-        var searched = await Read(_admin.GetAsync(app.School($"payments?searchField=ReferenceNo&search={reference}")));
-        var forBill = (await Read(_admin.GetAsync(app.School($"bills/{billId}/payments")))).EnumerateArray().ToList();
-        var byId = await Read(_admin.GetAsync(app.School($"payments/{first.GetProperty("id")}")));
+        var searched = await ReadAsync(_admin.GetAsync(app.School($"payments?searchField=ReferenceNo&search={reference}")));
+        var forBill = (await ReadAsync(_admin.GetAsync(app.School($"bills/{billId}/payments")))).EnumerateArray().ToList();
+        var byId = await ReadAsync(_admin.GetAsync(app.School($"payments/{first.GetProperty("id")}")));
 
         Assert.Equal(first.GetProperty("id").GetGuid(), Assert.Single(searched.GetProperty("items").EnumerateArray()).GetProperty("id").GetGuid());
         Assert.Equal(100m, forBill.Sum(p => Dec(p, "amountPaid")));
         Assert.Equal("Cheque", byId.GetProperty("method").GetString());
         Assert.Equal("Nana Owusu", byId.GetProperty("studentName").GetString());
-        Assert.True((await Read(_admin.GetAsync(app.School("payments?pageSize=100")))).GetProperty("totalCount").GetInt32() >= 2);
+        Assert.True((await ReadAsync(_admin.GetAsync(app.School("payments?pageSize=100")))).GetProperty("totalCount").GetInt32() >= 2);
     }
 
     [Fact]
@@ -252,7 +240,7 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
         var first = await PayAsync(billId, 200m, "Cash", "RCPT-FIRST");
         await PayAsync(billId, 200m);
 
-        var text = await PdfTextAsync(await Read(_admin.GetAsync(app.School($"payments/{first.GetProperty("id")}/receipt"))));
+        var text = await PdfTextAsync(await ReadAsync(_admin.GetAsync(app.School($"payments/{first.GetProperty("id")}/receipt"))));
 
         Assert.Contains("Serwa Owusu", text);
         Assert.Contains("RCPT-FIRST", text);
@@ -267,14 +255,14 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
         var student = students[0];
         await TemplateAsync(await CategoryAsync("PTA"), 60m, 0, classId);
         await TemplateAsync(await CategoryAsync("ICT"), 90m, 0, classId);
-        var pta = (await Read(_admin.GetAsync(app.School($"students/{student}/billing?pageSize=10")))).GetProperty("items").EnumerateArray()
+        var pta = (await ReadAsync(_admin.GetAsync(app.School($"students/{student}/billing?pageSize=10")))).GetProperty("items").EnumerateArray()
             .Single(b => b.GetProperty("feeCategoryName").GetString()!.StartsWith("PTA"));
         await PayAsync(pta.GetProperty("id").GetGuid(), 20m, "Cash", "PTA-PART");
 
-        var summary = await Read(_admin.GetAsync(app.School($"students/{student}/billing/summary")));
-        var history = (await Read(_admin.GetAsync(app.School($"students/{student}/billing?pageSize=10")))).GetProperty("items").EnumerateArray().ToList();
-        var payments = await Read(_admin.GetAsync(app.School($"students/{student}/payments")));
-        var statement = await PdfTextAsync(await Read(_admin.GetAsync(app.School($"students/{student}/bills"))));
+        var summary = await ReadAsync(_admin.GetAsync(app.School($"students/{student}/billing/summary")));
+        var history = (await ReadAsync(_admin.GetAsync(app.School($"students/{student}/billing?pageSize=10")))).GetProperty("items").EnumerateArray().ToList();
+        var payments = await ReadAsync(_admin.GetAsync(app.School($"students/{student}/payments")));
+        var statement = await PdfTextAsync(await ReadAsync(_admin.GetAsync(app.School($"students/{student}/bills"))));
 
         Assert.Equal(2, summary.GetProperty("billCount").GetInt32());
         Assert.Equal(150m, Dec(summary, "totalOriginalAmount"));
@@ -291,22 +279,22 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
     {
         var (classId, _) = await ClassAsync("Afi");
         await TemplateAsync(await CategoryAsync("Dashboard"), 70m, 0, classId);
-        var expenseCategory = (await Read(_admin.PostAsJsonAsync(app.School("expenses/categories"), new { Name = "Repairs" }))).GetProperty("id").GetGuid();
+        var expenseCategory = (await ReadAsync(_admin.PostAsJsonAsync(app.School("expenses/categories"), new { Name = "Repairs" }))).GetProperty("id").GetGuid();
         var form = new MultipartFormDataContent
         {
             { new StringContent(expenseCategory.ToString()), "ExpenseCategoryId" }, { new StringContent("Roof repair"), "Description" },
             { new StringContent("75.50"), "AmountMajor" }, { new StringContent("2025-02-03"), "ExpenseDate" },
         };
-        await Read(_admin.PostAsync(app.School("expenses"), form));
+        await ReadAsync(_admin.PostAsync(app.School("expenses"), form));
 
-        var dashboard = await Read(_admin.GetAsync(app.School("dashboard")));
+        var dashboard = await ReadAsync(_admin.GetAsync(app.School("dashboard")));
 
         var bills = await BillsAsync("");
         Assert.Equal(bills.Count, dashboard.GetProperty("billCount").GetInt32());
         Assert.Equal(bills.Where(b => b.GetProperty("status").GetString() != "Cancelled").Sum(b => Dec(b, "amountDue")), Dec(dashboard, "totalOutstandingAmount"));
         Assert.Equal(bills.Sum(b => Dec(b, "amountPaid")), Dec(dashboard, "totalCollectedAmount"));
-        Assert.Equal((await Read(_admin.GetAsync(app.School("payments")))).GetProperty("totalCount").GetInt32(), dashboard.GetProperty("paymentCount").GetInt32());
-        Assert.Equal(Dec(await Read(_admin.GetAsync(app.School("expenses/summary"))), "totalMajor"), Dec(dashboard, "totalExpensesAmount"));
+        Assert.Equal((await ReadAsync(_admin.GetAsync(app.School("payments")))).GetProperty("totalCount").GetInt32(), dashboard.GetProperty("paymentCount").GetInt32());
+        Assert.Equal(Dec(await ReadAsync(_admin.GetAsync(app.School("expenses/summary"))), "totalMajor"), Dec(dashboard, "totalExpensesAmount"));
         Assert.True(Dec(dashboard, "totalExpensesAmount") >= 75.50m);
     }
 
@@ -314,26 +302,26 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
     public async Task Dashboard_charts_sum_fees_by_week_expenses_by_month_and_count_genders_by_class()
     {
         var (classId, students) = await ClassAsync("Akos", "Edem");
-        await app.AddStudentAsync("Kwaku", "Owusu", classId, "Male");
+        await app.AddStudentAsync(classId, "Kwaku", "Owusu", new() { ["Gender"] = "Male" });
         await TemplateAsync(await CategoryAsync("Charts"), 500m, 0, classId);
         var bills = await BillsAsync($"searchField=FirstName&search=Akos");
         var billId = bills.Single(b => b.GetProperty("studentId").GetGuid() == students[0]).GetProperty("id").GetGuid();
         await PayAsync(billId, 100m, date: "2024-01-08");
         await PayAsync(billId, 50m, date: "2024-01-10");
         await PayAsync(billId, 25m, date: "2024-01-15");
-        var expenseCategory = (await Read(_admin.PostAsJsonAsync(app.School("expenses/categories"), new { Name = "Chart costs" }))).GetProperty("id").GetGuid();
+        var expenseCategory = (await ReadAsync(_admin.PostAsJsonAsync(app.School("expenses/categories"), new { Name = "Chart costs" }))).GetProperty("id").GetGuid();
         foreach (var (amount, date) in new[] { ("10", "2023-03-02"), ("15.25", "2023-03-28"), ("40", "2023-05-01") })
-            await Read(_admin.PostAsync(app.School("expenses"), new MultipartFormDataContent
+            await ReadAsync(_admin.PostAsync(app.School("expenses"), new MultipartFormDataContent
             {
                 { new StringContent(expenseCategory.ToString()), "ExpenseCategoryId" }, { new StringContent("Chart item"), "Description" },
                 { new StringContent(amount), "AmountMajor" }, { new StringContent(date), "ExpenseDate" },
             }));
 
-        var fees = (await Read(_admin.GetAsync(app.School($"dashboard/charts/fees-weekly?academicYearId={app.AcademicYearId}")))).EnumerateArray()
+        var fees = (await ReadAsync(_admin.GetAsync(app.School($"dashboard/charts/fees-weekly?academicYearId={app.AcademicYearId}")))).EnumerateArray()
             .ToDictionary(p => p.GetProperty("bucket").GetString()!, p => Dec(p, "value"));
-        var expenses = (await Read(_admin.GetAsync(app.School("dashboard/charts/expenses-monthly?from=2023-01-01&to=2023-12-31")))).EnumerateArray()
+        var expenses = (await ReadAsync(_admin.GetAsync(app.School("dashboard/charts/expenses-monthly?from=2023-01-01&to=2023-12-31")))).EnumerateArray()
             .Select(p => (p.GetProperty("bucket").GetString(), Dec(p, "value"))).ToList();
-        var genders = (await Read(_admin.GetAsync(app.School("dashboard/charts/gender-ratio")))).EnumerateArray()
+        var genders = (await ReadAsync(_admin.GetAsync(app.School("dashboard/charts/gender-ratio")))).EnumerateArray()
             .Single(p => p.GetProperty("className").GetString()!.StartsWith("Class ") && p.GetProperty("male").GetInt32() == 1);
 
         Assert.Equal(150m, fees["2024-01-07"]);

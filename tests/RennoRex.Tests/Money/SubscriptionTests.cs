@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Money;
 
@@ -14,11 +15,9 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
 {
     private readonly HttpClient _admin = app.Admin;
 
-    private static Task<JsonElement> Read(Task<HttpResponseMessage> response) => response.ContinueWith(r => SchoolApp.ReadAsync(r.Result)).Unwrap();
-
     private async Task<(string Status, DateTimeOffset EndsAt)> SubscriptionAsync()
     {
-        var school = await Read(app.Platform.GetAsync($"/platform/schools/{app.SchoolId}"));
+        var school = await ReadAsync(app.Platform.GetAsync($"/platform/schools/{app.SchoolId}"));
         return (school.GetProperty("subscriptionStatus").GetString()!, school.GetProperty("subscriptionEndsAt").GetDateTimeOffset());
     }
 
@@ -27,16 +26,16 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
     /// <summary>The school pays its plan by card: the payment starts unpaid at Paystack, then Paystack reports it paid.</summary>
     private async Task<JsonElement> PayPlanAsync()
     {
-        var payment = await Read(_admin.PostAsync(app.School("subscription/pay"), null));
+        var payment = await ReadAsync(_admin.PostAsync(app.School("subscription/pay"), null));
         return await app.PaystackPaidAsync(payment.GetProperty("reference").GetString()!);
     }
 
     /// <summary>A platform invoice for the school, made as a Paystack payment request.</summary>
     private Task<JsonElement> InvoiceAsync(decimal amount) =>
-        Read(app.Platform.PostAsJsonAsync("/platform/invoices", new { app.SchoolId, AmountMajor = amount, Description = "Renewal", DueAt = DateTimeOffset.UtcNow.AddDays(7) }));
+        ReadAsync(app.Platform.PostAsJsonAsync("/platform/invoices", new { app.SchoolId, AmountMajor = amount, Description = "Renewal", DueAt = DateTimeOffset.UtcNow.AddDays(7) }));
 
     private async Task<JsonElement> SchoolInvoiceAsync(JsonElement invoice) =>
-        Assert.Single((await Read(_admin.GetAsync(app.School($"invoices?q={invoice.GetProperty("reference")}")))).GetProperty("items").EnumerateArray());
+        Assert.Single((await ReadAsync(_admin.GetAsync(app.School($"invoices?q={invoice.GetProperty("reference")}")))).GetProperty("items").EnumerateArray());
 
     [Fact]
     public async Task The_school_pays_its_plan_and_its_subscription_runs_a_month_longer()
@@ -47,7 +46,7 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
 
         Assert.Equal(10000, charged.GetProperty("amount").GetInt64());
         Assert.Equal("subscription", charged.GetProperty("metadata").GetProperty("paymentType").GetString());
-        var after = await MoneyApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != before.EndsAt);
+        var after = await SchoolApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != before.EndsAt);
         Assert.Equal("Active", after.Status);
         Assert.InRange(after.EndsAt, Later(before.EndsAt).AddMonths(1).AddMinutes(-1), Later(before.EndsAt).AddMonths(1).AddMinutes(1));
     }
@@ -55,12 +54,12 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
     [Fact]
     public async Task Plan_usage_counts_the_roll_and_a_paying_school_switches_only_to_a_plan_its_roll_fits()
     {
-        var usage = await Read(_admin.GetAsync(app.School("subscription/usage")));
+        var usage = await ReadAsync(_admin.GetAsync(app.School("subscription/usage")));
         Assert.Equal(2, usage.GetProperty("studentsOnRoll").GetInt32());
         Assert.Equal(1000, usage.GetProperty("maxActiveStudents").GetInt32());
         await PayPlanAsync();
-        await MoneyApp.EventuallyAsync(SubscriptionAsync, s => s.Status == "Active");
-        Guid Plan(string code, int students) => Read(app.Platform.PostAsJsonAsync("/platform/plans", new
+        await SchoolApp.EventuallyAsync(SubscriptionAsync, s => s.Status == "Active");
+        Guid Plan(string code, int students) => ReadAsync(app.Platform.PostAsJsonAsync("/platform/plans", new
         {
             Code = code + app.Tag, Name = code, AmountMajor = 50m, StudentCount = students, StaffCount = 10, RecordYears = 5, ParentPortalEnabled = true,
             FeeBillingEnabled = true, ExpenseTrackingEnabled = true, InventoryManagementEnabled = true,
@@ -71,7 +70,7 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
 
         Assert.Contains("You have 2 students on your roll", await tooSmall.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.NoContent, fits.StatusCode);
-        usage = await Read(_admin.GetAsync(app.School("subscription/usage")));
+        usage = await ReadAsync(_admin.GetAsync(app.School("subscription/usage")));
         Assert.Equal("Medium", usage.GetProperty("plan").GetString());
         Assert.Equal(50, usage.GetProperty("maxActiveStudents").GetInt32());
         Assert.Equal(HttpStatusCode.NoContent, (await _admin.PutAsJsonAsync(app.School("subscription/plan"), new { app.PlanId })).StatusCode);
@@ -83,8 +82,8 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
         var invoice = await InvoiceAsync(250m);
 
         var listed = await SchoolInvoiceAsync(invoice);
-        var unpaid = await Read(_admin.GetAsync(app.School("invoices?status=unpaid&pageSize=100")));
-        var paid = await Read(_admin.GetAsync(app.School("invoices?status=paid&pageSize=100")));
+        var unpaid = await ReadAsync(_admin.GetAsync(app.School("invoices?status=unpaid&pageSize=100")));
+        var paid = await ReadAsync(_admin.GetAsync(app.School("invoices?status=paid&pageSize=100")));
 
         Assert.Equal(25000, listed.GetProperty("amount").GetInt64());
         Assert.StartsWith("PRQ_", listed.GetProperty("requestCode").GetString());
@@ -110,7 +109,7 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
     {
         var first = await SchoolInvoiceAsync(await InvoiceAsync(100m));
         var second = await SchoolInvoiceAsync(await InvoiceAsync(100m));
-        async Task SendAsync(string evt, JsonElement invoice) => (await app.WebhookAsync(client => Outside.PaystackWebhookAsync(client, new
+        async Task SendAsync(string evt, JsonElement invoice) => (await Outside.PaystackWebhookAsync(app.NewClient(), new
         {
             @event = evt,
             data = new
@@ -118,20 +117,20 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
                 invoice_number = long.Parse(invoice.GetProperty("reference").GetString()!), request_code = invoice.GetProperty("requestCode").GetString(),
                 amount = invoice.GetProperty("amount").GetInt64(), status = evt == "paymentrequest.pending" ? "pending" : "success", paid_at = DateTimeOffset.UtcNow.ToString("O"),
             },
-        }))).EnsureSuccessStatusCode();
+        })).EnsureSuccessStatusCode();
         async Task<bool> PaidAsync(JsonElement invoice) => (await SchoolInvoiceAsync(invoice)).GetProperty("paidAt").ValueKind != JsonValueKind.Null;
 
         await SendAsync("paymentrequest.pending", first);
-        var activity = await MoneyApp.EventuallyAsync(() => Read(_admin.GetAsync(app.School("activity?pageSize=50"))),
+        var activity = await SchoolApp.EventuallyAsync(() => ReadAsync(_admin.GetAsync(app.School("activity?pageSize=50"))),
             a => a.GetProperty("items").EnumerateArray().Any(i => i.GetProperty("action").GetString() == "subscription.invoice_created"));
         Assert.Contains(activity.GetProperty("items").EnumerateArray(), i => i.GetProperty("summary").GetString()!.Contains(first.GetProperty("reference").GetString()!));
         Assert.False(await PaidAsync(first));
 
         var start = await SubscriptionAsync();
         await SendAsync("paymentrequest.success", first);
-        var renewed = await MoneyApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != start.EndsAt);
+        var renewed = await SchoolApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != start.EndsAt);
         await SendAsync("invoice.paid", second);
-        var renewedAgain = await MoneyApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != renewed.EndsAt);
+        var renewedAgain = await SchoolApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != renewed.EndsAt);
 
         Assert.True(await PaidAsync(first) && await PaidAsync(second));
         Assert.Equal("Active", renewed.Status);
@@ -142,21 +141,21 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
     [Fact]
     public async Task Sms_credit_is_bought_in_tiers_and_added_once_paystack_reports_the_payment()
     {
-        var tiers = (await Read(_admin.GetAsync(app.School("sms-topup/pricing")))).GetProperty("tiers").EnumerateArray()
+        var tiers = (await ReadAsync(_admin.GetAsync(app.School("sms-topup/pricing")))).GetProperty("tiers").EnumerateArray()
             .Select(t => (t.GetProperty("multiplier").GetInt32(), t.GetProperty("quantity").GetInt32(), t.GetProperty("amount").GetDecimal())).ToList();
         Assert.Equal([(1, 100, 10m), (2, 200, 20m)], tiers);
-        async Task<int> BalanceAsync() => (await Read(_admin.GetAsync(app.School("profile")))).GetProperty("schoolSMSBalance").GetInt32();
+        async Task<int> BalanceAsync() => (await ReadAsync(_admin.GetAsync(app.School("profile")))).GetProperty("schoolSMSBalance").GetInt32();
         var before = await BalanceAsync();
 
-        var purchase = await Read(_admin.PostAsJsonAsync(app.School("sms-topup/purchase"), new { Multiplier = 2 }));
+        var purchase = await ReadAsync(_admin.PostAsJsonAsync(app.School("sms-topup/purchase"), new { Multiplier = 2 }));
         Assert.Equal(before, await BalanceAsync());
         var charged = await app.PaystackPaidAsync(purchase.GetProperty("reference").GetString()!);
 
         Assert.Equal(2000, charged.GetProperty("amount").GetInt64());
-        Assert.Equal(before + 200, await MoneyApp.EventuallyAsync(BalanceAsync, b => b != before));
+        Assert.Equal(before + 200, await SchoolApp.EventuallyAsync(BalanceAsync, b => b != before));
         Assert.Equal(HttpStatusCode.BadRequest, (await _admin.PostAsJsonAsync(app.School("sms-topup/purchase"), new { Multiplier = 3 })).StatusCode);
-        var history = await Read(_admin.GetAsync(app.School("sms-topup/usage-history")));
-        var breakdown = (await Read(_admin.GetAsync(app.School("sms-topup/usage-breakdown")))).EnumerateArray().ToList();
+        var history = await ReadAsync(_admin.GetAsync(app.School("sms-topup/usage-history")));
+        var breakdown = (await ReadAsync(_admin.GetAsync(app.School("sms-topup/usage-breakdown")))).EnumerateArray().ToList();
         Assert.Equal(history.GetProperty("totalCount").GetInt32(), breakdown.Sum(r => r.GetProperty("count").GetInt32()));
     }
 }

@@ -3,8 +3,7 @@ using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
-using ZalraNex.Database;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Money;
 
@@ -78,15 +77,13 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
 {
     private readonly HttpClient _admin = app.Admin;
 
-    private static Task<JsonElement> Read(Task<HttpResponseMessage> response) => response.ContinueWith(r => SchoolApp.ReadAsync(r.Result)).Unwrap();
-
     [Fact]
     public async Task A_fee_paid_online_is_recorded_on_the_bill_and_credited_to_the_wallet_once_paystack_reports_it()
     {
         var bill = await app.BillAsync(app.AmaId, "Tuition");
         var balance = await app.BalanceAsync();
         var reference = await app.ParentStartsPayingAsync(100m);
-        Assert.Equal(0, (await Read(_admin.GetAsync(app.School($"payments?searchField=ReferenceNo&search={reference}")))).GetProperty("totalCount").GetInt32());
+        Assert.Equal(0, (await ReadAsync(_admin.GetAsync(app.School($"payments?searchField=ReferenceNo&search={reference}")))).GetProperty("totalCount").GetInt32());
 
         var charged = await app.PaystackPaidAsync(reference);
 
@@ -119,8 +116,8 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
             return request;
         }
 
-        var forged = await app.WebhookAsync(client => client.SendAsync(Callback(null)));
-        var fromHubtel = await app.WebhookAsync(client => client.SendAsync(Callback("127.0.0.1")));
+        var forged = await app.NewClient().SendAsync(Callback(null));
+        var fromHubtel = await app.NewClient().SendAsync(Callback("127.0.0.1"));
 
         Assert.Equal(HttpStatusCode.Forbidden, forged.StatusCode);
         Assert.Equal(HttpStatusCode.OK, fromHubtel.StatusCode);
@@ -135,9 +132,9 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
     {
         await app.PaidOnlineAsync(120m);
 
-        var balance = await Read(_admin.GetAsync(app.School("wallet/balance")));
-        var entry = (await Read(_admin.GetAsync(app.School("wallet/entries")))).GetProperty("items")[0];
-        var activity = (await Read(_admin.GetAsync(app.School("wallet/activity")))).GetProperty("items")[0];
+        var balance = await ReadAsync(_admin.GetAsync(app.School("wallet/balance")));
+        var entry = (await ReadAsync(_admin.GetAsync(app.School("wallet/entries")))).GetProperty("items")[0];
+        var activity = (await ReadAsync(_admin.GetAsync(app.School("wallet/activity")))).GetProperty("items")[0];
 
         Assert.Equal(balance.GetProperty("balanceMajor").GetDecimal() - balance.GetProperty("pendingOutgoingMajor").GetDecimal(), balance.GetProperty("availableBalanceMajor").GetDecimal());
         Assert.Equal(("Credit", "FeePayment", 120m), (entry.GetProperty("direction").GetString(), entry.GetProperty("reason").GetString(), entry.GetProperty("amountMajor").GetDecimal()));
@@ -151,38 +148,36 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
     {
         await app.PaidOnlineAsync(60m);
         var balance = await app.BalanceAsync();
-        var available = (await Read(_admin.GetAsync(app.School("wallet/balance")))).GetProperty("availableBalanceMajor").GetDecimal();
+        var available = (await ReadAsync(_admin.GetAsync(app.School("wallet/balance")))).GetProperty("availableBalanceMajor").GetDecimal();
         var withdrawal = new
         {
             AmountMajor = 20m, RecipientType = "mobile_money", RecipientAccountNumber = "0241234567", RecipientBankOrMomoCode = "MTN",
             RecipientName = "Hillside School", Description = "Office float",
         };
 
-        var requested = await Read(_admin.PostAsJsonAsync(app.School("transfers/withdraw"), withdrawal));
+        var requested = await ReadAsync(_admin.PostAsJsonAsync(app.School("transfers/withdraw"), withdrawal));
         var again = await _admin.PostAsJsonAsync(app.School("transfers/withdraw"), withdrawal);
 
         Assert.Equal(21m, requested.GetProperty("totalAmountMajor").GetDecimal());
         Assert.Contains("already pending", await again.Content.ReadAsStringAsync());
-        var history = (await Read(_admin.GetAsync(app.School("transfers")))).GetProperty("items")[0];
+        var history = (await ReadAsync(_admin.GetAsync(app.School("transfers")))).GetProperty("items")[0];
         Assert.Equal((requested.GetProperty("id").GetGuid(), 1), (history.GetProperty("id").GetGuid(), history.GetProperty("lineCount").GetInt32()));
-        var queued = (await Read(app.Platform.GetAsync("/platform/transfers?pageSize=100"))).GetProperty("items").EnumerateArray()
+        var queued = (await ReadAsync(app.Platform.GetAsync("/platform/transfers?pageSize=100"))).GetProperty("items").EnumerateArray()
             .Single(r => r.GetProperty("id").GetGuid() == requested.GetProperty("id").GetGuid());
         Assert.Equal(1, queued.GetProperty("lineCount").GetInt32());
-        Assert.Equal(available - 21m, (await Read(_admin.GetAsync(app.School("wallet/balance")))).GetProperty("availableBalanceMajor").GetDecimal());
+        Assert.Equal(available - 21m, (await ReadAsync(_admin.GetAsync(app.School("wallet/balance")))).GetProperty("availableBalanceMajor").GetDecimal());
 
         // The platform's execution (owner, password and two-factor code) sends the line to Paystack under its
         // reference, read here from the store; Paystack then reports the transfer under that reference.
-        string reference;
-        using (var scope = app.Services.CreateScope())
-            reference = await scope.ServiceProvider.GetRequiredService<AppDbContext>().SchoolTransferRequestLines
-                .Where(l => l.SchoolTransferRequestId == requested.GetProperty("id").GetGuid()).Select(l => l.PaystackReference).SingleAsync();
-        (await app.WebhookAsync(client => Outside.PaystackWebhookAsync(client, new { @event = "transfer.success", data = new { reference, amount = 2100, status = "success" } }))).EnsureSuccessStatusCode();
+        var reference = await app.DbAsync(db => db.SchoolTransferRequestLines
+            .Where(l => l.SchoolTransferRequestId == requested.GetProperty("id").GetGuid()).Select(l => l.PaystackReference).SingleAsync());
+        (await Outside.PaystackWebhookAsync(app.NewClient(), new { @event = "transfer.success", data = new { reference, amount = 2100, status = "success" } })).EnsureSuccessStatusCode();
 
-        var done = await MoneyApp.EventuallyAsync(async () => (await Read(_admin.GetAsync(app.School("transfers")))).GetProperty("items")[0],
+        var done = await SchoolApp.EventuallyAsync(async () => (await ReadAsync(_admin.GetAsync(app.School("transfers")))).GetProperty("items")[0],
             r => r.GetProperty("status").GetString() == "Completed");
         Assert.Equal("Completed", done.GetProperty("status").GetString());
         Assert.Equal(balance - 21m, await app.BalanceAsync());
-        var debit = (await Read(_admin.GetAsync(app.School("wallet/entries")))).GetProperty("items")[0];
+        var debit = (await ReadAsync(_admin.GetAsync(app.School("wallet/entries")))).GetProperty("items")[0];
         Assert.Equal(("Debit", "WalletWithdrawal", 21m), (debit.GetProperty("direction").GetString(), debit.GetProperty("reason").GetString(), debit.GetProperty("amountMajor").GetDecimal()));
     }
 
@@ -190,25 +185,20 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
     public async Task An_approved_payroll_run_is_sent_for_payout_review_with_a_line_for_each_staff_member_with_a_payout_account()
     {
         await app.PaidOnlineAsync(40m);
-        var staff = (await Read(_admin.PostAsync(app.School("staff"), new MultipartFormDataContent
-        {
-            { new StringContent("Abena"), "FirstName" }, { new StringContent("Asante"), "LastName" }, { new StringContent("Female"), "Gender" },
-            { new StringContent($"abena-{app.Tag}@school.test"), "Email" }, { new StringContent(Outside.NewPhone()), "PhoneNumber" },
-            { new StringContent("3 School Lane"), "Address" }, { new StringContent("Kojo Asante"), "EmergencyName" }, { new StringContent(Outside.NewPhone()), "EmergencyNumber" },
-        }))).GetProperty("id").GetGuid();
-        await Read(_admin.PutAsJsonAsync(app.School($"payroll/staff/{staff}/profile"), new
+        var staff = SchoolApp.Id(await app.AddStaffAsync("Abena", "Asante"));
+        await ReadAsync(_admin.PutAsJsonAsync(app.School($"payroll/staff/{staff}/profile"), new
         {
             BasicSalaryMajor = 40m, PayoutChannel = "MobileMoney", MomoNetwork = "MTN", MomoNumber = "0241234567", ResolvedAccountName = "Abena Asante",
         }));
-        await Read(app.Platform.PostAsJsonAsync("/platform/statutory-rate-tables", new
+        await ReadAsync(app.Platform.PostAsJsonAsync("/platform/statutory-rate-tables", new
         {
             SsnitEmployeeTier1RatePercent = 5.5m, Tier2EmployeeRatePercent = 0m, SsnitEmployerRatePercent = 13m,
             PayeBands = new[] { new { FromMajor = 0m, ToMajor = (decimal?)null, RatePercent = 0m } }, EffectiveFrom = new DateOnly(2020, 1, 1),
         }));
-        var run = await Read(_admin.PostAsJsonAsync(app.School("payroll/runs"), new { DateTime.UtcNow.Year, DateTime.UtcNow.Month }));
-        await Read(_admin.PostAsync(app.School($"payroll/runs/{run.GetProperty("id")}/approve"), null));
+        var run = await ReadAsync(_admin.PostAsJsonAsync(app.School("payroll/runs"), new { DateTime.UtcNow.Year, DateTime.UtcNow.Month }));
+        await ReadAsync(_admin.PostAsync(app.School($"payroll/runs/{run.GetProperty("id")}/approve"), null));
 
-        var requested = await Read(_admin.PostAsJsonAsync(app.School($"transfers/payroll-runs/{run.GetProperty("id")}"), new { }));
+        var requested = await ReadAsync(_admin.PostAsJsonAsync(app.School($"transfers/payroll-runs/{run.GetProperty("id")}"), new { }));
 
         Assert.Equal(("PayrollDisbursement", "PendingReview", 1), (requested.GetProperty("kind").GetString(), requested.GetProperty("status").GetString(), requested.GetProperty("lineCount").GetInt32()));
         Assert.Equal(37.80m, requested.GetProperty("totalAmountMajor").GetDecimal());
@@ -219,8 +209,8 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
     [Fact]
     public async Task Transfer_banks_are_listed_and_an_account_name_is_looked_up()
     {
-        var banks = await Read(_admin.GetAsync(app.School("transfers/lookup/banks?type=ghipss")));
-        var resolved = await Read(_admin.GetAsync(app.School("transfers/lookup/resolve?bankCode=300301&accountNumber=0012345678")));
+        var banks = await ReadAsync(_admin.GetAsync(app.School("transfers/lookup/banks?type=ghipss")));
+        var resolved = await ReadAsync(_admin.GetAsync(app.School("transfers/lookup/resolve?bankCode=300301&accountNumber=0012345678")));
         var unknown = await _admin.GetAsync(app.School("transfers/lookup/resolve?bankCode=999999&accountNumber=0012345678"));
 
         Assert.Contains(banks.EnumerateArray(), b => b.GetProperty("name").GetString() == "Local Bank One" && b.GetProperty("code").GetString() == "300301");
@@ -233,10 +223,10 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
     {
         await app.HubtelAccountAsync();
 
-        var banks = await Read(_admin.GetAsync(app.School("hubtel/banks?type=bank")));
-        var wallets = await Read(_admin.GetAsync(app.School("hubtel/banks?type=mobilemoney")));
-        var account = await Read(_admin.GetAsync(app.School("hubtel/resolve/bank?bankCode=300302&accountNumber=0012345678")));
-        var momo = await Read(_admin.GetAsync(app.School("hubtel/resolve/momo?channel=mtn-gh&phoneNumber=0241234567")));
+        var banks = await ReadAsync(_admin.GetAsync(app.School("hubtel/banks?type=bank")));
+        var wallets = await ReadAsync(_admin.GetAsync(app.School("hubtel/banks?type=mobilemoney")));
+        var account = await ReadAsync(_admin.GetAsync(app.School("hubtel/resolve/bank?bankCode=300302&accountNumber=0012345678")));
+        var momo = await ReadAsync(_admin.GetAsync(app.School("hubtel/resolve/momo?channel=mtn-gh&phoneNumber=0241234567")));
 
         Assert.Contains(banks.EnumerateArray(), c => c.GetProperty("name").GetString() == "Standard Chartered Bank" && c.GetProperty("bankCode").GetString() == "300302");
         Assert.Contains(wallets.EnumerateArray(), c => c.GetProperty("name").GetString() == "MTN Mobile Money");
@@ -253,7 +243,7 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
 
         Assert.Equal("Pending", submitted.GetProperty("status").GetString());
         Assert.Contains("isn't verified yet", refused);
-        var account = await Read(_admin.GetAsync(app.School("hubtel-account")));
+        var account = await ReadAsync(_admin.GetAsync(app.School("hubtel-account")));
         Assert.Equal(("Verified", "2017000"), (account.GetProperty("status").GetString(), account.GetProperty("merchantAccount").GetString()));
         Assert.Equal(WalletApp.Certificate, await _admin.GetByteArrayAsync(app.School("hubtel-account/documents/school-certificate")));
         Assert.Equal(HttpStatusCode.OK, (await _admin.PutAsJsonAsync(app.School("payment-provider"), new { Provider = "Hubtel" })).StatusCode);

@@ -10,12 +10,8 @@ namespace RennoRex.Tests.People;
 /// drafts, the activity feed, data exports and the census supplement, the school's deletion request,
 /// its profile and settings, and a change of its admin contact.
 /// </summary>
-public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
+public class AdministrationTests(SchoolApp app) : IClassFixture<SchoolApp>
 {
-    // A 1×1 PNG.
-    private static readonly byte[] Png = Convert.FromBase64String(
-        "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
-
     private HttpClient Admin => app.Admin;
 
     private async Task<int> SmsBalanceAsync() =>
@@ -32,8 +28,8 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
     public async Task Staff_SMS_announcement_texts_each_staff_member_and_spends_the_schools_credit()
     {
         var (firstPhone, secondPhone) = (Outside.NewPhone(), Outside.NewPhone());
-        var first = await Desk.AddStaffAsync(app, "Adwoa", phone: firstPhone);
-        var second = await Desk.AddStaffAsync(app, "Kweku", phone: secondPhone);
+        var first = await app.AddStaffAsync("Adwoa", phone: firstPhone);
+        var second = await app.AddStaffAsync("Kweku", phone: secondPhone);
         var staffIds = new[] { first.GetProperty("id").GetGuid(), second.GetProperty("id").GetGuid() };
 
         var count = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"announcements/recipient-count?targetType=SpecificStaff&staffIds={staffIds[0]}&staffIds={staffIds[1]}")));
@@ -48,11 +44,9 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
         }));
         Assert.Equal(2, created.GetProperty("recipientCount").GetInt32());
 
-        Assert.Equal("Hillside School " + app.Tag + ": Hello Adwoa, Staff meeting - Friday at 2pm in the hall.", Assert.Single(await Desk.SmsAsync(firstPhone)).GetProperty("message").GetString());
-        Assert.Contains("Hello Kweku, Staff meeting", Assert.Single(await Desk.SmsAsync(secondPhone)).GetProperty("message").GetString());
-        for (var tries = 0; await SmsBalanceAsync() != before - 2 && tries < 50; tries++)
-            await Task.Delay(200);
-        Assert.Equal(before - 2, await SmsBalanceAsync());
+        Assert.Equal("Hillside School " + app.Tag + ": Hello Adwoa, Staff meeting - Friday at 2pm in the hall.", Assert.Single(await Outside.SmsAsync(firstPhone)).GetProperty("message").GetString());
+        Assert.Contains("Hello Kweku, Staff meeting", Assert.Single(await Outside.SmsAsync(secondPhone)).GetProperty("message").GetString());
+        Assert.Equal(before - 2, await SchoolApp.EventuallyAsync(SmsBalanceAsync, balance => balance == before - 2));
 
         var listed = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("announcements?page=1&pageSize=50")));
         Assert.Contains(listed.GetProperty("items").EnumerateArray(), a => a.GetProperty("id").GetGuid() == created.GetProperty("id").GetGuid() && a.GetProperty("isActive").GetBoolean());
@@ -66,7 +60,7 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
     public async Task Staff_WhatsApp_announcement_sends_the_announcement_template()
     {
         var whatsApp = Outside.NewPhone();
-        var staff = await Desk.AddStaffAsync(app, "Yaaba", whatsApp: whatsApp);
+        var staff = await app.AddStaffAsync("Yaaba", whatsApp: whatsApp);
         var created = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements"), new
         {
             Title = "Uniform day", Body = "Wear the school cloth on Monday.", TargetType = "SpecificStaff", StaffIds = new[] { staff.GetProperty("id").GetGuid() },
@@ -94,7 +88,7 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
     [Fact]
     public async Task Activity_feed_lists_what_was_done_and_is_marked_read()
     {
-        var staff = await Desk.AddStaffAsync(app, "Feed", phone: Outside.NewPhone());
+        var staff = await app.AddStaffAsync("Feed", phone: Outside.NewPhone());
         await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements"), new
         {
             Title = "Feed check " + app.Tag, Body = "Seen in the feed.", TargetType = "SpecificStaff", StaffIds = new[] { staff.GetProperty("id").GetGuid() },
@@ -114,23 +108,19 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
     [Fact]
     public async Task Data_export_is_made_by_the_maintenance_job_and_holds_the_staff()
     {
-        var staff = await Desk.AddStaffAsync(app, "Exported" + app.Tag);
+        var staff = await app.AddStaffAsync("Exported" + app.Tag);
         var requested = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("data-exports"), new { Categories = "Staff" }));
         Assert.Equal("Queued", requested.GetProperty("status").GetString());
         Assert.Equal(HttpStatusCode.BadRequest, (await Admin.PostAsJsonAsync(app.School("data-exports"), new { Categories = "Staff" })).StatusCode);
 
         Assert.Equal(HttpStatusCode.Accepted, (await app.Platform.PostAsync("/platform/schools/maintenance-job/run", null)).StatusCode);
-        JsonElement export = default;
-        for (var tries = 0; tries < 100; tries++)
-        {
-            export = (await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("data-exports")))).EnumerateArray().Single(e => e.GetProperty("id").GetGuid() == requested.GetProperty("id").GetGuid());
-            if (export.GetProperty("status").GetString() != "Queued" && export.GetProperty("status").GetString() != "Processing") break;
-            await Task.Delay(200);
-        }
+        var export = await SchoolApp.EventuallyAsync(
+            async () => (await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("data-exports")))).EnumerateArray().Single(e => e.GetProperty("id").GetGuid() == requested.GetProperty("id").GetGuid()),
+            e => e.GetProperty("status").GetString() is not ("Queued" or "Processing"));
         Assert.Equal("Ready", export.GetProperty("status").GetString());
         await Outside.MailAsync(app.AdminEmail, "data export is ready");
 
-        using var workbook = new XLWorkbook(new MemoryStream(await Desk.DownloadAsync(Admin, export.GetProperty("fileProxyUrl").GetString()!)));
+        using var workbook = new XLWorkbook(new MemoryStream(await app.DownloadAsync(export.GetProperty("fileProxyUrl").GetString()!)));
         var sheet = Assert.Single(workbook.Worksheets);
         Assert.Contains(sheet.CellsUsed(), c => c.GetString() == staff.GetProperty("employeeNumber").GetString());
         Assert.Contains(sheet.CellsUsed(), c => c.GetString() == "Exported" + app.Tag);
@@ -159,19 +149,15 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
     {
         // Confirming a deletion switches the school off and signs everyone out, so this runs on a
         // school of its own.
-        var slug = "closing-" + app.Tag;
-        var (office, head) = ($"closing-office-{app.Tag}@school.test", $"closing-head-{app.Tag}@school.test");
-        var schoolId = (await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/schools", new
-        {
-            Name = "Closing School " + app.Tag, Slug = slug, Email = office, Phone = Outside.NewPhone(), Address = "3 Bay Road, Accra", Motto = "Farewell",
-            AdminEmail = head, AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial", Domain = "",
-        }))).GetProperty("school").GetProperty("id").GetGuid();
-        var password = Desk.After(await Outside.MailAsync(head, "is Live"), "Temporary password:");
+        var schoolId = await app.AddSchoolAsync("Closing School");
+        var slug = app.SlugOf("Closing School");
+        var (office, head) = ($"{slug}@school.test", app.AdminEmailOf("Closing School"));
+        var password = Outside.ValueAfter(await Outside.MailAsync(head, "is Live"), "Temporary password:");
         var (admin, _) = await Desk.SignInAsync(app, head, password);
         var path = $"/school/{schoolId}/deletion-requests";
 
         Assert.Equal(HttpStatusCode.NoContent, (await admin.PostAsync(path + "/start", null)).StatusCode);
-        var code = Desk.Code(await Outside.MailAsync(office, "Confirm account deletion"));
+        var code = Outside.SixDigitCode(await Outside.MailAsync(office, "Confirm account deletion"));
         var confirmed = await SchoolApp.ReadAsync(await admin.PostAsJsonAsync(path + "/confirm", new { Code = code }));
         Assert.Equal("Pending", confirmed.GetProperty("status").GetString());
         Assert.InRange(confirmed.GetProperty("scheduledDeletionAt").GetDateTimeOffset(), DateTimeOffset.UtcNow.AddDays(29), DateTimeOffset.UtcNow.AddDays(31));
@@ -181,7 +167,7 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
 
         var visitor = app.NewClient();
         Assert.Equal(HttpStatusCode.NoContent, (await visitor.PostAsync($"/public/{slug}/deletion-requests/cancel/start", null)).StatusCode);
-        var cancelCode = Desk.Code(await Outside.MailAsync(office, "Confirm cancelling deletion"));
+        var cancelCode = Outside.SixDigitCode(await Outside.MailAsync(office, "Confirm cancelling deletion"));
         Assert.Equal(HttpStatusCode.NoContent, (await visitor.PostAsJsonAsync($"/public/{slug}/deletion-requests/cancel/confirm", new { Code = cancelCode })).StatusCode);
 
         (admin, _) = await Desk.SignInAsync(app, head, password);
@@ -202,7 +188,7 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
             { new StringContent("9 Ridge Road, Accra"), "Address" },
             { new StringContent("Ever upward"), "Motto" },
         };
-        var logo = new ByteArrayContent(Png);
+        var logo = new ByteArrayContent(SchoolApp.Png);
         logo.Headers.ContentType = new("image/png");
         form.Add(logo, "Logo", "logo.png");
         await SchoolApp.ReadAsync(await Admin.PutAsync(app.School("profile"), form));
@@ -211,7 +197,7 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
         Assert.Equal("9 Ridge Road, Accra", profile.GetProperty("address").GetString());
         Assert.Equal("Ever upward", profile.GetProperty("motto").GetString());
         Assert.Equal("0302123456", profile.GetProperty("phone").GetString());
-        Assert.Equal(Png, await Desk.DownloadAsync(Admin, profile.GetProperty("logoUrl").GetString()!));
+        Assert.Equal(SchoolApp.Png, await app.DownloadAsync(profile.GetProperty("logoUrl").GetString()!));
     }
 
     [Fact]
@@ -254,19 +240,19 @@ public class AdministrationTests(DeskApp app) : IClassFixture<DeskApp>
         var oldMail = await Outside.MailAsync(oldEmail, "Confirm changing this school's admin contact");
         Assert.Contains("Confirm this admin contact change", Outside.Text(oldMail));
         Assert.DoesNotContain("payroll", Outside.Text(oldMail), StringComparison.OrdinalIgnoreCase);
-        var authorization = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("admin-contact/old-contact/verify"), new { Code = Desk.Code(oldMail) }));
+        var authorization = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("admin-contact/old-contact/verify"), new { Code = Outside.SixDigitCode(oldMail) }));
 
         await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("admin-contact/request-code"), new
         {
             CurrentPassword = SchoolApp.AdminPassword, NewEmail = newEmail, NewPhone = newPhone, AuthorizationToken = authorization.GetProperty("authorizationToken").GetString(),
         }));
-        var code = Desk.Code(await Outside.MailAsync(newEmail, "Confirm your school's new admin contact"));
-        Assert.Contains(code, (await Desk.SmsAsync(newPhone)).Last().GetProperty("message").GetString());
+        var code = Outside.SixDigitCode(await Outside.MailAsync(newEmail, "Confirm your school's new admin contact"));
+        Assert.Contains(code, (await Outside.SmsAsync(newPhone)).Last().GetProperty("message").GetString());
         await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("admin-contact/confirm"), new { Code = code }));
 
         Assert.Equal((newEmail, newPhone), await AdminContactAsync());
         await Outside.MailAsync(oldEmail, "admin contact was changed");
-        Assert.Contains((await Desk.SmsAsync(oldPhone)).Select(s => s.GetProperty("message").GetString()), m => m!.Contains("admin contact was just changed"));
+        Assert.Contains((await Outside.SmsAsync(oldPhone)).Select(s => s.GetProperty("message").GetString()), m => m!.Contains("admin contact was just changed"));
 
         // The platform's identity check reaches the new contact, under the same heading.
         (await app.Platform.PostAsync($"/platform/schools/{app.SchoolId}/verify-identity/request-code", null)).EnsureSuccessStatusCode();

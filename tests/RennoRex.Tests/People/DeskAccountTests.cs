@@ -10,7 +10,7 @@ namespace RennoRex.Tests.People;
 /// The school desk's account flows, as a browser goes through them: self-serve signup, sign-in,
 /// school selection, sessions, passwords, email change, tours and two-factor sign-in.
 /// </summary>
-public class DeskAccountTests(DeskApp app) : IClassFixture<DeskApp>
+public class DeskAccountTests(SchoolApp app) : IClassFixture<SchoolApp>
 {
     private const string Password = "Desk!Passw0rd";
 
@@ -20,7 +20,7 @@ public class DeskAccountTests(DeskApp app) : IClassFixture<DeskApp>
         var email = $"{name.ToLowerInvariant()}-{Guid.NewGuid():N}@school.test";
         await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("users/invite"),
             new { Name = name, Email = email, PhoneNumber = Outside.NewPhone(), Role = "Member", Permissions = new[] { "staff.view" } }));
-        var temporary = Desk.After(await Outside.MailAsync(email, "Invitation to"), "Temporary password:");
+        var temporary = Outside.ValueAfter(await Outside.MailAsync(email, "Invitation to"), "Temporary password:");
         var (client, _) = await Desk.SignInAsync(app, email, temporary);
         await SchoolApp.ReadAsync(await client.PutAsJsonAsync(app.School("auth/password-change"),
             new { CurrentPassword = temporary, NewPassword = Password, ConfirmPassword = Password }));
@@ -47,15 +47,15 @@ public class DeskAccountTests(DeskApp app) : IClassFixture<DeskApp>
             AdminEmail = adminEmail, AdminPhone = adminPhone, SchoolApp.TurnstileToken,
         }));
         var requestId = started.GetProperty("onboardingRequestId").GetGuid();
-        var code = Desk.Code(await Outside.MailAsync(adminEmail, "Verify your email"));
+        var code = Outside.SixDigitCode(await Outside.MailAsync(adminEmail, "Verify your email"));
         // The same code is texted to the admin's phone, as entered.
-        Assert.Contains(code, (await Desk.SmsAsync(adminPhone)).Last().GetProperty("message").GetString());
+        Assert.Contains(code, (await Outside.SmsAsync(adminPhone)).Last().GetProperty("message").GetString());
 
         Assert.Equal(HttpStatusCode.BadRequest, (await browser.PostAsJsonAsync("/auth/school-signup/verify", new { OnboardingRequestId = requestId, Code = "000000" })).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await browser.PostAsJsonAsync("/auth/school-signup/verify", new { OnboardingRequestId = requestId, Code = code })).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await browser.PostAsJsonAsync("/auth/school-signup/complete", new { OnboardingRequestId = requestId, PlanId = app.PlanId })).StatusCode);
 
-        var temporary = Desk.After(await Outside.MailAsync(adminEmail, "is Live"), "Temporary password:");
+        var temporary = Outside.ValueAfter(await Outside.MailAsync(adminEmail, "is Live"), "Temporary password:");
         var (_, me) = await Desk.SignInAsync(app, adminEmail, temporary);
         Assert.Equal("Riverside Academy " + app.Tag, me.GetProperty("schoolName").GetString());
         Assert.Equal("SchoolAdmin", me.GetProperty("role").GetString());
@@ -110,18 +110,14 @@ public class DeskAccountTests(DeskApp app) : IClassFixture<DeskApp>
     [Fact]
     public async Task Same_email_at_two_schools_picks_a_school_then_switches()
     {
-        var email = $"both-{app.Tag}@school.test";
-        var other = (await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/schools", new
-        {
-            Name = "Lakeside School " + app.Tag, Slug = "lakeside-" + app.Tag, Email = $"lake-{app.Tag}@school.test", Phone = Outside.NewPhone(),
-            Address = "2 Lake Road, Accra", Motto = "Onward", AdminEmail = email, AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial", Domain = "",
-        }))).GetProperty("school").GetProperty("id").GetGuid();
+        var other = await app.AddSchoolAsync("Lakeside School");
+        var email = app.AdminEmailOf("Lakeside School");
         await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("users/invite"),
             new { Name = "Both Schools", Email = email, PhoneNumber = Outside.NewPhone(), Role = "Member", Permissions = new[] { "staff.view" } }));
         // Each account is given the same password, as one person would.
         foreach (var (subject, label, schoolId) in new[] { ("is Live", "Temporary password:", other), ("Invitation to", "Temporary password:", app.SchoolId) })
         {
-            var temporary = Desk.After(await Outside.MailAsync(email, subject), label);
+            var temporary = Outside.ValueAfter(await Outside.MailAsync(email, subject), label);
             var (client, me) = await Desk.SignInAsync(app, email, temporary);
             Assert.Equal(schoolId, me.GetProperty("schoolId").GetGuid());
             await SchoolApp.ReadAsync(await client.PutAsJsonAsync($"/school/{schoolId}/auth/password-change",
@@ -205,7 +201,7 @@ public class DeskAccountTests(DeskApp app) : IClassFixture<DeskApp>
         var newEmail = $"abla-new-{Guid.NewGuid():N}@school.test";
         Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsJsonAsync(app.School("auth/email-change"), new { CurrentPassword = Password, NewEmail = newEmail })).StatusCode);
 
-        var code = Desk.Code(await Outside.MailAsync(newEmail, "Confirm your new Renvovex email"));
+        var code = Outside.SixDigitCode(await Outside.MailAsync(newEmail, "Confirm your new Renvovex email"));
         Assert.Equal(HttpStatusCode.NoContent, (await client.PostAsJsonAsync(app.School("auth/email-change/confirm"), new { Code = code })).StatusCode);
 
         Assert.Contains(newEmail, Outside.Text(await Outside.MailAsync(email, "email was changed")));

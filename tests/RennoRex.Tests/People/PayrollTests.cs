@@ -10,7 +10,7 @@ namespace RennoRex.Tests.People;
 /// payment account the platform has verified with a disbursement account, as a school has before it
 /// pays staff through Hubtel.
 /// </summary>
-public class PayrollApp : DeskApp
+public class PayrollApp : SchoolApp
 {
     public JsonElement Ama { get; private set; }
     public JsonElement Kofi { get; private set; }
@@ -20,8 +20,8 @@ public class PayrollApp : DeskApp
     public override async Task InitializeAsync()
     {
         await base.InitializeAsync();
-        Ama = await Desk.AddStaffAsync(this, "Ama", "Payroll", AmaPhone);
-        Kofi = await Desk.AddStaffAsync(this, "Kofi", "Payroll");
+        Ama = await AddStaffAsync("Ama", "Payroll", AmaPhone);
+        Kofi = await AddStaffAsync("Kofi", "Payroll");
         await ReadAsync(await Admin.PutAsJsonAsync(School($"payroll/staff/{Ama.GetProperty("id")}/profile"), new
         {
             BasicSalaryMajor = 3000m, SsnitNumber = "C123456789012", TinNumber = "P0012345678",
@@ -71,12 +71,12 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
     private static decimal Major(JsonElement element, string name) => element.GetProperty(name).GetDecimal();
 
     /// <summary>The code in the newest mail to the school's admin contact asking to confirm <paramref name="what"/>.</summary>
-    private async Task<string> CodeForAsync(string what) => Desk.Code(await Outside.MailAsync(app.AdminEmail, "Confirm " + what));
+    private async Task<string> CodeForAsync(string what) => Outside.SixDigitCode(await Outside.MailAsync(app.AdminEmail, "Confirm " + what));
 
     [Fact]
     public async Task Payroll_profile_is_saved_and_read_back_with_its_gross_pay()
     {
-        var staff = await Desk.AddStaffAsync(app, "Profile");
+        var staff = await app.AddStaffAsync("Profile");
         var path = app.School($"payroll/staff/{staff.GetProperty("id")}/profile");
         await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(path, new
         {
@@ -182,7 +182,7 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
         var mail = await Outside.MailAsync(app.Ama.GetProperty("email").GetString()!, "Payslip for April 2026");
         Assert.Equal(["payslip.pdf"], mail.GetProperty("attachments").EnumerateArray().Select(a => a.GetString()));
         Assert.Contains("GHS 2760.62", Outside.Text(mail));
-        Assert.Contains("GHS 2760.62 for April 2026", (await Desk.SmsAsync(app.AmaPhone)).Last().GetProperty("message").GetString());
+        Assert.Contains("GHS 2760.62 for April 2026", (await Outside.SmsAsync(app.AmaPhone)).Last().GetProperty("message").GetString());
 
         foreach (var line in paid.GetProperty("lines").EnumerateArray().Where(l => l.GetProperty("paidAt").ValueKind == JsonValueKind.Null))
             paid = await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(app.School($"payroll/runs/{run.GetProperty("id")}/lines/{line.GetProperty("id")}/paid"), new { PaymentMethod = "BankTransfer" }));
@@ -194,7 +194,7 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
     {
         var run = await ApprovedRunAsync(5);
         var link = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"payroll/runs/{run.GetProperty("id")}/lines/{LineOf(run, app.Ama).GetProperty("id")}/payslip")));
-        var text = await Desk.PdfTextAsync(await Desk.DownloadAsync(Admin, link));
+        var text = await SchoolApp.PdfTextAsync(await app.DownloadAsync(link));
         Assert.Contains("Ama Payroll", text);
         Assert.Contains("May 2026", text);
         Assert.Contains("474.38", text);
@@ -212,21 +212,15 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
         await Outside.MailAsync(app.Ama.GetProperty("email").GetString()!, "Payslip for June 2026");
 
         Assert.Equal(HttpStatusCode.OK, (await Admin.PostAsync(path + "/resend-payslip", null)).StatusCode);
-        var mails = await Outside.MailAsync(app.Ama.GetProperty("email").GetString()!, 0);
-        for (var tries = 0; mails.Count(m => m.GetProperty("subject").GetString()!.StartsWith("Payslip for June 2026")) < 2 && tries < 100; tries++)
-        {
-            await Task.Delay(200);
-            mails = await Outside.MailAsync(app.Ama.GetProperty("email").GetString()!, 0);
-        }
-        Assert.Equal(2, mails.Count(m => m.GetProperty("subject").GetString()!.StartsWith("Payslip for June 2026")));
+        int Payslips(List<JsonElement> mails) => mails.Count(m => m.GetProperty("subject").GetString()!.StartsWith("Payslip for June 2026"));
+        Assert.Equal(2, Payslips(await SchoolApp.EventuallyAsync(() => Outside.MailAsync(app.Ama.GetProperty("email").GetString()!, 0), mails => Payslips(mails) >= 2)));
     }
 
     [Fact]
     public async Task Bank_upload_CSV_lists_the_unpaid_bank_lines()
     {
         var run = await ApprovedRunAsync(7);
-        var csv = Encoding.UTF8.GetString(await Desk.DownloadAsync(Admin,
-            await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"payroll/runs/{run.GetProperty("id")}/bank-upload-csv")))));
+        var csv = Encoding.UTF8.GetString(await app.DownloadAsync(await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"payroll/runs/{run.GetProperty("id")}/bank-upload-csv")))));
         var rows = csv.Trim().Split('\n').Select(r => r.Trim()).ToList();
         Assert.Equal("Account Number,Account Name,Bank Code,Amount,Narration", rows[0]);
         Assert.Equal("0011223344,Kofi Payroll,300301,1278.69,Salary July 2026 - Kofi Payroll", Assert.Single(rows.Skip(1)));
@@ -235,7 +229,7 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
     [Fact]
     public async Task Staff_loan_is_repaid_by_hand_and_through_payroll()
     {
-        var staff = await Desk.AddStaffAsync(app, "Loan", "Taker");
+        var staff = await app.AddStaffAsync("Loan", "Taker");
         await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(app.School($"payroll/staff/{staff.GetProperty("id")}/profile"),
             new { BasicSalaryMajor = 2000m, PayoutChannel = "MobileMoney", MomoNetwork = "mtn-gh", MomoNumber = Outside.NewPhone() }));
         var loan = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("payroll/loans"), new
@@ -266,14 +260,14 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
     {
         var run = await ApprovedRunAsync(9);
         var query = $"?runIds={run.GetProperty("id")}";
-        var ssnit = await Desk.PdfTextAsync(await Desk.DownloadAsync(Admin, await SchoolApp.ReadAsync(await Admin.PostAsync(app.School("payroll/statutory-payments/ssnit-slip" + query), null))));
+        var ssnit = await SchoolApp.PdfTextAsync(await app.DownloadAsync(await SchoolApp.ReadAsync(await Admin.PostAsync(app.School("payroll/statutory-payments/ssnit-slip" + query), null))));
         Assert.Contains("SSNIT PAYMENT SLIP", ssnit.ToUpperInvariant());
         Assert.Contains("SEPTEMBER 2026", ssnit.ToUpperInvariant());
         // Ama's employee SSNIT 15.00 + 150.00; Kofi's 7.50 + 75.00.
         Assert.Contains("165.00", ssnit);
         Assert.Contains("82.50", ssnit);
 
-        var paye = await Desk.PdfTextAsync(await Desk.DownloadAsync(Admin, await SchoolApp.ReadAsync(await Admin.PostAsync(app.School("payroll/statutory-payments/paye-slip" + query), null))));
+        var paye = await SchoolApp.PdfTextAsync(await app.DownloadAsync(await SchoolApp.ReadAsync(await Admin.PostAsync(app.School("payroll/statutory-payments/paye-slip" + query), null))));
         Assert.Contains("474.38", paye);
         Assert.Contains("138.81", paye);
         Assert.Equal(HttpStatusCode.BadRequest, (await Admin.PostAsync(app.School("payroll/statutory-payments/paye-slip"), null)).StatusCode);
@@ -328,9 +322,9 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
         {
             var mail = await Outside.MailAsync(app.AdminEmail, "Confirm " + what);
             Assert.Contains("Confirm this payroll action", Outside.Text(mail));
-            Assert.Matches(@"^\d{6}$", Desk.Code(mail));
+            Assert.Matches(@"^\d{6}$", Outside.SixDigitCode(mail));
         }
-        Assert.True((await Desk.SmsAsync(app.AdminPhone, 5)).Count(s => s.GetProperty("message").GetString()!.Contains("your code to confirm")) >= 5);
+        Assert.True((await Outside.SmsAsync(app.AdminPhone, 5)).Count(s => s.GetProperty("message").GetString()!.Contains("your code to confirm")) >= 5);
     }
 
     [Fact]

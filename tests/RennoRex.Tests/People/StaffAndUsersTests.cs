@@ -10,18 +10,14 @@ namespace RennoRex.Tests.People;
 /// photo, PDFs, spreadsheet export and import; invited users, their permissions, sign-in, links to
 /// staff and removal.
 /// </summary>
-public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
+public class StaffAndUsersTests(SchoolApp app) : IClassFixture<SchoolApp>
 {
-    // A 1×1 PNG.
-    private static readonly byte[] Png = Convert.FromBase64String(
-        "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
-
     private HttpClient Admin => app.Admin;
 
     private static MultipartFormDataContent StaffForm(string first, string last, string email, string phone, bool photo = false) =>
-        Desk.StaffForm(first, last, email, phone, photo ? Png : null);
+        SchoolApp.StaffForm(first, last, email, phone, photo ? SchoolApp.Png : null);
 
-    private Task<JsonElement> AddStaffAsync(string first, string? phone = null) => Desk.AddStaffAsync(app, first, phone: phone);
+    private Task<JsonElement> AddStaffAsync(string first, string? phone = null) => app.AddStaffAsync(first, phone: phone);
 
     private async Task<(JsonElement User, string Password)> InviteAsync(string name, string[] permissions, Guid? staffId = null)
     {
@@ -30,7 +26,7 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
             ? await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School($"users/invite/staff/{id}"), new { Role = "Member", Permissions = permissions }))
             : await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("users/invite"), new { Name = name, Email = email, PhoneNumber = Outside.NewPhone(), Role = "Member", Permissions = permissions }));
         var mail = await Outside.MailAsync(user.GetProperty("email").GetString()!, "Invitation to");
-        return (user, Desk.After(mail, "Temporary password:"));
+        return (user, Outside.ValueAfter(mail, "Temporary password:"));
     }
 
     [Fact]
@@ -61,7 +57,7 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
 
         Assert.Equal("Owusu", edited.GetProperty("lastName").GetString());
         Assert.Equal("0209876543", edited.GetProperty("phoneNumber").GetString());
-        Assert.Equal(Png, await Desk.DownloadAsync(Admin, edited.GetProperty("imageUrl").GetString()!));
+        Assert.Equal(SchoolApp.Png, await app.DownloadAsync(edited.GetProperty("imageUrl").GetString()!));
     }
 
     [Fact]
@@ -70,12 +66,11 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
         var ama = await AddStaffAsync("Amapdf");
         var yaw = await AddStaffAsync("Yawpdf");
 
-        var single = await Desk.PdfTextAsync(await Desk.DownloadAsync(Admin,
-            await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"staff/{ama.GetProperty("id")}/data")))));
+        var single = await SchoolApp.PdfTextAsync(await app.DownloadAsync(await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"staff/{ama.GetProperty("id")}/data")))));
         Assert.Contains("Amapdf", single);
         Assert.Contains(ama.GetProperty("employeeNumber").GetString()!, single);
 
-        var bulk = await Desk.PdfTextAsync(await Desk.DownloadAsync(Admin, await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(
+        var bulk = await SchoolApp.PdfTextAsync(await app.DownloadAsync(await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(
             app.School("staff/data/bulk"), new { Ids = new[] { ama.GetProperty("id").GetGuid(), yaw.GetProperty("id").GetGuid() } }))));
         Assert.Contains("Amapdf", bulk);
         Assert.Contains("Yawpdf", bulk);
@@ -85,7 +80,7 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
     public async Task Staff_Excel_export_lists_the_chosen_staff()
     {
         var staff = await AddStaffAsync("Kwesixls", phone: "0241112223");
-        var bytes = await Desk.DownloadAsync(Admin, await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(
+        var bytes = await app.DownloadAsync(await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(
             app.School("staff/excel/bulk"), new { Ids = new[] { staff.GetProperty("id").GetGuid() } })));
 
         using var workbook = new XLWorkbook(new MemoryStream(bytes));
@@ -100,7 +95,7 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
     [Fact]
     public async Task Staff_bulk_import_adds_the_rows_of_the_filled_in_template()
     {
-        var template = await Desk.DownloadAsync(Admin, await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("staff/bulk-import/template"))));
+        var template = await app.DownloadAsync(await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("staff/bulk-import/template"))));
         using var workbook = new XLWorkbook(new MemoryStream(template));
         var sheet = workbook.Worksheet("Staff");
         Assert.Equal("First Name*", sheet.Cell(1, 1).GetString());
@@ -166,7 +161,7 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
         Assert.Equal("Abena Mensah", linked.GetProperty("staffName").GetString());
         Assert.Equal("Pending", linked.GetProperty("invitationStatus").GetString());
         // The invitation is texted to the number as the staff record holds it.
-        Assert.Contains(linkedPassword, (await Desk.SmsAsync(phone)).Last().GetProperty("message").GetString());
+        Assert.Contains(linkedPassword, (await Outside.SmsAsync(phone)).Last().GetProperty("message").GetString());
         Assert.True((await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"staff/{staff.GetProperty("id")}")))).GetProperty("isUser").GetBoolean());
 
         var (standalone, password) = await InviteAsync("Yaa", ["students.view"]);
@@ -231,7 +226,7 @@ public class StaffAndUsersTests(DeskApp app) : IClassFixture<DeskApp>
 
         await SchoolApp.ReadAsync(await Admin.PostAsync(app.School($"users/{adjoa.GetProperty("id")}/reset-password"), null));
         var mail = await Outside.MailAsync(email, "password was reset");
-        var newPassword = Desk.After(mail, "New password:");
+        var newPassword = Outside.ValueAfter(mail, "New password:");
         Assert.NotEqual(password, newPassword);
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await member.GetAsync(app.School("staff"))).StatusCode);

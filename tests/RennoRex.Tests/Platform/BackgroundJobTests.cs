@@ -3,7 +3,6 @@ using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using Hangfire;
 using Hangfire.Storage;
 using Microsoft.EntityFrameworkCore;
@@ -11,6 +10,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Platform;
 
@@ -21,8 +21,6 @@ namespace RennoRex.Tests.Platform;
 /// </summary>
 public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
 {
-    private static Task<JsonElement> ReadAsync(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
-
     private HttpClient Platform => app.Platform;
 
     private async Task<JsonElement> SchoolAsync(Guid id) => await ReadAsync(await Platform.GetAsync($"/platform/schools/{id}"));
@@ -30,7 +28,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     private async Task SubscriptionAsync(Guid id, string status, double endsInDays) =>
         await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/subscription", new { SubscriptionStatus = status, SubscriptionEndsAt = DateTimeOffset.UtcNow.AddDays(endsInDays) }));
 
-    private static string Email(string name, PlatformApp app) => $"{name.ToLowerInvariant().Replace(' ', '-')}-{app.Tag}@school.test";
+    private static string Email(string name, PlatformApp app) => $"{app.SlugOf(name)}@school.test";
 
     [Fact]
     public async Task Console_lists_jobs_and_runs_them_for_the_owner_only()
@@ -45,7 +43,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.Equal(["file-cleanup"], run.GetProperty("started").EnumerateArray().Select(j => j.GetString()));
         Assert.Equal(["no-such-job"], run.GetProperty("unknown").EnumerateArray().Select(j => j.GetString()));
 
-        await PlatformApp.EventuallyAsync(async () => (await ReadAsync(await Platform.GetAsync("/platform/jobs"))).EnumerateArray()
+        await SchoolApp.EventuallyAsync(async () => (await ReadAsync(await Platform.GetAsync("/platform/jobs"))).EnumerateArray()
             .Single(j => j.GetProperty("id").GetString() == "file-cleanup").GetProperty("lastRunSucceeded").ValueKind == JsonValueKind.True, "file cleanup recorded");
     }
 
@@ -66,7 +64,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Subscription_renewal_invoice_is_raised_and_mailed()
     {
-        var id = await app.NewSchoolAsync("Renewal");
+        var id = await app.AddSchoolAsync("Renewal");
         await SubscriptionAsync(id, "Active", 2);
 
         await app.RunJobsAsync("subscription-invoice-job");
@@ -81,10 +79,10 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Subscription_status_enforcer_moves_schools_through_grace_to_ended()
     {
-        var grace = await app.NewSchoolAsync("Enforced Grace");
-        var ended = await app.NewSchoolAsync("Enforced Ended");
-        var renewed = await app.NewSchoolAsync("Enforced Renewed");
-        var trial = await app.NewSchoolAsync("Enforced Trial");
+        var grace = await app.AddSchoolAsync("Enforced Grace");
+        var ended = await app.AddSchoolAsync("Enforced Ended");
+        var renewed = await app.AddSchoolAsync("Enforced Renewed");
+        var trial = await app.AddSchoolAsync("Enforced Trial");
         await SubscriptionAsync(grace, "Active", -3);
         await SubscriptionAsync(ended, "Active", -10);
         await SubscriptionAsync(renewed, "GracePeriod", 5);
@@ -103,7 +101,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         var ids = new List<Guid>();
         foreach (var name in names)
         {
-            ids.Add(await app.NewSchoolAsync(name));
+            ids.Add(await app.AddSchoolAsync(name));
             await SubscriptionAsync(ids[^1], "Active", 2);
         }
         await app.RunJobsAsync("subscription-invoice-job");
@@ -124,7 +122,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Platform_health_check_notices_a_lapsed_subscription()
     {
-        var id = await app.NewSchoolAsync("Lapsed");
+        var id = await app.AddSchoolAsync("Lapsed");
         await SubscriptionAsync(id, "Active", -1);
 
         await app.RunJobsAsync("platform-health-check");
@@ -136,9 +134,9 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task School_deletion_reminder_counts_down_to_the_school_admins()
     {
-        var (id, adminEmail, admin) = await app.NewSchoolWithAdminAsync("Leaving");
+        var (id, adminEmail, admin) = await app.AddSchoolWithAdminAsync("Leaving");
         Assert.Equal(HttpStatusCode.NoContent, (await admin.PostAsync($"/school/{id}/deletion-requests/start", null)).StatusCode);
-        var code = Regex.Match(Outside.Text(await Outside.MailAsync(Email("Leaving", app), "Confirm account deletion")), @"\b\d{6}\b").Value;
+        var code = Outside.SixDigitCode(await Outside.MailAsync(Email("Leaving", app), "Confirm account deletion"));
         Assert.Equal("Pending", (await ReadAsync(await admin.PostAsJsonAsync($"/school/{id}/deletion-requests/confirm", new { Code = code }))).GetProperty("status").GetString());
         await app.DbAsync(db => db.SchoolDeletionRequests.Where(d => d.SchoolId == id).ExecuteUpdateAsync(d => d
             .SetProperty(x => x.CreatedAt, DateTimeOffset.UtcNow.AddDays(-15).AddHours(-1))
@@ -159,13 +157,12 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.Equal(HttpStatusCode.Accepted, (await Platform.PostAsync("/platform/schools/maintenance-job/run", null)).StatusCode);
 
         JsonElement export = default;
-        await PlatformApp.EventuallyAsync(async () =>
+        await SchoolApp.EventuallyAsync(async () =>
         {
             export = (await ReadAsync(await app.Admin.GetAsync(app.School("data-exports")))).EnumerateArray().Single(e => e.GetProperty("id").GetGuid() == requested.GetProperty("id").GetGuid());
             return export.GetProperty("status").GetString() == "Ready";
         }, "export ready");
-        var file = await app.NewClient().GetAsync(new Uri(export.GetProperty("fileProxyUrl").GetString()!).PathAndQuery);
-        using var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await file.Content.ReadAsByteArrayAsync()));
+        using var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await app.DownloadAsync(export.GetProperty("fileProxyUrl").GetString()!)));
         Assert.Contains(workbook.Worksheets.SelectMany(w => w.CellsUsed()), c => c.GetString() == "Mathematics");
         await Outside.MailAsync(app.AdminEmail, "data export is ready");
     }
@@ -173,7 +170,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Nightly_maintenance_purges_an_approved_school()
     {
-        var id = await app.NewSchoolAsync("Purge Data");
+        var id = await app.AddSchoolAsync("Purge Data");
         await app.DbAsync(db =>
         {
             db.Subjects.Add(new Subject { SchoolId = id, SubjectName = "History", SubjectCode = "HIS" });
@@ -184,7 +181,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         await app.RunJobsAsync("school-nightly-maintenance");
         await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
 
-        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+        await SchoolApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
         var left = await app.DbAsync(async db => (await db.SchoolUsers.CountAsync(u => u.SchoolId == id), await db.Subjects.CountAsync(s => s.SchoolId == id), await db.Schools.CountAsync(s => s.Id == id)));
         Assert.Equal((0, 0, 1), left);
     }
@@ -192,7 +189,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Hard_delete_removes_the_school_with_its_requests_and_AI_logs_and_tells_the_owners()
     {
-        var id = await app.NewSchoolAsync("Hard Delete");
+        var id = await app.AddSchoolAsync("Hard Delete");
         await app.DbAsync(db =>
         {
             db.SchoolDeletionRequests.Add(new SchoolDeletionRequest { SchoolId = id, Origin = DeletionRequestOrigin.School, Status = DeletionRequestStatus.Cancelled, ScheduledDeletionAt = DateTimeOffset.UtcNow.AddDays(30), CreatedAt = DateTimeOffset.UtcNow.AddDays(-40) });
@@ -201,7 +198,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         });
         await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
         await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
-        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+        await SchoolApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
 
         Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync($"/platform/schools/{id}/delete", app.OwnerReauth())).StatusCode);
 
@@ -264,23 +261,14 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         var phones = new[] { Outside.NewPhone(), Outside.NewPhone() };
         var staffIds = new List<Guid>();
         foreach (var (phone, i) in phones.Select((p, i) => (p, i)))
-        {
-            using var form = new MultipartFormDataContent
-            {
-                { new StringContent($"Teacher{i}"), "FirstName" }, { new StringContent("Owusu"), "LastName" }, { new StringContent("Female"), "Gender" },
-                { new StringContent($"teacher{i}-{app.Tag}@school.test"), "Email" }, { new StringContent(phone), "PhoneNumber" }, { new StringContent("Accra"), "Address" },
-                { new StringContent("Kin"), "EmergencyName" }, { new StringContent(Outside.NewPhone()), "EmergencyNumber" },
-            };
-            staffIds.Add((await ReadAsync(await app.Admin.PostAsync(app.School("staff"), form))).GetProperty("id").GetGuid());
-        }
+            staffIds.Add(SchoolApp.Id(await app.AddStaffAsync($"Teacher{i}", "Owusu", phone)));
         object Announcement(List<Guid> ids) => new { Title = "Staff meeting", Body = $"Staff meeting at 2pm {app.Tag}", TargetType = "SpecificStaff", StaffIds = ids, NotifyBySms = true, NotifyByPortal = false };
 
         Assert.Equal(HttpStatusCode.BadRequest, (await app.Admin.PostAsJsonAsync(app.School("announcements"), Announcement([]))).StatusCode);
         await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("announcements"), Announcement(staffIds)));
 
-        // The staff numbers are texted as they were entered (local form), so they are read back that way.
         foreach (var phone in phones)
-            await PlatformApp.EventuallyAsync(async () => (await Outside.ReadAsync("arkesel/messages?to=" + phone))
+            await SchoolApp.EventuallyAsync(async () => (await Outside.SmsAsync(phone, 0))
                 .Any(m => m.GetProperty("message").GetString()!.Contains($"Staff meeting at 2pm {app.Tag}")), "SMS to " + phone);
     }
 
@@ -303,16 +291,15 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Paystack_webhook_job_marks_the_subscription_invoice_paid_and_renews()
     {
-        var id = await app.NewSchoolAsync("Paystack Paid");
+        var id = await app.AddSchoolAsync("Paystack Paid");
         await SubscriptionAsync(id, "Active", 2);
         await app.RunJobsAsync("subscription-invoice-job");
         var invoice = await app.DbAsync(db => db.Invoices.SingleAsync(i => i.SchoolId == id));
         var before = (await SchoolAsync(id)).GetProperty("subscriptionEndsAt").GetDateTimeOffset();
 
-        app.UseThisHostsJobStorage();
         Assert.Equal(HttpStatusCode.OK, (await Outside.PaystackWebhookAsync(app.NewClient(), new { @event = "invoice.paid", data = new { invoice_number = long.Parse(invoice.Reference) } })).StatusCode);
 
-        await PlatformApp.EventuallyAsync(() => app.DbAsync(db => db.Invoices.AnyAsync(i => i.Id == invoice.Id && i.PaidAt != null)), "invoice paid");
+        await SchoolApp.EventuallyAsync(() => app.DbAsync(db => db.Invoices.AnyAsync(i => i.Id == invoice.Id && i.PaidAt != null)), "invoice paid");
         var school = await SchoolAsync(id);
         Assert.Equal(before.AddDays(30), school.GetProperty("subscriptionEndsAt").GetDateTimeOffset(), TimeSpan.FromSeconds(1));
         Assert.Contains(await app.NotificationsAsync("subscription.renewed"), n => n.GetProperty("relatedEntityId").GetGuid() == id);
@@ -322,7 +309,6 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     {
         var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/" + path) { Content = JsonContent.Create(payload) };
         request.Headers.Add("CF-Connecting-IP", "127.0.0.1");
-        app.UseThisHostsJobStorage();
         return app.NewClient().SendAsync(request);
     }
 
@@ -348,7 +334,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
             return db.SaveChangesAsync();
         });
 
-        Assert.Equal(HttpStatusCode.Forbidden, (await app.NewCaller().PostAsJsonAsync("/webhooks/hubtel-invoice", new { status = "Successful", data = new { invoiceId = reference } })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await app.NewClient().PostAsJsonAsync("/webhooks/hubtel-invoice", new { status = "Successful", data = new { invoiceId = reference } })).StatusCode);
         foreach (var (path, payload) in new (string, object)[]
         {
             ("hubtel-invoice", new { status = "Successful", responseCode = "0000", data = new { invoiceId = reference, amountPaid = 40m } }),
@@ -358,11 +344,11 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         })
             Assert.Equal(HttpStatusCode.OK, (await HubtelWebhookAsync(path, payload)).StatusCode);
 
-        await PlatformApp.EventuallyAsync(() => app.DbAsync(async db =>
+        await SchoolApp.EventuallyAsync(() => app.DbAsync(async db =>
             await db.Invoices.AnyAsync(i => i.Id == invoiceId && i.PaidAt != null)
             && await db.HubtelTransactions.CountAsync(t => (t.ClientReference == send || t.ClientReference == transfer) && t.Status == HubtelTransactionStatus.Success) == 2), "Hubtel settled");
         Assert.Equal("hub-" + app.Tag, await app.DbAsync(db => db.HubtelTransactions.Where(t => t.ClientReference == send).Select(t => t.HubtelTransactionId).SingleAsync()));
-        await PlatformApp.EventuallyAsync(async () => (await app.NotificationsAsync("hubtel.payment.unmatched")).Any(n => n.GetProperty("message").GetString()!.Contains("unknown-" + app.Tag)), "unmatched notice");
+        await SchoolApp.EventuallyAsync(async () => (await app.NotificationsAsync("hubtel.payment.unmatched")).Any(n => n.GetProperty("message").GetString()!.Contains("unknown-" + app.Tag)), "unmatched notice");
     }
 
     [Fact]
@@ -382,12 +368,11 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/renvovex/whatsapp") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
         request.Headers.Add("X-Hub-Signature-256", "sha256=" + Convert.ToHexStringLower(HMACSHA256.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(body))));
 
-        app.UseThisHostsJobStorage();
         Assert.Equal(HttpStatusCode.OK, (await app.NewClient().SendAsync(request)).StatusCode);
 
         Assert.Single(await Outside.WhatsAppAsync(phone));
         var local = "0" + phone[3..];
-        await PlatformApp.EventuallyAsync(() => app.DbAsync(db => db.WhatsAppSessions.AnyAsync(s => s.PhoneNumber == local)), "WhatsApp session kept");
+        await SchoolApp.EventuallyAsync(() => app.DbAsync(db => db.WhatsAppSessions.AnyAsync(s => s.PhoneNumber == local)), "WhatsApp session kept");
     }
 
     [Fact]
@@ -403,7 +388,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task School_wallet_reconciliation_notices_a_balance_that_does_not_match_its_ledger()
     {
-        var id = await app.NewSchoolAsync("Drift");
+        var id = await app.AddSchoolAsync("Drift");
         await app.DbAsync(db =>
         {
             db.SchoolWallets.Add(new SchoolWallet { SchoolId = id, BalanceMinor = 15_000 });

@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Domain.Enums;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Platform;
 
@@ -12,14 +13,12 @@ namespace RennoRex.Tests.Platform;
 /// </summary>
 public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
 {
-    private static Task<JsonElement> ReadAsync(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
-
     private string NewEmail(string who) => $"{who}-{Guid.NewGuid():N}"[..20] + $"@{app.Tag}.console.test";
 
     private async Task<(Guid Id, string Email)> RegisteredAdminAsync(string password = "Reg1st3r!Pass")
     {
         var email = NewEmail("reg");
-        await ReadAsync(await app.NewCaller().PostAsJsonAsync("/platform/auth/register", new { Email = email, Name = "Esi Registered", Password = password }));
+        await ReadAsync(await app.NewClient().PostAsJsonAsync("/platform/auth/register", new { Email = email, Name = "Esi Registered", Password = password }));
         return (await AdminIdAsync(email), email);
     }
 
@@ -32,8 +31,7 @@ public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
         var email = NewEmail("inv");
         await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/auth/admins/invite",
             new { Email = email, Name = "Yaw Invited", Role = role, Permissions = permissions ?? [] }));
-        var mail = Outside.Text(await Outside.MailAsync(email, "Invitation to the Renvovex platform console"));
-        return (email, mail[(mail.IndexOf("Temporary password:") + "Temporary password:".Length)..].Trim().Split(' ')[0]);
+        return (email, Outside.ValueAfter(await Outside.MailAsync(email, "Invitation to the Renvovex platform console"), "Temporary password:"));
     }
 
     [Fact]
@@ -56,7 +54,7 @@ public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
     {
         var (id, email) = await RegisteredAdminAsync();
 
-        var login = await app.NewCaller().PostAsJsonAsync("/platform/auth/login", new { Email = email, Password = "Reg1st3r!Pass", SchoolApp.TurnstileToken });
+        var login = await app.NewClient().PostAsJsonAsync("/platform/auth/login", new { Email = email, Password = "Reg1st3r!Pass", SchoolApp.TurnstileToken });
         Assert.Equal(HttpStatusCode.Forbidden, login.StatusCode);
         var listed = (await ReadAsync(await app.Platform.GetAsync("/platform/auth/admins?pageSize=100"))).GetProperty("items").EnumerateArray()
             .Single(a => a.GetProperty("id").GetGuid() == id);
@@ -145,7 +143,7 @@ public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Owner_signs_in_with_the_second_factor()
     {
-        var client = app.NewCaller();
+        var client = app.NewClient();
         var notices = (await Outside.MailAsync(app.OwnerEmail)).Count(m => m.GetProperty("subject").GetString() == "New sign-in to your Renvovex account");
         var login = await ReadAsync(await client.PostAsJsonAsync("/platform/auth/login", new { Email = app.OwnerEmail, Password = SchoolApp.OwnerPassword, SchoolApp.TurnstileToken }));
         Assert.True(login.GetProperty("requiresTwoFactor").GetBoolean());
@@ -156,7 +154,7 @@ public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
         var verified = await ReadAsync(await client.PostAsJsonAsync("/platform/auth/2fa/verify", new { ChallengeToken = token, Code = app.OwnerCode() }));
         Assert.True(verified.GetProperty("isOwner").GetBoolean());
         Assert.Equal(app.OwnerEmail, (await ReadAsync(await client.GetAsync("/platform/auth/me"))).GetProperty("email").GetString());
-        await PlatformApp.EventuallyAsync(async () => (await Outside.MailAsync(app.OwnerEmail)).Count(m => m.GetProperty("subject").GetString() == "New sign-in to your Renvovex account") > notices, "sign-in notice");
+        await SchoolApp.EventuallyAsync(async () => (await Outside.MailAsync(app.OwnerEmail)).Count(m => m.GetProperty("subject").GetString() == "New sign-in to your Renvovex account") > notices, "sign-in notice");
     }
 
     [Fact]
@@ -170,7 +168,7 @@ public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
         var id = await AdminIdAsync(email);
         Assert.Equal(HttpStatusCode.NoContent, (await app.Platform.PostAsync($"/platform/auth/admins/{id}/2fa/reset", null)).StatusCode);
 
-        var login = await ReadAsync(await app.NewCaller().PostAsJsonAsync("/platform/auth/login", new { Email = email, Password = password, SchoolApp.TurnstileToken }));
+        var login = await ReadAsync(await app.NewClient().PostAsJsonAsync("/platform/auth/login", new { Email = email, Password = password, SchoolApp.TurnstileToken }));
         Assert.False(login.GetProperty("requiresTwoFactor").GetBoolean());
         Assert.Contains(await app.NotificationsAsync("2fa.reset"), n => n.GetProperty("relatedEntityId").GetGuid() == id);
     }
@@ -183,9 +181,8 @@ public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         Assert.Equal(HttpStatusCode.NoContent, (await app.Platform.PostAsync($"/platform/auth/admins/{id}/password-reset", null)).StatusCode);
 
-        var mail = Outside.Text(await Outside.MailAsync(email, "Your Renvovex platform password was reset"));
-        var password = mail[(mail.IndexOf("New password:") + "New password:".Length)..].Trim().Split(' ')[0];
-        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewCaller().PostAsJsonAsync("/platform/auth/login", new { Email = email, Password = "Reg1st3r!Pass", SchoolApp.TurnstileToken })).StatusCode);
+        var password = Outside.ValueAfter(await Outside.MailAsync(email, "Your Renvovex platform password was reset"), "New password:");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/platform/auth/login", new { Email = email, Password = "Reg1st3r!Pass", SchoolApp.TurnstileToken })).StatusCode);
         var me = await ReadAsync(await (await app.ConsoleSignInAsync(email, password)).GetAsync("/platform/auth/me"));
         Assert.True(me.GetProperty("passwordChangeRequired").GetBoolean());
     }
@@ -237,7 +234,7 @@ public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
         await app.DbAsync(db => db.PlatformAdmins.ExecuteUpdateAsync(a => a.SetProperty(x => x.Role, PlatformAdminRole.Member)));
         try
         {
-            var bootstrap = await app.NewCaller().PostAsJsonAsync("/platform/auth/bootstrap", new { Name = "Stranger", Email = NewEmail("stranger"), Password = "Str4nger!Pass" });
+            var bootstrap = await app.NewClient().PostAsJsonAsync("/platform/auth/bootstrap", new { Name = "Stranger", Email = NewEmail("stranger"), Password = "Str4nger!Pass" });
 
             Assert.Equal(HttpStatusCode.Conflict, bootstrap.StatusCode);
             Assert.Equal(1, await app.DbAsync(db => db.PlatformAdmins.CountAsync(a => a.IsOwner)));

@@ -5,6 +5,7 @@ using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Platform;
 
@@ -15,8 +16,6 @@ namespace RennoRex.Tests.Platform;
 /// </summary>
 public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
 {
-    private static Task<JsonElement> ReadAsync(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
-
     private HttpClient Platform => app.Platform;
 
     private static IEnumerable<JsonElement> Items(JsonElement page) => page.GetProperty("items").EnumerateArray();
@@ -52,10 +51,10 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
         var (id, key) = await IssueLiteLicenceAsync($"lite-activate-{app.Tag}@lite.test");
         object Activation(string licenceKey) => new { LicenceKey = licenceKey, InstallationId = Guid.NewGuid(), FingerprintHash = "fingerprint", AppVersion = "1.0.0" };
 
-        var sold = await app.NewCaller().PostAsJsonAsync("/public/renvovex-lite/activate", Activation(key));
+        var sold = await app.NewClient().PostAsJsonAsync("/public/renvovex-lite/activate", Activation(key));
         Assert.Equal(HttpStatusCode.ServiceUnavailable, sold.StatusCode);
         Assert.Equal("unavailable", (await sold.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
-        var unknown = await app.NewCaller().PostAsJsonAsync("/public/renvovex-lite/activate", Activation("PXLT-AAAAA-BBBBB-CCCCC-DDDDD"));
+        var unknown = await app.NewClient().PostAsJsonAsync("/public/renvovex-lite/activate", Activation("PXLT-AAAAA-BBBBB-CCCCC-DDDDD"));
         Assert.Equal("invalid_key", (await unknown.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
         Assert.Equal(0, (await ReadAsync(await Platform.GetAsync($"/platform/lite-licences/{id}"))).GetProperty("licence").GetProperty("activeActivations").GetInt32());
     }
@@ -78,7 +77,7 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         var mail = Outside.Text(await Outside.MailAsync(app.AdminEmail, "Planned maintenance " + app.Tag));
         Assert.Contains("02:00 to 03:00", mail);
-        await PlatformApp.EventuallyAsync(async () => Items(await ReadAsync(await Platform.GetAsync("/platform/alerts")))
+        await SchoolApp.EventuallyAsync(async () => Items(await ReadAsync(await Platform.GetAsync("/platform/alerts")))
             .Any(a => a.GetProperty("id").GetGuid() == alert.GetProperty("id").GetGuid() && a.GetProperty("dispatchStatus").GetString() == "Sent" && a.GetProperty("recipientCount").GetInt32() >= 1), "alert sent");
     }
 
@@ -207,7 +206,7 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
         var join = new HttpRequestMessage(HttpMethod.Post, "/public/waitlist") { Content = JsonContent.Create(new { Name = "Abena Joiner", Email = email, Country = "NG", Organisation = "Bright Future School" }) };
         join.Headers.Add("x-landing-page", "landing-" + app.Tag);
 
-        Assert.False((await ReadAsync(await app.NewCaller().SendAsync(join))).GetProperty("alreadyJoined").GetBoolean());
+        Assert.False((await ReadAsync(await app.NewClient().SendAsync(join))).GetProperty("alreadyJoined").GetBoolean());
 
         var entry = Items(await ReadAsync(await Platform.GetAsync("/platform/waitlist?pageSize=100"))).Single(e => e.GetProperty("email").GetString() == email);
         Assert.Equal(("NG", "Bright Future School"), (entry.GetProperty("country").GetString(), entry.GetProperty("organisation").GetString()));
@@ -305,7 +304,7 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Invoice_lists_and_school_finance()
     {
-        var id = await app.NewSchoolAsync("Finance");
+        var id = await app.AddSchoolAsync("Finance");
         await ReadAsync(await Platform.PostAsJsonAsync("/platform/invoices", new { SchoolId = id, AmountMajor = 75m, Description = "Training", DueAt = DateTimeOffset.UtcNow.AddDays(-1) }));
         await app.DbAsync(async db =>
         {

@@ -1,8 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
+using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Platform;
 
@@ -12,8 +12,6 @@ namespace RennoRex.Tests.Platform;
 /// </summary>
 public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
 {
-    private static Task<JsonElement> ReadAsync(HttpResponseMessage response) => SchoolApp.ReadAsync(response);
-
     private HttpClient Platform => app.Platform;
 
     private object NewSchool(string name, object status, string domain = "", bool? customDomains = null) => new
@@ -116,7 +114,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     public async Task Schools_are_listed_searched_filtered_and_shown_with_stats()
     {
         var otherPlan = await PlanAsync("LIST", 10m);
-        await app.NewSchoolAsync("Riverside");
+        await app.AddSchoolAsync("Riverside");
 
         var byName = await ReadAsync(await Platform.GetAsync($"/platform/schools?searchField=Name&search=Hillside School {app.Tag}"));
         Assert.Equal(app.SchoolId, Assert.Single(byName.GetProperty("items").EnumerateArray()).GetProperty("id").GetGuid());
@@ -135,7 +133,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     public async Task Plan_change_with_overrides_is_replied_and_noticed_with_the_plan_codes()
     {
         var basic = await PlanAsync("BASIC", 20m);
-        var id = await app.NewSchoolAsync("Plan Change");
+        var id = await app.AddSchoolAsync("Plan Change");
 
         var changed = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/plan", new { PlanId = basic, MaxActiveStudentsOverride = 75, PayrollEnabledOverride = true }));
 
@@ -149,7 +147,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Custom_and_parent_domains_are_set_and_removed()
     {
-        var id = await app.NewSchoolAsync("Domains");
+        var id = await app.AddSchoolAsync("Domains");
         Assert.Equal(HttpStatusCode.BadRequest, (await Platform.PutAsJsonAsync($"/platform/schools/{id}/domain", new { Domain = "portal.nope.test" })).StatusCode);
         await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/plan", new { PlanId = await PlanAsync("DOMAINS", 30m, customDomains: true) }));
 
@@ -167,7 +165,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Subscription_is_set_and_the_school_suspended_and_reactivated()
     {
-        var id = await app.NewSchoolAsync("Subscription");
+        var id = await app.AddSchoolAsync("Subscription");
         var endsAt = DateTimeOffset.UtcNow.AddDays(40);
 
         var subscription = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/subscription",
@@ -197,8 +195,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     public async Task Caller_identity_is_verified_with_a_code_sent_to_the_school_admin()
     {
         Assert.Equal(HttpStatusCode.OK, (await Platform.PostAsync($"/platform/schools/{app.SchoolId}/verify-identity/request-code", null)).StatusCode);
-        var mail = Outside.Text(await Outside.MailAsync(app.AdminEmail, "Confirm changing this school's admin contact"));
-        var code = Regex.Match(mail, @"\b\d{6}\b").Value;
+        var code = Outside.SixDigitCode(await Outside.MailAsync(app.AdminEmail, "Confirm changing this school's admin contact"));
 
         Assert.Equal(HttpStatusCode.BadRequest, (await Platform.PostAsJsonAsync($"/platform/schools/{app.SchoolId}/verify-identity/verify-code", new { Code = "000000", Reason = "Caller on phone" })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await Platform.PostAsJsonAsync($"/platform/schools/{app.SchoolId}/verify-identity/verify-code", new { Code = code, Reason = "Caller on phone" })).StatusCode);
@@ -211,7 +208,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Owner_bans_and_unbans_a_school()
     {
-        var id = await app.NewSchoolAsync("Banned");
+        var id = await app.AddSchoolAsync("Banned");
 
         var wrongCode = await Platform.PostAsJsonAsync($"/platform/schools/{id}/ban", new { Password = SchoolApp.OwnerPassword, Code = "000000", VerificationNote = "Called the head on the number on file." });
         Assert.Equal(HttpStatusCode.BadRequest, wrongCode.StatusCode);
@@ -225,7 +222,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Owner_force_sets_the_school_admin_contact()
     {
-        var id = await app.NewSchoolAsync("Contact");
+        var id = await app.AddSchoolAsync("Contact");
         var old = (await SchoolAsync(id)).GetProperty("adminEmail").GetString()!;
         var newEmail = $"new.head-{app.Tag}@school.test";
 
@@ -240,7 +237,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Owner_approves_a_purge_and_the_school_is_suspended_until_it_runs()
     {
-        var id = await app.NewSchoolAsync("Purged");
+        var id = await app.AddSchoolAsync("Purged");
 
         var approved = await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
 
@@ -255,14 +252,14 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Owner_hard_deletes_a_purged_school_and_owners_are_told()
     {
-        var id = await app.NewSchoolAsync("Deleted");
+        var id = await app.AddSchoolAsync("Deleted");
         await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
         await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
-        await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
+        await SchoolApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
 
         Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync($"/platform/schools/{id}/delete", app.OwnerReauth())).StatusCode);
 
-        await PlatformApp.EventuallyAsync(async () => (await Platform.GetAsync($"/platform/schools/{id}")).StatusCode == HttpStatusCode.NotFound, "school deleted");
+        await SchoolApp.EventuallyAsync(async () => (await Platform.GetAsync($"/platform/schools/{id}")).StatusCode == HttpStatusCode.NotFound, "school deleted");
         var mail = Outside.Text(await Outside.MailAsync(app.OwnerEmail, $"Deleted {app.Tag} has been permanently deleted"));
         Assert.Contains("Platform Owner", mail);
     }
@@ -283,7 +280,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task School_groups_are_set_up_linked_and_given_owners()
     {
-        var second = await app.NewSchoolAsync("Group Member");
+        var second = await app.AddSchoolAsync("Group Member");
         var group = await ReadAsync(await Platform.PostAsJsonAsync("/platform/school-groups",
             new { Name = "Coastal Trust " + app.Tag, OwnerName = "Nana Owner", OwnerEmail = $"trust-{app.Tag}@group.test", OwnerPhone = Outside.NewPhone() }));
         var id = group.GetProperty("id").GetGuid();
@@ -311,8 +308,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         var urls = new[] { "studentsPassing", "studentsFailing", "staffPassing", "staffFailing" }.Select(n => files.GetProperty(n).GetProperty("downloadUrl").GetString()!).ToList();
         Assert.Equal(4, urls.Distinct().Count());
-        var download = await app.NewClient().GetAsync(new Uri(urls[2]).PathAndQuery);
-        using var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await download.Content.ReadAsByteArrayAsync()));
+        using var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await app.DownloadAsync(urls[2])));
         var sheet = workbook.Worksheet("Staff");
         Assert.True(sheet.LastRowUsed()!.RowNumber() > 1);
         Assert.False(string.IsNullOrWhiteSpace(sheet.Cell(2, 1).GetString()));

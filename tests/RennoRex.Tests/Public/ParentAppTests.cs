@@ -5,8 +5,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Channels;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
-using ZalraNex.Database;
 using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Public;
@@ -29,8 +27,9 @@ public class ParentApp : PortalApp
     public override async Task InitializeAsync()
     {
         await base.InitializeAsync();
-        StudentId = (await AddStudentAsync("Efua")).Id;
-        (ParentId, ParentPassword) = await AddParentAsync(ParentPhone, StudentId);
+        StudentId = Id(await AddStudentAsync(ClassId, "Efua"));
+        var (parent, password) = await AddParentAsync(ParentPhone, [StudentId]);
+        (ParentId, ParentPassword) = (Id(parent), password);
         Parent = await ParentSignInAsync(ParentPhone, ParentPassword);
         await ReadAsync(await Admin.PutAsJsonAsync(School("assessment-weight"), new { ClassScore = 30, ExamScore = 70 }));
         await ReadAsync(await Admin.PutAsJsonAsync(School("fee-settings"), new { CollectFees = true, PassCollectionFeesTaxToParent = false }));
@@ -68,13 +67,8 @@ public class ParentApp : PortalApp
         return (itemId, variant.GetProperty("id").GetGuid());
     }
 
-    public async Task<bool> PushDeviceActiveAsync(string fcmToken)
-    {
-        using var scope = Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-        var device = await db.PushDevices.AsNoTracking().SingleAsync(d => d.FcmToken == fcmToken);
-        return device.ParentId is not null && device.IsActive;
-    }
+    public Task<bool> PushDeviceActiveAsync(string fcmToken) =>
+        DbAsync(async db => await db.PushDevices.AsNoTracking().SingleAsync(d => d.FcmToken == fcmToken) is { ParentId: not null, IsActive: true });
 }
 
 public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
@@ -129,7 +123,7 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         // One code per 90 seconds.
         Assert.Equal(HttpStatusCode.TooManyRequests, (await client.PostAsJsonAsync("/parent/auth/request-otp", new { PhoneNumber = phone, TurnstileToken })).StatusCode);
 
-        var code = await PortalApp.CodeTextedToAsync(phone);
+        var code = await Outside.CodeTextedToAsync(phone);
         var signedIn = await ReadAsync(await client.PostAsJsonAsync("/parent/auth/verify-otp", new { PhoneNumber = phone, Code = code }));
         Assert.Equal("Abena Mensah", signedIn.GetProperty("name").GetString());
         Assert.Equal(phone, (await ReadAsync(await client.GetAsync("/parent/auth/me"))).GetProperty("phoneNumber").GetString());
@@ -142,11 +136,12 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
     public async Task Parent_claims_a_student_with_the_admission_number_and_the_contact_phone_the_school_holds()
     {
         var motherPhone = Outside.NewPhone();
-        var (studentId, admissionNumber) = await app.AddStudentAsync("Kojo", motherPhone);
+        var student = await app.AddStudentAsync(app.ClassId, "Kojo", fields: new() { ["MotherName"] = "Akosua Mensah", ["MotherNumber"] = motherPhone });
+        var (studentId, admissionNumber) = (Id(student), student.GetProperty("admissionNumber").GetString()!);
         var client = app.NewClient();
 
         await ReadAsync(await client.PostAsJsonAsync("/parent/auth/claim/request-otp", new { AdmissionNumber = admissionNumber, PhoneNumber = motherPhone }));
-        var code = await PortalApp.CodeTextedToAsync(motherPhone);
+        var code = await Outside.CodeTextedToAsync(motherPhone);
         var otherPhone = await client.PostAsJsonAsync("/parent/auth/claim/verify-otp", new { AdmissionNumber = admissionNumber, PhoneNumber = Outside.NewPhone(), Code = code });
         Assert.Equal(HttpStatusCode.Unauthorized, otherPhone.StatusCode);
 
@@ -162,7 +157,7 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
     public async Task Parent_changes_disables_and_sets_the_password_they_sign_in_with()
     {
         var phone = Outside.NewPhone();
-        var (_, password) = await app.AddParentAsync(phone, app.StudentId);
+        var (_, password) = await app.AddParentAsync(phone, [app.StudentId]);
         var parent = await app.ParentSignInAsync(phone, password);
 
         var wrongCurrent = await parent.PostAsJsonAsync("/parent/account/password/change", new { CurrentPassword = "not-it", NewPassword = "Garden#2026", ConfirmPassword = "Garden#2026" });
@@ -195,9 +190,9 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
     [Fact]
     public async Task Parent_app_reads_answer_empty_for_a_new_student_and_refuse_a_student_not_linked_to_the_parent()
     {
-        var (studentId, _) = await app.AddStudentAsync("Yaa", classId: await app.AddClassAsync("Basic 2"));
+        var studentId = Id(await app.AddStudentAsync(await app.AddClassAsync($"Basic 2 {app.Tag}", [.. app.SubjectIds]), "Yaa"));
         var phone = Outside.NewPhone();
-        var (_, password) = await app.AddParentAsync(phone, studentId);
+        var (_, password) = await app.AddParentAsync(phone, [studentId]);
         var parent = await app.ParentSignInAsync(phone, password);
         var term = app.TermIds[0];
         async Task<JsonElement> Get(string path) => await ReadAsync(await parent.GetAsync($"/parentapp/{studentId}/{path}"));
@@ -214,11 +209,11 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         var assessments = await Get(reads[2]);
         Assert.Empty(assessments.GetProperty("assessments").EnumerateArray());
         Assert.Equal(JsonValueKind.Null, assessments.GetProperty("remark").ValueKind);
-        Assert.Contains("Yaa Mensah", await PortalApp.PdfTextAsync(await app.DownloadAsync((await Get(reads[3])).GetProperty("downloadUrl").GetString()!)), StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("Yaa Mensah", await PdfTextAsync(await app.DownloadAsync((await Get(reads[3])).GetProperty("downloadUrl").GetString()!)), StringComparison.OrdinalIgnoreCase);
         var billing = await Get(reads[4]);
         Assert.Equal(0m, billing.GetProperty("totalBilled").GetDecimal());
         Assert.Empty(billing.GetProperty("bills").GetProperty("items").EnumerateArray());
-        Assert.Contains("Yaa Mensah", await PortalApp.PdfTextAsync(await app.DownloadAsync((await Get(reads[5])).GetProperty("downloadUrl").GetString()!)), StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("Yaa Mensah", await PdfTextAsync(await app.DownloadAsync((await Get(reads[5])).GetProperty("downloadUrl").GetString()!)), StringComparison.OrdinalIgnoreCase);
         Assert.Equal(0, (await Get(reads[6])).GetProperty("totalCount").GetInt32());
         Assert.Empty((await Get(reads[7])).EnumerateArray());
         Assert.False((await Get(reads[8])).GetProperty("isRecorded").GetBoolean());
@@ -262,7 +257,7 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         Assert.Equal(85m, score.GetProperty("totalScore").GetDecimal());
         Assert.Equal("A", score.GetProperty("grade").GetString());
         var card = await ReadAsync(await app.Parent.GetAsync(app.Read($"report-card?termId={term}")));
-        var cardText = await PortalApp.PdfTextAsync(await app.DownloadAsync(card.GetProperty("downloadUrl").GetString()!));
+        var cardText = await PdfTextAsync(await app.DownloadAsync(card.GetProperty("downloadUrl").GetString()!));
         Assert.Contains("Efua Mensah", cardText, StringComparison.OrdinalIgnoreCase);
         Assert.Contains($"{score.GetProperty("subjectName").GetString()} 25.0 60.0 85.0 A", cardText);
         Assert.Contains("Excellent", cardText);
@@ -277,7 +272,7 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         var listed = Assert.Single((await ReadAsync(await app.Parent.GetAsync(app.Read("certificates")))).GetProperty("items").EnumerateArray());
         Assert.Equal("Best in Mathematics", listed.GetProperty("title").GetString());
         var download = await ReadAsync(await app.Parent.GetAsync(app.Read($"certificates/{certificateId}/download")));
-        Assert.Contains("Best in Mathematics", await PortalApp.PdfTextAsync(await app.DownloadAsync(download.GetProperty("downloadUrl").GetString()!)), StringComparison.OrdinalIgnoreCase);
+        Assert.Contains("Best in Mathematics", await PdfTextAsync(await app.DownloadAsync(download.GetProperty("downloadUrl").GetString()!)), StringComparison.OrdinalIgnoreCase);
     }
 
     [Fact]
@@ -371,13 +366,13 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         Assert.Contains(billing.GetProperty("payments").EnumerateArray(), p => p.GetProperty("id").GetGuid() == payment.GetProperty("id").GetGuid());
 
         var statement = await ReadAsync(await app.Parent.GetAsync(app.Read("bills/download")));
-        var statementText = await PortalApp.PdfTextAsync(await app.DownloadAsync(statement.GetProperty("downloadUrl").GetString()!));
+        var statementText = await PdfTextAsync(await app.DownloadAsync(statement.GetProperty("downloadUrl").GetString()!));
         Assert.Contains(category, statementText);
         Assert.Contains("300.00", statementText);
         // A later payment leaves the first receipt's "balance after payment" at what that payment left.
         await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("payments"), new { StudentBillId = billId, AmountPaid = 100m, Method = "Cash" }));
         var receipt = await ReadAsync(await app.Parent.GetAsync(app.Read($"payments/{payment.GetProperty("id").GetGuid()}/receipt")));
-        var receiptText = await PortalApp.PdfTextAsync(await app.DownloadAsync(receipt.GetProperty("downloadUrl").GetString()!));
+        var receiptText = await PdfTextAsync(await app.DownloadAsync(receipt.GetProperty("downloadUrl").GetString()!));
         Assert.Contains($"CASH-{app.Tag}", receiptText);
         Assert.Contains("200.00", receiptText);
         Assert.Contains("300.00", receiptText);
@@ -386,15 +381,9 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
     [Fact]
     public async Task Parent_adds_edits_and_removes_a_pickup_person()
     {
-        static MultipartFormDataContent Form(params (string Key, string Value)[] fields)
-        {
-            var form = new MultipartFormDataContent();
-            foreach (var (key, value) in fields) form.Add(new StringContent(value), key);
-            return form;
-        }
         var phone = Outside.NewPhone();
-        var id = (await ReadAsync(await app.Parent.PostAsync(app.Read("pickup-persons"), Form(("Name", "Esi Mensah"), ("Relationship", "Aunt"), ("PhoneNumber", phone))))).GetProperty("id").GetGuid();
-        await ReadAsync(await app.Parent.PutAsync(app.Read($"pickup-persons/{id}"), Form(("Name", "Esi Boateng"), ("Relationship", "Aunt"), ("PhoneNumber", phone), ("IsActive", "true"))));
+        var id = (await ReadAsync(await app.Parent.PostAsync(app.Read("pickup-persons"), Form(new() { ["Name"] = "Esi Mensah", ["Relationship"] = "Aunt", ["PhoneNumber"] = phone })))).GetProperty("id").GetGuid();
+        await ReadAsync(await app.Parent.PutAsync(app.Read($"pickup-persons/{id}"), Form(new() { ["Name"] = "Esi Boateng", ["Relationship"] = "Aunt", ["PhoneNumber"] = phone, ["IsActive"] = "true" })));
 
         var person = (await ReadAsync(await app.Parent.GetAsync(app.Read("pickup-persons")))).EnumerateArray().Single(p => p.GetProperty("id").GetGuid() == id);
         Assert.Equal("Esi Boateng", person.GetProperty("name").GetString());
@@ -413,12 +402,12 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
             (await ReadAsync(await app.Parent.PostAsync(app.Read($"payments/check-hubtel-status/{reference}"), null))).GetProperty("status").GetString()!;
         Assert.Equal("Pending", await StatusAsync());
 
-        await ReadAsync(await Outside.PaystackWebhookAsync(app.WebhookClient(), new
+        await ReadAsync(await Outside.PaystackWebhookAsync(app.NewClient(), new
         {
             @event = "charge.success",
             data = new { reference, amount = 5000, currency = "GHS", channel = "mobile_money", metadata = new { paymentType = "fee", schoolId = app.SchoolId.ToString() } },
         }));
-        Assert.Equal("Paid", await PortalApp.WaitForAsync(StatusAsync, s => s == "Paid"));
+        Assert.Equal("Paid", await EventuallyAsync(StatusAsync, s => s == "Paid"));
         var bill = await app.BillRowAsync(category);
         Assert.Equal(50m, bill.GetProperty("amountPaid").GetDecimal());
         Assert.Equal(70m, bill.GetProperty("balance").GetDecimal());
@@ -437,12 +426,12 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         Assert.Equal(8m, (await OrderAsync()).GetProperty("totalMajor").GetDecimal());
         Assert.Equal(3, (await ReadAsync(await app.Parent.GetAsync(app.Read("inventory/store")))).EnumerateArray().Single(v => v.GetProperty("variantId").GetGuid() == variantId).GetProperty("quantityOnHand").GetInt32());
 
-        await ReadAsync(await Outside.PaystackWebhookAsync(app.WebhookClient(), new
+        await ReadAsync(await Outside.PaystackWebhookAsync(app.NewClient(), new
         {
             @event = "charge.success",
             data = new { reference, amount = 800, currency = "GHS", metadata = new { paymentType = "inventory-purchase", schoolId = app.SchoolId.ToString() } },
         }));
-        Assert.Equal("Paid", (await PortalApp.WaitForAsync(OrderAsync, o => o.GetProperty("status").GetString() == "Paid")).GetProperty("status").GetString());
+        Assert.Equal("Paid", (await EventuallyAsync(OrderAsync, o => o.GetProperty("status").GetString() == "Paid")).GetProperty("status").GetString());
     }
 
     [Fact]
@@ -455,14 +444,7 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         var subjects = await ReadAsync(await app.Admin.GetAsync(app.School($"timetable/classes/{app.ClassId}/subjects")));
         var subject = subjects.EnumerateArray().Single(s => s.GetProperty("subjectId").GetGuid() == app.SubjectIds[0]);
         var classSubjectId = subject.GetProperty("classSubjectId").GetGuid();
-        var teacher = new MultipartFormDataContent();
-        foreach (var (key, value) in new Dictionary<string, string>
-        {
-            ["FirstName"] = "Kofi", ["LastName"] = "Asante", ["Gender"] = "Male", ["Email"] = $"kofi-{app.Tag}@school.test", ["PhoneNumber"] = Outside.NewPhone(),
-            ["Address"] = "3 Hill Road, Accra", ["EmergencyName"] = "Ama Asante", ["EmergencyNumber"] = Outside.NewPhone(), ["IsTeacher"] = "true",
-        })
-            teacher.Add(new StringContent(value), key);
-        var teacherId = (await ReadAsync(await app.Admin.PostAsync(app.School("staff"), teacher))).GetProperty("id").GetGuid();
+        var teacherId = Id(await app.AddStaffAsync("Kofi", "Asante"));
         await ReadAsync(await app.Admin.PutAsJsonAsync(app.School($"timetable/subjects/{classSubjectId}/teacher"), new { TeacherId = teacherId }));
         await ReadAsync(await app.Admin.PutAsJsonAsync(app.School($"timetable/classes/{app.ClassId}"),
             new { TermId = app.TermIds[0], Slots = new[] { new { DayOfWeek = 1, TimetablePeriodId = period, ClassSubjectId = classSubjectId } } }));

@@ -14,19 +14,16 @@ namespace RennoRex.Tests.Public;
 /// </summary>
 public class PublicApp : PortalApp
 {
-    /// <summary>
-    /// The landing page's token. Platform settings are cached in the Redis that every test host shares,
-    /// so every test that sets it should set this same value.
-    /// </summary>
-    public const string LandingToken = "local-landing-page";
+    /// <summary>The landing page's token, as the platform owner sets it.</summary>
+    public string LandingToken => "landing-" + Tag;
 
     public Guid CertificateId { get; private set; }
     public string CertificateNumber { get; private set; } = "";
     public string CertificateUrl { get; private set; } = "";
     public string Slug => "hillside-" + Tag;
-    public string OtherSlug => "riverside-" + Tag;
+    public string OtherSlug => SlugOf("Riverside School");
     public string OtherDomain => $"riverside-{Tag}.school.test";
-    public string OtherEmail => $"office-{Tag}@riverside.test";
+    public string OtherEmail => $"{OtherSlug}@school.test";
     public Guid OtherSchoolId { get; private set; }
     public Guid OtherClassId { get; private set; }
     public HttpClient OtherAdmin { get; private set; } = null!;
@@ -34,7 +31,7 @@ public class PublicApp : PortalApp
     public override async Task InitializeAsync()
     {
         await base.InitializeAsync();
-        var (studentId, _) = await AddStudentAsync("Adwoa");
+        var studentId = Id(await AddStudentAsync(ClassId, "Adwoa"));
         CertificateId = (await ReadAsync(await Admin.PostAsJsonAsync(School("certificates"), new
         {
             StudentId = studentId, Type = "Conduct", Title = "Good Conduct", AchievementText = "For kindness all year", AcademicYearId,
@@ -42,25 +39,9 @@ public class PublicApp : PortalApp
         CertificateNumber = (await ReadAsync(await Admin.PostAsync(School($"certificates/{CertificateId}/approve"), null))).GetProperty("certificateNumber").GetString()!;
         CertificateUrl = (await ReadAsync(await Admin.GetAsync(School($"certificates/{CertificateId}/download")))).GetProperty("downloadUrl").GetString()!;
 
-        var adminEmail = $"head-{Tag}@riverside.test";
-        OtherSchoolId = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", new
-        {
-            Name = "Riverside School " + Tag, Slug = OtherSlug, Email = OtherEmail, Phone = Outside.NewPhone(), Address = "4 River Road, Kumasi", Motto = "Onward",
-            AdminEmail = adminEmail, AdminPhone = Outside.NewPhone(), PlanId, SubscriptionStatus = "Trial", Domain = OtherDomain, CustomDomainEnabledOverride = true,
-        }))).GetProperty("school").GetProperty("id").GetGuid();
-        var welcome = Outside.Text(await Outside.MailAsync(adminEmail, "is Live"));
-        var temporary = welcome[(welcome.IndexOf("Temporary password:") + "Temporary password:".Length)..].Trim().Split(' ')[0];
-        OtherAdmin = await SignInAsync(adminEmail, temporary);
-        await ReadAsync(await OtherAdmin.PutAsJsonAsync($"/school/{OtherSchoolId}/auth/password-change",
-            new { CurrentPassword = temporary, NewPassword = AdminPassword, ConfirmPassword = AdminPassword }));
-        var subjectTemplates = (await ReadAsync(await OtherAdmin.GetAsync("/setup/subjects"))).EnumerateArray().Select(t => t.GetProperty("id").GetGuid());
-        await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/setup/one/subjects", new { TemplateIds = subjectTemplates }));
-        var gradingTemplate = (await ReadAsync(await OtherAdmin.GetAsync("/setup/grading"))).EnumerateArray().First().GetProperty("id").GetGuid();
-        await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/setup/two/grading", new { GradingSystemTemplateId = gradingTemplate }));
-        var year = DateTime.UtcNow.Year;
-        await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/setup/three/academic-year", new { Name = $"{year}/{year + 1}", StartYear = year, EndYear = year + 1 }));
-        await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/setup/four/terms", new { Terms = new[] { new { Name = "Term 1", Order = 1 } } }));
-        OtherClassId = (await ReadAsync(await OtherAdmin.PostAsJsonAsync($"/school/{OtherSchoolId}/classes", new { ClassName = "Primary 1", SubjectIds = Array.Empty<Guid>() }))).GetProperty("id").GetGuid();
+        (OtherSchoolId, _, OtherAdmin) = await AddSchoolWithAdminAsync("Riverside School", OtherDomain);
+        await SetUpSchoolAsync(OtherAdmin, OtherSchoolId);
+        OtherClassId = await AddClassAsync("Primary 1", at: (OtherAdmin, OtherSchoolId));
     }
 
     /// <summary>The landing page's settings, as the platform owner sets them from the console.</summary>
@@ -116,7 +97,7 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
     [Fact]
     public async Task Landing_page_reads_settings_plans_status_and_countries_with_its_token()
     {
-        await app.SetLandingAsync("LandingPageToken", PublicApp.LandingToken);
+        await app.SetLandingAsync("LandingPageToken", app.LandingToken);
         var landing = app.LandingClient();
 
         Assert.Equal("support@localhost", (await ReadAsync(await app.NewClient().GetAsync("/public/settings"))).GetProperty("email").GetString());
@@ -136,7 +117,7 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
     [Fact]
     public async Task Renvovex_Lite_is_bought_through_checkout_and_the_signed_webhook_but_activation_stays_refused()
     {
-        await app.SetLandingAsync("LandingPageToken", PublicApp.LandingToken);
+        await app.SetLandingAsync("LandingPageToken", app.LandingToken);
         await app.SetLandingAsync("ZenbeZoAnnualPrice", "450");
         var landing = app.LandingClient();
         var pricing = await ReadAsync(await landing.GetAsync("/public/renvovex-lite/pricing"));
@@ -151,11 +132,11 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         // The Paystack stand-in says it is unpaid.
         Assert.Equal("Pending", (await ReadAsync(await landing.PostAsync($"/public/renvovex-lite/orders/{reference}/verify", null))).GetProperty("status").GetString());
 
-        await ReadAsync(await Outside.PaystackWebhookAsync(app.WebhookClient(), new
+        await ReadAsync(await Outside.PaystackWebhookAsync(app.NewClient(), new
         {
             @event = "charge.success", data = new { reference, amount = 45000, currency = "GHS", metadata = new { paymentType = "renvovex-lite" } },
         }));
-        var order = await PortalApp.WaitForAsync(OrderAsync, o => o.GetProperty("keyEmailed").GetBoolean());
+        var order = await EventuallyAsync(OrderAsync, o => o.GetProperty("keyEmailed").GetBoolean());
         Assert.Equal("Active", order.GetProperty("status").GetString());
         var mail = Outside.Text(await Outside.MailAsync(email, "Renvovex Lite licence key"));
         var key = Regex.Matches(mail, @"\b[A-Z0-9]{4,}(?:-[A-Z0-9]{4,})+\b").Single().Value;
@@ -179,7 +160,7 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         var phone = Outside.NewPhone();
         var submitted = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(phone)));
         var reference = submitted.GetProperty("referenceNumber").GetString()!;
-        Assert.Contains($"Reference: {reference}", (await PortalApp.TextsToAsync(phone)).Single().GetProperty("message").GetString());
+        Assert.Contains($"Reference: {reference}", (await Outside.SmsAsync(phone)).Single().GetProperty("message").GetString());
         await Outside.MailAsync($"alerts-{app.Tag}@school.test", "New admission application from Nana Owusu");
     }
 
@@ -192,8 +173,8 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         var phone = Outside.NewPhone();
         Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(phone, reference))).StatusCode);
 
-        await ReadAsync(await Outside.PaystackWebhookAsync(app.WebhookClient(), PublicApp.AdmissionPaid(reference, app.SchoolId)));
-        Assert.Equal("Success", await PortalApp.WaitForAsync(() => app.AdmissionPaymentStatusAsync(reference), s => s == "Success"));
+        await ReadAsync(await Outside.PaystackWebhookAsync(app.NewClient(), PublicApp.AdmissionPaid(reference, app.SchoolId)));
+        Assert.Equal("Success", await EventuallyAsync(() => app.AdmissionPaymentStatusAsync(reference), s => s == "Success"));
 
         var submitted = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(phone, reference)));
         Assert.False(string.IsNullOrEmpty(submitted.GetProperty("referenceNumber").GetString()));
@@ -209,7 +190,7 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         var forged = new HttpRequestMessage(HttpMethod.Post, "/webhooks/paystack") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
         forged.Headers.Add("x-paystack-signature", Convert.ToHexStringLower(HMACSHA512.HashData("sk_other"u8.ToArray(), Encoding.UTF8.GetBytes(body))));
 
-        Assert.Equal(HttpStatusCode.Unauthorized, (await app.WebhookClient().SendAsync(forged)).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().SendAsync(forged)).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsync("/webhooks/paystack", new StringContent(body, Encoding.UTF8, "application/json"))).StatusCode);
         await Task.Delay(1000);
         Assert.Equal("Pending", await app.AdmissionPaymentStatusAsync(reference));
@@ -229,11 +210,11 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
             return request;
         }
 
-        Assert.Equal(HttpStatusCode.Forbidden, (await app.WebhookClient().SendAsync(Callback("203.0.113.7"))).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await app.NewClient().SendAsync(Callback("203.0.113.7"))).StatusCode);
         await Task.Delay(1000);
         Assert.Equal("Pending", await app.AdmissionPaymentStatusAsync(reference));
-        await ReadAsync(await app.WebhookClient().SendAsync(Callback("127.0.0.1")));
-        Assert.Equal("Success", await PortalApp.WaitForAsync(() => app.AdmissionPaymentStatusAsync(reference), s => s == "Success"));
+        await ReadAsync(await app.NewClient().SendAsync(Callback("127.0.0.1")));
+        Assert.Equal("Success", await EventuallyAsync(() => app.AdmissionPaymentStatusAsync(reference), s => s == "Success"));
     }
 
     [Fact]
@@ -261,7 +242,7 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         }
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().SendAsync(Post("not-the-secret"))).StatusCode);
-        await ReadAsync(await app.WebhookClient().SendAsync(Post("local")));
+        await ReadAsync(await app.NewClient().SendAsync(Post("local")));
         var reply = Assert.Single(await Outside.WhatsAppAsync(phone));
         Assert.Contains("reply with their admission number", reply.GetProperty("text").GetProperty("body").GetString());
     }
@@ -274,7 +255,7 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         Assert.Equal("Adwoa Mensah", byNumber.GetProperty("studentName").GetString());
         Assert.Equal("Good Conduct", byNumber.GetProperty("title").GetString());
 
-        var printed = await PortalApp.PdfTextAsync(await app.DownloadAsync(app.CertificateUrl));
+        var printed = await PdfTextAsync(await app.DownloadAsync(app.CertificateUrl));
         var token = Regex.Match(printed, @"/verify/c/(\w+)").Groups[1].Value;
         var byToken = await ReadAsync(await app.NewClient().GetAsync($"/public/certificates/verify/{token}"));
         Assert.Equal(app.CertificateNumber, byToken.GetProperty("certificateNumber").GetString());
@@ -287,23 +268,22 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         var response = await app.NewClient().GetAsync(new Uri(app.CertificateUrl).PathAndQuery);
         var pdf = await response.Content.ReadAsByteArrayAsync();
         Assert.Equal("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
-        Assert.Contains(app.CertificateNumber, await PortalApp.PdfTextAsync(pdf));
+        Assert.Contains(app.CertificateNumber, await PdfTextAsync(pdf));
         Assert.Equal(HttpStatusCode.NotFound, (await app.NewClient().GetAsync($"/files/{Guid.NewGuid()}")).StatusCode);
     }
 
     [Fact]
     public async Task School_deletion_is_cancelled_from_the_public_page_with_a_mailed_code()
     {
-        static string Code(JsonElement mail) => Regex.Match(Outside.Text(mail), @"\b\d{6}\b").Value;
         var school = $"/school/{app.OtherSchoolId}/deletion-requests";
         await ReadAsync(await app.OtherAdmin.PostAsync($"{school}/start", null));
-        await ReadAsync(await app.OtherAdmin.PostAsJsonAsync($"{school}/confirm", new { Code = Code(await Outside.MailAsync(app.OtherEmail, "Confirm account deletion")) }));
+        await ReadAsync(await app.OtherAdmin.PostAsJsonAsync($"{school}/confirm", new { Code = Outside.SixDigitCode(await Outside.MailAsync(app.OtherEmail, "Confirm account deletion")) }));
         Assert.Equal("Pending", (await ReadAsync(await app.Platform.GetAsync($"/platform/schools/{app.OtherSchoolId}/deletion-requests/current"))).GetProperty("status").GetString());
 
         var cancel = $"/public/{app.OtherSlug}/deletion-requests/cancel";
         await ReadAsync(await app.NewClient().PostAsync($"{cancel}/start", null));
         Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsJsonAsync($"{cancel}/confirm", new { Code = "000000" })).StatusCode);
-        await ReadAsync(await app.NewClient().PostAsJsonAsync($"{cancel}/confirm", new { Code = Code(await Outside.MailAsync(app.OtherEmail, "Confirm cancelling deletion")) }));
+        await ReadAsync(await app.NewClient().PostAsJsonAsync($"{cancel}/confirm", new { Code = Outside.SixDigitCode(await Outside.MailAsync(app.OtherEmail, "Confirm cancelling deletion")) }));
 
         await Outside.MailAsync(app.OtherEmail, "Deletion cancelled for Riverside School " + app.Tag);
         Assert.Equal("Cancelled", (await ReadAsync(await app.Platform.GetAsync($"/platform/schools/{app.OtherSchoolId}/deletion-requests/current"))).GetProperty("status").GetString());
@@ -316,25 +296,25 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
     public async Task School_links_a_parent_known_at_another_school_by_texted_code_adds_a_sibling_and_deactivates_and_activates_them()
     {
         var phone = Outside.NewPhone();
-        var (parentId, password) = await app.AddParentAsync(phone, (await app.AddStudentAsync("Ato")).Id);
+        var (parent, password) = await app.AddParentAsync(phone, [Id(await app.AddStudentAsync(app.ClassId, "Ato"))]);
         var riverside = (app.OtherAdmin, app.OtherSchoolId);
-        var (childId, _) = await app.AddStudentAsync("Esi", classId: app.OtherClassId, at: riverside);
+        var childId = Id(await app.AddStudentAsync(app.OtherClassId, "Esi", at: riverside));
         string Parents(string path = "") => $"/school/{app.OtherSchoolId}/parents{path}";
         object Link(Guid studentId, string? code = null) => new { Name = "Kwame Mensah", PhoneNumber = phone, Relationship = "Father", StudentIds = new[] { studentId }, Code = code };
 
         Assert.Equal(HttpStatusCode.BadRequest, (await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(childId))).StatusCode);
         Assert.True((await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents("/link-otp"), new { PhoneNumber = phone }))).GetProperty("requiresConfirmation").GetBoolean());
-        var linked = await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(childId, await PortalApp.CodeTextedToAsync(phone))));
-        Assert.Equal(parentId, linked.GetProperty("id").GetGuid());
+        var linked = await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(childId, await Outside.CodeTextedToAsync(phone))));
+        Assert.Equal(Id(parent), linked.GetProperty("id").GetGuid());
 
         // A sibling needs no new code once the parent is linked at this school.
-        var (siblingId, _) = await app.AddStudentAsync("Kwesi", classId: app.OtherClassId, at: riverside);
+        var siblingId = Id(await app.AddStudentAsync(app.OtherClassId, "Kwesi", at: riverside));
         var both = await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(siblingId)));
         Assert.Equal(new[] { childId, siblingId }.Order(), both.GetProperty("students").EnumerateArray().Select(s => s.GetProperty("studentId").GetGuid()).Order());
 
-        Assert.False((await ReadAsync(await app.OtherAdmin.PostAsync(Parents($"/{parentId}/deactivate"), null))).GetProperty("isActive").GetBoolean());
+        Assert.False((await ReadAsync(await app.OtherAdmin.PostAsync(Parents($"/{Id(parent)}/deactivate"), null))).GetProperty("isActive").GetBoolean());
         Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/parent/auth/password-login", new { PhoneNumber = phone, Password = password })).StatusCode);
-        Assert.True((await ReadAsync(await app.OtherAdmin.PostAsync(Parents($"/{parentId}/activate"), null))).GetProperty("isActive").GetBoolean());
+        Assert.True((await ReadAsync(await app.OtherAdmin.PostAsync(Parents($"/{Id(parent)}/activate"), null))).GetProperty("isActive").GetBoolean());
         var me = await ReadAsync(await (await app.ParentSignInAsync(phone, password)).GetAsync("/parent/auth/me"));
         Assert.Equal(3, me.GetProperty("students").GetArrayLength());
     }
