@@ -300,11 +300,11 @@ public class AssessAccountTests(AssessApp app)
     public async Task A_team_members_edit_replies_the_pending_invite_the_team_list_shows()
     {
         var email = $"edited-{app.Tag}@assess.test";
-        var id = (await Read(await app.Owner.PostAsJsonAsync("/assess/team", new { Name = "Yaw Boateng", Email = email, Role = "Staff" }))).GetProperty("id").GetGuid();
+        var id = (await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/team", new { Name = "Yaw Boateng", Email = email, Role = "Staff" }))).GetProperty("id").GetGuid();
 
-        var edited = await Read(await app.Owner.PutAsJsonAsync($"/assess/team/{id}", new { Role = "Admin", IsActive = true }));
+        var edited = await ReadAsync(await app.Owner.PutAsJsonAsync($"/assess/team/{id}", new { Role = "Admin", IsActive = true }));
 
-        var listed = (await Read(await app.Owner.GetAsync("/assess/team"))).GetProperty("members").EnumerateArray().Single(m => m.GetProperty("id").GetGuid() == id);
+        var listed = (await ReadAsync(await app.Owner.GetAsync("/assess/team"))).GetProperty("members").EnumerateArray().Single(m => m.GetProperty("id").GetGuid() == id);
         Assert.True(listed.GetProperty("invitePending").GetBoolean());
         Assert.Equal(("Admin", true), (edited.GetProperty("role").GetString(), edited.GetProperty("invitePending").GetBoolean()));
     }

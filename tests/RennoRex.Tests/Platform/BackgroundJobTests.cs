@@ -452,7 +452,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Nightly_maintenance_purges_a_school_with_a_bill_a_payment_a_visit_and_a_store_order()
     {
-        var id = await app.NewSchoolAsync("Purge Money");
+        var id = await app.AddSchoolAsync("Purge Money");
         await app.DbAsync(db =>
         {
             var year = new AcademicYear { SchoolId = id, Name = "2030/2031", StartYear = 2030, EndYear = 2031, IsCurrent = true };
