@@ -35,7 +35,7 @@ var aiReplies = new ConcurrentDictionary<string, string>();
 var payments = new ConcurrentDictionary<string, JsonObject>();
 var subaccounts = new ConcurrentDictionary<string, JsonObject>();
 var local = settings["HttpUrl"] ?? "http://127.0.0.1:5999";
-(string Name, string Slug, string Code)[] LocalBanks =
+(string Name, string Slug, string Code)[] localBanks =
 [
     ("Local Bank One", "local-bank-one", "300301"),
     ("Local Bank Two", "local-bank-two", "300302"),
@@ -152,9 +152,9 @@ app.MapPost("/paymentrequest", (JsonObject body) =>
     var code = "PRQ_" + Guid.NewGuid().ToString("N")[..14];
     return Paystack(new { id = Random.Shared.Next(100_000, 999_999), request_code = code, invoice_number = Random.Shared.Next(1, 99_999), status = "pending", paid = false, amount = body["amount"]?.GetValue<long>(), currency = body["currency"]?.ToString(), offline_reference = code }, "Payment request created");
 });
-app.MapGet("/bank", (string? type) => Paystack(LocalBanks.Select(b => new { name = b.Name, slug = b.Slug, code = b.Code, currency = "GHS", active = true, type = type ?? "ghipss", country = "Ghana" })));
+app.MapGet("/bank", (string? type) => Paystack(localBanks.Select(b => new { name = b.Name, slug = b.Slug, code = b.Code, currency = "GHS", active = true, type = type ?? "ghipss", country = "Ghana" })));
 app.MapGet("/bank/resolve", (string? account_number, string? bank_code) =>
-    string.IsNullOrWhiteSpace(account_number) || LocalBanks.All(b => b.Code != bank_code)
+    string.IsNullOrWhiteSpace(account_number) || localBanks.All(b => b.Code != bank_code)
         ? PaystackRefused("Could not resolve account name. Check parameters or try again.", 422)
         : Paystack(new { account_number, account_name = "Account Holder " + account_number[^Math.Min(4, account_number.Length)..] }, "Account number resolved"));
 app.MapPost("/subaccount", (JsonObject body) => SaveSubaccount("ACCT_" + Guid.NewGuid().ToString("N")[..12], body));

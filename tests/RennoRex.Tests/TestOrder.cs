@@ -1,3 +1,4 @@
-// The program queues background work through Hangfire's static API, which uses the storage of the host
-// that started last; so the test classes, each with a host and database of its own, run one at a time.
+// Each test class has a host of its own, and they run one at a time: the program queues background work
+// through Hangfire's static API, which uses the storage of the host that started last, and the hosts share
+// the environment (their connection strings) and Redis database 1.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

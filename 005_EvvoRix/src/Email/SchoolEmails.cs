@@ -209,7 +209,7 @@ public static class SchoolEmails
 
     // ── Payroll ───────────────────────────────────────────────────────────────
 
-    public static string PayrollActionConfirmationCodeHtml(string schoolName, string code, string description, string heading = "Confirm this payroll action") => Mail(
+    public static string PayrollActionConfirmationCodeHtml(string schoolName, string code, string description, string heading) => Mail(
         heading,
         P($"Use this code to confirm {E(description)} for {E(schoolName)}:"),
         Code(code),

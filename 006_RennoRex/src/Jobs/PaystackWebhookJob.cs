@@ -389,8 +389,10 @@ public class PaystackWebhookJob
         }
     }
 
+    /// <summary>
     /// A paid renewal invoice, whether Paystack reports it as invoice.paid or as
     /// paymentrequest.success, extends the school's subscription.
+    /// </summary>
     private async Task ExtendSubscriptionAsync(RalleTo.Domain.Entities.Invoice invoice, CancellationToken ct)
     {
         var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == invoice.SchoolId, ct);

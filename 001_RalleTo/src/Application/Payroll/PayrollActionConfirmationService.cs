@@ -55,9 +55,8 @@ public class PayrollActionConfirmationService : IPayrollActionConfirmationServic
 
         var description = Describe(action);
         var subject = "Confirm " + description + " for " + school.Name;
-        var body = action == PayrollConfirmationAction.ChangeAdminContact
-            ? SchoolEmails.PayrollActionConfirmationCodeHtml(school.Name, code, description, "Confirm this admin contact change")
-            : SchoolEmails.PayrollActionConfirmationCodeHtml(school.Name, code, description);
+        var body = SchoolEmails.PayrollActionConfirmationCodeHtml(school.Name, code, description,
+            action == PayrollConfirmationAction.ChangeAdminContact ? "Confirm this admin contact change" : "Confirm this payroll action");
 
         // Both channels get the same code when both are set; either one can be used.
         if (!string.IsNullOrWhiteSpace(email))

@@ -331,7 +331,7 @@ public class SchoolSetupService : ISchoolSetupService
         var name = request.Name.Trim();
 
         // Clear any prior current, saved first: the one-current-year unique index refuses the new
-        // current year if EF writes it before this in one save
+        // current year if EF writes it before this in one save.
         var prior = await _db.AcademicYears
             .Where(a => a.SchoolId == schoolId && a.IsCurrent)
             .ToListAsync(cancellationToken);
