@@ -18,11 +18,13 @@ public class RennoRexApp : WebApplicationFactory<Program>, IAsyncLifetime
 {
     private const string ServerConnection = "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres";
     /// <summary>
-    /// Redis database 1, emptied when a host starts: the program keeps its cached settings, plans and status,
-    /// its rate limits and its sign-in counters under the same keys in every host, and the test classes (each
-    /// with a host of its own) run one at a time.
+    /// Redis database 1 (or REDIS_TEST_DATABASE, so that two checkouts can run their tests side by side), emptied
+    /// when a host starts: the program keeps its cached settings, plans and status, its rate limits and its
+    /// sign-in counters under the same keys in every host, and the test classes (each with a host of its own)
+    /// run one at a time.
     /// </summary>
-    private const string RedisConnection = "127.0.0.1:6379,defaultDatabase=1";
+    private static readonly int RedisDatabase = int.Parse(Environment.GetEnvironmentVariable("REDIS_TEST_DATABASE") ?? "1");
+    private static readonly string RedisConnection = $"127.0.0.1:6379,defaultDatabase={RedisDatabase}";
     private readonly string _database = "renvovex_test_" + Guid.NewGuid().ToString("N")[..12];
     private readonly StringWriter _log = new();
     private readonly TextWriter _console = Console.Out;
@@ -38,7 +40,7 @@ public class RennoRexApp : WebApplicationFactory<Program>, IAsyncLifetime
         await using (var db = new AppDbContext(new DbContextOptionsBuilder<AppDbContext>().UseNpgsql(connectionString).Options))
             await db.Database.MigrateAsync();
         await using (var redis = await ConnectionMultiplexer.ConnectAsync(RedisConnection + ",allowAdmin=true"))
-            await redis.GetServers()[0].FlushDatabaseAsync(1);
+            await redis.GetServers()[0].FlushDatabaseAsync(RedisDatabase);
 
         // Read by Program before the host is built, so they are handed over through the environment.
         Environment.SetEnvironmentVariable("ConnectionStrings__DefaultConnection", connectionString);
