@@ -139,22 +139,24 @@ public class HubtelCommissionInvoiceJob
                 // Hubtel held on the school's behalf that Renvovex owes its
                 // platform-fee commission on. Paid-but-unfulfilled shop
                 // orders count too.
-                var admissionLetterPayments = await _db.AdmissionFormPayments
+                var admissionLetterPayments = (await _db.AdmissionFormPayments
                     .Where(p => p.SchoolId == school.Id
                         && p.Provider == PaymentProvider.Hubtel
                         && p.Status == AdmissionPaymentStatus.Success
                         && p.PaidAt > cutoff)
-                    .Select(p => new { p.AmountPaid, Date = p.PaidAt!.Value.UtcDateTime })
-                    .ToListAsync(cancellationToken);
+                    .Select(p => new { p.AmountPaid, p.PaidAt })
+                    .ToListAsync(cancellationToken))
+                    .Select(p => new { p.AmountPaid, Date = p.PaidAt!.Value.UtcDateTime });
 
-                var shopOrders = await _db.InventoryOrders
+                var shopOrders = (await _db.InventoryOrders
                     .Where(o => o.SchoolId == school.Id
                         && o.Provider == PaymentProvider.Hubtel
                         && (o.Status == InventoryOrderStatus.Paid
                             || o.Status == InventoryOrderStatus.Fulfilled)
                         && o.PaidAt > cutoff)
-                    .Select(o => new { AmountPaid = o.TotalMinor, Date = o.PaidAt!.Value.UtcDateTime })
-                    .ToListAsync(cancellationToken);
+                    .Select(o => new { AmountPaid = o.TotalMinor, o.PaidAt })
+                    .ToListAsync(cancellationToken))
+                    .Select(o => new { o.AmountPaid, Date = o.PaidAt!.Value.UtcDateTime });
 
                 // All three sources are mapped to the same anonymous shape (amount and date),
                 // which lets them be concatenated into one list.
