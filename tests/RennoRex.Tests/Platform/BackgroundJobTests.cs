@@ -3,8 +3,12 @@ using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using System.Threading.Channels;
 using Hangfire;
 using Hangfire.Storage;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.Mvc.Testing.Handlers;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -29,6 +33,15 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         await ReadAsync(await Platform.PutAsJsonAsync($"/platform/schools/{id}/subscription", new { SubscriptionStatus = status, SubscriptionEndsAt = DateTimeOffset.UtcNow.AddDays(endsInDays) }));
 
     private static string Email(string name, PlatformApp app) => $"{app.SlugOf(name)}@school.test";
+
+    /// <summary>Changes some of the school's notification settings, keeping the rest, as the settings page saves them.</summary>
+    private async Task NotificationSettingsAsync(params (string Name, object Value)[] changes)
+    {
+        var settings = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>((await ReadAsync(app.Admin.GetAsync(app.School("notification-settings")))).GetRawText())!;
+        foreach (var (name, value) in changes)
+            settings[name] = JsonSerializer.SerializeToElement(value);
+        await ReadAsync(app.Admin.PutAsJsonAsync(app.School("notification-settings"), settings));
+    }
 
     [Fact]
     public async Task Console_lists_jobs_and_runs_them_for_the_owner_only()
@@ -168,25 +181,6 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     }
 
     [Fact]
-    public async Task Nightly_maintenance_purges_an_approved_school()
-    {
-        var id = await app.AddSchoolAsync("Purge Data");
-        await app.DbAsync(db =>
-        {
-            db.Subjects.Add(new Subject { SchoolId = id, SubjectName = "History", SubjectCode = "HIS" });
-            return db.SaveChangesAsync();
-        });
-        await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
-
-        await app.RunJobsAsync("school-nightly-maintenance");
-        await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
-
-        await SchoolApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
-        var left = await app.DbAsync(async db => (await db.SchoolUsers.CountAsync(u => u.SchoolId == id), await db.Subjects.CountAsync(s => s.SchoolId == id), await db.Schools.CountAsync(s => s.Id == id)));
-        Assert.Equal((0, 0, 1), left);
-    }
-
-    [Fact]
     public async Task Hard_delete_removes_the_school_with_its_requests_and_AI_logs_and_tells_the_owners()
     {
         var id = await app.AddSchoolAsync("Hard Delete");
@@ -275,10 +269,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task School_SMS_low_balance_alert_is_mailed_once()
     {
-        var settings = await ReadAsync(await app.Admin.GetAsync(app.School("notification-settings")));
-        var body = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(settings.GetRawText())!;
-        body["smsLowBalanceAlertThreshold"] = JsonSerializer.SerializeToElement(100_000);
-        await ReadAsync(await app.Admin.PutAsJsonAsync(app.School("notification-settings"), body));
+        await NotificationSettingsAsync(("smsLowBalanceAlertThreshold", 100_000));
 
         await app.RunJobsAsync("school-sms-low-balance-check");
         await app.RunJobsAsync("school-sms-low-balance-check");
@@ -470,6 +461,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
                 Term = term, BillNumber = "PM0001", FeeCategoryName = "Tuition", ClassName = "Basic 1", OriginalAmount = 50000, AmountDue = 30000, AmountPaid = 20000,
             };
             db.FeePayments.Add(new FeePayment { SchoolId = id, StudentBill = bill, Student = student, AmountPaid = 20000, PaymentDate = DateOnly.FromDateTime(DateTime.UtcNow), Method = PaymentMethod.Cash });
+            db.Subjects.Add(new Subject { SchoolId = id, SubjectName = "History", SubjectCode = "HIS" });
             db.VisitorLogEntries.Add(new VisitorLogEntry { SchoolId = id, VisitorName = "Kofi Mensah", CheckedInBy = "Front desk", Student = student });
             var item = new InventoryItem { SchoolId = id, Category = new InventoryCategory { SchoolId = id, Name = "Uniform" }, Name = "Sweater", UnitOfMeasure = "piece" };
             db.InventoryOrders.Add(new InventoryOrder
@@ -485,7 +477,160 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         await PlatformApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
         var left = await app.DbAsync(async db => (await db.StudentBills.CountAsync(b => b.SchoolId == id), await db.FeePayments.CountAsync(p => p.SchoolId == id),
-            await db.VisitorLogEntries.CountAsync(e => e.SchoolId == id), await db.InventoryOrders.CountAsync(o => o.SchoolId == id), await db.Students.CountAsync(s => s.SchoolId == id)));
-        Assert.Equal((0, 0, 0, 0, 0), left);
+            await db.VisitorLogEntries.CountAsync(e => e.SchoolId == id), await db.InventoryOrders.CountAsync(o => o.SchoolId == id), await db.Students.CountAsync(s => s.SchoolId == id),
+            await db.SchoolUsers.CountAsync(u => u.SchoolId == id), await db.Subjects.CountAsync(s => s.SchoolId == id), await db.Schools.CountAsync(s => s.Id == id)));
+        Assert.Equal((0, 0, 0, 0, 0, 0, 0, 1), left);
+    }
+
+    [Fact]
+    public async Task Bill_generation_bills_a_student_who_joined_after_the_fee_and_the_balance_audit_flags_the_bill_once_it_drifts()
+    {
+        var classId = await app.AddClassAsync("Boarders " + app.Tag);
+        var category = Id(await ReadAsync(app.Admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = "Boarding " + app.Tag })));
+        await ReadAsync(app.Admin.PostAsJsonAsync(app.School("fee-templates"), new { FeeCategoryId = category, app.AcademicYearId, TermId = app.TermIds[0], Amount = 250m, ClassRoomIds = new[] { classId } }));
+        var student = Id(await app.AddStudentAsync(classId, "Yaw"));
+        async Task<List<JsonElement>> BillsAsync() => (await ReadAsync(app.Admin.GetAsync(app.School($"bills?pageSize=100&feeCategoryId={category}")))).GetProperty("items").EnumerateArray().ToList();
+        Assert.Empty(await BillsAsync());
+
+        await app.RunJobsAsync("bill-generation");
+
+        var bill = Assert.Single(await BillsAsync());
+        Assert.Equal((student, 250m), (bill.GetProperty("studentId").GetGuid(), bill.GetProperty("amountDue").GetDecimal()));
+        await app.DbAsync(db => db.StudentBills.Where(b => b.Id == Id(bill)).ExecuteUpdateAsync(b => b.SetProperty(x => x.AmountPaid, 10_000)));
+
+        await app.RunJobsAsync("fee-balance-audit");
+
+        var problem = await app.DbAsync(db => db.FeeProblems.SingleAsync(p => p.StudentBillId == Id(bill)));
+        Assert.Equal((0L, 25_000L, "Computed paid 0 differs from stored 10000."), (problem.SumPayments, problem.AmountDue, problem.Details));
+    }
+
+    [Fact]
+    public async Task Active_users_recalc_records_the_count_and_broadcasts_it_on_the_platform_hub()
+    {
+        var cookies = new CookieContainer();
+        var console = app.CreateDefaultClient(new Uri("https://localhost"), new CookieContainerHandler(cookies));
+        var login = await ReadAsync(console.PostAsJsonAsync("/platform/auth/login", new { Email = app.OwnerEmail, Password = OwnerPassword, TurnstileToken }));
+        await ReadAsync(console.PostAsJsonAsync("/platform/auth/2fa/verify", new { ChallengeToken = login.GetProperty("challengeToken").GetString(), Code = app.OwnerCode() }));
+        await using var hub = new HubConnectionBuilder().WithUrl(new Uri("https://localhost/hubs/platform"), HttpTransportType.LongPolling,
+            options => options.HttpMessageHandlerFactory = _ => new CookieContainerHandler(cookies) { InnerHandler = app.Server.CreateHandler() }).Build();
+        var counts = Channel.CreateUnbounded<int>();
+        hub.On<int>("activeUsers", count => counts.Writer.TryWrite(count));
+        await hub.StartAsync();
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+        await counts.Reader.ReadAsync(timeout.Token);
+        var started = DateTimeOffset.UtcNow.AddSeconds(-1);
+
+        await app.RunJobsAsync("active-users-recalc");
+
+        var broadcast = await counts.Reader.ReadAsync(timeout.Token);
+        var sample = (await ReadAsync(Platform.GetAsync("/platform/dashboard/charts/active-users"))).GetProperty("history").EnumerateArray().Last();
+        Assert.True(sample.GetProperty("timestamp").GetDateTimeOffset() >= started);
+        Assert.Equal(sample.GetProperty("count").GetInt32(), broadcast);
+        Assert.True(broadcast >= 1);
+    }
+
+    /// <summary>A parent's order of <paramref name="quantity"/> of a new store item (GHS 400.00 each, ten in stock), awaiting payment; its reference, item and variant.</summary>
+    private async Task<(string Reference, Guid Item, Guid Variant)> StoreOrderAsync(int quantity)
+    {
+        var student = Id(await app.AddStudentAsync(await app.AddClassAsync("Store " + Guid.NewGuid().ToString("N")[..6]), "Esi"));
+        var phone = Outside.NewPhone();
+        var (_, password) = await app.AddParentAsync(phone, [student]);
+        await NotificationSettingsAsync(("notificationEmail", $"office-{app.Tag}@school.test"), ("notificationPhone", app.AdminPhone));
+        await ReadAsync(app.Admin.PutAsJsonAsync(app.School("fee-settings"), new { CollectFees = true }));
+        var category = Id(await ReadAsync(app.Admin.PostAsJsonAsync(app.School("inventory/categories"), new { Name = "Books " + phone })));
+        var item = Id(await ReadAsync(app.Admin.PostAsJsonAsync(app.School("inventory/items"), new { CategoryId = category, Name = "Atlas " + phone, UnitOfMeasure = "piece" })));
+        var variant = Id(await ReadAsync(app.Admin.PostAsJsonAsync(app.School($"inventory/items/{item}/variants"), new { Label = "Atlas", QuantityOnHand = 10 })));
+        await ReadAsync(app.Admin.PutAsJsonAsync(app.School($"inventory/items/{item}/variants/{variant}/listing"), new { IsListedForSale = true, SalePriceMajor = 400m }));
+        var parent = await app.ParentSignInAsync(phone, password);
+        var order = await ReadAsync(parent.PostAsJsonAsync($"/parentapp/{student}/inventory/orders", new { VariantId = variant, Quantity = quantity }));
+        return (order.GetProperty("reference").GetString()!, item, variant);
+    }
+
+    [Fact]
+    public async Task Inventory_order_expiry_cancels_an_unpaid_store_order_and_returns_its_stock()
+    {
+        var (reference, item, variant) = await StoreOrderAsync(3);
+        await app.DbAsync(db => db.InventoryOrders.Where(o => o.ReferenceNo == reference).ExecuteUpdateAsync(o => o.SetProperty(x => x.ExpiresAt, DateTimeOffset.UtcNow.AddMinutes(-1))));
+
+        await app.RunJobsAsync("inventory-order-expiry");
+
+        var order = (await ReadAsync(app.Admin.GetAsync(app.School("inventory/orders?pageSize=100")))).GetProperty("items").EnumerateArray().Single(o => o.GetProperty("referenceNo").GetString() == reference);
+        var stock = (await ReadAsync(app.Admin.GetAsync(app.School($"inventory/items/{item}")))).GetProperty("variants").EnumerateArray().Single(v => Id(v) == variant);
+        Assert.Equal(("Cancelled", 10), (order.GetProperty("status").GetString(), stock.GetProperty("quantityOnHand").GetInt32()));
+    }
+
+    [Fact]
+    public async Task Timetable_class_reminder_texts_the_teacher_five_minutes_before_the_class()
+    {
+        var phone = Outside.NewPhone();
+        var teacher = Id(await app.AddStaffAsync("Kwesi", "Arthur", phone));
+        await ReadAsync(app.Admin.PostAsJsonAsync(app.School($"users/invite/staff/{teacher}"), new { Role = "Member", Permissions = new[] { "staff.view" } }));
+        await NotificationSettingsAsync(("classReminderSmsEnabled", true));
+        // A lesson starting 7 to 8 minutes from now (UTC, as the job reads times) is due its reminder on the next run; in the
+        // last ten minutes of a UTC day the lesson would fall on the next day.
+        var now = DateTime.UtcNow;
+        var start = TimeOnly.FromDateTime(now).AddMinutes(8);
+        var group = Id(await ReadAsync(app.Admin.PostAsJsonAsync(app.School("timetable/period-groups"), new { Name = "Reminded day " + app.Tag })));
+        var period = Id(await ReadAsync(app.Admin.PostAsJsonAsync(app.School($"timetable/period-groups/{group}/periods"),
+            new { Name = "Lesson", StartTime = start.ToString("HH:mm"), EndTime = start.AddMinutes(1).ToString("HH:mm"), Order = 1, IsTeachingPeriod = true })));
+        var classId = await app.AddClassAsync("Reminded " + app.Tag, [.. app.SubjectIds]);
+        await ReadAsync(app.Admin.PutAsJsonAsync(app.School($"timetable/classes/{classId}/period-group"), new { TimetablePeriodGroupId = group }));
+        var maths = (await ReadAsync(app.Admin.GetAsync(app.School($"timetable/classes/{classId}/subjects")))).EnumerateArray()
+            .Single(s => s.GetProperty("subjectName").GetString() == "Mathematics").GetProperty("classSubjectId").GetGuid();
+        await ReadAsync(app.Admin.PutAsJsonAsync(app.School($"timetable/subjects/{maths}/teacher"), new { TeacherId = teacher }));
+        await ReadAsync(app.Admin.PutAsJsonAsync(app.School($"timetable/classes/{classId}"),
+            new { TermId = app.TermIds[0], Slots = new[] { new { DayOfWeek = (int)now.DayOfWeek, TimetablePeriodId = period, ClassSubjectId = maths } } }));
+
+        await app.RunJobsAsync("timetable-class-reminder");
+
+        await SchoolApp.EventuallyAsync(async () => (await Outside.SmsAsync(phone, 0))
+            .Any(m => m.GetProperty("message").GetString() == $"Reminder: your Mathematics class with Reminded {app.Tag} starts in 5 minutes."), "class reminder SMS");
+    }
+
+    [Fact]
+    public async Task Hubtel_commission_is_invoiced_on_the_Hubtel_admission_and_shop_money_and_mailed()
+    {
+        var (reference, _, _) = await StoreOrderAsync(3);
+        var (admissionPaid, shopPaid) = (DateTimeOffset.UtcNow.AddDays(-3), DateTimeOffset.UtcNow.AddDays(-1));
+        // Admission and shop payments are only ever started through Paystack; Hubtel ones are made here as Hubtel would have confirmed them.
+        await app.DbAsync(async db =>
+        {
+            db.AdmissionFormPayments.Add(new AdmissionFormPayment { SchoolId = app.SchoolId, ReferenceNo = "adm-c-" + app.Tag, PayerEmail = "payer@home.test", PayerPhone = Outside.NewPhone(), AmountPaid = 40_000, Status = AdmissionPaymentStatus.Success, Provider = PaymentProvider.Hubtel, PaidAt = admissionPaid });
+            await db.SaveChangesAsync();
+            await db.InventoryOrders.Where(o => o.ReferenceNo == reference).ExecuteUpdateAsync(o => o
+                .SetProperty(x => x.Status, InventoryOrderStatus.Paid).SetProperty(x => x.Provider, PaymentProvider.Hubtel).SetProperty(x => x.PaidAt, shopPaid));
+        });
+
+        await app.RunJobsAsync("hubtel-commission-invoice-job");
+
+        // 2.5% platform fee less Hubtel's 1.95%, capped at GHS 20: GHS 400.00 owes 10.00 - 7.80, GHS 1,200.00 owes 30.00 - 20.00.
+        var mail = await Outside.MailAsync(app.AdminEmail, $"Hubtel commission invoice for Hillside School {app.Tag}");
+        Assert.Contains($"covers {admissionPaid:dd MMM yyyy} to {shopPaid:dd MMM yyyy}", Outside.Text(mail));
+        Assert.Contains("GHS 12.20", Outside.Text(mail));
+        var invoice = (await ReadAsync(Platform.GetAsync($"/platform/schools/{app.SchoolId}/invoices"))).GetProperty("items").EnumerateArray()
+            .Single(i => mail.GetProperty("html").GetString()!.Contains(i.GetProperty("paymentUrl").GetString()!));
+        Assert.Equal(1220L, invoice.GetProperty("amount").GetInt64());
+    }
+
+    [Fact]
+    public async Task Hubtel_commission_enforcement_reminds_of_a_due_invoice_and_puts_an_overdue_school_back_on_Paystack()
+    {
+        var due = await app.AddSchoolAsync("Commission Due");
+        var overdue = await app.AddSchoolAsync("Commission Overdue");
+        await app.DbAsync(async db =>
+        {
+            foreach (var (id, daysAgo) in new[] { (due, 1), (overdue, 30) })
+                db.Invoices.Add(new Invoice { SchoolId = id, Type = InvoiceType.HubtelCommission, Amount = 1220, Reference = "hc-" + id, PaymentUrl = "http://127.0.0.1:5999/paystack/pay/hc-" + id, DueAt = DateTimeOffset.UtcNow.AddDays(-daysAgo), Provider = "Paystack" });
+            await db.SaveChangesAsync();
+            await db.Schools.Where(s => s.Id == due || s.Id == overdue).ExecuteUpdateAsync(s => s.SetProperty(x => x.PaymentProvider, PaymentProvider.Hubtel));
+        });
+
+        await app.RunJobsAsync("hubtel-commission-enforcement");
+
+        Assert.Contains("GHS 12.20", Outside.Text(await Outside.MailAsync(Email("Commission Due", app), $"Reminder: Hubtel commission invoice for Commission Due {app.Tag}")));
+        Assert.Contains("GHS 12.20", Outside.Text(await Outside.MailAsync(Email("Commission Overdue", app), $"Consolidated Payment paused for Commission Overdue {app.Tag}")));
+        var providers = await app.DbAsync(db => db.Schools.Where(s => s.Id == due || s.Id == overdue).ToDictionaryAsync(s => s.Id, s => s.PaymentProvider));
+        Assert.Equal((PaymentProvider.Hubtel, PaymentProvider.Paystack), (providers[due], providers[overdue]));
+        Assert.Equal(1, await app.DbAsync(db => db.Invoices.Where(i => i.SchoolId == due).Select(i => i.ReminderCount).SingleAsync()));
     }
 }
