@@ -367,9 +367,13 @@ public class PaystackWebhookJob
                 }
             }
 
-            // Otherwise it's a renewal invoice: extend the school's subscription.
+            // Otherwise it's marked paid, and only a renewal (Subscription) invoice extends the
+            // school's subscription.
             invoice.PaidAt = DateTimeOffset.UtcNow;
-            await ExtendSubscriptionAsync(invoice, ct);
+            if (invoice.Type == InvoiceType.Subscription)
+                await ExtendSubscriptionAsync(invoice, ct);
+            else
+                await _db.SaveChangesAsync(ct);
             return;
         }
 
@@ -448,10 +452,12 @@ public class PaystackWebhookJob
     {
         if (await ActivateAssessIfApplicableAsync(invoice, ct)) return;
 
-        // An invoice with no onboarding request is a renewal: it extends the subscription.
+        // Of the invoices with no onboarding request, only a renewal (Subscription) invoice extends
+        // the subscription; any other needs nothing more after being marked paid.
         if (invoice.OnboardingRequestId is not Guid onboardingId)
         {
-            await ExtendSubscriptionAsync(invoice, ct);
+            if (invoice.Type == InvoiceType.Subscription)
+                await ExtendSubscriptionAsync(invoice, ct);
         }
         else
         {

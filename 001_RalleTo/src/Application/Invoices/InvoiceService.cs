@@ -162,7 +162,7 @@ public class InvoiceService : IInvoiceService
         // reference, even for Paystack.
         var info = await ResolveProvider(provider).CreateInvoiceAsync(
             onboarding.Id.ToString(),
-            onboarding.Email ?? string.Empty,
+            onboarding.Email ?? onboarding.AdminEmail,
             onboarding.AdminPhone,
             onboarding.Name,
             amount,

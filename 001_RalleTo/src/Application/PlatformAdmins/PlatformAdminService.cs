@@ -33,10 +33,10 @@ public class PlatformAdminService : IPlatformAdminService
     /// right away. Registered ones start as inactive Members until they are activated.
     /// </summary>
     public Task<Result<PlatformAdminDto>> CreateAsync(CreatePlatformAdminRequest request, CancellationToken cancellationToken = default)
-        => CreateInternalAsync(request.Email, request.Name, request.Password, PlatformAdminRole.PlatformAdmin, isActive: true, cancellationToken, isOwner: true);
+        => CreateInternalAsync(request.Email, request.Name, request.Password, PlatformAdminRole.PlatformAdmin, isActive: true, isOwner: true, cancellationToken);
 
     public Task<Result<PlatformAdminDto>> RegisterAsync(RegisterPlatformAdminRequest request, CancellationToken cancellationToken = default)
-        => CreateInternalAsync(request.Email, request.Name, request.Password, PlatformAdminRole.Member, isActive: false, cancellationToken);
+        => CreateInternalAsync(request.Email, request.Name, request.Password, PlatformAdminRole.Member, isActive: false, isOwner: false, cancellationToken);
 
     /// <summary>
     /// Activation always sets the PlatformAdmin role. Deactivation always sets Member as well as
@@ -150,7 +150,7 @@ public class PlatformAdminService : IPlatformAdminService
         return Result<PlatformAdminDto>.Success(Map(admin));
     }
 
-    private async Task<Result<PlatformAdminDto>> CreateInternalAsync(string email, string name, string password, PlatformAdminRole role, bool isActive, CancellationToken cancellationToken, bool isOwner = false)
+    private async Task<Result<PlatformAdminDto>> CreateInternalAsync(string email, string name, string password, PlatformAdminRole role, bool isActive, bool isOwner, CancellationToken cancellationToken)
     {
         var normalizedEmail = email.Trim();
         // This uses the same case-insensitive duplicate rule as InviteAsync. The original casing
@@ -225,7 +225,7 @@ public class PlatformAdminService : IPlatformAdminService
     }
 
     public Task<int> CountAdminsAsync(CancellationToken cancellationToken = default)
-        => _db.PlatformAdmins.CountAsync(cancellationToken);
+        => _db.PlatformAdmins.CountAsync(a => a.Role == PlatformAdminRole.PlatformAdmin, cancellationToken);
 
     public async Task<Result> ChangePasswordAsync(Guid adminId, ChangePlatformAdminPasswordRequest request, CancellationToken cancellationToken = default)
     {

@@ -211,6 +211,7 @@ public class SchoolOnboardingService : ISchoolOnboardingService
             Motto = onboarding.Motto,
             IsActive = true,
             PlanId = onboarding.PlanId,
+            PlanRef = await _db.Plans.FirstOrDefaultAsync(p => p.Id == onboarding.PlanId, cancellationToken),
             SubscriptionStatus = status,
             SubscriptionEndsAt = onboarding.SubscriptionEndsAt
                 ?? (status == SubscriptionStatus.Trial ? DateTimeOffset.UtcNow.AddDays(30) : null),
@@ -671,18 +672,5 @@ public class SchoolOnboardingService : ISchoolOnboardingService
         };
     }
 
-    private static SchoolDto Map(School s) => new()
-    {
-        Id = s.Id,
-        Name = s.Name,
-        Slug = s.Slug,
-        Domain = s.Domain,
-        LogoUrl = s.LogoUrl,
-        Email = s.Email,
-        Phone = s.Phone,
-        Address = s.Address,
-        Motto = s.Motto,
-        IsActive = s.IsActive,
-        CreatedAt = s.CreatedAt
-    };
+    private static SchoolDto Map(School s) => SchoolService.Map(s);
 }

@@ -327,7 +327,7 @@ public class SchoolService(IApplicationDbContext db, IFileProxyService files, IA
         });
     }
 
-    private static SchoolDto Map(School s)
+    internal static SchoolDto Map(School s)
     {
         // Limits are read once and reused for every limit field below, instead of calling
         // GetEffectiveLimits per property.
