@@ -3,14 +3,13 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.EntityFrameworkCore;
-using OtpNet;
 
 namespace RennoRex.Tests;
 
 /// <summary>
 /// Jobs that rest on the delete rules, on new child rows being inserted and on optional request fields:
-/// deleting students and a year, permanently deleting a school, editing grading systems and templates and
-/// setting grading up again, recalculating a payroll run, and creating a school without a custom domain.
+/// deleting students and a year, editing grading systems and setting grading up again, and recalculating
+/// a payroll run.
 /// </summary>
 public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<SchoolApp>
 {
@@ -60,36 +59,6 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
     }
 
     [Fact]
-    public async Task A_purged_school_is_deleted_for_good_and_the_owners_are_told()
-    {
-        var name = "Riverside " + app.Tag;
-        var schoolId = (await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/schools", new
-        {
-            Name = name, Slug = "riverside-" + app.Tag, Phone = Outside.NewPhone(), Address = "2 River Road, Kumasi",
-            AdminEmail = $"river-{app.Tag}@school.test", AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial",
-        }))).GetProperty("school").GetProperty("id").GetGuid();
-
-        // No route makes a platform admin an Owner; the first admin is made one here as an operator would.
-        await app.DbAsync(db => db.PlatformAdmins.Where(a => a.Email == app.OwnerEmail).ExecuteUpdateAsync(a => a.SetProperty(x => x.IsOwner, true)));
-        var owner = app.Platform;
-        var enrolment = await SchoolApp.ReadAsync(await owner.PostAsync("/platform/auth/2fa/begin", null));
-        var totp = new Totp(Base32Encoding.ToBytes(enrolment.GetProperty("secret").GetString()!));
-        await SchoolApp.ReadAsync(await owner.PostAsJsonAsync("/platform/auth/2fa/confirm",
-            new { PendingToken = enrolment.GetProperty("pendingToken").GetString(), Code = totp.ComputeTotp() }));
-        object Reauth() => new { Password = SchoolApp.OwnerPassword, Code = totp.ComputeTotp(), VerificationNote = "Called the head teacher back on the number on file." };
-
-        await SchoolApp.ReadAsync(await owner.PostAsJsonAsync($"/platform/schools/{schoolId}/approve-purge", Reauth()));
-        await SchoolApp.ReadAsync(await owner.PostAsync("/platform/schools/maintenance-job/run", null));
-        await SchoolApp.EventuallyAsync(async () => (await SchoolApp.ReadAsync(await owner.GetAsync($"/platform/schools/{schoolId}/deletion-requests/current")))
-            .GetProperty("status").GetString() == "Purged", "school purged");
-
-        Assert.Equal(HttpStatusCode.NoContent, (await owner.PostAsJsonAsync($"/platform/schools/{schoolId}/delete", Reauth())).StatusCode);
-
-        await SchoolApp.EventuallyAsync(async () => (await owner.GetAsync($"/platform/schools/{schoolId}")).StatusCode == HttpStatusCode.NotFound, "school deleted");
-        await Outside.MailAsync(app.OwnerEmail, $"{name} has been permanently deleted");
-    }
-
-    [Fact]
     public async Task A_grading_system_is_edited_with_new_scales_sending_back_what_it_read()
     {
         var id = (await SchoolApp.ReadAsync(await app.Admin.PostAsJsonAsync(app.School("grading-systems"), new
@@ -106,23 +75,6 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
         var saved = await SchoolApp.ReadAsync(await app.Admin.GetAsync(app.School($"grading-systems/{id}")));
         Assert.Equal(["A", "B", "F"], saved.GetProperty("scales").EnumerateArray().OrderBy(s => s.GetProperty("order").GetInt32()).Select(s => s.GetProperty("grade").GetString()));
         Assert.Equal(70m, saved.GetProperty("scales").EnumerateArray().Single(s => s.GetProperty("grade").GetString() == "A").GetProperty("minScore").GetDecimal());
-    }
-
-    [Fact]
-    public async Task A_grading_template_is_edited_with_new_scales()
-    {
-        var id = (await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/grading-system-templates", new
-        {
-            Name = "Pass or fail " + app.Tag, Type = "Percentage",
-            Scales = new[] { new { Grade = "P", MinScore = 50m, MaxScore = 100m, Order = 1 }, new { Grade = "F", MinScore = 0m, MaxScore = 49.99m, Order = 2 } },
-        }))).GetProperty("id").GetGuid();
-
-        await SchoolApp.ReadAsync(await app.Platform.PutAsJsonAsync($"/platform/grading-system-templates/{id}",
-            new { Name = "Three bands " + app.Tag, Type = "Percentage", Scales = NewScales }));
-
-        var saved = await SchoolApp.ReadAsync(await app.Platform.GetAsync($"/platform/grading-system-templates/{id}"));
-        Assert.Equal("Three bands " + app.Tag, saved.GetProperty("name").GetString());
-        Assert.Equal(["A", "B", "F"], saved.GetProperty("scales").EnumerateArray().OrderBy(s => s.GetProperty("order").GetInt32()).Select(s => s.GetProperty("grade").GetString()));
     }
 
     [Fact]
@@ -158,21 +110,6 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
         Assert.Equal(5000m, line.GetProperty("grossMajor").GetDecimal());
         Assert.Equal(779.75m, line.GetProperty("payeMajor").GetDecimal());
         Assert.Equal(3945.25m, line.GetProperty("netPayMajor").GetDecimal());
-    }
-
-    [Fact]
-    public async Task A_school_is_created_without_a_domain_on_a_plan_without_custom_domains()
-    {
-        var name = "Lakeview " + app.Tag;
-        var created = await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/schools", new
-        {
-            Name = name, Slug = "lakeview-" + app.Tag, Phone = Outside.NewPhone(), Address = "3 Lake Road, Ho",
-            AdminEmail = $"lake-{app.Tag}@school.test", AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial",
-        }));
-
-        var school = await SchoolApp.ReadAsync(await app.Platform.GetAsync($"/platform/schools/{created.GetProperty("school").GetProperty("id").GetGuid()}"));
-        Assert.Equal(name, school.GetProperty("name").GetString());
-        Assert.Equal(JsonValueKind.Null, school.GetProperty("domain").ValueKind);
     }
 
     private static JsonElement Line(JsonElement run, Guid staffId) =>

@@ -25,11 +25,13 @@ public class PlatformStartTests(RennoRexApp app) : IClassFixture<RennoRexApp>
     }
 
     [Fact]
-    public async Task First_admin_is_bootstrapped_once_signs_in_and_is_refused_a_wrong_password()
+    public async Task First_admin_is_bootstrapped_once_after_a_self_registered_member_signs_in_and_is_refused_a_wrong_password()
     {
         var client = app.CreateHttpsClient();
         client.DefaultRequestHeaders.Add("X-Turnstile-Bypass", TurnstileBypass);
         var admin = new { Name = "First Admin", Email = "owner@renvovex.test", Password = "Str0ng!Passw0rd" };
+        // A self-registered member (inactive until an admin activates it) does not close the first-admin setup.
+        (await client.PostAsJsonAsync("/platform/auth/register", admin with { Name = "Early Member", Email = "member@renvovex.test" })).EnsureSuccessStatusCode();
 
         var created = await client.PostAsJsonAsync("/platform/auth/bootstrap", admin);
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);

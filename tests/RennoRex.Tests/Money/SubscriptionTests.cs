@@ -30,9 +30,9 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
         return await app.PaystackPaidAsync(payment.GetProperty("reference").GetString()!);
     }
 
-    /// <summary>A platform invoice for the school, made as a Paystack payment request.</summary>
+    /// <summary>A Manual platform invoice for the school, made as a Paystack payment request.</summary>
     private Task<JsonElement> InvoiceAsync(decimal amount) =>
-        ReadAsync(app.Platform.PostAsJsonAsync("/platform/invoices", new { app.SchoolId, AmountMajor = amount, Description = "Renewal", DueAt = DateTimeOffset.UtcNow.AddDays(7) }));
+        ReadAsync(app.Platform.PostAsJsonAsync("/platform/invoices", new { app.SchoolId, AmountMajor = amount, Description = "Setup fee", DueAt = DateTimeOffset.UtcNow.AddDays(7) }));
 
     private async Task<JsonElement> SchoolInvoiceAsync(JsonElement invoice) =>
         Assert.Single((await ReadAsync(_admin.GetAsync(app.School($"invoices?q={invoice.GetProperty("reference")}")))).GetProperty("items").EnumerateArray());
@@ -105,10 +105,8 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
     }
 
     [Fact]
-    public async Task A_paid_renewal_invoice_extends_the_subscription_whether_paid_as_a_payment_request_or_as_an_invoice()
+    public async Task A_paid_renewal_invoice_extends_the_subscription_as_a_payment_request_or_an_invoice_and_a_manual_invoice_does_not()
     {
-        var first = await SchoolInvoiceAsync(await InvoiceAsync(100m));
-        var second = await SchoolInvoiceAsync(await InvoiceAsync(100m));
         async Task SendAsync(string evt, JsonElement invoice) => (await Outside.PaystackWebhookAsync(app.NewClient(), new
         {
             @event = evt,
@@ -119,27 +117,41 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
             },
         })).EnsureSuccessStatusCode();
         async Task<bool> PaidAsync(JsonElement invoice) => (await SchoolInvoiceAsync(invoice)).GetProperty("paidAt").ValueKind != JsonValueKind.Null;
+        // The subscription ends in two days, and the renewal job, run from the console, raises its Subscription invoice (the plan's 100.00).
+        async Task<JsonElement> RenewalInvoiceAsync()
+        {
+            await ReadAsync(app.Platform.PutAsJsonAsync($"/platform/schools/{app.SchoolId}/subscription", new { SubscriptionStatus = "Active", SubscriptionEndsAt = DateTimeOffset.UtcNow.AddDays(2) }));
+            await ReadAsync(app.Platform.PostAsJsonAsync("/platform/jobs/run", new { JobIds = new[] { "subscription-invoice-job" } }));
+            static IEnumerable<JsonElement> Renewals(JsonElement page) => page.GetProperty("items").EnumerateArray().Where(i => i.GetProperty("amount").GetInt64() == 10000);
+            return Renewals(await SchoolApp.EventuallyAsync(() => ReadAsync(_admin.GetAsync(app.School("invoices?status=unpaid&pageSize=100"))), page => Renewals(page).Any())).Single();
+        }
 
-        await SendAsync("paymentrequest.pending", first);
-        var activity = await SchoolApp.EventuallyAsync(() => ReadAsync(_admin.GetAsync(app.School("activity?pageSize=50"))),
-            a => a.GetProperty("items").EnumerateArray().Any(i => i.GetProperty("action").GetString() == "subscription.invoice_created"));
-        Assert.Contains(activity.GetProperty("items").EnumerateArray(), i => i.GetProperty("summary").GetString()!.Contains(first.GetProperty("reference").GetString()!));
-        Assert.False(await PaidAsync(first));
+        var manual = new[] { await SchoolInvoiceAsync(await InvoiceAsync(45.50m)), await SchoolInvoiceAsync(await InvoiceAsync(45.50m)) };
+        await SendAsync("paymentrequest.pending", manual[0]);
+        await SchoolApp.EventuallyAsync(async () => (await ReadAsync(_admin.GetAsync(app.School("activity?pageSize=50")))).GetProperty("items").EnumerateArray().Any(i =>
+            i.GetProperty("action").GetString() == "subscription.invoice_created" && i.GetProperty("summary").GetString()!.Contains(manual[0].GetProperty("reference").GetString()!)), "invoice noted");
+        Assert.False(await PaidAsync(manual[0]));
 
+        // A Manual invoice (a setup fee) paid either way is only marked paid.
         var start = await SubscriptionAsync();
-        await SendAsync("paymentrequest.success", first);
-        var renewed = await SchoolApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != start.EndsAt);
-        await SendAsync("invoice.paid", second);
-        var renewedAgain = await SchoolApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != renewed.EndsAt);
+        await SendAsync("paymentrequest.success", manual[0]);
+        await SendAsync("invoice.paid", manual[1]);
+        await SchoolApp.EventuallyAsync(async () => await PaidAsync(manual[0]) && await PaidAsync(manual[1]), "manual invoices paid");
+        Assert.Equal(start, await SubscriptionAsync());
 
-        Assert.True(await PaidAsync(first) && await PaidAsync(second));
-        Assert.Equal("Active", renewed.Status);
-        Assert.InRange(renewed.EndsAt, Later(start.EndsAt).AddDays(30).AddMinutes(-1), Later(start.EndsAt).AddDays(30).AddMinutes(1));
-        Assert.Equal(renewed.EndsAt.AddDays(30), renewedAgain.EndsAt);
+        foreach (var evt in new[] { "paymentrequest.success", "invoice.paid" })
+        {
+            var renewal = await RenewalInvoiceAsync();
+            var due = await SubscriptionAsync();
+            await SendAsync(evt, renewal);
+            var renewed = await SchoolApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != due.EndsAt);
+            Assert.Equal(("Active", due.EndsAt.AddDays(30)), renewed);
+            Assert.True(await PaidAsync(renewal));
+        }
     }
 
     [Fact]
-    public async Task Sms_credit_is_bought_in_tiers_and_added_once_paystack_reports_the_payment()
+    public async Task Sms_credit_is_bought_in_tiers_added_once_paystack_reports_the_payment_and_spent_on_texts()
     {
         var tiers = (await ReadAsync(_admin.GetAsync(app.School("sms-topup/pricing")))).GetProperty("tiers").EnumerateArray()
             .Select(t => (t.GetProperty("multiplier").GetInt32(), t.GetProperty("quantity").GetInt32(), t.GetProperty("amount").GetDecimal())).ToList();
@@ -154,8 +166,18 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
         Assert.Equal(2000, charged.GetProperty("amount").GetInt64());
         Assert.Equal(before + 200, await SchoolApp.EventuallyAsync(BalanceAsync, b => b != before));
         Assert.Equal(HttpStatusCode.BadRequest, (await _admin.PostAsJsonAsync(app.School("sms-topup/purchase"), new { Multiplier = 3 })).StatusCode);
-        var history = await ReadAsync(_admin.GetAsync(app.School("sms-topup/usage-history")));
-        var breakdown = (await ReadAsync(_admin.GetAsync(app.School("sms-topup/usage-breakdown")))).EnumerateArray().ToList();
-        Assert.Equal(history.GetProperty("totalCount").GetInt32(), breakdown.Sum(r => r.GetProperty("count").GetInt32()));
+
+        // An SMS announcement to Ama's and Kofi's emergency contact (0241234567, as SchoolApp enters it) spends two credits, logged as billed to the school.
+        var title = "Sports day " + app.Tag;
+        await ReadAsync(_admin.PostAsJsonAsync(app.School("announcements"), new
+        {
+            Title = title, Body = "Sports day is on Friday.", TargetType = "SpecificStudents", StudentIds = new[] { app.AmaId, app.KofiId }, NotifyBySms = true, NotifyByPortal = false,
+        }));
+        var breakdown = await SchoolApp.EventuallyAsync(async () => (await ReadAsync(_admin.GetAsync(app.School("sms-topup/usage-breakdown")))).EnumerateArray()
+            .Where(r => r.GetProperty("messageType").GetString() == title).Select(r => (r.GetProperty("count").GetInt32(), r.GetProperty("isBilledToSchool").GetBoolean())).ToList(), rows => rows is [(2, _)]);
+        Assert.Equal([(2, true)], breakdown);
+        var history = (await ReadAsync(_admin.GetAsync(app.School("sms-topup/usage-history?billed=true&pageSize=100")))).GetProperty("items").EnumerateArray();
+        Assert.Equal(["0241234567", "0241234567"], history.Where(e => e.GetProperty("messageType").GetString() == title).Select(e => e.GetProperty("recipient").GetString()));
+        Assert.Equal(before + 198, await BalanceAsync());
     }
 }

@@ -202,7 +202,7 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync($"/platform/schools/{id}/delete", app.OwnerReauth())).StatusCode);
 
-        await Outside.MailAsync(app.OwnerEmail, $"Hard Delete {app.Tag} has been permanently deleted");
+        Assert.Contains("Platform Owner", Outside.Text(await Outside.MailAsync(app.OwnerEmail, $"Hard Delete {app.Tag} has been permanently deleted")));
         var left = await app.DbAsync(async db => (await db.Schools.CountAsync(s => s.Id == id), await db.SchoolDeletionRequests.CountAsync(d => d.SchoolId == id), await db.AiCompletionLogs.CountAsync(l => l.SchoolId == id)));
         Assert.Equal((0, 0, 0), left);
         Assert.Contains(await app.NotificationsAsync("school.hard_deleted"), n => n.GetProperty("relatedEntityId").GetGuid() == id);

@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using RalleTo.Domain.Enums;
 using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Platform;
@@ -226,22 +225,5 @@ public class ConsoleAdminTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.Equal(HttpStatusCode.Unauthorized, (await third.GetAsync("/platform/auth/me")).StatusCode);
         var id = await AdminIdAsync(email);
         Assert.Equal(0, await app.DbAsync(db => db.AuthSessions.CountAsync(s => s.UserId == id)));
-    }
-
-    [Fact]
-    public async Task Anonymous_bootstrap_stays_closed_when_every_admin_is_a_member()
-    {
-        await app.DbAsync(db => db.PlatformAdmins.ExecuteUpdateAsync(a => a.SetProperty(x => x.Role, PlatformAdminRole.Member)));
-        try
-        {
-            var bootstrap = await app.NewClient().PostAsJsonAsync("/platform/auth/bootstrap", new { Name = "Stranger", Email = NewEmail("stranger"), Password = "Str4nger!Pass" });
-
-            Assert.Equal(HttpStatusCode.Conflict, bootstrap.StatusCode);
-            Assert.Equal(1, await app.DbAsync(db => db.PlatformAdmins.CountAsync(a => a.IsOwner)));
-        }
-        finally
-        {
-            await app.DbAsync(db => db.PlatformAdmins.Where(a => a.Id == app.OwnerId).ExecuteUpdateAsync(a => a.SetProperty(x => x.Role, PlatformAdminRole.PlatformAdmin)));
-        }
     }
 }

@@ -2,6 +2,9 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.AspNetCore.Http.Connections;
+using Microsoft.AspNetCore.Mvc.Testing.Handlers;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
@@ -119,10 +122,10 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
         var route = $"/platform/grading-system-templates/{created.GetProperty("id")}";
 
         await ReadAsync(await Platform.PutAsJsonAsync(route,
-            new { Name = "Letters " + app.Tag, Type = "Percentage", Description = "Three bands", Scales = Scales(("A", 80, 100), ("B", 50, 79.99m), ("C", 0, 49.99m)) }));
+            new { Name = "Letter bands " + app.Tag, Type = "Percentage", Description = "Three bands", Scales = Scales(("A", 80, 100), ("B", 50, 79.99m), ("C", 0, 49.99m)) }));
 
         var read = await ReadAsync(await Platform.GetAsync(route));
-        Assert.Equal("Three bands", read.GetProperty("description").GetString());
+        Assert.Equal(("Letter bands " + app.Tag, "Three bands"), (read.GetProperty("name").GetString(), read.GetProperty("description").GetString()));
         Assert.Equal([("A", 80m), ("B", 50m), ("C", 0m)], read.GetProperty("scales").EnumerateArray()
             .OrderBy(s => s.GetProperty("order").GetInt32()).Select(s => (s.GetProperty("grade").GetString(), s.GetProperty("minScore").GetDecimal())));
     }
@@ -147,24 +150,91 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.Equal("Resolved", read.GetProperty("status").GetString());
     }
 
+    private async Task<JsonElement> ChartAsync(string chart) => await ReadAsync(await Platform.GetAsync("/platform/dashboard/charts/" + chart));
+
+    /// <summary>A growth chart's newest bucket: everything counted up to the end of this month or week.</summary>
+    private static int Newest(JsonElement points) => points.EnumerateArray().Last().GetProperty("value").GetInt32();
+
+    /// <summary>A breakdown chart's count under one key, 0 when the key is not listed.</summary>
+    private static int CountOf(JsonElement rows, string key, string keyName = "key", string countName = "count") =>
+        rows.EnumerateArray().Where(r => r.GetProperty(keyName).GetString() == key).Sum(r => r.GetProperty(countName).GetInt32());
+
     [Fact]
     public async Task Dashboard_charts_notch_and_notifications()
     {
+        var (students, staff, plans, payments) = (await ChartAsync("students?bucket=Month"), await ChartAsync("staff?bucket=Week"), await ChartAsync("plans"), await ChartAsync("payments?bucket=Month"));
+        // Another school on the ALL plan; in the fixture's school a teacher, and a student billed 400.00 who pays 150.00 in cash.
+        await app.AddSchoolAsync("Charted");
+        await app.AddStaffAsync("Kojo");
+        var classId = await app.AddClassAsync("Basic 5");
+        var student = Id(await app.AddStudentAsync(classId, "Esi"));
+        var tuition = Id(await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = "Charted tuition" })));
+        await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("fee-templates"), new { FeeCategoryId = tuition, app.AcademicYearId, TermId = app.TermIds[0], Amount = 400m, ClassRoomIds = new[] { classId } }));
+        var bill = Id(Items(await ReadAsync(await app.Admin.GetAsync(app.School("bills?pageSize=100")))).Single(b => b.GetProperty("studentId").GetGuid() == student));
+        await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("payments"), new { StudentBillId = bill, AmountPaid = 150m, Method = "Cash" }));
+        // The school's admin has the desk open (a SignalR connection) when the active-users count is sampled.
+        var cookies = new CookieContainer();
+        await ReadAsync(await app.CreateDefaultClient(new Uri("https://localhost"), new CookieContainerHandler(cookies))
+            .PostAsJsonAsync("/auth/login", new { Email = app.AdminEmail, Password = AdminPassword, TurnstileToken }));
+        await using var desk = new HubConnectionBuilder().WithUrl(new Uri("https://localhost/hubs/school"), HttpTransportType.LongPolling,
+            options => options.HttpMessageHandlerFactory = _ => new CookieContainerHandler(cookies) { InnerHandler = app.Server.CreateHandler() }).Build();
+        await desk.StartAsync();
+        await desk.InvokeAsync("Heartbeat");
+        await app.RunJobsAsync("active-users-recalc");
+
+        Assert.Equal(Newest(students) + 1, Newest(await ChartAsync("students?bucket=Month")));
+        Assert.Equal(Newest(staff) + 1, Newest(await ChartAsync("staff?bucket=Week")));
+        Assert.Equal(CountOf(plans, "ALL", "planCode", "schoolCount") + 1, CountOf(await ChartAsync("plans"), "ALL", "planCode", "schoolCount"));
+        var paid = await ChartAsync("payments?bucket=Month");
+        Assert.Equal((6, payments[5].GetProperty("value").GetDecimal() + 150m), (paid.GetArrayLength(), paid[5].GetProperty("value").GetDecimal()));
+        var active = await ChartAsync("active-users");
+        Assert.Equal((1, 1), (active.GetProperty("currentCount").GetInt32(), active.GetProperty("history").EnumerateArray().Last().GetProperty("count").GetInt32()));
+
         var dashboard = await ReadAsync(await Platform.PostAsync("/platform/dashboard/refresh", null));
         var schools = await app.DbAsync(db => db.Schools.CountAsync());
         Assert.Equal(schools, dashboard.GetProperty("schoolCount").GetInt32());
         Assert.Equal(schools, (await ReadAsync(await Platform.GetAsync("/platform/dashboard"))).GetProperty("schoolCount").GetInt32());
-
-        foreach (var chart in new[] { "students?bucket=Month", "staff?bucket=Week", "plans", "active-users", "assess/organisations?bucket=Month", "assess/events?bucket=Month",
-                     "assess/candidates?bucket=Week", "assess/plans", "assess/forms", "assess/sittings", "payments?bucket=Month" })
-            Assert.Equal(HttpStatusCode.OK, (await Platform.GetAsync("/platform/dashboard/charts/" + chart)).StatusCode);
-        var plans = await ReadAsync(await Platform.GetAsync("/platform/dashboard/charts/plans"));
-        Assert.Contains(plans.EnumerateArray(), p => p.GetProperty("planCode").GetString() == "ALL" && p.GetProperty("schoolCount").GetInt32() >= 1);
-
         Assert.Equal(0, (await ReadAsync(await Platform.GetAsync("/platform/notch-summary"))).GetProperty("pendingOnboardingCount").GetInt32());
         Assert.True((await ReadAsync(await Platform.GetAsync("/platform/notifications/summary"))).GetProperty("unreadCount").GetInt32() > 0);
         Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsync("/platform/notifications/mark-read", null)).StatusCode);
         Assert.Equal(0, (await ReadAsync(await Platform.GetAsync("/platform/notifications/summary"))).GetProperty("unreadCount").GetInt32());
+    }
+
+    [Fact]
+    public async Task Dashboard_Assess_charts_count_organisations_events_candidates_papers_and_sittings()
+    {
+        async Task<List<JsonElement>> ChartsAsync()
+        {
+            var read = new List<JsonElement>();
+            foreach (var chart in new[] { "assess/organisations?bucket=Month", "assess/events?bucket=Month", "assess/candidates?bucket=Week", "assess/plans", "assess/forms", "assess/sittings" })
+                read.Add(await ChartAsync(chart));
+            return read;
+        }
+        var before = await ChartsAsync();
+        // An organisation onboarded on trial (the Free Trial plan); its owner publishes an event and sets a one-question quiz to three candidates.
+        var planCode = await AssessPlanAsync("CHART");
+        await ReadAsync(await Platform.PostAsJsonAsync("/platform/assess/organizations", Organisation("Chartorg", "Trial", planCode)));
+        var (email, owner) = ($"chartorg-{app.Tag}@assess.test", app.NewClient());
+        var temporary = Outside.ValueAfter(await Outside.MailAsync(email, "is approved on Renvovex Assess"), "Temporary password:");
+        await ReadAsync(await owner.PostAsJsonAsync("/assess/auth/login", new { Email = email, Password = temporary, TurnstileToken }));
+        await ReadAsync(await owner.PostAsJsonAsync("/assess/auth/change-password", new { CurrentPassword = temporary, NewPassword = "Ch4rt!Owner" }));
+        var evt = await ReadAsync(await owner.PostAsJsonAsync("/assess/events", new
+        {
+            Title = "Open day", StartsAt = DateTimeOffset.UtcNow.AddDays(7), VenueName = "Main hall", TicketTypes = new[] { new { Name = "General", PriceMinor = 0L } },
+        }));
+        await ReadAsync(await owner.PostAsync($"/assess/events/{evt.GetProperty("id")}/publish", null));
+        var paper = await ReadAsync(await owner.PostAsJsonAsync("/assess/papers", new
+        {
+            Title = "Quick quiz", Questions = new[] { new { Type = "TrueFalse", Text = "The sun is a star.", Marks = 1, Options = new[] { "True", "False" }, CorrectOptionIndex = 0 } },
+        }));
+        await ReadAsync(await owner.PostAsync($"/assess/papers/{paper.GetProperty("id")}/publish", null));
+        var sitting = await ReadAsync(await owner.PostAsJsonAsync("/assess/sittings", new { Title = "Quick quiz", PaperId = paper.GetProperty("id"), DurationMinutes = 10 }));
+        await ReadAsync(await owner.PostAsJsonAsync($"/assess/sittings/{sitting.GetProperty("id")}/candidates",
+            new { Candidates = new[] { new { Name = "Kofi Mensah" }, new { Name = "Abena Asante" }, new { Name = "Yaw Boateng" } } }));
+
+        var after = await ChartsAsync();
+        Assert.Equal([Newest(before[0]) + 1, Newest(before[1]) + 1, Newest(before[2]) + 3], after.Take(3).Select(Newest));
+        Assert.Equal((CountOf(before[3], "trial") + 1, CountOf(before[4], "quiz") + 1, CountOf(before[5], "draft") + 1), (CountOf(after[3], "trial"), CountOf(after[4], "quiz"), CountOf(after[5], "draft")));
     }
 
     [Fact]

@@ -8,15 +8,16 @@ namespace RennoRex.Tests.Platform;
 
 /// <summary>
 /// Schools from the console: plans, onboarding, the school list and detail, plan, domains and
-/// subscription, the owner-only actions (ban, admin contact, purge, delete, impersonation) and groups.
+/// subscription, the owner-only actions (ban, admin contact, purge, impersonation) and groups (the hard
+/// delete of a purged school is in BackgroundJobTests, with its job).
 /// </summary>
 public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
 {
     private HttpClient Platform => app.Platform;
 
-    private object NewSchool(string name, object status, string domain = "", bool? customDomains = null) => new
+    private object NewSchool(string name, object status, string domain = "", bool? customDomains = null, bool schoolEmail = true) => new
     {
-        Name = $"{name} {app.Tag}", Slug = $"{name.ToLowerInvariant().Replace(' ', '-')}-{app.Tag}", Email = $"{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant(),
+        Name = $"{name} {app.Tag}", Slug = $"{name.ToLowerInvariant().Replace(' ', '-')}-{app.Tag}", Email = schoolEmail ? $"{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant() : null,
         Phone = Outside.NewPhone(), Address = "5 Market Street, Tamale", Motto = "Together", AdminEmail = $"head.{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant(),
         AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = status, Domain = domain, CustomDomainEnabledOverride = customDomains,
     };
@@ -68,7 +69,11 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
             AdminEmail = $"head.nodomain-{app.Tag}@school.test", AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Trial",
         }));
 
-        var school = await SchoolAsync(created.GetProperty("school").GetProperty("id").GetGuid());
+        var reply = created.GetProperty("school");
+        Assert.Equal(("No Domain " + app.Tag, "Everything", 1000, 100, 5), (reply.GetProperty("name").GetString(), reply.GetProperty("plan").GetString(),
+            reply.GetProperty("maxActiveStudents").GetInt32(), reply.GetProperty("maxStaff").GetInt32(), reply.GetProperty("recordRetentionYears").GetInt32()));
+        Assert.True(reply.GetProperty("parentPortalEnabled").GetBoolean() && reply.GetProperty("assessEnabled").GetBoolean() && !reply.GetProperty("customDomainEnabled").GetBoolean());
+        var school = await SchoolAsync(reply.GetProperty("id").GetGuid());
         Assert.Null(school.GetProperty("domain").GetString());
         await Outside.MailAsync($"head.nodomain-{app.Tag}@school.test", "is Live");
     }
@@ -79,7 +84,8 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
         var pending = new List<Guid>();
         foreach (var name in new[] { "Paid Later", "Never Paid" })
         {
-            var request = NewSchool(name, "Active");
+            // Paid Later gives no school email: its invoice is billed to the admin.
+            var request = NewSchool(name, "Active", schoolEmail: name == "Never Paid");
             var started = await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", request));
             pending.Add(started.GetProperty("onboardingRequestId").GetGuid());
             var mail = Outside.Text(await Outside.MailAsync($"head.{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant(), "Subscription invoice for"));
@@ -89,7 +95,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.Equal(2, list.GetProperty("items").EnumerateArray().Count(p => pending.Contains(p.GetProperty("id").GetGuid())));
 
         var school = await ReadAsync(await Platform.PostAsync($"/platform/schools/pending/{pending[0]}/mark-paid", null));
-        Assert.Equal("Paid Later " + app.Tag, school.GetProperty("name").GetString());
+        Assert.Equal(("Paid Later " + app.Tag, "Everything", 1000), (school.GetProperty("name").GetString(), school.GetProperty("plan").GetString(), school.GetProperty("maxActiveStudents").GetInt32()));
         Assert.Equal("Active", (await SchoolAsync(school.GetProperty("id").GetGuid())).GetProperty("subscriptionStatus").GetString());
         Assert.Equal(HttpStatusCode.NoContent, (await Platform.DeleteAsync($"/platform/schools/pending/{pending[1]}")).StatusCode);
 
@@ -114,7 +120,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     public async Task Schools_are_listed_searched_filtered_and_shown_with_stats()
     {
         var otherPlan = await PlanAsync("LIST", 10m);
-        await app.AddSchoolAsync("Riverside");
+        var (riverside, _, admin) = await app.AddSchoolWithAdminAsync("Riverside");
 
         var byName = await ReadAsync(await Platform.GetAsync($"/platform/schools?searchField=Name&search=Hillside School {app.Tag}"));
         Assert.Equal(app.SchoolId, Assert.Single(byName.GetProperty("items").EnumerateArray()).GetProperty("id").GetGuid());
@@ -124,9 +130,28 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         var detail = await SchoolAsync(app.SchoolId);
         Assert.Equal(("ALL", app.AdminEmail), (detail.GetProperty("planCode").GetString(), detail.GetProperty("adminEmail").GetString()));
-        var stats = await ReadAsync(await Platform.GetAsync($"/platform/schools/{app.SchoolId}/stats"));
-        Assert.Equal(app.SchoolId, stats.GetProperty("schoolId").GetGuid());
-        Assert.Equal(0, stats.GetProperty("totalStudents").GetInt32());
+
+        // Riverside's stats: a class of two, each billed 400.00 for the term, and 150.00 paid in cash for one.
+        await SchoolApp.SetUpSchoolAsync(admin, riverside);
+        var classId = await app.AddClassAsync("Basic 2", at: (admin, riverside));
+        foreach (var name in new[] { "Abena", "Yaw" })
+            await app.AddStudentAsync(classId, name, at: (admin, riverside));
+        var year = Id((await ReadAsync(await admin.GetAsync($"/school/{riverside}/academic-years/select")))[0]);
+        var term = Id((await ReadAsync(await admin.GetAsync($"/school/{riverside}/terms/select")))[0]);
+        var tuition = Id(await ReadAsync(await admin.PostAsJsonAsync($"/school/{riverside}/fee-categories", new { Name = "Tuition" })));
+        await ReadAsync(await admin.PostAsJsonAsync($"/school/{riverside}/fee-templates", new { FeeCategoryId = tuition, AcademicYearId = year, TermId = term, Amount = 400m, ClassRoomIds = new[] { classId } }));
+        var bill = Id((await ReadAsync(await admin.GetAsync($"/school/{riverside}/bills"))).GetProperty("items")[0]);
+        await ReadAsync(await admin.PostAsJsonAsync($"/school/{riverside}/payments", new { StudentBillId = bill, AmountPaid = 150m, Method = "Cash" }));
+
+        var stats = await ReadAsync(await Platform.GetAsync($"/platform/schools/{riverside}/stats"));
+        int Count(string name) => stats.GetProperty(name).GetInt32();
+        decimal Major(string name) => stats.GetProperty(name).GetDecimal();
+        Assert.Equal("CollectingManually", stats.GetProperty("activationStage").GetString());
+        Assert.Equal((2, 2, 2, 1, 1, 1), (Count("totalStudents"), Count("activeStudents"), Count("studentsAddedLast7Days"), Count("classes"), Count("feeTemplates"), Count("schoolUsers")));
+        Assert.Equal((2, 2, 800m, 150m, 650m, 19), (Count("bills"), Count("studentsWithBills"), Major("billedMajor"), Major("collectedMajor"), Major("outstandingMajor"), Count("collectionRatePercent")));
+        Assert.Equal((1, 150m, 0m, 150m), (Count("payments"), Major("manualMajor"), Major("onlineMajor"), Major("collectedLast30DaysMajor")));
+        var week = stats.GetProperty("weekly").EnumerateArray().Last();
+        Assert.Equal((2, 2, 150m), (week.GetProperty("studentsAdded").GetInt32(), week.GetProperty("billsCreated").GetInt32(), week.GetProperty("collectedMajor").GetDecimal()));
     }
 
     [Fact]
@@ -247,21 +272,6 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.NotEqual(JsonValueKind.Null, current.GetProperty("approvedForPurgeAt").ValueKind);
         var requests = await ReadAsync(await Platform.GetAsync("/platform/schools/deletion-requests?pageSize=100"));
         Assert.Contains(requests.GetProperty("items").EnumerateArray(), r => r.GetProperty("schoolId").GetGuid() == id);
-    }
-
-    [Fact]
-    public async Task Owner_hard_deletes_a_purged_school_and_owners_are_told()
-    {
-        var id = await app.AddSchoolAsync("Deleted");
-        await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
-        await Platform.PostAsync("/platform/schools/maintenance-job/run", null);
-        await SchoolApp.EventuallyAsync(async () => (await SchoolAsync(id)).GetProperty("isPurged").GetBoolean(), "school purged");
-
-        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync($"/platform/schools/{id}/delete", app.OwnerReauth())).StatusCode);
-
-        await SchoolApp.EventuallyAsync(async () => (await Platform.GetAsync($"/platform/schools/{id}")).StatusCode == HttpStatusCode.NotFound, "school deleted");
-        var mail = Outside.Text(await Outside.MailAsync(app.OwnerEmail, $"Deleted {app.Tag} has been permanently deleted"));
-        Assert.Contains("Platform Owner", mail);
     }
 
     [Fact]
