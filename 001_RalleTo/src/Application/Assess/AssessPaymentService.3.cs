@@ -420,6 +420,7 @@ public partial class AssessPaymentService : IAssessPaymentService
             Reference = payment.Reference,
             CreatedAt = payment.CreatedAt,
             PaidAt = payment.PaidAt,
+            PaidAfterClosing = payment.PaidAfterClosing,
             RefundedAt = payment.RefundedAt,
         });
     }

@@ -45,7 +45,9 @@ public partial class AssessPaymentService : IAssessPaymentService
                 p.OrganizationId,
                 SittingTitle = p.Sitting != null
                     ? p.Sitting.Title
-                    : _db.AssessEvents.Where(e => e.Id == p.EventId).Select(e => e.Title).FirstOrDefault(),
+                    : (_db.AssessEvents.Where(e => e.Id == p.EventId).Select(e => e.Title).FirstOrDefault()
+                       ?? _db.AssessBookings.Where(b => b.Id == (Guid?)p.BookingId).Select(b => "Booking " + b.Code).FirstOrDefault()
+                       ?? _db.AssessInvoices.Where(i => i.Id == (Guid?)p.InvoiceId).Select(i => "Invoice " + i.Number).FirstOrDefault()),
                 p.Name,
                 p.Email,
                 p.Phone,

@@ -42,7 +42,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         CreatedAt = w.CreatedAt,
     };
 
-    public static readonly TimeSpan HoldAfterPayoutChange;
+    public static readonly TimeSpan HoldAfterPayoutChange = TimeSpan.FromHours(24);
 
     [GeneratedRegex("^[^@\\s]+@[^@\\s]+\\.[^@\\s]+$")]
     private static partial Regex EmailShape();

@@ -163,21 +163,22 @@ public class AssessStepUpService : IAssessStepUpService
             // Count the miss, and discard the code once it has missed enough. Otherwise six digits
             // with no cap is a lottery ticket a determined attacker can simply run.
             challenge.FailedAttempts++;
-            // With MaxFailedAttempts at 5, the fifth wrong try deletes the code, so the person
-            // must ask for a new one.
-            if (challenge.FailedAttempts >= MaxFailedAttempts) _db.AssessStepUpCodes.Remove(challenge);
+            // With MaxFailedAttempts at 5, the fifth wrong try expires the code, so the person
+            // must ask for a new one; it still counts toward the hourly limit.
+            if (challenge.FailedAttempts >= MaxFailedAttempts) challenge.ExpiresAt = DateTimeOffset.UtcNow;
             await _db.SaveChangesAsync(cancellationToken);
             return Result.Failure("Invalid or expired code.");
         }
 
-        // One use only. Clearing this user's challenges for the action also stops a code that was
+        // One use only. Expiring this user's challenges for the action also stops a code that was
         // confirmed once from being replayed against a second withdrawal.
         var all = await _db.AssessStepUpCodes
             .Where(c => c.UserId == userId && c.OrganizationId == organizationId && c.Action == action)
             .ToListAsync(cancellationToken);
-        // Removes expired and older codes for the action as well, so none of them can confirm a
-        // second request.
-        _db.AssessStepUpCodes.RemoveRange(all);
+        // Expires older codes for the action as well, so none of them can confirm a second
+        // request; they still count toward the hourly limit until the tidy-up removes them.
+        var now = DateTimeOffset.UtcNow;
+        foreach (var used in all.Where(c => c.ExpiresAt > now)) used.ExpiresAt = now;
         await _db.SaveChangesAsync(cancellationToken);
         return Result.Success();
     }
