@@ -8,7 +8,7 @@ namespace RennoRex.Tests.Assess;
 
 /// <summary>
 /// Renvovex Assess plans and pricing, sign-up, sign-in and the account: settings, team, two-factor,
-/// code sign-in, password reset, email change, dashboard, feedback and the public demo.
+/// code sign-in, password reset, email change, dashboard and the public demo.
 /// </summary>
 [Collection(AssessCollection.Name)]
 public class AssessAccountTests(AssessApp app)
@@ -262,21 +262,6 @@ public class AssessAccountTests(AssessApp app)
         var seen = await ReadAsync(await member.GetAsync("/assess/whats-new"));
         Assert.True(seen.GetProperty("hasSeenIntro").GetBoolean());
         Assert.Equal(["ai-drafting"], seen.GetProperty("features").EnumerateArray().Select(f => f.GetProperty("key").GetString()));
-    }
-
-    [Fact]
-    public async Task Feedback_is_reviewed_and_shown_as_a_public_testimonial()
-    {
-        var message = $"Marking a whole class takes minutes now ({app.Tag}).";
-        await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/feedback", new { Name = "Ama Owusu", IncludeOrganisation = true, Message = message }));
-        var pending = (await ReadAsync(await app.Platform.GetAsync("/platform/assess-testimonials"))).GetProperty("items").EnumerateArray()
-            .Single(t => t.GetProperty("message").GetString() == message);
-        Assert.Equal("Pending", pending.GetProperty("status").GetString());
-        Assert.Equal($"Lakeside Academy {app.Tag}", pending.GetProperty("organisationName").GetString());
-        Assert.DoesNotContain(message, await (await app.NewClient().GetAsync("/public/assess-testimonials?take=100")).Content.ReadAsStringAsync());
-
-        (await app.Platform.PostAsync($"/platform/assess-testimonials/{pending.GetProperty("id")}/activate", null)).EnsureSuccessStatusCode();
-        Assert.Contains(message, await (await app.NewClient().GetAsync("/public/assess-testimonials?take=100")).Content.ReadAsStringAsync());
     }
 
     [Fact]

@@ -1,6 +1,9 @@
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Microsoft.EntityFrameworkCore;
+using RalleTo.Domain.Enums;
+using RennoRex.Tests.Platform;
 
 namespace RennoRex.Tests.Assess;
 
@@ -15,9 +18,10 @@ public class AssessCollection : ICollectionFixture<AssessApp>
 /// "starter" plan and a seat pack, an organisation in Ghana signs itself up (codes read from the
 /// mail and SMS stand-ins), its owner signs in and pays the plan (a signed Paystack webhook), and
 /// runs one exam: a paper with six question types, a sitting with four candidates, Kofi's attempt
-/// with one wrong answer and an essay the owner marks by hand.
+/// with one wrong answer and an essay the owner marks by hand. The console runs the Assess jobs as
+/// <see cref="PlatformApp"/> runs them.
 /// </summary>
-public class AssessApp : SchoolApp
+public class AssessApp : PlatformApp
 {
     public const string OrgOwnerPassword = "Assess!Pass123";
     public const string EssayFeedback = "Good start";
@@ -150,6 +154,16 @@ public class AssessApp : SchoolApp
     /// </summary>
     public async Task<(HttpClient Client, string Email)> SignUpAsync(string name, string country, string? phone)
     {
+        var email = await ApplyAsync(name, country, phone);
+        var temporary = Outside.ValueAfter(await Outside.MailAsync(email, "is approved on Renvovex Assess"), "Temporary password:");
+        var owner = await AssessSignInAsync(email, temporary);
+        (await owner.PostAsJsonAsync("/assess/auth/change-password", new { CurrentPassword = temporary, NewPassword = OrgOwnerPassword })).EnsureSuccessStatusCode();
+        return (owner, email);
+    }
+
+    /// <summary>An organisation's application, verified and completed with the starter plan; the contact's email.</summary>
+    public async Task<string> ApplyAsync(string name, string country, string? phone)
+    {
         var email = $"owner-{Guid.NewGuid():N}"[..20] + "@assess.test";
         var visitor = NewClient();
         var started = await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications", new
@@ -162,11 +176,65 @@ public class AssessApp : SchoolApp
         var phoneCode = phone is null ? null : await Outside.CodeTextedToAsync(phone);
         (await visitor.PostAsJsonAsync($"/assess/applications/{applicationId}/verify", new { Code = code, PhoneCode = phoneCode })).EnsureSuccessStatusCode();
         (await visitor.PostAsJsonAsync($"/assess/applications/{applicationId}/complete", new { PlanCode })).EnsureSuccessStatusCode();
+        return email;
+    }
 
-        var temporary = Outside.ValueAfter(await Outside.MailAsync(email, "is approved on Renvovex Assess"), "Temporary password:");
-        var owner = await AssessSignInAsync(email, temporary);
-        (await owner.PostAsJsonAsync("/assess/auth/change-password", new { CurrentPassword = temporary, NewPassword = OrgOwnerPassword })).EnsureSuccessStatusCode();
-        return (owner, email);
+    /// <summary>
+    /// A new organisation in Ghana whose owner holds GHS 340 to withdraw: payments switched on from the
+    /// console, the terms accepted, and an invoice paid online. A sale is held for two days before it
+    /// can be withdrawn; its release date is moved into the past.
+    /// </summary>
+    public async Task<(HttpClient Owner, string Email, Guid OrgId)> OrgWithMoneyAsync()
+    {
+        var (owner, email) = await SignUpAsync("Cedar College " + Guid.NewGuid().ToString("N")[..6], "GH", Outside.NewPhone());
+        var orgId = (await ReadAsync(await owner.GetAsync("/assess/auth/me"))).GetProperty("organisationId").GetGuid();
+        await ReadAsync(await Platform.PutAsJsonAsync($"/platform/assess/organizations/{orgId}/features", new { Payments = true }));
+        (await owner.PostAsync("/assess/wallet/terms", null)).EnsureSuccessStatusCode();
+        var (invoice, token, _) = await SentInvoiceAsync(owner);
+        await ChargePaidAsync((await ReadAsync(await NewClient().PostAsJsonAsync($"/assess/invoice/public/{token}/pay", new { }))).GetProperty("paymentUrl").GetString()!);
+        await EventuallyAsync(async () => (await ReadAsync(await owner.GetAsync($"/assess/invoices/{invoice.GetProperty("id")}"))).GetProperty("status").GetString() == "Paid", "invoice paid");
+        await DbAsync(db => db.AssessWalletEntries.Where(e => e.OrganizationId == orgId && e.Kind == AssessWalletEntryKind.Sale)
+            .ExecuteUpdateAsync(e => e.SetProperty(x => x.AvailableAt, DateTimeOffset.UtcNow.AddMinutes(-1))));
+        return (owner, email, orgId);
+    }
+
+    /// <summary>An invoice of GHS 340 (two lines less a discount) sent by an organisation to a new client; its public token and the client's email.</summary>
+    public async Task<(JsonElement Invoice, string Token, string Email)> SentInvoiceAsync(HttpClient owner, int dueInDays = 14)
+    {
+        var email = $"client-{Guid.NewGuid():N}"[..20] + "@assess.test";
+        var today = DateOnly.FromDateTime(DateTime.UtcNow);
+        var created = await ReadAsync(await owner.PostAsJsonAsync("/assess/invoices", new
+        {
+            Name = "Client Ltd", Email = email, IssueDate = today, DueDate = today.AddDays(dueInDays), DiscountMinor = 1000,
+            Lines = new[] { new { Description = "Exam setting", QuantityHundredths = 200, UnitPriceMinor = 15000L }, new { Description = "Marking", QuantityHundredths = 100, UnitPriceMinor = 5000L } },
+        }));
+        var sent = await ReadAsync(await owner.PostAsync($"/assess/invoices/{created.GetProperty("id")}/send", null));
+        return (sent, sent.GetProperty("link").GetString()!.Split('/')[^1], email);
+    }
+
+    /// <summary>The confirmation code mailed to a user who asks for one before a withdrawal or a payout account change.</summary>
+    public async Task<string> StepUpCodeAsync(HttpClient user, string email, object request)
+    {
+        static bool IsCode(JsonElement mail) => mail.GetProperty("subject").GetString()!.Contains("confirmation code");
+        var mailbox = "mail?to=" + Uri.EscapeDataString(email);
+        var before = (await Outside.ReadAsync(mailbox)).Count(IsCode);
+        await ReadAsync(await user.PostAsJsonAsync("/assess/wallet/step-up", request));
+        return Outside.SixDigitCode((await EventuallyAsync(() => Outside.ReadAsync(mailbox), mails => mails.Count(IsCode) > before)).Last(IsCode));
+    }
+
+    /// <summary>Sets the organisation's payout account to a mobile money number, confirmed with a mailed code.</summary>
+    public async Task<JsonElement> SavePayoutAccountAsync(HttpClient user, string email, string number)
+    {
+        var payout = new { Kind = "MobileMoney", BankCode = "MTN", AccountNumber = number };
+        var code = await StepUpCodeAsync(user, email, new { Action = "PayoutAccount", Payout = payout });
+        return await ReadAsync(await user.PutAsJsonAsync("/assess/wallet/payout-account", new { payout.Kind, payout.BankCode, payout.AccountNumber, StepUpCode = code }));
+    }
+
+    /// <summary>Asks to withdraw an amount, confirmed with a mailed code; the reply as it comes.</summary>
+    public async Task<HttpResponseMessage> WithdrawAsync(HttpClient user, string email, decimal amount)
+    {
+        var code = await StepUpCodeAsync(user, email, new { Action = "Withdrawal", Amount = amount });
+        return await user.PostAsJsonAsync("/assess/wallet/withdrawals", new { Amount = amount, StepUpCode = code });
     }
 
     /// <summary>A team member the owner invites, signed in with the mailed password and changed to <paramref name="password"/>.</summary>

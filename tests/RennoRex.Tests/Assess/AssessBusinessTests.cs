@@ -74,23 +74,10 @@ public class AssessBusinessTests(AssessApp app)
         Assert.Equal(2, (await ReadAsync(await guest.GetAsync($"/assess/events/ticket/{registered.GetProperty("token").GetString()}"))).GetProperty("admittedCount").GetInt32());
     }
 
-    private async Task<(JsonElement Invoice, string Token, string Email)> SentInvoiceAsync()
-    {
-        var email = $"client-{Guid.NewGuid():N}"[..20] + "@assess.test";
-        var today = DateOnly.FromDateTime(DateTime.UtcNow);
-        var created = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/invoices", new
-        {
-            Name = "Client Ltd", Email = email, IssueDate = today, DueDate = today.AddDays(14), DiscountMinor = 1000,
-            Lines = new[] { new { Description = "Exam setting", QuantityHundredths = 200, UnitPriceMinor = 15000L }, new { Description = "Marking", QuantityHundredths = 100, UnitPriceMinor = 5000L } },
-        }));
-        var sent = await ReadAsync(await app.Owner.PostAsync($"/assess/invoices/{created.GetProperty("id")}/send", null));
-        return (sent, sent.GetProperty("link").GetString()!.Split('/')[^1], email);
-    }
-
     [Fact]
     public async Task Invoice_is_sent_paid_in_part_printed_and_viewed_by_the_client()
     {
-        var (invoice, token, email) = await SentInvoiceAsync();
+        var (invoice, token, email) = await app.SentInvoiceAsync(app.Owner);
         Assert.Equal(34000, invoice.GetProperty("totalMinor").GetInt64());
         Assert.Equal("Sent", invoice.GetProperty("status").GetString());
         var mail = Outside.Text(await Outside.MailAsync(email, invoice.GetProperty("reference").GetString()!));
@@ -118,7 +105,7 @@ public class AssessBusinessTests(AssessApp app)
     public async Task Client_pays_an_invoice_online_through_paystack()
     {
         (await app.Owner.PostAsync("/assess/wallet/terms", null)).EnsureSuccessStatusCode();
-        var (invoice, token, _) = await SentInvoiceAsync();
+        var (invoice, token, _) = await app.SentInvoiceAsync(app.Owner);
 
         var started = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/assess/invoice/public/{token}/pay", new { AmountMinor = 14000L }));
         var charged = await app.ChargePaidAsync(started.GetProperty("paymentUrl").GetString()!);
@@ -153,7 +140,7 @@ public class AssessBusinessTests(AssessApp app)
     public async Task Refunded_online_payment_reopens_the_invoice_and_leaves_the_wallet()
     {
         (await app.Owner.PostAsync("/assess/wallet/terms", null)).EnsureSuccessStatusCode();
-        var (invoice, token, _) = await SentInvoiceAsync();
+        var (invoice, token, _) = await app.SentInvoiceAsync(app.Owner);
         var started = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/assess/invoice/public/{token}/pay", new { AmountMinor = 34000L }));
         await app.ChargePaidAsync(started.GetProperty("paymentUrl").GetString()!);
         var path = $"/assess/invoices/{invoice.GetProperty("id")}";
@@ -180,13 +167,52 @@ public class AssessBusinessTests(AssessApp app)
         Assert.Equal("GHS", wallet.GetProperty("currency").GetString());
         Assert.Equal(20m, wallet.GetProperty("minWithdrawalMajor").GetDecimal());
         Assert.Equal(wallet.GetProperty("entries").EnumerateArray().Sum(e => e.GetProperty("amountMajor").GetDecimal()), wallet.GetProperty("balanceMajor").GetDecimal());
-        Assert.Equal(wallet.GetProperty("balanceMajor").GetDecimal(), wallet.GetProperty("availableMajor").GetDecimal() + wallet.GetProperty("pendingMajor").GetDecimal());
+        // What is still in its two-day hold is kept back from the balance (a refunded sale's hold included).
+        Assert.Equal(Math.Max(0, wallet.GetProperty("balanceMajor").GetDecimal() - wallet.GetProperty("pendingMajor").GetDecimal()), wallet.GetProperty("availableMajor").GetDecimal());
 
         var payments = await ReadAsync(await app.Owner.GetAsync("/assess/payments"));
         var paid = payments.GetProperty("items").EnumerateArray().Where(p => p.GetProperty("status").GetString() == "Paid").ToList();
         Assert.Equal(paid.Count, payments.GetProperty("totals").GetProperty("paidCount").GetInt32());
         Assert.Equal(paid.Sum(p => p.GetProperty("amountMajor").GetDecimal()), payments.GetProperty("totals").GetProperty("collectedMajor").GetDecimal());
         Assert.Equal(paid.Sum(p => p.GetProperty("creditMajor").GetDecimal()), wallet.GetProperty("balanceMajor").GetDecimal());
+    }
+
+    [Fact]
+    public async Task Organisation_withdraws_from_its_wallet_and_a_changed_payout_account_holds_withdrawals_for_a_day()
+    {
+        var (owner, email, _) = await app.OrgWithMoneyAsync();
+        Assert.Equal(340m, (await ReadAsync(await owner.GetAsync("/assess/wallet"))).GetProperty("availableMajor").GetDecimal());
+        Assert.Equal("Account Holder 4567", (await app.SavePayoutAccountAsync(owner, email, "0241234567")).GetProperty("accountName").GetString());
+
+        var withdrawal = await ReadAsync(await app.WithdrawAsync(owner, email, 100m));
+        Assert.Equal(("Requested", "0241234567"), (withdrawal.GetProperty("status").GetString(), withdrawal.GetProperty("accountNumber").GetString()));
+        var wallet = await ReadAsync(await owner.GetAsync("/assess/wallet"));
+        Assert.Equal((240m, 240m), (wallet.GetProperty("balanceMajor").GetDecimal(), wallet.GetProperty("availableMajor").GetDecimal()));
+        Assert.Contains("GHS 100.00", Outside.Text(await Outside.MailAsync(email, "A withdrawal was requested")));
+
+        var changedAt = DateTimeOffset.UtcNow;
+        await app.SavePayoutAccountAsync(owner, email, "0249876543");
+        Assert.Contains("cannot be withdrawn to the new account for 24 hours", Outside.Text(await Outside.MailAsync(email, "Your payout account was changed")));
+        var held = await app.WithdrawAsync(owner, email, 50m);
+        Assert.Equal(HttpStatusCode.BadRequest, held.StatusCode);
+        var from = System.Text.RegularExpressions.Regex.Match(await held.Content.ReadAsStringAsync(), "withdraw to the new account from (.+?) UTC").Groups[1].Value;
+        Assert.InRange(DateTimeOffset.ParseExact(from, "d MMM yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal),
+            changedAt.AddHours(24).AddMinutes(-1), DateTimeOffset.UtcNow.AddHours(24));
+        Assert.Equal(240m, (await ReadAsync(await owner.GetAsync("/assess/wallet"))).GetProperty("availableMajor").GetDecimal());
+    }
+
+    [Fact]
+    public async Task A_sixth_confirmation_code_in_an_hour_is_refused_after_five_were_used()
+    {
+        var (member, email, _) = await app.NewMemberAsync("Member!Pass123", "Admin");
+        for (var i = 0; i < 5; i++)
+            await app.SavePayoutAccountAsync(member, email, "0241112223");
+
+        // From another browser, as the routes also allow ten tries a quarter hour from one address.
+        var again = await app.AssessSignInAsync(email, "Member!Pass123");
+        var refused = await again.PostAsJsonAsync("/assess/wallet/step-up", new { Action = "Withdrawal", Amount = 50m });
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Contains("Too many codes have been sent", await refused.Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -217,7 +243,7 @@ public class AssessBusinessTests(AssessApp app)
 
         var clash = await app.NewClient().PostAsJsonAsync($"/assess/book/public/{app.OrgSlug}/book", booking with { Email = $"other-{app.Tag}@assess.test", StartsAt = times[3] });
         Assert.Equal(HttpStatusCode.Conflict, clash.StatusCode);
-        var listed = Assert.Single((await ReadAsync(await app.Owner.GetAsync("/assess/bookings"))).GetProperty("items").EnumerateArray());
+        var listed = Assert.Single((await ReadAsync(await app.Owner.GetAsync("/assess/bookings"))).GetProperty("items").EnumerateArray(), b => DateOnly.FromDateTime(b.GetProperty("startsAt").GetDateTimeOffset().UtcDateTime) == day);
         Assert.Equal(times[2].AddHours(1), listed.GetProperty("endsAt").GetDateTimeOffset());
     }
 

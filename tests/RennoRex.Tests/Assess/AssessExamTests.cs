@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using ClosedXML.Excel;
+using Microsoft.EntityFrameworkCore;
 using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Assess;
@@ -306,7 +307,11 @@ public class AssessExamTests(AssessApp app)
 
         var attempt = await AssessApp.PdfTextAsync(await app.Owner.GetAsync($"{path}/attempts/{app.KofiAttemptId}/pdf"));
         Assert.Contains("Explain photosynthesis.", attempt);
-        Assert.Contains("10", attempt);
+        Assert.Contains("Kofi Mensah", attempt);
+        // 10 of the 13 marks: the true/false answer wrong, the essay marked 3 of 5.
+        Assert.Contains("10 of 13", attempt);
+        Assert.Contains("0 of 1", attempt);
+        Assert.Contains("3 of 5", attempt);
 
         var certificate = await AssessApp.PdfTextAsync(await app.Owner.GetAsync($"{path}/attempts/{app.KofiAttemptId}/certificate"));
         Assert.Contains("Kofi Mensah", certificate);
@@ -379,7 +384,7 @@ public class AssessExamTests(AssessApp app)
     }
 
     [Fact]
-    public async Task Sitting_is_duplicated_updated_closed_binned_and_restored()
+    public async Task Sitting_is_duplicated_updated_closed_binned_restored_and_purged_from_the_bin_by_its_job()
     {
         var copy = await ReadAsync(await app.Owner.PostAsync($"/assess/sittings/{app.SittingId}/duplicate", null));
         var id = copy.GetProperty("id").GetGuid();
@@ -405,5 +410,12 @@ public class AssessExamTests(AssessApp app)
         var restored = Find((await ReadAsync(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings"), "id", id.ToString());
         Assert.Equal("Term 1 science (resit)", restored.GetProperty("title").GetString());
         Assert.Equal("Closed", restored.GetProperty("status").GetString());
+
+        // Binned again, and left there the thirty days the bin keeps it.
+        Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.DeleteAsync($"/assess/sittings/{id}")).StatusCode);
+        await app.DbAsync(db => db.AssessSittings.Where(s => s.Id == id).ExecuteUpdateAsync(s => s.SetProperty(x => x.DeletedAt, DateTimeOffset.UtcNow.AddDays(-30))));
+        await app.RunJobsAsync("assess-sitting-bin");
+        Assert.DoesNotContain((await ReadAsync(await app.Owner.GetAsync("/assess/sittings/bin"))).EnumerateArray(), s => s.GetProperty("id").GetGuid() == id);
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.Owner.PostAsync($"/assess/sittings/{id}/restore", null)).StatusCode);
     }
 }
