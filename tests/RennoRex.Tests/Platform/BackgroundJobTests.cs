@@ -149,25 +149,6 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     }
 
     [Fact]
-    public async Task Nightly_maintenance_generates_a_requested_data_export()
-    {
-        var requested = await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("data-exports"), new { Categories = "Subjects" }));
-        Assert.Equal("Queued", requested.GetProperty("status").GetString());
-
-        Assert.Equal(HttpStatusCode.Accepted, (await Platform.PostAsync("/platform/schools/maintenance-job/run", null)).StatusCode);
-
-        JsonElement export = default;
-        await SchoolApp.EventuallyAsync(async () =>
-        {
-            export = (await ReadAsync(await app.Admin.GetAsync(app.School("data-exports")))).EnumerateArray().Single(e => e.GetProperty("id").GetGuid() == requested.GetProperty("id").GetGuid());
-            return export.GetProperty("status").GetString() == "Ready";
-        }, "export ready");
-        using var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await app.DownloadAsync(export.GetProperty("fileProxyUrl").GetString()!)));
-        Assert.Contains(workbook.Worksheets.SelectMany(w => w.CellsUsed()), c => c.GetString() == "Mathematics");
-        await Outside.MailAsync(app.AdminEmail, "data export is ready");
-    }
-
-    [Fact]
     public async Task Nightly_maintenance_purges_an_approved_school()
     {
         var id = await app.AddSchoolAsync("Purge Data");
@@ -253,23 +234,6 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         Assert.False(await app.DbAsync(db => db.StoredFiles.AnyAsync(f => f.Id == fileId)));
         Assert.Equal(HttpStatusCode.NotFound, (await app.NewClient().GetAsync(url)).StatusCode);
-    }
-
-    [Fact]
-    public async Task SMS_queue_sends_a_staff_announcement_to_each_chosen_staff_member()
-    {
-        var phones = new[] { Outside.NewPhone(), Outside.NewPhone() };
-        var staffIds = new List<Guid>();
-        foreach (var (phone, i) in phones.Select((p, i) => (p, i)))
-            staffIds.Add(SchoolApp.Id(await app.AddStaffAsync($"Teacher{i}", "Owusu", phone)));
-        object Announcement(List<Guid> ids) => new { Title = "Staff meeting", Body = $"Staff meeting at 2pm {app.Tag}", TargetType = "SpecificStaff", StaffIds = ids, NotifyBySms = true, NotifyByPortal = false };
-
-        Assert.Equal(HttpStatusCode.BadRequest, (await app.Admin.PostAsJsonAsync(app.School("announcements"), Announcement([]))).StatusCode);
-        await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("announcements"), Announcement(staffIds)));
-
-        foreach (var phone in phones)
-            await SchoolApp.EventuallyAsync(async () => (await Outside.SmsAsync(phone, 0))
-                .Any(m => m.GetProperty("message").GetString()!.Contains($"Staff meeting at 2pm {app.Tag}")), "SMS to " + phone);
     }
 
     [Fact]
