@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using ClosedXML.Excel;
 
 namespace RennoRex.Tests.People;
@@ -8,7 +9,8 @@ namespace RennoRex.Tests.People;
 /// <summary>
 /// The school's administration from the desk: announcements to staff by SMS and WhatsApp and their AI
 /// drafts, the activity feed, data exports and the census supplement, the school's deletion request,
-/// its profile and settings, and a change of its admin contact.
+/// its profile and settings, a change of its admin contact, the desk's push devices, the help articles
+/// and support assistant, the status page, walk-in visitors, admissions and the setup templates.
 /// </summary>
 public class AdministrationTests(SchoolApp app) : IClassFixture<SchoolApp>
 {
@@ -37,11 +39,12 @@ public class AdministrationTests(SchoolApp app) : IClassFixture<SchoolApp>
         Assert.Equal(2, count.GetProperty("recipientsWithPhone").GetInt32());
 
         var before = await SmsBalanceAsync();
-        var created = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements"), new
+        object Announcement(Guid[] ids) => new
         {
-            Title = "Staff meeting", Body = "Friday at 2pm in the hall.", TargetType = "SpecificStaff", StaffIds = staffIds,
-            NotifyBySms = true, NotifyByPortal = false,
-        }));
+            Title = "Staff meeting", Body = "Friday at 2pm in the hall.", TargetType = "SpecificStaff", StaffIds = ids, NotifyBySms = true, NotifyByPortal = false,
+        };
+        Assert.Equal(HttpStatusCode.BadRequest, (await Admin.PostAsJsonAsync(app.School("announcements"), Announcement([]))).StatusCode);
+        var created = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements"), Announcement(staffIds)));
         Assert.Equal(2, created.GetProperty("recipientCount").GetInt32());
 
         Assert.Equal("Hillside School " + app.Tag + ": Hello Adwoa, Staff meeting - Friday at 2pm in the hall.", Assert.Single(await Outside.SmsAsync(firstPhone)).GetProperty("message").GetString());
@@ -257,5 +260,138 @@ public class AdministrationTests(SchoolApp app) : IClassFixture<SchoolApp>
         // The platform's identity check reaches the new contact, under the same heading.
         (await app.Platform.PostAsync($"/platform/schools/{app.SchoolId}/verify-identity/request-code", null)).EnsureSuccessStatusCode();
         Assert.Contains("Confirm this admin contact change", Outside.Text(await Outside.MailAsync(newEmail, "Confirm changing this school's admin contact")));
+    }
+
+    [Fact]
+    public async Task Desk_push_device_gets_the_announcement_receipt_until_it_is_removed()
+    {
+        var device = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync("/school/push-devices", new { FcmToken = "fcm-" + Guid.NewGuid(), Platform = "iOS", DeviceLabel = "Office iPad" }));
+        Assert.Equal("Office iPad", device.GetProperty("deviceLabel").GetString());
+        // The receipt is pushed while the announcement is made, through the FirebaseAdmin stand-in, which logs each send.
+        int Receipts() => Regex.Count(app.Log, Regex.Escape("\"Type\":\"announcement_sent\",\"TokenCount\":1,\"SuccessCount\":1,"));
+        async Task AnnounceAsync(string title) => await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("announcements"), new { Title = title, Body = "For the office." }));
+        var before = Receipts();
+
+        await AnnounceAsync("Pushed " + app.Tag);
+        Assert.Equal(before + 1, Receipts());
+
+        Assert.Equal(HttpStatusCode.NoContent, (await Admin.DeleteAsync($"/school/push-devices/{SchoolApp.Id(device)}")).StatusCode);
+        await AnnounceAsync("Not pushed " + app.Tag);
+        Assert.Equal(before + 1, Receipts());
+    }
+
+    [Fact]
+    public async Task Help_articles_are_listed_from_the_help_content()
+    {
+        var article = Assert.Single((await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("support/faq")))).EnumerateArray());
+        Assert.Equal("Getting started", article.GetProperty("title").GetString());
+        Assert.StartsWith("Set up a new school in this order:", article.GetProperty("body").GetString());
+    }
+
+    [Fact]
+    public async Task Support_assistant_answers_and_keeps_the_conversation_until_it_is_deleted()
+    {
+        (await app.Platform.PutAsJsonAsync("/platform/app-information", new { Key = "SupportCopilotEnabled", Value = "true" })).EnsureSuccessStatusCode();
+        var question = $"How do I add a term {app.Tag}?";
+        await Outside.LeaveAiReplyAsync(question, "Open Academic years, pick the year and add the term.");
+
+        var asked = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School("support/ask"), new { Question = question }));
+        Assert.Equal("Open Academic years, pick the year and add the term.", asked.GetProperty("answer").GetString());
+        var path = app.School($"support/conversations/{asked.GetProperty("conversationId").GetGuid()}");
+        var conversation = await SchoolApp.ReadAsync(await Admin.GetAsync(path));
+        Assert.Equal(question, conversation.GetProperty("title").GetString());
+        Assert.Equal([(false, question), (true, "Open Academic years, pick the year and add the term.")],
+            conversation.GetProperty("messages").EnumerateArray().Select(m => (m.GetProperty("isAssistant").GetBoolean(), m.GetProperty("content").GetString())));
+
+        Assert.Equal(HttpStatusCode.NoContent, (await Admin.PatchAsJsonAsync(path, new { Title = "Terms " + app.Tag })).StatusCode);
+        var listed = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("support/conversations")));
+        Assert.Equal("Terms " + app.Tag, listed.EnumerateArray().Single(c => c.GetProperty("id").GetGuid() == asked.GetProperty("conversationId").GetGuid()).GetProperty("title").GetString());
+
+        Assert.Equal(HttpStatusCode.NoContent, (await Admin.DeleteAsync(path)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await Admin.GetAsync(path)).StatusCode);
+    }
+
+    [Fact]
+    public async Task Status_page_shows_the_platforms_incident_and_mails_the_subscribed_admin_its_updates()
+    {
+        var component = await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/status-page/components", new { Name = "Gradebook " + app.Tag, DisplayOrder = 1 }));
+        var title = "Slow gradebook " + app.Tag;
+        var incident = await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync("/platform/status-page/incidents",
+            new { Title = title, Impact = "Minor", InitialMessage = "Looking into it", InitialStatus = "Investigating", ComponentIds = new[] { SchoolApp.Id(component) } }));
+
+        var status = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("status")));
+        Assert.Contains(status.GetProperty("components").EnumerateArray(), c => c.GetProperty("name").GetString() == "Gradebook " + app.Tag);
+        var shown = status.GetProperty("activeIncidents").EnumerateArray().Single(i => i.GetProperty("title").GetString() == title);
+        Assert.Equal("Gradebook " + app.Tag, Assert.Single(shown.GetProperty("affectedComponentNames").EnumerateArray()).GetString());
+
+        var subscription = app.School("status/subscription");
+        Assert.True((await SchoolApp.ReadAsync(await Admin.PostAsync(subscription, null))).GetProperty("subscribed").GetBoolean());
+        Assert.True((await SchoolApp.ReadAsync(await Admin.GetAsync(subscription))).GetProperty("subscribed").GetBoolean());
+        await SchoolApp.ReadAsync(await app.Platform.PostAsJsonAsync($"/platform/status-page/incidents/{SchoolApp.Id(incident)}/updates", new { Body = "Found the cause", Status = "Identified" }));
+        Assert.Contains("Found the cause", Outside.Text(await Outside.MailAsync(app.AdminEmail, $"Renvovex status: {title} (Identified)")));
+
+        Assert.False((await SchoolApp.ReadAsync(await Admin.DeleteAsync(subscription))).GetProperty("subscribed").GetBoolean());
+        Assert.False((await SchoolApp.ReadAsync(await Admin.GetAsync(subscription))).GetProperty("subscribed").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Walk_in_visitor_is_checked_in_with_a_photo_and_checked_out_once()
+    {
+        var form = SchoolApp.Form(new() { ["VisitorName"] = "Kojo Asante " + app.Tag, ["VisitorPhone"] = "0201112222", ["Purpose"] = "Meeting the head" }, SchoolApp.Png);
+        var entry = await SchoolApp.ReadAsync(await Admin.PostAsync(app.School("visitor-log/check-in-visitor"), form));
+        Assert.Equal("Visitor", entry.GetProperty("entryType").GetString());
+        Assert.Equal(SchoolApp.Png, await app.DownloadAsync(entry.GetProperty("photoUrl").GetString()!));
+        async Task<JsonElement[]> LogAsync(string query) =>
+            [.. (await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("visitor-log?pageSize=100" + query)))).GetProperty("items").EnumerateArray().Where(e => e.GetProperty("id").GetGuid() == SchoolApp.Id(entry))];
+        var open = Assert.Single(await LogAsync("&onlyOpen=true"));
+        Assert.Equal("Meeting the head", open.GetProperty("purpose").GetString());
+        Assert.Equal(app.AdminEmail, open.GetProperty("checkedInBy").GetString());
+
+        var checkOut = app.School($"visitor-log/{SchoolApp.Id(entry)}/check-out");
+        var left = await SchoolApp.ReadAsync(await Admin.PostAsync(checkOut, null));
+        Assert.NotEqual(JsonValueKind.Null, left.GetProperty("checkedOutAt").ValueKind);
+        Assert.Equal(HttpStatusCode.BadRequest, (await Admin.PostAsync(checkOut, null)).StatusCode);
+        Assert.Empty(await LogAsync("&onlyOpen=true"));
+        Assert.NotEqual(JsonValueKind.Null, Assert.Single(await LogAsync("")).GetProperty("checkedOutAt").ValueKind);
+    }
+
+    [Fact]
+    public async Task Admissions_from_the_public_form_are_accepted_as_a_student_or_rejected()
+    {
+        var classId = await app.AddClassAsync("Basic 4 " + app.Tag);
+        async Task<string> ApplyAsync(string firstName, string parentPhone) =>
+            (await SchoolApp.ReadAsync(await app.NewClient().PostAsJsonAsync($"/public/hillside-{app.Tag}/admissions", new
+            {
+                FirstName = firstName, LastName = "Owusu", DateOfBirth = "2018-05-04", Gender = "Male", DesiredClassRoomId = classId,
+                ParentName = "Yaw Owusu", ParentPhone = parentPhone, ParentRelationship = "Father", Address = "9 Palm Street, Accra",
+            }))).GetProperty("referenceNumber").GetString()!;
+        var (nana, kofi) = (await ApplyAsync("Nana", Outside.NewPhone()), await ApplyAsync("Kofi", Outside.NewPhone()));
+
+        var listed = (await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("admissions?pageSize=100")))).GetProperty("items").EnumerateArray().ToList();
+        Guid IdOf(string reference) => SchoolApp.Id(listed.Single(a => a.GetProperty("referenceNumber").GetString() == reference));
+        Assert.All(listed, a => Assert.Equal("Submitted", a.GetProperty("status").GetString()));
+        Assert.Equal("Basic 4 " + app.Tag, listed.Single(a => a.GetProperty("referenceNumber").GetString() == nana).GetProperty("desiredClassName").GetString());
+        async Task<int> PendingAsync() => (await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("admissions/pending-count")))).GetProperty("count").GetInt32();
+        Assert.Equal(2, await PendingAsync());
+
+        var accepted = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School($"admissions/{IdOf(nana)}/accept"), new { Notes = "Welcome" }));
+        Assert.Equal("Accepted", accepted.GetProperty("status").GetString());
+        var student = await SchoolApp.ReadAsync(await Admin.GetAsync(app.School($"students/{accepted.GetProperty("convertedStudentId").GetGuid()}/profile")));
+        Assert.Equal(("Nana", classId), (student.GetProperty("firstName").GetString(), student.GetProperty("currentClassId").GetGuid()));
+        var rejected = await SchoolApp.ReadAsync(await Admin.PostAsJsonAsync(app.School($"admissions/{IdOf(kofi)}/reject"), new { Notes = "Class is full" }));
+        Assert.Equal(("Rejected", "Class is full"), (rejected.GetProperty("status").GetString(), rejected.GetProperty("adminNotes").GetString()));
+        Assert.Equal(0, await PendingAsync());
+    }
+
+    [Fact]
+    public async Task Setup_templates_are_the_ones_the_platform_made()
+    {
+        var subjects = (await SchoolApp.ReadAsync(await Admin.GetAsync("/setup/subjects"))).EnumerateArray()
+            .Select(t => (t.GetProperty("name").GetString(), t.GetProperty("code").GetString(), t.GetProperty("isCore").GetBoolean()));
+        Assert.Equal([("English Language", "ENG", true), ("Mathematics", "MATH", true)], subjects);
+
+        var standard = (await SchoolApp.ReadAsync(await Admin.GetAsync("/setup/grading"))).EnumerateArray().Single(g => g.GetProperty("name").GetString() == "Standard");
+        Assert.Equal([("A", 80m, "Excellent"), ("B", 60m, "Good"), ("C", 40m, "Credit"), ("F", 0m, "Fail")], standard.GetProperty("scales").EnumerateArray()
+            .Select(s => (s.GetProperty("grade").GetString(), s.GetProperty("minScore").GetDecimal(), s.GetProperty("remark").GetString())));
     }
 }
