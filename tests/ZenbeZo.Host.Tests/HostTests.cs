@@ -87,4 +87,29 @@ public class HostTests(NewStore store) : IClassFixture<NewStore>
         await desktop.PostAsJsonAsync("/lite/auth/login", new { username = "ama", password = LiteSchool.Password }).OkAsync();
         LiteApp.DeleteFolder(folder);
     }
+
+    [Fact]
+    public async Task Before_the_four_setup_steps_a_school_route_answers_410_with_the_step_to_do()
+    {
+        await using var app = new LiteApp();
+        var owner = app.Desktop();
+        var school = (await owner.PostAsJsonAsync("/lite/setup", new
+        {
+            schoolName = "Akwaaba Basic School", ownerName = "Ama Owusu", ownerUsername = "Ama", ownerPassword = LiteSchool.Password,
+        }).OkAsync()).Str("schoolId");
+        async Task<int> StepAsync() =>
+            JsonDocument.Parse(await owner.GetAsync($"/school/{school}/classes").RefusedAsync(HttpStatusCode.Gone)).RootElement.GetProperty("step").GetInt32();
+
+        Assert.Equal(1, await StepAsync());
+        await owner.PostAsJsonAsync($"/school/{school}/setup/one/subjects", new { templateIds = new[] { LiteSchool.EnglishTemplate } }).OkAsync();
+        Assert.Equal(2, await StepAsync());
+        await owner.PostAsJsonAsync($"/school/{school}/setup/two/grading", new { gradingSystemTemplateId = LiteSchool.BeceTemplate }).OkAsync();
+        Assert.Equal(3, await StepAsync());
+        var year = DateTime.UtcNow.Year;
+        await owner.PostAsJsonAsync($"/school/{school}/setup/three/academic-year", new { name = $"{year}/{year + 1}", startYear = year, endYear = year + 1 }).OkAsync();
+        Assert.Equal(4, await StepAsync());
+        await owner.PostAsJsonAsync($"/school/{school}/setup/four/terms", new { terms = new[] { new { name = "First Term", order = 1 } } }).OkAsync();
+        await owner.GetAsync($"/school/{school}/classes").OkAsync();
+        LiteApp.DeleteFolder(app.StoreFolder);
+    }
 }
