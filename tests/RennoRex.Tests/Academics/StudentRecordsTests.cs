@@ -205,6 +205,23 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal(Png, await app.DownloadAsync(Str(uncle, "photoUrl")));
     }
 
+    [Fact]
+    public async Task Bulk_delete_keeps_a_student_picked_up_at_the_gate_and_deletes_the_others()
+    {
+        var classId = await app.AddClassAsync("Leavers class");
+        var (pickedUp, other) = (Id(await app.AddStudentAsync(classId, "Esi")), Id(await app.AddStudentAsync(classId, "Kweku")));
+        await ReadAsync(await app.Admin.PostAsync(app.School("visitor-log/check-in-pickup"), Form(new() { ["StudentId"] = pickedUp.ToString(), ["VisitorName"] = "Kofi Mensah" })));
+
+        var result = await ReadAsync(await app.Admin.SendAsync(
+            new HttpRequestMessage(HttpMethod.Delete, app.School("students")) { Content = JsonContent.Create(new { Ids = new[] { pickedUp, other } }) }));
+
+        Assert.Equal(1, result.GetProperty("deleted").GetInt32());
+        var failed = Assert.Single(result.GetProperty("failed").EnumerateArray());
+        Assert.Equal((pickedUp, "Student has visitor-log entries or store orders and cannot be deleted."), (Id(failed), Str(failed, "reason")));
+        Assert.Equal(HttpStatusCode.NotFound, (await app.Admin.GetAsync(app.School($"students/{other}/profile"))).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await app.Admin.GetAsync(app.School($"students/{pickedUp}/profile"))).StatusCode);
+    }
+
     // ── Parents ─────────────────────────────────────────────────────────────────────────────
 
     private async Task<(JsonElement Parent, string Phone, string Email, JsonElement[] Children)> NewParentAsync(string name)

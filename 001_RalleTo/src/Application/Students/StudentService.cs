@@ -364,6 +364,13 @@ public class StudentService(IApplicationDbContext db, IFileProxyService files, I
             .Distinct()
             .ToListAsync(cancellationToken))
             .ToHashSet();
+        // Visitor-log entries (a pickup at the gate) and store orders also keep their student.
+        var keptStudentIds = (await _db.VisitorLogEntries
+            .Where(e => e.StudentId != null && ids.Contains(e.StudentId.Value))
+            .Select(e => e.StudentId!.Value)
+            .Union(_db.InventoryOrders.Where(o => ids.Contains(o.StudentId)).Select(o => o.StudentId))
+            .ToListAsync(cancellationToken))
+            .ToHashSet();
 
         var failed = new List<BulkDeleteFailure>();
         var toDelete = new List<Student>();
@@ -374,6 +381,10 @@ public class StudentService(IApplicationDbContext db, IFileProxyService files, I
             if (billedStudentIds.Contains(student.Id))
             {
                 failed.Add(new BulkDeleteFailure { Id = student.Id, Reason = "Student has billing records and cannot be deleted." });
+            }
+            else if (keptStudentIds.Contains(student.Id))
+            {
+                failed.Add(new BulkDeleteFailure { Id = student.Id, Reason = "Student has visitor-log entries or store orders and cannot be deleted." });
             }
             else
             {
