@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
+using RalleTo.Domain.Enums;
 using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Money;
@@ -82,7 +83,12 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
     {
         var bill = await app.BillAsync(app.AmaId, "Tuition");
         var balance = await app.BalanceAsync();
-        var reference = await app.ParentStartsPayingAsync(100m);
+        var started = await ReadAsync(app.Parent.PostAsJsonAsync($"/parentapp/{app.AmaId}/bills/{bill.GetProperty("id")}/initiate-payment", new { Amount = 100m }));
+        var reference = started.GetProperty("reference").GetString()!;
+        Assert.StartsWith("http://127.0.0.1:5999/", started.GetProperty("paymentUrl").GetString());
+        async Task<string> StatusAsync() =>
+            (await ReadAsync(app.Parent.PostAsync($"/parentapp/{app.AmaId}/payments/check-hubtel-status/{reference}", null))).GetProperty("status").GetString()!;
+        Assert.Equal("Pending", await StatusAsync());
         Assert.Equal(0, (await ReadAsync(_admin.GetAsync(app.School($"payments?searchField=ReferenceNo&search={reference}")))).GetProperty("totalCount").GetInt32());
 
         var charged = await app.PaystackPaidAsync(reference);
@@ -93,7 +99,10 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
         Assert.Equal(100m, payment.GetProperty("amountPaid").GetDecimal());
         Assert.Equal("Online", payment.GetProperty("method").GetString());
         Assert.Equal("Paid online via Paystack (mobile_money).", payment.GetProperty("note").GetString());
-        Assert.Equal(bill.GetProperty("amountPaid").GetDecimal() + 100m, (await app.BillAsync(app.AmaId, "Tuition")).GetProperty("amountPaid").GetDecimal());
+        Assert.Equal("Paid", await StatusAsync());
+        var after = await app.BillAsync(app.AmaId, "Tuition");
+        Assert.Equal((bill.GetProperty("amountPaid").GetDecimal() + 100m, bill.GetProperty("amountDue").GetDecimal() - 100m),
+            (after.GetProperty("amountPaid").GetDecimal(), after.GetProperty("amountDue").GetDecimal()));
         Assert.Equal(balance + 100m, await app.BalanceAsync());
     }
 
@@ -246,7 +255,11 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
         var account = await ReadAsync(_admin.GetAsync(app.School("hubtel-account")));
         Assert.Equal(("Verified", "2017000"), (account.GetProperty("status").GetString(), account.GetProperty("merchantAccount").GetString()));
         Assert.Equal(WalletApp.Certificate, await _admin.GetByteArrayAsync(app.School("hubtel-account/documents/school-certificate")));
-        Assert.Equal(HttpStatusCode.OK, (await _admin.PutAsJsonAsync(app.School("payment-provider"), new { Provider = "Hubtel" })).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await _admin.PutAsJsonAsync(app.School("payment-provider"), new { Provider = "Paystack" })).StatusCode);
+        // No route reads the school's provider back, so it is read from the store.
+        Task<PaymentProvider> StoredProviderAsync() => app.DbAsync(db => db.Schools.Where(s => s.Id == app.SchoolId).Select(s => s.PaymentProvider).SingleAsync());
+        await ReadAsync(_admin.PutAsJsonAsync(app.School("payment-provider"), new { Provider = "Hubtel" }));
+        Assert.Equal(PaymentProvider.Hubtel, await StoredProviderAsync());
+        await ReadAsync(_admin.PutAsJsonAsync(app.School("payment-provider"), new { Provider = "Paystack" }));
+        Assert.Equal(PaymentProvider.Paystack, await StoredProviderAsync());
     }
 }

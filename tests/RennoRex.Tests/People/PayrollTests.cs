@@ -1,16 +1,18 @@
+using System.Globalization;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
+using RennoRex.Tests.Platform;
 
 namespace RennoRex.Tests.People;
 
 /// <summary>
 /// A school with two staff on payroll, Ama paid by mobile money and Kofi by bank, and a Hubtel
 /// payment account the platform has verified with a disbursement account, as a school has before it
-/// pays staff through Hubtel.
+/// pays staff through Hubtel; on <see cref="PlatformApp"/>, whose owner runs the payroll jobs.
 /// </summary>
-public class PayrollApp : SchoolApp
+public class PayrollApp : PlatformApp
 {
     public JsonElement Ama { get; private set; }
     public JsonElement Kofi { get; private set; }
@@ -34,16 +36,39 @@ public class PayrollApp : SchoolApp
             BasicSalaryMajor = 1500m, PayoutChannel = "BankAccount", BankCode = "300301", BankAccountNumber = "0011223344", ResolvedAccountName = "Kofi Payroll",
         }));
 
+        await VerifiedHubtelAccountAsync(Admin, SchoolId);
+    }
+
+    private async Task VerifiedHubtelAccountAsync(HttpClient admin, Guid schoolId)
+    {
         var form = new MultipartFormDataContent
         {
-            { new StringContent($"hubtel-{Tag}@school.test"), "HubtelTeamEmail" },
+            { new StringContent($"hubtel-{schoolId:N}@school.test"), "HubtelTeamEmail" },
             { new StringContent(Outside.NewPhone()), "HubtelTeamPhone" },
         };
         foreach (var document in new[] { "SchoolCertificate", "GraCertificate", "Logo" })
             form.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("%PDF-1.4 document")) { Headers = { ContentType = new("application/pdf") } }, document, document + ".pdf");
-        var account = await ReadAsync(await Admin.PostAsync(School("hubtel-account"), form));
+        var account = await ReadAsync(await admin.PostAsync($"/school/{schoolId}/hubtel-account", form));
         await ReadAsync(await Platform.PostAsJsonAsync($"/platform/hubtel-accounts/{account.GetProperty("id")}/verify",
             new { ApiKey = "local", ApiSecret = "local", MerchantAccount = "2020000", DisbursementAccountNumber = "2020001" }));
+    }
+
+    /// <summary>
+    /// A school of its own (the fixture's school keeps runs for fixed months), set up, with a verified Hubtel account, its pay day
+    /// and reminder lead days set, and automatic payment turned on with the code mailed to its admin; its admin, and the
+    /// office address the payroll jobs write to.
+    /// </summary>
+    public async Task<(HttpClient Admin, Func<string, string> Path, string Email)> AutoPaySchoolAsync(string name, int payDay, int leadDays)
+    {
+        var (id, adminEmail, admin) = await AddSchoolWithAdminAsync(name);
+        string Path(string path) => $"/school/{id}/{path}";
+        await SetUpSchoolAsync(admin, id);
+        await VerifiedHubtelAccountAsync(admin, id);
+        await ReadAsync(await admin.PutAsJsonAsync(Path("payroll/schedule"), new { PayDayOfMonth = payDay, ReminderLeadDays = leadDays }));
+        (await admin.PostAsync(Path("payroll/schedule/auto-disburse/request-code"), null)).EnsureSuccessStatusCode();
+        var code = Outside.SixDigitCode(await Outside.MailAsync(adminEmail, "Confirm changing the automatic payroll payment setting"));
+        await ReadAsync(await admin.PostAsJsonAsync(Path("payroll/schedule/auto-disburse"), new { Enabled = true, Code = code }));
+        return (admin, Path, $"{SlugOf(name)}@school.test");
     }
 }
 
@@ -421,5 +446,50 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
 
         Assert.Equal(HttpStatusCode.NoContent, (await Admin.DeleteAsync(app.School($"payroll/finance/recipients/{saved.GetProperty("id")}"))).StatusCode);
         Assert.DoesNotContain((await SchoolApp.ReadAsync(await Admin.GetAsync(app.School("payroll/finance/recipients")))).EnumerateArray(), r => r.GetProperty("id").GetGuid() == saved.GetProperty("id").GetGuid());
+    }
+
+    [Fact]
+    public async Task Payroll_reminder_drafts_the_coming_pay_days_run_and_mails_the_school_to_approve_it()
+    {
+        // Pay day is today, or, past the 28th (the last pay day a school can pick), the 1st, whose three days' lead take in today.
+        var today = DateOnly.FromDateTime(DateTime.UtcNow);
+        var payDate = today.Day <= 28 ? today : new DateOnly(today.Year, today.Month, 1).AddMonths(1);
+        var (admin, path, email) = await app.AutoPaySchoolAsync("Reminder School", payDate.Day, 3);
+
+        await app.RunJobsAsync("payroll-reminder");
+
+        var run = Assert.Single((await SchoolApp.ReadAsync(await admin.GetAsync(path("payroll/runs")))).GetProperty("items").EnumerateArray());
+        Assert.Equal((payDate.Year, payDate.Month, "Draft"), (run.GetProperty("year").GetInt32(), run.GetProperty("month").GetInt32(), run.GetProperty("status").GetString()));
+        var mail = await Outside.MailAsync(email, $"Approve payroll for {payDate.ToString("MMMM yyyy", CultureInfo.InvariantCulture)}");
+        Assert.Contains($"before payday ({payDate.ToString("dd MMM yyyy", CultureInfo.InvariantCulture)})", Outside.Text(mail));
+    }
+
+    [Fact]
+    public async Task Payroll_auto_disburse_skips_a_run_not_approved_by_pay_day_and_mails_the_school_once()
+    {
+        var today = DateOnly.FromDateTime(DateTime.UtcNow);
+        // No school can have its pay day on the 29th to the 31st, so on those days there is nothing to pay.
+        if (today.Day > 28) return;
+        var (admin, path, email) = await app.AutoPaySchoolAsync("Payday School", today.Day, 0);
+        await SchoolApp.ReadAsync(await admin.PostAsJsonAsync(path("payroll/runs"), new { today.Year, today.Month, PayDate = today }));
+
+        await app.RunJobsAsync("payroll-auto-disburse");
+        await app.RunJobsAsync("payroll-auto-disburse");
+
+        var subject = $"Payroll for {today.ToString("MMMM yyyy", CultureInfo.InvariantCulture)} was not paid";
+        Assert.Contains("was not approved in time", Outside.Text(await Outside.MailAsync(email, subject)));
+        Assert.Single(await Outside.MailAsync(email, 1), m => m.GetProperty("subject").GetString() == subject);
+    }
+
+    [Fact]
+    public async Task Payroll_low_balance_check_mails_the_school_when_the_disbursement_balance_falls_under_its_threshold()
+    {
+        // The Hubtel stand-in's disbursement account holds GHS 0.00.
+        await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(app.School("payroll/schedule"), new { PayDayOfMonth = 27, ReminderLeadDays = 3, LowBalanceAlertThresholdMajor = 250m }));
+
+        await app.RunJobsAsync("payroll-low-balance-check");
+
+        var mail = await Outside.MailAsync($"office-{app.Tag}@school.test", "payroll disbursement balance is low");
+        Assert.Matches(@"dropped to\s+GHS 0\.00\s+, below your alert level of GHS 250\.00", Outside.Text(mail));
     }
 }

@@ -352,30 +352,6 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     }
 
     [Fact]
-    public async Task WhatsApp_inbound_job_answers_an_unknown_parent()
-    {
-        var phone = Outside.International(Outside.NewPhone());
-        var body = JsonSerializer.Serialize(new
-        {
-            @object = "whatsapp_business_account",
-            entry = new[] { new { changes = new[] { new { value = new
-            {
-                contacts = new[] { new { profile = new { name = "Auntie Esi" }, wa_id = phone } },
-                messages = new[] { new { from = phone, id = "wamid." + app.Tag, type = "text", text = new { body = "Hello" } } },
-            } } } } },
-        });
-        var secret = app.Services.GetRequiredService<IConfiguration>()["WhatsAppSettings:AppSecret"]!;
-        var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/renvovex/whatsapp") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
-        request.Headers.Add("X-Hub-Signature-256", "sha256=" + Convert.ToHexStringLower(HMACSHA256.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(body))));
-
-        Assert.Equal(HttpStatusCode.OK, (await app.NewClient().SendAsync(request)).StatusCode);
-
-        Assert.Single(await Outside.WhatsAppAsync(phone));
-        var local = "0" + phone[3..];
-        await SchoolApp.EventuallyAsync(() => app.DbAsync(db => db.WhatsAppSessions.AnyAsync(s => s.PhoneNumber == local)), "WhatsApp session kept");
-    }
-
-    [Fact]
     public async Task Platform_SMS_balance_check_reads_the_provider_balance()
     {
         await app.RunJobsAsync("sms-balance-check");

@@ -392,28 +392,6 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
     }
 
     [Fact]
-    public async Task Parent_pays_a_bill_online_and_the_signed_Paystack_webhook_records_it()
-    {
-        var (category, billId) = await app.BillAsync("PTA dues", 120m);
-        var start = await ReadAsync(await app.Parent.PostAsJsonAsync(app.Read($"bills/{billId}/initiate-payment"), new { Amount = 50m }));
-        var reference = start.GetProperty("reference").GetString()!;
-        Assert.StartsWith("http://127.0.0.1:5999/", start.GetProperty("paymentUrl").GetString());
-        async Task<string> StatusAsync() =>
-            (await ReadAsync(await app.Parent.PostAsync(app.Read($"payments/check-hubtel-status/{reference}"), null))).GetProperty("status").GetString()!;
-        Assert.Equal("Pending", await StatusAsync());
-
-        await ReadAsync(await Outside.PaystackWebhookAsync(app.NewClient(), new
-        {
-            @event = "charge.success",
-            data = new { reference, amount = 5000, currency = "GHS", channel = "mobile_money", metadata = new { paymentType = "fee", schoolId = app.SchoolId.ToString() } },
-        }));
-        Assert.Equal("Paid", await EventuallyAsync(StatusAsync, s => s == "Paid"));
-        var bill = await app.BillRowAsync(category);
-        Assert.Equal(50m, bill.GetProperty("amountPaid").GetDecimal());
-        Assert.Equal(70m, bill.GetProperty("balance").GetDecimal());
-    }
-
-    [Fact]
     public async Task Parent_buys_from_the_school_store_and_the_order_is_paid_by_the_signed_webhook()
     {
         var (itemId, variantId) = await app.StockAsync($"Exercise book {app.Tag}", 5);

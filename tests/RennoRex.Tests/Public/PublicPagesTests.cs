@@ -44,6 +44,18 @@ public class PublicApp : PortalApp
         OtherClassId = await AddClassAsync("Primary 1", at: (OtherAdmin, OtherSchoolId));
     }
 
+    /// <summary>A new class with one student billed <paramref name="fee"/> for the first term, <paramref name="paid"/> of it paid in cash; the student's id.</summary>
+    public async Task<Guid> BilledStudentAsync(string name, decimal fee, decimal paid)
+    {
+        var classId = await AddClassAsync($"{name} class");
+        var studentId = Id(await AddStudentAsync(classId, name));
+        var categoryId = Id(await ReadAsync(Admin.PostAsJsonAsync(School("fee-categories"), new { Name = $"{name} fees {Tag}" })));
+        await ReadAsync(Admin.PostAsJsonAsync(School("fee-templates"), new { FeeCategoryId = categoryId, AcademicYearId, TermId = TermIds[0], Amount = fee, ClassRoomIds = new[] { classId } }));
+        var bill = (await ReadAsync(Admin.GetAsync(School("bills?pageSize=100")))).GetProperty("items").EnumerateArray().Single(b => b.GetProperty("studentId").GetGuid() == studentId);
+        await ReadAsync(Admin.PostAsJsonAsync(School("payments"), new { StudentBillId = Id(bill), AmountPaid = paid, Method = "Cash" }));
+        return studentId;
+    }
+
     /// <summary>The landing page's settings, as the platform owner sets them from the console.</summary>
     public async Task SetLandingAsync(string key, string value) =>
         await ReadAsync(await Platform.PutAsJsonAsync("/platform/app-information", new { Key = key, Value = value }));
@@ -224,27 +236,35 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         Assert.Equal("1158201444", await verify.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.Forbidden, (await app.NewClient().GetAsync("/webhooks/renvovex/whatsapp?hub.mode=subscribe&hub.verify_token=wrong&hub.challenge=1")).StatusCode);
 
-        var phone = Outside.International(Outside.NewPhone());
-        var body = JsonSerializer.Serialize(new
+        static HttpRequestMessage Message(string phone, string text, string secret = "local")
         {
-            @object = "whatsapp_business_account",
-            entry = new[] { new { changes = new[] { new { field = "messages", value = new
+            var body = JsonSerializer.Serialize(new
             {
-                contacts = new[] { new { profile = new { name = "Yaw Owusu" }, wa_id = phone } },
-                messages = new[] { new { from = phone, id = "wamid." + Guid.NewGuid().ToString("N"), type = "text", text = new { body = "Hello" } } },
-            } } } } },
-        });
-        HttpRequestMessage Post(string secret)
-        {
+                @object = "whatsapp_business_account",
+                entry = new[] { new { changes = new[] { new { field = "messages", value = new
+                {
+                    contacts = new[] { new { profile = new { name = "Yaw Owusu" }, wa_id = phone } },
+                    messages = new[] { new { from = phone, id = "wamid." + Guid.NewGuid().ToString("N"), type = "text", text = new { body = text } } },
+                } } } } },
+            });
             var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/renvovex/whatsapp") { Content = new StringContent(body, Encoding.UTF8, "application/json") };
             request.Headers.Add("X-Hub-Signature-256", "sha256=" + Convert.ToHexStringLower(HMACSHA256.HashData(Encoding.UTF8.GetBytes(secret), Encoding.UTF8.GetBytes(body))));
             return request;
         }
+        static string Text(JsonElement reply) => reply.GetProperty("text").GetProperty("body").GetString()!;
 
-        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().SendAsync(Post("not-the-secret"))).StatusCode);
-        await ReadAsync(await app.NewClient().SendAsync(Post("local")));
-        var reply = Assert.Single(await Outside.WhatsAppAsync(phone));
-        Assert.Contains("reply with their admission number", reply.GetProperty("text").GetProperty("body").GetString());
+        var stranger = Outside.International(Outside.NewPhone());
+        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().SendAsync(Message(stranger, "Hello", "not-the-secret"))).StatusCode);
+        await ReadAsync(await app.NewClient().SendAsync(Message(stranger, "Hello")));
+        Assert.Contains("reply with their admission number", Text(Assert.Single(await Outside.WhatsAppAsync(stranger))));
+
+        // A parent the school knows gets the menu, and their choice is answered from the child's bills.
+        var parentPhone = Outside.NewPhone();
+        await app.AddParentAsync(parentPhone, [await app.BilledStudentAsync("Kwabena", 300m, 120m)]);
+        await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "Hello")));
+        Assert.Contains("2. Fees / balance", Text(Assert.Single(await Outside.WhatsAppAsync(parentPhone))));
+        await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "fees")));
+        Assert.Equal("Billed: GHS 300.00\nPaid: GHS 120.00\nOutstanding: GHS 180.00", Text((await Outside.WhatsAppAsync(parentPhone, 2))[1]));
     }
 
     [Fact]
@@ -332,9 +352,15 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         await ReadAsync(await client.PostAsJsonAsync("/group/auth/login", new { Email = $"owner-{app.Tag}@owner.test", Password = "Group#Pass2026", TurnstileToken }));
         Assert.Equal("Mensah Schools " + app.Tag, (await ReadAsync(await client.GetAsync("/group/auth/me"))).GetProperty("schoolGroupName").GetString());
         async Task<List<Guid>> SchoolsAsync() => (await ReadAsync(await client.GetAsync("/group/dashboard"))).GetProperty("schools").EnumerateArray().Select(s => s.GetProperty("schoolId").GetGuid()).ToList();
-        var dashboard = await ReadAsync(await client.GetAsync("/group/dashboard"));
-        var hillside = dashboard.GetProperty("schools").EnumerateArray().Single(s => s.GetProperty("schoolId").GetGuid() == app.SchoolId);
-        Assert.True(hillside.GetProperty("activeStudentCount").GetInt32() >= 1);
+        async Task<long[]> HillsideAsync()
+        {
+            var hillside = (await ReadAsync(await client.GetAsync("/group/dashboard"))).GetProperty("schools").EnumerateArray().Single(s => s.GetProperty("schoolId").GetGuid() == app.SchoolId);
+            return [.. new[] { "activeStudentCount", "feeCollectedThisTerm", "arrearsOutstanding" }.Select(name => hillside.GetProperty(name).GetInt64())];
+        }
+        var before = await HillsideAsync();
+        await app.BilledStudentAsync("Yaa", 500m, 200m);
+        // One more student; 200.00 collected and 300.00 owed, in pesewas.
+        Assert.Equal([before[0] + 1, before[1] + 20000, before[2] + 30000], await HillsideAsync());
         Assert.Equal(new[] { app.SchoolId, app.OtherSchoolId }.Order(), (await SchoolsAsync()).Order());
 
         await ReadAsync(await app.Platform.DeleteAsync($"/platform/school-groups/{groupId}/schools/{app.OtherSchoolId}"));
