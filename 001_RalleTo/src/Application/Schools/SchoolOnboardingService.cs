@@ -134,7 +134,7 @@ public class SchoolOnboardingService : ISchoolOnboardingService
             {
                 AdminEmail = adminEmail,
                 AdminPhone = adminPhone,
-                School = Map(school)
+                School = SchoolService.Map(school)
             });
         }
 
@@ -396,7 +396,7 @@ public class SchoolOnboardingService : ISchoolOnboardingService
 
         await _email.SendAsync(admin.Email, null, $"{school.Name} is Live on Renvovex", html, cancellationToken);
 
-        return Result<SchoolDto>.Success(Map(school));
+        return Result<SchoolDto>.Success(SchoolService.Map(school));
     }
 
     /// <summary>
@@ -518,7 +518,7 @@ public class SchoolOnboardingService : ISchoolOnboardingService
 
         await _email.SendAsync(admin.Email, null, $"{school.Name} is Live on Renvovex", html, cancellationToken);
 
-        return Result<SchoolDto>.Success(Map(school));
+        return Result<SchoolDto>.Success(SchoolService.Map(school));
     }
 
     public async Task<PagedResult<PendingSchoolOnboardingDto>> GetPendingAsync(
@@ -609,7 +609,7 @@ public class SchoolOnboardingService : ISchoolOnboardingService
         _db.SchoolOnboardingRequests.Remove(onboarding);
         await _db.SaveChangesAsync(cancellationToken);
 
-        return Result<SchoolDto>.Success(Map(school));
+        return Result<SchoolDto>.Success(SchoolService.Map(school));
     }
 
     public async Task<Result> DeleteAsync(Guid onboardingRequestId, CancellationToken cancellationToken = default)
@@ -672,5 +672,18 @@ public class SchoolOnboardingService : ISchoolOnboardingService
         };
     }
 
-    private static SchoolDto Map(School s) => SchoolService.Map(s);
+    private static SchoolDto Map(School s) => new()
+    {
+        Id = s.Id,
+        Name = s.Name,
+        Slug = s.Slug,
+        Domain = s.Domain,
+        LogoUrl = s.LogoUrl,
+        Email = s.Email,
+        Phone = s.Phone,
+        Address = s.Address,
+        Motto = s.Motto,
+        IsActive = s.IsActive,
+        CreatedAt = s.CreatedAt
+    };
 }
