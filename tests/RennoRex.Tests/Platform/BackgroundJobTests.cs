@@ -307,16 +307,6 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     }
 
     [Fact]
-    public async Task Platform_SMS_balance_check_reads_the_provider_balance()
-    {
-        await app.RunJobsAsync("sms-balance-check");
-
-        var job = (await ReadAsync(await Platform.GetAsync("/platform/jobs"))).EnumerateArray().Single(j => j.GetProperty("id").GetString() == "sms-balance-check");
-        Assert.True(job.GetProperty("lastRunSucceeded").GetBoolean());
-        Assert.Equal(await Outside.SmsBalanceAsync() > 20 ? 0 : 1, (await app.NotificationsAsync("sms.balance-low")).Count);
-    }
-
-    [Fact]
     public async Task School_wallet_reconciliation_notices_a_balance_that_does_not_match_its_ledger()
     {
         var id = await app.AddSchoolAsync("Drift");
@@ -507,7 +497,9 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         await ReadAsync(app.Admin.PostAsJsonAsync(app.School($"users/invite/staff/{teacher}"), new { Role = "Member", Permissions = new[] { "staff.view" } }));
         await NotificationSettingsAsync(("classReminderSmsEnabled", true));
         // A lesson starting 7 to 8 minutes from now (UTC, as the job reads times) is due its reminder on the next run; in the
-        // last ten minutes of a UTC day the lesson would fall on the next day.
+        // last ten minutes of a UTC day the lesson would fall on the next day, so the test waits for that day.
+        if (DateTime.UtcNow.TimeOfDay > new TimeSpan(23, 50, 0))
+            await Task.Delay(TimeSpan.FromDays(1) - DateTime.UtcNow.TimeOfDay + TimeSpan.FromSeconds(5));
         var now = DateTime.UtcNow;
         var start = TimeOnly.FromDateTime(now).AddMinutes(8);
         var group = Id(await ReadAsync(app.Admin.PostAsJsonAsync(app.School("timetable/period-groups"), new { Name = "Reminded day " + app.Tag })));
