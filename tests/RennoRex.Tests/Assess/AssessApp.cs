@@ -186,7 +186,7 @@ public class AssessApp : PlatformApp
     /// </summary>
     public async Task<(HttpClient Owner, string Email, Guid OrgId)> OrgWithMoneyAsync()
     {
-        var (owner, email) = await SignUpAsync("Cedar College " + Guid.NewGuid().ToString("N")[..6], "GH", Outside.NewPhone());
+        var (owner, email) = await SignUpAsync("Cedar College " + Guid.NewGuid().ToString("N")[..8], "GH", Outside.NewPhone());
         var orgId = (await ReadAsync(await owner.GetAsync("/assess/auth/me"))).GetProperty("organisationId").GetGuid();
         await ReadAsync(await Platform.PutAsJsonAsync($"/platform/assess/organizations/{orgId}/features", new { Payments = true }));
         (await owner.PostAsync("/assess/wallet/terms", null)).EnsureSuccessStatusCode();
