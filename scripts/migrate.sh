@@ -15,4 +15,5 @@ if [ -z "$conn" ]; then
 fi
 
 dotnet tool restore >/dev/null
+dotnet restore 004_ZalraNex/ZalraNex.csproj >/dev/null
 dotnet ef database update ${2:+"$2"} --project 004_ZalraNex/ZalraNex.csproj --context AppDbContext --connection "$conn"
