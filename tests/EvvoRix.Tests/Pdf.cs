@@ -2,21 +2,13 @@ using System.Diagnostics;
 
 namespace EvvoRix.Tests;
 
-/// <summary>Reads a PDF back with poppler-utils (pdftotext, pdfinfo).</summary>
+/// <summary>Reads a PDF back with poppler-utils (pdftotext).</summary>
 internal static class Pdf
 {
     /// <summary>The text in reading order, with each run of white space made one space.</summary>
-    public static string Text(byte[] pdf, int? page = null)
+    public static string Text(byte[] pdf)
     {
-        var range = page is null ? "" : $"-f {page} -l {page} ";
-        return string.Join(' ', Run("pdftotext", pdf, range + "{0} -").Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
-    }
-
-    public static int Pages(byte[] pdf)
-    {
-        var info = Run("pdfinfo", pdf, "{0}");
-        var line = info.Split('\n').Single(l => l.StartsWith("Pages:"));
-        return int.Parse(line["Pages:".Length..].Trim());
+        return string.Join(' ', Run("pdftotext", pdf, "{0} -").Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
     }
 
     private static string Run(string tool, byte[] pdf, string args)

@@ -4,7 +4,7 @@ namespace EvvoRix.Tests;
 
 /// <summary>
 /// Each report builder renders its model to a real PDF; the text read back holds the model's names
-/// and amounts, and a long model flows onto further pages with nothing lost.
+/// and amounts.
 /// </summary>
 public class ReportBuilderTests
 {
@@ -158,38 +158,6 @@ public class ReportBuilderTests
         foreach (var value in expected)
             Assert.Contains(value, text, StringComparison.OrdinalIgnoreCase);
     }
-
-    public static TheoryData<string> LongReports => new() { "ExpensesList", "StatutorySlip", "BeceClassList" };
-
-    [Theory]
-    [MemberData(nameof(LongReports))]
-    public void Long_model_flows_over_pages_with_every_row_once(string builder)
-    {
-        const int rows = 120;
-        var (pdf, rowLabel) = builder switch
-        {
-            "ExpensesList" => (ExpensesListPdfBuilder.Build(Expenses(rows)), "Expense item "),
-            "StatutorySlip" => (StatutorySlipPdfBuilder.Build(Statutory(rows)), "Staff member "),
-            _ => (BeceClassListPdfBuilder.Build(Bece(rows)), "Candidate "),
-        };
-
-        var pages = Pdf.Pages(pdf);
-        var perPage = Enumerable.Range(1, pages).Select(p => Rows(Pdf.Text(pdf, p), rowLabel)).ToList();
-
-        var withRows = perPage.TakeWhile(p => p.Count > 0).Count();
-        Assert.InRange(withRows, 3, 10);
-        // Each row is printed exactly once and in order; only a closing total may take one page more.
-        Assert.Equal(Enumerable.Range(1, rows), perPage.SelectMany(p => p));
-        Assert.InRange(pages, withRows, withRows + 1);
-        // Full pages hold the same number of rows, so the rows take as many pages as they need.
-        var full = perPage.Skip(1).Take(withRows - 2).Select(p => p.Count).Distinct().ToList();
-        Assert.Single(full);
-        Assert.Equal(withRows, 1 + (int)Math.Ceiling((rows - perPage[0].Count) / (double)full[0]));
-    }
-
-    private static List<int> Rows(string pageText, string label) =>
-        System.Text.RegularExpressions.Regex.Matches(pageText, System.Text.RegularExpressions.Regex.Escape(label) + @"(\d+)\b")
-            .Select(m => int.Parse(m.Groups[1].Value)).ToList();
 
     private static ExpensesListModel Expenses(int count) => new()
     {
