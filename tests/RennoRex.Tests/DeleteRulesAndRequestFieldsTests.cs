@@ -2,13 +2,12 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Microsoft.EntityFrameworkCore;
 
 namespace RennoRex.Tests;
 
 /// <summary>
 /// Jobs that rest on the delete rules, on new child rows being inserted and on optional request fields:
-/// deleting students and a year, editing grading systems and setting grading up again, and recalculating
+/// deleting a year, editing grading systems and setting grading up again, and recalculating
 /// a payroll run.
 /// </summary>
 public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<SchoolApp>
@@ -19,24 +18,6 @@ public class DeleteRulesAndRequestFieldsTests(SchoolApp app) : IClassFixture<Sch
         new { Grade = "B", MinScore = 40m, MaxScore = 69.99m, Remark = "Pass", Order = 2 },
         new { Grade = "F", MinScore = 0m, MaxScore = 39.99m, Remark = "Fail", Order = 3 },
     ];
-
-    [Fact]
-    public async Task Deleting_two_enrolled_students_removes_them_and_their_enrolments()
-    {
-        var classId = await app.AddClassAsync("Basic 4", [.. app.SubjectIds]);
-        var ids = new List<Guid>();
-        foreach (var name in new[] { "Ama", "Kojo" })
-            ids.Add(SchoolApp.Id(await app.AddStudentAsync(classId, name, "Owusu")));
-        Assert.Equal(2, await app.DbAsync(db => db.Enrollments.CountAsync(e => ids.Contains(e.StudentId))));
-
-        var deleted = await SchoolApp.ReadAsync(await app.Admin.SendAsync(
-            new HttpRequestMessage(HttpMethod.Delete, app.School("students")) { Content = JsonContent.Create(new { Ids = ids }) }));
-
-        Assert.Equal(2, deleted.GetProperty("deleted").GetInt32());
-        Assert.Empty(deleted.GetProperty("failed").EnumerateArray());
-        Assert.Equal(HttpStatusCode.NotFound, (await app.Admin.GetAsync(app.School($"students/{ids[0]}/profile"))).StatusCode);
-        Assert.Equal(0, await app.DbAsync(db => db.Enrollments.CountAsync(e => ids.Contains(e.StudentId))));
-    }
 
     [Fact]
     public async Task A_year_with_a_census_supplement_and_no_classes_is_deleted()

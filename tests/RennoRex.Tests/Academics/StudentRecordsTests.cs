@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using ClosedXML.Excel;
+using Microsoft.EntityFrameworkCore;
 using static RennoRex.Tests.Academics.AcademicsApp;
 using static RennoRex.Tests.SchoolApp;
 
@@ -220,6 +221,9 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal((pickedUp, "Student has visitor-log entries or store orders and cannot be deleted."), (Id(failed), Str(failed, "reason")));
         Assert.Equal(HttpStatusCode.NotFound, (await app.Admin.GetAsync(app.School($"students/{other}/profile"))).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await app.Admin.GetAsync(app.School($"students/{pickedUp}/profile"))).StatusCode);
+        // The deleted student's enrolment goes with them; the kept one's stays.
+        Assert.Equal((0, 1), (await app.DbAsync(db => db.Enrollments.CountAsync(e => e.StudentId == other)),
+            await app.DbAsync(db => db.Enrollments.CountAsync(e => e.StudentId == pickedUp))));
     }
 
     // ── Parents ─────────────────────────────────────────────────────────────────────────────
@@ -253,8 +257,9 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
     public async Task A_parent_registered_at_another_school_is_linked_with_the_code_they_are_sent()
     {
         var phone = Outside.NewPhone();
-        await ParentAtAnotherSchoolAsync(phone);
-        var student = await app.AddStudentAsync(await app.AddClassAsync("Linked class"), "Linked", "Owusu");
+        var password = await ParentAtAnotherSchoolAsync(phone);
+        var classId = await app.AddClassAsync("Linked class");
+        var student = await app.AddStudentAsync(classId, "Linked", "Owusu");
         var body = new { name = "Mansa Owusu", phoneNumber = phone, studentIds = new[] { Id(student) }, code = (string?)null };
 
         Assert.Contains("registered elsewhere", await RefusedAsync(await app.Admin.PostAsJsonAsync(app.School("parents"), body)));
@@ -269,6 +274,13 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal([Id(student)], linked.GetProperty("students").EnumerateArray().Select(s => s.GetProperty("studentId").GetGuid()));
         var listed = await app.GetAsync($"parents?searchCategory=Phone&search={phone}");
         Assert.Equal(1, Assert.Single(listed.GetProperty("items").EnumerateArray()).GetProperty("studentCount").GetInt32());
+
+        // A sibling needs no new code once the parent is linked at this school, and the portal shows the children of both schools.
+        var sibling = await app.AddStudentAsync(classId, "Sibling", "Owusu");
+        var both = await app.PostAsync("parents", body with { studentIds = new[] { Id(sibling) } });
+        Assert.Equal(new[] { Id(student), Id(sibling) }.Order(), both.GetProperty("students").EnumerateArray().Select(s => s.GetProperty("studentId").GetGuid()).Order());
+        var me = await ReadAsync(await (await app.ParentSignInAsync(phone, password)).GetAsync("/parent/auth/me"));
+        Assert.Equal(3, me.GetProperty("students").GetArrayLength());
     }
 
     [Fact]
@@ -313,13 +325,15 @@ public class StudentRecordsTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal(HttpStatusCode.OK, (await ParentSignInAsync(phone, password)).StatusCode);
     }
 
-    /// <summary>Another school, set up from the console, whose admin adds a parent with this phone number.</summary>
-    private async Task ParentAtAnotherSchoolAsync(string phone)
+    /// <summary>Another school, set up from the console, whose admin adds a parent with this phone number; their mailed portal password.</summary>
+    private async Task<string> ParentAtAnotherSchoolAsync(string phone)
     {
         var (school, _, admin) = await app.AddSchoolWithAdminAsync("Riverside");
         await SetUpSchoolAsync(admin, school);
         var classId = await app.AddClassAsync("River class", at: (admin, school));
         var child = await app.AddStudentAsync(classId, "River", "Owusu", new() { ["Gender"] = "Male", ["EmergencyName"] = "Mansa Owusu", ["EmergencyNumber"] = phone }, at: (admin, school));
-        await ReadAsync(await admin.PostAsJsonAsync($"/school/{school}/parents", new { name = "Mansa Owusu", phoneNumber = phone, studentIds = new[] { Id(child) } }));
+        var email = $"owusu-{phone}-{app.Tag}@parents.test";
+        await ReadAsync(await admin.PostAsJsonAsync($"/school/{school}/parents", new { name = "Mansa Owusu", phoneNumber = phone, email, studentIds = new[] { Id(child) }, enablePasswordLogin = true }));
+        return Outside.ValueAfter(await Outside.MailAsync(email, "parent portal login"), "Password:");
     }
 }

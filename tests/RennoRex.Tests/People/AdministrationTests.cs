@@ -165,13 +165,17 @@ public class AdministrationTests(SchoolApp app) : IClassFixture<SchoolApp>
         Assert.Equal("Pending", confirmed.GetProperty("status").GetString());
         Assert.InRange(confirmed.GetProperty("scheduledDeletionAt").GetDateTimeOffset(), DateTimeOffset.UtcNow.AddDays(29), DateTimeOffset.UtcNow.AddDays(31));
         await Outside.MailAsync(office, "Deletion scheduled");
+        Assert.Equal("Pending", (await SchoolApp.ReadAsync(await app.Platform.GetAsync($"/platform/schools/{schoolId}/deletion-requests/current"))).GetProperty("status").GetString());
         // During the cooling-off period the school is closed to its desk.
         Assert.Equal(HttpStatusCode.Forbidden, (await app.NewClient().PostAsJsonAsync("/auth/login", new { Email = head, Password = password, SchoolApp.TurnstileToken })).StatusCode);
 
         var visitor = app.NewClient();
         Assert.Equal(HttpStatusCode.NoContent, (await visitor.PostAsync($"/public/{slug}/deletion-requests/cancel/start", null)).StatusCode);
         var cancelCode = Outside.SixDigitCode(await Outside.MailAsync(office, "Confirm cancelling deletion"));
+        Assert.Equal(HttpStatusCode.BadRequest, (await visitor.PostAsJsonAsync($"/public/{slug}/deletion-requests/cancel/confirm", new { Code = "000000" })).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await visitor.PostAsJsonAsync($"/public/{slug}/deletion-requests/cancel/confirm", new { Code = cancelCode })).StatusCode);
+        await Outside.MailAsync(office, "Deletion cancelled");
+        Assert.Equal(HttpStatusCode.BadRequest, (await visitor.PostAsync($"/public/{slug}/deletion-requests/cancel/start", null)).StatusCode);
 
         (admin, _) = await Desk.SignInAsync(app, head, password);
         var current = await SchoolApp.ReadAsync(await admin.GetAsync(path + "/current"));

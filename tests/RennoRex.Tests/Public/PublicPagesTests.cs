@@ -115,9 +115,17 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         Assert.Equal("support@localhost", (await ReadAsync(await app.NewClient().GetAsync("/public/settings"))).GetProperty("email").GetString());
         Assert.Contains((await ReadAsync(await landing.GetAsync("/public/plans"))).EnumerateArray(),
             p => p.GetProperty("code").GetString() == "ALL" && p.GetProperty("name").GetString() == "Everything");
+        // The platform marks a component down for an hour and opens an incident on it; the page shows both.
+        var name = "Parent portal " + app.Tag;
+        var component = Id(await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/status-page/components", new { Name = name, DisplayOrder = 1 })));
+        await ReadAsync(await app.Platform.PutAsJsonAsync($"/platform/status-page/components/{component}/override", new { Status = "PartialOutage", ExpiresAt = DateTimeOffset.UtcNow.AddHours(1) }));
+        await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/status-page/incidents",
+            new { Title = "Portal errors " + app.Tag, Impact = "Major", InitialMessage = "Looking into it", InitialStatus = "Investigating", ComponentIds = new[] { component } }));
         var status = await ReadAsync(await landing.GetAsync("/public/status"));
-        Assert.Equal(JsonValueKind.String, status.GetProperty("overallStatus").ValueKind);
-        Assert.Equal(JsonValueKind.Array, status.GetProperty("components").ValueKind);
+        Assert.Equal("PartialOutage", status.GetProperty("overallStatus").GetString());
+        Assert.Equal((name, "PartialOutage"), status.GetProperty("components").EnumerateArray().Select(c => (c.GetProperty("name").GetString(), c.GetProperty("status").GetString())).Single());
+        var incident = status.GetProperty("activeIncidents").EnumerateArray().Single();
+        Assert.Equal(("Portal errors " + app.Tag, name), (incident.GetProperty("title").GetString(), incident.GetProperty("affectedComponentNames")[0].GetString()));
         var countries = (await ReadAsync(await landing.GetAsync("/public/waitlist/countries"))).EnumerateArray().ToList();
         Assert.Contains(countries, c => c.GetProperty("code").GetString() == "GH" && c.GetProperty("name").GetString() == "Ghana");
         Assert.Equal("XX", countries[^1].GetProperty("code").GetString());
@@ -290,53 +298,6 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         Assert.Equal("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
         Assert.Contains(app.CertificateNumber, await PdfTextAsync(pdf));
         Assert.Equal(HttpStatusCode.NotFound, (await app.NewClient().GetAsync($"/files/{Guid.NewGuid()}")).StatusCode);
-    }
-
-    [Fact]
-    public async Task School_deletion_is_cancelled_from_the_public_page_with_a_mailed_code()
-    {
-        var school = $"/school/{app.OtherSchoolId}/deletion-requests";
-        await ReadAsync(await app.OtherAdmin.PostAsync($"{school}/start", null));
-        await ReadAsync(await app.OtherAdmin.PostAsJsonAsync($"{school}/confirm", new { Code = Outside.SixDigitCode(await Outside.MailAsync(app.OtherEmail, "Confirm account deletion")) }));
-        Assert.Equal("Pending", (await ReadAsync(await app.Platform.GetAsync($"/platform/schools/{app.OtherSchoolId}/deletion-requests/current"))).GetProperty("status").GetString());
-
-        var cancel = $"/public/{app.OtherSlug}/deletion-requests/cancel";
-        await ReadAsync(await app.NewClient().PostAsync($"{cancel}/start", null));
-        Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsJsonAsync($"{cancel}/confirm", new { Code = "000000" })).StatusCode);
-        await ReadAsync(await app.NewClient().PostAsJsonAsync($"{cancel}/confirm", new { Code = Outside.SixDigitCode(await Outside.MailAsync(app.OtherEmail, "Confirm cancelling deletion")) }));
-
-        await Outside.MailAsync(app.OtherEmail, "Deletion cancelled for Riverside School " + app.Tag);
-        Assert.Equal("Cancelled", (await ReadAsync(await app.Platform.GetAsync($"/platform/schools/{app.OtherSchoolId}/deletion-requests/current"))).GetProperty("status").GetString());
-        // The school is open again to its admin.
-        Assert.Equal("Cancelled", (await ReadAsync(await app.OtherAdmin.GetAsync($"{school}/current"))).GetProperty("status").GetString());
-        Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsync($"{cancel}/start", null)).StatusCode);
-    }
-
-    [Fact]
-    public async Task School_links_a_parent_known_at_another_school_by_texted_code_adds_a_sibling_and_deactivates_and_activates_them()
-    {
-        var phone = Outside.NewPhone();
-        var (parent, password) = await app.AddParentAsync(phone, [Id(await app.AddStudentAsync(app.ClassId, "Ato"))]);
-        var riverside = (app.OtherAdmin, app.OtherSchoolId);
-        var childId = Id(await app.AddStudentAsync(app.OtherClassId, "Esi", at: riverside));
-        string Parents(string path = "") => $"/school/{app.OtherSchoolId}/parents{path}";
-        object Link(Guid studentId, string? code = null) => new { Name = "Kwame Mensah", PhoneNumber = phone, Relationship = "Father", StudentIds = new[] { studentId }, Code = code };
-
-        Assert.Equal(HttpStatusCode.BadRequest, (await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(childId))).StatusCode);
-        Assert.True((await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents("/link-otp"), new { PhoneNumber = phone }))).GetProperty("requiresConfirmation").GetBoolean());
-        var linked = await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(childId, await Outside.CodeTextedToAsync(phone))));
-        Assert.Equal(Id(parent), linked.GetProperty("id").GetGuid());
-
-        // A sibling needs no new code once the parent is linked at this school.
-        var siblingId = Id(await app.AddStudentAsync(app.OtherClassId, "Kwesi", at: riverside));
-        var both = await ReadAsync(await app.OtherAdmin.PostAsJsonAsync(Parents(), Link(siblingId)));
-        Assert.Equal(new[] { childId, siblingId }.Order(), both.GetProperty("students").EnumerateArray().Select(s => s.GetProperty("studentId").GetGuid()).Order());
-
-        Assert.False((await ReadAsync(await app.OtherAdmin.PostAsync(Parents($"/{Id(parent)}/deactivate"), null))).GetProperty("isActive").GetBoolean());
-        Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/parent/auth/password-login", new { PhoneNumber = phone, Password = password })).StatusCode);
-        Assert.True((await ReadAsync(await app.OtherAdmin.PostAsync(Parents($"/{Id(parent)}/activate"), null))).GetProperty("isActive").GetBoolean());
-        var me = await ReadAsync(await (await app.ParentSignInAsync(phone, password)).GetAsync("/parent/auth/me"));
-        Assert.Equal(3, me.GetProperty("students").GetArrayLength());
     }
 
     [Fact]
