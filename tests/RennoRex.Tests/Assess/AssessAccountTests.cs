@@ -7,35 +7,13 @@ using static RennoRex.Tests.SchoolApp;
 namespace RennoRex.Tests.Assess;
 
 /// <summary>
-/// Renvovex Assess plans and pricing, sign-up, sign-in and the account: settings, team, two-factor,
+/// Renvovex Assess public pricing, sign-up, sign-in and the account: settings, team, two-factor,
 /// code sign-in, password reset, email change, dashboard and the public demo.
 /// </summary>
 [Collection(AssessCollection.Name)]
 public class AssessAccountTests(AssessApp app)
 {
     private const string MemberPassword = "Member!Pass123";
-
-    [Fact]
-    public async Task Platform_creates_and_edits_a_plan_and_a_seat_pack_and_the_public_pricing_follows()
-    {
-        var code = "pro-" + app.Tag;
-        var plan = new { Code = code, Name = "Pro " + app.Tag, Kind = "Paid", AmountMajor = 120m, AnnualAmountMajor = 1200m, IncludedSeatsPerMonth = 500, CertificatesEnabled = true };
-        var created = await app.Platform.PostAsJsonAsync("/platform/assess/plans", plan);
-        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
-        var id = (await ReadAsync(created)).GetProperty("id").GetGuid();
-        var edited = await ReadAsync(await app.Platform.PutAsJsonAsync($"/platform/assess/plans/{id}", plan with { AmountMajor = 150m }));
-        Assert.Equal(150m, edited.GetProperty("amountMajor").GetDecimal());
-
-        var pack = await app.Platform.PostAsJsonAsync("/platform/assess/seat-packs", new { Name = "Seats " + app.Tag, Seats = 200, PriceMajor = 100m, ValidityMonths = 6 });
-        Assert.Equal(HttpStatusCode.Created, pack.StatusCode);
-        Assert.Equal(0.5m, (await ReadAsync(pack)).GetProperty("pricePerSeatMajor").GetDecimal());
-
-        var pricing = await ReadAsync(await app.NewClient().GetAsync("/public/assess-pricing/signup"));
-        var pro = pricing.GetProperty("plans").EnumerateArray().Single(p => p.GetProperty("code").GetString() == code);
-        Assert.Equal(150m, pro.GetProperty("amountMajor").GetDecimal());
-        Assert.Equal(33, pro.GetProperty("annualSavingPercent").GetInt32()); // 1200 a year against 12 x 150
-        Assert.Contains(pricing.GetProperty("seatPacks").EnumerateArray(), p => p.GetProperty("name").GetString() == "Seats " + app.Tag);
-    }
 
     [Fact]
     public async Task Public_pricing_is_read_by_the_landing_page_with_its_token_and_by_signup()
@@ -157,7 +135,8 @@ public class AssessAccountTests(AssessApp app)
         var id = invited.GetProperty("id").GetGuid();
         var first = Outside.ValueAfter(await Outside.MailAsync(email, "You were added to"), "Temporary password:");
 
-        Assert.Equal("Admin", (await ReadAsync(await app.Owner.PutAsJsonAsync($"/assess/team/{id}", new { Role = "Admin", IsActive = true }))).GetProperty("role").GetString());
+        var edited = await ReadAsync(await app.Owner.PutAsJsonAsync($"/assess/team/{id}", new { Role = "Admin", IsActive = true }));
+        Assert.Equal(("Admin", true), (edited.GetProperty("role").GetString(), edited.GetProperty("invitePending").GetBoolean()));
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsJsonAsync($"/assess/team/{id}/two-factor/require", new { Required = true })).StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsync($"/assess/team/{id}/reset-password", null)).StatusCode);
         var reset = Outside.ValueAfter(await Outside.MailAsync(email, "password was reset"), "Temporary password:");
@@ -279,18 +258,5 @@ public class AssessAccountTests(AssessApp app)
         var question = Assert.Single(demo.GetProperty("questions").EnumerateArray());
         Assert.Equal("What is molten rock called above ground?", question.GetProperty("text").GetString());
         Assert.Equal("Lava", question.GetProperty("acceptedAnswers")[0].GetString());
-    }
-
-    [Fact]
-    public async Task A_team_members_edit_replies_the_pending_invite_the_team_list_shows()
-    {
-        var email = $"edited-{app.Tag}@assess.test";
-        var id = (await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/team", new { Name = "Yaw Boateng", Email = email, Role = "Staff" }))).GetProperty("id").GetGuid();
-
-        var edited = await ReadAsync(await app.Owner.PutAsJsonAsync($"/assess/team/{id}", new { Role = "Admin", IsActive = true }));
-
-        var listed = (await ReadAsync(await app.Owner.GetAsync("/assess/team"))).GetProperty("members").EnumerateArray().Single(m => m.GetProperty("id").GetGuid() == id);
-        Assert.True(listed.GetProperty("invitePending").GetBoolean());
-        Assert.Equal(("Admin", true), (edited.GetProperty("role").GetString(), edited.GetProperty("invitePending").GetBoolean()));
     }
 }

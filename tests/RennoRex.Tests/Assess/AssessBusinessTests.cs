@@ -160,21 +160,40 @@ public class AssessBusinessTests(AssessApp app)
     [Fact]
     public async Task Wallet_and_payments_add_up()
     {
+        decimal Major(JsonElement e, string name) => e.GetProperty(name).GetDecimal();
         Assert.Equal(HttpStatusCode.NoContent, (await app.Owner.PostAsync("/assess/wallet/terms", null)).StatusCode);
+        var before = await ReadAsync(await app.Owner.GetAsync("/assess/wallet"));
+        var totalsBefore = (await ReadAsync(await app.Owner.GetAsync("/assess/payments"))).GetProperty("totals");
+        var (invoice, token, _) = await app.SentInvoiceAsync(app.Owner);
+        var started = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/assess/invoice/public/{token}/pay", new { }));
+        // The client pays the 2.5% fee on top: GHS 8.50 on GHS 340.
+        Assert.Equal(34850, await app.ChargePaidAsync(started.GetProperty("paymentUrl").GetString()!));
+        await SchoolApp.EventuallyAsync(async () => (await ReadAsync(await app.Owner.GetAsync($"/assess/invoices/{invoice.GetProperty("id")}"))).GetProperty("status").GetString() == "Paid", "invoice paid");
+
         var wallet = await ReadAsync(await app.Owner.GetAsync("/assess/wallet"));
         Assert.True(wallet.GetProperty("termsAccepted").GetBoolean());
         Assert.True(wallet.GetProperty("paymentsEnabled").GetBoolean());
         Assert.Equal("GHS", wallet.GetProperty("currency").GetString());
         Assert.Equal(20m, wallet.GetProperty("minWithdrawalMajor").GetDecimal());
-        Assert.Equal(wallet.GetProperty("entries").EnumerateArray().Sum(e => e.GetProperty("amountMajor").GetDecimal()), wallet.GetProperty("balanceMajor").GetDecimal());
-        // What is still in its two-day hold is kept back from the balance (a refunded sale's hold included).
-        Assert.Equal(Math.Max(0, wallet.GetProperty("balanceMajor").GetDecimal() - wallet.GetProperty("pendingMajor").GetDecimal()), wallet.GetProperty("availableMajor").GetDecimal());
+        // The GHS 340 sale is in the balance, and for its two-day hold in pending, not in what can be withdrawn.
+        Assert.Equal(Major(before, "balanceMajor") + 340m, Major(wallet, "balanceMajor"));
+        Assert.Equal(Major(before, "pendingMajor") + 340m, Major(wallet, "pendingMajor"));
+        Assert.Equal(Major(before, "availableMajor"), Major(wallet, "availableMajor"));
+        Assert.Equal(Math.Max(0, Major(wallet, "balanceMajor") - Major(wallet, "pendingMajor")), Major(wallet, "availableMajor"));
+        var sale = wallet.GetProperty("entries")[0];
+        Assert.Equal(("Sale", 340m), (sale.GetProperty("kind").GetString(), Major(sale, "amountMajor")));
+        Assert.InRange(sale.GetProperty("availableAt").GetDateTimeOffset(), DateTimeOffset.UtcNow.AddDays(2).AddMinutes(-5), DateTimeOffset.UtcNow.AddDays(2));
+        Assert.Equal(wallet.GetProperty("entries").EnumerateArray().Sum(e => Major(e, "amountMajor")), Major(wallet, "balanceMajor"));
 
         var payments = await ReadAsync(await app.Owner.GetAsync("/assess/payments"));
+        var payment = payments.GetProperty("items").EnumerateArray().Single(p => p.GetProperty("reference").GetString() == started.GetProperty("paymentUrl").GetString()!.Split('/')[^1]);
+        Assert.Equal((340m, 8.5m, 348.5m, 340m), (Major(payment, "amountMajor"), Major(payment, "feeMajor"), Major(payment, "totalMajor"), Major(payment, "creditMajor")));
+        var totals = payments.GetProperty("totals");
+        Assert.Equal(totalsBefore.GetProperty("paidCount").GetInt32() + 1, totals.GetProperty("paidCount").GetInt32());
+        Assert.Equal(Major(totalsBefore, "collectedMajor") + 340m, Major(totals, "collectedMajor"));
+        Assert.Equal(Major(totalsBefore, "feesMajor") + 8.5m, Major(totals, "feesMajor"));
         var paid = payments.GetProperty("items").EnumerateArray().Where(p => p.GetProperty("status").GetString() == "Paid").ToList();
-        Assert.Equal(paid.Count, payments.GetProperty("totals").GetProperty("paidCount").GetInt32());
-        Assert.Equal(paid.Sum(p => p.GetProperty("amountMajor").GetDecimal()), payments.GetProperty("totals").GetProperty("collectedMajor").GetDecimal());
-        Assert.Equal(paid.Sum(p => p.GetProperty("creditMajor").GetDecimal()), wallet.GetProperty("balanceMajor").GetDecimal());
+        Assert.Equal(paid.Sum(p => Major(p, "creditMajor")), Major(wallet, "balanceMajor"));
     }
 
     [Fact]

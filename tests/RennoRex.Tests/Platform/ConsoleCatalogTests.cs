@@ -483,9 +483,14 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Assess_plans_seat_packs_and_AI_packs()
     {
-        var plan = await ReadAsync(await Platform.PostAsJsonAsync("/platform/assess/plans", new { Code = "PRO" + app.Tag, Name = "Pro", Kind = "Paid", AmountMajor = 50m, IncludedSeatsPerMonth = 100, AiEnabled = true, AiMonthlyCredits = 20 }));
-        await ReadAsync(await Platform.PutAsJsonAsync($"/platform/assess/plans/{plan.GetProperty("id")}", new { Code = "PRO" + app.Tag, Name = "Pro Plus", Kind = "Paid", AmountMajor = 65m, IncludedSeatsPerMonth = 150 }));
-        var seats = await ReadAsync(await Platform.PostAsJsonAsync("/platform/assess/seat-packs", new { Name = "Seats " + app.Tag, Seats = 50, PriceMajor = 40m }));
+        var created = await Platform.PostAsJsonAsync("/platform/assess/plans", new { Code = "PRO" + app.Tag, Name = "Pro", Kind = "Paid", AmountMajor = 50m, IncludedSeatsPerMonth = 100, AiEnabled = true, AiMonthlyCredits = 20 });
+        Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+        var plan = await ReadAsync(created);
+        await ReadAsync(await Platform.PutAsJsonAsync($"/platform/assess/plans/{plan.GetProperty("id")}", new { Code = "PRO" + app.Tag, Name = "Pro Plus", Kind = "Paid", AmountMajor = 65m, AnnualAmountMajor = 650m, IncludedSeatsPerMonth = 150 }));
+        var seatsCreated = await Platform.PostAsJsonAsync("/platform/assess/seat-packs", new { Name = "Seats " + app.Tag, Seats = 50, PriceMajor = 40m });
+        Assert.Equal(HttpStatusCode.Created, seatsCreated.StatusCode);
+        var seats = await ReadAsync(seatsCreated);
+        Assert.Equal(0.8m, seats.GetProperty("pricePerSeatMajor").GetDecimal());
         await ReadAsync(await Platform.PutAsJsonAsync($"/platform/assess/seat-packs/{seats.GetProperty("id")}", new { Name = "Seats " + app.Tag, Seats = 80, PriceMajor = 40m }));
         var ai = await ReadAsync(await Platform.PostAsJsonAsync("/platform/assess/ai-packs", new { Name = "AI " + app.Tag, Credits = 100, PriceMajor = 15m }));
         Assert.Equal(0.15m, ai.GetProperty("pricePerCreditMajor").GetDecimal());
@@ -497,6 +502,12 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.Equal(0.5m, pack.GetProperty("pricePerSeatMajor").GetDecimal());
         var aiPack = (await ReadAsync(await Platform.GetAsync("/platform/assess/ai-packs"))).EnumerateArray().Single(p => p.GetProperty("id").GetGuid() == ai.GetProperty("id").GetGuid());
         Assert.Equal((200, false), (aiPack.GetProperty("credits").GetInt32(), aiPack.GetProperty("isActive").GetBoolean()));
+
+        // The public pricing follows the edits: 650 a year against 12 x 65 saves 16.67%, shown as 17.
+        var pricing = await ReadAsync(await app.NewClient().GetAsync("/public/assess-pricing/signup"));
+        var pro = pricing.GetProperty("plans").EnumerateArray().Single(p => p.GetProperty("code").GetString() == plan.GetProperty("code").GetString());
+        Assert.Equal((65m, 17), (pro.GetProperty("amountMajor").GetDecimal(), pro.GetProperty("annualSavingPercent").GetInt32()));
+        Assert.Equal(80, pricing.GetProperty("seatPacks").EnumerateArray().Single(p => p.GetProperty("name").GetString() == "Seats " + app.Tag).GetProperty("seats").GetInt32());
     }
 
     private async Task<string> AssessPlanAsync(string code) =>
