@@ -189,7 +189,8 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
 
         var made = await GeneratedAsync(topic);
 
-        Assert.Equal(2, made.Count);
+        Assert.Equal([($"What is 7 x 8? ({topic})", "Draft", 4), ($"What is 81 / 9? ({topic})", "Draft", 4)],
+            made.Select(q => (Str(q, "questionText"), Str(q, "status"), q.GetProperty("options").GetArrayLength())));
         var kept = (await ReadAsync(await app.Platform.GetAsync($"/platform/practice-questions?topic={Uri.EscapeDataString(topic)}"))).GetProperty("items").EnumerateArray()
             .OrderBy(q => Str(q, "questionText")).ToList();
         Assert.Equal([$"What is 7 x 8? ({topic})", $"What is 81 / 9? ({topic})"], kept.Select(q => Str(q, "questionText")));

@@ -163,8 +163,15 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
     public async Task Dashboard_charts_notch_and_notifications()
     {
         var (students, staff, plans, payments) = (await ChartAsync("students?bucket=Month"), await ChartAsync("staff?bucket=Week"), await ChartAsync("plans"), await ChartAsync("payments?bucket=Month"));
+        async Task<int> PendingAsync() => (await ReadAsync(await Platform.GetAsync("/platform/notch-summary"))).GetProperty("pendingOnboardingCount").GetInt32();
+        var pending = await PendingAsync();
         // Another school on the ALL plan; in the fixture's school a teacher, and a student billed 400.00 who pays 150.00 in cash.
         await app.AddSchoolAsync("Charted");
+        // A school added as Active waits on its first invoice: its onboarding is pending.
+        await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", new
+        {
+            Name = "Pending " + app.Tag, Slug = "pending-" + app.Tag, Address = "3 Hill Road, Ho", AdminEmail = $"head.pending-{app.Tag}@school.test", AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = "Active",
+        }));
         await app.AddStaffAsync("Kojo");
         var classId = await app.AddClassAsync("Basic 5");
         var student = Id(await app.AddStudentAsync(classId, "Esi"));
@@ -194,7 +201,7 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
         var schools = await app.DbAsync(db => db.Schools.CountAsync());
         Assert.Equal(schools, dashboard.GetProperty("schoolCount").GetInt32());
         Assert.Equal(schools, (await ReadAsync(await Platform.GetAsync("/platform/dashboard"))).GetProperty("schoolCount").GetInt32());
-        Assert.Equal(0, (await ReadAsync(await Platform.GetAsync("/platform/notch-summary"))).GetProperty("pendingOnboardingCount").GetInt32());
+        Assert.Equal(pending + 1, await PendingAsync());
         Assert.True((await ReadAsync(await Platform.GetAsync("/platform/notifications/summary"))).GetProperty("unreadCount").GetInt32() > 0);
         Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsync("/platform/notifications/mark-read", null)).StatusCode);
         Assert.Equal(0, (await ReadAsync(await Platform.GetAsync("/platform/notifications/summary"))).GetProperty("unreadCount").GetInt32());
@@ -294,17 +301,6 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
         await Outside.LeaveAiReplyAsync("Topic: " + topic, JsonSerializer.Serialize(questions));
         return (await ReadAsync(await Platform.PostAsJsonAsync("/platform/practice-questions/generate",
             new { Subject = "Mathematics", Level = "Jhs2", Topic = topic, Type = "MultipleChoice", Count = count }))).EnumerateArray().ToList();
-    }
-
-    [Fact]
-    public async Task Practice_questions_are_generated_by_the_AI_as_drafts()
-    {
-        var generated = await GenerateQuestionsAsync("Addition " + app.Tag, 2);
-
-        Assert.Equal(["What is 1 + 1?", "What is 2 + 2?"], generated.Select(q => q.GetProperty("questionText").GetString()));
-        Assert.All(generated, q => Assert.Equal(("Draft", 4), (q.GetProperty("status").GetString(), q.GetProperty("options").GetArrayLength())));
-        var listed = await ReadAsync(await Platform.GetAsync($"/platform/practice-questions?topic=Addition {app.Tag}"));
-        Assert.Equal(2, Items(listed).Count());
     }
 
     [Fact]

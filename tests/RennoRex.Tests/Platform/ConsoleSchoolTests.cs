@@ -8,8 +8,9 @@ namespace RennoRex.Tests.Platform;
 
 /// <summary>
 /// Schools from the console: plans, onboarding, the school list and detail, plan, domains and
-/// subscription, the owner-only actions (ban, admin contact, purge, impersonation) and groups (the hard
-/// delete of a purged school is in BackgroundJobTests, with its job).
+/// subscription, the owner-only actions (ban, admin contact, purge, impersonation) and the bulk-import
+/// test files (the hard delete of a purged school is in BackgroundJobTests, with its job; school groups
+/// are in PublicPagesTests, with their owner's dashboard).
 /// </summary>
 public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
 {
@@ -288,39 +289,25 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     }
 
     [Fact]
-    public async Task School_groups_are_set_up_linked_and_given_owners()
-    {
-        var second = await app.AddSchoolAsync("Group Member");
-        var group = await ReadAsync(await Platform.PostAsJsonAsync("/platform/school-groups",
-            new { Name = "Coastal Trust " + app.Tag, OwnerName = "Nana Owner", OwnerEmail = $"trust-{app.Tag}@group.test", OwnerPhone = Outside.NewPhone() }));
-        var id = group.GetProperty("id").GetGuid();
-        var route = $"/platform/school-groups/{id}";
-
-        await ReadAsync(await Platform.PutAsJsonAsync(route, new { Name = "Coastal Schools Trust " + app.Tag, OwnerName = "Nana Owner", OwnerEmail = $"trust-{app.Tag}@group.test" }));
-        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync(route + "/schools", new { SchoolId = app.SchoolId })).StatusCode);
-        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsJsonAsync(route + "/schools", new { SchoolId = second })).StatusCode);
-        Assert.Equal(HttpStatusCode.NoContent, (await Platform.DeleteAsync($"{route}/schools/{second}")).StatusCode);
-        var owner = await ReadAsync(await Platform.PostAsJsonAsync(route + "/owners", new { Email = $"director-{app.Tag}@group.test", Name = "Director", Password = "Gr0up!Owner" }));
-        Assert.Equal(HttpStatusCode.NoContent, (await Platform.PostAsync($"{route}/owners/{owner.GetProperty("id")}/deactivate", null)).StatusCode);
-
-        var detail = await ReadAsync(await Platform.GetAsync(route));
-        Assert.Equal("Coastal Schools Trust " + app.Tag, detail.GetProperty("name").GetString());
-        Assert.Equal([app.SchoolId], detail.GetProperty("memberSchools").EnumerateArray().Select(s => s.GetProperty("id").GetGuid()));
-        Assert.False(detail.GetProperty("owners").EnumerateArray().Single(o => o.GetProperty("email").GetString() == $"director-{app.Tag}@group.test").GetProperty("isActive").GetBoolean());
-    }
-
-    [Fact]
-    public async Task Bulk_import_test_files_are_made_for_a_school()
+    public async Task Bulk_import_test_files_are_made_for_a_school_and_pass_or_fail_its_importers()
     {
         await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("classes"), new { ClassName = "Basic 7", SubjectIds = app.SubjectIds }));
 
         var files = await ReadAsync(await Platform.PostAsync($"/platform/test-data/schools/{app.SchoolId}/bulk-import-test-files", null));
 
-        var urls = new[] { "studentsPassing", "studentsFailing", "staffPassing", "staffFailing" }.Select(n => files.GetProperty(n).GetProperty("downloadUrl").GetString()!).ToList();
-        Assert.Equal(4, urls.Distinct().Count());
-        using var workbook = new ClosedXML.Excel.XLWorkbook(new MemoryStream(await app.DownloadAsync(urls[2])));
-        var sheet = workbook.Worksheet("Staff");
-        Assert.True(sheet.LastRowUsed()!.RowNumber() > 1);
-        Assert.False(string.IsNullOrWhiteSpace(sheet.Cell(2, 1).GetString()));
+        // Each file as the school's admin uploads it: the imported count, the failed count and the sheet rows reported.
+        async Task<(int, int, string)> ImportAsync(string file, string importer)
+        {
+            var form = new MultipartFormDataContent { { new ByteArrayContent(await app.DownloadAsync(files.GetProperty(file).GetProperty("downloadUrl").GetString()!)), "file", file + ".xlsx" } };
+            var result = await ReadAsync(await app.Admin.PostAsync(app.School(importer + "/bulk-import"), form));
+            return (result.GetProperty("successCount").GetInt32(), result.GetProperty("failureCount").GetInt32(),
+                string.Join(",", result.GetProperty("rowErrors").EnumerateArray().Select(e => e.GetProperty("rowNumber").GetInt32())));
+        }
+        Assert.Equal((90, 0, ""), await ImportAsync("studentsPassing", "students"));
+        // Rows 5 (Gender "Unknown") and 11 (a guardian) break none of the importer's rules; the eight others each break one.
+        Assert.Equal((0, 8, "2,3,4,6,7,8,9,10"), await ImportAsync("studentsFailing", "students"));
+        Assert.Equal((9, 0, ""), await ImportAsync("staffPassing", "staff"));
+        // The failing staff file's last row is sound; the seven above it each break one rule.
+        Assert.Equal((0, 7, "2,3,4,5,6,7,8"), await ImportAsync("staffFailing", "staff"));
     }
 }

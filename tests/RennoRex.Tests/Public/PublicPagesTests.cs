@@ -127,7 +127,7 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
     }
 
     [Fact]
-    public async Task Renvovex_Lite_is_bought_through_checkout_and_the_signed_webhook_but_activation_stays_refused()
+    public async Task Renvovex_Lite_is_bought_through_checkout_and_the_signed_webhook_and_its_licence_key_mailed()
     {
         await app.SetLandingAsync("LandingPageToken", app.LandingToken);
         await app.SetLandingAsync("ZenbeZoAnnualPrice", "450");
@@ -152,13 +152,9 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         Assert.Equal("Active", order.GetProperty("status").GetString());
         var mail = Outside.Text(await Outside.MailAsync(email, "Renvovex Lite licence key"));
         var key = Regex.Matches(mail, @"\b[A-Z0-9]{4,}(?:-[A-Z0-9]{4,})+\b").Single().Value;
-
-        // No signing key is configured here, so a key that was sold is answered "unavailable"; an unknown key is not valid.
-        var activation = await app.NewClient().PostAsJsonAsync("/public/renvovex-lite/activate", new { LicenceKey = key, InstallationId = Guid.NewGuid(), FingerprintHash = "fp", AppVersion = "1.0.0" });
-        Assert.Equal(HttpStatusCode.ServiceUnavailable, activation.StatusCode);
-        Assert.Equal("unavailable", (await activation.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
-        var unknown = await app.NewClient().PostAsJsonAsync("/public/renvovex-lite/activate", new { LicenceKey = "ABCD-EFGH-IJKL-MNOP", InstallationId = Guid.NewGuid(), FingerprintHash = "fp", AppVersion = "1.0.0" });
-        Assert.Equal("invalid_key", (await unknown.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
+        // The mailed key is the licence the console lists for the buyer (activation is refused here: ConsoleCatalogTests).
+        var licence = (await ReadAsync(await app.Platform.GetAsync("/platform/lite-licences?search=" + email))).GetProperty("items").EnumerateArray().Single();
+        Assert.Equal(("Active", "PXLT-*****-*****-*****-" + key[^5..]), (licence.GetProperty("status").GetString(), licence.GetProperty("maskedKey").GetString()));
     }
 
     [Fact]
@@ -343,14 +339,15 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
     public async Task School_group_owner_signs_in_to_the_dashboard_until_unlinked_and_deactivated()
     {
         var group = await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/school-groups", new { Name = "Mensah Schools " + app.Tag, OwnerName = "Ama Mensah", OwnerEmail = $"group-{app.Tag}@owner.test" }));
-        var groupId = group.GetProperty("id").GetGuid();
+        var route = $"/platform/school-groups/{group.GetProperty("id")}";
+        await ReadAsync(await app.Platform.PutAsJsonAsync(route, new { Name = "Mensah Schools Trust " + app.Tag, OwnerName = "Ama Mensah", OwnerEmail = $"group-{app.Tag}@owner.test" }));
         foreach (var schoolId in new[] { app.SchoolId, app.OtherSchoolId })
-            await ReadAsync(await app.Platform.PostAsJsonAsync($"/platform/school-groups/{groupId}/schools", new { SchoolId = schoolId }));
-        var owner = await ReadAsync(await app.Platform.PostAsJsonAsync($"/platform/school-groups/{groupId}/owners", new { Email = $"owner-{app.Tag}@owner.test", Name = "Ama Mensah", Password = "Group#Pass2026" }));
+            await ReadAsync(await app.Platform.PostAsJsonAsync(route + "/schools", new { SchoolId = schoolId }));
+        var owner = await ReadAsync(await app.Platform.PostAsJsonAsync(route + "/owners", new { Email = $"owner-{app.Tag}@owner.test", Name = "Ama Mensah", Password = "Group#Pass2026" }));
 
         var client = app.NewClient();
         await ReadAsync(await client.PostAsJsonAsync("/group/auth/login", new { Email = $"owner-{app.Tag}@owner.test", Password = "Group#Pass2026", TurnstileToken }));
-        Assert.Equal("Mensah Schools " + app.Tag, (await ReadAsync(await client.GetAsync("/group/auth/me"))).GetProperty("schoolGroupName").GetString());
+        Assert.Equal("Mensah Schools Trust " + app.Tag, (await ReadAsync(await client.GetAsync("/group/auth/me"))).GetProperty("schoolGroupName").GetString());
         async Task<List<Guid>> SchoolsAsync() => (await ReadAsync(await client.GetAsync("/group/dashboard"))).GetProperty("schools").EnumerateArray().Select(s => s.GetProperty("schoolId").GetGuid()).ToList();
         async Task<long[]> HillsideAsync()
         {
@@ -363,10 +360,13 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         Assert.Equal([before[0] + 1, before[1] + 20000, before[2] + 30000], await HillsideAsync());
         Assert.Equal(new[] { app.SchoolId, app.OtherSchoolId }.Order(), (await SchoolsAsync()).Order());
 
-        await ReadAsync(await app.Platform.DeleteAsync($"/platform/school-groups/{groupId}/schools/{app.OtherSchoolId}"));
+        await ReadAsync(await app.Platform.DeleteAsync($"{route}/schools/{app.OtherSchoolId}"));
         Assert.Equal([app.SchoolId], await SchoolsAsync());
-        await ReadAsync(await app.Platform.PostAsync($"/platform/school-groups/{groupId}/owners/{owner.GetProperty("id").GetGuid()}/deactivate", null));
+        await ReadAsync(await app.Platform.PostAsync($"{route}/owners/{owner.GetProperty("id")}/deactivate", null));
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("/group/auth/me")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await app.NewClient().PostAsJsonAsync("/group/auth/login", new { Email = $"owner-{app.Tag}@owner.test", Password = "Group#Pass2026", TurnstileToken })).StatusCode);
+        var detail = await ReadAsync(await app.Platform.GetAsync(route));
+        Assert.Equal([app.SchoolId], detail.GetProperty("memberSchools").EnumerateArray().Select(s => s.GetProperty("id").GetGuid()));
+        Assert.False(detail.GetProperty("owners").EnumerateArray().Single(o => o.GetProperty("email").GetString() == $"owner-{app.Tag}@owner.test").GetProperty("isActive").GetBoolean());
     }
 }
