@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
@@ -197,22 +198,136 @@ public class LiteSchoolApiTests(LiteSchool school)
         Assert.Equal(3, (await school.BillsAsync(category)).Count);
     }
 
-    [Fact]
-    public async Task The_other_offered_school_routes_answer_reads_and_the_dashboard_counts_the_school()
+    /// <summary>Each read answers with JSON, and what the test picks out of the answer is what it stored.</summary>
+    private async Task ReadBackAsync(params (string Path, Func<JsonElement, string> Read, string Stored)[] reads)
     {
-        string[] reads =
-        [
-            "profile", "settings", "fee-settings", "report-card-settings", "notification-settings", "dashboard/charts/fees-weekly",
-            "dashboard/charts/expenses-monthly", "dashboard/charts/gender-ratio", "staff", "expenses", "expenses/categories",
-            "inventory/items", "inventory/categories", "inventory/dispersals", "payroll/runs", "payroll/loans",
-            "payroll/statutory-rates", "timetable/period-groups", "grading-systems", "academic-years", "subjects", "students/archived",
-        ];
-        foreach (var path in reads)
+        foreach (var (path, read, stored) in reads)
         {
             using var answer = await Owner.GetAsync(school.School(path));
-            Assert.True(answer.StatusCode == HttpStatusCode.OK, $"{path}: {(int)answer.StatusCode}");
+            var body = await answer.Content.ReadAsStringAsync();
+            Assert.True(answer.StatusCode == HttpStatusCode.OK, $"{path}: {(int)answer.StatusCode} {body}");
             Assert.Equal("application/json", answer.Content.Headers.ContentType!.MediaType);
+            Assert.Equal($"{path}: {stored}", $"{path}: {read(JsonDocument.Parse(body).RootElement)}");
         }
+    }
+
+    /// <summary>The row of a page with that id, as <paramref name="show"/> puts it.</summary>
+    private static string Row(JsonElement page, object id, Func<JsonElement, string> show) =>
+        show(page.GetProperty("items").EnumerateArray().Single(i => i.Str("id") == id.ToString()));
+
+    private static string Money(JsonElement e, string name) => e.GetProperty(name).GetDecimal().ToString("0.00", CultureInfo.InvariantCulture);
+
+    private static FormUrlEncodedContent Form(params (string Field, string Value)[] fields) =>
+        new(fields.Select(f => KeyValuePair.Create(f.Field, f.Value)));
+
+    [Fact]
+    public async Task The_school_settings_and_academic_lists_are_read_back_as_saved()
+    {
+        await Owner.PutAsJsonAsync(school.School("settings"), new { primaryColor = "#0A5C36", secondaryColor = "#F2C94C" }).OkAsync();
+        await Owner.PutAsJsonAsync(school.School("notification-settings"), new
+        {
+            notificationEmail = "office@akwaaba.test", notificationPhone = "0241234567", attendanceAbsentSmsEnabled = true, smsLowBalanceAlertThreshold = 50,
+        }).OkAsync();
+        await Owner.PutAsJsonAsync(school.School("fee-settings"), new { collectFees = false, passCollectionFeesTaxToParent = true }).OkAsync();
+        await Owner.PutAsJsonAsync(school.School("report-card-settings"), new { showPositionOnReportCard = false }).OkAsync();
+        var group = await Owner.PostAsJsonAsync(school.School("timetable/period-groups"), new { name = "Lower primary day" }).OkAsync();
+        await Owner.PutAsJsonAsync(school.School($"timetable/classes/{school.Basic1}/period-group"), new { timetablePeriodGroupId = group.Str("id") }).OkAsync();
+        var start = DateTime.UtcNow.Year;
+
+        await ReadBackAsync(
+            ("profile", p => $"{p.Str("name")}; {p.Str("address")}", "Akwaaba Basic School; Box 1, Kumasi"),
+            ("settings", c => $"{c.Str("primaryColor")} {c.Str("secondaryColor")}", "#0A5C36 #F2C94C"),
+            ("notification-settings", n =>
+                $"{n.Str("notificationEmail")} {n.Str("notificationPhone")} {n.Str("attendanceAbsentSmsEnabled")} {n.Str("smsLowBalanceAlertThreshold")}",
+                "office@akwaaba.test 0241234567 True 50"),
+            ("fee-settings", f => $"{f.Str("passCollectionFeesTaxToParent")} {f.Str("hasNotificationContact")}", "True True"),
+            ("report-card-settings", r => r.Str("showPositionOnReportCard"), "False"),
+            ("timetable/period-groups",
+                g => g.EnumerateArray().Where(x => x.Str("id") == group.Str("id")).Select(x => $"{x.Str("name")} {x.Str("classRoomCount")}").Single(),
+                "Lower primary day 1"),
+            ("grading-systems", g => g.EnumerateArray().Single(x => x.GetProperty("isDefault").GetBoolean()).Str("name"), "BECE Grading"),
+            ("academic-years?pageSize=100", y => Row(y, school.YearId, x => $"{x.Str("name")} {x.Str("isCurrent")}"), $"{start}/{start + 1} True"),
+            ("subjects?pageSize=100", s => $"{Row(s, school.English, x => x.Str("subjectName"))}, {Row(s, school.Maths, x => x.Str("subjectName"))}",
+                "English Language, Mathematics"));
+
+        // Back to the report cards the other tests read.
+        await Owner.PutAsJsonAsync(school.School("report-card-settings"), new { showPositionOnReportCard = true }).OkAsync();
+    }
+
+    [Fact]
+    public async Task Staff_pay_expenses_stock_and_the_charts_are_read_back_as_recorded_and_the_dashboard_counts_the_school()
+    {
+        var classId = await school.NewClassAsync("Reads class");
+        var kept = await school.NewStudentAsync(classId, "Kept");
+        var leaving = await school.NewStudentAsync(classId, "Leaving");
+        await Owner.PostAsJsonAsync(school.School("enrollments/graduate"), new { enrollmentIds = new[] { await school.EnrolmentOfAsync(classId, leaving) } }).OkAsync();
+        var bill = (await school.BillsAsync(await school.NewFeeAsync(classId, "Reads fee", 200m))).Single(b => b.Str("studentName") == "Kept Mensah");
+        await Owner.PostAsJsonAsync(school.School("payments"), new { studentBillId = bill.Str("id"), amountPaid = 80m, method = "Cash", paymentDate = "2020-01-15" }).OkAsync();
+
+        var spending = await Owner.PostAsJsonAsync(school.School("expenses/categories"), new { name = "Stationery" }).OkAsync();
+        var expense = await Owner.PostAsync(school.School("expenses"), Form(("expenseCategoryId", spending.Str("id")), ("description", "Chalk and markers"),
+            ("amountMajor", "120.50"), ("expenseDate", "2020-02-10"), ("paymentMethod", "Cash"))).OkAsync();
+
+        var stock = await Owner.PostAsJsonAsync(school.School("inventory/categories"), new { name = "Uniforms" }).OkAsync();
+        var item = await Owner.PostAsJsonAsync(school.School("inventory/items"), new { categoryId = stock.Str("id"), name = "School sweater", unitOfMeasure = "piece" }).OkAsync();
+        var variant = await Owner.PostAsJsonAsync(school.School($"inventory/items/{item.Str("id")}/variants"), new { label = "Size 8", quantityOnHand = 10 }).OkAsync();
+        await Owner.PostAsJsonAsync(school.School("inventory/dispersals"),
+            new { variantId = variant.Str("id"), quantity = 3, recipientType = "Student", recipientStudentId = kept.Str("id") }).OkAsync();
+
+        var staff = await Owner.PostAsync(school.School("staff"), Form(("firstName", "Kofi"), ("lastName", "Boateng"), ("gender", "Male"),
+            ("email", "kofi@akwaaba.test"), ("phoneNumber", "0241234568"), ("address", "Kumasi"), ("emergencyName", "Akua Boateng"),
+            ("emergencyNumber", "0241234569"), ("isTeacher", "true"))).OkAsync();
+        await Owner.PutAsJsonAsync(school.School($"payroll/staff/{staff.Str("id")}/profile"),
+            new { basicSalaryMajor = 1000m, payoutChannel = "MobileMoney", momoNetwork = "MTN", momoNumber = "0241234568" }).OkAsync();
+        await Owner.PutAsJsonAsync(school.School("payroll/statutory-rates"), new
+        {
+            ssnitEmployeeTier1RatePercent = 5.5m, tier2EmployeeRatePercent = 5m, ssnitEmployerRatePercent = 13m,
+            payeBands = new[]
+            {
+                new { fromMajor = 0m, toMajor = (decimal?)500m, ratePercent = 0m }, new { fromMajor = 500m, toMajor = (decimal?)null, ratePercent = 10m },
+            },
+        }).OkAsync();
+        var run = await Owner.PostAsJsonAsync(school.School("payroll/runs"), new { year = 2020, month = 1 }).OkAsync();
+        var loan = await Owner.PostAsJsonAsync(school.School("payroll/loans"), new
+        {
+            staffId = staff.Str("id"), description = "Rent advance", principalAmountMajor = 500m, deductionType = "FixedAmount", deductionValue = 100m,
+            settlementMode = "ManualSettlement", issuedDate = "2020-01-20",
+        }).OkAsync();
+
+        // The graduated student has left, so the chart counts one girl in the class; 3 of the 10 sweaters were issued.
+        await ReadBackAsync(
+            ("dashboard/charts/gender-ratio",
+                g => g.EnumerateArray().Where(c => c.Str("className") == "Reads class").Select(c => $"{c.Str("male")} {c.Str("female")}").Single(), "0 1"),
+            // 15 January 2020 was a Wednesday; its week starts on the Sunday.
+            ($"dashboard/charts/fees-weekly?academicYearId={school.YearId}", f => Money(f.EnumerateArray().Single(w => w.Str("bucket") == "2020-01-12"), "value"), "80.00"),
+            ("dashboard/charts/expenses-monthly?from=2020-01-01&to=2020-12-31",
+                e => string.Join(", ", e.EnumerateArray().Select(m => $"{m.Str("bucket")} {Money(m, "value")}")), "2020-02-01 120.50"),
+            ("students/archived?pageSize=100", s => Row(s, leaving.Str("id"), x => $"{x.Str("firstName")} {x.Str("status")}"), "Leaving Graduated"),
+            ("expenses/categories?pageSize=100", c => Row(c, spending.Str("id"), x => x.Str("name")), "Stationery"),
+            ("expenses?pageSize=100", e => Row(e, expense.Str("id"), x => $"{x.Str("expenseCategoryName")}: {x.Str("description")} {Money(x, "amountMajor")}"),
+                "Stationery: Chalk and markers 120.50"),
+            ("inventory/categories?pageSize=100", c => Row(c, stock.Str("id"), x => x.Str("name")), "Uniforms"),
+            ("inventory/items?pageSize=100", i => Row(i, item.Str("id"), x => $"{x.Str("categoryName")}: {x.Str("name")}, "
+                + string.Join(", ", x.GetProperty("variants").EnumerateArray().Select(v => $"{v.Str("label")} {v.Str("quantityOnHand")}"))),
+                "Uniforms: School sweater, Size 8 7"),
+            ($"inventory/dispersals?itemId={item.Str("id")}",
+                d => string.Join(", ", d.GetProperty("items").EnumerateArray().Select(x => $"{x.Str("quantity")} {x.Str("variantLabel")} to {x.Str("recipientStudentName")}")),
+                "3 Size 8 to Kept Mensah"),
+            ("staff?pageSize=100", s => Row(s, staff.Str("id"), x => $"{x.Str("firstName")} {x.Str("lastName")} {x.Str("gender")} {x.Str("isTeacher")}"),
+                "Kofi Boateng Male True"),
+            ("payroll/statutory-rates", r =>
+            {
+                var rates = r.GetProperty("effective");
+                var bands = rates.GetProperty("payeBands").EnumerateArray().Select(b => $"{Money(b, "fromMajor")}-{b.Str("toMajor")} at {Money(b, "ratePercent")}");
+                return $"{r.Str("isCustomized")} {Money(rates, "ssnitEmployeeTier1RatePercent")} {Money(rates, "tier2EmployeeRatePercent")} "
+                    + $"{Money(rates, "ssnitEmployerRatePercent")}; {string.Join(", ", bands)}";
+            }, "True 5.50 5.00 13.00; 0.00-500 at 0.00, 500.00- at 10.00"),
+            // Basic 1000 less SSNIT 5.5% (55) and tier 2 5% (50), and 10% PAYE on the 395 of the 895 above 500: 855.50.
+            ("payroll/runs?pageSize=100", r => Row(r, run.Str("id"), x => $"{x.Str("staffCount")} {Money(x, "grossTotalMajor")} {Money(x, "netTotalMajor")}"),
+                "1 1000.00 855.50"),
+            ("payroll/loans?pageSize=100", l => Row(l, loan.Str("id"), x =>
+                $"{x.Str("staffName")}: {x.Str("description")} {Money(x, "principalAmountMajor")} {Money(x, "remainingBalanceMajor")} {x.Str("settlementMode")}"),
+                "Kofi Boateng: Rent advance 500.00 500.00 ManualSettlement"));
 
         var dashboard = await GetAsync("dashboard");
         Assert.Equal((await GetAsync("students?pageSize=1")).GetProperty("totalCount").GetInt32(), dashboard.GetProperty("studentCount").GetInt32());
