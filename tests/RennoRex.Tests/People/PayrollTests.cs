@@ -56,9 +56,9 @@ public class PayrollApp : PlatformApp
     /// <summary>
     /// A school of its own (the fixture's school keeps runs for fixed months), set up, with a verified Hubtel account, its pay day
     /// and reminder lead days set, and automatic payment turned on with the code mailed to its admin; its admin, and the
-    /// office address the payroll jobs write to.
+    /// office address the payroll jobs write to, and its id.
     /// </summary>
-    public async Task<(HttpClient Admin, Func<string, string> Path, string Email)> AutoPaySchoolAsync(string name, int payDay, int leadDays)
+    public async Task<(HttpClient Admin, Func<string, string> Path, string Email, Guid Id)> AutoPaySchoolAsync(string name, int payDay, int leadDays)
     {
         var (id, adminEmail, admin) = await AddSchoolWithAdminAsync(name);
         string Path(string path) => $"/school/{id}/{path}";
@@ -68,7 +68,40 @@ public class PayrollApp : PlatformApp
         (await admin.PostAsync(Path("payroll/schedule/auto-disburse/request-code"), null)).EnsureSuccessStatusCode();
         var code = Outside.SixDigitCode(await Outside.MailAsync(adminEmail, "Confirm changing the automatic payroll payment setting"));
         await ReadAsync(await admin.PostAsJsonAsync(Path("payroll/schedule/auto-disburse"), new { Enabled = true, Code = code }));
-        return (admin, Path, $"{SlugOf(name)}@school.test");
+        return (admin, Path, $"{SlugOf(name)}@school.test", id);
+    }
+
+    /// <summary>
+    /// A school's wallet filled as parents fill it: fee collection on (with the notification contacts it asks for), a pupil
+    /// billed a Tuition fee of 1,000.00 and her mother signed in to the parent portal. Each call pays part of the bill online
+    /// and has Paystack report it paid (signed webhook), and returns once the wallet is credited.
+    /// </summary>
+    public async Task<Func<decimal, Task>> ParentPaysIntoWalletAsync(HttpClient admin, Guid schoolId)
+    {
+        string Path(string path) => $"/school/{schoolId}/{path}";
+        await ReadAsync(await admin.PutAsJsonAsync(Path("notification-settings"), new { NotificationEmail = $"bursar-{schoolId:N}@school.test", NotificationPhone = Outside.NewPhone() }));
+        await ReadAsync(await admin.PutAsJsonAsync(Path("fee-settings"), new { CollectFees = true, PassCollectionFeesTaxToParent = true }));
+        var classId = await AddClassAsync("Basic 3", at: (admin, schoolId));
+        var pupil = Id(await AddStudentAsync(classId, "Esi", at: (admin, schoolId)));
+        var year = Id((await ReadAsync(await admin.GetAsync(Path("academic-years/select"))))[0]);
+        var term = Id((await ReadAsync(await admin.GetAsync(Path("terms/select"))))[0]);
+        var tuition = Id(await ReadAsync(await admin.PostAsJsonAsync(Path("fee-categories"), new { Name = "Tuition" })));
+        await ReadAsync(await admin.PostAsJsonAsync(Path("fee-templates"), new { FeeCategoryId = tuition, AcademicYearId = year, TermId = term, Amount = 1000m, ClassRoomIds = new[] { classId } }));
+        var bill = Id((await ReadAsync(await admin.GetAsync(Path("bills")))).GetProperty("items")[0]);
+        var phone = Outside.NewPhone();
+        var email = $"parent-{phone}-{Tag}@home.test";
+        await ReadAsync(await admin.PostAsJsonAsync(Path("parents"),
+            new { Name = "Efua Mensah", PhoneNumber = phone, Email = email, Relationship = "Mother", StudentIds = new[] { pupil }, EnablePasswordLogin = true }));
+        var parent = await ParentSignInAsync(phone, Outside.ValueAfter(await Outside.MailAsync(email, "parent portal login"), "Password:"));
+
+        async Task<decimal> BalanceAsync() => (await ReadAsync(await admin.GetAsync(Path("wallet/balance")))).GetProperty("balanceMajor").GetDecimal();
+        return async amount =>
+        {
+            var expected = await BalanceAsync() + amount;
+            var started = await ReadAsync(await parent.PostAsJsonAsync($"/parentapp/{pupil}/bills/{bill}/initiate-payment", new { Amount = amount }));
+            await Outside.PaystackChargeSuccessAsync(NewClient(), started.GetProperty("reference").GetString()!);
+            await EventuallyAsync(async () => await BalanceAsync() == expected, $"the wallet credited with {amount}");
+        };
     }
 }
 
@@ -454,7 +487,7 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
         // Pay day is today, or, past the 28th (the last pay day a school can pick), the 1st, whose three days' lead take in today.
         var today = DateOnly.FromDateTime(DateTime.UtcNow);
         var payDate = today.Day <= 28 ? today : new DateOnly(today.Year, today.Month, 1).AddMonths(1);
-        var (admin, path, email) = await app.AutoPaySchoolAsync("Reminder School", payDate.Day, 3);
+        var (admin, path, email, _) = await app.AutoPaySchoolAsync("Reminder School", payDate.Day, 3);
 
         await app.RunJobsAsync("payroll-reminder");
 
@@ -470,7 +503,7 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
         var today = DateOnly.FromDateTime(DateTime.UtcNow);
         // No school can have its pay day on the 29th to the 31st, so on those days there is nothing to pay.
         if (today.Day > 28) return;
-        var (admin, path, email) = await app.AutoPaySchoolAsync("Payday School", today.Day, 0);
+        var (admin, path, email, _) = await app.AutoPaySchoolAsync("Payday School", today.Day, 0);
         await SchoolApp.ReadAsync(await admin.PostAsJsonAsync(path("payroll/runs"), new { today.Year, today.Month, PayDate = today }));
 
         await app.RunJobsAsync("payroll-auto-disburse");
@@ -479,6 +512,49 @@ public class PayrollTests(PayrollApp app) : IClassFixture<PayrollApp>
         var subject = $"Payroll for {today.ToString("MMMM yyyy", CultureInfo.InvariantCulture)} was not paid";
         Assert.Contains("was not approved in time", Outside.Text(await Outside.MailAsync(email, subject)));
         Assert.Single(await Outside.MailAsync(email, 1), m => m.GetProperty("subject").GetString() == subject);
+    }
+
+    [Fact]
+    public async Task Payroll_auto_disburse_queues_an_approved_run_for_payout_review_once_the_wallet_covers_it_and_only_once()
+    {
+        var today = DateOnly.FromDateTime(DateTime.UtcNow);
+        // No school can have its pay day on the 29th to the 31st, so on those days there is nothing to pay.
+        if (today.Day > 28) return;
+        var (admin, path, _, id) = await app.AutoPaySchoolAsync("Auto Pay School", today.Day, 0);
+        var payIntoWallet = await app.ParentPaysIntoWalletAsync(admin, id);
+        async Task<JsonElement> StaffAsync(string name, object profile)
+        {
+            var staff = await SchoolApp.ReadAsync(await admin.PostAsync(path("staff"), SchoolApp.StaffForm(name, "Auto", $"{name.ToLowerInvariant()}-{Guid.NewGuid():N}@staff.test", Outside.NewPhone())));
+            await SchoolApp.ReadAsync(await admin.PutAsJsonAsync(path($"payroll/staff/{staff.GetProperty("id")}/profile"), profile));
+            return staff;
+        }
+        // On the default rates SSNIT takes 0.5% and tier 2 5% of basic, and PAYE nothing on taxable pay up to 490.
+        // Abena: basic 500 less 2.50 and 25.00, net 472.50. Yaw: basic 400 less 2.00 and 20.00, net 378.00. Together 850.50.
+        await StaffAsync("Abena", new { BasicSalaryMajor = 500m, PayoutChannel = "MobileMoney", MomoNetwork = "mtn-gh", MomoNumber = Outside.NewPhone() });
+        await StaffAsync("Yaw", new { BasicSalaryMajor = 400m, PayoutChannel = "BankAccount", BankCode = "300301", BankAccountNumber = "0055667788" });
+        // Kwesi was paid in cash before pay day, so there is nothing left to pay him.
+        var kwesi = await StaffAsync("Kwesi", new { BasicSalaryMajor = 300m, PayoutChannel = "BankAccount", BankCode = "300301", BankAccountNumber = "0099001122" });
+        var run = await SchoolApp.ReadAsync(await admin.PostAsJsonAsync(path("payroll/runs"), new { today.Year, today.Month, PayDate = today }));
+        var runPath = path($"payroll/runs/{run.GetProperty("id")}");
+        run = await SchoolApp.ReadAsync(await admin.PostAsync(runPath + "/approve", null));
+        await SchoolApp.ReadAsync(await admin.PutAsJsonAsync($"{runPath}/lines/{LineOf(run, kwesi).GetProperty("id")}/paid", new { PaymentMethod = "Cash" }));
+        async Task<List<JsonElement>> RequestsAsync() => (await SchoolApp.ReadAsync(await admin.GetAsync(path("transfers?pageSize=100")))).GetProperty("items").EnumerateArray().ToList();
+
+        // 850.00 in the wallet falls 0.50 short of the run.
+        await payIntoWallet(850m);
+        await app.RunJobsAsync("payroll-auto-disburse");
+        Assert.Empty(await RequestsAsync());
+
+        // With 851.00 it is queued; a second run the same day queues nothing more.
+        await payIntoWallet(1m);
+        await app.RunJobsAsync("payroll-auto-disburse");
+        await app.RunJobsAsync("payroll-auto-disburse");
+
+        var request = Assert.Single(await RequestsAsync());
+        Assert.Equal(("PayrollDisbursement", "PendingReview", 850.50m), (request.GetProperty("kind").GetString(), request.GetProperty("status").GetString(), Major(request, "totalAmountMajor")));
+        var detail = await SchoolApp.ReadAsync(await app.Platform.GetAsync($"/platform/transfers/{request.GetProperty("id")}"));
+        Assert.Equal([("Abena Auto", 472.50m), ("Yaw Auto", 378.00m)],
+            detail.GetProperty("lines").EnumerateArray().Select(l => (l.GetProperty("recipientName").GetString(), Major(l, "amountMajor"))).OrderBy(l => l.Item1));
     }
 
     [Fact]
