@@ -166,6 +166,10 @@ public class StoreTests(MoneyApp app) : IClassFixture<MoneyApp>
         var first = await OrderAsync(2);
         var second = await OrderAsync(1);
         Assert.Equal(7, (await VariantAsync(item, variant)).GetProperty("quantityOnHand").GetInt32());
+        async Task<List<(string?, decimal)>> ParentSeesAsync() => [.. (await ReadAsync(app.Parent.GetAsync($"/parentapp/{app.AmaId}/inventory/orders"))).GetProperty("items").EnumerateArray()
+            .Where(o => o.GetProperty("referenceNo").GetString() is { } r && (r == first || r == second)).OrderBy(o => o.GetProperty("referenceNo").GetString() != first)
+            .Select(o => (o.GetProperty("status").GetString(), o.GetProperty("totalMajor").GetDecimal()))];
+        Assert.Equal([("PendingPayment", 50m), ("PendingPayment", 25m)], await ParentSeesAsync());
         Assert.Equal("inventory-purchase", (await app.PaystackPaidAsync(first)).GetProperty("metadata").GetProperty("paymentType").GetString());
         await app.PaystackPaidAsync(second);
         async Task<List<JsonElement>> OrdersAsync() => (await ReadAsync(_admin.GetAsync(app.School("inventory/orders?pageSize=100")))).GetProperty("items").EnumerateArray()
@@ -185,6 +189,7 @@ public class StoreTests(MoneyApp app) : IClassFixture<MoneyApp>
         Assert.Equal(50m, fulfilled.GetProperty("totalMajor").GetDecimal());
         Assert.Equal(8, (await VariantAsync(item, variant)).GetProperty("quantityOnHand").GetInt32());
         Assert.Equal(["Fulfilled", "Cancelled"], (await OrdersAsync()).OrderBy(o => o.GetProperty("referenceNo").GetString() != first).Select(o => o.GetProperty("status").GetString()));
+        Assert.Equal([("Fulfilled", 50m), ("Cancelled", 25m)], await ParentSeesAsync());
         var issued = await ReadAsync(_admin.GetAsync(app.School($"inventory/dispersals?variantId={variant}")));
         Assert.Equal((app.AmaId, 2), (issued.GetProperty("items")[0].GetProperty("recipientStudentId").GetGuid(), issued.GetProperty("items")[0].GetProperty("quantity").GetInt32()));
     }

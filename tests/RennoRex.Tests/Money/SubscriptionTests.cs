@@ -1,7 +1,10 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Hangfire;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using RennoRex.Jobs;
 using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Money;
@@ -34,8 +37,10 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
     private Task<JsonElement> InvoiceAsync(decimal amount) =>
         ReadAsync(app.Platform.PostAsJsonAsync("/platform/invoices", new { app.SchoolId, AmountMajor = amount, Description = "Setup fee", DueAt = DateTimeOffset.UtcNow.AddDays(7) }));
 
+    /// <summary>The invoice as the school lists it; the search matches within references ("45" finds "14585" too), so the reference is matched whole.</summary>
     private async Task<JsonElement> SchoolInvoiceAsync(JsonElement invoice) =>
-        Assert.Single((await ReadAsync(_admin.GetAsync(app.School($"invoices?q={invoice.GetProperty("reference")}")))).GetProperty("items").EnumerateArray());
+        Assert.Single((await ReadAsync(_admin.GetAsync(app.School($"invoices?q={invoice.GetProperty("reference")}")))).GetProperty("items").EnumerateArray(),
+            i => i.GetProperty("reference").GetString() == invoice.GetProperty("reference").GetString());
 
     [Fact]
     public async Task The_school_pays_its_plan_and_its_subscription_runs_a_month_longer()
@@ -107,15 +112,23 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
     [Fact]
     public async Task A_paid_renewal_invoice_extends_the_subscription_as_a_payment_request_or_an_invoice_and_a_manual_invoice_does_not()
     {
-        async Task SendAsync(string evt, JsonElement invoice) => (await Outside.PaystackWebhookAsync(app.NewClient(), new
+        // The webhook queues a PaystackWebhookJob with the signed body; Hangfire marks that job Succeeded once all its work is done.
+        var jobs = app.Services.GetRequiredService<JobStorage>().GetMonitoringApi();
+        async Task SendAsync(string evt, JsonElement invoice)
         {
-            @event = evt,
-            data = new
+            var payload = new
             {
-                invoice_number = long.Parse(invoice.GetProperty("reference").GetString()!), request_code = invoice.GetProperty("requestCode").GetString(),
-                amount = invoice.GetProperty("amount").GetInt64(), status = evt == "paymentrequest.pending" ? "pending" : "success", paid_at = DateTimeOffset.UtcNow.ToString("O"),
-            },
-        })).EnsureSuccessStatusCode();
+                @event = evt,
+                data = new
+                {
+                    invoice_number = long.Parse(invoice.GetProperty("reference").GetString()!), request_code = invoice.GetProperty("requestCode").GetString(),
+                    amount = invoice.GetProperty("amount").GetInt64(), status = evt == "paymentrequest.pending" ? "pending" : "success", paid_at = DateTimeOffset.UtcNow.ToString("O"),
+                },
+            };
+            (await Outside.PaystackWebhookAsync(app.NewClient(), payload)).EnsureSuccessStatusCode();
+            var body = JsonSerializer.Serialize(payload);
+            await SchoolApp.EventuallyAsync(() => Task.FromResult(jobs.SucceededJobs(0, 1000).Any(j => j.Value.Job?.Type == typeof(PaystackWebhookJob) && j.Value.Job.Args[0] as string == body)), evt + " handled");
+        }
         async Task<bool> PaidAsync(JsonElement invoice) => (await SchoolInvoiceAsync(invoice)).GetProperty("paidAt").ValueKind != JsonValueKind.Null;
         // The subscription ends in two days, and the renewal job, run from the console, raises its Subscription invoice (the plan's 100.00).
         async Task<JsonElement> RenewalInvoiceAsync()
@@ -128,26 +141,30 @@ public class SubscriptionTests(MoneyApp app) : IClassFixture<MoneyApp>
 
         var manual = new[] { await SchoolInvoiceAsync(await InvoiceAsync(45.50m)), await SchoolInvoiceAsync(await InvoiceAsync(45.50m)) };
         await SendAsync("paymentrequest.pending", manual[0]);
-        await SchoolApp.EventuallyAsync(async () => (await ReadAsync(_admin.GetAsync(app.School("activity?pageSize=50")))).GetProperty("items").EnumerateArray().Any(i =>
-            i.GetProperty("action").GetString() == "subscription.invoice_created" && i.GetProperty("summary").GetString()!.Contains(manual[0].GetProperty("reference").GetString()!)), "invoice noted");
+        Assert.Contains((await ReadAsync(_admin.GetAsync(app.School("activity?pageSize=50")))).GetProperty("items").EnumerateArray(), i =>
+            i.GetProperty("action").GetString() == "subscription.invoice_created" && i.GetProperty("summary").GetString()!.Contains(manual[0].GetProperty("reference").GetString()!));
         Assert.False(await PaidAsync(manual[0]));
 
         // A Manual invoice (a setup fee) paid either way is only marked paid.
         var start = await SubscriptionAsync();
         await SendAsync("paymentrequest.success", manual[0]);
         await SendAsync("invoice.paid", manual[1]);
-        await SchoolApp.EventuallyAsync(async () => await PaidAsync(manual[0]) && await PaidAsync(manual[1]), "manual invoices paid");
+        Assert.True(await PaidAsync(manual[0]) && await PaidAsync(manual[1]));
         Assert.Equal(start, await SubscriptionAsync());
 
+        // A renewal paid either way runs 30 days on and tells the platform, once for each payment.
+        var extended = new List<string>();
         foreach (var evt in new[] { "paymentrequest.success", "invoice.paid" })
         {
             var renewal = await RenewalInvoiceAsync();
             var due = await SubscriptionAsync();
             await SendAsync(evt, renewal);
-            var renewed = await SchoolApp.EventuallyAsync(SubscriptionAsync, s => s.EndsAt != due.EndsAt);
-            Assert.Equal(("Active", due.EndsAt.AddDays(30)), renewed);
+            Assert.Equal(("Active", due.EndsAt.AddDays(30)), await SubscriptionAsync());
             Assert.True(await PaidAsync(renewal));
+            extended.Add($"Subscription extended to {due.EndsAt.AddDays(30):dd MMM yyyy}.");
         }
+        var notices = (await ReadAsync(app.Platform.GetAsync("/platform/notifications?pageSize=100&kinds=subscription.renewed"))).GetProperty("items").EnumerateArray();
+        Assert.Equal(extended.Order(), notices.Where(n => n.GetProperty("relatedEntityId").GetGuid() == app.SchoolId).Select(n => n.GetProperty("message").GetString()).Order());
     }
 
     [Fact]

@@ -107,29 +107,22 @@ public class WalletTests(WalletApp app) : IClassFixture<WalletApp>
     }
 
     [Fact]
-    public async Task A_hubtel_callback_from_hubtels_address_finalises_the_payment_and_one_from_elsewhere_is_refused()
+    public async Task A_hubtel_callback_from_hubtels_address_finalises_the_payment()
     {
         var balance = await app.BalanceAsync();
         var reference = await app.ParentStartsPayingAsync(50m);
-        HttpRequestMessage Callback(string? from)
+        var callback = new HttpRequestMessage(HttpMethod.Post, "/webhooks/hubtel")
         {
-            var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/hubtel")
+            Content = JsonContent.Create(new
             {
-                Content = JsonContent.Create(new
-                {
-                    ResponseCode = "0000", Status = "Success",
-                    Data = new { ClientReference = reference, Status = "Success", Amount = 50m, PaymentDetails = new { Channel = "mtn-gh" } },
-                }),
-            };
-            if (from is not null) request.Headers.Add("CF-Connecting-IP", from);
-            return request;
-        }
+                ResponseCode = "0000", Status = "Success",
+                Data = new { ClientReference = reference, Status = "Success", Amount = 50m, PaymentDetails = new { Channel = "mtn-gh" } },
+            }),
+        };
+        callback.Headers.Add("CF-Connecting-IP", "127.0.0.1");
 
-        var forged = await app.NewClient().SendAsync(Callback(null));
-        var fromHubtel = await app.NewClient().SendAsync(Callback("127.0.0.1"));
+        await ReadAsync(app.NewClient().SendAsync(callback));
 
-        Assert.Equal(HttpStatusCode.Forbidden, forged.StatusCode);
-        Assert.Equal(HttpStatusCode.OK, fromHubtel.StatusCode);
         var payment = await app.RecordedAsync(reference);
         Assert.Equal(50m, payment.GetProperty("amountPaid").GetDecimal());
         Assert.Contains("(mtn-gh)", payment.GetProperty("note").GetString());

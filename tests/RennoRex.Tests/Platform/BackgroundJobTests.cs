@@ -243,23 +243,6 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         Assert.True(await app.DbAsync(db => db.Schools.Where(s => s.Id == app.SchoolId).Select(s => s.SmsLowBalanceAlertSent).SingleAsync()));
     }
 
-    [Fact]
-    public async Task Paystack_webhook_job_marks_the_subscription_invoice_paid_and_renews()
-    {
-        var id = await app.AddSchoolAsync("Paystack Paid");
-        await SubscriptionAsync(id, "Active", 2);
-        await app.RunJobsAsync("subscription-invoice-job");
-        var invoice = await app.DbAsync(db => db.Invoices.SingleAsync(i => i.SchoolId == id));
-        var before = (await SchoolAsync(id)).GetProperty("subscriptionEndsAt").GetDateTimeOffset();
-
-        Assert.Equal(HttpStatusCode.OK, (await Outside.PaystackWebhookAsync(app.NewClient(), new { @event = "invoice.paid", data = new { invoice_number = long.Parse(invoice.Reference) } })).StatusCode);
-
-        await SchoolApp.EventuallyAsync(() => app.DbAsync(db => db.Invoices.AnyAsync(i => i.Id == invoice.Id && i.PaidAt != null)), "invoice paid");
-        var school = await SchoolAsync(id);
-        Assert.Equal(before.AddDays(30), school.GetProperty("subscriptionEndsAt").GetDateTimeOffset(), TimeSpan.FromSeconds(1));
-        Assert.Contains(await app.NotificationsAsync("subscription.renewed"), n => n.GetProperty("relatedEntityId").GetGuid() == id);
-    }
-
     private Task<HttpResponseMessage> HubtelWebhookAsync(string path, object payload)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, "/webhooks/" + path) { Content = JsonContent.Create(payload) };

@@ -392,27 +392,6 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
     }
 
     [Fact]
-    public async Task Parent_buys_from_the_school_store_and_the_order_is_paid_by_the_signed_webhook()
-    {
-        var (itemId, variantId) = await app.StockAsync($"Exercise book {app.Tag}", 5);
-        await ReadAsync(await app.Admin.PutAsJsonAsync(app.School($"inventory/items/{itemId}/variants/{variantId}/listing"), new { IsListedForSale = true, SalePriceMajor = 4m }));
-
-        var reference = (await ReadAsync(await app.Parent.PostAsJsonAsync(app.Read("inventory/orders"), new { VariantId = variantId, Quantity = 2 }))).GetProperty("reference").GetString()!;
-        async Task<JsonElement> OrderAsync() => (await ReadAsync(await app.Parent.GetAsync(app.Read("inventory/orders")))).GetProperty("items").EnumerateArray()
-            .Single(o => o.GetProperty("referenceNo").GetString() == reference);
-        Assert.Equal("PendingPayment", (await OrderAsync()).GetProperty("status").GetString());
-        Assert.Equal(8m, (await OrderAsync()).GetProperty("totalMajor").GetDecimal());
-        Assert.Equal(3, (await ReadAsync(await app.Parent.GetAsync(app.Read("inventory/store")))).EnumerateArray().Single(v => v.GetProperty("variantId").GetGuid() == variantId).GetProperty("quantityOnHand").GetInt32());
-
-        await ReadAsync(await Outside.PaystackWebhookAsync(app.NewClient(), new
-        {
-            @event = "charge.success",
-            data = new { reference, amount = 800, currency = "GHS", metadata = new { paymentType = "inventory-purchase", schoolId = app.SchoolId.ToString() } },
-        }));
-        Assert.Equal("Paid", (await EventuallyAsync(OrderAsync, o => o.GetProperty("status").GetString() == "Paid")).GetProperty("status").GetString());
-    }
-
-    [Fact]
     public async Task Parent_reads_the_class_timetable_for_a_term()
     {
         var group = (await ReadAsync(await app.Admin.PostAsJsonAsync(app.School("timetable/period-groups"), new { Name = $"Day {app.Tag}" }))).GetProperty("id").GetGuid();

@@ -258,13 +258,25 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         await ReadAsync(await app.NewClient().SendAsync(Message(stranger, "Hello")));
         Assert.Contains("reply with their admission number", Text(Assert.Single(await Outside.WhatsAppAsync(stranger))));
 
-        // A parent the school knows gets the menu, and their choice is answered from the child's bills.
+        // A parent the school knows gets the menu, and their choice is answered from the child's bills or attendance.
         var parentPhone = Outside.NewPhone();
-        await app.AddParentAsync(parentPhone, [await app.BilledStudentAsync("Kwabena", 300m, 120m)]);
+        var kwabena = await app.BilledStudentAsync("Kwabena", 300m, 120m);
+        await app.AddParentAsync(parentPhone, [kwabena]);
         await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "Hello")));
         Assert.Contains("2. Fees / balance", Text(Assert.Single(await Outside.WhatsAppAsync(parentPhone))));
         await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "fees")));
         Assert.Equal("Billed: GHS 300.00\nPaid: GHS 120.00\nOutstanding: GHS 180.00", Text((await Outside.WhatsAppAsync(parentPhone, 2))[1]));
+
+        var enrolment = (await ReadAsync(await app.Admin.GetAsync(app.School("enrollments?pageSize=100")))).GetProperty("items").EnumerateArray().Single(e => e.GetProperty("studentId").GetGuid() == kwabena);
+        var today = DateOnly.FromDateTime(DateTime.UtcNow);
+        foreach (var (date, status) in new[] { (today.AddDays(-1), "Present"), (today, "Absent") })
+            await ReadAsync(await app.Admin.PutAsJsonAsync(app.School("attendance/mark"), new
+            {
+                app.AcademicYearId, ClassRoomId = enrolment.GetProperty("classRoomId").GetGuid(), TermId = app.TermIds[0], Date = date,
+                Entries = new[] { new { EnrollmentId = Id(enrolment), Status = status, Note = "" } },
+            }));
+        await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "attendance")));
+        Assert.Equal($"Recent attendance:\n{today:dd MMM}: Absent\n{today.AddDays(-1):dd MMM}: Present", Text((await Outside.WhatsAppAsync(parentPhone, 3))[2]));
     }
 
     [Fact]
