@@ -23,10 +23,7 @@ public class PublicApp : PortalApp
     public string Slug => "hillside-" + Tag;
     public string OtherSlug => SlugOf("Riverside School");
     public string OtherDomain => $"riverside-{Tag}.school.test";
-    public string OtherEmail => $"{OtherSlug}@school.test";
     public Guid OtherSchoolId { get; private set; }
-    public Guid OtherClassId { get; private set; }
-    public HttpClient OtherAdmin { get; private set; } = null!;
 
     public override async Task InitializeAsync()
     {
@@ -39,9 +36,8 @@ public class PublicApp : PortalApp
         CertificateNumber = (await ReadAsync(await Admin.PostAsync(School($"certificates/{CertificateId}/approve"), null))).GetProperty("certificateNumber").GetString()!;
         CertificateUrl = (await ReadAsync(await Admin.GetAsync(School($"certificates/{CertificateId}/download")))).GetProperty("downloadUrl").GetString()!;
 
-        (OtherSchoolId, _, OtherAdmin) = await AddSchoolWithAdminAsync("Riverside School", OtherDomain);
-        await SetUpSchoolAsync(OtherAdmin, OtherSchoolId);
-        OtherClassId = await AddClassAsync("Primary 1", at: (OtherAdmin, OtherSchoolId));
+        (OtherSchoolId, _, var otherAdmin) = await AddSchoolWithAdminAsync("Riverside School", OtherDomain);
+        await SetUpSchoolAsync(otherAdmin, OtherSchoolId);
     }
 
     /// <summary>A new class with one student billed <paramref name="fee"/> for the first term, <paramref name="paid"/> of it paid in cash; the student's id.</summary>
