@@ -241,6 +241,9 @@ public class SchoolUserService : ISchoolUserService
         var existing = await _db.SchoolUsers.AnyAsync(u => u.SchoolId == schoolId && u.Email.ToLower() == email.ToLower(), cancellationToken);
         if (existing) return Result<SchoolUserDto>.Failure("A user account with this email already exists at this school.");
 
+        var taken = await _db.SchoolUsers.AnyAsync(u => u.StaffId == staffId, cancellationToken);
+        if (taken) return Result<SchoolUserDto>.Failure("This staff member is already linked to a different user account.");
+
         var validatePermissionError = ValidatePermissions(request.Role, request.Permissions);
         if (validatePermissionError is not null) return Result<SchoolUserDto>.Failure(validatePermissionError);
 
