@@ -55,13 +55,13 @@ public class AssessApplicationService : IAssessApplicationService
         // Phone is never null from here on. The empty string stands for no phone and is stored
         // that way on the application.
         var phone = normalisedPhone ?? string.Empty;
-        var problem = await CheckSlugAsync(slug, null, cancellationToken)
+        var existing = await _db.AssessApplications.Where(a => a.Email == email).ToListAsync(cancellationToken);
+        var problem = await CheckSlugAsync(slug, existing.FirstOrDefault(a => a.Slug == slug)?.Id, cancellationToken)
             ?? await CheckContactAsync(email, phone, country, cancellationToken);
         if (problem != null)
             return Result<AssessApplicationStartedDto>.Failure(problem);
 
         // Starting again with the same email replaces anything they had before.
-        var existing = await _db.AssessApplications.Where(a => a.Email == email).ToListAsync(cancellationToken);
         // The removal is saved in the same SaveChanges as the new row, so the old application and
         // its slug hold go away only once the new one exists.
         _db.AssessApplications.RemoveRange(existing);
