@@ -237,7 +237,8 @@ public partial class AssessBookingService : IAssessBookingService
         DateTimeOffset horizon = now.AddHours(72);
         List<AssessBooking> due = await _db.AssessBookings.Include(b => b.Lines)
             .Where(b => b.Status == AssessBookingStatus.Confirmed && b.ReminderSentAt == null
-                        && b.StartsAt > now && b.StartsAt <= horizon)
+                        && b.StartsAt > now && b.StartsAt <= horizon
+                        && _db.AssessBookingSettings.Any(s => s.OrganizationId == b.OrganizationId && s.RemindersEnabled))
             .OrderBy(b => b.StartsAt).Take(MaxBlocks).ToListAsync(cancellationToken);
         if (due.Count == 0) return 0;
 
@@ -326,7 +327,10 @@ public partial class AssessBookingService : IAssessBookingService
         List<AssessBooking> candidates = await _db.AssessBookings.Include(b => b.Lines)
             .Where(b => b.Status == AssessBookingStatus.Confirmed && b.PaymentReminderSentAt == null
                         && b.Source == AssessBookingSource.Online && b.StartsAt > now
-                        && b.DueNowMinor > b.PaidMinor && b.CreatedAt <= now.AddHours(-1))
+                        && b.DueNowMinor > b.PaidMinor && b.CreatedAt <= now.AddHours(-1)
+                        && _db.AssessBookingSettings.Any(s => s.OrganizationId == b.OrganizationId && s.PaymentReminderEnabled
+                            && s.PaymentHandling == AssessBookingPaymentHandling.Organiser && !string.IsNullOrWhiteSpace(s.ManualPayProvider)
+                            && !string.IsNullOrWhiteSpace(s.ManualPayNumber) && !string.IsNullOrWhiteSpace(s.ManualPayAccountName)))
             .OrderBy(b => b.CreatedAt).Take(MaxBlocks).ToListAsync(cancellationToken);
         if (candidates.Count == 0) return 0;
 
