@@ -120,8 +120,10 @@ public static class AssessDocxWriter
                     break;
                 case "Ordering":
                     paragraphs.Add(new("Put these in order:", false));
+                    // Without answers each line shows the option one place on, wrapping round, so
+                    // the options never stand in the right order.
                     for (var o = 0; o < q.Options.Length; o++)
-                        paragraphs.Add(new($"{(char)('A' + o)}. {RichText.Plain(q.Options[o])}", false));
+                        paragraphs.Add(new($"{(char)('A' + o)}. {RichText.Plain(q.Options[withAnswers ? o : (o + 1) % q.Options.Length])}", false));
                     // The right order is the stored option order, so this line lists the options
                     // exactly as above. It does not check for survey.
                     if (withAnswers)
