@@ -217,7 +217,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         {
             // The other path got here first, or a second gateway answer arrived. Confirming is
             // idempotent, and the answer already stands.
-            return RalleTo.Application.Common.Result.Success();
+            return await SaveFailedAsync(payment.Id, cancellationToken);
         }
 
         // Submitting the attempt and sending email both happen after the save. A failure in either
@@ -301,7 +301,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         }
         catch (DbUpdateException)
         {
-            return RalleTo.Application.Common.Result.Success();
+            return await SaveFailedAsync(payment.Id, cancellationToken);
         }
 
         // The ticket goes out now the payment has cleared.
@@ -408,7 +408,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         }
         catch (DbUpdateException)
         {
-            return RalleTo.Application.Common.Result.Success();
+            return await SaveFailedAsync(payment.Id, cancellationToken);
         }
 
         // The confirmation goes out now the payment has cleared.
@@ -427,6 +427,22 @@ public partial class AssessPaymentService : IAssessPaymentService
     /// The cut is at 300 UTF-16 code units, so it can split a surrogate pair.
     /// </summary>
     private static string Trim(string text) => text.Length > 300 ? text[..300] : text;
+
+    /// <summary>
+    /// After a confirmation's save failed: its unsaved changes are dropped, and it counts as done only when another
+    /// confirmation has already stored the payment as paid.
+    /// </summary>
+    private async Task<RalleTo.Application.Common.Result> SaveFailedAsync(Guid paymentId, CancellationToken cancellationToken)
+    {
+        _db.ChangeTracker.Clear();
+        var stored = await _db.AssessPayments.AsNoTracking()
+            .Where(p => p.Id == paymentId)
+            .Select(p => p.Status)
+            .FirstOrDefaultAsync(cancellationToken);
+        return stored is AssessPaymentStatus.Paid or AssessPaymentStatus.Refunded
+            ? RalleTo.Application.Common.Result.Success()
+            : RalleTo.Application.Common.Result.Failure("This payment could not be confirmed right now.");
+    }
 
     public async Task<SitOutcome<AssessReceiptDto>> ReceiptAsync(string receiptToken, CancellationToken cancellationToken = default)
     {
