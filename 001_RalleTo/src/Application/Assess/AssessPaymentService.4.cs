@@ -371,9 +371,9 @@ public partial class AssessPaymentService : IAssessPaymentService
         }
         catch (DbUpdateException)
         {
-            // Another attempt to confirm this one got there first. The sale entry has the same idempotency key, so there is
-            // exactly one credit; this is the second confirmation, and there is nothing left to do.
-            return Result.Success();
+            // Another attempt to confirm this one may have got there first, or the save failed for another reason. The sale
+            // entry has the same idempotency key, so there is exactly one credit.
+            return await SaveFailedAsync(payment.Id, cancellationToken);
         }
 
         return Result.Success();
