@@ -234,9 +234,9 @@ public class AssessSchoolLinkService : IAssessSchoolLinkService
 
         if (isOwner)
         {
-            // Only the earliest school admin becomes owner.
+            // Only the earliest active school admin becomes owner.
             var owner = await _db.SchoolUsers.AsNoTracking()
-                .Where(u => u.SchoolId == schoolUser.SchoolId && u.Role == SchoolUserRole.SchoolAdmin)
+                .Where(u => u.SchoolId == schoolUser.SchoolId && u.IsActive && u.Role == SchoolUserRole.SchoolAdmin)
                 .OrderBy(u => u.CreatedAt).Select(u => u.Id).FirstAsync(cancellationToken);
             isOwner = owner == schoolUserId;
         }
