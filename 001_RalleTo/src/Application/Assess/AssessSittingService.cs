@@ -739,7 +739,8 @@ public class AssessSittingService : IAssessSittingService
     private async Task<string> UniqueSlugAsync(Guid organizationId, string title, CancellationToken cancellationToken)
     {
         // A title that gives no valid slug falls back to "sitting". The StartsWith query loads
-        // every slug that could clash, so the loop below needs no further database calls.
+        // every slug that starts with the full base, and a candidate built from a cut base is
+        // checked against the database on its own.
         var baseSlug = SlugRules.IsValidFormat(Slugify(title)) ? Slugify(title) : "sitting";
         var taken = await _db.AssessSittings.AsNoTracking()
             .Where(s => s.OrganizationId == organizationId && s.Slug.StartsWith(baseSlug)).Select(s => s.Slug).ToListAsync(cancellationToken);
@@ -753,6 +754,9 @@ public class AssessSittingService : IAssessSittingService
             // added.
             var trimmed = baseSlug.Length + suffix.Length > 50 ? baseSlug[..(50 - suffix.Length)].TrimEnd('-') : baseSlug;
             candidate = trimmed + suffix;
+            if (trimmed != baseSlug && !taken.Contains(candidate)
+                && await _db.AssessSittings.AsNoTracking().AnyAsync(s => s.OrganizationId == organizationId && s.Slug == candidate, cancellationToken))
+                taken.Add(candidate);
             n++;
         }
         return candidate;
