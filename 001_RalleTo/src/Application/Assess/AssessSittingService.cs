@@ -226,7 +226,7 @@ public class AssessSittingService : IAssessSittingService
         return Result<AssessSittingDto>.Success(await GetAsync(organizationId, sitting.Id, cancellationToken))!;
     }
 
-    public async Task<Result> DeleteAsync(Guid organizationId, Guid sittingId, bool mayDeleteResponses = true, CancellationToken cancellationToken = default)
+    public async Task<Result> DeleteAsync(Guid organizationId, Guid sittingId, bool mayDeleteResponses = false, CancellationToken cancellationToken = default)
     {
         var sitting = await _db.AssessSittings
             .FirstOrDefaultAsync(s => s.Id == sittingId && s.OrganizationId == organizationId && s.DeletedAt == null, cancellationToken);

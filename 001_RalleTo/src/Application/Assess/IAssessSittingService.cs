@@ -65,7 +65,7 @@ public interface IAssessSittingService
     /// Delete a sitting. A sitting with responses is refused unless
     /// mayDeleteResponses is set.
     /// </summary>
-    Task<Result> DeleteAsync(Guid organizationId, Guid sittingId, bool mayDeleteResponses = true,
+    Task<Result> DeleteAsync(Guid organizationId, Guid sittingId, bool mayDeleteResponses = false,
         CancellationToken cancellationToken = default);
 
     /// <summary>Deleted sittings that can still be recovered.</summary>
