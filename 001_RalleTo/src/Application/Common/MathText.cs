@@ -33,8 +33,9 @@ public static partial class MathText
     {
         // Sizing and spacing commands drop and escaped punctuation becomes literal before any pass
         // looks for commands: \left( becomes (.
-        var s = tex.Replace("\\left", string.Empty).Replace("\\right", string.Empty)
-            .Replace("\\,", " ").Replace("\\;", " ").Replace("\\!", string.Empty).Replace("\\ ", " ")
+        var s = Regex.Replace(tex, @"\\(?:left|right)(?![A-Za-z])", string.Empty)
+            .Replace("\\,", " ").Replace("\\;", " ").Replace("\\!", string.Empty);
+        s = Regex.Replace(s, @"(?<!\\)\\ ", " ")
             .Replace("\\%", "%").Replace("\\$", "$").Replace("\\&", "&").Replace("\\_", "_");
 
         // commands that simply wrap their argument: \text{cm} → cm
