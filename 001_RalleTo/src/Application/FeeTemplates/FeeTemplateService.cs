@@ -242,6 +242,7 @@ public class FeeTemplateService : IFeeTemplateService
             skipped.Add(new SkippedFeeTemplateDto { TemplateId = id, Label = "Unknown", Reason = "Template not found." });
 
         var copied = 0;
+        var addedInThisCopy = new HashSet<(Guid FeeCategoryId, Guid TermId, Guid ClassRoomId)>();
         foreach (var template in templates)
         {
             var label = $"{template.FeeCategory.Name} - {template.Term.Name}";
@@ -285,9 +286,8 @@ public class FeeTemplateService : IFeeTemplateService
             // silently replacing or duplicating it.
             if (classIds.Count > 0)
             {
-                // This checks only templates already saved, not ones added earlier in this loop,
-                // so two source templates with the same category and classes that map to the same
-                // term can both be copied.
+                // This checks templates already saved; templates added earlier in this loop are
+                // checked separately below.
                 var conflictingClasses = await _db.FeeTemplateClasses
                     .Where(fc => classIds.Contains(fc.ClassRoomId)
                                  && fc.FeeTemplate.SchoolId == schoolId
@@ -299,6 +299,14 @@ public class FeeTemplateService : IFeeTemplateService
                     .Distinct()
                     .OrderBy(name => name)
                     .ToListAsync(cancellationToken);
+
+                conflictingClasses = conflictingClasses
+                    .Concat(template.Classes
+                        .Where(c => addedInThisCopy.Contains((template.FeeCategoryId, targetTerm.Id, c.ClassRoomId)))
+                        .Select(c => c.ClassRoom.ClassName))
+                    .Distinct()
+                    .OrderBy(name => name)
+                    .ToList();
 
                 if (conflictingClasses.Count > 0)
                 {
@@ -323,6 +331,8 @@ public class FeeTemplateService : IFeeTemplateService
                 IsActive = true,
                 Classes = template.Classes.Select(c => new FeeTemplateClass { SchoolId = schoolId, ClassRoomId = c.ClassRoomId }).ToList()
             });
+            foreach (var classId in classIds)
+                addedInThisCopy.Add((template.FeeCategoryId, targetTerm.Id, classId));
             copied++;
         }
 
