@@ -199,7 +199,7 @@ public class ParentAuthService(
         var school = await db.Schools
             .Include(s => s.PlanRef)
             .FirstOrDefaultAsync(s => s.Id == schoolId, cancellationToken);
-        if (school is null || !school.GetEffectiveLimits().ParentPortalEnabled)
+        if (school is null || !school.IsActive || !school.GetEffectiveLimits().ParentPortalEnabled)
             return false;
 
         return await (from l in db.ParentStudents
