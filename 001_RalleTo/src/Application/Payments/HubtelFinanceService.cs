@@ -329,7 +329,7 @@ public class HubtelFinanceService : IHubtelFinanceService
                     await FinalizeSendAsync(txn.ClientReference, success: true, transactionStatus.TransactionId, null, cancellationToken);
                     updated++;
                 }
-                else if (IsFailureStatus(transactionStatus.TransactionStatus))
+                else if (IsFailureStatus(transactionStatus.TransactionStatus) && txn.Status != HubtelTransactionStatus.Failed)
                 {
                     await FinalizeSendAsync(txn.ClientReference, success: false, transactionStatus.TransactionId, transactionStatus.TransactionStatus, cancellationToken);
                     updated++;
@@ -362,8 +362,9 @@ public class HubtelFinanceService : IHubtelFinanceService
         var txn = await _db.HubtelTransactions.FirstOrDefaultAsync(t => t.ClientReference == clientReference, cancellationToken);
         // A Success row is left as it is, so a repeated or late callback can't flip a paid
         // transaction back to Failed or run the payslip update twice. A Failed row can still
-        // become Success.
-        if (txn is null || txn.Status == HubtelTransactionStatus.Success) return; // unknown reference / idempotency guard
+        // become Success, and a repeated failure leaves it, and a line a retry has paid, alone.
+        if (txn is null || txn.Status == HubtelTransactionStatus.Success
+            || (!success && txn.Status == HubtelTransactionStatus.Failed)) return; // unknown reference / idempotency guard
 
         txn.Status = success ? HubtelTransactionStatus.Success : HubtelTransactionStatus.Failed;
         // ??= keeps the first transaction id recorded, so a later report that carries a different
