@@ -437,6 +437,18 @@ public class SchoolTransferService : ISchoolTransferService
             ? SchoolTransferRequestStatus.Executing
             : (request.Lines.All(l => l.Status == SchoolTransferLineStatus.Failed) ? SchoolTransferRequestStatus.Failed : SchoolTransferRequestStatus.PartiallyFailed);
 
+        foreach (var failedLine in pendingLines.Where(l => l.Status == SchoolTransferLineStatus.Failed && l.PayslipLineId != null))
+        {
+            var payslipLineId = failedLine.PayslipLineId!.Value;
+            var payslipLine = await _db.PayslipLines.FirstOrDefaultAsync(p => p.Id == payslipLineId, cancellationToken);
+            if (payslipLine is not null)
+            {
+                payslipLine.DisbursementStatus = PayslipDisbursementStatus.Failed;
+                payslipLine.DisbursementFailureReason = failedLine.FailureReason;
+                payslipLine.UpdatedAt = DateTimeOffset.UtcNow;
+            }
+        }
+
         // Line outcomes and the request status are saved together here, after every gateway call
         // has returned. If the process stops before this point, the request stays Executing and
         // its lines stay Pending.
