@@ -251,9 +251,12 @@ public class TransactionFinalizer : ITransactionFinalizer
         var school = await _db.Schools.FirstOrDefaultAsync(s => s.Id == schoolId, ct);
         if (school is not null)
         {
-            // The wallet is credited with the school's current AdmissionFormFee rather than the
-            // payment's own AmountPaid, while the notification below reports AmountPaid.
-            await CreditWalletAsync(schoolId, WalletEntryReason.AdmissionPayment, payment.Id, school.AdmissionFormFee, school.AdmissionFormFeePassToParent, $"admission-fee:{reference}", $"Admission form fee {reference}", ct);
+            // The wallet is credited from the payment's own AmountPaid, which the notification
+            // below also reports, less the surcharge when the parent paid it on top of the fee.
+            var feePaid = school.AdmissionFormFeePassToParent
+                ? payment.AmountPaid - _paystack.CalculateSurchargeMinor(school.AdmissionFormFee)
+                : payment.AmountPaid;
+            await CreditWalletAsync(schoolId, WalletEntryReason.AdmissionPayment, payment.Id, feePaid, school.AdmissionFormFeePassToParent, $"admission-fee:{reference}", $"Admission form fee {reference}", ct);
         }
         var schoolName = school?.Name ?? "A school";
         await _platformNotifier.NotifyAsync("admission.fee.paid", $"{schoolName} received an admission form fee payment", $"GHS {Money.ToMajor(payment.AmountPaid):0.00} paid online.", schoolId, cancellationToken: ct);
