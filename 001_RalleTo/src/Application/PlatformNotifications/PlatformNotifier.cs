@@ -35,14 +35,15 @@ public class PlatformNotifier : IPlatformNotifier
             if (exists) return;
         }
 
-        _db.PlatformNotifications.Add(new PlatformNotification
+        var notification = new PlatformNotification
         {
             Kind = kind,
             Title = title,
             Message = message,
             RelatedEntityId = relatedEntityId,
             DedupeKey = dedupeKey
-        });
+        };
+        _db.PlatformNotifications.Add(notification);
 
         // Two callers can pass the pre-check at once; the loser's save failure on the same key is
         // swallowed so only one row and one broadcast result.
@@ -52,6 +53,8 @@ public class PlatformNotifier : IPlatformNotifier
         }
         catch (DbUpdateException) when (dedupeKey != null)
         {
+            // Stop tracking the unsaved row so later saves on this context are not affected.
+            _db.PlatformNotifications.Remove(notification);
             return;
         }
 
