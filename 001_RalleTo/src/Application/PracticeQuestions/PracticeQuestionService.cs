@@ -72,8 +72,8 @@ public class PracticeQuestionService : IPracticeQuestionService
     }
 
     /// <summary>
-    /// Draft and Published questions can both be edited. A published question is not re-validated
-    /// here, so an edit can leave it failing the publish rules.
+    /// Draft and Published questions can both be edited. A published question is re-validated
+    /// here, and an edit that would leave it failing the publish rules is refused.
     /// </summary>
     public async Task<Result<PracticeQuestionDto>> UpdateAsync(Guid id, UpdatePracticeQuestionRequest request, CancellationToken cancellationToken = default)
     {
@@ -95,6 +95,18 @@ public class PracticeQuestionService : IPracticeQuestionService
         if (string.IsNullOrWhiteSpace(subject) || string.IsNullOrWhiteSpace(topic) || string.IsNullOrWhiteSpace(text))
         {
             return Result<PracticeQuestionDto>.Failure("Subject, topic, and question text are required.");
+        }
+
+        if (question.Status == PracticeQuestionStatus.Published)
+        {
+            var publishError = ValidateForPublish(request.Type,
+                request.Options?.Select(o => o.Trim()).Where(o => o.Length > 0).ToList(),
+                string.IsNullOrWhiteSpace(request.CorrectAnswer) ? null : request.CorrectAnswer.Trim(),
+                string.IsNullOrWhiteSpace(request.MarkingGuide) ? null : request.MarkingGuide.Trim());
+            if (publishError != null)
+            {
+                return Result<PracticeQuestionDto>.Failure(publishError);
+            }
         }
 
         question.Subject = subject;
