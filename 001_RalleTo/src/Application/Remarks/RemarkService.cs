@@ -145,8 +145,7 @@ public class RemarkService : IRemarkService
 
         var existing = await _db.StudentRemarks.Where(r => r.TermId == request.TermId && entryEnrollmentIds.Contains(r.EnrollmentId)).ToListAsync(cancellationToken);
         // If the same enrollment appears twice in one request, the first entry is added as a new
-        // row and the second also finds no match here. Both are counted and saved as separate
-        // rows.
+        // row and later entries update that same row. Each entry is counted.
         var byEnrollment = existing.ToDictionary(r => r.EnrollmentId);
 
         var now = DateTimeOffset.UtcNow;
@@ -170,12 +169,13 @@ public class RemarkService : IRemarkService
             {
                 // A new row always starts as Draft; it is only submitted later through
                 // SubmitAsync.
-                _db.StudentRemarks.Add(new StudentRemark
+                _db.StudentRemarks.Add(remark = new StudentRemark
                 {
                     SchoolId = schoolId, EnrollmentId = entry.EnrollmentId, TermId = request.TermId,
                     Conduct = Clean(entry.Conduct), Interest = Clean(entry.Interest), Attitude = Clean(entry.Attitude),
                     TeachersRemarks = Clean(entry.TeachersRemarks), DaysPresent = entry.DaysPresent, Status = ApprovalStatus.Draft
                 });
+                byEnrollment[entry.EnrollmentId] = remark;
             }
             saved++;
         }
