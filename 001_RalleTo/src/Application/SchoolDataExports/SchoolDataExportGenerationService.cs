@@ -207,7 +207,8 @@ public class SchoolDataExportGenerationService : ISchoolDataExportGenerationServ
             .Include(s => s.CurrentClass)
             .Where(s => s.SchoolId == schoolId && s.IsArchived == archivedOnly)
             .OrderBy(s => s.LastName)
-            .ThenBy(s => s.FirstName);
+            .ThenBy(s => s.FirstName)
+            .ThenBy(s => s.Id);
 
         // Rows are read in pages of BatchSize over an ordered query, and the loop ends on the
         // first empty page. With 2000 rows it queries at skip 0, 1000 and 2000, the last returning
@@ -243,7 +244,8 @@ public class SchoolDataExportGenerationService : ISchoolDataExportGenerationServ
         int row = 2;
         var query = _db.Staff.AsNoTracking()
             .Where(s => s.SchoolId == schoolId)
-            .OrderBy(s => s.LastName);
+            .OrderBy(s => s.LastName)
+            .ThenBy(s => s.Id);
 
         for (int skip = 0; ; skip += BatchSize)
         {
@@ -273,7 +275,8 @@ public class SchoolDataExportGenerationService : ISchoolDataExportGenerationServ
             .Include(r => r.Enrollment).ThenInclude(e => e.Student)
             .Include(r => r.Term)
             .Where(r => r.SchoolId == schoolId)
-            .OrderBy(r => r.CreatedAt);
+            .OrderBy(r => r.CreatedAt)
+            .ThenBy(r => r.Id);
 
         for (int skip = 0; ; skip += BatchSize)
         {
@@ -303,7 +306,8 @@ public class SchoolDataExportGenerationService : ISchoolDataExportGenerationServ
             .Include(a => a.Subject)
             .Include(a => a.Term)
             .Where(a => a.SchoolId == schoolId)
-            .OrderBy(a => a.CreatedAt);
+            .OrderBy(a => a.CreatedAt)
+            .ThenBy(a => a.Id);
 
         for (int skip = 0; ; skip += BatchSize)
         {
@@ -372,7 +376,8 @@ public class SchoolDataExportGenerationService : ISchoolDataExportGenerationServ
         var query = _db.StudentBills.AsNoTracking()
             .Include(b => b.Student)
             .Where(b => b.SchoolId == schoolId)
-            .OrderBy(b => b.CreatedAt);
+            .OrderBy(b => b.CreatedAt)
+            .ThenBy(b => b.Id);
 
         for (int skip = 0; ; skip += BatchSize)
         {
