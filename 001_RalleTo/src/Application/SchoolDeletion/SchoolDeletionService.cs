@@ -64,6 +64,9 @@ public class SchoolDeletionService : ISchoolDeletionService
 
     public async Task<Result<SchoolDeletionRequestDto>> ConfirmRequestAsync(Guid schoolId, Guid userId, string code, CancellationToken cancellationToken = default)
     {
+        if (await _db.SchoolDeletionRequests.AnyAsync(d => d.SchoolId == schoolId && d.Status == DeletionRequestStatus.Pending, cancellationToken))
+            return Result<SchoolDeletionRequestDto>.Failure("A deletion request is already pending for this school.");
+
         // The code is consumed before the school is looked up, so a valid code is spent even if
         // the school no longer exists.
         if (!await ConsumeCodeAsync(schoolId, isCancellation: false, code, cancellationToken))
