@@ -21,6 +21,10 @@ public class WhatsAppInboundService : IWhatsAppInboundService
     /// Stored in session.PendingAction while the phone owes an admission number.
     /// </summary>
     private const string AwaitingAdmissionNumber = "awaiting_admission_number";
+    /// <summary>
+    /// Stored in session.PendingAction after the children list is sent, while a numeric child pick is expected.
+    /// </summary>
+    private const string AwaitingChildPick = "awaiting_child_pick";
     private sealed record WhatsAppChildInfo(Guid Id, string FirstName, string LastName, string AdmissionNumber);
 
     private readonly IApplicationDbContext _db;
@@ -215,13 +219,13 @@ public class WhatsAppInboundService : IWhatsAppInboundService
         }
 
         // Switch child: "2" style (numeric pick) when the parent has multiple children.
-        if (children.Count > 1 && int.TryParse(normalized, out var picked) && picked >= 1 && picked <= children.Count)
+        if (session.PendingAction == AwaitingChildPick && children.Count > 1 && int.TryParse(normalized, out var picked) && picked >= 1 && picked <= children.Count)
         {
-            // With more than one child, a bare number that fits the list is taken as a child pick
-            // before the menu switch below sees it. For example, with three children "2" switches
-            // to the second child and does not open fees.
+            // Only right after the children list was sent is a bare number that fits the list
+            // taken as a child pick. Otherwise numbers go to the menu switch below.
             var child = children[picked - 1];
             session.ActiveStudentId = child.Id;
+            session.PendingAction = null;
             await _db.SaveChangesAsync(ct);
             await _whatsApp.SendTextAsync(GhanaPhoneNumber.ToInternational(phone), $"Now showing {child.FirstName} {child.LastName}.", ct);
             await SendMenuAsync(phone, parentId, greet: false, ct);
@@ -235,6 +239,7 @@ public class WhatsAppInboundService : IWhatsAppInboundService
             session.ActiveStudentId = children[0].Id;
         }
 
+        session.PendingAction = null;
         switch (normalized)
         {
             case "attendance":
@@ -251,6 +256,7 @@ public class WhatsAppInboundService : IWhatsAppInboundService
             case "kids":
             case "children":
             case "3":
+                session.PendingAction = AwaitingChildPick;
                 await _db.SaveChangesAsync(ct);
                 await SendChildrenListAsync(phone, children, ct);
                 break;
