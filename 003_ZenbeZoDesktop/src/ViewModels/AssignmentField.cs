@@ -245,6 +245,7 @@ public sealed class AssignmentRow : ObservableObject
 
     private Option? _class;
     private bool    _loading;
+    private int     _loadVersion;
     /// <summary>
     /// A new line starts in charge of all subjects, which matters only for a class teacher.
     /// </summary>
@@ -334,6 +335,7 @@ public sealed class AssignmentRow : ObservableObject
     public async Task LoadSubjectsAsync(IEnumerable<string>? ticked = null)
     {
         Raise(nameof(HasClass));
+        var version = ++_loadVersion;
         Subjects.Clear();
 
         if (_class == null)
@@ -346,6 +348,13 @@ public sealed class AssignmentRow : ObservableObject
         IsLoading = true;
 
         var subjects = await _owner.SubjectsOfAsync(_class.Id);
+
+        // A later choice of class started its own load; this one's subjects are no longer wanted.
+        if (version != _loadVersion)
+        {
+            return;
+        }
+
         // With no subjects given, none start ticked.
         var held     = ticked?.ToHashSet() ?? [];
 
