@@ -78,6 +78,7 @@ public static class PersonForm
         ChoiceField? role = null;
         AssignmentField? teaching = null;
         MultiField? permissionTicks = null;
+        var assignmentsLoaded = true;
         if (!isOwnerTarget)
         {
             var permissionsResult = await main.Api.GetAsync("/lite/permissions");
@@ -169,6 +170,7 @@ public static class PersonForm
             if (existing is not null)
             {
                 var assignments = await main.Api.GetAsync($"/lite/users/{existing.User.Id}/assignments");
+                assignmentsLoaded = assignments.Ok;
                 // A failed load still calls LoadAsync with an empty list, so the field starts with
                 // no assignments.
                 await teaching.LoadAsync(assignments.Ok ? [.. J.Items(assignments.Data, "items")] : []);
@@ -305,8 +307,12 @@ public static class PersonForm
                         }
                     }
                 }
-                // Always sent for an existing person, even when empty, which clears their
-                // assignments.
+                // Sent for an existing person whose assignments loaded, even when empty, which
+                // clears their assignments.
+                if (!assignmentsLoaded)
+                {
+                    return result;
+                }
                 return await main.Api.PutAsync($"/lite/users/{existing.User.Id}/assignments", new { assignments = inputs });
             });
     }
