@@ -15,9 +15,9 @@ public static class RosterModules
         if (string.IsNullOrWhiteSpace(text)) return true;
         // The current culture is tried first and the invariant culture second, so "12.5" is still
         // accepted where the user's culture writes "12,5".
-        if (decimal.TryParse(text.Trim(), System.Globalization.NumberStyles.Number,
+        if (decimal.TryParse(text.Trim(), System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands,
             System.Globalization.CultureInfo.CurrentCulture, out var d)
-            || decimal.TryParse(text.Trim(), System.Globalization.NumberStyles.Number,
+            || decimal.TryParse(text.Trim(), System.Globalization.NumberStyles.Number & ~System.Globalization.NumberStyles.AllowThousands,
             System.Globalization.CultureInfo.InvariantCulture, out d))
         { value = d; return true; }
         // Only text that neither culture can read fails. The caller then rejects the whole save.
