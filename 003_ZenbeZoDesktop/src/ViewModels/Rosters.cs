@@ -286,14 +286,18 @@ public sealed partial class RosterViewModel : ScreenViewModel
         return J.Items(result.Data).Select(e => new Option(J.Str(e, "id"), J.Str(e, name))).ToList();
     }
 
+    private int _termsLoad;
+
     private async Task LoadTermsAsync()
     {
+        var load = ++_termsLoad;
         Terms.Clear();
         // Term is cleared before the request goes out, so a term from the old year can never be
         // sent together with the new year.
         Term = null;
         if (Year is null) return;
         var result = await Api.GetAsync(School("/terms/select?academicYearId=" + Year.Id));
+        if (load != _termsLoad) return;
         if (!result.Ok) { Error = result.Problems; return; }
         var items = J.Items(result.Data).ToList();
         foreach (var t in items) Terms.Add(new(J.Str(t, "id"), J.Str(t, "name")));
