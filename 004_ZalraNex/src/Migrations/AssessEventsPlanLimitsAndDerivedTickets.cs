@@ -103,8 +103,8 @@ public partial class AssessEventsPlanLimitsAndDerivedTickets : Migration
             name: "MaxRegistrationsPerEventOverride",
             table: "AssessOrganizations");
 
-        // Every existing registration gets the empty-string default. The deleted token values are
-        // not restored.
+        // Every existing registration gets the empty-string default, then a fresh random value
+        // below. The deleted token values are not restored.
         migrationBuilder.AddColumn<string>(
             name: "TicketToken",
             table: "AssessEventRegistrations",
@@ -112,6 +112,9 @@ public partial class AssessEventsPlanLimitsAndDerivedTickets : Migration
             maxLength: 64,
             nullable: false,
             defaultValue: "");
+
+        migrationBuilder.Sql(
+            "UPDATE \"AssessEventRegistrations\" SET \"TicketToken\" = md5(random()::text || ctid::text);");
 
         // This index is recreated only after the column exists again.
         migrationBuilder.CreateIndex(
