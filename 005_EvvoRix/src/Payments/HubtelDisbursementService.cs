@@ -117,8 +117,15 @@ public sealed class HubtelDisbursementService : IHubtelDisbursementService
 
             var responseCode = envelope?.ResponseCode;
 
-            // 0000 is accepted as done and 0001 as accepted but still pending. Any other code,
-            // including a missing one, is treated as a definite failure with the generic reason.
+            // 0000 is accepted as done and 0001 as accepted but still pending. A missing code
+            // leaves the outcome unknown. Any other code is treated as a definite failure with
+            // the generic reason.
+            if (responseCode is null)
+            {
+                _logger.LogError("Hubtel disbursement call returned no response code: {Body}", body);
+                return new HubtelDisbursementResult(false, true, null, TransferStatusUnknownReason);
+            }
+
             if (responseCode == "0000")
                 return new HubtelDisbursementResult(true, false, responseCode, envelope?.Data?.Description, envelope?.Data);
 
@@ -270,6 +277,13 @@ public sealed class HubtelDisbursementService : IHubtelDisbursementService
             }
 
             var responseCode = envelope?.ResponseCode;
+            // A missing code leaves the outcome unknown, as for payouts.
+            if (responseCode is null)
+            {
+                _logger.LogError("Hubtel balance transfer returned no response code: {Body}", body);
+                return new HubtelDisbursementResult(false, true, null, TransferStatusUnknownReason);
+            }
+
             // Unlike payouts, a transfer also accepts 200 as confirmed success.
             var isConfirmedSuccess = responseCode is "0000" or "200";
             var isPending = responseCode == "0001";
