@@ -139,6 +139,19 @@ internal sealed class ShowEntire : Slot
     }
 }
 
+/// Moves its child to the next page when less than MinHeight is left and the child would be split;
+/// with at least that much room, or on a fresh page, the child may be split across pages.
+internal sealed class EnsureSpace : Slot
+{
+    public float MinHeight;
+
+    public override Plan Measure(float width, float height)
+    {
+        var plan = base.Measure(width, height);
+        return plan.Fit == Fit.Partial && height < MinHeight ? Plan.Wrap : plan;
+    }
+}
+
 internal sealed class DefaultStyle : Slot
 {
     public required Func<TextStyle, TextStyle> Style;

@@ -57,10 +57,10 @@ public static class AssessPaperPdfBuilder
                         column.Item().PaddingTop(10).Background(Colors.Grey.Lighten4)
                             .Padding(8).Text(model.Instructions).FontSize(9.5f);
 
-                    // ShowEntire keeps a question on one page by moving it to the next page whole.
-                    // QuestPDF fails the layout when a single question is taller than a page.
+                    // EnsureSpace moves a question to the next page when little room is left.
+                    // A single question taller than a page then breaks across pages.
                     foreach (var q in model.Questions)
-                        column.Item().PaddingTop(14).ShowEntire().Element(c =>
+                        column.Item().PaddingTop(14).EnsureSpace().Element(c =>
                             ComposeQuestion(c, q, model.AnswerKey, model.IsSurvey));
                 });
 
