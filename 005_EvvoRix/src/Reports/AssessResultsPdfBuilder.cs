@@ -88,10 +88,9 @@ public static class AssessResultsPdfBuilder
                         for (var i = 0; i < model.Responses.Count; i++)
                         {
                             var response = model.Responses[i];
-                            // ShowEntire keeps each response card on one page instead of splitting
-                            // it across a page break. A card taller than a whole page can't be
-                            // laid out this way, so very long responses can make generation fail.
-                            column.Item().PaddingTop(10).ShowEntire().Element(c =>
+                            // EnsureSpace moves a response card to the next page when little room
+                            // is left, and lets a card taller than a whole page split across pages.
+                            column.Item().PaddingTop(10).EnsureSpace().Element(c =>
                                 ComposeResponse(c, response, model.Questions, primary));
                         }
 
