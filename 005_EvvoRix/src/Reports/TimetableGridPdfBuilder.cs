@@ -22,12 +22,14 @@ public static class TimetableGridPdfBuilder
 
     private static readonly Dictionary<int, string> DayNames = new()
     {
+        [0] = "Sunday",
         [1] = "Monday",
         [2] = "Tuesday",
         [3] = "Wednesday",
         [4] = "Thursday",
         [5] = "Friday",
-        [6] = "Saturday"
+        [6] = "Saturday",
+        [7] = "Sunday"
     };
 
     public static byte[] Build(TimetableGridModel model, TimetablePaperSize paperSize = TimetablePaperSize.A4)
@@ -145,7 +147,7 @@ public static class TimetableGridPdfBuilder
                 // Rows alternate background by index, so the first day row is white.
                 var background = d % 2 == 0 ? Colors.White : Colors.Grey.Lighten5;
 
-                // The day key must exist in DayNames (1 to 6), otherwise the indexer throws
+                // The day key must exist in DayNames (0 to 7), otherwise the indexer throws
                 // KeyNotFoundException.
                 table.Cell().Element(c => GridBodyCell(c, background)).MinHeight(dayRowHeight).AlignCenter().AlignMiddle().Text(DayNames[day]).FontSize(9 * fontScale).Bold();
 
