@@ -155,7 +155,7 @@ public class AssessBillingJob(
 
         foreach (var org in activeOrgs)
         {
-            var latestInvoice = await db.Invoices.AsNoTracking()
+            var latestInvoice = await db.Invoices.AsTracking()
                 .Where(i => i.AssessOrganizationId == org.Id && i.PaidAt == null)
                 .OrderByDescending(i => i.CreatedAt)
                 .FirstOrDefaultAsync(cancellationToken);
