@@ -60,9 +60,10 @@ public class InventoryOrderExpiryJob
             }
             catch (Exception ex)
             {
-                // After a failed save, that order's changes stay tracked on the context. The next
-                // order's save may try them again.
+                // After a failed save, that order's pending changes are discarded so the next
+                // order's save does not try them again.
                 _logger.LogError(ex, "InventoryOrderExpiryJob failed releasing order {OrderId}", order.Id);
+                DiscardPendingChanges();
             }
         }
 
@@ -71,5 +72,21 @@ public class InventoryOrderExpiryJob
         // Health is recorded as successful even when some orders failed, because those failures
         // are only logged.
         await WorkerHealthRecorder.RecordAsync(_db, "InventoryOrderExpiryJob", true, null, cancellationToken);
+    }
+
+    private void DiscardPendingChanges()
+    {
+        foreach (var entry in _db.ChangeTracker.Entries().ToList())
+        {
+            if (entry.State == EntityState.Added)
+            {
+                entry.State = EntityState.Detached;
+            }
+            else if (entry.State is EntityState.Modified or EntityState.Deleted)
+            {
+                entry.CurrentValues.SetValues(entry.OriginalValues);
+                entry.State = EntityState.Unchanged;
+            }
+        }
     }
 }
