@@ -71,20 +71,21 @@ public class PaystackTransferStatusCheckJob
         {
             try
             {
-                // The line is older than the give-up window without a resolution,
-                // so finalize it as failed.
-                if (item.ExecutedAt <= giveUpCutoff)
-                {
-                    await _transfers.FinalizeTransferLineAsync(
-                        item.PaystackReference, false, "No confirmation received from Paystack.", cancellationToken);
-                    continue;
-                }
-
                 var verified = await _paystackTransfers.VerifyTransferAsync(item.PaystackReference, cancellationToken);
                 // An unresolved line stays Pending and is picked up again next run. For example, a
                 // line executed 10 hours ago is re-verified on every run until it resolves or
                 // reaches 48 hours.
-                if (!verified.Resolved) continue; // still in flight — check again next run
+                if (!verified.Resolved)
+                {
+                    // The line is older than the give-up window without a resolution,
+                    // so finalize it as failed.
+                    if (item.ExecutedAt <= giveUpCutoff)
+                    {
+                        await _transfers.FinalizeTransferLineAsync(
+                            item.PaystackReference, false, "No confirmation received from Paystack.", cancellationToken);
+                    }
+                    continue; // still in flight — check again next run
+                }
 
                 await _transfers.FinalizeTransferLineAsync(
                     item.PaystackReference, verified.Success, verified.FailureReason, cancellationToken);
