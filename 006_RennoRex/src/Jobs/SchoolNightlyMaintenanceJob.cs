@@ -250,6 +250,14 @@ public class SchoolNightlyMaintenanceJob
             }
         }
 
+        // Rows left at the cap leave the school only partly purged, so the purge is failed and
+        // retried on a later run.
+        if (total >= MaxDeletesPerTable && await query.AnyAsync(cancellationToken))
+        {
+            throw new InvalidOperationException(
+                $"Rows remain after deleting {total} rows, the per-table limit for one run.");
+        }
+
         return total;
     }
 }
