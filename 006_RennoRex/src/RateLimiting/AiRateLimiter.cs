@@ -50,8 +50,8 @@ public sealed class AiRateLimiter : IAiRateLimiter
             var count = await db.StringIncrementAsync(Key);
             // The expiry is set only by the first increment, starting a fixed window. With limit
             // 20, calls 1 to 20 pass and call 21 is refused until the key expires. If the expire
-            // call fails the key has no expiry, and every later call is refused.
-            if (count == 1)
+            // call fails, a later call finds the key without expiry and sets it.
+            if (count == 1 || await db.KeyTimeToLiveAsync(Key) == null)
             {
                 await db.KeyExpireAsync(Key, Window);
             }
