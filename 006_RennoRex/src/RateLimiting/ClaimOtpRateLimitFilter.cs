@@ -73,10 +73,10 @@ public sealed class ClaimOtpRateLimitFilter : IAsyncActionFilter
         // Each attempt counts, including refused ones, so retries during a block keep the counter
         // above the limit until the key expires.
         var count = await db.StringIncrementAsync(key);
-        if (count == 1)
+        if (count == 1 || await db.KeyTimeToLiveAsync(key) is null)
         {
-            // Expiry is set only on the first hit, giving a fixed 5-minute window. If setting it
-            // fails the key never expires and that IP or phone stays blocked.
+            // Expiry is set on the first hit, giving a fixed 5-minute window, and on any later
+            // hit that finds the key without an expiry.
             await db.KeyExpireAsync(key, Window);
         }
 
