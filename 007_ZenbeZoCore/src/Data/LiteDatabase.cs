@@ -132,6 +132,7 @@ public static class LiteDatabase
     /// that as an error.</summary>
     public static async Task<bool> CanOpenAsync(LiteStorePaths paths, byte[] databaseKey, CancellationToken cancellationToken = default)
     {
+        if (!File.Exists(paths.DatabasePath)) return false;
         // Only SqliteException becomes false. Any other exception, such as a cancellation, still
         // propagates.
         try
