@@ -54,9 +54,9 @@ public sealed class HubtelInvoiceOptions : Internal.IHubtelApiCredentials, IHasC
     string IHubtelApiCredentials.BasicAuthPassword => ApiKey;
 
     /// <summary>
-    /// The key is masked, but ApiId appears in plain text.
+    /// Both ApiId and the key are masked.
     /// </summary>
     public override string ToString() =>
-        $"{nameof(HubtelInvoiceOptions)} {{ ApiId = {ApiId}, ApiKey = ***, " +
+        $"{nameof(HubtelInvoiceOptions)} {{ ApiId = ***, ApiKey = ***, " +
         $"CollectionAccountNumber = {CollectionAccountNumber}, BaseAddress = {BaseAddress} }}";
 }
