@@ -93,6 +93,9 @@ public partial class AssessEventService : IAssessEventService
             // hyphen such as "--2".
             var stem = baseSlug.Length + suffix.Length > 50 ? baseSlug[..(50 - suffix.Length)].TrimEnd('-') : baseSlug;
             candidate = stem + suffix;
+            if (stem != baseSlug && !taken.Contains(candidate)
+                && await _db.AssessEvents.AsNoTracking().AnyAsync(e => e.OrganizationId == organizationId && e.Slug == candidate, ct))
+                taken.Add(candidate);
             n++;
         }
         return candidate;
