@@ -160,10 +160,11 @@ public static class AssessPaperPdfBuilder
                     column.Item().PaddingTop(3).PaddingLeft(14).Text("Put these in the right order. Write 1, 2, 3 ... in the box.").Italic().FontSize(8.5f).FontColor(Colors.Grey.Darken1);
                     for (var i = 0; i < q.Options.Count; i++)
                     {
-                        // The key writes i + 1 next to each item, so Options is taken to be stored
-                        // in the right order.
-                        var place = (i + 1).ToString();
-                        var item = q.Options[i];
+                        // Options is stored in the right order. The items are shown rotated, as
+                        // matching targets are, and the key writes each one's stored place.
+                        var shown = TargetAtSlot(i, q.Options.Count);
+                        var place = (shown + 1).ToString();
+                        var item = q.Options[shown];
                         column.Item().PaddingTop(5).PaddingLeft(14).Row(row =>
                         {
                             row.ConstantItem(22).Height(16).Border(1).BorderColor(Colors.Grey.Darken2)
