@@ -156,9 +156,11 @@ public partial class AssessBookingService : IAssessBookingService
         // Nothing exists yet, so a default row is inserted. If a parallel request inserts first,
         // the unique row makes this save fail, and the exception is swallowed because the re-read
         // below returns whichever row won.
-        _db.AssessBookingSettings.Add(new AssessBookingSettings { OrganizationId = organizationId });
+        var row = new AssessBookingSettings { OrganizationId = organizationId };
+        _db.AssessBookingSettings.Add(row);
         try { await _db.SaveChangesAsync(ct); }
-        catch (DbUpdateException) { /* a parallel request created it first */ }
+        // A parallel request created it first; the unsaved row stops being tracked, so later saves are not affected.
+        catch (DbUpdateException) { _db.AssessBookingSettings.Remove(row); }
 
         // This re-reads from the database rather than returning the added entity, so both the
         // winning and the losing request end up with the same stored row.
