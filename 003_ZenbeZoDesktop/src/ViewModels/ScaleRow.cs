@@ -30,8 +30,8 @@ public sealed class ScaleRow : ObservableObject
     /// parse leaves 0.
     /// </summary>
     public bool TryRange(out decimal from, out decimal to) =>
-        decimal.TryParse(_from, NumberStyles.Number, CultureInfo.CurrentCulture, out from)
-        & decimal.TryParse(_to, NumberStyles.Number, CultureInfo.CurrentCulture, out to);
+        decimal.TryParse(_from, NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out from)
+        & decimal.TryParse(_to, NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out to);
 }
 
 public sealed class ScaleField : FormField
