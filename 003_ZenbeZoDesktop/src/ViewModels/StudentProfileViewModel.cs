@@ -40,7 +40,7 @@ public abstract class TabbedScreen : ScreenViewModel
 public sealed class TermFilter : ObservableObject
 {
     static readonly Option AnyYear = new("", "All years"), AnyTerm = new("", "All terms");
-    readonly ModuleViewModel _module; bool _loaded;
+    readonly ModuleViewModel _module; bool _loaded; int _termsLoad;
     public ObservableCollection<Option> Years { get; } = new() { AnyYear };
     public ObservableCollection<Option> Terms { get; } = new() { AnyTerm };
     public TermFilter(ModuleViewModel module) => _module = module;
@@ -64,8 +64,12 @@ public sealed class TermFilter : ObservableObject
     public async Task LoadAsync() { if (_loaded) return; _loaded = true; foreach (Option o in await _module.OptionsAsync("/academic-years/select", "name", "id")) Years.Add(o); }
     async Task YearChangedAsync()
     {
+        var load = ++_termsLoad;
         Terms.Clear(); Terms.Add(AnyTerm);
-        if (_year.Id.Length > 0) foreach (Option o in await _module.OptionsAsync("/terms/select?academicYearId=" + _year.Id, "name", "id")) Terms.Add(o);
+        List<Option> terms = _year.Id.Length > 0 ? await _module.OptionsAsync("/terms/select?academicYearId=" + _year.Id, "name", "id") : [];
+        // A later year change started its own load; this one's terms are no longer wanted.
+        if (load != _termsLoad) return;
+        foreach (Option o in terms) Terms.Add(o);
         // The field is set directly and then raised, so only one Changed fires for a year change.
         // Going through the Term setter would fire it once more.
         _term = AnyTerm; Raise(nameof(Term)); Raise(nameof(HasTerm)); Changed?.Invoke();
