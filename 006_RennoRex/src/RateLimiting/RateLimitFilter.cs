@@ -106,9 +106,9 @@ public sealed class RateLimitFilter : IAsyncActionFilter
             var db = _redis.GetDatabase();
 
             var count = await db.StringIncrementAsync(key);
-            // Only the first hit sets the expiry, so the window is fixed from that hit and later
-            // hits never extend it.
-            if (count == 1)
+            // The first hit sets the expiry, as does a later hit that finds the key without one, so
+            // the window is fixed from that hit and later hits never extend it.
+            if (count == 1 || await db.KeyTimeToLiveAsync(key) is null)
             {
                 await db.KeyExpireAsync(key, _window);
             }
