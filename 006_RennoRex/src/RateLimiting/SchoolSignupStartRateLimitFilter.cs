@@ -77,7 +77,7 @@ public sealed class SchoolSignupStartRateLimitFilter : IAsyncActionFilter
         // The first hit sets a one-hour expiry, so the sixth request within that hour returns
         // true.
         var count = await db.StringIncrementAsync(key);
-        if (count == 1)
+        if (count == 1 || await db.KeyTimeToLiveAsync(key) is null)
         {
             await db.KeyExpireAsync(key, Window);
         }
