@@ -50,7 +50,7 @@ public sealed class RedisAssessDemoThrottle : IAssessDemoThrottle
             // The counters are read and then incremented as separate steps, so requests arriving
             // together can each pass the check before either increments.
             var ipNow = await db.StringIncrementAsync(ipKey);
-            if (ipNow == 1)
+            if (ipNow == 1 || await db.KeyTimeToLiveAsync(ipKey) is null)
             {
                 await db.KeyExpireAsync(ipKey, expiry);
             }
@@ -58,7 +58,7 @@ public sealed class RedisAssessDemoThrottle : IAssessDemoThrottle
             // The global count is only incremented for a request that is allowed, so refused
             // requests do not use up the shared daily budget.
             var allNow = await db.StringIncrementAsync(allKey);
-            if (allNow == 1)
+            if (allNow == 1 || await db.KeyTimeToLiveAsync(allKey) is null)
             {
                 await db.KeyExpireAsync(allKey, expiry);
             }
