@@ -48,7 +48,7 @@ public sealed class RedisAssessGuessThrottle : IAssessGuessThrottle
             var db = _redis.GetDatabase();
             var count = await db.StringIncrementAsync(Key(key));
             // The window starts at the first failure and later failures do not extend it.
-            if (count == 1)
+            if (count == 1 || await db.KeyTimeToLiveAsync(Key(key)) is null)
             {
                 await db.KeyExpireAsync(Key(key), window);
             }
