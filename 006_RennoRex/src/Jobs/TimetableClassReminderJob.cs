@@ -181,8 +181,9 @@ namespace RennoRex.Jobs
                 catch (Exception ex)
                 {
                     // The exception is swallowed so the other slots in this tick are still
-                    // processed.
+                    // processed, and the slot's unsaved rows are dropped so their saves do not fail.
                     _logger.LogError(ex, "TimetableClassReminderJob failed for slot {SlotId}", slot.Id);
+                    _db.ChangeTracker.Clear();
                 }
             }
 
