@@ -29,15 +29,6 @@ public partial class AssessPaymentService : IAssessPaymentService
 
         foreach (var candidate in candidates)
         {
-            // Withdrawals reviewed more than 48 hours ago are failed without asking the provider,
-            // so a transfer that never resolves cannot stay Processing forever.
-            if (candidate.ReviewedAt.HasValue && candidate.ReviewedAt.Value < abandon)
-            {
-                await FinalizeTransferAsync(candidate.TransferReference!, false, "No confirmation received from Paystack.", cancellationToken);
-                checkedCount++;
-                continue;
-            }
-
             var result = await _transfers.VerifyTransferAsync(candidate.TransferReference!, cancellationToken);
 
             // Unresolved results are skipped and not counted, so the withdrawal stays Processing
@@ -45,6 +36,13 @@ public partial class AssessPaymentService : IAssessPaymentService
             if (result.Resolved)
             {
                 await FinalizeTransferAsync(candidate.TransferReference!, result.Success, result.FailureReason, cancellationToken);
+                checkedCount++;
+            }
+            // An unresolved withdrawal reviewed more than 48 hours ago is failed, so a transfer
+            // that never resolves cannot stay Processing forever.
+            else if (candidate.ReviewedAt.HasValue && candidate.ReviewedAt.Value < abandon)
+            {
+                await FinalizeTransferAsync(candidate.TransferReference!, false, "No confirmation received from Paystack.", cancellationToken);
                 checkedCount++;
             }
         }
