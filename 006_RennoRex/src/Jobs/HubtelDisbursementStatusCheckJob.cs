@@ -48,7 +48,39 @@ public class HubtelDisbursementStatusCheckJob
         {
             try
             {
-                // No answer from Hubtel after two days: fail the transaction.
+                // With no Hubtel credentials for the school, its status cannot be asked.
+                var credentials = await GetCredentialsAsync(txn.SchoolId, cancellationToken);
+                if (credentials is not null && txn.Kind == HubtelTransactionKind.BalanceTransfer)
+                {
+                    var status = await _hubtel.CheckTransferStatusAsync(credentials, txn.ClientReference, cancellationToken);
+                    if (string.Equals(status?.Status, "success", StringComparison.OrdinalIgnoreCase))
+                    {
+                        await _finance.FinalizeTransferAsync(txn.ClientReference, true, null, cancellationToken);
+                        continue;
+                    }
+                    else if (string.Equals(status?.Status, "failed", StringComparison.OrdinalIgnoreCase))
+                    {
+                        await _finance.FinalizeTransferAsync(txn.ClientReference, false, status.FailureReason, cancellationToken);
+                        continue;
+                    }
+                }
+                else if (credentials is not null)
+                {
+                    var status = await _hubtel.CheckTransactionStatusAsync(credentials, txn.ClientReference, cancellationToken);
+                    if (IsSuccessStatus(status?.TransactionStatus))
+                    {
+                        await _finance.FinalizeSendAsync(txn.ClientReference, true, status!.TransactionId, null, cancellationToken);
+                        continue;
+                    }
+                    else if (IsFailureStatus(status?.TransactionStatus))
+                    {
+                        await _finance.FinalizeSendAsync(txn.ClientReference, false, status!.TransactionId, status.TransactionStatus, cancellationToken);
+                        continue;
+                    }
+                }
+
+                // Still pending with Hubtel: leave it for the next run. No answer from Hubtel after
+                // two days: fail the transaction.
                 if (txn.CreatedAt <= giveUpCutoff)
                 {
                     if (txn.Kind == HubtelTransactionKind.BalanceTransfer)
@@ -59,40 +91,6 @@ public class HubtelDisbursementStatusCheckJob
                     {
                         await _finance.FinalizeSendAsync(txn.ClientReference, false, null, "No confirmation received from Hubtel.", cancellationToken);
                     }
-                    continue;
-                }
-
-                var credentials = await GetCredentialsAsync(txn.SchoolId, cancellationToken);
-                if (credentials is null)
-                {
-                    continue; // no Hubtel credentials for the school; skip it.
-                }
-
-                if (txn.Kind == HubtelTransactionKind.BalanceTransfer)
-                {
-                    var status = await _hubtel.CheckTransferStatusAsync(credentials, txn.ClientReference, cancellationToken);
-                    if (string.Equals(status?.Status, "success", StringComparison.OrdinalIgnoreCase))
-                    {
-                        await _finance.FinalizeTransferAsync(txn.ClientReference, true, null, cancellationToken);
-                    }
-                    else if (string.Equals(status?.Status, "failed", StringComparison.OrdinalIgnoreCase))
-                    {
-                        await _finance.FinalizeTransferAsync(txn.ClientReference, false, status.FailureReason, cancellationToken);
-                    }
-                    // Still pending with Hubtel: leave it for the next run.
-                }
-                else
-                {
-                    var status = await _hubtel.CheckTransactionStatusAsync(credentials, txn.ClientReference, cancellationToken);
-                    if (IsSuccessStatus(status?.TransactionStatus))
-                    {
-                        await _finance.FinalizeSendAsync(txn.ClientReference, true, status!.TransactionId, null, cancellationToken);
-                    }
-                    else if (IsFailureStatus(status?.TransactionStatus))
-                    {
-                        await _finance.FinalizeSendAsync(txn.ClientReference, false, status!.TransactionId, status.TransactionStatus, cancellationToken);
-                    }
-                    // Still pending with Hubtel: leave it for the next run.
                 }
             }
             catch (Exception ex)
