@@ -136,9 +136,9 @@ public static class AssessCandidateResultPdfBuilder
 
                         foreach (var item in model.Review)
                         {
-                            // ShowEntire keeps a question with its answer lines on one page rather
-                            // than splitting it across a page break.
-                            column.Item().PaddingTop(8).ShowEntire().Column(q =>
+                            // EnsureSpace moves a question with its answer lines to the next page
+                            // when little room is left, and lets one taller than a page split.
+                            column.Item().PaddingTop(8).EnsureSpace().Column(q =>
                             {
                                 q.Item().Row(row =>
                                 {
