@@ -51,15 +51,18 @@ public class AssessAccountTests(AssessApp app)
         Assert.False(taken.GetProperty("available").GetBoolean());
         var email = $"next-{app.Tag}@assess.test";
         Assert.True((await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications/check-contact", new { Email = email, Country = "GH" }))).GetProperty("available").GetBoolean());
-        var started = await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications", new
+        var application = new
         {
             OrganisationName = "Hilltop " + app.Tag, Slug = "hilltop-" + app.Tag, ContactName = "Yaa", Email = email, Country = "GH", SchoolApp.TurnstileToken,
-        }));
+        };
+        var started = await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications", application));
         Assert.False(started.GetProperty("phoneCodeSent").GetBoolean());
         var resend = await visitor.PostAsync($"/assess/applications/{started.GetProperty("applicationId")}/resend", null);
         Assert.Equal(HttpStatusCode.TooManyRequests, resend.StatusCode);
         // The started application holds its web address until it is finished or expires.
         Assert.False((await ReadAsync(await visitor.GetAsync($"/assess/applications/check-slug?slug=hilltop-{app.Tag}"))).GetProperty("available").GetBoolean());
+        // Starting again with the same email and address replaces the first application.
+        await ReadAsync(await visitor.PostAsJsonAsync("/assess/applications", application));
     }
 
     [Fact]

@@ -190,6 +190,12 @@ public class AssessExamTests(AssessApp app)
         Assert.Equal(6, sitting.GetProperty("paperQuestionCount").GetInt32());
         var listed = (await ReadAsync(await app.Owner.GetAsync("/assess/sittings"))).GetProperty("sittings");
         Assert.Equal(45, Find(listed, "id", sitting.GetProperty("id").GetString()!).GetProperty("durationMinutes").GetInt32());
+
+        // A long title is cut to a 50-character address; further sittings of that title each get one of their own.
+        var slugs = new List<string>();
+        for (var i = 0; i < 3; i++)
+            slugs.Add((await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/sittings", new { Title = $"Integrated science end of year examination {app.Tag} for form two", app.PaperId }))).GetProperty("slug").GetString()!);
+        Assert.Equal(3, slugs.Distinct().Count());
     }
 
     [Fact]

@@ -13,7 +13,7 @@ namespace RennoRex.Tests.Assess;
 public class AssessJobTests(AssessApp app)
 {
     [Fact]
-    public async Task Billing_job_lapses_an_organisation_whose_first_invoice_went_unpaid()
+    public async Task Billing_job_reminds_once_then_lapses_an_organisation_whose_first_invoice_went_unpaid()
     {
         var (slug, email) = ($"maple-{app.Tag}", $"maple-{app.Tag}@assess.test");
         var org = await ReadAsync(await app.Platform.PostAsJsonAsync("/platform/assess/organizations", new
@@ -23,8 +23,15 @@ public class AssessJobTests(AssessApp app)
         }));
         Assert.Equal("AwaitingPayment", org.GetProperty("status").GetString());
         var id = Id(org);
-        // The invoice falls due three days after it is issued.
-        await app.DbAsync(db => db.Invoices.Where(i => i.AssessOrganizationId == id).ExecuteUpdateAsync(i => i.SetProperty(x => x.DueAt, DateTimeOffset.UtcNow.AddMinutes(-1))));
+        // The invoice falls due three days after it is issued: first it is due within the day, then it is past due.
+        Task DueAsync(TimeSpan from) => app.DbAsync(db => db.Invoices.Where(i => i.AssessOrganizationId == id).ExecuteUpdateAsync(i => i.SetProperty(x => x.DueAt, DateTimeOffset.UtcNow + from)));
+        await DueAsync(TimeSpan.FromHours(12));
+
+        await app.RunJobsAsync("assess-billing");
+        await app.RunJobsAsync("assess-billing");
+
+        Assert.Equal(1, await app.DbAsync(db => db.Invoices.Where(i => i.AssessOrganizationId == id).Select(i => i.ReminderCount).SingleAsync()));
+        await DueAsync(TimeSpan.FromMinutes(-1));
 
         await app.RunJobsAsync("assess-billing");
 
