@@ -288,6 +288,22 @@ public class PaymentTests
         Assert.Equal("POS-22", JsonDocument.Parse(sent.Body).RootElement.GetProperty("merchantAccountNumber").GetString());
     }
 
+    [Fact]
+    public async Task Hubtel_payout_answered_without_a_response_code_stays_pending()
+    {
+        _api.Answer("""{"message":"Request received"}""");
+
+        var result = await Get<IHubtelDisbursementService>().SendMoneyAsync(
+            new HubtelCredentials("api-key", "api-secret", "POS-22", "DA-7"),
+            new HubtelSendMoneyRequest
+            {
+                RecipientName = "Ama Mensah", RecipientMsisdn = "0241234567", Channel = "mtn-gh", AmountMajor = 20m,
+                PrimaryCallbackUrl = "http://localhost/cb", Description = "Payout", ClientReference = "PO-1",
+            });
+
+        Assert.Equal((false, true), (result.Success, result.Pending));
+    }
+
     [Theory]
     [InlineData(100000, 2.5, 1.95, 20, 550)]      // 2,500 platform fee less 1,950 Hubtel fee
     [InlineData(2000000, 2.5, 1.95, 20, 48000)]   // Hubtel's fee stops at its 20.00 cap

@@ -80,7 +80,7 @@ public class ReportBuilderTests
         }), [School, "Adwoa Sarpong", "outstanding results in Science", "Mrs Agyei", "Mr Badu", "CERT-77"]),
         ["TimetableGrid"] = (() => TimetableGridPdfBuilder.Build(new TimetableGridModel
         {
-            SchoolName = School, ClassName = "Basic 4", AcademicYearName = "2025/26", TermName = "Term 1", Days = [1, 2],
+            SchoolName = School, ClassName = "Basic 4", AcademicYearName = "2025/26", TermName = "Term 1", Days = [0, 1, 2, 7],
             Periods =
             [
                 new() { PeriodName = "Period 1", TimeRange = "8:00 AM - 8:40 AM", IsTeachingPeriod = true, Cells = new Dictionary<int, TimetableGridCell>
@@ -93,7 +93,7 @@ public class ReportBuilderTests
                     [1] = new() { SubjectName = "Science", TeacherName = "Mr Tetteh", RoomLabel = "Lab" },
                 } },
             ],
-        }), [School, "Basic 4", "English", "History", "Science", "Period 2"]),
+        }), [School, "Basic 4", "English", "History", "Science", "Period 2", "Sunday"]),
         ["PracticeWorksheet"] = (() => PracticeQuestionsWorksheetPdfBuilder.Build(Practice()),
             [School, "What is 7 x 8?", "Name the capital of Ghana."]),
         ["PracticeAnswerKey"] = (() => PracticeQuestionsAnswerKeyPdfBuilder.Build(Practice()),
@@ -140,7 +140,7 @@ public class ReportBuilderTests
         ["AssessCandidateResult"] = (() => AssessCandidateResultPdfBuilder.Build(new AssessCandidateResultModel
         {
             OrganisationName = "Lakeside Tutors", SittingTitle = "Algebra Quiz", CandidateName = "Dede Amoah", Score = "8 / 10", Percent = "80%",
-            Review = [new() { Number = 1, Text = "Solve 2x = 10", YourAnswer = "x = 5", CorrectAnswer = "x = 5", Marks = "5/5" },
+            Review = [new() { Number = 1, Text = "Solve 2x = 10", YourAnswer = "x = 5" + string.Concat(Enumerable.Repeat(" so x equals five", 600)), CorrectAnswer = "x = 5", Marks = "5/5" },
                       new() { Number = 2, Text = "Solve x + 1 = 3", YourAnswer = "x = 3", CorrectAnswer = "x = 2", Marks = "0/5" }],
         }), ["Lakeside Tutors", "Dede Amoah", "8 / 10", "Solve 2x = 10", "Solve x + 1 = 3", "x = 2"]),
     };
@@ -157,6 +157,23 @@ public class ReportBuilderTests
 
         foreach (var value in expected)
             Assert.Contains(value, text, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
+    public void Assess_paper_breaks_a_long_question_and_mixes_ordering_items()
+    {
+        var text = Pdf.Text(AssessPaperPdfBuilder.Build(new AssessPaperPdfModel
+        {
+            OrganisationName = "Lakeside Tutors", Title = "Long Quiz", TotalMarks = "2",
+            Questions =
+            [
+                new() { Number = 1, Text = "Pick one", Type = "MultipleChoice", Marks = "1", Options = [.. Enumerable.Range(1, 120).Select(i => $"Choice {i}")] },
+                new() { Number = 2, Text = "Order the day", Type = "Ordering", Marks = "1", Options = ["Dawn", "Noon", "Dusk"] },
+            ],
+        }));
+
+        Assert.Contains("Choice 120", text);
+        Assert.True(text.IndexOf("Noon") < text.IndexOf("Dawn"));
     }
 
     private static ExpensesListModel Expenses(int count) => new()

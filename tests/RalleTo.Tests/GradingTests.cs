@@ -1,10 +1,11 @@
 using RalleTo.Application.Assess;
+using RalleTo.Application.Common;
 using RalleTo.Domain.Entities;
 using RalleTo.Domain.Enums;
 
 namespace RalleTo.Tests;
 
-/// <summary>Term totals on a subject score, and how an online paper marks each kind of answer.</summary>
+/// <summary>Term totals on a subject score, how an online paper marks each kind of answer, and how its maths reads as text.</summary>
 public class GradingTests
 {
     [Theory]
@@ -67,5 +68,12 @@ public class GradingTests
     public void Marking_by_question_type(string _, AssessQuestion question, AssessAnswer answer, decimal? awarded, bool? correct, bool needsMarking)
     {
         Assert.Equal(new MarkResult(awarded, correct, needsMarking), AssessMarking.Mark(question, answer));
+    }
+
+    [Fact]
+    public void Maths_in_question_text_reads_as_unicode()
+    {
+        Assert.Equal("a ← b", RichText.Plain(@"$a \leftarrow b$"));
+        Assert.Equal("(a, b)", RichText.Plain(@"$\begin{pmatrix}a \\ b\end{pmatrix}$"));
     }
 }

@@ -39,6 +39,16 @@ public class SchemaTests
         Assert.False(await LiteDatabase.CanOpenAsync(store.Paths, new byte[32]));
     }
 
+    [Fact]
+    public async Task A_folder_without_the_file_does_not_open_and_stays_empty()
+    {
+        using var store = new LiteStore();
+        Directory.CreateDirectory(store.Paths.Root);
+
+        Assert.False(await LiteDatabase.CanOpenAsync(store.Paths, new byte[32]));
+        Assert.False(File.Exists(store.Paths.DatabasePath));
+    }
+
     private static async Task<string> SchemaAsync(LiteStorePaths paths, byte[] key)
     {
         await using var db = LiteDatabase.Open(paths, key);
