@@ -112,6 +112,27 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
     }
 
     [Fact]
+    public async Task Parent_signs_in_on_their_schools_portal_until_the_platform_deactivates_the_school()
+    {
+        var (school, _, admin) = await app.AddSchoolWithAdminAsync("Riverside");
+        await SetUpSchoolAsync(admin, school);
+        var child = Id(await app.AddStudentAsync(await app.AddClassAsync("River class", at: (admin, school)), "Kofi", at: (admin, school)));
+        var (phone, email) = (Outside.NewPhone(), $"river-{app.Tag}@home.test");
+        await ReadAsync(await admin.PostAsJsonAsync($"/school/{school}/parents", new { Name = "Yaa Owusu", PhoneNumber = phone, Email = email, Relationship = "Mother", StudentIds = new[] { child }, EnablePasswordLogin = true }));
+        var password = Outside.ValueAfter(await Outside.MailAsync(email, "parent portal login"), "Password:");
+        Task<HttpResponseMessage> SignInOnPortalAsync()
+        {
+            var portal = app.NewClient();
+            portal.BaseAddress = new Uri($"https://{app.SlugOf("Riverside")}.localhost");
+            return portal.PostAsJsonAsync("/parent/auth/password-login", Login(phone, password));
+        }
+
+        Assert.Equal(HttpStatusCode.OK, (await SignInOnPortalAsync()).StatusCode);
+        await ReadAsync(await app.Platform.PutAsJsonAsync($"/platform/schools/{school}/status", new { IsActive = false }));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await SignInOnPortalAsync()).StatusCode);
+    }
+
+    [Fact]
     public async Task Parent_without_a_password_signs_in_with_a_code_texted_to_their_phone()
     {
         var phone = Outside.NewPhone();

@@ -184,9 +184,14 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         Assert.Equal("Pending", await app.AdmissionPaymentStatusAsync(reference));
         var phone = Outside.NewPhone();
         Assert.Equal(HttpStatusCode.BadRequest, (await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(phone, reference))).StatusCode);
+        // The school raises its fee while this payment is open: its wallet gets the 20.00 paid, less Paystack's 2.5%.
+        await ReadAsync(await app.Admin.PutAsJsonAsync(app.School("admissions/settings"), new { FeeAmount = 30m, PassFeeToParent = false }));
 
         await ReadAsync(await Outside.PaystackWebhookAsync(app.NewClient(), PublicApp.AdmissionPaid(reference, app.SchoolId)));
         Assert.Equal("Success", await EventuallyAsync(() => app.AdmissionPaymentStatusAsync(reference), s => s == "Success"));
+        var credits = await EventuallyAsync(async () => (await ReadAsync(await app.Admin.GetAsync(app.School("wallet/entries?pageSize=100")))).GetProperty("items").EnumerateArray()
+            .Where(e => e.GetProperty("description").GetString() == $"Admission form fee {reference}").ToList(), found => found.Count > 0);
+        Assert.Equal(19.50m, Assert.Single(credits).GetProperty("amountMajor").GetDecimal());
 
         var submitted = await ReadAsync(await app.NewClient().PostAsJsonAsync($"/public/{app.Slug}/admissions", Application(phone, reference)));
         Assert.False(string.IsNullOrEmpty(submitted.GetProperty("referenceNumber").GetString()));
@@ -261,7 +266,7 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
         // A parent the school knows gets the menu, and their choice is answered from the child's bills or attendance.
         var parentPhone = Outside.NewPhone();
         var kwabena = await app.BilledStudentAsync("Kwabena", 300m, 120m);
-        await app.AddParentAsync(parentPhone, [kwabena]);
+        var (parent, _) = await app.AddParentAsync(parentPhone, [kwabena]);
         await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "Hello")));
         Assert.Contains("2. Fees / balance", Text(Assert.Single(await Outside.WhatsAppAsync(parentPhone))));
         await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "fees")));
@@ -276,7 +281,22 @@ public class PublicPagesTests(PublicApp app) : IClassFixture<PublicApp>
                 Entries = new[] { new { EnrollmentId = Id(enrolment), Status = status, Note = "" } },
             }));
         await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "attendance")));
-        Assert.Equal($"Recent attendance:\n{today:dd MMM}: Absent\n{today.AddDays(-1):dd MMM}: Present", Text((await Outside.WhatsAppAsync(parentPhone, 3))[2]));
+        var attendance = $"Recent attendance:\n{today:dd MMM}: Absent\n{today.AddDays(-1):dd MMM}: Present";
+        Assert.Equal(attendance, Text((await Outside.WhatsAppAsync(parentPhone, 3))[2]));
+
+        // With a second child linked, a menu number still answers the menu; only after the children list does it pick a child.
+        var ama = Id(await app.AddStudentAsync(app.ClassId, "Ama"));
+        await ReadAsync(await app.Admin.PutAsJsonAsync(app.School($"parents/{Id(parent)}"), new
+        {
+            Name = "Kwame Mensah", PhoneNumber = parentPhone, Email = $"parent-{parentPhone}-{app.Tag}@home.test",
+            Students = new[] { new { StudentId = kwabena, Relationship = "Father" }, new { StudentId = ama, Relationship = "Father" } },
+        }));
+        await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "1")));
+        Assert.Equal(attendance, Text((await Outside.WhatsAppAsync(parentPhone, 4))[3]));
+        await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "3")));
+        Assert.StartsWith("Reply with a number to switch:", Text((await Outside.WhatsAppAsync(parentPhone, 5))[4]));
+        await ReadAsync(await app.NewClient().SendAsync(Message(Outside.International(parentPhone), "2")));
+        Assert.StartsWith("Now showing ", Text((await Outside.WhatsAppAsync(parentPhone, 6))[5]));
     }
 
     [Fact]
