@@ -13,7 +13,7 @@ public sealed record SchoolAssessmentScaleDto(
 
 /// <summary>A quick-delivery target offered on a sitting.</summary>
 public sealed record AssessQuickTargetDto(
-    Guid AuthorityOredrTargetId,
+    Guid AuthorityOrderTargetId,
     string ShortCode,
     string Name,
     string SubTitle,

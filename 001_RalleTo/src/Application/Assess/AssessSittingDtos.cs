@@ -51,7 +51,7 @@ public sealed record AssessSittingListItemDto(
     string? CategorySelection,
     string? CategoryLayout,
     string? ScienceChecks,
-    string? PyschChecks,
+    string? PsychChecks,
     decimal? ScienceYellowBelow,
     decimal? ScienceGreenAt,
     string? SchoolNumber,
@@ -66,7 +66,7 @@ public sealed record AssessSittingListItemDto(
 
 /// <summary>One quick-delivery target on the organization catalogue.</summary>
 public sealed record AssessQuickDeliveryTargetDto(
-    Guid AuthorityOredrTargetId,
+    Guid AuthorityOrderTargetId,
     string ShortCode,
     string Name,
     string SubTitle,
@@ -97,7 +97,7 @@ public sealed record UpdateAssessQuickDeliveryCatalogDto(
 /// A cost override for one target; a null Contractor or Zone does not set that part.
 /// </summary>
 public sealed record AssessQuickDeliveryCostDto(
-    Guid AuthorityOredrTargetId,
+    Guid AuthorityOrderTargetId,
     decimal? Contractor,
     string? Zone);
 
@@ -169,7 +169,7 @@ public sealed record UpdateAssessSittingDto(
     string? CategorySelection = null,
     string? CategoryLayout = null,
     string? ScienceChecks = null,
-    string? PyschChecks = null,
+    string? PsychChecks = null,
     decimal? ScienceYellowBelow = null,
     decimal? ScienceGreenAt = null,
     /// <summary>The evaluation scheme structure.</summary>
