@@ -693,11 +693,11 @@ public sealed class MainViewModel : ScreenViewModel, IDisposable
     /// </remarks>
     public async Task RefreshSetupAsync(bool openIfFresh = false)
     {
-        string Adb(string path) => $"/school/{Me.SchoolId}{path}";
+        string School(string path) => $"/school/{Me.SchoolId}{path}";
 
-        var years = await Api.GetAsync(Adb("/academic-years/select"));
-        var grading = await Api.GetAsync(Adb("/grading-systems"));
-        var subjects = await Api.GetAsync(Adb("/subjects/select"));
+        var years = await Api.GetAsync(School("/academic-years/select"));
+        var grading = await Api.GetAsync(School("/grading-systems"));
+        var subjects = await Api.GetAsync(School("/subjects/select"));
         // If any of the three lists cannot be read, SetupDone keeps its previous value. It starts
         // as true, so a failed first check never shows setup as pending.
         if (!years.Ok || !grading.Ok || !subjects.Ok)

@@ -349,16 +349,16 @@ public static class PeopleMoneyModules
                             profileResult.Ok ? J.Dec(profile, "basicSalaryMajor") : null) { Required = true },
                         new TextField("AllowancesText", "Allowances", ItemsText(profile, "allowances")) { Multiline = true },
                         new TextField("DeductionsText", "Other deductions", ItemsText(profile, "deductions")) { Multiline = true },
-                        new TextField("SsnitNumber", "SSNIT number", Abb(profile, "ssnitNumber")),
-                        new TextField("TinNumber", "TIN", Abb(profile, "tinNumber")),
+                        new TextField("SsnitNumber", "SSNIT number", ProfileText(profile, "ssnitNumber")),
+                        new TextField("TinNumber", "TIN", ProfileText(profile, "tinNumber")),
                         new ChoiceField("PayoutChannel", "How this person is usually paid",
                             SchoolModules.Plain(new[] { "MobileMoney", "BankAccount" }),
-                            profileResult.Ok ? Abb(profile, "payoutChannel") : "MobileMoney") { Required = true },
-                        new TextField("MomoNetwork", "Mobile money network", Abb(profile, "momoNetwork")),
-                        new TextField("MomoNumber", "Mobile money number", Abb(profile, "momoNumber")),
-                        new TextField("BankCode", "Bank code (if known)", Abb(profile, "bankCode")),
-                        new TextField("BankAccountNumber", "Bank account number", Abb(profile, "bankAccountNumber")),
-                        new TextField("ResolvedAccountName", "Name on the account", Abb(profile, "resolvedAccountName")),
+                            profileResult.Ok ? ProfileText(profile, "payoutChannel") : "MobileMoney") { Required = true },
+                        new TextField("MomoNetwork", "Mobile money network", ProfileText(profile, "momoNetwork")),
+                        new TextField("MomoNumber", "Mobile money number", ProfileText(profile, "momoNumber")),
+                        new TextField("BankCode", "Bank code (if known)", ProfileText(profile, "bankCode")),
+                        new TextField("BankAccountNumber", "Bank account number", ProfileText(profile, "bankAccountNumber")),
+                        new TextField("ResolvedAccountName", "Name on the account", ProfileText(profile, "resolvedAccountName")),
                     },
                     f =>
                     {
@@ -386,7 +386,7 @@ public static class PeopleMoneyModules
             }, "Pay settings saved."), null, true, null)
         });
 
-    private static string Abb(JsonElement profile, string name) => J.Str(profile, name);
+    private static string ProfileText(JsonElement profile, string name) => J.Str(profile, name);
 
     // Loans to staff.
 

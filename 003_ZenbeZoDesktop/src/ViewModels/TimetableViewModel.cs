@@ -148,9 +148,9 @@ public sealed class TimetableViewModel : ScreenViewModel
         var result = await _main.Api.PostAsync(School($"/timetable/classes/{Class!.Id}/generate"), new { termId = Term!.Id });
         if (!result.Ok) { Error = result.Problems; return; }
         Fill(J.Items(result.Data, "slots"));
-        var short_ = J.Items(result.Data, "shortfalls").Select(s => J.Str(s, "subjectName")).ToList();
+        var shortfalls = J.Items(result.Data, "shortfalls").Select(s => J.Str(s, "subjectName")).ToList();
         Notice = "The week is filled in but not saved yet. Look it over, then press Save."
-            + (short_.Count > 0 ? " Not every lesson fitted: " + string.Join(", ", short_) + "." : "");
+            + (shortfalls.Count > 0 ? " Not every lesson fitted: " + string.Join(", ", shortfalls) + "." : "");
     }
 
     private async Task DownloadPdfAsync()

@@ -88,10 +88,10 @@ public class SubscriptionInvoiceReminderJob
                     .FirstOrDefaultAsync(cancellationToken) is 
                     {
                         Length: > 0
-                    } gStr && int.TryParse(gStr, out var gInt)
-                        ? gInt
-                        : int.TryParse(Environment.GetEnvironmentVariable("App__GracePeriodDays"), out var gEnvInt)
-                            ? gEnvInt
+                    } storedText && int.TryParse(storedText, out var storedDays)
+                        ? storedDays
+                        : int.TryParse(Environment.GetEnvironmentVariable("App__GracePeriodDays"), out var envDays)
+                            ? envDays
                             : 7;
 
                 // Zero or negative values from either source fall back to 7 rather than disabling
@@ -151,10 +151,10 @@ public class SubscriptionInvoiceReminderJob
                     .FirstOrDefaultAsync(cancellationToken) is 
                     {
                         Length: > 0
-                    } gStr && int.TryParse(gStr, out var gInt)
-                        ? gInt
-                        : int.TryParse(Environment.GetEnvironmentVariable("App__GracePeriodDays"), out var gEnvInt)
-                            ? gEnvInt
+                    } storedText && int.TryParse(storedText, out var storedDays)
+                        ? storedDays
+                        : int.TryParse(Environment.GetEnvironmentVariable("App__GracePeriodDays"), out var envDays)
+                            ? envDays
                             : 7;
 
                 if (graceDays <= 0) graceDays = 7;

@@ -97,12 +97,12 @@ public class AssessDashboardService : IAssessDashboardService
             .ToListAsync(cancellationToken);
 
         // This measures 90 days back from the current instant, not from the start of a day.
-        var ninetyDays = now.AddDays(-90);
+        var ninetyDaysAgo = now.AddDays(-90);
         // Only the 400 newest submissions are loaded, so the 90-day average and the monthly count
         // cover at most those 400. Attempts still awaiting marking or with a zero maximum are left
         // out, which also keeps the average from dividing by zero.
         var marked = submissions.Where(a => a.PendingMarking == 0 && a.MaxScore > 0
-                                         && a.SubmittedAt >= ninetyDays).ToList();
+                                         && a.SubmittedAt >= ninetyDaysAgo).ToList();
 
         // Activity strip — the last 14 days filled, empty ones visible.
         var today = DateOnly.FromDateTime(now.UtcDateTime);

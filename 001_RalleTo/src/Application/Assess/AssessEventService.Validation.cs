@@ -394,7 +394,7 @@ public partial class AssessEventService : IAssessEventService
             .ToListAsync(ct);
         // A registration may have several settled payments. The one with the latest PaidAt is
         // shown, and a refund recorded after a payment would replace it.
-        var payments_ = payments
+        var latestPaymentByRegistration = payments
             .GroupBy(p => p.EventRegistrationId!.Value)
             .ToDictionary(g => g.Key, g => g.OrderByDescending(p => p.PaidAt).First());
 
@@ -418,7 +418,7 @@ public partial class AssessEventService : IAssessEventService
             var first = r.CheckedInAt is { } at
                 ? admits.FirstOrDefault(c => c.RegistrationId == r.Id && c.CreatedAt >= at.AddSeconds(-1))
                 : null;
-            return ToRow(r, payments_.GetValueOrDefault(r.Id), first);
+            return ToRow(r, latestPaymentByRegistration.GetValueOrDefault(r.Id), first);
         }).ToList();
     }
 }

@@ -77,14 +77,14 @@ public static class AssessMarking
                 // With the invariant culture and NumberStyles.Number, "1,500" reads as 1500 and
                 // "1.5" as one and a half. A missing NumberAnswer also scores 0 without penalty.
                 if (!decimal.TryParse(a.Text, System.Globalization.NumberStyles.Number,
-                        System.Globalization.CultureInfo.InvariantCulture, out var typed2)
+                        System.Globalization.CultureInfo.InvariantCulture, out var typedNumber)
                     || q.NumberAnswer is not decimal want)
                 {
                     return new MarkResult(0, null, false);
                 }
                 // The tolerance is inclusive, and a null tolerance demands an exact value. With
                 // 9.8 and tolerance 0.1, anything from 9.7 to 9.9 passes.
-                var fits = Math.Abs(typed2 - want) <= (q.NumberTolerance ?? 0m);
+                var fits = Math.Abs(typedNumber - want) <= (q.NumberTolerance ?? 0m);
                 return fits
                     ? new MarkResult(q.Marks, true, false)
                     : new MarkResult(-q.PenaltyMarks, false, false);

@@ -246,13 +246,13 @@ public static class AssessQuestionRules
         int? showIfPos = null;
         int? showIfOpt = null;
         string? showIfOpts = null;
-        if (survey && dto.ShowIfPosition is { } ref_)
+        if (survey && dto.ShowIfPosition is { } triggerPosition)
         {
             // Only earlier questions can be referenced, which also rules out a question depending
             // on itself.
-            if (ref_ < 0 || ref_ >= index)
+            if (triggerPosition < 0 || triggerPosition >= index)
                 return $"Question {number}: it can only depend on a question before it.";
-            if (!Enum.TryParse(all[ref_].Type, true, out AssessQuestionType other) || !CanTrigger(other))
+            if (!Enum.TryParse(all[triggerPosition].Type, true, out AssessQuestionType other) || !CanTrigger(other))
                 return $"Question {number}: it can only depend on a choice, tick-box, true or false, or rating question.";
             // For TrueFalse and Rating the count comes from the type because their options are
             // fixed; for other types it comes from the options sent with that question.
@@ -260,7 +260,7 @@ public static class AssessQuestionRules
             {
                 AssessQuestionType.TrueFalse => 2,
                 AssessQuestionType.Rating => 5,
-                _ => all[ref_].Options.Length,
+                _ => all[triggerPosition].Options.Length,
             };
             // One answer or several can show this question.
             var chosen = (dto.ShowIfOptionIndexes is { Length: > 0 } many
@@ -269,7 +269,7 @@ public static class AssessQuestionRules
                 .Distinct().Order().ToArray();
             if (chosen.Length == 0 || chosen.Any(i => i < 0 || i >= otherChoices))
                 return $"Question {number}: choose which answer shows this question.";
-            showIfPos = ref_;
+            showIfPos = triggerPosition;
             // The lowest chosen index is always stored on its own; the full list is only stored
             // when more than one answer shows the question, e.g. [1, 3] gives 1 and "1,3".
             showIfOpt = chosen[0];

@@ -433,10 +433,10 @@ public partial class AssessSitService : IAssessSitService
             {
                 return SitOutcome<SitAttemptDto>.Fail(400, $"Answer the {missing} required {(missing == 1 ? "question" : "questions")} first.");
             }
-            var siting = attempt.Sitting;
-            var paysFirst = siting.PaymentMode == AssessPaymentMode.AfterForm
-                && (siting.PriceMinor ?? 0) > 0
-                && (await AssessEntitlements.ForAsync(_db, siting.OrganizationId, cancellationToken)).Payments;
+            var sitting = attempt.Sitting;
+            var paysFirst = sitting.PaymentMode == AssessPaymentMode.AfterForm
+                && (sitting.PriceMinor ?? 0) > 0
+                && (await AssessEntitlements.ForAsync(_db, sitting.OrganizationId, cancellationToken)).Payments;
             if (paysFirst)
             {
                 // A repeated submit while waiting on payment keeps the first waiting time rather

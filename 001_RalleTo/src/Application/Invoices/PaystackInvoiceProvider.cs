@@ -49,12 +49,12 @@ public class PaystackInvoiceProvider : IInvoiceProvider
                 first_name = string.IsNullOrWhiteSpace(customerName) ? customerEmail : customerName,
                 phone = customerPhone
             };
-            using var cres = await client.PostAsJsonAsync("/customer", createCustomerReq, cancellationToken);
-            cres.EnsureSuccessStatusCode();
-            var cJson = await cres.Content.ReadFromJsonAsync<JsonNode>(cancellationToken);
+            using var customerResponse = await client.PostAsJsonAsync("/customer", createCustomerReq, cancellationToken);
+            customerResponse.EnsureSuccessStatusCode();
+            var customerJson = await customerResponse.Content.ReadFromJsonAsync<JsonNode>(cancellationToken);
             // If the response carries no customer_code, the caller's original value is sent on,
             // which the payment request may reject.
-            customerCode = cJson?["data"]?.AsObject()?["customer_code"]?.ToString() ?? customerIdOrCode;
+            customerCode = customerJson?["data"]?.AsObject()?["customer_code"]?.ToString() ?? customerIdOrCode;
         }
 
         // Amount is sent as given, with no unit conversion, and the currency is upper-cased so

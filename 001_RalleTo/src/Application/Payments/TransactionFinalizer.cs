@@ -114,7 +114,7 @@ public class TransactionFinalizer : ITransactionFinalizer
         // The webhook fallback path has no pending row, so it is attributed to Paystack.
         var provider = pending?.Provider ?? PaymentProvider.Paystack;
         var providerName = provider.ToString();
-        var channel = webhookData is { } data2 && data2.TryGetProperty("channel", out var channelEl)
+        var channel = webhookData is { } webhook && webhook.TryGetProperty("channel", out var channelEl)
             ? channelEl.GetString()
             : null;
 

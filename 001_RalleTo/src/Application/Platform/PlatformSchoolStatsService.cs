@@ -27,15 +27,15 @@ public class PlatformSchoolStatsService : IPlatformSchoolStatsService
 
         var now = DateTimeOffset.UtcNow;
         // Today is the UTC calendar date, so the chart weeks roll over at UTC midnight.
-        var todayd = DateOnly.FromDateTime(now.UtcDateTime);
+        var today = DateOnly.FromDateTime(now.UtcDateTime);
 
-        var days7 = now.AddDays(-7);
-        var days30 = now.AddDays(-30);
+        var sevenDaysAgo = now.AddDays(-7);
+        var thirtyDaysAgo = now.AddDays(-30);
         // PaymentDate and attendance Date are compared as calendar dates against this UTC date.
-        // CreatedAt, SentAt and the other instants use days30.
-        var date30 = todayd.AddDays(-30);
+        // CreatedAt, SentAt and the other instants use thirtyDaysAgo.
+        var thirtyDaysAgoDate = today.AddDays(-30);
         // The chart window: the Monday-anchored week containing today, back (WeeksShown - 1) weeks.
-        var firstWeek = StartOfWeek(todayd).AddDays(-7 * (WeeksShown - 1));
+        var firstWeek = StartOfWeek(today).AddDays(-7 * (WeeksShown - 1));
         // UTC midnight of the first chart Monday. The CreatedAt filters compare against this
         // instant, while PaymentDate is a date and uses firstWeek directly. If today is Wednesday,
         // the window opens 7 weeks plus 2 days earlier, which is 51 days.
@@ -45,8 +45,8 @@ public class PlatformSchoolStatsService : IPlatformSchoolStatsService
         var students = _db.Students.AsNoTracking().Where(s => s.SchoolId == schoolId);
         var totalStudents = await students.CountAsync(cancellationToken);
         var activeStudents = await students.CountAsync(s => s.Status == StudentStatus.Active, cancellationToken);
-        var addedLast7 = await students.CountAsync(s => s.CreatedAt >= days7, cancellationToken);
-        var addedLast30 = await students.CountAsync(s => s.CreatedAt >= days30, cancellationToken);
+        var addedLast7 = await students.CountAsync(s => s.CreatedAt >= sevenDaysAgo, cancellationToken);
+        var addedLast30 = await students.CountAsync(s => s.CreatedAt >= thirtyDaysAgo, cancellationToken);
         // The nullable cast lets a school with no students give null here instead of throwing on
         // an empty sequence.
         var firstStudentAt = await students.MinAsync(s => (DateTimeOffset?)s.CreatedAt, cancellationToken);
@@ -96,9 +96,9 @@ public class PlatformSchoolStatsService : IPlatformSchoolStatsService
 
         // The >= includes payments dated exactly 30 days ago, giving 31 calendar days counting
         // today.
-        var collectedLast30 = await paymentsQ.Where(p => p.PaymentDate >= date30)
+        var collectedLast30 = await paymentsQ.Where(p => p.PaymentDate >= thirtyDaysAgoDate)
             .SumAsync(p => (long?)p.AmountPaid, cancellationToken) ?? 0L;
-        var onlineLast30 = await onlineQ.Where(p => p.PaymentDate >= date30)
+        var onlineLast30 = await onlineQ.Where(p => p.PaymentDate >= thirtyDaysAgoDate)
             .SumAsync(p => (long?)p.AmountPaid, cancellationToken) ?? 0L;
         var lastPaymentDate = await paymentsQ.MaxAsync(p => (DateOnly?)p.PaymentDate, cancellationToken);
 
@@ -113,12 +113,12 @@ public class PlatformSchoolStatsService : IPlatformSchoolStatsService
         var lastStaffActivityAt = await _db.SchoolUsers.Where(u => u.SchoolId == schoolId)
             .MaxAsync(u => u.LastSeenActivityAt, cancellationToken);
         var attendanceDays = await _db.AttendanceSubmissions
-            .Where(a => a.SchoolId == schoolId && a.Date >= date30)
+            .Where(a => a.SchoolId == schoolId && a.Date >= thirtyDaysAgoDate)
             .Select(a => a.Date).Distinct().CountAsync(cancellationToken);
         var announcements = await _db.Announcements
-            .CountAsync(a => a.SchoolId == schoolId && a.CreatedAt >= days30, cancellationToken);
+            .CountAsync(a => a.SchoolId == schoolId && a.CreatedAt >= thirtyDaysAgo, cancellationToken);
         var smsSent = await _db.SmsLogs
-            .CountAsync(l => l.SchoolId == schoolId && l.SentAt >= days30, cancellationToken);
+            .CountAsync(l => l.SchoolId == schoolId && l.SentAt >= thirtyDaysAgo, cancellationToken);
 
         // The admissions funnel — simple counts.
         var admissionApps = await _db.AdmissionApplications

@@ -70,13 +70,13 @@ public class RemarkService : IRemarkService
         // Sorting by last name then first name keeps Skip/Take stable between pages; without an
         // order the database may return rows in any order and students could repeat or go missing
         // across pages.
-        var page2 = await pageQuery
+        var pageRows = await pageQuery
             .OrderBy(e => e.Student.LastName).ThenBy(e => e.Student.FirstName)
             .Skip((page - 1) * pageSize).Take(pageSize)
             .Select(e => new { e.Id, e.StudentId, e.Student.AdmissionNumber, e.Student.FirstName, e.Student.LastName, e.Student.ImageUrl })
             .ToListAsync(cancellationToken);
 
-        var enrollmentIds = page2.Select(r => r.Id).ToList();
+        var enrollmentIds = pageRows.Select(r => r.Id).ToList();
         var remarks = await _db.StudentRemarks.AsNoTracking()
             .Where(r => r.TermId == query.TermId && enrollmentIds.Contains(r.EnrollmentId))
             .ToListAsync(cancellationToken);
@@ -85,7 +85,7 @@ public class RemarkService : IRemarkService
         // enrollment and term.
         var byEnrollment = remarks.ToDictionary(r => r.EnrollmentId);
 
-        var dto = page2.Select(r =>
+        var dto = pageRows.Select(r =>
         {
             byEnrollment.TryGetValue(r.Id, out var remark);
             return new RosterRemarkDto
