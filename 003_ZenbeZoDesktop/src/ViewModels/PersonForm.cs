@@ -141,7 +141,7 @@ public static class PersonForm
                 {
                     return;
                 }
-                var pick = role.Selected as Option;
+                var pick = role.Selected;
                 if (pick is null)
                 {
                     return;

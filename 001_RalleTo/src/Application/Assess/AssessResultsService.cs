@@ -264,8 +264,8 @@ public class AssessResultsService(IApplicationDbContext db, IAssessSitService si
             FormKind = sitting.Paper.Kind.ToString(),
             Status = AssessSittingService.EffectiveStatus(sitting.Status, sitting.OpensAt, sitting.ClosesAt, DateTimeOffset.UtcNow),
             TotalMarks = AssessSitService.DrawSize(sitting, questions.Select(q => q.Category).ToList()) < questions.Count && questions.Count > 0
-                ? Math.Round((decimal)questions.Sum(q => q.Marks) / questions.Count * AssessSitService.DrawSize(sitting, questions.Select(q => q.Category).ToList()), 1)
-                : (decimal)questions.Sum(q => q.Marks),
+                ? Math.Round(questions.Sum(q => q.Marks) / questions.Count * AssessSitService.DrawSize(sitting, questions.Select(q => q.Category).ToList()), 1)
+                : questions.Sum(q => q.Marks),
             QuestionsPerCandidate = AssessSitService.DrawSize(sitting, questions.Select(q => q.Category).ToList()) < questions.Count
                 ? AssessSitService.DrawSize(sitting, questions.Select(q => q.Category).ToList())
                 : null,

@@ -44,9 +44,9 @@ public class RemarkService : IRemarkService
 
         var totalStudents = await enrolled.CountAsync(cancellationToken);
 
-        // The cast to int? makes a missing term give null instead of 0, so the client can tell an
-        // unknown total apart from zero school days.
-        var totalSchoolDays = await _db.Terms.Where(t => t.Id == query.TermId).Select(t => (int?)t.TotalSchoolDays).FirstOrDefaultAsync(cancellationToken);
+        // A missing term gives null instead of 0, so the client can tell an unknown total apart
+        // from zero school days.
+        var totalSchoolDays = await _db.Terms.Where(t => t.Id == query.TermId).Select(t => t.TotalSchoolDays).FirstOrDefaultAsync(cancellationToken);
 
         // Counts remarks that have at least one of the four text fields set, for every enrolled
         // student rather than only the current page or search. Days present alone does not count
@@ -132,7 +132,7 @@ public class RemarkService : IRemarkService
             return Result<int>.Failure(invalidEnrollments);
 
         // Days present are only checked when the term has a total school days count.
-        var totalSchoolDays = (await _db.Terms.Where(t => t.Id == request.TermId).Select(t => (int?)t.TotalSchoolDays).FirstOrDefaultAsync(cancellationToken));
+        var totalSchoolDays = (await _db.Terms.Where(t => t.Id == request.TermId).Select(t => t.TotalSchoolDays).FirstOrDefaultAsync(cancellationToken));
         if (totalSchoolDays is not null)
         {
             // A null DaysPresent fails the comparison with a lifted int, so a blank entry always
