@@ -521,8 +521,7 @@ public sealed class PaystackService : IPaymentService, IPlatformPaymentService
         // The percentage is applied in decimal, then rounded once. With PlatformFeePercent 1.5,
         // 1100 minor gives 16.5, which rounds to 17, and -1100 gives -17. A zero amount or zero
         // percent gives 0.
-        var percentPart = (long)Math.Round(amountMinor * _settings.PlatformFeePercent / 100m, MidpointRounding.AwayFromZero);
-        return percentPart;
+        return (long)Math.Round(amountMinor * _settings.PlatformFeePercent / 100m, MidpointRounding.AwayFromZero);
     }
 
     /// <summary>Fields Calsario leaves in AdditionalData — null/false when absent.</summary>

@@ -47,8 +47,7 @@ public class FeeTemplateService : IFeeTemplateService
 
         await _bills.GenerateBillsAsync(schoolId, actorName, cancellationToken);
 
-        var created = await GetByIdAsync(schoolId, template.Id, cancellationToken);
-        return created;
+        return await GetByIdAsync(schoolId, template.Id, cancellationToken);
     }
 
     public async Task<PagedResult<FeeTemplateDto>> GetAllAsync(Guid schoolId, int page = 1, int pageSize = 20, string? search = null,

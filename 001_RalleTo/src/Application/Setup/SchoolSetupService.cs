@@ -141,12 +141,10 @@ public class SchoolSetupService : ISchoolSetupService
 
         // The selection is recovered by name, not by id, so a custom subject whose name happens to
         // equal a template's marks that template as selected.
-        var matchingTemplateIds = await _db.SubjectTemplates
+        return await _db.SubjectTemplates
             .Where(t => existingNames.Contains(t.Name.ToLower()))
             .Select(t => t.Id)
             .ToListAsync(cancellationToken);
-
-        return matchingTemplateIds;
     }
 
     // ---- Grading System ----
