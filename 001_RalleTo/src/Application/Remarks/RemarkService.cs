@@ -44,9 +44,9 @@ public class RemarkService : IRemarkService
 
         var totalStudents = await enrolled.CountAsync(cancellationToken);
 
-        // The cast to int? makes a missing term give null instead of 0, so the client can tell an
-        // unknown total apart from zero school days.
-        var totalSchoolDays = await _db.Terms.Where(t => t.Id == query.TermId).Select(t => (int?)t.TotalSchoolDays).FirstOrDefaultAsync(cancellationToken);
+        // A missing term gives null instead of 0, so the client can tell an unknown total apart
+        // from zero school days.
+        var totalSchoolDays = await _db.Terms.Where(t => t.Id == query.TermId).Select(t => t.TotalSchoolDays).FirstOrDefaultAsync(cancellationToken);
 
         // Counts remarks that have at least one of the four text fields set, for every enrolled
         // student rather than only the current page or search. Days present alone does not count
@@ -70,13 +70,13 @@ public class RemarkService : IRemarkService
         // Sorting by last name then first name keeps Skip/Take stable between pages; without an
         // order the database may return rows in any order and students could repeat or go missing
         // across pages.
-        var page2 = await pageQuery
+        var pageRows = await pageQuery
             .OrderBy(e => e.Student.LastName).ThenBy(e => e.Student.FirstName)
             .Skip((page - 1) * pageSize).Take(pageSize)
             .Select(e => new { e.Id, e.StudentId, e.Student.AdmissionNumber, e.Student.FirstName, e.Student.LastName, e.Student.ImageUrl })
             .ToListAsync(cancellationToken);
 
-        var enrollmentIds = page2.Select(r => r.Id).ToList();
+        var enrollmentIds = pageRows.Select(r => r.Id).ToList();
         var remarks = await _db.StudentRemarks.AsNoTracking()
             .Where(r => r.TermId == query.TermId && enrollmentIds.Contains(r.EnrollmentId))
             .ToListAsync(cancellationToken);
@@ -85,7 +85,7 @@ public class RemarkService : IRemarkService
         // enrollment and term.
         var byEnrollment = remarks.ToDictionary(r => r.EnrollmentId);
 
-        var dto = page2.Select(r =>
+        var dto = pageRows.Select(r =>
         {
             byEnrollment.TryGetValue(r.Id, out var remark);
             return new RosterRemarkDto
@@ -132,7 +132,7 @@ public class RemarkService : IRemarkService
             return Result<int>.Failure(invalidEnrollments);
 
         // Days present are only checked when the term has a total school days count.
-        var totalSchoolDays = (await _db.Terms.Where(t => t.Id == request.TermId).Select(t => (int?)t.TotalSchoolDays).FirstOrDefaultAsync(cancellationToken));
+        var totalSchoolDays = (await _db.Terms.Where(t => t.Id == request.TermId).Select(t => t.TotalSchoolDays).FirstOrDefaultAsync(cancellationToken));
         if (totalSchoolDays is not null)
         {
             // A null DaysPresent fails the comparison with a lifted int, so a blank entry always
