@@ -165,6 +165,17 @@ public class GradebookTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         Assert.Equal("A lively member of the class.", Str(rows["Kwame"], "teachersRemarks"));
     }
 
+    [Fact]
+    public async Task A_student_listed_twice_in_one_remarks_save_gets_one_remark_with_the_last_text()
+    {
+        var (classId, _, enrolments) = await ClassAsync("Twice class", "Yayra");
+        var entries = new[] { "First words.", "Last words." }.Select(text => new { enrollmentId = enrolments["Yayra"], teachersRemarks = text });
+
+        await app.PutAsync("remarks", new { academicYearId = app.AcademicYearId, classRoomId = classId, termId = app.TermId, entries });
+
+        Assert.Equal("Last words.", Str((await RemarksAsync(classId))["Yayra"], "teachersRemarks"));
+    }
+
     /// <summary>A class whose first two students have approved Maths and English scores and approved remarks; the third has none.</summary>
     private async Task<(Guid ClassId, Dictionary<string, JsonElement> Students)> ReportedClassAsync(string name)
     {

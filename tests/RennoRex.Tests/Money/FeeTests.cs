@@ -131,12 +131,15 @@ public class FeeTests(MoneyApp app) : IClassFixture<MoneyApp>
         var (classId, _) = await ClassAsync("Ekua");
         var category = await CategoryAsync("Transport");
         var id = (await TemplateAsync(category, 30m, 0, classId)).GetProperty("id").GetGuid();
-        var copy = new { TemplateIds = new[] { id }, TargetAcademicYearId = app.AcademicYearId, TargetTermId = app.TermIds[1] };
+        // A second source for the same class and category: only one of the two may land in the target term.
+        var twin = (await TemplateAsync(category, 30m, 2, classId)).GetProperty("id").GetGuid();
+        var copy = new { TemplateIds = new[] { id, twin }, TargetAcademicYearId = app.AcademicYearId, TargetTermId = app.TermIds[1] };
 
         var copied = await ReadAsync(_admin.PostAsJsonAsync(app.School("fee-templates/copy"), copy));
         var again = await ReadAsync(_admin.PostAsJsonAsync(app.School("fee-templates/copy"), copy));
 
         Assert.Equal(1, copied.GetProperty("copied").GetInt32());
+        Assert.Contains("already has an active fee template", Assert.Single(copied.GetProperty("skipped").EnumerateArray()).GetProperty("reason").GetString());
         Assert.Equal(0, again.GetProperty("copied").GetInt32());
         Assert.Contains("already has an active fee template", again.GetProperty("skipped")[0].GetProperty("reason").GetString());
         var secondTerm = await ReadAsync(_admin.GetAsync(app.School($"fee-templates?termId={app.TermIds[1]}&pageSize=100")));

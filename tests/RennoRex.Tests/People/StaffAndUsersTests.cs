@@ -245,6 +245,10 @@ public class StaffAndUsersTests(SchoolApp app) : IClassFixture<SchoolApp>
         var linked = await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(path, new { StaffId = staff.GetProperty("id").GetGuid() }));
         Assert.Equal(staff.GetProperty("id").GetGuid(), linked.GetProperty("staffId").GetGuid());
         Assert.Equal("Linked Mensah", linked.GetProperty("staffName").GetString());
+        // The staff member already has an account (under another email), so they can't be invited to a second one.
+        var invited = await Admin.PostAsJsonAsync(app.School($"users/invite/staff/{staff.GetProperty("id")}"), new { Role = "Member", Permissions = new[] { "staff.view" } });
+        Assert.Equal(HttpStatusCode.BadRequest, invited.StatusCode);
+        Assert.Contains("already linked", await invited.Content.ReadAsStringAsync());
 
         var unlinked = await SchoolApp.ReadAsync(await Admin.PutAsJsonAsync(path, new { StaffId = (Guid?)null }));
         Assert.Equal(JsonValueKind.Null, unlinked.GetProperty("staffId").ValueKind);

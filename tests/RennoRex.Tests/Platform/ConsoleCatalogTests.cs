@@ -308,13 +308,16 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
     {
         var ids = (await GenerateQuestionsAsync("Doubling " + app.Tag, 4)).Select(q => q.GetProperty("id").GetGuid()).ToList();
 
-        var edited = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/practice-questions/{ids[0]}", new
+        var edit = new
         {
             Subject = "Mathematics", Level = "Jhs2", Topic = "Doubling " + app.Tag, Type = "MultipleChoice",
             QuestionText = "Double 5?", Options = new[] { "10", "5", "15", "0" }, CorrectAnswer = "10",
-        }));
+        };
+        var edited = await ReadAsync(await Platform.PutAsJsonAsync($"/platform/practice-questions/{ids[0]}", edit));
         Assert.Equal("Double 5?", edited.GetProperty("questionText").GetString());
         Assert.Equal("Published", (await ReadAsync(await Platform.PostAsync($"/platform/practice-questions/{ids[0]}/publish", null))).GetProperty("status").GetString());
+        // Once published, an edit must still meet the publish rules.
+        Assert.Equal(HttpStatusCode.BadRequest, (await Platform.PutAsJsonAsync($"/platform/practice-questions/{ids[0]}", edit with { Options = new[] { "10", "5", "15" } })).StatusCode);
         await ReadAsync(await Platform.PostAsJsonAsync("/platform/practice-questions/bulk-publish", new { Ids = ids.Skip(1).Take(2) }));
         Assert.Equal("Retired", (await ReadAsync(await Platform.PostAsync($"/platform/practice-questions/{ids[1]}/retire", null))).GetProperty("status").GetString());
         Assert.Equal(HttpStatusCode.NoContent, (await Platform.DeleteAsync($"/platform/practice-questions/{ids[3]}")).StatusCode);
