@@ -89,7 +89,7 @@ public partial class AssessBookingService : IAssessBookingService
         {
             // Eight characters in the mixed style; uniqueness is checked only within the
             // organisation.
-            var code = AssessCodes.Generate(8, AssessCodeStyle.Mixed);
+            var code = AssessCodes.Generate(CodeLength, AssessCodeStyle.Mixed);
             if (!await _db.AssessBookings.AnyAsync(b => b.OrganizationId == organizationId && b.Code == code, ct))
             {
                 return code;

@@ -231,9 +231,9 @@ public partial class AssessBookingService : IAssessBookingService
         {
             return Result<BookingOfferDto>.Failure("Keep each picture under 3 MB.");
         }
-        if (offer.Images.Count >= 5)
+        if (offer.Images.Count >= MaxImages)
         {
-            return Result<BookingOfferDto>.Failure($"A service can have up to {5} pictures. Remove one first.");
+            return Result<BookingOfferDto>.Failure($"A service can have up to {MaxImages} pictures. Remove one first.");
         }
 
         // The file is uploaded before the row is saved, so a failed save leaves an uploaded file

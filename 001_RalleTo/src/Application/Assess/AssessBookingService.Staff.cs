@@ -17,7 +17,7 @@ public partial class AssessBookingService : IAssessBookingService
     {
         // A null list is treated as empty, which clears all questions.
         var incoming = request.Fields ?? new List<BookingFieldDto>();
-        if (incoming.Count > 10)
+        if (incoming.Count > MaxFields)
         {
             return Result<IReadOnlyList<BookingFieldDto>>.Failure(
                 "You can ask up to 10 questions.");

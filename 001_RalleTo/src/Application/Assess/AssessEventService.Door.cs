@@ -268,7 +268,7 @@ public partial class AssessEventService
         if (badPhone is not null)
             return SitOutcome<DoorGuestDto>.Fail(400, badPhone);
         // A walk-in can bring from 0 to 10 extra guests.
-        if (request.Guests is < 0 or > 10)
+        if (request.Guests is < 0 or > MaxGuests)
             return SitOutcome<DoorGuestDto>.Fail(400, "Guests must be between 0 and 10.");
 
         var by = string.IsNullOrWhiteSpace(request.By) ? "Door" : request.By.Trim();

@@ -331,7 +331,7 @@ public partial class AssessEventService : IAssessEventService
         // After 20 clashes the call throws.
         for (var attempt = 0; attempt < 20; attempt++)
         {
-            var code = AssessCodes.Generate(8, AssessCodeStyle.Mixed);
+            var code = AssessCodes.Generate(CodeLength, AssessCodeStyle.Mixed);
             if (!await _db.AssessEventRegistrations.AnyAsync(r => r.EventId == eventId && r.TicketCode == code, ct)) return code;
         }
 

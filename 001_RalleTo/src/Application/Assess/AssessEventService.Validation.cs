@@ -150,7 +150,7 @@ public partial class AssessEventService : IAssessEventService
         if (r.Capacity is { } cap and (< 1 or > MaxCapacity))
             return $"Capacity must be between 1 and {MaxCapacity}.";
 
-        if (r.MaxGuestsPerRegistration is < 0 or > 10)
+        if (r.MaxGuestsPerRegistration is < 0 or > MaxGuests)
             return "Guests per registration must be between 0 and 10.";
 
         if ((r.ConfirmationMessage?.Length ?? 0) > 1_000)
@@ -171,7 +171,7 @@ public partial class AssessEventService : IAssessEventService
 
         // ── Ticket types ─────────────────────────────────────────────────
         if (r.TicketTypes.Count == 0) return "Add at least one ticket type.";
-        if (r.TicketTypes.Count > 10)
+        if (r.TicketTypes.Count > MaxTicketTypes)
             return "An event can have up to 10 ticket types.";
 
         foreach (var t in r.TicketTypes)
@@ -199,7 +199,7 @@ public partial class AssessEventService : IAssessEventService
             return "Two ticket types have the same name.";
 
         // ── Registration form ────────────────────────────────────────────
-        if (r.Fields.Count > 10)
+        if (r.Fields.Count > MaxFields)
             return "The form can have up to 10 extra questions.";
 
         foreach (var f in r.Fields)

@@ -203,7 +203,7 @@ public partial class AssessPaymentService : IAssessPaymentService
             OrganizationId = payment.OrganizationId,
             Kind = AssessWalletEntryKind.Sale,
             AmountMinor = payment.CreditMinor,
-            AvailableAt = now.AddDays(2),
+            AvailableAt = now.AddDays(AssessMoney.HoldDays),
             PaymentId = payment.Id,
             IdempotencyKey = $"sale:{payment.Id}",
             Description = Trim(sitting.Title + ": " + payment.Name)
@@ -289,7 +289,7 @@ public partial class AssessPaymentService : IAssessPaymentService
             OrganizationId = payment.OrganizationId,
             Kind = AssessWalletEntryKind.Sale,
             AmountMinor = payment.CreditMinor,
-            AvailableAt = now.AddDays(2),
+            AvailableAt = now.AddDays(AssessMoney.HoldDays),
             PaymentId = payment.Id,
             IdempotencyKey = $"sale:{payment.Id}",
             Description = Trim(ev.Title + ": " + payment.Name)
@@ -396,7 +396,7 @@ public partial class AssessPaymentService : IAssessPaymentService
             OrganizationId = payment.OrganizationId,
             Kind = AssessWalletEntryKind.Sale,
             AmountMinor = payment.CreditMinor,
-            AvailableAt = now.AddDays(2),
+            AvailableAt = now.AddDays(AssessMoney.HoldDays),
             PaymentId = payment.Id,
             IdempotencyKey = $"sale:{payment.Id}",
             Description = Trim("Booking " + booking.Code + ": " + payment.Name)

@@ -223,7 +223,7 @@ public partial class AssessPaymentService : IAssessPaymentService
         // payments whose link has run out no longer count, even before ExpireAsync has marked
         // them.
         if (await _db.AssessPayments.CountAsync(
-            p => p.InvoiceId == invoice.Id && p.Status == AssessPaymentStatus.Pending && p.ExpiresAt > now, cancellationToken) >= 3)
+            p => p.InvoiceId == invoice.Id && p.Status == AssessPaymentStatus.Pending && p.ExpiresAt > now, cancellationToken) >= MaxPendingPerInvoice)
         {
             return SitOutcome<AssessPayStartedDto>.Fail(429, "Several payments for this invoice are already in progress. Please wait a few minutes and try again.");
         }
@@ -359,7 +359,7 @@ public partial class AssessPaymentService : IAssessPaymentService
             OrganizationId = payment.OrganizationId,
             Kind = AssessWalletEntryKind.Sale,
             AmountMinor = payment.CreditMinor,
-            AvailableAt = now.AddDays(2),
+            AvailableAt = now.AddDays(AssessMoney.HoldDays),
             PaymentId = payment.Id,
             IdempotencyKey = $"sale:{payment.Id}",
             Description = Trim("Invoice " + AssessInvoiceService.Reference(invoice.Number) + ": " + payment.Name),
