@@ -43,7 +43,7 @@ public sealed class LiteUserService
 
     /// <summary>The permissions that only an Owner can hand out - the people who run the
     /// system. No other access may be given without one of them held by the person
-    /// doing the giving (Lite Plan, section 4.5).</summary>
+    /// doing the giving.</summary>
     public static readonly IReadOnlyList<string> OwnerOnlyKeys = new[]
     {
         "users.manage", "security.manage", "data.restore", "data.export",
@@ -165,7 +165,7 @@ public sealed class LiteUserService
             return Result<CreatedUser>.Failure("Choose a role for this person.");
         }
 
-        // Only an Owner makes another Owner (Lite Plan, section 4.5).
+        // Only an Owner makes another Owner.
         if (template.IsOwner && !IsOwner(actor))
         {
             return Result<CreatedUser>.Failure("Only an Owner can make another Owner.");
@@ -175,7 +175,7 @@ public sealed class LiteUserService
         var keys = LitePermissions.Normalize(template.Keys.Concat(request.ExtraKeys ?? Array.Empty<string>()));
 
         // A non-Owner may only give permissions that they hold themselves; the
-        // Owner-only ones need an Owner to do the giving (Lite Plan, section 4.5).
+        // Owner-only ones need an Owner to do the giving.
         if (!IsOwner(actor))
         {
             // Every key is checked, the template's keys as well as the extras, so a non-Owner
@@ -286,7 +286,7 @@ public sealed class LiteUserService
         if (request.Email is not null)
         {
             // A blank email is allowed: the account gets its own placeholder, so it still
-            // signs in with the username (Lite Plan, section 4.3).
+            // signs in with the username.
             var email = string.IsNullOrWhiteSpace(request.Email)
                 ? account.UsernameKey + LocalEmailDomain
                 : request.Email.Trim().ToLowerInvariant();
@@ -369,7 +369,7 @@ public sealed class LiteUserService
             var wanted = LitePermissions.Normalize(keys);
 
             // A manager may only give what they hold themselves, and only an Owner may
-            // touch the Owner-only permissions (Lite Plan, section 4.5).
+            // touch the Owner-only permissions.
             if (!IsOwner(actor))
             {
                 // Only keys the target does not already hold are checked. Keys the target already
@@ -417,8 +417,7 @@ public sealed class LiteUserService
         return Result<UserSummary>.Success(Summarize(account, now));
     }
 
-    /// <summary>Switch an account off (or on). The last active Owner cannot be switched off
-    /// (Lite Plan, section 4.4).</summary>
+    /// <summary>Switch an account off (or on). The last active Owner cannot be switched off.</summary>
     public async Task<Result<UserSummary>> SetActiveAsync(LiteDbContext db, SchoolUser actor,
         Guid userId, bool active, DateTimeOffset now, CancellationToken cancellationToken = default)
     {

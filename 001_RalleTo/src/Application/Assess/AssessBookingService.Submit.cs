@@ -14,14 +14,14 @@ public partial class AssessBookingService : IAssessBookingService
         AssessEntitlements entitlements = await AssessEntitlements.ForAsync(_db, org.Id, ct);
         if (!entitlements.Bookings) failed = new(null, null, "This organiser is not taking bookings right now.", 409);
         else if (input.Public && !settings.IsOpen) failed = new(null, null, "This organiser is not taking bookings right now.", 409);
-        // Asked only when the organiser turned it on (§5), and by the public form alone: the organiser creating
+        // Asked only when the organiser turned it on, and by the public form alone: the organiser creating
         // a booking for someone on the phone already has one in hand.
         else if (input.Public && settings.RequirePhone && phone == null)
             failed = new(null, null, "Enter a phone number the organiser can reach you on.", 400);
         else
         {
             // The offers a booking may be for, and only while priced: this is where a page's stored prices are
-            // thrown away, so a stale page can never take a payment at an old price (§1.3). A vendor can still
+            // thrown away, so a stale page can never take a payment at an old price. A vendor can still
             // file a booking for an offer they have deactivated.
             List<AssessBookingOffer> offers = await _db.AssessBookingOffers.AsNoTracking()
                 .Where(o => o.OrganizationId == org.Id && ids.Contains(o.Id)
@@ -67,7 +67,7 @@ public partial class AssessBookingService : IAssessBookingService
                         if (dueNow > 0 && manual && !ManualReady(settings))
                             failed = new(null, null, "This organiser is not taking payments right now.", 409);
                         else if (dueNow > 0 && !manual && (!entitlements.Payments || !await TermsAcceptedAsync(org.Id, ct)))
-                            // payment is the gate, not a re-acceptance (§10): the register's terms are one
+                            // payment is the gate, not a re-acceptance: the register's terms are one
                             // agreement across every surface, so handling money here with none of them in
                             // force is the only state this forbids.
                             failed = new(null, null, "This organiser is not taking payments right now.", 409);
@@ -81,7 +81,7 @@ public partial class AssessBookingService : IAssessBookingService
 
                             // The booking form's own questions, resolved to one value each before anything is
                             // stored, and all before the slot is checked: a well-placed booking with a blank
-                            // required answer never reaches payment (§5).
+                            // required answer never reaches payment.
                             List<AssessBookingAnswer> answers = [];
                             foreach (AssessBookingField field in await _db.AssessBookingFields.AsNoTracking()
                                          .Where(f => f.OrganizationId == org.Id).OrderBy(f => f.SortOrder).ToListAsync(ct))
@@ -92,7 +92,7 @@ public partial class AssessBookingService : IAssessBookingService
                                 string value = input.Answers.FirstOrDefault(a => a.FieldId == field.Id)?.Value?.Trim() ?? "";
                                 if (value.Length == 0)
                                 {
-                                    // A vendor keying the booking in may leave a question out (§5) — it is
+                                    // A vendor keying the booking in may leave a question out — it is
                                     // required of the public form, which is who it is there to ask.
                                     if (field.IsRequired && input.Public)
                                         return new Made(null, null, $"{field.Label} is required.", 400);
@@ -176,7 +176,7 @@ public partial class AssessBookingService : IAssessBookingService
                                 _db.AssessBookings.Add(booking);
                                 // Bumped in the same SaveChanges as the booking, so a page's known
                                 // revision and the new booking are stored together or not at all.
-                                settings.Revision++; // what the page is known as has changed (§1.3)
+                                settings.Revision++; // what the page is known as has changed
                                 await _db.SaveChangesAsync(ct);
                                 return new Made(booking, settings, null, 200);
                             }

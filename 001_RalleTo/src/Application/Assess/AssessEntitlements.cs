@@ -9,7 +9,6 @@ namespace RalleTo.Application.Assess;
 /// What an organization is entitled to from its plan. Every enforcement point
 /// reads THIS and never the plan JSON directly, so feature gating and quota
 /// enforcement can not drift apart.
-/// Ids: AssessModule.md sections 7-8.
 /// </summary>
 public sealed partial record AssessEntitlements(
     bool Logo,
@@ -119,7 +118,7 @@ public sealed partial record AssessEntitlements(
     /// <summary>
     /// Effective limit: the per-organization override wins, then the plan. Null
     /// means unlimited. An override of 0 is the org's sentinel for unlimited
-    /// (settings host 10.12) and yields null; a null override falls through to
+    /// and yields null; a null override falls through to
     /// the plan value.
     /// </summary>
     public static int? Limit(int? overrideValue, int? planValue) =>

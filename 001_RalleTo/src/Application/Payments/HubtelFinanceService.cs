@@ -11,7 +11,7 @@ using EvvoRix.Payments;
 
 namespace RalleTo.Application.Payments;
 
-// Spec section 15.2 / 15.3 - orchestrates every outbound Hubtel disbursement.
+// Orchestrates every outbound Hubtel disbursement.
 public class HubtelFinanceService : IHubtelFinanceService
 {
     private readonly IApplicationDbContext _db;
@@ -503,7 +503,7 @@ public class HubtelFinanceService : IHubtelFinanceService
     public Task<Result<HubtelCredentials>> GetCredentialsForSchoolAsync(Guid schoolId, CancellationToken cancellationToken = default)
         => GetCredentialsAsync(schoolId, requireDisbursementAccount: true, cancellationToken);
 
-    // Spec section 15.2 - always from the school's own DB row, never from
+    // Always from the school's own DB row, never from
     // IOptions<HubtelOptions>.
     private async Task<Result<HubtelCredentials>> GetCredentialsAsync(Guid schoolId, bool requireDisbursementAccount, CancellationToken cancellationToken)
     {

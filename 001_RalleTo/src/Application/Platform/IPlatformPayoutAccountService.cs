@@ -23,8 +23,8 @@ public interface IPlatformPayoutAccountService
 
     /// <summary>
     /// One subaccount from Paystack's detail endpoint, enriched with the matching
-    /// Renvovex school. Used to look up a single school's account, including one created
-    /// before PEXIKOSCH-1120 that was never stored on the Renvovex school record itself.
+    /// Renvovex school. Used to look up a single school's account, including one
+    /// that was never stored on the Renvovex school record itself.
     /// </summary>
     Task<Result<PlatformPayoutAccountDetailDto>> GetByIdAsync(
         string subaccountIdOrCode,

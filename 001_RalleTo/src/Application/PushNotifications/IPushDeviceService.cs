@@ -3,20 +3,20 @@ using RalleTo.Application.Common;
 namespace RalleTo.Application.PushNotifications;
 
 /// <summary>
-/// Registration and lookup of the devices a school can send a push notification to
-/// (PEXIKOSCH-127 §3.2). Registration is keyed by a globally unique token, so a token
+/// Registration and lookup of the devices a school can send a push notification to.
+/// Registration is keyed by a globally unique token, so a token
 /// already registered to a different principal is blocked rather than silently
 /// transferred; re-registering the same principal+token reactivates it and refreshes
 /// platform/device metadata in place rather than duplicating the row. The
-/// audience-resolution methods cover PEXIKOSCH-127 §5.2's recipient-resolution DoD
-/// item — a feature job (announcements, finance alerts, and so on) picks the matching
+/// audience-resolution methods cover recipient resolution
+/// — a feature job (announcements, finance alerts, and so on) picks the matching
 /// method and passes the result straight to <c>IPushSender.SendAsync</c>.
 /// </summary>
 public interface IPushDeviceService
 {
-    /// <param name="request">The device's FCM token and meta; must be verified for this school (<c>RENVOVEX-306</c>).</param>
+    /// <param name="request">The device's FCM token and meta; must be verified for this school.</param>
     Task<PushDeviceDto> RegisterForSchoolUserAsync(Guid schoolUserId, RegisterPushDeviceRequest request, CancellationToken cancellationToken = default);
-    /// <param name="request">The device's FCM token and meta; must be verified for this school (<c>RENVOVEX-306</c>).</param>
+    /// <param name="request">The device's FCM token and meta; must be verified for this school.</param>
     Task<PushDeviceDto> RegisterForParentAsync(Guid parentId, RegisterPushDeviceRequest request, CancellationToken cancellationToken = default);
 
     /// <returns><see cref="AppErrorCode.NotFound"/> if the device doesn't exist (or is already
@@ -64,7 +64,7 @@ public interface IPushDeviceService
     /// specific school's audience. <paramref name="permission"/> optionally narrows
     /// recipients to admins carrying a specific grant (e.g. <c>schools:verification_code</c>);
     /// when null, every admin-profile <c>SchoolUser</c> regardless of specific grants is
-    /// included (the default, matching pre-PEXIKOSCH-102 behaviour). Touches
+    /// included (the default). Touches
     /// <c>LastSeenOn</c> on the returned rows, same as every other token-listing method
     /// here.
     /// </summary>

@@ -8,7 +8,7 @@ namespace RalleTo.Application.SchoolSignup;
 /// </summary>
 public interface ISchoolSignupService
 {
-    /// <summary>The public, ungated catalog of plans a site could offer — school-facing only (PEXIKOSCH-811).</summary>
+    /// <summary>The public, ungated catalog of plans a site could offer — school-facing only.</summary>
     Task<IReadOnlyList<PublicPlanDto>> GetSelectablePlansAsync(CancellationToken cancellationToken = default);
 
     /// <summary>
@@ -18,6 +18,6 @@ public interface ISchoolSignupService
     Task<Result> VerifyAsync(VerifySchoolCodeRequest request, CancellationToken cancellationToken = default);
     Task<Result> CompleteAsync(CompleteSchoolSignupRequest request, CancellationToken cancellationToken = default);
 
-    /// <summary>Enterprise-only sales inquiry (PEXIKOSCH-811) — a standalone lead, no school/administrator account created.</summary>
+    /// <summary>Enterprise-only sales inquiry — a standalone lead, no school/administrator account created.</summary>
     Task<Result> SubmitEnterpriseInquiryAsync(EnterpriseInquiryRequest request, CancellationToken cancellationToken = default);
 }

@@ -4,9 +4,9 @@ using RalleTo.Domain.Enums;
 namespace RalleTo.Application.VisitorManagement;
 
 /// <summary>
-/// Multipart payload of the VM-2 walk-in check-in — a visitor's name, phone, the one-line
+/// Multipart payload of the walk-in check-in — a visitor's name, phone, the one-line
 /// purpose of the visit, and required photo evidence. No <c>StudentId</c>: a walk-in is a
-/// visitor arriving at school and is never tied to a student on the way in (VM-2 spec, Q-4).
+/// visitor arriving at school and is never tied to a student on the way in.
 /// </summary>
 public record CheckInVisitorRequest
 {
@@ -18,14 +18,13 @@ public record CheckInVisitorRequest
 
     /// <summary>
     /// What brings the visitor to the school — one line, enforced server-side (≤ 120 chars,
-    /// no line breaks). This is the field summarised when the visitor is followed up
-    /// (Q-1, 9b-4).
+    /// no line breaks). This is the field summarised when the visitor is followed up.
     /// </summary>
     public string Purpose { get; init; } = string.Empty;
 
     /// <summary>
     /// Required photo evidence of the visitor (jpeg / png, ≤ 2 MB). No signature — this is
-    /// the Q-12 amendment to 9b-4's consent model, which still governs the sign-in family flow.
+    /// an amendment to the consent model, which still governs the sign-in family flow.
     /// </summary>
     public IFormFile Photo { get; init; } = null!;
 }
@@ -58,8 +57,8 @@ public record VisitorLogQuery
 
 /// <summary>
 /// A compact row of the signed-in parent's own sign-in log — when and whom the visitor signed
-/// in to see. No <c>Purpose</c>, no guard photo, no timestamps beyond check-in/check-out
-/// (VM-2 spec). Newest first.
+/// in to see. No <c>Purpose</c>, no guard photo, no timestamps beyond check-in/check-out.
+/// Newest first.
 /// </summary>
 public record ParentVisitorLogEntryDto
 {

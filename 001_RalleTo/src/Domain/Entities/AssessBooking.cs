@@ -3,7 +3,7 @@ using RalleTo.Domain.Enums;
 namespace RalleTo.Domain.Entities;
 
 /// <summary>
-/// A scheduled slot. A cart becomes one row with several <see cref="AssessBookingLine"/> — the footprint is the union of all lines, computed once at commit so a busy/free recalculation is a single arithmetic pass (the model section 6.2 relies on).
+/// A scheduled slot. A cart becomes one row with several <see cref="AssessBookingLine"/> — the footprint is the union of all lines, computed once at commit so a busy/free recalculation is a single arithmetic pass.
 /// </summary>
 public class AssessBooking : BaseEntity
 {

@@ -60,7 +60,7 @@ public class AssessBookingSettings : BaseEntity
     /// <summary>SMS confirming a booking the minute it is made — on by default, since a customer who got no ping at all and only an email is the exact gap this feature exists to close. Falls back to email the same way the reminder does when a site has no SMS credit.</summary>
     public bool ConfirmBySms { get; set; } = true;
 
-    /// <summary>How payment is collected — bank, cash, or any other local payment available; the manual-collection path for payment.md section 14.</summary>
+    /// <summary>How payment is collected — bank, cash, or any other local payment available; the manual-collection path.</summary>
     public AssessBookingPaymentHandling PaymentHandling { get; set; }
     /// <summary>
     /// The manual-pay fields are shown to the guest as where to send money when collection is

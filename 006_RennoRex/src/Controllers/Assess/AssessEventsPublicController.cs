@@ -31,13 +31,13 @@ public class AssessEventsPublicController : ControllerBase
         _payments = payments;
     }
 
-    /// <summary>The event card for /e/{organisation}/{eventSlug} (AS6.2).</summary>
+    /// <summary>The event card for /e/{organisation}/{eventSlug}.</summary>
     [HttpGet("public/{organisation}/{eventSlug}")]
     public async Task<IActionResult> Info(
         string organisation, string eventSlug, CancellationToken cancellationToken)
         => Respond(await _events.PublicInfoAsync(organisation, eventSlug, cancellationToken));
 
-    /// <summary>Register a guest for a ticketed gathering (AS6.3). A paid
+    /// <summary>Register a guest for a ticketed gathering. A paid
     /// ticket reserves the spot and returns a Paystack handoff
     /// (`needsPayment` + `paymentUrl`).</summary>
     [HttpPost("public/{organisation}/{eventSlug}/register")]
@@ -74,82 +74,82 @@ public class AssessEventsPublicController : ControllerBase
         return Respond(outcome);
     }
 
-    /// <summary>Look up a guest's ticket + event by token (AS7.1).</summary>
+    /// <summary>Look up a guest's ticket + event by token.</summary>
     [HttpGet("ticket/{token}")]
     [AssessEventDoorRateLimit]
     public async Task<IActionResult> Ticket(string token, CancellationToken cancellationToken)
         => Respond(await _events.TicketAsync(token, cancellationToken));
 
-    /// <summary>Guest cancels their own ticket (AS6.7).</summary>
+    /// <summary>Guest cancels their own ticket.</summary>
     [HttpPost("ticket/{token}/cancel")]
     [AssessEventRegisterRateLimit]
     public async Task<IActionResult> CancelTicket(string token, CancellationToken cancellationToken)
         => Respond(await _events.CancelTicketAsync(token, cancellationToken));
 
-    /// <summary>Door gate (AS7.4): is this device approved for the door?</summary>
+    /// <summary>Door gate: is this device approved for the door?</summary>
     [HttpGet("door/{doorToken}/gate")]
     [AssessEventDoorRateLimit]
     public async Task<IActionResult> DoorGate(string doorToken, CancellationToken cancellationToken)
         => Respond(await _events.DoorGateAsync(doorToken, cancellationToken));
 
-    /// <summary>Door gate (AS7.4): re-send the gate-pass code.</summary>
+    /// <summary>Door gate: re-send the gate-pass code.</summary>
     [HttpPost("door/{doorToken}/request-code")]
     [AssessEventDoorCodeRateLimit]
     public async Task<IActionResult> DoorRequestCode(string doorToken, CancellationToken cancellationToken)
         => Respond(await _events.RequestDoorCodeAsync(doorToken, cancellationToken));
 
-    /// <summary>Door gate (AS7.4): verify the emailed code; issues the pass.</summary>
+    /// <summary>Door gate: verify the emailed code; issues the pass.</summary>
     [HttpPost("door/{doorToken}/verify-code")]
     [AssessEventDoorCodeRateLimit]
     public async Task<IActionResult> DoorVerifyCode(
         string doorToken, VerifyDoorCodeRequest request, CancellationToken cancellationToken)
         => Respond(await _events.VerifyDoorCodeAsync(doorToken, request?.Code ?? string.Empty, cancellationToken));
 
-    /// <summary>Door panel: the live guest list (AS5.1). Pass-scoped (AS7.4).</summary>
+    /// <summary>Door panel: the live guest list. Pass-scoped.</summary>
     [HttpGet("door/{doorToken}")]
     [AssessEventDoorRateLimit]
     public async Task<IActionResult> DoorInfo(string doorToken, CancellationToken cancellationToken)
         => NoPass(doorToken) ?? Respond(await _events.DoorInfoAsync(doorToken, cancellationToken));
 
-    /// <summary>Door panel: look up the guest holding this QR (AS5.2). Dry-run
-    /// — does no check-in. Pass-scoped (AS7.4).</summary>
+    /// <summary>Door panel: look up the guest holding this QR. Dry-run
+    /// — does no check-in. Pass-scoped.</summary>
     [HttpPost("door/{doorToken}/scan")]
     [AssessEventDoorRateLimit]
     public async Task<IActionResult> DoorScan(
         string doorToken, DoorScanRequest request, CancellationToken cancellationToken)
         => NoPass(doorToken) ?? Respond(await _events.DoorScanAsync(doorToken, request.Code, cancellationToken));
 
-    /// <summary>Door panel: manual guest search (AS5.4). Pass-scoped (AS7.4).</summary>
+    /// <summary>Door panel: manual guest search. Pass-scoped.</summary>
     [HttpGet("door/{doorToken}/search")]
     [AssessEventDoorRateLimit]
     public async Task<IActionResult> DoorSearch(
         string doorToken, [FromQuery] string? q, CancellationToken cancellationToken)
         => NoPass(doorToken) ?? Respond(await _events.DoorSearchAsync(doorToken, q, cancellationToken));
 
-    /// <summary>Door panel: check a guest in (AS5.3). Pass-scoped (AS7.4).</summary>
+    /// <summary>Door panel: check a guest in. Pass-scoped.</summary>
     [HttpPost("door/{doorToken}/guests/{registrationId:guid}/admit")]
     [AssessEventDoorRateLimit]
     public async Task<IActionResult> DoorAdmit(
         string doorToken, Guid registrationId, AdmitRequest? request, CancellationToken cancellationToken)
         => NoPass(doorToken) ?? Respond(await _events.DoorAdmitAsync(doorToken, registrationId, request ?? new AdmitRequest(), cancellationToken));
 
-    /// <summary>Door panel: undo a check-in (AS5.9). Attributed to the name
-    /// given in `by`. Pass-scoped (AS7.4).</summary>
+    /// <summary>Door panel: undo a check-in. Attributed to the name
+    /// given in `by`. Pass-scoped.</summary>
     [HttpPost("door/{doorToken}/guests/{registrationId:guid}/undo")]
     [AssessEventDoorRateLimit]
     public async Task<IActionResult> DoorUndo(
         string doorToken, Guid registrationId, [FromQuery] string? by, CancellationToken cancellationToken)
         => NoPass(doorToken) ?? Respond(await _events.DoorUndoAsync(doorToken, registrationId, by, cancellationToken));
 
-    /// <summary>Door panel: register a walk-up in-app and check them in (AS5.5).
-    /// Pass-scoped (AS7.4).</summary>
+    /// <summary>Door panel: register a walk-up in-app and check them in.
+    /// Pass-scoped.</summary>
     [HttpPost("door/{doorToken}/walk-in")]
     [AssessEventDoorRateLimit]
     public async Task<IActionResult> DoorWalkIn(
         string doorToken, DoorWalkInRequest request, CancellationToken cancellationToken)
         => NoPass(doorToken) ?? Respond(await _events.DoorWalkInAsync(doorToken, request, cancellationToken));
 
-    /// <summary>The pass check for every door endpoint (AS7.4).</summary>
+    /// <summary>The pass check for every door endpoint.</summary>
     private IActionResult? NoPass(string doorToken)
         => _events.DoorPassValid(doorToken, Request.Headers["X-Door-Pass"].ToString())
             ? null

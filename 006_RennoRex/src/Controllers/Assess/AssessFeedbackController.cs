@@ -3,7 +3,7 @@ using RalleTo.Application.Assess;
 
 namespace RennoRex.Controllers.Assess;
 
-/// <summary>AS-U2 product feedback. The member is the current user; the
+/// <summary>Product feedback. The member is the current user; the
 /// organisation comes from the token.</summary>
 [Route("assess/feedback")]
 public class AssessFeedbackController : AssessScopedControllerBase

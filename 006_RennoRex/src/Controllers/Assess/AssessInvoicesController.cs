@@ -6,7 +6,7 @@ using RalleTo.Application.Common;
 
 namespace RennoRex.Controllers.Assess;
 
-/// <summary>The organisation's own invoices (AS9.2) — billing for the work the
+/// <summary>The organisation's own invoices — billing for the work the
 /// organisation does with Assess, not billing inside Assess.
 ///
 /// Payment is collected online by `AssessInvoicesPublicController`.</summary>
@@ -26,7 +26,7 @@ public class AssessInvoicesController : AssessScopedControllerBase
         User.FindFirstValue(ClaimTypes.Name)
         ?? "Staff";
 
-    /// <summary>AS9.5: every invoice this organisation has issued. `assess.view` is
+    /// <summary>Every invoice this organisation has issued. `assess.view` is
     /// enough to look; issuing sits behind `assess.author`.</summary>
     [HttpGet]
     public async Task<IActionResult> List(
@@ -45,13 +45,13 @@ public class AssessInvoicesController : AssessScopedControllerBase
     public async Task<IActionResult> Get(Guid id, CancellationToken cancellationToken)
         => Respond(await _invoices.GetAsync(CurrentOrganizationId, id, cancellationToken));
 
-    /// <summary>AS9.6: the organisation's own tax rates. Readable by anyone who can
+    /// <summary>The organisation's own tax rates. Readable by anyone who can
     /// see invoices; changing the list takes `assess.manage`.</summary>
     [HttpGet("tax-rates")]
     public async Task<IActionResult> TaxRates(CancellationToken cancellationToken)
         => Ok(await _invoices.TaxRatesAsync(CurrentOrganizationId, cancellationToken));
 
-    /// <summary>Add a tax rate (AS9.6).</summary>
+    /// <summary>Add a tax rate.</summary>
     [HttpPost("tax-rates")]
     [HasPermission("assess.manage")]
     public async Task<IActionResult> CreateTaxRate(
@@ -65,7 +65,7 @@ public class AssessInvoicesController : AssessScopedControllerBase
         Guid id, SaveTaxRateRequest request, CancellationToken cancellationToken)
         => Respond(await _invoices.SaveTaxRateAsync(CurrentOrganizationId, id, request, cancellationToken));
 
-    /// <summary>Retire a tax rate (AS9.6).</summary>
+    /// <summary>Retire a tax rate.</summary>
     [HttpDelete("tax-rates/{id:guid}")]
     [HasPermission("assess.manage")]
     public async Task<IActionResult> DeleteTaxRate(Guid id, CancellationToken cancellationToken)
@@ -87,13 +87,13 @@ public class AssessInvoicesController : AssessScopedControllerBase
             : NotFound(new { errors = result.Errors });
     }
 
-    /// <summary>AS9.7: raise an invoice.</summary>
+    /// <summary>Raise an invoice.</summary>
     [HttpPost]
     [HasPermission("assess.author")]
     public async Task<IActionResult> Create(SaveInvoiceRequest request, CancellationToken cancellationToken)
         => Respond(await _invoices.CreateAsync(CurrentOrganizationId, request, CurrentUserName, CurrentUserId, cancellationToken));
 
-    /// <summary>Edit an invoice (AS9.7).</summary>
+    /// <summary>Edit an invoice.</summary>
     [HttpPut("{id:guid}")]
     [HasPermission("assess.author")]
     public async Task<IActionResult> Update(Guid id, SaveInvoiceRequest request, CancellationToken cancellationToken)
@@ -110,26 +110,26 @@ public class AssessInvoicesController : AssessScopedControllerBase
         return result.Succeeded ? NoContent() : BadRequest(new { errors = result.Errors });
     }
 
-    /// <summary>AS9.8: send an invoice out to the client.</summary>
+    /// <summary>Send an invoice out to the client.</summary>
     [HttpPost("{id:guid}/send")]
     [HasPermission("assess.author")]
     public async Task<IActionResult> Send(Guid id, CancellationToken cancellationToken)
         => Respond(await _invoices.SendAsync(CurrentOrganizationId, id, CurrentUserName, CurrentUserId, cancellationToken));
 
-    /// <summary>Void an invoice with a reason (AS9.8).</summary>
+    /// <summary>Void an invoice with a reason.</summary>
     [HttpPost("{id:guid}/void")]
     [HasPermission("assess.author")]
     public async Task<IActionResult> Void(Guid id, VoidInvoiceRequest request, CancellationToken cancellationToken)
         => Respond(await _invoices.VoidAsync(CurrentOrganizationId, id, request.Reason, CurrentUserName, CurrentUserId, cancellationToken));
 
-    /// <summary>AS9.8: record a payment by hand — a cheque, cash, a bank transfer.</summary>
+    /// <summary>Record a payment by hand — a cheque, cash, a bank transfer.</summary>
     [HttpPost("{id:guid}/payments")]
     [HasPermission("assess.author")]
     public async Task<IActionResult> RecordPayment(
         Guid id, RecordInvoicePaymentRequest request, CancellationToken cancellationToken)
         => Respond(await _invoices.RecordPaymentAsync(CurrentOrganizationId, id, request, CurrentUserName, CurrentUserId, cancellationToken));
 
-    /// <summary>AS9.8: take a mis-keyed payment back off an invoice. Manage-level,
+    /// <summary>Take a mis-keyed payment back off an invoice. Manage-level,
     /// because un-recording reverses a settlement.</summary>
     [HttpDelete("{id:guid}/payments/{paymentId:guid}")]
     [HasPermission("assess.manage")]

@@ -5,7 +5,7 @@ using RalleTo.Application.Assess;
 
 namespace RennoRex.Controllers.Assess;
 
-/// <summary>AS9.8: an invoice at `/i/{token}`. The token in the link is the whole
+/// <summary>An invoice at `/i/{token}`. The token in the link is the whole
 /// credential; staff work from the authenticated controller.</summary>
 [ApiController]
 [AllowAnonymous]
@@ -29,7 +29,7 @@ public class AssessInvoicesPublicController : ControllerBase
     public async Task<IActionResult> Get(string token, CancellationToken cancellationToken)
         => Respond(await _invoices.ByTokenAsync(token, cancellationToken));
 
-    /// <summary>AS9.8: the invoice as a PDF.</summary>
+    /// <summary>The invoice as a PDF.</summary>
     [HttpGet("{token}/pdf")]
     [AssessBookingReadRateLimit]
     public async Task<IActionResult> Pdf(string token, CancellationToken cancellationToken)
@@ -62,7 +62,7 @@ public class AssessInvoicesPublicController : ControllerBase
         return Respond(outcome);
     }
 
-    /// <summary>AS9.8: pay the balance, or part of it.</summary>
+    /// <summary>Pay the balance, or part of it.</summary>
     [HttpPost("{token}/pay")]
     [AssessPaymentStartRateLimit]
     public async Task<IActionResult> Pay(

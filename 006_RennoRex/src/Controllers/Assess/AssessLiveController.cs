@@ -6,9 +6,9 @@ using RalleTo.Application.Common;
 
 namespace RennoRex.Controllers.Assess;
 
-/// <summary>The live-ops roster (P16.4, DV-275): who is on the paper, when each
-/// clock stops, with the two staff controls — extend a candidate's time (P16.6)
-/// and end their paper (P16.7).</summary>
+/// <summary>The live-ops roster: who is on the paper, when each
+/// clock stops, with the two staff controls — extend a candidate's time
+/// and end their paper.</summary>
 [Route("assess/sittings/{sittingId:guid}/live")]
 [HasPermission("assess.view")]
 public class AssessLiveController : AssessScopedControllerBase

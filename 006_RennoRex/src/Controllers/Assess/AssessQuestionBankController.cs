@@ -4,8 +4,8 @@ using RalleTo.Application.Assess;
 
 namespace RennoRex.Controllers.Assess;
 
-/// <summary>The organisation's question bank — the reusable pool of items a sitting selects from
-/// (docs/prd/epic-renvovex-assess.md). Listing is open to anyone with assess access; adding and
+/// <summary>The organisation's question bank — the reusable pool of items a sitting selects from.
+/// Listing is open to anyone with assess access; adding and
 /// removing need the author permission.</summary>
 [Route("assess/question-bank")]
 [HasPermission("assess.view")]

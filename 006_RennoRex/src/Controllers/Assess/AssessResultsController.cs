@@ -6,8 +6,8 @@ using RalleTo.Application.Assess;
 namespace RennoRex.Controllers.Assess;
 
 /// <summary>A run's results and its marking — the final score, the answer-by-answer sheet, a marker's
-/// awards for the written answers, and sending a candidate round again
-/// (docs/prd/epic-renvovex-assess.md). Nested under the sitting it belongs to.</summary>
+/// awards for the written answers, and sending a candidate round again.
+/// Nested under the sitting it belongs to.</summary>
 [Route("assess/sittings/{sittingId:guid}/results")]
 [HasPermission("assess.view")]
 public class AssessResultsController(IAssessResultsService results) : AssessScopedControllerBase

@@ -7,7 +7,7 @@ using RalleTo.Application.Common;
 namespace RennoRex.Controllers.Assess;
 
 /// <summary>The organisation's RenvovexAssess workspace — their URL, their brand and the theme a
-/// candidate's test runs in (docs/prd/epic-renvovex-assess.md).</summary>
+/// candidate's test runs in.</summary>
 [Route("assess/organisation")]
 [HasPermission("assess.view")]
 public class AssessSettingsController(IAssessSettingsService settings) : AssessScopedControllerBase
