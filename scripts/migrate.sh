@@ -4,16 +4,16 @@
 #
 # Usage: scripts/migrate.sh [connection-string] [target-migration]
 #   connection-string  defaults to $ConnectionStrings__DefaultConnection, then to
-#                      ConnectionStrings:DefaultConnection in 006_RennoRex/appsettings.json
+#                      ConnectionStrings:DefaultConnection in RennoRex/appsettings.json
 #   target-migration   migrate up or down to this migration (e.g. FirstMigration); default: the latest
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
 conn="${1:-${ConnectionStrings__DefaultConnection:-}}"
 if [ -z "$conn" ]; then
-  conn="$(python3 -c 'import json; print(json.load(open("006_RennoRex/appsettings.json"))["ConnectionStrings"]["DefaultConnection"])')"
+  conn="$(python3 -c 'import json; print(json.load(open("RennoRex/appsettings.json"))["ConnectionStrings"]["DefaultConnection"])')"
 fi
 
 dotnet tool restore >/dev/null
-dotnet restore 004_ZalraNex/ZalraNex.csproj >/dev/null
-dotnet ef database update ${2:+"$2"} --project 004_ZalraNex/ZalraNex.csproj --context AppDbContext --connection "$conn"
+dotnet restore ZalraNex/ZalraNex.csproj >/dev/null
+dotnet ef database update ${2:+"$2"} --project ZalraNex/ZalraNex.csproj --context AppDbContext --connection "$conn"

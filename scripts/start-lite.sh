@@ -6,5 +6,5 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 case "$(uname -s)" in
   Linux) exec dotnet run --project stubs/ZenbeZo.Host.Launcher/ZenbeZo.Host.Launcher.csproj ;;
-  *) exec dotnet run --project 002_ZenbeZoHost/ZenbeZo.Host.csproj ;;
+  *) exec dotnet run --project ZenbeZo.Host/ZenbeZo.Host.csproj ;;
 esac

@@ -5,4 +5,4 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/services.sh
 bash scripts/migrate.sh
-exec dotnet run --project 006_RennoRex/RennoRex.csproj --urls "${RENNOREX_URLS:-http://127.0.0.1:5080}"
+exec dotnet run --project RennoRex/RennoRex.csproj --urls "${RENNOREX_URLS:-http://127.0.0.1:5080}"

@@ -15,7 +15,7 @@ public static class Outside
 {
     private static readonly HttpClient Http = new() { BaseAddress = new Uri("http://127.0.0.1:5999/") };
 
-    /// <summary>The Paystack secret in 006_RennoRex/appsettings.json, which the webhook signature is keyed with.</summary>
+    /// <summary>The Paystack secret in RennoRex/appsettings.json, which the webhook signature is keyed with.</summary>
     public const string PaystackSecret = "sk_local";
 
     /// <summary>The mail to <paramref name="to"/>, oldest first, once at least <paramref name="count"/> have arrived.</summary>
