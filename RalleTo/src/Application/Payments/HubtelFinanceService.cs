@@ -329,7 +329,7 @@ public class HubtelFinanceService : IHubtelFinanceService
                     await FinalizeSendAsync(txn.ClientReference, success: true, transactionStatus.TransactionId, null, cancellationToken);
                     updated++;
                 }
-                else if (IsFailureStatus(transactionStatus.TransactionStatus) && txn.Status != HubtelTransactionStatus.Failed)
+                else if (IsFailureStatus(transactionStatus.TransactionStatus))
                 {
                     await FinalizeSendAsync(txn.ClientReference, success: false, transactionStatus.TransactionId, transactionStatus.TransactionStatus, cancellationToken);
                     updated++;
