@@ -310,8 +310,7 @@ public static class ContainerExtensions
 
     public static IContainer ShowEntire(this IContainer container) => container.Attach(new ShowEntire());
 
-    public static IContainer EnsureSpace(this IContainer container, float minHeight = 150) =>
-        container.Attach(new EnsureSpace { MinHeight = minHeight });
+    public static IContainer EnsureSpace(this IContainer container) => container.Attach(new EnsureSpace());
 
     public static IContainer Rotate(this IContainer container, float degrees) =>
         container.Attach(new Rotate { Degrees = degrees });

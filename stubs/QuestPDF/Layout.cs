@@ -143,7 +143,7 @@ internal sealed class ShowEntire : Slot
 /// with at least that much room, or on a fresh page, the child may be split across pages.
 internal sealed class EnsureSpace : Slot
 {
-    public float MinHeight;
+    private const float MinHeight = 150;
 
     public override Plan Measure(float width, float height)
     {
