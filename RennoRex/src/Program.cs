@@ -267,24 +267,29 @@ public class Program
                 app.Configuration["App:Host"]);
         }
 
-        // Pick up forwarded client IP, host, and scheme from the reverse proxy.
-        // The known network and proxy lists are cleared so the forwarded values are applied.
+        // Pick up forwarded client IP, host, and scheme from the reverse proxy: one on loopback or
+        // in ForwardedHeaders:KnownNetworks (e.g. Cloudflare's ranges); other callers' headers are ignored.
         var forwardedOptions = new ForwardedHeadersOptions
         {
             ForwardedHeaders = ForwardedHeaders.XForwardedFor
                              | ForwardedHeaders.XForwardedProto
                              | ForwardedHeaders.XForwardedHost
         };
-        forwardedOptions.KnownNetworks.Clear();
-        forwardedOptions.KnownProxies.Clear();
+        foreach (var network in app.Configuration.GetSection("ForwardedHeaders:KnownNetworks").Get<string[]>() ?? [])
+            forwardedOptions.KnownIPNetworks.Add(System.Net.IPNetwork.Parse(network));
         app.UseForwardedHeaders(forwardedOptions);
 
-        // Use Cloudflare's CF-Connecting-IP as the client address when it holds a valid IP.
-        // Applied after UseForwardedHeaders so it takes precedence over X-Forwarded-For.
+        // Use Cloudflare's CF-Connecting-IP as the client address when it holds a valid IP and the
+        // request came through a known proxy. Applied after UseForwardedHeaders so it takes precedence
+        // over X-Forwarded-For.
         app.Use(async (context, next) =>
         {
             var cfIp = context.Request.Headers["CF-Connecting-IP"].FirstOrDefault();
-            if (!string.IsNullOrWhiteSpace(cfIp) &&
+            var peer = context.Connection.RemoteIpAddress is { IsIPv4MappedToIPv6: true } mapped
+                ? mapped.MapToIPv4() : context.Connection.RemoteIpAddress;
+            if (peer is not null
+                && (forwardedOptions.KnownProxies.Contains(peer) || forwardedOptions.KnownIPNetworks.Any(n => n.Contains(peer)))
+                && !string.IsNullOrWhiteSpace(cfIp) &&
                 System.Net.IPAddress.TryParse(cfIp.Trim(), out var parsed))
             {
                 context.Connection.RemoteIpAddress = parsed;

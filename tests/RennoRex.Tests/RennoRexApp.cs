@@ -1,6 +1,9 @@
+using System.Net;
 using System.Text;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
 using StackExchange.Redis;
@@ -50,7 +53,8 @@ public class RennoRexApp : WebApplicationFactory<Program>, IAsyncLifetime
     }
 
     /// <summary>Runs the host as scripts/start-rennorex.sh does: in Production, where codes are texted to the phones they are for.</summary>
-    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseEnvironment("Production");
+    protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseEnvironment("Production")
+        .ConfigureServices(services => services.AddTransient<IStartupFilter, LoopbackPeer>());
 
     /// <summary>
     /// Every client calls from an address of its own (Cloudflare's CF-Connecting-IP, which RennoRex takes as the
@@ -75,6 +79,23 @@ public class RennoRexApp : WebApplicationFactory<Program>, IAsyncLifetime
         await connection.OpenAsync();
         await using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{_database}\" WITH (FORCE)", connection);
         await drop.ExecuteNonQueryAsync();
+    }
+
+    /// <summary>
+    /// The test server gives its requests no peer address; they come in as from loopback, as scripts/start-rennorex.sh's
+    /// callers (or a reverse proxy beside it) do, so that RennoRex believes their CF-Connecting-IP.
+    /// </summary>
+    private sealed class LoopbackPeer : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            app.Use((context, nextMiddleware) =>
+            {
+                context.Connection.RemoteIpAddress ??= IPAddress.Loopback;
+                return nextMiddleware(context);
+            });
+            next(app);
+        };
     }
 
     private sealed class Tee(TextWriter console, StringWriter log) : TextWriter
