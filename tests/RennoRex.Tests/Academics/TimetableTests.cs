@@ -99,6 +99,9 @@ public class TimetableTests(AcademicsApp app) : IClassFixture<AcademicsApp>
         });
         Assert.Equal(8, saved.GetArrayLength());
         Assert.Equal(8, (await app.GetAsync($"timetable/classes/{classA}?termId={app.TermId}")).GetArrayLength());
+        // Generating again counts the saved lessons: every subject has its weekly count, so nothing is added.
+        var again = await app.PostAsync($"timetable/classes/{classA}/generate", new { termId = app.TermId });
+        Assert.Equal((8, 0), (again.GetProperty("slots").GetArrayLength(), again.GetProperty("shortfalls").GetArrayLength()));
 
         var mathsSlot = slots.First(s => Str(s, "subjectName") == "Mathematics");
         var (day, period) = (mathsSlot.GetProperty("dayOfWeek").GetInt32(), mathsSlot.GetProperty("timetablePeriodId").GetGuid());

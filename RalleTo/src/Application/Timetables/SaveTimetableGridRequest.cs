@@ -42,7 +42,7 @@ public record TimetableGenerationShortfallDto
     /// <summary>How many lesson(s) the line asked for (its "Timetable per week" count).</summary>
     public int Requested { get; init; }
 
-    /// <summary>How many of those the generator actually placed (<c>&lt; Requested</c>).</summary>
+    /// <summary>How many of those the grid holds, already saved or placed by the generator (<c>&lt; Requested</c>).</summary>
     public int Placed { get; init; }
 }
 

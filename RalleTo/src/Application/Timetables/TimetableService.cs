@@ -837,9 +837,10 @@ public partial class TimetableService : ITimetableService
 
         // The generator is unseeded, so two calls with the same data can give different layouts.
         var random = new Random();
-        // Each count goes down by one per placed period and never below zero, because a subject at
-        // zero is skipped.
-        var remaining = candidates.ToDictionary(cs => cs.Id, cs => cs.WeeklyFrequency);
+        // Each count starts less the periods the subject already has, goes down by one per placed
+        // period and never below zero, because a subject at zero is skipped.
+        var remaining = candidates.ToDictionary(cs => cs.Id,
+            cs => Math.Max(0, cs.WeeklyFrequency - existing.Count(s => s.ClassSubjectId == cs.Id)));
         var filledThisRun = new Dictionary<(int day, Guid periodId), Guid>();
         // New slots are only built here and returned. This method does not add them to _db.
         var proposed = new List<TimetableSlot>();
