@@ -344,6 +344,7 @@ public class ConsoleCatalogTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         var left = Items(await ReadAsync(await Platform.GetAsync("/platform/testimonials?pageSize=100"))).Select(t => t.GetProperty("id").GetGuid()).ToList();
         Assert.DoesNotContain(ids[2], left);
+        Assert.Equal(ids.Take(2), left.Where(ids.Contains));
     }
 
     [Fact]

@@ -67,7 +67,7 @@ public class TestimonialService : ITestimonialService
                 testimonial => testimonial.SchoolId,
                 school => school.Id,
                 (testimonial, school) => new { testimonial, SchoolName = school.Name })
-            .OrderByDescending(x => x.testimonial.CreatedAt);
+            .OrderBy(x => x.testimonial.CreatedAt);
 
         // The count runs on the same joined query as the page, so TotalCount matches what paging
         // can reach.
