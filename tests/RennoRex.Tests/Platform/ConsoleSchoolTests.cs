@@ -263,11 +263,13 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
     [Fact]
     public async Task Owner_approves_a_purge_and_the_school_is_suspended_until_it_runs()
     {
-        var id = await app.AddSchoolAsync("Purged");
+        var (id, _, admin) = await app.AddSchoolWithAdminAsync("Purged");
+        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("/auth/me")).StatusCode);
 
         var approved = await ReadAsync(await Platform.PostAsJsonAsync($"/platform/schools/{id}/approve-purge", app.OwnerReauth()));
 
         Assert.False((await SchoolAsync(id)).GetProperty("isActive").GetBoolean());
+        Assert.Equal(HttpStatusCode.Unauthorized, (await admin.GetAsync("/auth/me")).StatusCode);
         var current = await ReadAsync(await Platform.GetAsync($"/platform/schools/{id}/deletion-requests/current"));
         Assert.Equal((approved.GetProperty("id").GetGuid(), "Pending", "PlatformDirect"), (current.GetProperty("id").GetGuid(), current.GetProperty("status").GetString(), current.GetProperty("origin").GetString()));
         Assert.NotEqual(JsonValueKind.Null, current.GetProperty("approvedForPurgeAt").ValueKind);

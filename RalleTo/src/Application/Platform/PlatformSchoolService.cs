@@ -400,6 +400,7 @@ public class PlatformSchoolService : IPlatformSchoolService
         // A single save commits the new or approved request together with the suspension, so
         // neither can be stored without the other.
         await _db.SaveChangesAsync(cancellationToken);
+        await _epochs.BumpSchoolAsync(school.Id);
 
         await _notifier.NotifyAsync(
             "school.deletion_approved",
