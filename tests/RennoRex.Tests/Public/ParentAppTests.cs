@@ -172,6 +172,16 @@ public class ParentAppTests(ParentApp app) : IClassFixture<ParentApp>
         Assert.Equal(studentId, child.GetProperty("studentId").GetGuid());
         Assert.Equal("Mother", child.GetProperty("relationship").GetString());
         await Outside.MailAsync($"alerts-{app.Tag}@school.test", "Parent portal: Akosua Mensah linked to Kojo Mensah");
+
+        // A parent the school deactivated is refused here as at the phone sign-in.
+        var fatherPhone = Outside.NewPhone();
+        var yaw = await app.AddStudentAsync(app.ClassId, "Yaw", fields: new() { ["FatherName"] = "Kwame Mensah", ["FatherNumber"] = fatherPhone });
+        var (father, _) = await app.AddParentAsync(fatherPhone, [Id(yaw)]);
+        await ReadAsync(await app.Admin.PostAsync(app.School($"parents/{Id(father)}/deactivate"), null));
+        var claim = new { AdmissionNumber = yaw.GetProperty("admissionNumber").GetString(), PhoneNumber = fatherPhone };
+        await ReadAsync(await client.PostAsJsonAsync("/parent/auth/claim/request-otp", claim));
+        var deactivated = await app.NewClient().PostAsJsonAsync("/parent/auth/claim/verify-otp", new { claim.AdmissionNumber, claim.PhoneNumber, Code = await Outside.CodeTextedToAsync(fatherPhone, "verification code") });
+        Assert.Equal(HttpStatusCode.Unauthorized, deactivated.StatusCode);
     }
 
     [Fact]

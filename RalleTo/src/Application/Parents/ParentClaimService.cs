@@ -116,6 +116,8 @@ public class ParentClaimService : IParentClaimService
 
         // One parent per phone, platform-wide: sign in by phone or create it on first use.
         var parent = await _db.Parents.FirstOrDefaultAsync(p => p.PhoneNumber == phone, cancellationToken);
+        if (parent is { IsActive: false })
+            return Result<Parent>.Failure("Your account is inactive. Please contact your school administrator.");
         var isNewParentAccount = parent is null;
         if (parent is null)
         {
