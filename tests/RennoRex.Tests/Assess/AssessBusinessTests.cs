@@ -43,7 +43,7 @@ public class AssessBusinessTests(AssessApp app)
         var created = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/events", new
         {
             Title = "Open day " + app.Tag, StartsAt = DateTimeOffset.UtcNow.AddDays(7), VenueName = "Main hall", Capacity = 50,
-            MaxGuestsPerRegistration = 2, RequirePhone = false, TicketTypes = new[] { new { Name = "General", PriceMinor = 0L } },
+            MaxGuestsPerRegistration = 2, RequirePhone = false, TicketTypes = new[] { new { Name = "General", PriceMinor = 0L, Quantity = 10 } },
         }));
         var id = created.GetProperty("id").GetGuid();
         var published = await ReadAsync(await app.Owner.PostAsync($"/assess/events/{id}/publish", null));
@@ -63,6 +63,8 @@ public class AssessBusinessTests(AssessApp app)
 
         var ticket = await ReadAsync(await guest.GetAsync($"/assess/events/ticket/{registered.GetProperty("token").GetString()}"));
         Assert.Equal(2, ticket.GetProperty("places").GetInt32());
+        // The guest brought one more: two of the ten places are taken.
+        Assert.Equal(8, (await ReadAsync(await app.Owner.GetAsync($"/assess/events/{id}"))).GetProperty("ticketInfo")[0].GetProperty("left").GetInt32());
         var registration = Assert.Single((await ReadAsync(await app.Owner.GetAsync($"/assess/events/{id}/registrations"))).GetProperty("items").EnumerateArray());
         Assert.Equal(ticket.GetProperty("code").GetString(), registration.GetProperty("ticketCode").GetString());
 

@@ -53,9 +53,9 @@ public partial class AssessEventService : IAssessEventService
         dto.TicketInfo = e.TicketTypes.OrderBy(t => t.SortOrder)
             .Select(t =>
             {
-                // Every registration on this ticket type counts as taken here, whatever its status
-                // or guest count.
-                var taken = regs.Count(r => r.TicketTypeId == t.Id);
+                // The places taken on this ticket type, counted as PlacesByTypeAsync counts them: each
+                // going or payment-pending registration with its guests.
+                var taken = regs.Where(r => r.TicketTypeId == t.Id && (r.Status == AssessRegistrationStatus.Going || r.Status == AssessRegistrationStatus.PendingPayment)).Sum(r => 1 + r.Guests);
                 return new AssessEventTicketTypeInfoDto
                 {
                     Name = t.Name,
