@@ -40,10 +40,12 @@ public class AssessBusinessTests(AssessApp app)
     [Fact]
     public async Task Event_is_published_a_guest_registers_gets_a_ticket_and_is_admitted()
     {
+        (await app.Owner.PostAsync("/assess/wallet/terms", null)).EnsureSuccessStatusCode();
         var created = await ReadAsync(await app.Owner.PostAsJsonAsync("/assess/events", new
         {
             Title = "Open day " + app.Tag, StartsAt = DateTimeOffset.UtcNow.AddDays(7), VenueName = "Main hall", Capacity = 50,
-            MaxGuestsPerRegistration = 2, RequirePhone = false, TicketTypes = new[] { new { Name = "General", PriceMinor = 0L, Quantity = 10 } },
+            MaxGuestsPerRegistration = 2, RequirePhone = false,
+            TicketTypes = new[] { new { Name = "General", PriceMinor = 0L, Quantity = 10 }, new { Name = "Reserved", PriceMinor = 2000L, Quantity = 10 } },
         }));
         var id = created.GetProperty("id").GetGuid();
         var published = await ReadAsync(await app.Owner.PostAsync($"/assess/events/{id}/publish", null));
@@ -74,6 +76,14 @@ public class AssessBusinessTests(AssessApp app)
         Assert.Equal(2, counts.GetProperty("going").GetInt32());
         Assert.Equal(2, counts.GetProperty("admitted").GetInt32());
         Assert.Equal(2, (await ReadAsync(await guest.GetAsync($"/assess/events/ticket/{registered.GetProperty("token").GetString()}"))).GetProperty("admittedCount").GetInt32());
+
+        // A paid ticket still waiting for its payment has no ticket to send again.
+        var pending = await ReadAsync(await app.NewClient().PostAsJsonAsync(eventPath + "/register", new
+        {
+            Name = "Kofi Payer", Email = $"payer-{app.Tag}@assess.test", TicketTypeId = info.GetProperty("ticketTypes")[1].GetProperty("id").GetGuid(), SchoolApp.TurnstileToken,
+        }));
+        Assert.True(pending.GetProperty("needsPayment").GetBoolean());
+        Assert.Equal(HttpStatusCode.BadRequest, (await app.Owner.PostAsync($"/assess/events/{id}/registrations/{pending.GetProperty("registrationId")}/resend", null)).StatusCode);
     }
 
     [Fact]

@@ -322,6 +322,10 @@ public partial class AssessEventService : IAssessEventService
         {
             return Result.Failure("This registration was cancelled.");
         }
+        if (reg.Status == AssessRegistrationStatus.PendingPayment)
+        {
+            return Result.Failure("This registration is still waiting for payment.");
+        }
 
         var ev = await _db.AssessEvents.AsNoTracking().FirstAsync(x => x.Id == id, cancellationToken);
         // A waitlisted person gets the waitlist mail again, not a ticket.
