@@ -194,12 +194,6 @@ public class HubtelCommissionInvoiceJob
                     continue;
                 }
 
-                // Moving the cutoff to now makes the rows just counted fall before it, so the next
-                // run skips them. The change is only saved by the single SaveChangesAsync after
-                // the loop. If a later step in this iteration throws, the new cutoff stays tracked
-                // and is still saved.
-                school.LastHubtelCommissionInvoicedAt = now;
-
                 // The invoice period runs from the earliest to the latest row date across all
                 // three sources, not from the cutoff.
                 var periodFrom = DateOnly.FromDateTime(rows.Min(r => r.Date));
@@ -209,6 +203,12 @@ public class HubtelCommissionInvoiceJob
                 var dueAt = now.AddDays(7);
                 var invoice = await _invoices.CreateCommissionInvoiceAsync(
                     school, platformProvider, amountMajor, periodFrom, periodTo, dueAt, cancellationToken);
+
+                // Moving the cutoff to now makes the rows just counted fall before it, so the next
+                // run skips them. It moves only once the invoice exists: if creating the invoice
+                // throws, the cutoff stays and the same rows are counted again next run. If a later
+                // step in this iteration throws, the new cutoff stays tracked and is still saved.
+                school.LastHubtelCommissionInvoicedAt = now;
 
                 await _activityLogger.LogAsync(
                     school.Id,

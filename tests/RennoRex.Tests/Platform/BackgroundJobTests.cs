@@ -507,11 +507,15 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
     {
         var (reference, _, _) = await StoreOrderAsync(3);
         var (admissionPaid, shopPaid) = (DateTimeOffset.UtcNow.AddDays(-3), DateTimeOffset.UtcNow.AddDays(-1));
+        // A school with no email of its own, which Paystack refuses as a customer, so its invoice cannot be made yet.
+        var noEmail = await app.AddSchoolAsync("Commission No Email");
         // Admission and shop payments are only ever started through Paystack; Hubtel ones are made here as Hubtel would have confirmed them.
         await app.DbAsync(async db =>
         {
             db.AdmissionFormPayments.Add(new AdmissionFormPayment { SchoolId = app.SchoolId, ReferenceNo = "adm-c-" + app.Tag, PayerEmail = "payer@home.test", PayerPhone = Outside.NewPhone(), AmountPaid = 40_000, Status = AdmissionPaymentStatus.Success, Provider = PaymentProvider.Hubtel, PaidAt = admissionPaid });
+            db.AdmissionFormPayments.Add(new AdmissionFormPayment { SchoolId = noEmail, ReferenceNo = "adm-n-" + app.Tag, PayerEmail = "payer@home.test", PayerPhone = Outside.NewPhone(), AmountPaid = 200_000, Status = AdmissionPaymentStatus.Success, Provider = PaymentProvider.Hubtel, PaidAt = admissionPaid });
             await db.SaveChangesAsync();
+            await db.Schools.Where(s => s.Id == noEmail).ExecuteUpdateAsync(s => s.SetProperty(x => x.Email, (string?)null));
             await db.InventoryOrders.Where(o => o.ReferenceNo == reference).ExecuteUpdateAsync(o => o
                 .SetProperty(x => x.Status, InventoryOrderStatus.Paid).SetProperty(x => x.Provider, PaymentProvider.Hubtel).SetProperty(x => x.PaidAt, shopPaid));
         });
@@ -525,6 +529,11 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
         var invoice = (await ReadAsync(Platform.GetAsync($"/platform/schools/{app.SchoolId}/invoices"))).GetProperty("items").EnumerateArray()
             .Single(i => mail.GetProperty("html").GetString()!.Contains(i.GetProperty("paymentUrl").GetString()!));
         Assert.Equal(1220L, invoice.GetProperty("amount").GetInt64());
+
+        // Once the school has an email, the next run invoices what it owed all along: GHS 2,000.00 owes 50.00 - 20.00.
+        await app.DbAsync(db => db.Schools.Where(s => s.Id == noEmail).ExecuteUpdateAsync(s => s.SetProperty(x => x.Email, app.SlugOf("Commission No Email") + "@school.test")));
+        await app.RunJobsAsync("hubtel-commission-invoice-job");
+        Assert.Equal([3000L], await app.DbAsync(db => db.Invoices.Where(i => i.SchoolId == noEmail && i.Type == InvoiceType.HubtelCommission).Select(i => i.Amount).ToListAsync()));
     }
 
     [Fact]
