@@ -119,17 +119,14 @@ public class HubtelCommissionInvoiceJob
                 // With no earlier invoice, MinValue lets every Hubtel payment the school has ever
                 // had count.
                 var cutoff = school.LastHubtelCommissionInvoicedAt ?? DateTimeOffset.MinValue;
-                // Fee payments store only a date, so the cutoff is cut down to its UTC day. A fee
-                // payment dated the same day as the last invoice is left out for good, because the
-                // comparison below is strictly greater.
-                var cutoffDate = cutoff == DateTimeOffset.MinValue
-                    ? DateOnly.MinValue
-                    : DateOnly.FromDateTime(cutoff.UtcDateTime);
-
+                // Fee payments store only a date, so they are matched by when they were recorded,
+                // against the full cutoff time. One recorded after this run began waits for the
+                // next run, whose cutoff is this run's start.
                 var payments = await _db.FeePayments
                     .Where(p => p.SchoolId == school.Id
                         && p.Provider == PaymentProvider.Hubtel
-                        && p.PaymentDate > cutoffDate)
+                        && p.CreatedAt > cutoff
+                        && p.CreatedAt <= now)
                     .Select(p => new { p.AmountPaid, Date = p.PaymentDate.ToDateTime(TimeOnly.MinValue) })
                     .ToListAsync(cancellationToken);
 

@@ -530,10 +530,18 @@ public class BackgroundJobTests(PlatformApp app) : IClassFixture<PlatformApp>
             .Single(i => mail.GetProperty("html").GetString()!.Contains(i.GetProperty("paymentUrl").GetString()!));
         Assert.Equal(1220L, invoice.GetProperty("amount").GetInt64());
 
+        // A Hubtel fee payment recorded after that run, on the same day, is billed on the next run: GHS 1,200.00 owes 30.00 - 20.00.
+        var classId = await app.AddClassAsync("Hubtel fees " + app.Tag);
+        var student = Id(await app.AddStudentAsync(classId, "Kojo"));
+        var category = Id(await ReadAsync(app.Admin.PostAsJsonAsync(app.School("fee-categories"), new { Name = "Hubtel fees " + app.Tag })));
+        await ReadAsync(app.Admin.PostAsJsonAsync(app.School("fee-templates"), new { FeeCategoryId = category, app.AcademicYearId, TermId = app.TermIds[0], Amount = 1200m, ClassRoomIds = new[] { classId } }));
+        var bill = (await ReadAsync(app.Admin.GetAsync(app.School($"bills?pageSize=100&feeCategoryId={category}")))).GetProperty("items").EnumerateArray().Single(b => b.GetProperty("studentId").GetGuid() == student);
+        await ReadAsync(app.Admin.PostAsJsonAsync(app.School("payments"), new { StudentBillId = Id(bill), AmountPaid = 1200m, Method = "Online", Provider = "Hubtel" }));
         // Once the school has an email, the next run invoices what it owed all along: GHS 2,000.00 owes 50.00 - 20.00.
         await app.DbAsync(db => db.Schools.Where(s => s.Id == noEmail).ExecuteUpdateAsync(s => s.SetProperty(x => x.Email, app.SlugOf("Commission No Email") + "@school.test")));
         await app.RunJobsAsync("hubtel-commission-invoice-job");
         Assert.Equal([3000L], await app.DbAsync(db => db.Invoices.Where(i => i.SchoolId == noEmail && i.Type == InvoiceType.HubtelCommission).Select(i => i.Amount).ToListAsync()));
+        Assert.Contains(1000L, await app.DbAsync(db => db.Invoices.Where(i => i.SchoolId == app.SchoolId && i.Type == InvoiceType.HubtelCommission).Select(i => i.Amount).ToListAsync()));
     }
 
     [Fact]
