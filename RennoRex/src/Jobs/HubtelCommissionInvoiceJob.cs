@@ -135,12 +135,14 @@ public class HubtelCommissionInvoiceJob
                 // invoice as per-student fee payments: it's still money
                 // Hubtel held on the school's behalf that Renvovex owes its
                 // platform-fee commission on. Paid-but-unfulfilled shop
-                // orders count too.
+                // orders count too. Like fee payments, one paid after this
+                // run began waits for the next run.
                 var admissionLetterPayments = (await _db.AdmissionFormPayments
                     .Where(p => p.SchoolId == school.Id
                         && p.Provider == PaymentProvider.Hubtel
                         && p.Status == AdmissionPaymentStatus.Success
-                        && p.PaidAt > cutoff)
+                        && p.PaidAt > cutoff
+                        && p.PaidAt <= now)
                     .Select(p => new { p.AmountPaid, p.PaidAt })
                     .ToListAsync(cancellationToken))
                     .Select(p => new { p.AmountPaid, Date = p.PaidAt!.Value.UtcDateTime });
@@ -150,7 +152,8 @@ public class HubtelCommissionInvoiceJob
                         && o.Provider == PaymentProvider.Hubtel
                         && (o.Status == InventoryOrderStatus.Paid
                             || o.Status == InventoryOrderStatus.Fulfilled)
-                        && o.PaidAt > cutoff)
+                        && o.PaidAt > cutoff
+                        && o.PaidAt <= now)
                     .Select(o => new { AmountPaid = o.TotalMinor, o.PaidAt })
                     .ToListAsync(cancellationToken))
                     .Select(o => new { o.AmountPaid, Date = o.PaidAt!.Value.UtcDateTime });
