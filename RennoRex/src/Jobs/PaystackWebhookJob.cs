@@ -223,11 +223,11 @@ public class PaystackWebhookJob
                         var slugResult = await _services.GetRequiredService<ISchoolOnboardingService>().FinalizePaidAsync(slugOnboardingId, inv.Reference, ct);
                         if (!slugResult.Succeeded)
                         {
+                            // As with invoice.paid, a failed finalize returns before PaidAt is set,
+                            // so a redelivered charge.success for this slug can retry the onboarding.
                             _logger.LogWarning("FinalizePaid failed for onboarding {OnboardingId}: {Errors}", slugOnboardingId, string.Join("; ", slugResult.Errors));
+                            return;
                         }
-                        // PaidAt is set even when FinalizePaid reports failure. A redelivered
-                        // charge.success for this slug then skips finalization, so a failure is
-                        // only recorded in the warning log.
                         inv.PaidAt = slugPaidAt;
                         await _db.SaveChangesAsync(ct);
                     }
@@ -355,7 +355,7 @@ public class PaystackWebhookJob
                     var finalizeResult = await _services.GetRequiredService<ISchoolOnboardingService>().FinalizePaidAsync(invOnboardingId, invoice.Reference, ct);
                     if (!finalizeResult.Succeeded)
                     {
-                        // Unlike the slug path in charge.success, a failed finalize returns before
+                        // As in the slug path of charge.success, a failed finalize returns before
                         // PaidAt is set. A later invoice.paid for the same invoice can therefore
                         // retry the onboarding.
                         _logger.LogWarning("Onboarding finalize failed for {ObId}: {Errors}", invOnboardingId, string.Join("; ", finalizeResult.Errors));

@@ -1,7 +1,10 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Hangfire;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using RennoRex.Jobs;
 using static RennoRex.Tests.SchoolApp;
 
 namespace RennoRex.Tests.Platform;
@@ -16,11 +19,11 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
 {
     private HttpClient Platform => app.Platform;
 
-    private object NewSchool(string name, object status, string domain = "", bool? customDomains = null, bool schoolEmail = true) => new
+    private object NewSchool(string name, object status, string domain = "", bool? customDomains = null, bool schoolEmail = true, Guid? planId = null) => new
     {
         Name = $"{name} {app.Tag}", Slug = $"{name.ToLowerInvariant().Replace(' ', '-')}-{app.Tag}", Email = schoolEmail ? $"{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant() : null,
         Phone = Outside.NewPhone(), Address = "5 Market Street, Tamale", Motto = "Together", AdminEmail = $"head.{name.Replace(' ', '.')}-{app.Tag}@school.test".ToLowerInvariant(),
-        AdminPhone = Outside.NewPhone(), app.PlanId, SubscriptionStatus = status, Domain = domain, CustomDomainEnabledOverride = customDomains,
+        AdminPhone = Outside.NewPhone(), PlanId = planId ?? app.PlanId, SubscriptionStatus = status, Domain = domain, CustomDomainEnabledOverride = customDomains,
     };
 
     private async Task<JsonElement> SchoolAsync(Guid id) => await ReadAsync(await Platform.GetAsync($"/platform/schools/{id}"));
@@ -102,6 +105,29 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
 
         var left = await ReadAsync(await Platform.GetAsync("/platform/schools/pending?pageSize=100"));
         Assert.DoesNotContain(left.GetProperty("items").EnumerateArray(), p => pending.Contains(p.GetProperty("id").GetGuid()));
+
+        // A third pays online while its plan is withdrawn, so its school cannot be made then; Paystack's charge.success,
+        // sent again once the plan is back, makes it.
+        var plan = await PlanAsync("ONLINE", 100m);
+        var online = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", NewSchool("Paid Online", "Active", planId: plan)))).GetProperty("onboardingRequestId").GetGuid();
+        var invoice = await app.DbAsync(db => db.Invoices.SingleAsync(i => i.OnboardingRequestId == online));
+        async Task PlanActiveAsync(bool active) => await ReadAsync(await Platform.PutAsJsonAsync($"/platform/plans/{plan}", new
+        {
+            Code = "ONLINE" + app.Tag, Name = "ONLINE plan", AmountMajor = 100m, StudentCount = 50, StaffCount = 5, RecordYears = 1, ParentPortalEnabled = true, SmsCredit = 10, IsActive = active,
+        }));
+        var jobs = app.Services.GetRequiredService<JobStorage>().GetMonitoringApi();
+        async Task PaystackAsync(object payload, int handled)
+        {
+            (await Outside.PaystackWebhookAsync(app.NewClient(), payload)).EnsureSuccessStatusCode();
+            var body = JsonSerializer.Serialize(payload);
+            await EventuallyAsync(() => Task.FromResult(jobs.SucceededJobs(0, 1000).Count(j => j.Value.Job?.Type == typeof(PaystackWebhookJob) && j.Value.Job.Args[0] as string == body) == handled), "Paystack event handled");
+        }
+        var charge = new { @event = "charge.success", data = new { reference = "ob-" + app.Tag, status = "success", amount = invoice.Amount, currency = "GHS", metadata = new { referrer = invoice.PaymentUrl } } };
+        await PlanActiveAsync(false);
+        await PaystackAsync(charge, 1);
+        await PlanActiveAsync(true);
+        await PaystackAsync(charge, 2);
+        Assert.True(await app.DbAsync(db => db.Schools.AnyAsync(s => s.Name == "Paid Online " + app.Tag)));
     }
 
     [Fact]
