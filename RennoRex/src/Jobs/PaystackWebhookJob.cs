@@ -177,8 +177,8 @@ public class PaystackWebhookJob
         if (await ActivateAssessIfApplicableAsync(invoice, ct)) return;
 
         invoice.PaidAt = paidAt;
-        // PaidAt is saved before the onboarding or renewal follow-up runs. A failure in
-        // finalization leaves the invoice marked paid and is only logged.
+        // PaidAt is saved before the onboarding or renewal follow-up runs. An onboarding whose
+        // finalize fails clears it again, so a later event for the invoice can retry.
         await _db.SaveChangesAsync(ct);
 
         await FinalizeOnboardingIfApplicableAsync(invoice, ct);
@@ -465,6 +465,13 @@ public class PaystackWebhookJob
             if (!finalizeResult.Succeeded)
             {
                 _logger.LogWarning("FinalizePaid failed for onboarding {OnboardingId}: {Errors}", onboardingId, string.Join("; ", finalizeResult.Errors));
+                // Only while the onboarding is still pending: one that another event for this
+                // invoice finalized meanwhile keeps the invoice paid.
+                if (await _db.SchoolOnboardingRequests.AnyAsync(o => o.Id == onboardingId, ct))
+                {
+                    invoice.PaidAt = null;
+                    await _db.SaveChangesAsync(ct);
+                }
             }
         }
     }

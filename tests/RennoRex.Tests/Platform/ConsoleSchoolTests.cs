@@ -106,8 +106,8 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
         var left = await ReadAsync(await Platform.GetAsync("/platform/schools/pending?pageSize=100"));
         Assert.DoesNotContain(left.GetProperty("items").EnumerateArray(), p => pending.Contains(p.GetProperty("id").GetGuid()));
 
-        // A third pays online while its plan is withdrawn, so its school cannot be made then; Paystack's charge.success,
-        // sent again once the plan is back, makes it.
+        // A third pays online while its plan is withdrawn, so its school cannot be made then (Paystack reports the payment
+        // request paid, then the charge); Paystack's charge.success, sent again once the plan is back, makes it.
         var plan = await PlanAsync("ONLINE", 100m);
         var online = (await ReadAsync(await Platform.PostAsJsonAsync("/platform/schools", NewSchool("Paid Online", "Active", planId: plan)))).GetProperty("onboardingRequestId").GetGuid();
         var invoice = await app.DbAsync(db => db.Invoices.SingleAsync(i => i.OnboardingRequestId == online));
@@ -124,6 +124,7 @@ public class ConsoleSchoolTests(PlatformApp app) : IClassFixture<PlatformApp>
         }
         var charge = new { @event = "charge.success", data = new { reference = "ob-" + app.Tag, status = "success", amount = invoice.Amount, currency = "GHS", metadata = new { referrer = invoice.PaymentUrl } } };
         await PlanActiveAsync(false);
+        await PaystackAsync(new { @event = "paymentrequest.success", data = new { request_code = invoice.RequestCode } }, 1);
         await PaystackAsync(charge, 1);
         await PlanActiveAsync(true);
         await PaystackAsync(charge, 2);
