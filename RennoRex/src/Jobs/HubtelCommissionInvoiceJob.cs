@@ -119,17 +119,14 @@ public class HubtelCommissionInvoiceJob
                 // With no earlier invoice, MinValue lets every Hubtel payment the school has ever
                 // had count.
                 var cutoff = school.LastHubtelCommissionInvoicedAt ?? DateTimeOffset.MinValue;
-                // Fee payments store only a date, so the cutoff is cut down to its UTC day. A fee
-                // payment dated the same day as the last invoice is left out for good, because the
-                // comparison below is strictly greater.
-                var cutoffDate = cutoff == DateTimeOffset.MinValue
-                    ? DateOnly.MinValue
-                    : DateOnly.FromDateTime(cutoff.UtcDateTime);
-
+                // Fee payments store only a date, so they are matched by when they were recorded,
+                // against the full cutoff time. One recorded after this run began waits for the
+                // next run, whose cutoff is this run's start.
                 var payments = await _db.FeePayments
                     .Where(p => p.SchoolId == school.Id
                         && p.Provider == PaymentProvider.Hubtel
-                        && p.PaymentDate > cutoffDate)
+                        && p.CreatedAt > cutoff
+                        && p.CreatedAt <= now)
                     .Select(p => new { p.AmountPaid, Date = p.PaymentDate.ToDateTime(TimeOnly.MinValue) })
                     .ToListAsync(cancellationToken);
 
@@ -138,12 +135,14 @@ public class HubtelCommissionInvoiceJob
                 // invoice as per-student fee payments: it's still money
                 // Hubtel held on the school's behalf that Renvovex owes its
                 // platform-fee commission on. Paid-but-unfulfilled shop
-                // orders count too.
+                // orders count too. Like fee payments, one paid after this
+                // run began waits for the next run.
                 var admissionLetterPayments = (await _db.AdmissionFormPayments
                     .Where(p => p.SchoolId == school.Id
                         && p.Provider == PaymentProvider.Hubtel
                         && p.Status == AdmissionPaymentStatus.Success
-                        && p.PaidAt > cutoff)
+                        && p.PaidAt > cutoff
+                        && p.PaidAt <= now)
                     .Select(p => new { p.AmountPaid, p.PaidAt })
                     .ToListAsync(cancellationToken))
                     .Select(p => new { p.AmountPaid, Date = p.PaidAt!.Value.UtcDateTime });
@@ -153,7 +152,8 @@ public class HubtelCommissionInvoiceJob
                         && o.Provider == PaymentProvider.Hubtel
                         && (o.Status == InventoryOrderStatus.Paid
                             || o.Status == InventoryOrderStatus.Fulfilled)
-                        && o.PaidAt > cutoff)
+                        && o.PaidAt > cutoff
+                        && o.PaidAt <= now)
                     .Select(o => new { AmountPaid = o.TotalMinor, o.PaidAt })
                     .ToListAsync(cancellationToken))
                     .Select(o => new { o.AmountPaid, Date = o.PaidAt!.Value.UtcDateTime });
@@ -194,12 +194,6 @@ public class HubtelCommissionInvoiceJob
                     continue;
                 }
 
-                // Moving the cutoff to now makes the rows just counted fall before it, so the next
-                // run skips them. The change is only saved by the single SaveChangesAsync after
-                // the loop. If a later step in this iteration throws, the new cutoff stays tracked
-                // and is still saved.
-                school.LastHubtelCommissionInvoicedAt = now;
-
                 // The invoice period runs from the earliest to the latest row date across all
                 // three sources, not from the cutoff.
                 var periodFrom = DateOnly.FromDateTime(rows.Min(r => r.Date));
@@ -209,6 +203,12 @@ public class HubtelCommissionInvoiceJob
                 var dueAt = now.AddDays(7);
                 var invoice = await _invoices.CreateCommissionInvoiceAsync(
                     school, platformProvider, amountMajor, periodFrom, periodTo, dueAt, cancellationToken);
+
+                // Moving the cutoff to now makes the rows just counted fall before it, so the next
+                // run skips them. It moves only once the invoice exists: if creating the invoice
+                // throws, the cutoff stays and the same rows are counted again next run. If a later
+                // step in this iteration throws, the new cutoff stays tracked and is still saved.
+                school.LastHubtelCommissionInvoicedAt = now;
 
                 await _activityLogger.LogAsync(
                     school.Id,

@@ -177,8 +177,8 @@ public class PaystackWebhookJob
         if (await ActivateAssessIfApplicableAsync(invoice, ct)) return;
 
         invoice.PaidAt = paidAt;
-        // PaidAt is saved before the onboarding or renewal follow-up runs. A failure in
-        // finalization leaves the invoice marked paid and is only logged.
+        // PaidAt is saved before the onboarding or renewal follow-up runs. An onboarding whose
+        // finalize fails clears it again, so a later event for the invoice can retry.
         await _db.SaveChangesAsync(ct);
 
         await FinalizeOnboardingIfApplicableAsync(invoice, ct);
@@ -223,11 +223,11 @@ public class PaystackWebhookJob
                         var slugResult = await _services.GetRequiredService<ISchoolOnboardingService>().FinalizePaidAsync(slugOnboardingId, inv.Reference, ct);
                         if (!slugResult.Succeeded)
                         {
+                            // As with invoice.paid, a failed finalize returns before PaidAt is set,
+                            // so a redelivered charge.success for this slug can retry the onboarding.
                             _logger.LogWarning("FinalizePaid failed for onboarding {OnboardingId}: {Errors}", slugOnboardingId, string.Join("; ", slugResult.Errors));
+                            return;
                         }
-                        // PaidAt is set even when FinalizePaid reports failure. A redelivered
-                        // charge.success for this slug then skips finalization, so a failure is
-                        // only recorded in the warning log.
                         inv.PaidAt = slugPaidAt;
                         await _db.SaveChangesAsync(ct);
                     }
@@ -355,7 +355,7 @@ public class PaystackWebhookJob
                     var finalizeResult = await _services.GetRequiredService<ISchoolOnboardingService>().FinalizePaidAsync(invOnboardingId, invoice.Reference, ct);
                     if (!finalizeResult.Succeeded)
                     {
-                        // Unlike the slug path in charge.success, a failed finalize returns before
+                        // As in the slug path of charge.success, a failed finalize returns before
                         // PaidAt is set. A later invoice.paid for the same invoice can therefore
                         // retry the onboarding.
                         _logger.LogWarning("Onboarding finalize failed for {ObId}: {Errors}", invOnboardingId, string.Join("; ", finalizeResult.Errors));
@@ -465,6 +465,13 @@ public class PaystackWebhookJob
             if (!finalizeResult.Succeeded)
             {
                 _logger.LogWarning("FinalizePaid failed for onboarding {OnboardingId}: {Errors}", onboardingId, string.Join("; ", finalizeResult.Errors));
+                // Only while the onboarding is still pending: one that another event for this
+                // invoice finalized meanwhile keeps the invoice paid.
+                if (await _db.SchoolOnboardingRequests.AnyAsync(o => o.Id == onboardingId, ct))
+                {
+                    invoice.PaidAt = null;
+                    await _db.SaveChangesAsync(ct);
+                }
             }
         }
     }
