@@ -98,7 +98,7 @@ public class SchoolDashboardService(IApplicationDbContext db, IAppCache cache) :
         var archivedStudentCount = await archivedStudents.CountAsync(cancellationToken);
 
         var activeYearId = summary.CurrentAcademicYearId;
-        // Only Active assessments whose enrollment falls in the current academic year are counted.
+        // Only Submitted assessments whose enrollment falls in the current academic year are counted.
         // When the school has no current year, activeYearId is null, no enrollment matches and the
         // list comes back empty, so the total is 0.
         var pendingAssessmentsPerClass = await _db.StudentAssessments.AsNoTracking()
@@ -119,7 +119,7 @@ public class SchoolDashboardService(IApplicationDbContext db, IAppCache cache) :
         // enrollment and classroom both matched through the joins.
         var pendingAssessmentsCount = pendingAssessmentsPerClass.Sum(x => x.PendingCount);
 
-        // This follows the same rules as the assessment query: Active remarks in the current
+        // This follows the same rules as the assessment query: Submitted remarks in the current
         // academic year, grouped by classroom with the busiest classes first.
         var pendingRemarksPerClass = await _db.StudentRemarks.AsNoTracking()
             .Where(r => r.SchoolId == schoolId && r.Status == Domain.Enums.ApprovalStatus.Submitted)
